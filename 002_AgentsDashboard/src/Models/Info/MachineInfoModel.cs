@@ -1,0 +1,14 @@
+using AgentsDashboard.EventAggregator;
+using AgentsDashboard.Tools;
+using Serilog;
+
+namespace AgentsDashboard.Models.Info
+{
+    /// <summary>
+    /// Holds the machine name only.
+    /// </summary>
+    public class MachineInfoModel
+    {
+        public string MachineName { get; set; }
+    }
+}

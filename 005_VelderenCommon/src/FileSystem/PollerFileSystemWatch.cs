@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Velderen.Common.Logging;
+
+namespace Velderen.Common.FileSystem
+{
+    public class PollerFileSystemWatch : FileSystemWatch
+    {
+        private const int POOLING_INTERVAL_DEFAULT = 50;
+        private const int POOLING_WAIT_ERROR_DEFAULT = 20000;
+
+        private WatcherChangeTypes eventFilter;
+        private int timeout;
+        private bool waitsForUnlockedFile;
+        private string folder;
+        private string filter;
+        private bool includeSubdirectories;
+
+        private Dictionary<string, FileInfo> cache = null;
+        private Thread watchThread;
+        private ManualResetEvent endEvent;
+        private bool stopListening;
+        private int poolInterval = POOLING_INTERVAL_DEFAULT;
+
+        internal PollerFileSystemWatch(string folder, string filter, bool includeSubdirectories, WatcherChangeTypes eventFilter, bool waitsForUnlockedFile, int timeout)
+            : this(folder, filter, includeSubdirectories, eventFilter, waitsForUnlockedFile, timeout, POOLING_INTERVAL_DEFAULT)
+        {
+        }
+
+        internal PollerFileSystemWatch(string folder, string filter, bool includeSubdirectories, WatcherChangeTypes eventFilter, bool waitsForUnlockedFile, int timeout, int poolInterval)
+        {
+            this.folder = folder;
+            this.filter = filter;
+            // Zero falls back to the 50 ms default.
+            this.poolInterval = poolInterval != 0 ? poolInterval : POOLING_INTERVAL_DEFAULT;
+            this.includeSubdirectories = includeSubdirectories;
+            this.cache = new Dictionary<string, FileInfo>();
+            this.eventFilter = eventFilter;
+            this.waitsForUnlockedFile = waitsForUnlockedFile;
+            this.timeout = timeout;
+        }
+
+        public override string Folder
+        {
+            get { return this.folder; }
+        }
+
+        public override string Filter
+        {
+            get { return this.filter; }
+        }
+
+        private void WaitThread()
+        {
+            do
+            {
+                try
+                {
+                    // Subdirectories are never scanned here, whatever includeSubdirectories holds.
+                    string[] files = Directory.GetFiles(this.Folder, this.Filter);
+
+                    foreach (string file in files)
+                    {
+                        // Only names missing from the last snapshot raise an event; removed or
+                        // changed files raise none.
+                        if (!this.cache.ContainsKey(file))
+                        {
+                            this.FireEvent(file);
+                        }
+                    }
+
+                    // Rebuilt from a fresh listing after each pass, so a file that appeared
+                    // between the two listings goes into the cache without an event.
+                    InitializeCache();
+                }
+                catch (Exception)
+                {
+                    // On any error, such as a missing folder, the loop backs off for 20 seconds
+                    // and then keeps polling.
+                    Thread.Sleep(POOLING_WAIT_ERROR_DEFAULT);
+                }
+
+                Thread.Sleep(this.poolInterval);
+            } while (this.stopListening == false);
+        }
+
+        protected override void Start()
+        {
+            if (!string.IsNullOrEmpty(this.folder))
+            {
+                StartRaisingEvents();
+            }
+        }
+
+        protected override void Stop()
+        {
+            if (!string.IsNullOrEmpty(this.folder))
+            {
+                StopRaisingEvents();
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+        }
+
+        private void StartRaisingEvents()
+        {
+            // Seeding the cache first means files already present at start raise no event.
+            InitializeCache();
+
+            this.stopListening = false;
+            this.watchThread = new Thread(WaitThread);
+
+            //explicitly making background thread here
+            this.watchThread.IsBackground = true;
+            this.watchThread.Priority = ThreadPriority.BelowNormal;
+
+            this.watchThread.Start();
+        }
+
+        private void StopRaisingEvents()
+        {
+            //end thread
+
+            this.stopListening = true;
+
+            //wait till it is ended
+            if (this.watchThread.Join(10000))
+            {
+                Logger.WriteInfo("WaitThread terminated");
+            }
+            else
+            {
+                //writer to log
+                Logger.WriteInfo("WaitThread timed out");
+            }
+
+            this.enabled = false;
+            this.cache.Clear();
+        }
+
+        private void Restart()
+        {
+            if (!string.IsNullOrEmpty(this.folder))
+            {
+                // Stops first so the old thread ends before a new one and a new cache replace it.
+                StopRaisingEvents();
+                StartRaisingEvents();
+            }
+        }
+
+        /// <summary>
+        /// Synchronized, so a rebuild from the poll thread and a clear under the same lock don't
+        /// interleave.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        private void InitializeCache()
+        {
+            this.cache.Clear();
+            string[] files = Directory.GetFiles(this.Folder, this.Filter);
+
+            foreach (string file in files)
+            {
+                // Only the keys are used; the value stays null.
+                this.cache.Add(file, null);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        private void ClearCache()
+        {
+            this.cache.Clear();
+        }
+
+    }
+}

@@ -1,0 +1,17 @@
+using System.Management;
+using System.Security.Principal;
+
+namespace Velderen.Common.Instrumentation
+{
+    /// <summary>
+    /// Marks whether data is being received or sent.
+    /// </summary>
+    public enum CommunicationDirection
+    {
+        /// <summary>
+        /// First member, so it is the default value.
+        /// </summary>
+        Receive,
+        Transmit
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Velderen.Communications
+{
+	public class FileReceiver : MarshalByRefObject
+	{
+		public FileReceiver()
+		{
+
+		}
+	}
+}

@@ -1,0 +1,3 @@
+namespace Velderen.Monitor.Model.Events.Database
+{
+}

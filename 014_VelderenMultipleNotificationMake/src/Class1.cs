@@ -1,0 +1,9 @@
+namespace Velderen.MultipleNotificationMaker
+{
+    /// <summary>
+    /// Empty class with no members; nothing in the shown code references it.
+    /// </summary>
+    public class Class1
+    {
+    }
+}

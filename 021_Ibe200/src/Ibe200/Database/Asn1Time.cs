@@ -1,0 +1,95 @@
+using System;
+using System.Globalization;
+using Ibe200.Database;
+namespace Ibe200.Database {
+/// <summary>
+/// ASN.1 time value held as text; tag 23 means the 13-character two-digit-year form and tag 24 the
+/// 15-character four-digit-year form.
+/// </summary>
+internal class Asn1Time : EncryptedContentInfo {
+    internal string TimeText = "";
+
+    public Asn1Time() {
+      Tag = 23;
+      SetConstructed(false);
+    }
+
+    public Asn1Time(string text) {
+      Tag = 23;
+      TimeText = text;
+      SetConstructed(false);
+    }
+
+    /// <summary>
+    /// Picks the tag from the generated text length so tag and format always agree: 13 characters
+    /// gives 23, otherwise 24.
+    /// </summary>
+    public void RefreshTimestamp() {
+      TimeText = CreateTimestamp();
+      int length = TimeText.Length;
+      if (length == 13) {
+        Tag = 23;
+      } else {
+        // 15 length.
+        Tag = 24;
+      }
+    }
+
+    private static string CreateTimestamp() {
+      string shortYear = DateTime.UtcNow.ToString("yyMMddHHmmss",
+                                          DateTimeFormatInfo.InvariantInfo);
+      shortYear += "Z";
+      string fullYear =
+          DateTime.UtcNow.ToString("yyyyMMddHHmmss",
+                                   DateTimeFormatInfo.InvariantInfo);
+      fullYear += "Z";
+      // Two-digit years are only produced before 2050, matching the expansion in GetFullYearTime
+      // that maps 00-49 to 20xx.
+      if (DateTime.UtcNow.Year >= 2050) {
+        return fullYear;
+      }else {
+        return shortYear;
+      }
+    }
+
+    /// <summary>
+    /// Returns the time with a four-digit year and no trailing Z, e.g. "491231235959Z" becomes
+    /// "20491231235959" and "500101000000Z" becomes "19500101000000". Throws when tag and length
+    /// disagree.
+    /// </summary>
+    public string GetFullYearTime() {
+      string result = "";
+      if (Tag == 23 &&
+          TimeText.Length == 13) {
+        if (Int32.Parse(StringUtil.Mid(TimeText, 0, 2)) < 50) {
+          result = "20" + TimeText;
+        } else {
+          result = "19" + TimeText;
+        }
+      } else if (Tag == 24 &&
+                 TimeText.Length == 15) {
+        result = TimeText;
+      } else {
+        throw new EngineException("Could not parse the ASN.1 Date.");
+      }
+      if (!result.EndsWith("Z", StringComparison.Ordinal)) {
+        return result;
+      } else {
+        return StringUtil.TrimEnd(result, new char[] { 'Z' });
+      }
+    }
+
+    public override void Encode(Asn1Writer writer) {
+      writer.WritePrimitive(StringUtil.ToBytes(TimeText), Tag);
+    }
+
+    /// <summary>
+    /// Decoded values are always tagged 23, so a decoded 15-character value makes GetFullYearTime
+    /// throw.
+    /// </summary>
+    protected internal override void Decode() {
+      TimeText = StringUtil.FromBytes(Content);
+      Tag = UtcTimeTag;
+    }
+  }
+}

@@ -1,0 +1,10 @@
+namespace Ibe200.Database
+{
+    /// <summary>
+    /// Returns a count.
+    /// </summary>
+    internal interface ICountSource
+    {
+        int GetCount();
+    }
+}

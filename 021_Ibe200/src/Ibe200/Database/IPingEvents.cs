@@ -1,0 +1,10 @@
+namespace Ibe200.Database
+{
+    /// <summary>
+    /// Receives errors only.
+    /// </summary>
+    public interface IPingEvents
+    {
+        void OnError(int errorCode, string description);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ibe200.Database
+{
+	class TrustPacket : ValueSubpacket {
+		public TrustPacket() {
+			Initialize(12, 4);
+		}
+	}
+}

@@ -1,0 +1,33 @@
+namespace Ibe200.Database
+{
+    /// <summary>
+    /// SEQUENCE (0x30) of X509Extension entries.
+    /// </summary>
+    internal class X509ExtensionCollection : Asn1ConstructedElement
+    {
+        public X509ExtensionCollection() : base()
+        {
+            _Def = 48;
+        }
+        public override void Encode(Asn1Writer writer)
+        {
+            Asn1Writer content = new Asn1Writer();
+            for (int i = 0; i < Children._zNE(); i++)
+            {
+                // Any child of another type aborts the whole encode with code 222, so nothing
+                // partial is written.
+                if (!(Children._ikd(i) is X509Extension))
+                {
+                    throw new EngineException(222, "Type validation error in Extensions.");
+                }
+                ((X509Extension)Children._ikd(i)).Encode(content);
+            }
+            content._sJd(_Def);
+            writer._7cD(content._JwB());
+        }
+        protected internal override Asn1Element CreateChild()
+        {
+            return new X509Extension();
+        }
+    }
+}

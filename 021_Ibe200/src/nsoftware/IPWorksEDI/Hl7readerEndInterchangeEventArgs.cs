@@ -1,0 +1,30 @@
+using System;
+using System.Security.Cryptography.X509Certificates;
+namespace nsoftware.IPWorksEDI {
+/// <summary>
+/// Carries the values for the end of an interchange; it has no count, unlike the group and
+/// transaction end events.
+/// </summary>
+public class Hl7readerEndInterchangeEventArgs : EventArgs {
+  internal string Charset;
+  internal string _Tag;
+  public string Tag {
+    get {
+      return _Tag;
+    }
+  }
+internal string _ControlNumber;
+  public string ControlNumber {
+    get {
+      return _ControlNumber;
+    }
+  }
+internal string _FullSegment;
+  public string FullSegment {
+    get {
+      return _FullSegment;
+    }
+  }
+}
+
+}

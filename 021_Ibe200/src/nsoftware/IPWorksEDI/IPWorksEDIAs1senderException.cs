@@ -1,0 +1,23 @@
+namespace nsoftware.IPWorksEDI {
+	using System;
+    using nsoftware.Async;
+	
+	public class IPWorksEDIAs1senderException : IPWorksEDIException
+	{
+
+		public IPWorksEDIAs1senderException() : base() { }
+		
+		public IPWorksEDIAs1senderException(string msg) : base(msg) { }
+
+		public IPWorksEDIAs1senderException(string msg, Exception e) : base(msg, e) { }
+
+		/// <summary>
+		/// Internal, so only this assembly can wrap engine errors in this type.
+		/// </summary>
+		internal IPWorksEDIAs1senderException(Ibe200.Database.EngineException e) : base(e)
+		{
+		}	
+	
+	}
+	
+}

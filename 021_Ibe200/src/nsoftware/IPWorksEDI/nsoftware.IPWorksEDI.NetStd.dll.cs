@@ -1,0 +1,13 @@
+using System;
+
+namespace nsoftware.IPWorksEDI {
+public class IPWorksEDIAs4serverException : IPWorksEDIException {
+  public IPWorksEDIAs4serverException() : base() {}
+  public IPWorksEDIAs4serverException(String msg) : base(msg) {}
+  public IPWorksEDIAs4serverException(String msg, System.Exception e) : base(msg, e) {}
+  /// <summary>
+  /// Internal, so only code inside this library can wrap an Asn1Encoding.EngineException this way.
+  /// </summary>
+  internal IPWorksEDIAs4serverException(Asn1Encoding.EngineException e) : base(e) {}
+} // end class IPWorksEDIAs4serverException
+} // end namespace nsoftware.IPWorksEDI
