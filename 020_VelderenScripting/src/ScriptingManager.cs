@@ -168,8 +168,6 @@ namespace Velderen.Scripting
                 // This runs in finally, so a run that throws still counts toward the recycle
                 // period.
                 CheckForDomain();
-
-                ExceptionHelpers.DynamicStackFrames = null;
             }
         }
 
