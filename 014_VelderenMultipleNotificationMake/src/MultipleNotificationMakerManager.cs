@@ -304,9 +304,8 @@ namespace Velderen.MultipleNotificationMaker
 
         private static string UnescapeCDataSection(Match match)
         {
-            // Only &lt; and &gt; are unescaped; other entities such as &amp; stay escaped inside
-            // the CDATA section.
-            return "<![CDATA[" + match.Groups[1].Value.Replace("&lt;", "<").Replace("&gt;", ">") + "]]>";
+            // &lt;, &gt; and, last, &amp; are unescaped, so the section holds the text as given.
+            return "<![CDATA[" + match.Groups[1].Value.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&amp;", "&") + "]]>";
         }
 
         /// <summary>

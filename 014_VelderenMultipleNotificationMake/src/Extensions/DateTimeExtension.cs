@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Velderen.MultipleNotificationMaker.Extensions
 {
@@ -10,7 +11,7 @@ namespace Velderen.MultipleNotificationMaker.Extensions
         /// </summary>
         public static string ToStringWithLocalOffset(this DateTime dateTime)
         {
-            return dateTime.ToString(@"yyyy-MM-dd""T""HH:mm:sszzz");
+            return dateTime.ToString(@"yyyy-MM-dd""T""HH:mm:sszzz", CultureInfo.InvariantCulture);
         }
     }
 }

@@ -24,7 +24,7 @@ namespace InvoiceVelderen.Body
         /// item by item into new lists of this program's types. ScontoMaggiorazione is taken as the
         /// same list the source holds.
         /// </summary>
-        public DettaglioLinee(FatturaElettronicaBody.DatiBeniServizi.DettaglioLinee dettaglioLinee)
+        public DettaglioLinee(FatturaElettronica.Ordinaria.FatturaElettronicaBody.DatiBeniServizi.DettaglioLinee dettaglioLinee)
         {
             NumeroLinea = dettaglioLinee.NumeroLinea;
             TipoCessionePrestazione = dettaglioLinee.TipoCessionePrestazione;
@@ -58,7 +58,7 @@ namespace InvoiceVelderen.Body
         public string TipoCessionePrestazione { get; set; }
 
         [DataProperty(50)]
-        public List<Body.CodiceArticolo> CodiceArticolo { get; set; }
+        public List<CodiceArticolo> CodiceArticolo { get; set; }
 
         [DataProperty(57)]
         public string Descrizione { get; set; }

@@ -763,4 +763,257 @@ namespace Velderen.MultipleNotificationMaker.Delivery.Models {
             }
         }
     }    
+
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public class PdVSelfDescriptionSourceIdVHash {
+        
+        private string typeField;
+        
+        private string valueField;
+
+        public string Type {
+            get {
+                return this.typeField;
+            }
+            set {
+                this.typeField = value;
+            }
+        }
+
+        public string Value {
+            get {
+                return this.valueField;
+            }
+            set {
+                this.valueField = value;
+            }
+        }
+    }
+
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public class PdVVdVVdVGroup {
+        
+        private string idField;
+        
+        private string labelField;
+        
+        private string descriptionField;
+
+        public string ID {
+            get {
+                return this.idField;
+            }
+            set {
+                this.idField = value;
+            }
+        }
+
+        public string Label {
+            get {
+                return this.labelField;
+            }
+            set {
+                this.labelField = value;
+            }
+        }
+
+        public string Description {
+            get {
+                return this.descriptionField;
+            }
+            set {
+                this.descriptionField = value;
+            }
+        }
+    }
+
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public class PdVVdVMoreInfo {
+        
+        private PdVVdVMoreInfoResult resultField;
+
+        public PdVVdVMoreInfoResult Result {
+            get {
+                return this.resultField;
+            }
+            set {
+                this.resultField = value;
+            }
+        }
+    }
+
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public class PdVVdVMoreInfoResultTimeReference {
+        
+        private string timeInfoField;
+
+        public string TimeInfo {
+            get {
+                return this.timeInfoField;
+            }
+            set {
+                this.timeInfoField = value;
+            }
+        }
+    }
+
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public class PdVFileGroup {
+        
+        private PdVFileGroupFile fileField;
+        
+        private PdVFileGroupMoreInfo moreInfoField;
+
+        public PdVFileGroupFile File {
+            get {
+                return this.fileField;
+            }
+            set {
+                this.fileField = value;
+            }
+        }
+
+        public PdVFileGroupMoreInfo MoreInfo {
+            get {
+                return this.moreInfoField;
+            }
+            set {
+                this.moreInfoField = value;
+            }
+        }
+    }
+
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public class PdVFileGroupFileHash {
+        
+        private string typeField;
+        
+        private string valueField;
+
+        public string Type {
+            get {
+                return this.typeField;
+            }
+            set {
+                this.typeField = value;
+            }
+        }
+
+        public string Value {
+            get {
+                return this.valueField;
+            }
+            set {
+                this.valueField = value;
+            }
+        }
+    }
+
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public class PdVFileGroupFileMoreInfoResultTimeReference {
+        
+        private string timeInfoField;
+
+        public string TimeInfo {
+            get {
+                return this.timeInfoField;
+            }
+            set {
+                this.timeInfoField = value;
+            }
+        }
+    }
+
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public class PdVFileGroupMoreInfoResultTimeReference {
+        
+        private string timeInfoField;
+
+        public string TimeInfo {
+            get {
+                return this.timeInfoField;
+            }
+            set {
+                this.timeInfoField = value;
+            }
+        }
+    }
+
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public class PdVProcess {
+        
+        private PdVProcessTimeReference timeReferenceField;
+        
+        private PdVProcessMoreInfo moreInfoField;
+
+        public PdVProcessTimeReference TimeReference {
+            get {
+                return this.timeReferenceField;
+            }
+            set {
+                this.timeReferenceField = value;
+            }
+        }
+
+        public PdVProcessMoreInfo MoreInfo {
+            get {
+                return this.moreInfoField;
+            }
+            set {
+                this.moreInfoField = value;
+            }
+        }
+    }
+
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public class PdVProcessTimeReference {
+        
+        private string timeInfoField;
+
+        public string TimeInfo {
+            get {
+                return this.timeInfoField;
+            }
+            set {
+                this.timeInfoField = value;
+            }
+        }
+    }
+
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public class PdVProcessMoreInfo {
+        
+        private string ipSourceField;
+
+        public string IpSource {
+            get {
+                return this.ipSourceField;
+            }
+            set {
+                this.ipSourceField = value;
+            }
+        }
+    }
 }
