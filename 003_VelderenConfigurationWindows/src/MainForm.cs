@@ -468,7 +468,7 @@ namespace Velderen.Configuration.Windows
                 string[] productsSubKeyNames = productsSubKey.GetSubKeyNames();
                 foreach (string subKeyName in productsSubKeyNames)
                 {
-                    if (subKeyName == product_Name)
+                    if (string.Equals(subKeyName, product_Name, StringComparison.OrdinalIgnoreCase))
                     {
                         RegistryKey ConfigurationSubKey = productsSubKey.OpenSubKey($@"{subKeyName}\Configuration", false);
                         if (ConfigurationSubKey == null)

@@ -68,7 +68,7 @@ namespace Velderen.Monitor.Windows.Agent.Configuration
                     String shareComponenetGuid = "{0554D9D9-3F55-459E-94BE-25FA702F2E78}";
                     String shareComponentUpgradeCode = "{C1359B99-ECFA-4115-AF03-72CCDD9EF14E}";
 
-                    return InstallerUtil.GetComponentPathByUpgradeCode(shareComponenetGuid, shareComponentUpgradeCode);
+                    return InstallerUtil.GetComponentPathByUpgradeCode(shareComponentUpgradeCode, shareComponenetGuid);
                 }
             }
 
