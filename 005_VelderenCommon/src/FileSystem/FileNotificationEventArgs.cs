@@ -4,7 +4,18 @@ namespace Velderen.Common.FileSystem
     {
         Rename,
         Append,
-        Overwrite
+        Overwrite,
+        None,
+        AddOnly,
+        Move,
+        Copy,
+        Delete,
+        Safe,
+        AddExtension,
+        Skip,
+        AppendCurrentTime,
+        CreateTimestamp,
+        AppendToExisting = Append
     }
 
     /// <summary>

@@ -32,12 +32,13 @@ namespace Velderen.Common.FileSystem
 
         /// <summary>
         /// With Rename, or with Append to a missing target, CopyFile has already moved the source.
-        /// File.Delete does not throw for a missing file.
+        /// File.Delete does not throw for a missing file. Copy keeps the source.
         /// </summary>
         public static void MoveFile(string sourceFileName, string destFileName, FileAction fileAction)
         {
             CopyFile(sourceFileName, destFileName, fileAction, false);
-            File.Delete(sourceFileName);
+            if (fileAction != FileAction.Copy)
+                File.Delete(sourceFileName);
         }
 
         public static void CopyFile(string sourceFileName, string destFileName)
@@ -76,8 +77,8 @@ namespace Velderen.Common.FileSystem
                     throw new IOException("Cannot perform operation. Not enough space on destination drive.");
                 }
 
-                // First option is to Overwrite
-                if (fileAction == FileAction.Overwrite)
+                // First option is to Overwrite; Move, Copy and Delete also replace the target
+                if (fileAction == FileAction.Overwrite || fileAction == FileAction.Move || fileAction == FileAction.Copy || fileAction == FileAction.Delete)
                 {
                     fi.CopyTo(destFileName, true);
                 }
@@ -108,6 +109,24 @@ namespace Velderen.Common.FileSystem
                         // Without forcecopy, Rename moves the source rather than copying it.
                         fi.MoveTo(renamefile);
                     }
+                }
+
+                // None and AddOnly never replace a target: an existing one makes the copy fail
+                else if (fileAction == FileAction.None || fileAction == FileAction.AddOnly)
+                {
+                    fi.CopyTo(destFileName, false);
+                }
+
+                // Safe, AddExtension and Skip copy beside an existing target under a numbered name
+                else if (fileAction == FileAction.Safe || fileAction == FileAction.AddExtension || fileAction == FileAction.Skip)
+                {
+                    fi.CopyTo(ComputeFileNameForRename(destFileName));
+                }
+
+                // AppendCurrentTime and CreateTimestamp copy beside an existing target with the time in its name
+                else if (fileAction == FileAction.AppendCurrentTime || fileAction == FileAction.CreateTimestamp)
+                {
+                    fi.CopyTo(ComputeFileNameWithTime(destFileName));
                 }
             }
             catch (System.IO.FileNotFoundException fnfEx)
@@ -192,8 +211,8 @@ namespace Velderen.Common.FileSystem
                 {
                     // Form new DestFileName with new extension
                     string sNewExtension = startNumber.ToString().PadLeft(Padding, '0');
-                    // The original extension is dropped and a backslash separator is hard-coded.
-                    newFileName = fi.DirectoryName + "\\" + staticFileName + "." + sNewExtension;
+                    // The original extension is dropped.
+                    newFileName = Path.Combine(fi.DirectoryName, staticFileName + "." + sNewExtension);
 
                     // Instantiate new FileInfo
                     fi = new FileInfo(newFileName);
@@ -207,6 +226,20 @@ namespace Velderen.Common.FileSystem
             }
 
             return newFileName;
+        }
+
+        /// <summary>
+        /// Returns destFileName unchanged if it does not exist. Otherwise the local time goes before
+        /// the extension: "data.csv" gives "data_20240102030405678.csv", numbered as in
+        /// ComputeFileNameForRename if that name exists too.
+        /// </summary>
+        private static string ComputeFileNameWithTime(string destFileName)
+        {
+            if (!File.Exists(destFileName))
+                return destFileName;
+            string timedFileName = Path.Combine(Path.GetDirectoryName(destFileName), Path.GetFileNameWithoutExtension(destFileName)
+                + "_" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + Path.GetExtension(destFileName));
+            return File.Exists(timedFileName) ? ComputeFileNameForRename(timedFileName) : timedFileName;
         }
 
         private static string WildcardToRegex(string pattern)

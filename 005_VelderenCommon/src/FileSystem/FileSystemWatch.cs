@@ -59,8 +59,8 @@ namespace Velderen.Common.FileSystem
 		{
 			string fileName = System.IO.Path.GetFileName(relativePath);
 
-            // throwOnError is true, so a missing type throws rather than reaching the null check.
-            Type type = Type.GetType("System.IO.PatternMatcher, System, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089", true, true);
+            // Mono has no PatternMatcher: there the wildcard match below is used.
+            Type type = Type.GetType("System.IO.PatternMatcher, System, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089", false, true);
 
 			if (null != type) 
 			{
@@ -73,7 +73,10 @@ namespace Velderen.Common.FileSystem
 				return (bool)ret;
 			}
 
-			return false;
+			// "*.*" means every file, as for FileSystemWatcher; otherwise * and ? are wildcards.
+			return filter == "*.*" || System.Text.RegularExpressions.Regex.IsMatch(fileName,
+				"^" + System.Text.RegularExpressions.Regex.Escape(filter).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
+				System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.CultureInvariant);
 		}
 
 

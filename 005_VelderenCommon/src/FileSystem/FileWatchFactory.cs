@@ -4,7 +4,7 @@ namespace Velderen.Common.FileSystem
 
     /// <summary>
     /// With pollFolder set, a PollerFileSystemWatch is returned. Otherwise the choice depends on
-    /// the platform: System.IO.FileSystemWatcher on Win32NT, FileSystemWatcherEx elsewhere.
+    /// the platform: System.IO.FileSystemWatcher on Win32NT, Unix and MacOSX, FileSystemWatcherEx elsewhere.
     /// </summary>
     public static class FileWatchFactory
     {
@@ -48,7 +48,8 @@ namespace Velderen.Common.FileSystem
             }
 
             FileSystemWatch result = null;
-            if (platform == System.PlatformID.Win32NT)
+            // Linux and macOS have System.IO.FileSystemWatcher too, but not the Win32 calls.
+            if (platform == System.PlatformID.Win32NT || platform == System.PlatformID.Unix || platform == System.PlatformID.MacOSX)
             {
                 result = new NTFSFileSystemWatch(folder, filter, includeSubdirectories, eventFilter, waitsForUnlockedFile, timeout);
             }

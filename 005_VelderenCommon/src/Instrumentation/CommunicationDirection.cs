@@ -12,6 +12,10 @@ namespace Velderen.Common.Instrumentation
         /// First member, so it is the default value.
         /// </summary>
         Receive,
-        Transmit
+        Transmit,
+        Inbound = Receive,
+        In = Receive,
+        Outbound = Transmit,
+        Sending = Transmit
     }
 }

@@ -1,0 +1,72 @@
+using System.IO;
+using Velderen.Common.FileSystem;
+using Velderen.Common.Helpers;
+using Xunit;
+
+namespace Velderen.Common.Tests
+{
+    public class FileSystemHelperTests
+    {
+        /// <summary>
+        /// Moves "new" onto a target holding "old" and checks where each content ends up.
+        /// </summary>
+        [Theory]
+        [InlineData(FileAction.Overwrite, "replaced")]
+        [InlineData(FileAction.Move, "replaced")]
+        [InlineData(FileAction.Delete, "replaced")]
+        [InlineData(FileAction.Copy, "copied")]
+        [InlineData(FileAction.Append, "appended")]
+        [InlineData(FileAction.None, "refused")]
+        [InlineData(FileAction.AddOnly, "refused")]
+        [InlineData(FileAction.Rename, "numbered")]
+        [InlineData(FileAction.Safe, "numbered")]
+        [InlineData(FileAction.AddExtension, "numbered")]
+        [InlineData(FileAction.Skip, "numbered")]
+        [InlineData(FileAction.AppendCurrentTime, "timed")]
+        [InlineData(FileAction.CreateTimestamp, "timed")]
+        public void MoveFileAppliesTheCollisionPolicy(FileAction action, string outcome)
+        {
+            using (var dir = new TempDirectory())
+            {
+                string source = Path.Combine(dir.DirectoryPath, "in", "data.csv");
+                string target = Path.Combine(dir.DirectoryPath, "out", "data.csv");
+                Directory.CreateDirectory(Path.GetDirectoryName(source));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.WriteAllText(source, "new");
+                File.WriteAllText(target, "old");
+
+                if (outcome == "refused")
+                    Assert.ThrowsAny<IOException>(() => FileSystemHelper.MoveFile(source, target, action));
+                else
+                    FileSystemHelper.MoveFile(source, target, action);
+
+                string[] outFiles = Directory.GetFiles(Path.GetDirectoryName(target));
+                Assert.Equal(outcome == "refused" || outcome == "copied", File.Exists(source));
+                switch (outcome)
+                {
+                    case "replaced":
+                    case "copied":
+                        Assert.Equal("new", File.ReadAllText(target));
+                        break;
+                    case "appended":
+                        Assert.Equal("oldnew", File.ReadAllText(target));
+                        break;
+                    case "refused":
+                        Assert.Equal("old", File.ReadAllText(target));
+                        break;
+                    case "numbered":
+                        Assert.Equal("old", File.ReadAllText(target));
+                        Assert.Equal("new", File.ReadAllText(Path.Combine(Path.GetDirectoryName(target), "data.000")));
+                        break;
+                    case "timed":
+                        Assert.Equal("old", File.ReadAllText(target));
+                        string timed = Assert.Single(outFiles, f => f != target);
+                        Assert.Matches(@"data_\d{17}\.csv$", timed);
+                        Assert.Equal("new", File.ReadAllText(timed));
+                        break;
+                }
+                Assert.Equal(outcome == "replaced" || outcome == "copied" || outcome == "appended" || outcome == "refused" ? 1 : 2, outFiles.Length);
+            }
+        }
+    }
+}
