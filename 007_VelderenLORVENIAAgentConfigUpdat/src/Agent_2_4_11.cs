@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Xml.Linq;
 using Velderen.LORVENIA.CommonConfigUpdater;
 
@@ -79,9 +80,11 @@ namespace Velderen.LORVENIA.AgentConfigUpdater
                 xDoc.Root.Add(appSettings2);
             }
 
-            // These keys are created or updated with an empty value.
-            Helper.CreateOrUpdateKeyValueSection(appSettings2, "ListenerTempFolder", "");
-            Helper.CreateOrUpdateKeyValueSection(appSettings2, "DeleteOldFilesAction_Override_OlderThan_InDays", "");
+            // These keys are created with an empty value; a value already set is kept.
+            if (!appSettings2.Elements("add").Any(x => (string)x.Attribute("key") == "ListenerTempFolder"))
+                Helper.CreateOrUpdateKeyValueSection(appSettings2, "ListenerTempFolder", "");
+            if (!appSettings2.Elements("add").Any(x => (string)x.Attribute("key") == "DeleteOldFilesAction_Override_OlderThan_InDays"))
+                Helper.CreateOrUpdateKeyValueSection(appSettings2, "DeleteOldFilesAction_Override_OlderThan_InDays", "");
 
             return xDoc;
         }

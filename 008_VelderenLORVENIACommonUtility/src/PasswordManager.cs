@@ -8,8 +8,8 @@ namespace Velderen.LORVENIA.Common.Utility
 {
     public static class PasswordManager
     {
-        private static string key = "REPLACE_WITH_BASE64_ENCRYPTION_KEY";
-        private static string macKey = "REPLACE_WITH_BASE64_MAC_KEY";
+        private static string key = "x+GgIrJ0s3q8BCErK66PxgFc/V89aM9VX6ae8gN4qEA=";
+        private static string macKey = "lXxrpeC4k6X5AbOBR8W1/pWdtX8iRrhAwkwk3l6u7ag=";
 
         /// <summary>
         /// Output is "hmac:iv:ciphertext" with each part base64. The MAC covers the IV followed by

@@ -13,12 +13,17 @@ namespace Velderen.LORVENIA.Common.Utility
 
         /// <summary>
         /// On a 64-bit OS the SysWOW64 path is returned without checking the disk. Otherwise
-        /// System32 and then System are tried, and the first that exists is used.
+        /// System32 and then System are tried, and the first that exists is used. Off Windows the
+        /// path comes from the VELDEREN_SC_PATH environment variable.
         /// </summary>
         public static string GetSCCommandPath()
         {
             string scCommandPath = string.Empty;
-            if (IsSystem64Bit())
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                scCommandPath = Environment.GetEnvironmentVariable("VELDEREN_SC_PATH");
+            }
+            else if (IsSystem64Bit())
             {
                 scCommandPath = @"C:\Windows\SysWOW64\sc.exe";
             }
