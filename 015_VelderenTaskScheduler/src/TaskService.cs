@@ -7,7 +7,6 @@ using Velderen.TaskScheduler.Enumerations;
 using Velderen.TaskScheduler.ThreadPool;
 using Velderen.TaskScheduler.Tasks;
 using Velderen.TaskScheduler.Triggers;
-using Velderen.TaskScheduler.XmlSerialization;
 using Velderen.Common.Configuration;
 using Velderen.Common.Logging;
 using System.Collections.Generic;
@@ -108,8 +107,8 @@ namespace Velderen.TaskScheduler
 		{
 			lock (syncObject)
 			{
-				// Start throws only when the state is Stopped.
-				if (state == SchedulerState.Stopped)
+				// Start throws only when the scheduler is already started.
+				if (state == SchedulerState.Started)
 				{
 					throw new InvalidOperationException(SR.TS_StateStartException(state.ToString()));
 				}
@@ -485,7 +484,7 @@ namespace Velderen.TaskScheduler
 					}
 				}
 
-				if (task != null) task.Run();
+				if (task != null) RunTaskSynch(task.Name, new Hashtable(), timeout);
 			}
 		}
 
@@ -774,8 +773,9 @@ namespace Velderen.TaskScheduler
 			lock (this._objTimeoutable)
 			{
 				// The start time stays MaxValue until a worker of this task reaches Running; a
-				// name added twice throws.
-				this._timeoutableTasks.Add(taskName, DateTime.MaxValue);
+				// name already added keeps its entry.
+				if (!this._timeoutableTasks.ContainsKey(taskName))
+					this._timeoutableTasks.Add(taskName, DateTime.MaxValue);
 			}
 		}
 

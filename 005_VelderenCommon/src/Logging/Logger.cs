@@ -10,7 +10,7 @@ namespace Velderen.Common.Logging
     /// System.Diagnostics trace listeners, so each program's configuration decides where they go.
     /// Messages with arguments are formatted with string.Format.
     /// </summary>
-    public static class Logger
+    public static partial class Logger
     {
         public static void Write(LogEntry log)
         {

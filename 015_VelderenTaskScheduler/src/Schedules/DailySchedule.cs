@@ -32,7 +32,7 @@ namespace Velderen.TaskScheduler.Schedules
 
         protected internal override long GetNextTimeBySchedule(DateTime startBoundary, DateTime now)
         {
-            return startBoundary.AddDays(Math.Ceiling((now - startBoundary).TotalDays) % this.DaysInterval).Ticks;
+            return now.AddDays(this.DaysInterval - Math.Ceiling((now - startBoundary).TotalDays) % this.DaysInterval).Ticks;
         }
 
         /// <remarks/>

@@ -43,8 +43,8 @@ namespace Velderen.TaskScheduler.Schedules
         }
 
         /// <summary>
-        /// Scans forward one day at a time for at most twelve months, starting with now itself, so
-        /// the result can equal now. Returns -1 when nothing in that span matches.
+        /// Scans forward one day at a time for at most twelve months, starting the day after now.
+        /// Returns -1 when nothing in that span matches.
         /// </summary>
         protected internal override long GetNextTimeBySchedule(DateTime now)
         {
@@ -76,7 +76,7 @@ namespace Velderen.TaskScheduler.Schedules
                 // dates.
                 for (int day = 0; day <= maxDays; day++)
                 {
-                    if (WeeksOfMonthUtility.IsMatch(monthDateTime, this.WeeksOfMonth))
+                    if (monthDateTime > now && WeeksOfMonthUtility.IsMatch(monthDateTime, this.WeeksOfMonth))
                     {
                         // 'WeekOfMonth' constraint is matched
                         if (DaysOfWeekUtility.IsMatch(monthDateTime.DayOfWeek, this.DaysOfWeek.DaysOfWeek))

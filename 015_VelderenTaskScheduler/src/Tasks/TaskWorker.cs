@@ -10,8 +10,6 @@ namespace Velderen.TaskScheduler.Tasks {
     using Velderen.TaskScheduler.ThreadPool;
     using Velderen.Common.Logging;
     using Velderen.Common.Instrumentation;
-    using
-        mitSchemas.velderen.com.Common.Communications.v1.Common;
     using System.Diagnostics;
 
     /// <summary>
@@ -137,7 +135,7 @@ namespace Velderen.TaskScheduler.Tasks {
                         // The handler type is resolved by name and throws when it is not found.
                         // That failure lands in the catch block and is recorded as an action
                         // error.
-                        System.Type actionType = BuildManager.GetType(actionDef.TypeName, true);
+                        System.Type actionType = System.Type.GetType(actionDef.TypeName, false) ?? BuildManager.GetType(actionDef.TypeName, true);
                         actionHandler = (IActionHandler)actionType.Assembly.CreateInstance(actionType.FullName);
 
                         ar = new ActionResult(action);

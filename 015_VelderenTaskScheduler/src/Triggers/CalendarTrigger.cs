@@ -5,7 +5,6 @@ using Velderen.TaskScheduler.Exceptions;
 using Velderen.TaskScheduler.Schedules;
 using System.Xml.Serialization;
 using System.Xml.Schema;
-using Velderen.TaskScheduler.Attributes;
 
 namespace Velderen.TaskScheduler.Triggers
 {

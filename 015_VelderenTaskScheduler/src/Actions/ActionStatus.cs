@@ -1,0 +1,9 @@
+namespace Velderen.TaskScheduler.Actions
+{
+	public enum ActionStatus
+	{
+		Executing,
+		Completed,
+		Error
+	}
+}

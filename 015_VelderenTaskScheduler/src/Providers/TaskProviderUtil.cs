@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Specialized;
+using System.Configuration;
+using System.Configuration.Provider;
+
+namespace Velderen.TaskScheduler.Providers
+{
+	/// <summary>
+	/// Loads the task providers of the "TaskService" configuration section on first use and hands
+	/// out the default one.
+	/// </summary>
+	public static class TaskProviderUtil
+	{
+		public const string SectionName = "TaskService";
+
+		private static TaskServiceProvider provider;
+		private static TaskServiceProviderCollection providers;
+		private static object syncObject = new object();
+
+		public static TaskServiceProvider Provider
+		{
+			get
+			{
+				LoadProviders();
+				return provider;
+			}
+		}
+
+		public static TaskServiceProviderCollection Providers
+		{
+			get
+			{
+				LoadProviders();
+				return providers;
+			}
+		}
+
+		private static void LoadProviders()
+		{
+			if (provider == null)
+			{
+				lock (syncObject)
+				{
+					if (provider == null)
+					{
+						TaskServiceProviderSection section = (TaskServiceProviderSection)ConfigurationManager.GetSection(SectionName);
+						if (section == null)
+							throw new ProviderException("Missing " + SectionName + " configuration section");
+
+						TaskServiceProviderCollection loaded = new TaskServiceProviderCollection();
+						foreach (ProviderSettings settings in section.Providers)
+						{
+							TaskServiceProvider instance = (TaskServiceProvider)Activator.CreateInstance(Type.GetType(settings.Type, true));
+							instance.Initialize(settings.Name, new NameValueCollection(settings.Parameters));
+							loaded.Add(instance);
+						}
+
+						providers = loaded;
+						provider = providers[section.DefaultProvider];
+
+						if (provider == null)
+							throw new ProviderException("Unable to load default TaskServiceProvider");
+					}
+				}
+			}
+		}
+	}
+}

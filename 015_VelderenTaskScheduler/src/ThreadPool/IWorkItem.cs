@@ -1,0 +1,9 @@
+namespace Velderen.TaskScheduler.ThreadPool
+{
+	public interface IWorkItem
+	{
+		WorkItemState State { get; set; }
+
+		void Perform();
+	}
+}
