@@ -1,4 +1,5 @@
 using AgentManager.BLL.Models;
+using AgentsDashboard.Models;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Xml;

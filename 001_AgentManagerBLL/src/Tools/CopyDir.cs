@@ -1,4 +1,5 @@
 using AgentManager.BLL.EventAggregator;
+using AgentsDashboard.EventAggregator;
 using Serilog;
 using System;
 using System.Collections.Generic;

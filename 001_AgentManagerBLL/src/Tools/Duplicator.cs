@@ -84,9 +84,9 @@ namespace AgentManager.BLL.Tools
             int remotingPort = 1971 + indexAgentWithZero;
             // Called with empty models, so the settings and the service port are overwritten with
             // default values, not copied from the root.
-            ConfigurationInfoManager.UpdateNodeConfigurationFile(destPath, new Models.NodeConfigurationFileModel() { });
+            ConfigurationInfoManager.UpdateNodeConfigurationFile(destPath, new AgentsDashboard.Models.NodeConfigurationFileModel() { });
             ConfigurationInfoManager.UpdateNodeServiceFile(destPath, new Models.NodeServiceFileModel() {  });
-            ConfigurationInfoManager.UpdateNodeRemotingFile(destPath, new Models.NodeRemotingFileModel() { Port = remotingPort });
+            ConfigurationInfoManager.UpdateNodeRemotingFile(destPath, new AgentsDashboard.Models.NodeRemotingFileModel() { Port = remotingPort });
 
             // save file json
             NodeInfoRegistrationManager.SaveNodeGuidName(destPath, "", "");

@@ -1,4 +1,4 @@
-using AgentManager.BLL.Models.Info;
+using AgentsDashboard.Models.Info;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

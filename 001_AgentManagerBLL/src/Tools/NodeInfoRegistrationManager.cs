@@ -1,5 +1,7 @@
 using AgentManager.BLL.EventAggregator;
 using AgentManager.BLL.Models;
+using AgentsDashboard.EventAggregator;
+using AgentsDashboard.Models;
 using Newtonsoft.Json;
 using Serilog;
 using System;

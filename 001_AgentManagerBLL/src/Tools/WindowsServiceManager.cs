@@ -1,4 +1,5 @@
 using AgentManager.BLL.EventAggregator;
+using AgentsDashboard.EventAggregator;
 using Velderen.LORVENIA.Common.Utility;
 using RunProcessAsTask;
 using Serilog;
@@ -70,7 +71,7 @@ namespace AgentManager.BLL.Tools
                     // action gets the same delay, and the third gets a delay of 0.
                     string command = "failure " + serviceName + " " +
                                     String.Format("reset= {0} ", (86400 * RecOpt_ResetCountAfterDays)) +
-                                    String.Format("actions= {0}/{1}/{2}/0/{3}/", RecOpt_FirstFailureActionType,
+                                    String.Format("actions= {0}/{1}/{2}/{1}/{3}/0", RecOpt_FirstFailureActionType,
                                                                                  (60000 * RecOpt_RestartAfterMinutes),
                                                                                  RecOpt_SecondFailureActionType,
                                                                                  RecOpt_ThirdFailureActionType);
@@ -147,8 +148,9 @@ namespace AgentManager.BLL.Tools
             System.Threading.Thread.Sleep(timeout);
 
             string output = processResult.StandardOutput.ReadToEnd();
+            processResult.WaitForExit();
 
-            // ExitCode is read after ReadToEnd returns, when the output stream has been closed.
+            // ExitCode is read once the tool has exited; a closed output stream alone does not mean that.
             return new ResultProcess(processResult.ExitCode, output);
         }
 

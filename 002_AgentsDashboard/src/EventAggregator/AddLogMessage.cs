@@ -1,4 +1,4 @@
-using AgentsDashboard.Tools;
+using AgentManager.BLL.Tools;
 using System;
 
 namespace AgentsDashboard.EventAggregator

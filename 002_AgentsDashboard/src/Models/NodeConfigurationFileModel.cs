@@ -1,5 +1,5 @@
 using AgentsDashboard.EventAggregator;
-using AgentsDashboard.Tools;
+using AgentManager.BLL.Tools;
 using Serilog;
 
 namespace AgentsDashboard.Models
@@ -24,5 +24,7 @@ namespace AgentsDashboard.Models
         public string DicomServer { get; set; }
 
         public string DicomEndPoint { get; set; }
+
+        public int DeleteOldFilesAction_Override_OlderThan_InDays { get; set; }
     }
 }

@@ -5,6 +5,9 @@ using Serilog;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using ExceptionFormatter = AgentManager.BLL.Tools.ExceptionFormatter;
+using TypeFolder = AgentManager.BLL.Tools.TypeFolder;
+using TypeMessage = AgentManager.BLL.Tools.TypeMessage;
 
 namespace AgentsDashboard.Tools
 {
@@ -60,9 +63,9 @@ namespace AgentsDashboard.Tools
                 NodeInfoRegistrationModel nodeInfoRegistrationModel = LoadNodeInfoRegistration(configPath);
                 nodeInfoRegistrationModel.FoldersIn.Clear();
                 // Input folders ignore the tuple's type string and are always stored with
-                // TypeFolder.None.
+                // TypeFolder.In_Standard (0, the old None).
                 foreach (var tuple in foldersIn)
-                    nodeInfoRegistrationModel.FoldersIn.Add(new LinkedFolders { Type = TypeFolder.None, ClientFolder = tuple.Item2, StandardFolder = tuple.Item3 });
+                    nodeInfoRegistrationModel.FoldersIn.Add(new LinkedFolders { Type = TypeFolder.In_Standard, ClientFolder = tuple.Item2, StandardFolder = tuple.Item3 });
 
                 nodeInfoRegistrationModel.FoldersOut.Clear();
                 // Output folders keep their type, mapped from the tuple's first string.
@@ -85,20 +88,20 @@ namespace AgentsDashboard.Tools
 
         /// <summary>
         /// Matching is exact and case sensitive. "Export" or null fall to the default and become
-        /// None, the same as an empty string.
+        /// In_Standard, the same as an empty string.
         /// </summary>
         private static TypeFolder ConvertStringToTypeFolder(string sTypeFolder)
         {
             switch (sTypeFolder)
             {
                 case "":
-                    return TypeFolder.None;
+                    return TypeFolder.In_Standard;
                 case "export":
-                    return TypeFolder.Export;
+                    return TypeFolder.Out_Export;
                 case "notification":
-                    return TypeFolder.Notification;
+                    return TypeFolder.Out_Notification;
                 default:
-                    return TypeFolder.None;
+                    return TypeFolder.In_Standard;
             }
         }
 

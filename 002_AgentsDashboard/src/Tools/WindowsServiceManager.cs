@@ -6,6 +6,8 @@ using System.Management;
 using System.ServiceProcess;
 using System.Text.RegularExpressions;
 using System.Threading;
+using ExceptionFormatter = AgentManager.BLL.Tools.ExceptionFormatter;
+using TypeMessage = AgentManager.BLL.Tools.TypeMessage;
 
 namespace AgentsDashboard.Tools
 {

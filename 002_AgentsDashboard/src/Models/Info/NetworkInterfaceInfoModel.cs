@@ -1,5 +1,5 @@
 using AgentsDashboard.EventAggregator;
-using AgentsDashboard.Tools;
+using AgentManager.BLL.Tools;
 using Serilog;
 
 namespace AgentsDashboard.Models.Info
