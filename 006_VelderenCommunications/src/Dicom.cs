@@ -66,7 +66,7 @@ namespace Velderen.Communications {
 		/// Explicit default, so a Binding built with either constructor takes no file action after
 		/// transfer unless one is set.
 		/// </summary>
-		private FileSystem.FileAction _fileAction = FileSystem.FileAction.None; // default to None
+		private Common.FileSystem.FileAction _fileAction = Common.FileSystem.FileAction.None; // default to None
 		private EndPoint _endPoint;
 		private string _fileNamePattern;
 		private string _renamePattern;
@@ -328,7 +328,7 @@ namespace Velderen.Communications {
 		/// <summary>
 		/// operation on file when it is successfully transferred
 		/// </summary>
-		public FileSystem.FileAction FileAction
+		public Common.FileSystem.FileAction FileAction
 		{
 			get
 			{

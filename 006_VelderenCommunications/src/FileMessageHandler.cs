@@ -9,7 +9,6 @@ using System.Runtime.Serialization.Formatters;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Velderen.Common.Logging;
-using Velderen.Common.IO;
 
 
 
@@ -61,14 +60,15 @@ namespace Velderen.Communications
                     data = ms.ToArray();
                 }
             }
-            string path = System.IO.Path.Combine(binding.Address, message.FileName);
+            // Each chunk of a file gets a file of its own, so no chunk overwrites one not yet read.
+            string path = System.IO.Path.Combine(binding.Address, binding.WrapMessage && message.ChunkInfo.IsChunk ? message.MessageId + "_" + message.FileName : message.FileName);
             File.WriteAllBytes(path, data);
             return true;
         }
 
         static void EnsureFolder(Binding binding)
         {
-            if (!Directory.Exists(binding.Address))
+            if (!System.IO.Directory.Exists(binding.Address))
             {
                 throw new ApplicationException(string.Format("Directory not found: {0}",binding.Address));
             }
@@ -102,8 +102,16 @@ namespace Velderen.Communications
                 else
                     return;
             }
-            OnFileChanged(args.FileName);
-            _processingFiles.Remove(args.FileName);
+            // Released also when the file can't be read yet (still being written), so that its
+            // next event tries again.
+            try
+            {
+                OnFileChanged(args.FileName);
+            }
+            finally
+            {
+                _processingFiles.Remove(args.FileName);
+            }
         }
 
         private void OnFileChanged(string path)

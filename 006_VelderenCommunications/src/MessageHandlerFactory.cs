@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Configuration;
+using System.Runtime.CompilerServices;
 using System.Web.Compilation;
 
 
@@ -20,7 +21,7 @@ namespace Velderen.Communications
                                         throw new ApplicationException(String.Format("Unable to find handler definition for protocol {0}", binding.Protocol));
                                 }
                                 string typename = Handlers[binding.Protocol.ToLower()].ToString();
-                                Type type = BuildManager.GetType(typename, false);
+                                Type type = Type.GetType(typename, false) ?? GetBuildManagerType(typename);
                                 if (type != null)
                                 {
                                         handler = Activator.CreateInstance(type) as IMessageHandler;
@@ -39,6 +40,16 @@ namespace Velderen.Communications
                                 handler.Initialize(binding.ConfigData);
                         }
                         return handler;
+                }
+
+                /// <summary>
+                /// Kept apart so that BuildManager is only touched when Type.GetType fails: on Mono it
+                /// puts the web configuration system in place of the program's.
+                /// </summary>
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                static Type GetBuildManagerType(string typename)
+                {
+                        return BuildManager.GetType(typename, false);
                 }
 
                 static Hashtable Handlers

@@ -6,7 +6,6 @@ using System.Management.Instrumentation;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
-using Velderen.Common.Exceptions;
 using Velderen.Common.FileSystem;
 using Velderen.Common.Helpers;
 using Velderen.Common.Instrumentation;
@@ -137,7 +136,19 @@ namespace Velderen.Communications
             if (localNode == null) throw new ApplicationException("Not Initialized");
             EnsureIncoming(_localBinding);
             _incoming.Node = localNode;
+            _incoming.MessageReceived += OnIncomingMessage;
             _incoming.Listen(_localBinding);
+        }
+
+        /// <summary>
+        /// A message taken by the listening handler goes to this manager's MessageReceived
+        /// subscribers and, when there are any, to the static MessageReceivedEvent ones.
+        /// </summary>
+        private void OnIncomingMessage(object sender, MessageReceivedEventArgs e)
+        {
+            if (e.Message.Compressed) MessageCompressor.Deflate(e.Message);
+            if (MessageReceived != null) MessageReceived(this, e);
+            if (MessageReceivedEvent != null) HandleMessageReceived(_localBinding.EndPoint.Name, e.Message);
         }
 
         public static void ClearHandlers()

@@ -279,16 +279,16 @@ namespace Velderen.Communications.Directory
             {
                 Logger.WriteInfo("Loading from local file. Reason: {0}", e.Message);
                 // A datumId selects that node's own cache file, and the shared file is used only
-                // without one. Each file holds a single node, so element 0 is taken.
+                // without one. Each file holds a single node, used only when it is the one asked for.
                 if (!string.IsNullOrEmpty(datumId))
                 {
                     List<Node> nodeList = LoadFromLocalFile(datumId);
-                    node = nodeList[0];
+                    node = nodeList.Find(n => IsNamed(n, name));
                 }
                 else if (File.Exists(localFile))
                 {
                     List<Node> nodeList = LoadFromLocalFile();
-                    node = nodeList[0];
+                    node = nodeList.Find(n => IsNamed(n, name));
                 }
                 else
                 {
@@ -297,6 +297,11 @@ namespace Velderen.Communications.Directory
             }
             return node;
 		}
+
+        private static bool IsNamed(Node node, string nodeIdOrName)
+        {
+            return string.Equals(node.Name, nodeIdOrName, StringComparison.OrdinalIgnoreCase) || node.Id.ToString() == nodeIdOrName;
+        }
 
 		/// <summary>
 		/// A null or empty parentGroup returns all nodes; otherwise it returns the direct children

@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Velderen.Communications.Tests
+{
+    /// <summary>
+    /// The directory stand-in on the port that App.config names, for the Directory facade.
+    /// </summary>
+    public class ConfiguredDirectory : IDisposable
+    {
+        public DirectoryStandIn Server = new DirectoryStandIn(18085);
+
+        public void Dispose()
+        {
+            Server.Dispose();
+        }
+    }
+
+    public class MessagingTests : IClassFixture<ConfiguredDirectory>
+    {
+        private readonly ConfiguredDirectory _directory;
+
+        public MessagingTests(ConfiguredDirectory directory)
+        {
+            _directory = directory;
+        }
+
+        [Fact]
+        public void SendFile_ThroughFileHandler_ReachesTheListenersMessageReceived()
+        {
+            byte[] content = System.Text.Encoding.UTF8.GetBytes("hello from NODE1");
+            string file = Path.Combine(_directory.Server.Folder, "report.txt");
+            File.WriteAllBytes(file, content);
+            IMessage received = null;
+            ManualResetEvent arrived = new ManualResetEvent(false);
+
+            using (MessagingManager listener = new MessagingManager("inbox", "filesystem"))
+            {
+                listener.MessageReceived += (sender, e) => { received = e.Message; arrived.Set(); };
+                listener.Listen();
+
+                new MessagingManager().SendFile(new DicomAddress("NODE1", "inbox", "filesystem"), file, "report.txt");
+
+                Assert.True(arrived.WaitOne(20000), "no message received");
+            }
+            Assert.Equal(content, (byte[])received.Body);
+            Assert.Equal("report.txt", received.FileName);
+            Assert.Equal("NODE1", received.Sender);
+        }
+
+        [Fact]
+        public void SendFile_InCompressedChunks_IsPutBackTogether()
+        {
+            byte[] content = new byte[4500];
+            new Random(5).NextBytes(content);
+            string file = Path.Combine(_directory.Server.Folder, "big.bin");
+            File.WriteAllBytes(file, content);
+            ConcurrentBag<IMessage> chunks = new ConcurrentBag<IMessage>();
+            ManualResetEvent complete = new ManualResetEvent(false);
+
+            using (MessagingManager listener = new MessagingManager("packets", "filesystem"))
+            {
+                listener.MessageReceived += (sender, e) =>
+                {
+                    chunks.Add(e.Message);
+                    if (chunks.Sum(c => ((byte[])c.Body).Length) == e.Message.ChunkInfo.TotalSize) complete.Set();
+                };
+                listener.Listen();
+
+                new MessagingManager().SendFile(new DicomAddress("NODE1", "packets", "filesystem"), file, "big.bin");
+
+                Assert.True(complete.WaitOne(20000), "chunks missing: " + chunks.Count);
+            }
+            Assert.Equal(5, chunks.Count);
+            Assert.Single(chunks.Select(c => c.ChunkInfo.CorrelationId).Distinct());
+            byte[] whole = new byte[content.Length];
+            foreach (IMessage chunk in chunks)
+            {
+                byte[] body = (byte[])chunk.Body;
+                Array.Copy(body, 0, whole, chunk.ChunkInfo.ChunkOffset, body.Length);
+            }
+            Assert.Equal(content, whole);
+        }
+    }
+}
