@@ -92,7 +92,7 @@ namespace Velderen.LORVENIA.Common
                 {
                     Logger.WriteInfo("Get new token");
                     currentTokenInfo = GetTokenInfo(
-                        TypeToken.GrantTypePassword,
+                        TypeToken.Download,
                         Settings.Default.AuthorityIdentityServerUrl,
                         "",
                         ""

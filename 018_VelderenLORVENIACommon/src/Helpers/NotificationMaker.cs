@@ -28,7 +28,7 @@ namespace Velderen.LORVENIA.Common.Helpers
    // reports.
    PdVResult pdvResult = new PdVResult {
     ElaborationTime = currentTime,
-    ReturnCode = ReturnCodeType.GenericError,
+    ReturnCode = ReturnCodeType.Error,
     ReturnString = "KO",
     ReturnErr = generalMessage,
     ReturnId = pdvGuid
@@ -60,7 +60,7 @@ namespace Velderen.LORVENIA.Common.Helpers
        HashType = "SHA-256",
        HashValue = HashHelper.SHA256CheckSum (filePair.Value),
        ElaborationTime = currentTime,
-       ReturnCode = ReturnCodeType.GenericError,
+       ReturnCode = ReturnCodeType.Error,
        ReturnString = "KO",
        ReturnErr = String.Format ("File non trasferito al server. (Backup file \"{0}\")", fileName),
        ReturnId = Guid.NewGuid (),

@@ -1,7 +1,6 @@
 using Velderen.Communications.Directory;
 using Velderen.Common.Logging;
 using Velderen.TaskScheduler.Actions;
-using Velderen.TaskScheduler.Events;
 using Velderen.TaskScheduler.Providers;
 using Velderen.TaskScheduler.Tasks;
 using System;

@@ -17,9 +17,6 @@ using Velderen.Communications.Helpers;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web;
-using Velderen.Common.Enums;
-using Velderen.Communications.Exceptions;
-using Velderen.Communications.Model;
 using System.Net;
 using Newtonsoft.Json;
 
@@ -311,7 +308,7 @@ namespace Velderen.LORVENIA.Common.TaskActions
             {
                 // Ottengo il token dell'utente in questione
                 tokenInfo = WebApiTools.GetTokenInfo(
-                    WebApiTools.TypeToken.Password,
+                    WebApiTools.TypeToken.Download,
                     Settings.Default.AuthorityIdentityServerUrl,
                     "", // protocolUserName
                     "" // protocolUserPsw

@@ -28,7 +28,7 @@ namespace Velderen.LORVENIA.Common.TaskActions
                 OlderThan = int.Parse((string)context.Properties["OlderThan"]);
                 // The path depends on the process working directory, not on the executable
                 // location.
-                folder = Directory.GetCurrentDirectory() + "\\Logs";
+                folder = Path.Combine(Directory.GetCurrentDirectory(), "Logs");
                 Logger.WriteInfo(string.Format("DeleteOldLogAgentFilesAction - Delete file log from {0} older than {1} days ", folder, numOfDays.ToString()));
 
                 if (!string.IsNullOrEmpty(folder))

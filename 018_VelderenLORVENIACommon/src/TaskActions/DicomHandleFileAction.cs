@@ -17,8 +17,6 @@ using Velderen.Communications.Helpers;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web;
-using Velderen.Communications.Exceptions;
-using Velderen.Communications.Model;
 using Velderen.Communications.Properties;
 
 namespace Velderen.LORVENIA.Common.TaskActions

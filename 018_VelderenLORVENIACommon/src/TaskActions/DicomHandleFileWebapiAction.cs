@@ -15,8 +15,6 @@ using Velderen.Communications.Helpers;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web;
-using Velderen.Communications.Exceptions;
-using Velderen.Communications.Model;
 using System.Net;
 using Newtonsoft.Json;
 using Velderen.Communications.Properties;
@@ -127,7 +125,7 @@ namespace Velderen.LORVENIA.Common.TaskActions
             {
                 // Failure here only logs; sending goes on with a null flow instance id.
                 _tokenInfo = WebApiTools.GetTokenInfo(
-                    WebApiTools.TypeToken.Password,
+                    WebApiTools.TypeToken.Download,
                     Settings.Default.AuthorityIdentityServerUrl,
                     "", // protocolUserName
                     "" // protocolUserPsw

@@ -276,6 +276,9 @@ namespace Velderen.LORVENIA.Common.TaskActions
             IntPtr server = IntPtr.Zero;
 
             List<string> ret = new List<string>();
+            // Terminal sessions (wtsapi32) exist only on Windows; elsewhere the list stays empty.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                return ret;
 
             server = OpenServer(ServerName);
 

@@ -221,9 +221,9 @@ namespace Velderen.LORVENIA.Common.TaskActions
 
                 var output = source.Execute(scope);
 
-                // Reading "context" back picks up a script that rebound the variable; the ref
-                // parameter passes it on to the caller.
-                context = scope.GetVariable<ActionContext>("context");
+                // The script worked on a copy of the context in its own AppDomain: the properties
+                // it set (also on a context it rebound the variable to) are joined to the task's.
+                context.Properties = scope.GetVariable<ActionContext>("context").Properties;
 
                 return output;
             }

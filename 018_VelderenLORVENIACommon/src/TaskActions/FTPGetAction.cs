@@ -6,11 +6,9 @@ using Velderen.TaskScheduler.Actions;
 using Velderen.TaskScheduler.Reflection;
 using Velderen.Common.Instrumentation;
 using Velderen.Common.Logging;
-using Velderen.Common.ExceptionHandling;
 using Velderen.Communications;
 using System.IO;
 using Velderen.Common.FileSystem;
-using Velderen.Communications.DataAccess;
 using System.Collections.Generic;
 namespace Velderen.LORVENIA.Common.TaskActions
 {

@@ -3,7 +3,6 @@ using Velderen.Common.Logging;
 using Velderen.Communications.Helpers;
 using Velderen.LORVENIA.Common.Helpers;
 using Velderen.TaskScheduler.Actions;
-using Velderen.TaskScheduler.Common;
 using Velderen.TaskScheduler.Interfaces;
 using InvoiceVelderen;
 using System;

@@ -4,7 +4,6 @@ using Velderen.TaskScheduler.Interfaces;
 using Velderen.Common.Instrumentation;
 using Velderen.Common.Logging;
 using Velderen.TaskScheduler.Reflection;
-using Velderen.Common.ExceptionHandling;
 
 namespace Velderen.LORVENIA.Common.TaskActions
 {

@@ -108,7 +108,7 @@ namespace Velderen.LORVENIA.Common.TaskActions
                     // Only the file name is kept, so files with the same name from different
                     // sources end up at the same target path.
                     string targetPathFile = Path.Combine(Folder, Path.GetFileName(file));
-                    Velderen.Common.FileSystem.MoveFileAction.MoveFile(file, targetPathFile, Velderen.Common.FileSystem.FileAction.Move);
+                    MoveFileAction.MoveFile(file, targetPathFile, Velderen.Common.FileSystem.FileAction.Move);
                     Logger.WriteInfo("Moved " + file + " to " + targetPathFile);
                 }
             }

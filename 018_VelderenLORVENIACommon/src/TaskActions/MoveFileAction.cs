@@ -71,9 +71,9 @@ namespace Velderen.LORVENIA.Common.TaskActions
                     // With the directory of the file...
                     if (!string.IsNullOrEmpty(originalTrashDir))
                     {
-                        // A drive colon or UNC prefix marks an absolute path, which is used as
-                        // resolved by HandleDynamicFields.
-                        if (originalTrashDir.Contains(":") || originalTrashDir.StartsWith(@"\\"))
+                        // A drive colon, UNC prefix or leading slash marks an absolute path, which
+                        // is used as resolved by HandleDynamicFields.
+                        if (originalTrashDir.Contains(":") || originalTrashDir.StartsWith(@"\\") || originalTrashDir.StartsWith("/"))
                         {
                             // If the path contains Disk S: (File Server) or double \\, then it is a absolute path.
                         }

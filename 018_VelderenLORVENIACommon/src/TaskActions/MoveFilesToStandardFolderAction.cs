@@ -3,7 +3,6 @@ using Velderen.Communications.Helpers;
 using Velderen.Communications.Properties;
 using Velderen.LORVENIA.Common.Models;
 using Velderen.TaskScheduler.Actions;
-using Velderen.TaskScheduler.Common;
 using Velderen.TaskScheduler.Interfaces;
 using System;
 using System.IO;
@@ -101,7 +100,7 @@ namespace Velderen.LORVENIA.Common.TaskActions
                     // Replace removes sourceFolder wherever it occurs in the path, so a\x\sub
                     // becomes sub when sourceFolder is a\x.
                     string subFolder = Path.GetDirectoryName(file).Replace(sourceFolder, "");
-                    if (subFolder.StartsWith(@"\"))
+                    if (subFolder.StartsWith(@"\") || subFolder.StartsWith("/"))
                         subFolder = subFolder.Substring(1);
 
                     string targetFolder = Path.Combine(destinationFolder, subFolder);

@@ -3,7 +3,6 @@ using System.IO;
 using System.Management.Instrumentation;
 using Velderen.Common.Instrumentation;
 using Velderen.Common.Logging;
-using Velderen.Common.Utils;
 using Velderen.Communications;
 using Velderen.TaskScheduler.Actions;
 using Velderen.TaskScheduler.Interfaces;

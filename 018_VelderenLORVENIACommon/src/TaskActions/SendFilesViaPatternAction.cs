@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using System.Xml.Serialization;
 using System.Text.RegularExpressions;
-using Velderen.Communications.MessagingService;
 using Velderen.TaskScheduler.Reflection;
 using Velderen.TaskScheduler.Actions;
 using Velderen.Common.Instrumentation;

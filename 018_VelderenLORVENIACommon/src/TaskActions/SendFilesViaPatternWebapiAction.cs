@@ -7,7 +7,6 @@ using System.Threading;
 using System.Xml.Serialization;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
-using Velderen.Communications.MessagingService;
 using Velderen.TaskScheduler.Reflection;
 using Velderen.TaskScheduler.Actions;
 using Velderen.Common.Instrumentation;
@@ -155,7 +154,7 @@ namespace Velderen.LORVENIA.Common.TaskActions
             try
             {
                 // Request Token
-                _tokenInfo = WebApiTools.GetTokenInfo(WebApiTools.TypeToken.Password,
+                _tokenInfo = WebApiTools.GetTokenInfo(WebApiTools.TypeToken.Download,
                                                         Velderen.Communications.Properties.Settings.Default.AuthorityIdentityServerUrl,
                                                         String.Empty,
                                                         String.Empty);
