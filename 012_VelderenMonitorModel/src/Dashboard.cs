@@ -343,7 +343,7 @@ namespace Velderen.Monitor.Model
 
         /// <summary>
         /// This brings the counter dictionary into line with the sources now configured: it drops
-        /// counters whose Id is no longer present, adds any missing ones, and resets a counter when
+        /// counters whose source object is no longer present, adds any missing ones, and resets a counter when
         /// its interval has changed.
         /// </summary>
         private void InitializePollingCounters()
@@ -358,10 +358,9 @@ namespace Velderen.Monitor.Model
                 bool stillConfigured = false;
                 foreach (IEventSource pevSource in PolledEventSources)
                 {
-                    // Staleness is decided by comparing Id values, but the lookups below use the
-                    // source object as the dictionary key, so after a reload a new object with the
-                    // same Id is still added as a separate entry.
-                    if (pevSource.Id == evSource.Id)
+                    // Staleness is decided by the object itself: sources compare equal by Id, so
+                    // a counter kept for the object a reload replaced would go on polling it.
+                    if (ReferenceEquals(pevSource, evSource))
                         stillConfigured = true;
                 }
 
@@ -1487,7 +1486,7 @@ namespace Velderen.Monitor.Model
                         serializer.Serialize(new StringWriter(xml), (evSource as GenericEventSourceConfiguration).Configuration);
 
                         WindsorContainer container = new WindsorContainer(new XmlInterpreter(new StringResource(xml.ToString())));
-                        IEventSource newEventSource = container.GetService(typeof(IEventSource)) as IEventSource;
+                        IEventSource newEventSource = container.Kernel.HasComponent(typeof(IEventSource)) ? container.Resolve(typeof(IEventSource)) as IEventSource : null;
 
                         // then force a check
                         if (newEventSource != null)

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Newtonsoft.Json;
-using Velderen.DataExchange;
 using Velderen.Common.Logging;
 using System.Management;
 

@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Xml;
 using System.Management;
 using System.Security.Cryptography;
-using DM = Velderen.DataExchange;
 using Velderen.TaskScheduler.Actions;
 using Velderen.TaskScheduler.Reflection;
 
@@ -77,7 +76,7 @@ namespace Velderen.Common.LogParser {
 				if (attributes.Length == 1) {
 					var nameProp = info.Name;
 					if (context.Properties[nameProp] != null) {
-						info.SetValue(obj, context.Properties[nameProp], null);
+						info.SetValue(obj, Convert.ChangeType(context.Properties[nameProp], info.PropertyType), null);
 					}
 				} else {
 					try {

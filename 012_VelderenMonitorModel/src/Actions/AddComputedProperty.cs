@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
+using Logger = Velderen.Common.Logging.Logger;
 using Velderen.Common.Logging;
 using Velderen.Monitor.Common;
 using Velderen.Monitor.Common.EventData;

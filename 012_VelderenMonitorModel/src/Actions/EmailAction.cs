@@ -10,7 +10,6 @@ using Velderen.Monitor.Common.Logging.Formatters;
 using Velderen.Monitor.Model.Provider;
 using Velderen.Common.Logging;
 using Microsoft.Practices.EnterpriseLibrary.Logging.Formatters;
-using Microsoft.Practices.EnterpriseLibrary.Logging.Configuration;
 
 namespace Velderen.Monitor.Model.Actions
 {
@@ -19,7 +18,7 @@ namespace Velderen.Monitor.Model.Actions
     /// serialized action configuration.
     /// </summary>
     [Serializable]
-    public class EmailAction : Model.Action
+    public class EmailAction : Action
     {
         private List<string> recipients = new List<string>();
         private string messageFormatter = string.Empty;

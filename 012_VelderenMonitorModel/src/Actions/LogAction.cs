@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 
 using System.Collections.Generic;
 using Velderen.Monitor.Common;
-using Db = Velderen.Monitor.Common.Database;
 
 namespace Velderen.Monitor.Model.Actions
 {

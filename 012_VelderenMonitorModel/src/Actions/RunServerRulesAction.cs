@@ -1,9 +1,7 @@
 using Velderen.Common;
 using Velderen.Common.Logging;
 using Velderen.Monitor.Common;
-using Velderen.Monitor.Common.Database;
 using Velderen.Monitor.Common.EventData;
-using Velderen.Monitor.Common.EventData.Constants;
 using Velderen.Monitor.Model.Provider;
 using Velderen.Scripting;
 using Velderen.TaskScheduler.Actions;
@@ -127,9 +125,6 @@ namespace Velderen.Monitor.Model.Actions
             }
             catch (Exception ex)
             {
-                // Clears the scripting runtime's per-thread record of dynamic stack frames after a
-                // script failure.
-                Microsoft.Scripting.Runtime.ExceptionHelpers.DynamicStackFrames = null;
                 Logger.WriteError(
                     "An exeption occured while executing the script: {0} for the state {1} with id {2}. Reason: {3}",
                     path,

@@ -1,6 +1,5 @@
 using System;
 using Velderen.Monitor.Common;
-using Velderen.Monitor.Common.EventData.Constants;
 using System.Net.Sockets;
 using System.Net;
 using System.Collections.Generic;

@@ -1,15 +1,12 @@
 using System.Collections;
 using System.Diagnostics;
 using Velderen.Monitor.Common;
-using Velderen.Monitor.Common.Database;
 using Velderen.Monitor.Common.Remoting;
-using Velderen.Monitor.Common.EventData.Constants;
 using System;
 using Velderen.Common.Logging;
 using System.Data.OracleClient;
 using Velderen.Communications.Directory;
 using Velderen.Monitor.Common.EventData;
-using Velderen.Monitor.Common.Cache;
 using System.Collections.Generic;
 using Velderen.Monitor.Common.Utilities;
 

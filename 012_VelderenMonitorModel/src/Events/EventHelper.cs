@@ -4,7 +4,6 @@ using System.Reflection;
 
 using Velderen.Common.Logging;
 using Velderen.Monitor.Common.EventData;
-using Velderen.Monitor.Common.EventData.Provider;
 
 namespace Velderen.Monitor.Model.Events
 {

@@ -46,7 +46,7 @@ namespace Velderen.Monitor.Model.Events
 				StringResource resource = new StringResource(output.ToString());
 				XmlInterpreter interpreter = new XmlInterpreter(resource);
 				WindsorContainer container = new WindsorContainer(interpreter);
-				IEventSource es = container.GetService(typeof(IEventSource)) as IEventSource;
+				IEventSource es = container.Kernel.HasComponent(typeof(IEventSource)) ? container.Resolve(typeof(IEventSource)) as IEventSource : null;
 				// Settings from this configuration overwrite whatever the container put on the
 				// resolved source.
 				if (es != null)

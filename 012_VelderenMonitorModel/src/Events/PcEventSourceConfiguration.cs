@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 
 using Velderen.Monitor.Common.Logging.Formatters;
 using Velderen.Monitor.Common;
-using Velderen.LORVENIA.Serialization;
 
 namespace Velderen.Monitor.Model.Events
 {

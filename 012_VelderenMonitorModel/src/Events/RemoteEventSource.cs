@@ -5,7 +5,6 @@ using Velderen.Monitor.Common.Logging.Formatters;
 using Velderen.Monitor.Common.EventData;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Velderen.Communications.Directory;
-using Velderen.Monitor.Common.Queues;
 using System.Threading;
 using Velderen.Common.Logging;
 using Velderen.Monitor.Common.Utilities;

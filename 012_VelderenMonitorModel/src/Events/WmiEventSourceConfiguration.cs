@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.Management;
 using System.Xml.Serialization;
 
-using Velderen.Monitor.Common.Collections;
 using Velderen.Monitor.Common.Logging.Formatters;
 using Velderen.Common;
 using Velderen.Common.Logging;

@@ -2,7 +2,6 @@ using System;
 using System.Management;
 using System.Xml.Serialization;
 
-using Velderen.Monitor.Common.Collections;
 using Velderen.Common.Logging;
 using Velderen.Monitor.Model.Collections;
 

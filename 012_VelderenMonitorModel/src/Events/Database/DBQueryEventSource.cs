@@ -8,6 +8,7 @@ using Velderen.Monitor.Common.Utilities;
 using Velderen.Common.Logging;
 using Velderen.Common.Reflection;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
+using Logger = Velderen.Common.Logging.Logger;
 using Castle.Windsor;
 using Velderen.Monitor.Model.ScriptProviders;
 

@@ -12,6 +12,7 @@ using Velderen.Monitor.Common.Utilities;
 using Velderen.Common.Logging;
 using Velderen.Common.Reflection;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
+using Logger = Velderen.Common.Logging.Logger;
 
 
 namespace Velderen.Monitor.Model.Events.Database

@@ -3,7 +3,6 @@ using Velderen.Monitor.Common;
 using Velderen.Monitor.Model.Actions;
 using System.Xml.Serialization;
 using Velderen.Common.Logging;
-using Microsoft.Practices.EnterpriseLibrary.Logging.Configuration;
 using System.Threading;
 
 namespace Velderen.Monitor.Model.Events.Database
