@@ -1,6 +1,6 @@
 using System;
 
-namespace Bellavo.Database {
+namespace Ibe200.Database {
 	/// <summary>
 	/// A single frame of the JSON-reading state machine. Advance pushes a child frame for each name
 	/// or array item token; Leave pops it and hands the child's result to its parent. Frames are
@@ -75,9 +75,9 @@ namespace Bellavo.Database {
 		/// Last-in first-out reuse from the shared root pool; returns null when the pool is empty.
 		/// </summary>
 		private EdiParseState TakeFromPool() {
-			if (this.root.pool.GetCount() > 0) {
-				int last = this.root.pool.GetCount() - 1;
-				EdiParseState pooled = (EdiParseState)this.root.pool.GetAt(last);
+			if (this.root.pool.Size() > 0) {
+				int last = this.root.pool.Size() - 1;
+				EdiParseState pooled = (EdiParseState)this.root.pool.Get(last);
 				this.root.pool.RemoveAt(last);
 				return pooled;
 			}

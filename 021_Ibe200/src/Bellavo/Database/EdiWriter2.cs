@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-namespace Bellavo.Database {
+namespace Ibe200.Database {
 	/// <summary>
 	/// Writes parsed segment groups out as JSON and, through EdiParseState driven by a
 	/// JsonPathReader, reads that JSON back into segment groups. Format-specific work is delegated
@@ -148,7 +148,7 @@ namespace Bellavo.Database {
 		/// repetition separator and the terminator.
 		/// </summary>
 		public override void ResetBuffer(Delimiters delimiters) {
-			delimiters.SetComponentSeparator('\0');
+			delimiters.SetSubElementSeparator('\0');
 			delimiters.SetElementSeparator('\0');
 			delimiters.SetReleaseCharacter('\0');
 			delimiters.SetRepetitionSeparator('\0');
@@ -300,7 +300,7 @@ namespace Bellavo.Database {
 				x12.SetSpaceTrimmed(ready);
 			} else {
 				if (kind == 7) {
-					inner = new DxsHandler();
+					inner = new DxsStandard();
 				} else {
 					if (kind == 1) {
 						inner = new EdifactSyntax();
@@ -370,9 +370,9 @@ namespace Bellavo.Database {
 					transactionsPending = true;
 					segmentsPending = true;
 				}
-				// End tags only close containers and do not fall through to element output. Still,
-				// the loop below and the final EndObject run for them too.
+				// End tags only close containers and do not fall through to element output.
 				output.Append(writer.Flush(true));
+				return;
 			} else {
 				if (MatchesFourth(name)) {
 					segmentsPending = true;
@@ -381,6 +381,7 @@ namespace Bellavo.Database {
 					}
 					writer.EndObject();
 					output.Append(writer.Flush(true));
+					return;
 				} else {
 					if (MatchesFirst(name)) {
 						trailerOpen = false;
@@ -616,7 +617,7 @@ namespace Bellavo.Database {
 			// An empty value that is required with a minimum length is written with kind 5 and a
 			// null value; otherwise an empty string is written.
 			if (value.Length <= 0) {
-							if (definition != null  &&  definition.IsRequired() && definition.GetMinLength() > 0) {
+							if (definition != null  &&  !definition.IsOptional() && definition.GetMinLength() > 0) {
 					writer.WriteProperty(this.ValueElement, null, 5);
 				} else {
 					writer.WriteProperty(this.ValueElement, "", 2);
@@ -645,13 +646,13 @@ namespace Bellavo.Database {
 			if (delimiters != null  &&  !delimiters.IsEmpty()) {
 				// For kinds 0 and 7 the release character is written as a space. This reads inner
 				// without a null check, so it depends on CreateNodeByKind having been called.
-				char release = (inner.GetDepth() == 0  ||  inner.GetDepth() == 7) ? ' ' : delimiters.GetReleaseCharacter();
-				char repetition = delimiters.GetRepetitionSeparator();
+				char release = (inner.GetDepth() == 0  ||  inner.GetDepth() == 7) ? ' ' : delimiters.ReleaseCharacter();
+				char repetition = delimiters.RepetitionSeparator();
 				if (repetition == '\0') {
 					repetition = ' ';
 				}
-				string value = delimiters.GetComponentSeparator().ToString() + delimiters.GetElementSeparator().ToString() + "." + release.ToString() + repetition.ToString();
-				char terminator = delimiters.GetSegmentTerminator();
+				string value = delimiters.SubElementSeparator().ToString() + delimiters.ElementSeparator().ToString() + "." + release.ToString() + repetition.ToString();
+				char terminator = delimiters.SegmentTerminator();
 				if (terminator != '\0') {
 					value += terminator.ToString();
 				}

@@ -1,6 +1,6 @@
 using System;
 using Core;
-using ibe200__rPb;
+using HttpWrappers;
 
 namespace Ibe200.Database
 {
@@ -853,7 +853,7 @@ namespace Ibe200.Database
             EdiintFeatures = GetHeader("EDIINT-Features");
         }
 
-        protected internal override string GetSetProperty(ConfigItem e)
+        protected internal override string ApplyProperty(ConfigItem e)
         {
             if (e._Kxc("AcceptAnySignerCert"))
             {
@@ -1191,7 +1191,7 @@ namespace Ibe200.Database
                 LogWriter.SetCreateOnOpen(e._wBB());
                 return "";
             } else {
-                return base.GetSetProperty(e);
+                return base.ApplyProperty(e);
             }
             return "";
         }
@@ -1238,7 +1238,7 @@ namespace Ibe200.Database
         {
         }
 
-        public override void FireError2(int code, string description)
+        public override void ReportError(int code, string description)
         {
             if (events != null) {
                 events.FireError(code, description);

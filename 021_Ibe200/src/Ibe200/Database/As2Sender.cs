@@ -862,7 +862,7 @@ namespace Ibe200.Database
 			return oaepParams;
 		}
 
-		private ibe200__rPb.HttpEnvironment httpContext = ibe200__rPb.HttpEnvironment._vyD;
+		private HttpWrappers.HttpEnvironment httpContext = HttpWrappers.HttpEnvironment._vyD;
 
 		/// <summary>
 		/// Only an ASP.NET Core HttpContext is accepted. Any other object, or null, leaves the
@@ -872,7 +872,7 @@ namespace Ibe200.Database
 		{
 			if ((context != null) && (context is Microsoft.AspNetCore.Http.HttpContext))
 			{
-				httpContext = new ibe200__rPb.HttpEnvironment((Microsoft.AspNetCore.Http.HttpContext)context);
+				httpContext = new HttpWrappers.HttpEnvironment((Microsoft.AspNetCore.Http.HttpContext)context);
 			}
 		}
 		protected internal string InSituMyId = "";

@@ -3,7 +3,7 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Text;
 using Core;
-using ibe200__rPb;
+using HttpWrappers;
 
 namespace Ibe200.Database
 {

@@ -2,7 +2,7 @@ namespace Ibe200.Database {
 /// <summary>
 /// Element with tag 3, written through the bit-string writer rather than as a plain primitive.
 /// </summary>
-internal class Asn1BitString : EncryptedContentInfo {
+internal class Asn1BitString : Asn1Element {
   public Asn1BitString() {
     Tag = 3;
   }

@@ -3,14 +3,14 @@ namespace Ibe200.Database {
 /// <summary>
 /// Base for elements holding nested children; subclasses choose the child type through CreateChild.
 /// </summary>
-internal abstract class Asn1ConstructedElement : EncryptedContentInfo {
+internal abstract class Asn1ConstructedElement : Asn1Element {
   internal ObjectList Children = new ObjectList();
   private int consumedLength;
   public Asn1ConstructedElement() {
     Tag = 49;
   }
 
-  public void AddChild(EncryptedContentInfo child) {
+  public void AddChild(Asn1Element child) {
     Children.Add(child);
   }
 
@@ -18,8 +18,8 @@ internal abstract class Asn1ConstructedElement : EncryptedContentInfo {
     return Children.GetCount();
   }
 
-  public EncryptedContentInfo GetChild(int index) {
-    return (EncryptedContentInfo)Children.GetAt(index);
+  public Asn1Element GetChild(int index) {
+    return (Asn1Element)Children.GetAt(index);
   }
 
   /// <summary>
@@ -29,7 +29,7 @@ internal abstract class Asn1ConstructedElement : EncryptedContentInfo {
   protected internal override int ReadChildren(byte[] data, int offset) {
     while (IsComplete == false) {
       int count = Children.GetCount();
-      EncryptedContentInfo child;
+      Asn1Element child;
       if (count > 0 &&
           !(GetChild(count - 1)).IsComplete) {
         child = GetChild(count - 1);
@@ -71,6 +71,6 @@ internal abstract class Asn1ConstructedElement : EncryptedContentInfo {
   }
 
   public abstract override void Encode(Asn1Writer writer);
-  protected internal abstract EncryptedContentInfo CreateChild();
+  protected internal abstract Asn1Element CreateChild();
 }
 }

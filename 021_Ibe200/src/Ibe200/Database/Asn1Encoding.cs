@@ -185,7 +185,7 @@ namespace Ibe200.Database
     /// [0] (160) holding content of that type. The sink is passed down so that nested data content
     /// is streamed.
     /// </summary>
-    internal class ContentInfo : EncryptedContentInfo
+    internal class ContentInfo : Asn1Element
     {
         public const int UnrecognizedContentErrorCode = 224;
         private IBlockSink sink;
@@ -292,7 +292,7 @@ namespace Ibe200.Database
     /// Sequence of certificates. Decoding reads certificates one after another until the buffer
     /// ends.
     /// </summary>
-    internal class CertificateSet : EncryptedContentInfo
+    internal class CertificateSet : Asn1Element
     {
         internal ObjectList Items = new ObjectList();
         public CertificateSet()
@@ -324,7 +324,7 @@ namespace Ibe200.Database
     /// <summary>
     /// RSA public key: a sequence of modulus then exponent, read in that order.
     /// </summary>
-    internal class RsaPublicKey2 : EncryptedContentInfo
+    internal class RsaPublicKey2 : Asn1Element
     {
         internal Asn1OctetContent Modulus = new Asn1OctetContent();
         internal Asn1OctetContent Exponent = new Asn1OctetContent();
@@ -360,7 +360,7 @@ namespace Ibe200.Database
     /// EC public key: an algorithm sequence holding the EC public-key identifier and the curve
     /// identifier, followed by the key as a bit string (tag 3).
     /// </summary>
-    internal class EcCurveInfo : EncryptedContentInfo
+    internal class EcCurveInfo : Asn1Element
     {
         internal string CurveOid;
         internal byte[] CurveParameters;
@@ -384,7 +384,7 @@ namespace Ibe200.Database
     /// <summary>
     /// A sequence holding an identifier sequence for Label, then Payload as a bit string (tag 3).
     /// </summary>
-    internal class LabeledPayload : EncryptedContentInfo
+    internal class LabeledPayload : Asn1Element
     {
         internal string Label;
         internal byte[] Payload;
@@ -408,7 +408,7 @@ namespace Ibe200.Database
     /// A two-field sequence. The fields are read and written strictly in order, and decoding stops
     /// as soon as the first field is incomplete.
     /// </summary>
-    internal class DsaSignature : EncryptedContentInfo
+    internal class DsaSignature : Asn1Element
     {
         internal Asn1Time RValue = new Asn1Time();
         internal Asn1Time SValue = new Asn1Time();
@@ -444,10 +444,10 @@ namespace Ibe200.Database
     /// Subject public key info: an algorithm identifier and a bit string. The key inside the bit
     /// string is decoded according to the algorithm.
     /// </summary>
-    internal class SubjectPublicKeyInfo : EncryptedContentInfo
+    internal class SubjectPublicKeyInfo : Asn1Element
     {
         public const int UnrecognizedKeyErrorCode = 225;
-        internal EncryptedContentInfo PublicKey;
+        internal Asn1Element PublicKey;
         internal AlgorithmIdentifier Algorithm = new AlgorithmIdentifier();
         internal Asn1BitString KeyBits = new Asn1BitString();
         public SubjectPublicKeyInfo()
@@ -517,7 +517,7 @@ namespace Ibe200.Database
     /// To-be-signed part of a certificate. The optional trailing fields [1], [2] and [3] are
     /// detected by peeking at their tags.
     /// </summary>
-    internal class TbsCertificate : EncryptedContentInfo
+    internal class TbsCertificate : Asn1Element
     {
         /// <summary>
         /// Each "checked" flag records that the tag of an optional field has been examined. A
@@ -698,7 +698,7 @@ namespace Ibe200.Database
     /// <summary>
     /// Certificate: the to-be-signed part, the signature algorithm, and the signature bits.
     /// </summary>
-    internal class Certificate2 : EncryptedContentInfo
+    internal class Certificate2 : Asn1Element
     {
         /// <summary>
         /// When set, these already-encoded bytes are written as they are. This keeps the signed
@@ -772,7 +772,7 @@ namespace Ibe200.Database
     /// A sequence of optional fields tagged [0] to [3]. The defaults are SHA-1, a key length of 20
     /// and 1 round.
     /// </summary>
-    internal class OriginatorInfo : EncryptedContentInfo
+    internal class OriginatorInfo : Asn1Element
     {
         internal DigestAlgorithmIdentifier DigestAlgorithm = new DigestAlgorithmIdentifier();
         internal PssParameters Parameters = new PssParameters();
@@ -811,28 +811,28 @@ namespace Ibe200.Database
             // field keeps its constructor default.
             if (PeekTag(data, offset) == 160)
             {
-                EncryptedContentInfo digestElement = new EncryptedContentInfo();
+                Asn1Element digestElement = new Asn1Element();
                 digestElement.SetTag(160);
                 offset = digestElement.ReadFrom(data, offset);
                 DigestAlgorithm.Parse(digestElement.ValueBytes);
             }
             if (PeekTag(data, offset) == 161)
             {
-                EncryptedContentInfo paramsElement = new EncryptedContentInfo();
+                Asn1Element paramsElement = new Asn1Element();
                 paramsElement.SetTag(161);
                 offset = paramsElement.ReadFrom(data, offset);
                 Parameters.Parse(paramsElement.ValueBytes);
             }
             if (PeekTag(data, offset) == 162)
             {
-                EncryptedContentInfo keyLengthElement = new EncryptedContentInfo();
+                Asn1Element keyLengthElement = new Asn1Element();
                 keyLengthElement.SetTag(162);
                 offset = keyLengthElement.ReadFrom(data, offset);
                 KeyLength.Parse(keyLengthElement.ValueBytes);
             }
             if (PeekTag(data, offset) == 163)
             {
-                EncryptedContentInfo roundsElement = new EncryptedContentInfo();
+                Asn1Element roundsElement = new Asn1Element();
                 roundsElement.SetTag(163);
                 offset = roundsElement.ReadFrom(data, offset);
                 Rounds.Parse(roundsElement.ValueBytes);
@@ -878,7 +878,7 @@ namespace Ibe200.Database
     /// <summary>
     /// A sequence of a version, a certificate and extensions, read and written in that order.
     /// </summary>
-    internal class ExtendedCertificateInfo : EncryptedContentInfo
+    internal class ExtendedCertificateInfo : Asn1Element
     {
         internal VersionNumber Version = new VersionNumber();
         internal Certificate2 Certificate = new Certificate2();
@@ -917,7 +917,7 @@ namespace Ibe200.Database
             return offset;
         }
     }
-    internal class ExtendedCertificate : EncryptedContentInfo
+    internal class ExtendedCertificate : Asn1Element
     {
         internal ExtendedCertificateInfo Info = new ExtendedCertificateInfo();
         internal OtherAlgorithmIdentifier Algorithm = new OtherAlgorithmIdentifier();
@@ -1073,7 +1073,7 @@ namespace Ibe200.Database
             Asn1Writer inner = new Asn1Writer();
             for (int i = 0; i < Children.Count(); i++)
             {
-                if (!(Children.Get(i) is EncryptedContentInfo))
+                if (!(Children.Get(i) is Asn1Element))
                 {
                     throw new EngineException(222, "Type validation error in ExtendedCertificatesAndCertificates.");
                 }
@@ -1082,7 +1082,7 @@ namespace Ibe200.Database
             inner.WrapInTag(Tag);
             writer.Append(inner.ToArray());
         }
-        protected internal override EncryptedContentInfo CreateChild()
+        protected internal override Asn1Element CreateChild()
         {
             return new ExtendedCertificateOrCertificate();
         }
@@ -1116,7 +1116,7 @@ namespace Ibe200.Database
             inner.WrapInTag(Tag);
             writer.Append(inner.ToArray());
         }
-        protected internal override EncryptedContentInfo CreateChild()
+        protected internal override Asn1Element CreateChild()
         {
             return new DigestAlgorithmIdentifier();
         }
@@ -1131,7 +1131,7 @@ namespace Ibe200.Database
     /// Signer info. Version 1 identifies the signer by issuer and serial, and version 3 by subject
     /// key identifier ([0] primitive, 128). Any other version is rejected.
     /// </summary>
-    internal class SignerInfo : EncryptedContentInfo
+    internal class SignerInfo : Asn1Element
     {
         private bool signedAttributesChecked;
         private bool unsignedAttributesChecked;
@@ -1300,7 +1300,7 @@ namespace Ibe200.Database
             inner.WrapInTag(Tag);
             writer.Append(inner.ToArray());
         }
-        protected internal override EncryptedContentInfo CreateChild()
+        protected internal override Asn1Element CreateChild()
         {
             return new SignerInfo();
         }
@@ -1309,7 +1309,7 @@ namespace Ibe200.Database
     /// Signed data: a version, digest algorithms, the encapsulated content, optional certificates
     /// [0] and CRLs [1], then signer infos. The sink reaches the encapsulated content.
     /// </summary>
-    internal class SignedData : EncryptedContentInfo
+    internal class SignedData : Asn1Element
     {
         private bool certificatesChecked;
         private bool crlsChecked;
@@ -1447,7 +1447,7 @@ namespace Ibe200.Database
     /// <summary>
     /// Digest info: a digest algorithm identifier followed by the digest value, both read in order.
     /// </summary>
-    internal class DigestInfo : EncryptedContentInfo
+    internal class DigestInfo : Asn1Element
     {
         internal DigestAlgorithmIdentifier DigestAlgorithm = new DigestAlgorithmIdentifier();
         internal DigestNull DigestValue = new DigestNull();
@@ -1489,7 +1489,7 @@ namespace Ibe200.Database
     /// Compressed data: a version, the compression algorithm, then the encapsulated content, which
     /// streams into the sink when one is given.
     /// </summary>
-    internal class CompressedData : EncryptedContentInfo
+    internal class CompressedData : Asn1Element
     {
         internal VersionNumber Version = new VersionNumber();
         internal CompressionAlgorithmId CompressionAlgorithm = new CompressionAlgorithmId();
@@ -1536,7 +1536,7 @@ namespace Ibe200.Database
     /// <summary>
     /// Content kept opaque: its declared length is skipped without being parsed.
     /// </summary>
-    internal class OpaqueContent : EncryptedContentInfo
+    internal class OpaqueContent : Asn1Element
     {
         public OpaqueContent()
         {
@@ -1551,7 +1551,7 @@ namespace Ibe200.Database
     /// <summary>
     /// Encrypted data: a version followed by the encrypted content info, both read in order.
     /// </summary>
-    internal class EncryptedData : EncryptedContentInfo
+    internal class EncryptedData : Asn1Element
     {
         internal VersionNumber Version = new VersionNumber();
         internal PbeParameters2 EncryptedContent = new PbeParameters2();
@@ -1586,7 +1586,7 @@ namespace Ibe200.Database
     /// <summary>
     /// A sequence of an algorithm header followed by an octet-string payload, read in that order.
     /// </summary>
-    internal class ContentWrapper : EncryptedContentInfo
+    internal class ContentWrapper : Asn1Element
     {
         internal KeyAgreementParams Header = new KeyAgreementParams();
         internal Asn1OctetString Payload = new Asn1OctetString();

@@ -2,7 +2,7 @@ namespace Ibe200.Database {
 /// <summary>
 /// Primitive element with tag 4 whose content bytes are written unchanged.
 /// </summary>
-internal class Asn1OctetString : EncryptedContentInfo {
+internal class Asn1OctetString : Asn1Element {
   public Asn1OctetString() {
     Tag = 4;
   }

@@ -6,7 +6,7 @@ namespace Ibe200.Database {
 /// ASN.1 time value held as text; tag 23 means the 13-character two-digit-year form and tag 24 the
 /// 15-character four-digit-year form.
 /// </summary>
-internal class Asn1Time : EncryptedContentInfo {
+internal class Asn1Time : Asn1Element {
     internal string TimeText = "";
 
     public Asn1Time() {

@@ -2,7 +2,7 @@ namespace Ibe200.Database {
 /// <summary>
 /// Primitive element with tag 12; content bytes are written as given.
 /// </summary>
-internal class Asn1Utf8String : EncryptedContentInfo {
+internal class Asn1Utf8String : Asn1Element {
   public Asn1Utf8String() {
     Tag = 12;
   }

@@ -37,11 +37,11 @@ parser.Reset();
 public override void ResetBuffer(Delimiters delimiters) {
 delimiters.SetElementSeparator('+');
 delimiters.SetSegmentTerminator('\'');
-delimiters.SetComponentSeparator(':');
+delimiters.SetSubElementSeparator(':');
 // Zero switches repetition off, because this format has no repetition separator.
 delimiters.SetRepetitionSeparator((char)0);
-delimiters.SetReleaseChar('?');
-delimiters.SetTagSeparator('=');
+delimiters.SetReleaseCharacter('?');
+delimiters.SetTrailerSeparator('=');
 }
 public override string FormatValue(SegmentGroup group) {
 return "";

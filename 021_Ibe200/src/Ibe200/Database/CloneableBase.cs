@@ -9,7 +9,7 @@ namespace Ibe200.Database
 			return MemberwiseClone();
 		}
 
-		public override bool Equals2(object other)
+		public override bool Equals(object other)
 		{
 			return base.Equals(other);
 		}

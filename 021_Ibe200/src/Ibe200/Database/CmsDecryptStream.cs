@@ -241,7 +241,7 @@ internal class CmsDecryptStream : IBlockSink
     try
     {
       EncryptedKeyBundle bundle;
-      EncryptedContentInfo ivParameters;
+      Asn1Element ivParameters;
       PrivateKeyInfo recipient;
       int certIndex;
       string unmatched;

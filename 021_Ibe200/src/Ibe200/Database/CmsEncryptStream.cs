@@ -80,7 +80,7 @@ namespace Ibe200.Database
 
             // create an encrypted key for each recipient certificate
             Certificate2[] certs = new Certificate2[certificateCount];
-            EncryptedContentInfo[] publicKeys = new EncryptedContentInfo[certificateCount];
+            Asn1Element[] publicKeys = new Asn1Element[certificateCount];
 
             for (int i = 0; i < certificateCount; i++)
             {
@@ -286,7 +286,7 @@ namespace Ibe200.Database
             // add the initialization vector to the content encryption
             // algorithm
 
-            EncryptedContentInfo algorithmParams = null;
+            Asn1Element algorithmParams = null;
 
             if (algorithmOid.Equals("1.2.840.113549.3.2"))
             {

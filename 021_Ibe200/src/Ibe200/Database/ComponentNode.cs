@@ -7,10 +7,10 @@ namespace Ibe200.Database {
 	/// </summary>
 	internal class ComponentNode : EdiWriter {
 		/// <summary>
-		/// Calls _Faf(5) for every new instance.
+		/// Mode 5 is set for every new instance.
 		/// </summary>
 		public ComponentNode(object owner, object context) : base(owner, context) {	
-			_Faf(5);
+			SetMode(5);
 		}
 	}
 }

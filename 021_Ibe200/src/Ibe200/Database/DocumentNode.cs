@@ -74,7 +74,7 @@ return node;
 }
 private static string TrimLeadingSlash(string path) {
 if(path.StartsWith("/",System.StringComparison.Ordinal)) {
-return StringUtil.SubstringFrom(path,1);
+return StringUtil.Substring(path,1);
 }
 return path;
 }
@@ -89,8 +89,8 @@ path=TrimLeadingSlash(path);
 string head=path;
 int slash=path.IndexOf('/');
 if(slash>0) {
-head=StringUtil.SubstringRange(head,0,slash);
-path=StringUtil.SubstringFrom(path,slash+1);
+head=StringUtil.Substring(head,0,slash);
+path=StringUtil.Substring(path,slash+1);
 }
 else {
 path=null;

@@ -19,6 +19,8 @@ internal class ValidationErrorRecorder:EdiParser2, IEdiEvents{
    this.maxValidationErrors = 200;
   }
 
+ void IEdiEvents.FireError(int errorCode, string description){ ReportError(errorCode, description); }
+
  public Core.ObjectList GetErrors(){ return this.errors; }
   
  /// <summary>
@@ -29,9 +31,9 @@ internal class ValidationErrorRecorder:EdiParser2, IEdiEvents{
 	
  protected internal override string ApplyProperty(ConfigItem item) 		
  {		
-  if (item._Kxc("MaxValidationErrors")) {		
-   if (item._ahB()) {return "" + this.maxValidationErrors;}		
-   this.maxValidationErrors = item._6iD();		
+  if (item.Is("MaxValidationErrors")) {		
+   if (item.IsQuery()) {return "" + this.maxValidationErrors;}		
+   this.maxValidationErrors = item.GetInt();		
   }else {return base.ApplyProperty(item);}		
   return "";		
  }
@@ -47,7 +49,7 @@ internal class ValidationErrorRecorder:EdiParser2, IEdiEvents{
 
    if (events != null) {
 
-    if (this.errors._zNE() < this.maxValidationErrors){
+    if (this.errors.Size() < this.maxValidationErrors){
      this.errors.Add(new NativeValidationErrorDetail(errorCode,message,segmentNumber,segmentTag,technicalErrorCode,segmentErrorCode,elementErrorCode,elementIndex,line,column));
     }
 
@@ -227,9 +229,9 @@ internal class EdiWriter:EdiSchemaLoop{
  /// </summary>
  public byte[] GetOutputBytes(){ 
   if (this.outputStream != null && this.outputStream is Core.MemoryOutputStream) {
-   this.outputBuffer._RGc(((Core.MemoryOutputStream) outputStream)._FsB()); 
+   this.outputBuffer.SetBytes(((Core.MemoryOutputStream) outputStream).ToArray()); 
   }
-  return outputBuffer._J3E(); 
+  return outputBuffer.GetBytes(); 
  }
 
  public bool GetCloseStreamAfterInterchange(){ return closeStreamAfterInterchange; }
@@ -246,7 +248,7 @@ internal class EdiWriter:EdiSchemaLoop{
   if (currentSegment != null) {FlushSegment();}
   if (outputStream != null) {
    try{
-    outputStream._Uzd();
+    outputStream.Flush();
    }catch (IOException ex){
     throw Hl7Utilities.WrapException(ex);
    }    
@@ -272,7 +274,7 @@ internal class EdiWriter:EdiSchemaLoop{
 
    // When neither a segment delimiter, a suffix nor a default width separates segments, the output
    // would run together, so this case is rejected for every mode except XML.
-   if (GetMode() != FormatXml && GetNode()._KqC() == 0 && segmentSuffix == 0 && codec.GetDefaultWidth() <= 0) {
+   if (GetMode() != FormatXml && GetNode().SegmentTerminator() == 0 && segmentSuffix == 0 && codec.GetDefaultWidth() <= 0) {
     throw new EngineException(1010, "Suffix is required when segment delimiter is empty.");
    }
 
@@ -301,7 +303,7 @@ internal class EdiWriter:EdiSchemaLoop{
   } finally {
     // Errors are reported to the listener and then rethrown, so the caller both sees the event and
     // gets the exception.
-    if (error != null) {RaiseError(error._55A(), error._WZD());}
+    if (error != null) {ReportError(error.GetCode(), error.GetDescription());}
    }
 
   if (error != null) {throw error;}
@@ -337,7 +339,7 @@ internal class EdiWriter:EdiSchemaLoop{
   }catch (EngineException ex){
    error = ex;
   } finally {
-    if (error != null) {RaiseError(error._55A(), error._WZD());}
+    if (error != null) {ReportError(error.GetCode(), error.GetDescription());}
    }
 
   if (error != null) {throw error;}
@@ -367,7 +369,7 @@ internal class EdiWriter:EdiSchemaLoop{
    // schema and segments are then built from the codec alone.
    if (transactionSchema == null) {
     string message = "Could not find schema for transaction set " + code;
-    RaiseError(1005, message);}
+    ReportError(1005, message);}
 
    // The level before the transaction is saved so EndTransaction can return to either interchange
    // or group, since a transaction may be opened without a group.
@@ -394,7 +396,7 @@ internal class EdiWriter:EdiSchemaLoop{
   }catch (EngineException ex){
    error = ex;
   } finally {
-    if (error != null) {RaiseError(error._55A(), error._WZD());}
+    if (error != null) {ReportError(error.GetCode(), error.GetDescription());}
    }
 
   if (error != null) {throw error;}
@@ -563,37 +565,37 @@ internal class EdiWriter:EdiSchemaLoop{
 
   // Loops whose name matches "*" by this comparison get no XML or JSON wrapper; all others are
   // opened here and closed in EndLoop.
-  if (GetMode() == FormatXml && _NaA(name, "*") != 0) {
+  if (GetMode() == FormatXml && CompareText(name, "*") != 0) {
    string tag = "<" + name + " type=\"Loop\">"; WriteText(tag);
   }
 
-  if (GetMode() == FormatJson && _NaA(name, "*") != 0) {
-   jsonWriter._0Sc();
-   jsonWriter._c2d(typeElement, "Loop", 2);
-   jsonWriter._UHe(name);
-   jsonWriter._hNb();
+  if (GetMode() == FormatJson && CompareText(name, "*") != 0) {
+   jsonWriter.StartObject();
+   jsonWriter.WriteProperty(typeElement, "Loop", 2);
+   jsonWriter.WriteName(name);
+   jsonWriter.StartArray();
   }
  }
 
  public void EndLoop(){
 
-  if (loopStack._zNE() == 0) {
+  if (loopStack.Size() == 0) {
    throw Hl7Utilities.ErrorWithMessage("No loop need to end.");
   }
 
   if (currentSegment != null) {FlushSegment();}
 
   // Loops close last in, first out: the top name is read, then removed.
-  string name = (string) loopStack._aiC();
-  loopStack._3pd(loopStack._zNE()-1);
+  string name = (string) loopStack.LastElement();
+  loopStack.RemoveAt(loopStack.Size()-1);
 
-  if (GetMode() == FormatXml && _NaA(name, "*") != 0) {
+  if (GetMode() == FormatXml && CompareText(name, "*") != 0) {
    WriteText("</" + name + ">");
   }
 
-  if (GetMode() == FormatJson && _NaA(name, "*") != 0) {
-   jsonWriter._kID();
-   jsonWriter._II();
+  if (GetMode() == FormatJson && CompareText(name, "*") != 0) {
+   jsonWriter.EndArray();
+   jsonWriter.EndObject();
   }
  }
 
@@ -654,7 +656,7 @@ internal class EdiWriter:EdiSchemaLoop{
 
   // Repetitions need a repetition delimiter set before the document starts, because delimiters
   // cannot change once a level is open.
-  if (GetNode()._g8E() == 0) {
+  if (GetNode().RepetitionSeparator() == 0) {
    throw new EngineException(1010, "A RepeatDelimiter must be set before starting a new document if repeated elements are used.");
   }
 
@@ -714,54 +716,54 @@ internal class EdiWriter:EdiSchemaLoop{
 
  protected internal override string ApplyProperty(ConfigItem item) 		
  {		
-  if (item._Kxc("ElementDelimiter")) {
-   if (item._ahB()) {return "" + GetElementDelimiter();}
+  if (item.Is("ElementDelimiter")) {
+   if (item.IsQuery()) {return "" + GetElementDelimiter();}
    SetElementDelimiter(ReadChar(item));
-  } else if (item._Kxc("SegmentDelimiter")) {
-   if (item._ahB()) {return "" + GetSegmentDelimiter();}
+  } else if (item.Is("SegmentDelimiter")) {
+   if (item.IsQuery()) {return "" + GetSegmentDelimiter();}
    SetSegmentDelimiter(ReadCharValue(item, true));
-  } else if (item._Kxc("ComponentDelimiter")) {
-   if (item._ahB()) {return "" + GetComponentDelimiter();}
+  } else if (item.Is("ComponentDelimiter")) {
+   if (item.IsQuery()) {return "" + GetComponentDelimiter();}
    SetComponentDelimiter(ReadChar(item));
-  } else if (item._Kxc("ReleaseChar")) {
-   if (item._ahB()) {return "" + GetReleaseChar();}
+  } else if (item.Is("ReleaseChar")) {
+   if (item.IsQuery()) {return "" + GetReleaseChar();}
    SetReleaseChar(ReadChar(item));
-  } else if (item._Kxc("RepetitionChar")) {
-   if (item._ahB()) {return "" + GetRepetitionChar();}
+  } else if (item.Is("RepetitionChar")) {
+   if (item.IsQuery()) {return "" + GetRepetitionChar();}
    SetRepetitionChar(ReadChar(item));
-  } else if (item._Kxc("IncludeUNA")) {
-   if (item._ahB()) {return "" + GetIncludeUna();}
-   SetIncludeUna(item._wBB());
-  } else if (item._Kxc("EdifactSyntaxVersion")) {
-   if (item._ahB()) {return "" + GetEdifactSyntaxVersion();}
-   SetEdifactSyntaxVersion(item._6iD());
-  } else if (item._Kxc("SegmentSuffix")) {
-   if (item._ahB()) {return "" + GetSegmentSuffix();}
-   SetSegmentSuffix(item._6iD());
-  } else if (item._Kxc("encoding")) {
-   if (item._ahB()) {return GetEncoding();}
-   SetEncoding(item._eb());
-  } else if (item._Kxc("CloseStreamAfterInterchange")) {
-   if (item._ahB()) {return "" + GetCloseStreamAfterInterchange();}
-   SetCloseStreamAfterInterchange(item._wBB());
-  } else if (item._Kxc("CrossFieldValidationEnabled")) {
-   if (item._ahB()) {return "" + GetCrossFieldValidation();}
-   SetCrossFieldValidation(item._wBB());
-  } else if (item._Kxc("FieldDatatypeValidationEnabled")) {
-   if (item._ahB()) {return "" + GetFieldDatatypeValidation();}
-   SetFieldDatatypeValidation(item._wBB());
-  } else if (item._Kxc("TransactionOnly")) {
-   if (item._ahB()) {return "" + GetTransactionOnly();}
-   SetTransactionOnly(item._wBB());
-  } else if (item._Kxc("IncludeEmptyElements")) {
-   if (item._ahB()) {return "" + GetIncludeEmptyElements();}
-   SetIncludeEmptyElements(item._wBB());
-  } else if (item._Kxc("ExpandQualifierValues")) {
-   if (item._ahB()) {return "" + GetExpandQualifierValues();}
-   SetExpandQualifierValues(item._wBB());
-  } else if (item._Kxc("UNH2ControllingAgency")) {
-   if (item._ahB()) {return GetControllingAgency();}
-   SetControllingAgency(item._eb());
+  } else if (item.Is("IncludeUNA")) {
+   if (item.IsQuery()) {return "" + GetIncludeUna();}
+   SetIncludeUna(item.GetBool());
+  } else if (item.Is("EdifactSyntaxVersion")) {
+   if (item.IsQuery()) {return "" + GetEdifactSyntaxVersion();}
+   SetEdifactSyntaxVersion(item.GetInt());
+  } else if (item.Is("SegmentSuffix")) {
+   if (item.IsQuery()) {return "" + GetSegmentSuffix();}
+   SetSegmentSuffix(item.GetInt());
+  } else if (item.Is("encoding")) {
+   if (item.IsQuery()) {return GetEncoding();}
+   SetEncoding(item.GetValue());
+  } else if (item.Is("CloseStreamAfterInterchange")) {
+   if (item.IsQuery()) {return "" + GetCloseStreamAfterInterchange();}
+   SetCloseStreamAfterInterchange(item.GetBool());
+  } else if (item.Is("CrossFieldValidationEnabled")) {
+   if (item.IsQuery()) {return "" + GetCrossFieldValidation();}
+   SetCrossFieldValidation(item.GetBool());
+  } else if (item.Is("FieldDatatypeValidationEnabled")) {
+   if (item.IsQuery()) {return "" + GetFieldDatatypeValidation();}
+   SetFieldDatatypeValidation(item.GetBool());
+  } else if (item.Is("TransactionOnly")) {
+   if (item.IsQuery()) {return "" + GetTransactionOnly();}
+   SetTransactionOnly(item.GetBool());
+  } else if (item.Is("IncludeEmptyElements")) {
+   if (item.IsQuery()) {return "" + GetIncludeEmptyElements();}
+   SetIncludeEmptyElements(item.GetBool());
+  } else if (item.Is("ExpandQualifierValues")) {
+   if (item.IsQuery()) {return "" + GetExpandQualifierValues();}
+   SetExpandQualifierValues(item.GetBool());
+  } else if (item.Is("UNH2ControllingAgency")) {
+   if (item.IsQuery()) {return GetControllingAgency();}
+   SetControllingAgency(item.GetValue());
   } else {return base.ApplyProperty(item);}
   return "";
   }
@@ -777,7 +779,7 @@ internal class EdiWriter:EdiSchemaLoop{
 
    // The element index moves forward past schema positions until it reaches the element's own
    // definition, so skipped positions stay empty; running past the last position is an error.
-   while (!current._IlD(schemaElement)) {
+   while (!current.IsSameAs(schemaElement)) {
     elementIndex++;
     if (elementIndex >= definition.GetElementCount()) { throw Hl7Utilities.UndefinedSegmentError(element.GetName());}
     current = currentSegment.GetDefinitionElement(elementIndex);
@@ -876,19 +878,19 @@ internal class EdiWriter:EdiSchemaLoop{
   this.loopStack = null;
   this.fileName = "";
 
-  this.outputBuffer._nyB();
+  this.outputBuffer.Clear();
   SetPosition(0);
 
   ResetState();
 
   if (outputStream != null) {
    try{
-    outputStream._lH();
+    outputStream.Close();
    }catch (IOException){}
    outputStream = null;
   }
 
-  jsonWriter = new JsonParser(events, _Pd);	
+  jsonWriter = new JsonParser(events, syncRoot);	
  }
 	
  private void ResetState(){
@@ -912,29 +914,29 @@ internal class EdiWriter:EdiSchemaLoop{
   elementOpen = false;
  }
 
- protected internal char GetComponentDelimiter() {return GetNode()._Qle();}
+ protected internal char GetComponentDelimiter() {return GetNode().SubElementSeparator();}
 
  /// <summary>
  /// Delimiters can only be changed while no interchange is open; changes made mid-document are
  /// ignored without error.
  /// </summary>
- protected internal void SetComponentDelimiter(char value){ if (state == StateNone){GetNode()._YJ(value);} }
+ protected internal void SetComponentDelimiter(char value){ if (state == StateNone){GetNode().SetSubElementSeparator(value);} }
 
- protected internal char GetElementDelimiter() {return GetNode()._e8e();}
+ protected internal char GetElementDelimiter() {return GetNode().ElementSeparator();}
 
- protected internal void SetElementDelimiter(char value){ if (state == StateNone){GetNode()._qR(value);} }
+ protected internal void SetElementDelimiter(char value){ if (state == StateNone){GetNode().SetElementSeparator(value);} }
 
- protected internal char GetSegmentDelimiter() {return GetNode()._KqC();}
+ protected internal char GetSegmentDelimiter() {return GetNode().SegmentTerminator();}
 
- protected internal void SetSegmentDelimiter(char value){ if (state == StateNone){GetNode()._MFC(value);} }
+ protected internal void SetSegmentDelimiter(char value){ if (state == StateNone){GetNode().SetSegmentTerminator(value);} }
 
- protected internal char GetRepetitionChar(){ return GetNode()._g8E();}
+ protected internal char GetRepetitionChar(){ return GetNode().RepetitionSeparator();}
 
- protected internal void SetRepetitionChar(char value){ if (state == StateNone){GetNode()._tpB(value);} }
+ protected internal void SetRepetitionChar(char value){ if (state == StateNone){GetNode().SetRepetitionSeparator(value);} }
 
- protected internal char GetReleaseChar(){ return GetNode()._DSC();}
+ protected internal char GetReleaseChar(){ return GetNode().ReleaseCharacter();}
 
- protected internal void SetReleaseChar(char value){ if (state == StateNone){GetNode()._S6b(value);} }
+ protected internal void SetReleaseChar(char value){ if (state == StateNone){GetNode().SetReleaseCharacter(value);} }
 
  private int GetEdifactSyntaxVersion(){ if (GetMode() == FormatEdifact) {return ((EdifactSyntax) GetStrategy()).GetSyntaxVersion();} return 0; }
 
@@ -948,7 +950,7 @@ internal class EdiWriter:EdiSchemaLoop{
   if (state != StateNone) {return;}
 
   if (fileName.Length > 0 && GetFileWriteMode() == WriteModeCreate && Hl7Utilities.IsValidDocument(fileName)) {
-   throw new EngineException(_O8C, "File \"" + fileName + "\" exists and FileWriteMode is not set to overwrite or append.");
+   throw new EngineException(ErrorWriteFailed, "File \"" + fileName + "\" exists and FileWriteMode is not set to overwrite or append.");
   }
 
   ResetState();
@@ -961,7 +963,7 @@ internal class EdiWriter:EdiSchemaLoop{
     try{
      outputStream = new FileOutputStream(fileName, GetFileWriteMode() == WriteModeAppend);
     }catch (FileNotFoundException ex){
-     throw new EngineException(_O8C, "An I/O exception has occurred: " + EngineException._jNc(ex));
+     throw new EngineException(ErrorWriteFailed, "An I/O exception has occurred: " + EngineException.GetMessage(ex));
     }
    } else if (!disableMemoryOutput) {
     outputStream = new MemoryOutputStream();
@@ -987,17 +989,17 @@ internal class EdiWriter:EdiSchemaLoop{
   try{
 
    if (outputStream != null) {
-    outputStream._Uzd();
+    outputStream.Flush();
     if (ownsStream) {
      if (outputStream is MemoryOutputStream) {
-      outputBuffer._RGc(((MemoryOutputStream) outputStream)._FsB());
+      outputBuffer.SetBytes(((MemoryOutputStream) outputStream).ToArray());
      }
-     outputStream._lH();
+     outputStream.Close();
      outputStream = null;
     }
    }
   }catch (IOException){
-   throw new EngineException(_O8C, "Error writing data.");
+   throw new EngineException(ErrorWriteFailed, "Error writing data.");
   }
  }
 
@@ -1042,7 +1044,7 @@ internal class EdiWriter:EdiSchemaLoop{
    if (GetMode() == FormatXml) {
     if (segmentSuffix == 1) {suffix = "\r";}
     else if (segmentSuffix == 2) {suffix = "\n";}
-    else if (segmentSuffix != 0) {suffix = _yNb;}
+    else if (segmentSuffix != 0) {suffix = CrLf;}
     EdiDocumentBuilder builder = (EdiDocumentBuilder) GetStrategy();
 
     builder.SetDescriptionMode(GetXmlCommentLevel());
@@ -1060,10 +1062,10 @@ internal class EdiWriter:EdiSchemaLoop{
     currentSegment.AppendSegments(GetNode(), headerMode, GetIncludeEmptyElements(), text);    
    }
 
-   byte[] bytes = StringUtil._7fD(text.ToString(), GetEncoding());
+   byte[] bytes = StringUtil.GetBytes(text.ToString(), GetEncoding());
 
    if (outputStream != null) {
-    outputStream._Pxd(bytes);
+    outputStream.Write(bytes);
    }
    RaiseOutput(bytes);
 
@@ -1100,7 +1102,7 @@ internal class EdiWriter:EdiSchemaLoop{
  }
 
  private void WriteText(string text){ 
-  byte[] bytes = StringUtil._7fD(text, GetEncoding());
+  byte[] bytes = StringUtil.GetBytes(text, GetEncoding());
   WriteBytes(bytes, 0, bytes.Length);
  }
 	
@@ -1112,7 +1114,7 @@ internal class EdiWriter:EdiSchemaLoop{
    if (data != null && length > 0) {
 
     if (outputStream != null) {
-     outputStream._qZd(data, offset, length);
+     outputStream.Write(data, offset, length);
     }  
     RaiseOutput(data);
     WriteSuffix();
@@ -1127,20 +1129,20 @@ internal class EdiWriter:EdiSchemaLoop{
   byte[] bytes;
 
   if (segmentSuffix == 1) {
-   bytes = StringUtil._7fD("\r", GetEncoding());
+   bytes = StringUtil.GetBytes("\r", GetEncoding());
   }else if (segmentSuffix == 2) {
-   bytes = StringUtil._7fD("\n", GetEncoding());
+   bytes = StringUtil.GetBytes("\n", GetEncoding());
   }else if (segmentSuffix != 0) {
-   bytes = StringUtil._7fD(_yNb, GetEncoding());
+   bytes = StringUtil.GetBytes(CrLf, GetEncoding());
   } else {return;}
 
   if (outputStream != null) {
-   outputStream._Pxd(bytes);
+   outputStream.Write(bytes);
   }
   RaiseOutput(bytes);
  }
 
- public override void RaiseError(int errorCode, string description) {
+ public override void ReportError(int errorCode, string description) {
   if (events != null) {
    events.FireError(errorCode, description);
   }
@@ -1188,7 +1190,7 @@ internal class InterchangeMetadata:CloneableBase{
 
  public void SetData(byte[] value) {data = value;}
 
- public void SetDataRange(byte[] value, int offset, int length) {SetData(StringUtil._UGD(value, offset, length));}
+ public void SetDataRange(byte[] value, int offset, int length) {SetData(StringUtil.CopyRange(value, offset, length));}
 
  public string GetSender() {return sender;}
 

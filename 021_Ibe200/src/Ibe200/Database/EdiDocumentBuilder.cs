@@ -7,7 +7,7 @@ namespace Ibe200.Database {
     /// the rest) is delegated to the handler chosen from the first header tag. Envelope names come
     /// from the six slots set in InitializeSlots.
     /// </summary>
-    internal class EdiDocumentBuilder : RecordCodecBase, IEdiVisitor  {
+    internal class EdiDocumentBuilder : RecordCodecBase, IXmlEventSink  {
   
   
   
@@ -377,10 +377,10 @@ namespace Ibe200.Database {
       public override void ResetBuffer(Delimiters delimiters) {
         // A '\0' character means the delimiter is not set. The XML form has no delimiters of its
         // own.
-        delimiters.SetComponentDelimiter('\0');
-        delimiters.SetElementDelimiter('\0');
+        delimiters.SetSubElementSeparator('\0');
+        delimiters.SetElementSeparator('\0');
         delimiters.SetSegmentTerminator('\0');
-        delimiters.SetRepetitionDelimiter('\0');
+        delimiters.SetRepetitionSeparator('\0');
         delimiters.SetReleaseCharacter('\0');
       }
   
@@ -596,7 +596,7 @@ namespace Ibe200.Database {
           // For X12, closeOnEnd decides whether element values are space-trimmed.
           x12.SetSpaceTrimmed(closeOnEnd);
         } else if (kind == 7) {
-          handler = new DxsHandler();
+          handler = new DxsStandard();
         } else if (kind == 1) {
           handler = new EdifactSyntax();
           handler.SetActive(IsActive());
@@ -1159,7 +1159,7 @@ namespace Ibe200.Database {
         StringBuilder value = new StringBuilder();
         AppendEscaped(element.GetCurrentRaw(), value);
         if (value.Length <= 0) {
-          if (definition != null && definition.IsRequired() && definition.GetMinLength() > 0) {
+          if (definition != null && !definition.IsOptional() && definition.GetMinLength() > 0) {
             output.Append(" xsi:nil=\"true\"/>");
           } else {
             output.Append("/>");
@@ -1195,15 +1195,15 @@ namespace Ibe200.Database {
           return;
         }
         Delimiters delimiters = GetWorkBuffer();
-        if (delimiters != null && !delimiters.IsDefault()) {
+        if (delimiters != null && !delimiters.IsEmpty()) {
           // X12 (depth 0) and DXS (depth 7) have no release character, so a space holds its place.
-          char release = handler.GetDepth() == 0 || handler.GetDepth() == 7 ? ' ' : delimiters.GetReleaseCharacter();
-          char repetition = delimiters.GetRepetitionDelimiter();
+          char release = handler.GetDepth() == 0 || handler.GetDepth() == 7 ? ' ' : delimiters.ReleaseCharacter();
+          char repetition = delimiters.RepetitionSeparator();
           if (repetition == 0) {
             repetition = ' ';
           }
-          string text = delimiters.GetComponentDelimiter().ToString() + delimiters.GetElementDelimiter().ToString() + "." + release.ToString() + repetition.ToString();
-          char terminator = delimiters.GetSegmentTerminator();
+          string text = delimiters.SubElementSeparator().ToString() + delimiters.ElementSeparator().ToString() + "." + release.ToString() + repetition.ToString();
+          char terminator = delimiters.SegmentTerminator();
           if (terminator != 0) {
             text += terminator.ToString();
           }
@@ -1236,7 +1236,7 @@ namespace Ibe200.Database {
         // Only a colon after the first character counts as a namespace prefix. A leading colon is
         // kept.
         if (colon > 0) {
-          return StringUtil.SubstringFrom(name, colon + 1);
+          return StringUtil.Substring(name, colon + 1);
         }
         return name;
       }
@@ -1256,37 +1256,37 @@ namespace Ibe200.Database {
           char c = text[index];
           if (c == '<') {
             if (index > start) {
-              output.Append(StringUtil.SubstringRange(text, start, index));
+              output.Append(StringUtil.Substring(text, start, index));
             }
             output.Append("&lt;");
             start = index + 1;
           } else if (c == '>') {
             if (index > start) {
-              output.Append(StringUtil.SubstringRange(text, start, index));
+              output.Append(StringUtil.Substring(text, start, index));
             }
             output.Append("&gt;");
             start = index + 1;
           } else if (c == '&') {
             if (index > start) {
-              output.Append(StringUtil.SubstringRange(text, start, index));
+              output.Append(StringUtil.Substring(text, start, index));
             }
             output.Append("&amp;");
             start = index + 1;
           } else if (c == '\'') {
             if (index > start) {
-              output.Append(StringUtil.SubstringRange(text, start, index));
+              output.Append(StringUtil.Substring(text, start, index));
             }
             output.Append("&apos;");
             start = index + 1;
           } else if (c == '"') {
             if (index > start) {
-              output.Append(StringUtil.SubstringRange(text, start, index));
+              output.Append(StringUtil.Substring(text, start, index));
             }
             output.Append("&quot;");
             start = index + 1;
           } else if (c >= '\0' && c <= '\u001f') {
             if (index > start) {
-              output.Append(StringUtil.SubstringRange(text, start, index));
+              output.Append(StringUtil.Substring(text, start, index));
             }
             output.Append("&#x" + StringUtil.ToHex(c) + ";");
             start = index + 1;
@@ -1296,7 +1296,7 @@ namespace Ibe200.Database {
         // character is appended.
         if (start > 0) {
           if (index > start) {
-            output.Append(StringUtil.SubstringRange(text, start, index));
+            output.Append(StringUtil.Substring(text, start, index));
           }
         } else {
           output.Append(text);
@@ -1317,38 +1317,38 @@ namespace Ibe200.Database {
           if (text[index] == '&') {
             int end = text.IndexOf(";", index, StringComparison.Ordinal);
             if (end > index) {
-              string entity = StringUtil.SubstringRange(text, index, end + 1);
+              string entity = StringUtil.Substring(text, index, end + 1);
               if (entity.Equals("&lt;")) {
                 if (index > start) {
-                  output.Append(StringUtil.SubstringRange(text, start, index));
+                  output.Append(StringUtil.Substring(text, start, index));
                 }
                 output.Append("<");
                 index = end;
                 start = end + 1;
               } else if (entity.Equals("&gt;")) {
                 if (index > start) {
-                  output.Append(StringUtil.SubstringRange(text, start, index));
+                  output.Append(StringUtil.Substring(text, start, index));
                 }
                 output.Append(">");
                 index = end;
                 start = end + 1;
               } else if (entity.Equals("&amp;")) {
                 if (index > start) {
-                  output.Append(StringUtil.SubstringRange(text, start, index));
+                  output.Append(StringUtil.Substring(text, start, index));
                 }
                 output.Append("&");
                 index = end;
                 start = end + 1;
               } else if (entity.Equals("&apos;")) {
                 if (index > start) {
-                  output.Append(StringUtil.SubstringRange(text, start, index));
+                  output.Append(StringUtil.Substring(text, start, index));
                 }
                 output.Append("'");
                 index = end;
                 start = end + 1;
               } else if (entity.Equals("&quot;")) {
                 if (index > start) {
-                  output.Append(StringUtil.SubstringRange(text, start, index));
+                  output.Append(StringUtil.Substring(text, start, index));
                 }
                 output.Append("\"");
                 index = end;
@@ -1361,7 +1361,7 @@ namespace Ibe200.Database {
           return text;
         }
         if (index > start) {
-          output.Append(StringUtil.SubstringRange(text, start, index));
+          output.Append(StringUtil.Substring(text, start, index));
         }
         return output.ToString();
       }

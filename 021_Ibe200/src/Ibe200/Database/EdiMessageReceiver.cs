@@ -7,7 +7,7 @@ using Microsoft.AspNetCore.Http.Features;
 namespace Ibe200.Database
 {
   using Core;
-  using ibe200__rPb;
+  using HttpWrappers;
 
   /// <summary>
   /// Receives one posted transmission: splits headers from body, reads the form fields, verifies
@@ -1288,7 +1288,7 @@ namespace Ibe200.Database
     /// Reads the named setting when the item asks for a value. Otherwise it stores the value and
     /// returns an empty string. Names not handled here are passed to the base class.
     /// </summary>
-    protected internal override String GetOrSetSetting(ConfigItem setting)
+    protected internal override String ApplyProperty(ConfigItem setting)
     {
       if (setting._Kxc("TimeCFormat"))
       {
@@ -1400,7 +1400,7 @@ namespace Ibe200.Database
       }
       else
       {
-        return base.GetOrSetSetting(setting);
+        return base.ApplyProperty(setting);
       }
 
       return "";

@@ -126,7 +126,7 @@ namespace Ibe200.Database
 			RepeatingElement element = record.FindSegment( elementName );
 			if ( element == null )
 				return false;
-			return StringUtil._YKe( value, element.GetCurrentValue() );
+			return StringUtil.EqualsIgnoreCase( value, element.GetCurrentValue() );
 		}
 
 		/**
@@ -144,7 +144,7 @@ namespace Ibe200.Database
 			RepeatingElement element = record.FindSegment( elementName );
 			if ( element == null )
 				return false;
-			return ( value == null || StringUtil._YKe( value, element.GetCurrentValue() ) );
+			return ( value == null || StringUtil.EqualsIgnoreCase( value, element.GetCurrentValue() ) );
 		}
 
 		/**
@@ -155,9 +155,9 @@ namespace Ibe200.Database
 		{
 			if ( name == null || name.Length == 0 || name.Equals( "*" ) )
 				return true;
-			if ( StringUtil._YKe( name, NodeName() ) )
+			if ( StringUtil.EqualsIgnoreCase( name, NodeName() ) )
 				return true;
-			return StringUtil._YKe( name, NodeValue() );
+			return StringUtil.EqualsIgnoreCase( name, NodeValue() );
 		}
 
 		/**
@@ -175,7 +175,7 @@ namespace Ibe200.Database
 			// Each call consumes one step of the path; the recursive call at the end takes the
 			// next one from the same cursor.
 			EdiNode result = null;
-			string step = path._O2e();
+			string step = path.NextToken();
 			if ( step.Equals( "." ) ) // ignore this.
 				result = this;
 			else if ( step.Equals( ".." ) ) // moving to the parent level is done straight away
@@ -190,8 +190,8 @@ namespace Ibe200.Database
 				if ( ( index = step.IndexOf( "[", System.StringComparison.Ordinal ) ) > -1 )
 				{
 					end = step.IndexOf( "]", index, System.StringComparison.Ordinal );
-					predicate = StringUtil._hyB( step, index + 1, end ).Trim();
-					step = StringUtil._hyB( step, 0, index ).Trim();
+					predicate = StringUtil.Substring( step, index + 1, end ).Trim();
+					step = StringUtil.Substring( step, 0, index ).Trim();
 				}
 				// With matchSelf set, a named step that does not match this node ends the query at
 				// once; an empty step always passes.
@@ -236,7 +236,7 @@ namespace Ibe200.Database
 						// as a bare name.
 						if ( ( index = predicate.IndexOf( "=", 1, System.StringComparison.Ordinal ) ) > 1 )
 						{
-							attributeName = StringUtil._hyB( predicate, 1, index ).Trim();
+							attributeName = StringUtil.Substring( predicate, 1, index ).Trim();
 							index++;
 							end = predicate.Length - 1;
 
@@ -254,10 +254,10 @@ namespace Ibe200.Database
 								while ( end >= index && predicate[end] == quote )
 									end--;
 							}
-							attributeValue = StringUtil._hyB( predicate, index, end + 1 ).Trim();
+							attributeValue = StringUtil.Substring( predicate, index, end + 1 ).Trim();
 						}
 						else
-							attributeName = StringUtil._3VA( predicate, 1 ).Trim();
+							attributeName = StringUtil.Substring( predicate, 1 ).Trim();
 						if ( !matchSelf )
 						{
 							result = FirstChild();
@@ -278,7 +278,7 @@ namespace Ibe200.Database
 						end = 0;
 						if ( ( index = predicate.IndexOf( "-", System.StringComparison.Ordinal ) ) > -1 )
 						{
-							string offset = StringUtil._3VA( predicate, index + 1 ).Trim();
+							string offset = StringUtil.Substring( predicate, index + 1 ).Trim();
 							if ( IsNumeric( offset ) )
 								end = ParseNumber( offset );
 							else
@@ -303,7 +303,7 @@ namespace Ibe200.Database
 						string fieldValue = "";
 						if ( ( index = predicate.IndexOf( "=", System.StringComparison.Ordinal ) ) > 0 )
 						{
-							fieldName = StringUtil._hyB( predicate, 0, index ).Trim();
+							fieldName = StringUtil.Substring( predicate, 0, index ).Trim();
 							index++;
 							end = predicate.Length - 1;
 
@@ -319,7 +319,7 @@ namespace Ibe200.Database
 								while ( end >= index && predicate[end] == quote )
 									end--;
 							}
-							fieldValue = StringUtil._hyB( predicate, index, end + 1 ).Trim();
+							fieldValue = StringUtil.Substring( predicate, index, end + 1 ).Trim();
 						}
 						else
 						{
@@ -357,7 +357,7 @@ namespace Ibe200.Database
 			if ( matchSelf )
 				result = this;
 			// Resolution stops at the first step that finds nothing, returning null.
-			if ( path._bZE()
+			if ( path.HasMoreTokens()
 				&& result != null )
 				return result.ResolvePath( path, false );
 			return result;
@@ -389,7 +389,7 @@ namespace Ibe200.Database
 			// when it is the second "REF" yields ".../REF[2]".
 			for ( EdiNode current = FirstChild(); current != null; current = current.GetNextSibling() )
 			{
-				if ( StringUtil._YKe( name, current.NodeName() ) )
+				if ( StringUtil.EqualsIgnoreCase( name, current.NodeName() ) )
 					position++;
 				if ( (Object)current == (Object)child )
 					return path + "/" + name + "[" + position + "]";

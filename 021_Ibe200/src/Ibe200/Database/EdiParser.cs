@@ -423,7 +423,7 @@ internal class EdiParser : IStructureEvents
       if (dialect.GetDepth() == FormatLineBased)
       {
         // Line-based input ends a record at the delimiter character or at any line end.
-        if (c == dialect.GetWorkBuffer().GetDelimiterChar() || c == '\r' || c == '\n')
+        if (c == dialect.GetWorkBuffer().SegmentTerminator() || c == '\r' || c == '\n')
         {
           EmitSegment(position);
           Hl7Utilities.TruncateBuilder(segmentBuffer, 0);	//start new string
@@ -436,7 +436,7 @@ internal class EdiParser : IStructureEvents
         { //look for data separator
           // Only after the delimiters are known is the terminator looked for; until then
           // characters just pile up.
-          if (dialect.GetWorkBuffer().IsTerminator(c))
+          if (dialect.GetWorkBuffer().IsSegmentTerminator(c))
           {
             SegmentGroup group = dialect.CreateRecord(position, segmentBuffer.ToString());
             ProcessSegment(group);
@@ -469,7 +469,7 @@ internal class EdiParser : IStructureEvents
         Delimiters delimiters = dialect.GetWorkBuffer();
         // A terminator ends the segment only when the buffer is not empty and the character before
         // it is not the escape character; for example "A?'" keeps going while "A'" ends.
-        if (delimiters.IsTerminator(c) && previous != '\0' && !delimiters.IsEscape(previous))
+        if (delimiters.IsSegmentTerminator(c) && previous != '\0' && !delimiters.IsReleaseChar(previous))
         {
           SegmentGroup group = dialect.CreateRecord(position, segmentBuffer.ToString());
           ProcessSegment(group);
@@ -669,21 +669,21 @@ internal class EdiParser : IStructureEvents
       // rethrown without a report.
       if (ex.GetCode() == 1101 && errorReporter != null)
       {
-        errorReporter.ReportError(10, EngineException.MessageOf(ex), group.GetSegmentIndex(), group.GetDefinitionName(),
+        errorReporter.ReportError(10, EngineException.GetMessage(ex), group.GetSegmentIndex(), group.GetDefinitionName(),
                  "024", "8", "1", group.SegmentCount() + 1, group.GetLineNumber(group.SegmentCount() + 1), group.GetOffset(group.SegmentCount() + 1));
       }
       else
       {
         if (ex.GetCode() == 1103 && errorReporter != null)
         {
-          errorReporter.ReportError(12, EngineException.MessageOf(ex), group.GetSegmentIndex(), group.GetDefinitionName(),
+          errorReporter.ReportError(12, EngineException.GetMessage(ex), group.GetSegmentIndex(), group.GetDefinitionName(),
                    "014", "8", "8", group.SegmentCount() + 1, group.GetLineNumber(group.SegmentCount() + 1), group.GetOffset(group.SegmentCount() + 1));
         }
         else
         {
           if (ex.GetCode() == 1104 && errorReporter != null)
           {
-            errorReporter.ReportError(12, EngineException.MessageOf(ex), group.GetSegmentIndex(), group.GetDefinitionName(),
+            errorReporter.ReportError(12, EngineException.GetMessage(ex), group.GetSegmentIndex(), group.GetDefinitionName(),
                      "015", "8", "9", group.SegmentCount() + 1, group.GetLineNumber(group.SegmentCount() + 1), group.GetOffset(group.SegmentCount() + 1));
           }
           else
@@ -695,7 +695,7 @@ internal class EdiParser : IStructureEvents
               {
                 if (errorReporter != null)
                 {
-                  errorReporter.ReportError(10, EngineException.MessageOf(ex), group.GetSegmentIndex(), group.GetDefinitionName(),
+                  errorReporter.ReportError(10, EngineException.GetMessage(ex), group.GetSegmentIndex(), group.GetDefinitionName(),
                            "022", "8", "1", group.SegmentCount() + 1, group.GetLineNumber(group.SegmentCount() + 1), group.GetOffset(group.SegmentCount() + 1));
                 }
                 NotifyTransactionOpened(group);
@@ -769,7 +769,7 @@ internal class EdiParser : IStructureEvents
       {
         if (ex.GetCode() == 1011 && errorReporter != null)
         {
-          errorReporter.ReportError(10, EngineException.MessageOf(ex), group.GetSegmentIndex(), group.GetDefinitionName(),
+          errorReporter.ReportError(10, EngineException.GetMessage(ex), group.GetSegmentIndex(), group.GetDefinitionName(),
                    "024", "8", "1", group.SegmentCount() + 1, group.GetLineNumber(group.SegmentCount() + 1), group.GetOffset(group.SegmentCount() + 1));
         }
         else
@@ -1174,7 +1174,7 @@ internal class EdiParser : IStructureEvents
         Hl7Utilities.TruncateBuilder(rawBuffer, 0);
         Hl7Utilities.TruncateBuilder(segmentBuffer, 0);
         segmentBuffer.Append(tag);
-        segmentBuffer.Append(delimiters.GetTerminator()); //add the tag end
+        segmentBuffer.Append(delimiters.SegmentTerminator()); //add the tag end
         state = State_NEW_STREAM; //start a new stream
         return;
       }

@@ -233,8 +233,8 @@ namespace Ibe200.Database {
 			if (segments == null) {
 				segments = EmptySegments;
 			}
-			for (int i = 0; i < segments._zNE(); i++) {
-				((RepeatingElement)segments._dCD(i)).SetPlaceholder(_useSchemaId);
+			for (int i = 0; i < segments.Size(); i++) {
+				((RepeatingElement)segments.Get(i)).SetPlaceholder(_useSchemaId);
 			}
 			return segments;
 		}
@@ -311,97 +311,97 @@ namespace Ibe200.Database {
 			return xml;
 		}
 		public string ThrowNotImplemented() {
-			throw new EngineException(_2kE, "This functionality is not yet implemented.");
+			throw new EngineException(ErrorNotImplemented, "This functionality is not yet implemented.");
 		}
 		/// <summary>
 		/// For each known name, a read returns the current value as text. A write applies the value
 		/// and falls through to return "". Unknown names go to the base class.
 		/// </summary>
 		override protected internal string ApplyProperty(ConfigItem item) {
-			if (item._Kxc("Encoding")) {
-				if (item._ahB()) {
+			if (item.Is("Encoding")) {
+				if (item.IsQuery()) {
 					return GetEncodingName();
 				}
-				SetEncodingName(item._eb());
-			} else if (item._Kxc("CrossFieldValidationEnabled")) {
-				if (item._ahB()) {
+				SetEncodingName(item.GetValue());
+			} else if (item.Is("CrossFieldValidationEnabled")) {
+				if (item.IsQuery()) {
 					return IsCrossFieldValidationEnabled().ToString();
 				}
-				SetCrossFieldValidationEnabled(item._wBB());
-			} else if (item._Kxc("FieldDatatypeValidationEnabled")) {
-				if (item._ahB()) {
+				SetCrossFieldValidationEnabled(item.GetBool());
+			} else if (item.Is("FieldDatatypeValidationEnabled")) {
+				if (item.IsQuery()) {
 					return IsFieldDatatypeValidationEnabled().ToString();
 				}
-				SetFieldDatatypeValidationEnabled(item._wBB());
-			} else if (item._Kxc("ResolveXPathOnSet")) {
-				if (item._ahB()) {
+				SetFieldDatatypeValidationEnabled(item.GetBool());
+			} else if (item.Is("ResolveXPathOnSet")) {
+				if (item.IsQuery()) {
 					return IsResolveXPathOnSet().ToString();
 				}
-				SetResolveXPathOnSet(item._wBB());
+				SetResolveXPathOnSet(item.GetBool());
 
-			} else if (item._Kxc("ElementDelimiter")) {
-				if (item._ahB()) {
+			} else if (item.Is("ElementDelimiter")) {
+				if (item.IsQuery()) {
 					return GetElementDelimiter().ToString();
 				}
 				SetElementDelimiter(ReadChar(item));
-			} else if (item._Kxc("SegmentDelimiter")) {
-				if (item._ahB()) {
+			} else if (item.Is("SegmentDelimiter")) {
+				if (item.IsQuery()) {
 					return GetSegmentDelimiter().ToString();
 				}
 				SetSegmentDelimiter(ReadChar(item));
-			} else if (item._Kxc("ComponentDelimiter")) {
-				if (item._ahB()) {
+			} else if (item.Is("ComponentDelimiter")) {
+				if (item.IsQuery()) {
 					return GetComponentDelimiter().ToString();
 				}
 				SetComponentDelimiter(ReadChar(item));
-			} else if (item._Kxc("ChangeDelimiterCheck")) {
-				if (item._ahB()) {
+			} else if (item.Is("ChangeDelimiterCheck")) {
+				if (item.IsQuery()) {
 					return _changeDelimiterCheck.ToString();
 				}
-				_changeDelimiterCheck = item._wBB();
-			} else if (item._Kxc("ReleaseChar")) {
-				if (item._ahB()) {
+				_changeDelimiterCheck = item.GetBool();
+			} else if (item.Is("ReleaseChar")) {
+				if (item.IsQuery()) {
 					return GetReleaseChar().ToString();
 				}
 				SetReleaseChar(ReadChar(item));
 
-			} else if (item._Kxc("ConvertToXML")) {
-				if (item._ahB()) {
+			} else if (item.Is("ConvertToXML")) {
+				if (item.IsQuery()) {
 					return "";
 				}
-				return ConvertToXml(item._nGB());
-			} else if (item._Kxc("HasXPath") && !item._ahB()) {
-				return HasPath(item._eb()).ToString();
-			} else if ((item._Kxc("PrintXElements") || item._Kxc("PrintXML")) && item._ahB()) {
+				return ConvertToXml(item.GetValue());
+			} else if (item.Is("HasXPath") && !item.IsQuery()) {
+				return HasPath(item.GetValue()).ToString();
+			} else if ((item.Is("PrintXElements") || item.Is("PrintXML")) && item.IsQuery()) {
 				return GetDocumentXml();
 
 				//X12 specific.
-			} else if (item._Kxc("AllowShortISA")) {
-				if (item._ahB()) {
+			} else if (item.Is("AllowShortISA")) {
+				if (item.IsQuery()) {
 					return IsShortIsaAllowed().ToString();
 				}
-				SetShortIsaAllowed(item._wBB());
-			} else if (item._Kxc("ISADelimiter")) {
-				if (item._ahB()) {
+				SetShortIsaAllowed(item.GetBool());
+			} else if (item.Is("ISADelimiter")) {
+				if (item.IsQuery()) {
 					return GetIsaDelimiter() ?? "";
 				}
-				SetIsaDelimiter(item._eb());
-			} else if (item._Kxc("AllowTrailingSeparator")) {
-				if (item._ahB()) {
+				SetIsaDelimiter(item.GetValue());
+			} else if (item.Is("AllowTrailingSeparator")) {
+				if (item.IsQuery()) {
 					return IsTrailingSeparatorAllowed().ToString();
 				}
-				SetTrailingSeparatorAllowed(item._wBB());
-			} else if (item._Kxc("UseSchemaId")) {
-				if (item._ahB()) {
+				SetTrailingSeparatorAllowed(item.GetBool());
+			} else if (item.Is("UseSchemaId")) {
+				if (item.IsQuery()) {
 					return _useSchemaId.ToString();
 				}
-				_useSchemaId = item._wBB();
-			} else if (item._Kxc("PreserveWhitespace")) {
-				if (item._ahB()) {
+				_useSchemaId = item.GetBool();
+			} else if (item.Is("PreserveWhitespace")) {
+				if (item.IsQuery()) {
 					return _preserveWhitespace.ToString();
 				}
-				_preserveWhitespace = item._wBB();
-			} else if (item._Kxc("ExtraData") && item._ahB()) {
+				_preserveWhitespace = item.GetBool();
+			} else if (item.Is("ExtraData") && item.IsQuery()) {
 				return GetPendingSegmentText();
 			} else {
 				return base.ApplyProperty(item);
@@ -439,7 +439,7 @@ namespace Ibe200.Database {
 			// a failed parse never leaves the component locked.
 			_busy = true;
 			try {
-				reader = HashtableHelper._H4(new FileInputStream(path), _encodingName);
+				reader = HashtableHelper.CreateReader(new FileInputStream(path), _encodingName);
 				char[] buffer = new char[10000]; //internal buffer
 				int count = 0;
 				// The envelope must be started before the first character is parsed.
@@ -449,7 +449,7 @@ namespace Ibe200.Database {
 						_charactersRead++;
 						_parser.ParseChar(buffer[i]);
 					}
-					_hEB(0);
+					DoEvents(0);
 				}
 				// Flush pushes out any segment still pending after the last read, so a document
 				// without a final terminator is still processed.
@@ -460,7 +460,7 @@ namespace Ibe200.Database {
 					ValidatePath("/");
 				}
 			} catch (IOException ex) {
-				throw new EngineException(ex, _6Nc, "Could not parse EDI file: " + EngineException._jNc(ex));
+				throw new EngineException(ex, ErrorReadFailed, "Could not parse EDI file: " + EngineException.GetMessage(ex));
 			} finally {
 				_busy = false;
 				if (reader != null) {
@@ -480,7 +480,7 @@ namespace Ibe200.Database {
 			_busy = true;
 			StreamReader reader = null;
 			try {
-				reader = new StreamReader(StreamHelper._2SB(source), Encoding.GetEncoding(_encodingName));
+				reader = new StreamReader(StreamHelper.ToStream(source), Encoding.GetEncoding(_encodingName));
 				char[] buffer = new char[10000]; //internal buffer
 				int count = 0;
 				_parser.EnsureEnvelopeStarted();
@@ -489,21 +489,21 @@ namespace Ibe200.Database {
 						_charactersRead++;
 						_parser.ParseChar(buffer[i]);
 					}
-					_hEB(0);
+					DoEvents(0);
 				}
 				_parser.Flush();
 				if (IsDomEnabled()) {
 					ValidatePath("/");
 				}
 			} catch (IOException ex) {
-				throw new EngineException(ex, _6Nc, EngineException._jNc(ex));
+				throw new EngineException(ex, ErrorReadFailed, EngineException.GetMessage(ex));
 			} finally {
 				_busy = false;
 			}
 		}
 
 		char GetComponentDelimiter() {
-			return GetNode()._Qle();
+			return GetNode().SubElementSeparator();
 		}
 		void SetComponentDelimiter(char delimiter) {
 			// Unless ChangeDelimiterCheck is turned off, delimiters can only be changed while an
@@ -511,34 +511,34 @@ namespace Ibe200.Database {
 			if (_changeDelimiterCheck && (_openState & StateInterchange) == 0) {
 				throw new EngineException(1100, "Cannot change delimiter before the 'StartInterchange' event is fired.");
 			}
-			GetNode()._YJ(delimiter);
+			GetNode().SetSubElementSeparator(delimiter);
 		}
 		char GetElementDelimiter() {
-			return GetNode()._e8e();
+			return GetNode().ElementSeparator();
 		}
 		void SetElementDelimiter(char delimiter) {
 			if (_changeDelimiterCheck && (_openState & StateInterchange) == 0) {
 				throw new EngineException(1100, "Cannot change delimiter before the 'StartInterchange' event is fired.");
 			}
-			GetNode()._qR(delimiter);
+			GetNode().SetElementSeparator(delimiter);
 		}
 		char GetSegmentDelimiter() {
-			return GetNode()._KqC();
+			return GetNode().SegmentTerminator();
 		}
 		void SetSegmentDelimiter(char delimiter) {
 			if (_changeDelimiterCheck && (_openState & StateInterchange) == 0) {
 				throw new EngineException(1100, "Cannot change delimiter before the 'StartInterchange' event is fired.");
 			}
-			GetNode()._MFC(delimiter);
+			GetNode().SetSegmentTerminator(delimiter);
 		}
 		char GetReleaseChar() {
-			return GetNode()._DSC();
+			return GetNode().ReleaseCharacter();
 		}
 		void SetReleaseChar(char releaseChar) {
 			if (_changeDelimiterCheck && (_openState & StateInterchange) == 0) {
 				throw new EngineException(1100, "Cannot change delimiter before the 'StartInterchange' event is fired.");
 			}
-			GetNode()._S6b(releaseChar);
+			GetNode().SetReleaseCharacter(releaseChar);
 		}
 
 		protected internal SegmentGroup GetCurrentSegment() {
@@ -724,7 +724,7 @@ namespace Ibe200.Database {
 			}
 
 			EdiPathStep step = new EdiPathStep(path, "/");
-			if (step._bZE() && start != null) {
+			if (step.HasMoreTokens() && start != null) {
 				start = start.ResolvePath(step, absolute);
 			}
 			return start;
@@ -921,9 +921,9 @@ namespace Ibe200.Database {
 			try {
 				controlNumber = strategy.FormatDetail(segment);
 			} catch (EngineException ex) {
-				if (ex._55A() == 1011) {
+				if (ex.GetCode() == 1011) {
 					//missing id
-					ReportError(10, EngineException._jNc(ex), segment.GetSegmentIndex(), segment.GetDefinitionName(), "024", "8", "1", segment.SegmentCount() + 1, segment.GetLineNumber(segment.SegmentCount() + 1), segment.GetOffset(segment.SegmentCount() + 1));
+					ReportError(10, EngineException.GetMessage(ex), segment.GetSegmentIndex(), segment.GetDefinitionName(), "024", "8", "1", segment.SegmentCount() + 1, segment.GetLineNumber(segment.SegmentCount() + 1), segment.GetOffset(segment.SegmentCount() + 1));
 				} else {
 					throw ex;
 				}

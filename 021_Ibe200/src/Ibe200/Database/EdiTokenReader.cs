@@ -39,7 +39,7 @@ namespace Ibe200.Database
 
 		public EdiTokenReader(Core.StreamHelper omStreamWrapper)
 		{
-			this._reader = new StreamReader(Core.StreamHelper.GetStream(omStreamWrapper));
+			this._reader = new StreamReader(Core.StreamHelper.ToStream(omStreamWrapper));
 			_column = -1;
 			_line = 1;
 			_atEnd = false;

@@ -87,7 +87,7 @@ namespace Ibe200.Database
 			outputFormat = 1;
 			inputText = "";
 			inputFile = "";
-			outputBuffer._nyB();
+			outputBuffer.Clear();
 			outputFile = "";
 			inputStream = null;
 			outputStream = null;
@@ -110,7 +110,7 @@ namespace Ibe200.Database
 			parser.ResetState();
 			writer.Reset();
 			restrictions.Clear();
-			typeDefinitions._nyB();
+			typeDefinitions.Clear();
 		}
 
 		public string GetInputText()
@@ -135,12 +135,12 @@ namespace Ibe200.Database
 
 		public string GetOutputData()
 		{
-			return this.outputBuffer._Aac();
+			return this.outputBuffer.GetValue();
 		}
 
 		public void SetOutputData(string value)
 		{
-			this.outputBuffer._ogD(value);
+			this.outputBuffer.SetValue(value);
 		}
 
 		public string GetOutputFile()
@@ -371,7 +371,7 @@ namespace Ibe200.Database
 
 		public int GetRenamingRuleCount()
 		{
-			return this.renamingSources._zNE();
+			return this.renamingSources.Size();
 		}
 
 		/// <summary>
@@ -414,7 +414,7 @@ namespace Ibe200.Database
 				return "";
 			}
 			int index = this.GetRenamingRuleIndex();
-			return (string)(this.renamingSources._ikd(index)) + ":" + (string)(this.renamingTargets._ikd(index));
+			return (string)(this.renamingSources.Get(index)) + ":" + (string)(this.renamingTargets.Get(index));
 		}
 
 		/// <summary>
@@ -430,8 +430,8 @@ namespace Ibe200.Database
 				string[] target = new string[1];
 				if (this.TrySplitRenamingRule(value, source, target))
 				{
-					this.renamingSources._tNb(source[0], index);
-					this.renamingTargets._tNb(target[0], index);
+					this.renamingSources.SetAt(source[0], index);
+					this.renamingTargets.SetAt(target[0], index);
 				}
 			}
 		}
@@ -564,7 +564,7 @@ namespace Ibe200.Database
 			// read.
 			this.ResetTranslation();
 			this.ConfigureFormats();
-			this.outputBuffer._nyB();
+			this.outputBuffer.Clear();
 			this.busy = true;
 			// The caller's choice applies only to a stream it supplied; a stream opened here from
 			// OutputFile is always closed after the run.
@@ -606,7 +606,7 @@ namespace Ibe200.Database
 				{
 					try
 					{
-						this.outputStream._lH();
+						this.outputStream.Close();
 						this.outputStream = null;
 					}
 					catch (System.IO.IOException)
@@ -629,7 +629,7 @@ namespace Ibe200.Database
 				this.ResetTranslation();
 				this.ConfigureFormats();
 				Core.ObjectList schemas = this.GetSchemaOptions().GetLoadedItems();
-				if (schemas._zNE() == 0)
+				if (schemas.Size() == 0)
 				{
 					throw new EngineException(1005, "No schema.");
 				}
@@ -637,12 +637,12 @@ namespace Ibe200.Database
 				this.BuildSchema(sb, schemas);
 				try
 				{
-					stream._Pxd(StringUtil._D3E(sb.ToString()));
-					stream._Uzd();
+					stream.Write(StringUtil.GetBytes(sb.ToString()));
+					stream.Flush();
 				}
 				catch (Exception ex)
 				{
-					throw new EngineException(_HIA, "Failed to write bytes to output stream (" + EngineException._jNc(ex) + ").");
+					throw new EngineException(ErrorWriteFailed, "Failed to write bytes to output stream (" + EngineException.GetMessage(ex) + ").");
 				}
 			}
 			finally
@@ -652,7 +652,7 @@ namespace Ibe200.Database
 				{
 					try
 					{
-						stream._lH();
+						stream.Close();
 						stream = null;
 					}
 					catch (System.IO.IOException)
@@ -711,13 +711,13 @@ namespace Ibe200.Database
 				// file name and the failure surfaces as the wrapped exception below.
 				if (Hl7Utilities.IsNullOrEmpty(fileName) && this.renamingRulesData.Length > 0)
 				{
-					data = StringUtil._XFA(this.renamingRulesData);
+					data = StringUtil.GetBytes(this.renamingRulesData);
 				}
 				else
 				{
 					Core.FileInputStream file = new Core.FileInputStream(fileName);
-					data = new byte[file._dZe()];
-					file._9Ad(data, 0, data.Length);
+					data = new byte[file.Available()];
+					file.Read(data, 0, data.Length);
 				}
 				while (position < data.Length)
 				{
@@ -735,7 +735,7 @@ namespace Ibe200.Database
 							start = position;
 							continue;
 						}
-						string rule = StringUtil._niA(data, start, position - start);
+						string rule = StringUtil.GetString(data, start, position - start);
 						this.AddRenamingRule(rule);
 						position++;
 						start = position;
@@ -745,13 +745,13 @@ namespace Ibe200.Database
 				// added as a rule.
 				if (position - start > 0)
 				{
-					string lastRule = StringUtil._niA(data, start, position - start);
+					string lastRule = StringUtil.GetString(data, start, position - start);
 					this.AddRenamingRule(lastRule);
 				}
 			}
 			catch (Exception ex)
 			{
-				throw new EngineException(_6bc, "Failed to read renaming rules (" + EngineException._jNc(ex) + ").");
+				throw new EngineException(ErrorReadFailed, "Failed to read renaming rules (" + EngineException.GetMessage(ex) + ").");
 			}
 		}
 
@@ -782,7 +782,7 @@ namespace Ibe200.Database
 				{
 					try
 					{
-						stream._lH();
+						stream.Close();
 						stream = null;
 					}
 					catch (System.IO.IOException)
@@ -793,30 +793,30 @@ namespace Ibe200.Database
 			}
 			try
 			{
-				for (int count = this.renamingSources._zNE(), i = 0; i < count; i++)
+				for (int count = this.renamingSources.Size(), i = 0; i < count; i++)
 				{
-					string source = (string)(this.renamingSources._ikd(i));
-					string target = (string)(this.renamingTargets._ikd(i));
-					stream._Pxd(StringUtil._XFA(source + ":" + target + _yNb));
-					stream._Uzd();
+					string source = (string)(this.renamingSources.Get(i));
+					string target = (string)(this.renamingTargets.Get(i));
+					stream.Write(StringUtil.GetBytes(source + ":" + target + CrLf));
+					stream.Flush();
 				}
 			}
 			catch (Exception ex)
 			{
-				throw new EngineException(_HIA, "Failed to save renaming rules (" + EngineException._jNc(ex) + ").");
+				throw new EngineException(ErrorWriteFailed, "Failed to save renaming rules (" + EngineException.GetMessage(ex) + ").");
 			}
 			finally
 			{
 				this.busy = false;
 				if (Hl7Utilities.IsNullOrEmpty(fileName))
 				{
-					this.renamingRulesData = StringUtil._TIe(((Core.MemoryOutputStream)stream)._FsB());
+					this.renamingRulesData = StringUtil.GetString(((Core.MemoryOutputStream)stream).ToArray());
 				}
 				if (stream != null)
 				{
 					try
 					{
-						stream._lH();
+						stream.Close();
 						stream = null;
 					}
 					catch (System.IO.IOException)
@@ -844,7 +844,7 @@ namespace Ibe200.Database
 
 		public string GetUnsupportedFeature()
 		{
-			throw new EngineException(_2kE, "This functionality is not yet implemented.");
+			throw new EngineException(ErrorNotImplemented, "This functionality is not yet implemented.");
 		}
 
 		protected internal override string ApplyProperty(ConfigItem item)
@@ -852,266 +852,266 @@ namespace Ibe200.Database
 			// Encoding is the only property not chained with else, so a set falls through into the
 			// OutputEncoding test and the rest of the chain; for any other name that ends in the
 			// else branch below and base.ApplyProperty is also called.
-			if (item._Kxc("Encoding"))
+			if (item.Is("Encoding"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.GetEncoding();
 				}
-				this.SetEncoding(item._eb());
+				this.SetEncoding(item.GetValue());
 			}
-			if (item._Kxc("OutputEncoding"))
+			if (item.Is("OutputEncoding"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.GetOutputEncoding();
 				}
-				this.SetOutputEncoding(item._eb());
+				this.SetOutputEncoding(item.GetValue());
 			}
-			else if (item._Kxc("CrossFieldValidationEnabled"))
+			else if (item.Is("CrossFieldValidationEnabled"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.crossFieldValidation.ToString() ?? "";
 				}
-				this.crossFieldValidation = item._wBB();
+				this.crossFieldValidation = item.GetBool();
 			}
-			else if (item._Kxc("FieldDatatypeValidationEnabled"))
+			else if (item.Is("FieldDatatypeValidationEnabled"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.fieldDatatypeValidation.ToString() ?? "";
 				}
-				this.fieldDatatypeValidation = item._wBB();
+				this.fieldDatatypeValidation = item.GetBool();
 			}
-			else if (item._Kxc("RenamingRulesData"))
+			else if (item.Is("RenamingRulesData"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.renamingRulesData;
 				}
-				this.renamingRulesData = item._eb();
+				this.renamingRulesData = item.GetValue();
 			}
-			else if (item._Kxc("CloseStreamAfterTranslate"))
+			else if (item.Is("CloseStreamAfterTranslate"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.closeStreamAfterTranslate.ToString() ?? "";
 				}
-				this.closeStreamAfterTranslate = item._wBB();
+				this.closeStreamAfterTranslate = item.GetBool();
 			}
-			else if (item._Kxc("ComponentType"))
+			else if (item.Is("ComponentType"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return Convert.ToString(this.GetComponentType()) ?? "";
 				}
-				this.SetComponentType(item._6iD());
+				this.SetComponentType(item.GetInt());
 			}
-			else if (item._Kxc("IXMetaXML"))
+			else if (item.Is("IXMetaXML"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.interchangeMetaXml;
 				}
-				this.interchangeMetaXml = item._eb();
+				this.interchangeMetaXml = item.GetValue();
 			}
-			else if (item._Kxc("GSMetaXML"))
+			else if (item.Is("GSMetaXML"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.groupMetaXml;
 				}
-				this.groupMetaXml = item._eb();
+				this.groupMetaXml = item.GetValue();
 			}
-			else if (item._Kxc("TXMetaXML"))
+			else if (item.Is("TXMetaXML"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.transactionMetaXml;
 				}
-				this.transactionMetaXml = item._eb();
+				this.transactionMetaXml = item.GetValue();
 			}
-			else if (item._Kxc("XsdLoopIdentifier") || item._Kxc("XsdRootElement") || item._Kxc("SchemaDictionaryFile") || item._Kxc("UseXMLComments"))
+			else if (item.Is("XsdLoopIdentifier") || item.Is("XsdRootElement") || item.Is("SchemaDictionaryFile") || item.Is("UseXMLComments"))
 			{
 				this.writer.ApplyProperty(item);
 				return base.ApplyProperty(item);
 			}
-			else if (item._Kxc("IncludeFooters"))
+			else if (item.Is("IncludeFooters"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.includeFooters.ToString() ?? "";
 				}
-				this.includeFooters = item._wBB();
+				this.includeFooters = item.GetBool();
 			}
-			else if (item._Kxc("AllowShortISA"))
+			else if (item.Is("AllowShortISA"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.allowShortIsa.ToString() ?? "";
 				}
-				this.allowShortIsa = item._wBB();
+				this.allowShortIsa = item.GetBool();
 			}
-			else if (item._Kxc("ISADelimiter"))
+			else if (item.Is("ISADelimiter"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.isaDelimiter ?? "";
 				}
-				this.isaDelimiter = item._eb();
+				this.isaDelimiter = item.GetValue();
 			}
-			else if (item._Kxc("AllowTrailingSeparator"))
+			else if (item.Is("AllowTrailingSeparator"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.parser.ShouldReport().ToString() ?? "";
 				}
-				this.parser.SetShouldReport(item._wBB());
+				this.parser.SetShouldReport(item.GetBool());
 			}
-			else if (item._ahB() && item._Kxc("EDIStandardVersion"))
+			else if (item.IsQuery() && item.Is("EDIStandardVersion"))
 			{
 				return this.GetStrategyName();
 			}
-			else if (item._Kxc("ElementDelimiter"))
+			else if (item.Is("ElementDelimiter"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
-					return Convert.ToString(this.GetDelimiters()._e8e()) ?? "";
+					return Convert.ToString(this.GetDelimiters().ElementSeparator()) ?? "";
 				}
 				// Each delimiter property starts from the current custom set, or from the dialect
 				// defaults, so setting one delimiter keeps the others.
 				this.customDelimiters = this.GetDelimiters();
-				this.customDelimiters._qR(this.ReadChar(item));
+				this.customDelimiters.SetElementSeparator(this.ReadChar(item));
 				this.hasCustomDelimiters = true;
 			}
-			else if (item._Kxc("SegmentDelimiter"))
+			else if (item.Is("SegmentDelimiter"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
-					return Convert.ToString(this.GetDelimiters()._KqC()) ?? "";
+					return Convert.ToString(this.GetDelimiters().SegmentTerminator()) ?? "";
 				}
 				this.customDelimiters = this.GetDelimiters();
-				this.customDelimiters._MFC(this.ReadCharValue(item, true));
+				this.customDelimiters.SetSegmentTerminator(this.ReadCharValue(item, true));
 				this.hasCustomDelimiters = true;
 			}
-			else if (item._Kxc("ComponentDelimiter"))
+			else if (item.Is("ComponentDelimiter"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
-					return Convert.ToString(this.GetDelimiters()._Qle()) ?? "";
+					return Convert.ToString(this.GetDelimiters().SubElementSeparator()) ?? "";
 				}
 				this.customDelimiters = this.GetDelimiters();
-				this.customDelimiters._YJ(this.ReadChar(item));
+				this.customDelimiters.SetSubElementSeparator(this.ReadChar(item));
 				this.hasCustomDelimiters = true;
 			}
-			else if (item._Kxc("ReleaseChar"))
+			else if (item.Is("ReleaseChar"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
-					return Convert.ToString(this.GetDelimiters()._DSC()) ?? "";
+					return Convert.ToString(this.GetDelimiters().ReleaseCharacter()) ?? "";
 				}
 				this.customDelimiters = this.GetDelimiters();
-				this.customDelimiters._S6b(this.ReadChar(item));
+				this.customDelimiters.SetReleaseCharacter(this.ReadChar(item));
 				this.hasCustomDelimiters = true;
 			}
-			else if (item._Kxc("RepetitionChar"))
+			else if (item.Is("RepetitionChar"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
-					return Convert.ToString(this.GetDelimiters()._g8E()) ?? "";
+					return Convert.ToString(this.GetDelimiters().RepetitionSeparator()) ?? "";
 				}
 				this.customDelimiters = this.GetDelimiters();
-				this.customDelimiters._tpB(this.ReadCharValue(item, true));
+				this.customDelimiters.SetRepetitionSeparator(this.ReadCharValue(item, true));
 				this.hasCustomDelimiters = true;
 			}
-			else if (item._Kxc("ExpandQualifierValues"))
+			else if (item.Is("ExpandQualifierValues"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.GetExpandQualifierValues().ToString() ?? "";
 				}
-				this.SetExpandQualifierValues(item._wBB());
+				this.SetExpandQualifierValues(item.GetBool());
 				this.writer.SetExpandQualifierValues(this.GetExpandQualifierValues());
 			}
-			else if (item._Kxc("IncludeUNA") || item._Kxc("IncludeEmptyElements"))
+			else if (item.Is("IncludeUNA") || item.Is("IncludeEmptyElements"))
 			{
 				return this.writer.ApplyProperty(item);
 			}
-			else if (item._Kxc("Namespace"))
+			else if (item.Is("Namespace"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.xmlNamespace;
 				}
-				this.xmlNamespace = item._eb();
+				this.xmlNamespace = item.GetValue();
 			}
-			else if (item._Kxc("UseSchemaId"))
+			else if (item.Is("UseSchemaId"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.useSchemaId.ToString() ?? "";
 				}
-				this.useSchemaId = item._wBB();
+				this.useSchemaId = item.GetBool();
 			}
-			else if (item._Kxc("PreserveWhitespace"))
+			else if (item.Is("PreserveWhitespace"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.preserveWhitespace.ToString() ?? "";
 				}
-				this.preserveWhitespace = item._wBB();
+				this.preserveWhitespace = item.GetBool();
 			}
-			else if (item._Kxc("GenerateXMLEDI") && item._ahB())
+			else if (item.Is("GenerateXMLEDI") && item.IsQuery())
 			{
 				return this.GenerateSampleXml();
 			}
-			else if (item._Kxc("GenerateXMLEDIIncludeMeta"))
+			else if (item.Is("GenerateXMLEDIIncludeMeta"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.sampleIncludeMeta.ToString() ?? "";
 				}
-				this.sampleIncludeMeta = item._wBB();
+				this.sampleIncludeMeta = item.GetBool();
 			}
-			else if (item._Kxc("GenerateXMLEDIIncludeNullAttr"))
+			else if (item.Is("GenerateXMLEDIIncludeNullAttr"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.sampleIncludeNullAttr.ToString() ?? "";
 				}
-				this.sampleIncludeNullAttr = item._wBB();
+				this.sampleIncludeNullAttr = item.GetBool();
 			}
-			else if (item._Kxc("GetFieldValue") && item._ahB())
+			else if (item.Is("GetFieldValue") && item.IsQuery())
 			{
-				return this.GetFieldValue(item._EPb());
+				return this.GetFieldValue(item.GetParameter());
 			}
-			else if (item._Kxc("AlwaysOutputFunctionalGroup"))
+			else if (item.Is("AlwaysOutputFunctionalGroup"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.alwaysOutputFunctionalGroup.ToString() ?? "";
 				}
-				this.alwaysOutputFunctionalGroup = item._wBB();
+				this.alwaysOutputFunctionalGroup = item.GetBool();
 			}
-			else if (item._Kxc("OutputDelimitersAttrInXML"))
+			else if (item.Is("OutputDelimitersAttrInXML"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.outputDelimitersAttr.ToString() ?? "";
 				}
-				this.outputDelimitersAttr = item._wBB();
+				this.outputDelimitersAttr = item.GetBool();
 			}
-			else if (item._Kxc("LastIXControlNumber"))
+			else if (item.Is("LastIXControlNumber"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.parser.GetTransactionType() ?? "";
 				}
 			}
-			else if (item._Kxc("LastTransactionControlNumber"))
+			else if (item.Is("LastTransactionControlNumber"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return this.parser.GetGroupCode() ?? "";
 				}
@@ -1130,8 +1130,8 @@ namespace Ibe200.Database
 			int separator = rule.IndexOf(":", StringComparison.Ordinal);
 			if (separator >= 0)
 			{
-				source[0] = StringUtil._hyB(rule, 0, separator);
-				target[0] = StringUtil._3VA(rule, separator + 1);
+				source[0] = StringUtil.Substring(rule, 0, separator);
+				target[0] = StringUtil.Substring(rule, separator + 1);
 			}
 			else
 			{
@@ -1230,7 +1230,7 @@ namespace Ibe200.Database
 			System.IO.StreamReader reader = null;
 			try
 			{
-				reader = new System.IO.StreamReader(Core.StreamHelper._2SB(stream), Encoding.GetEncoding(this.encoding));
+				reader = new System.IO.StreamReader(Core.StreamHelper.ToStream(stream), Encoding.GetEncoding(this.encoding));
 				char[] buffer = new char[10000];
 				int read = 0;
 				this.parser.EnsureEnvelopeStarted();
@@ -1242,13 +1242,13 @@ namespace Ibe200.Database
 					}
 					// Called after each 10000-character chunk; ParseFile and ParseText do not make
 					// this call.
-					this._hEB(0);
+					this.DoEvents(0);
 				}
 				this.parser.Flush();
 			}
 			catch (System.IO.IOException ex)
 			{
-				throw new EngineException(ex, _6Nc, EngineException._jNc(ex));
+				throw new EngineException(ex, ErrorReadFailed, EngineException.GetMessage(ex));
 			}
 		}
 
@@ -1257,7 +1257,7 @@ namespace Ibe200.Database
 			System.IO.TextReader reader = null;
 			try
 			{
-				reader = HashtableHelper._H4(new Core.FileInputStream(fileName), this.encoding);
+				reader = HashtableHelper.CreateReader(new Core.FileInputStream(fileName), this.encoding);
 				char[] buffer = new char[10000];
 				int read = 0;
 				this.parser.EnsureEnvelopeStarted();
@@ -1272,7 +1272,7 @@ namespace Ibe200.Database
 			}
 			catch (System.IO.IOException ex)
 			{
-				throw new EngineException(ex, _6Nc, "Could not parse EDI file: " + EngineException._jNc(ex));
+				throw new EngineException(ex, ErrorReadFailed, "Could not parse EDI file: " + EngineException.GetMessage(ex));
 			}
 			finally
 			{
@@ -1592,11 +1592,11 @@ namespace Ibe200.Database
 		{
 			if (this.inputFormat == 0)
 			{
-				for (int count = this.renamingSources._zNE(), i = 0; i < count; i++)
+				for (int count = this.renamingSources.Size(), i = 0; i < count; i++)
 				{
-					if (name.Equals(this.renamingSources._ikd(i)))
+					if (name.Equals(this.renamingSources.Get(i)))
 					{
-						return (string)(this.renamingTargets._ikd(i));
+						return (string)(this.renamingTargets.Get(i));
 					}
 				}
 			}
@@ -1609,7 +1609,7 @@ namespace Ibe200.Database
 		/// </summary>
 		private string GetLoopPath(string name)
 		{
-			int count = this.loopStack._zNE();
+			int count = this.loopStack.Size();
 			if (count == 0)
 			{
 				return name;
@@ -1617,7 +1617,7 @@ namespace Ibe200.Database
 			string path = "";
 			for (int i = 0; i < count; i++)
 			{
-				path = path + (string)(this.loopStack._ikd(i)) + "/";
+				path = path + (string)(this.loopStack.Get(i)) + "/";
 			}
 			path += name;
 			return path;
@@ -1632,7 +1632,7 @@ namespace Ibe200.Database
 			// An existing file is refused unless OverwriteFiles is set.
 			if (!this.overwriteFiles && Hl7Utilities.IsValidDocument(fileName))
 			{
-				throw new EngineException(_HIA, "File exists and overwrite is set to false.");
+				throw new EngineException(ErrorWriteFailed, "File exists and overwrite is set to false.");
 			}
 			Core.StreamHelper stream = null;
 			try
@@ -1641,7 +1641,7 @@ namespace Ibe200.Database
 			}
 			catch (Exception)
 			{
-				throw new EngineException(_HIA, "Failed to create output stream for the file '" + fileName + "'.");
+				throw new EngineException(ErrorWriteFailed, "Failed to create output stream for the file '" + fileName + "'.");
 			}
 			return stream;
 		}
@@ -1748,7 +1748,7 @@ namespace Ibe200.Database
 			}
 			string name = this.ApplyRenamingRule(group.GetName());
 			// A rule mapping to an empty name drops the segment and its elements entirely.
-			if (name != null && this._FK(name) == 0)
+			if (name != null && this.TextLength(name) == 0)
 			{
 				return;
 			}
@@ -1757,7 +1757,7 @@ namespace Ibe200.Database
 				string path = this.GetLoopPath(group.GetName());
 				// With no renaming, no original name is passed, so no SegmentName attribute is
 				// written.
-				if (this._NaA(name, group.GetName()) == 0)
+				if (this.CompareText(name, group.GetName()) == 0)
 				{
 					this.writer.StartSegment(path, null, null, isTrailer);
 				}
@@ -1785,7 +1785,7 @@ namespace Ibe200.Database
 				{
 					RepeatingElement element = group.GetSegment(i);
 					string name = this.ApplyRenamingRule(element.GetName());
-					if (name == null || this._FK(name) != 0)
+					if (name == null || this.TextLength(name) != 0)
 					{
 						this.writer.WriteElementDefinition(element, name);
 					}
@@ -1806,7 +1806,7 @@ namespace Ibe200.Database
 			// Any dialect other than X12 gets EDIFACT UNB and UNG headers in the meta sections.
 			bool isX12 = this.componentType == 1;
 			this.declaredTypes.Clear();
-			this.typeDefinitions._nyB();
+			this.typeDefinitions.Clear();
 			this.restrictions.Clear();
 			sb.Append("<?" + "xml version=\"1.0\"?>\r\n<xs:schema attributeFormDefault=\"unqualified\" \r\n  elementFormDefault=\"qualified\"\r\n  xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"\r\n  targetNamespace=\"" + this.xmlNamespace + "\"\r\n  xmlns=\"" + this.xmlNamespace + "\">\r\n");
 			sb.Append("  <xs:element name=\"Interchange\">\r\n    <xs:complexType>\r\n      <xs:sequence>\r\n        <xs:element name=\"Meta\">\r\n          <xs:complexType>\r\n            <xs:sequence>\r\n");
@@ -1830,13 +1830,13 @@ namespace Ibe200.Database
 			for (int i = 0; i < interchangeHeader.GetElementCount(); i++)
 			{
 				SchemaNode3 node = interchangeHeader.GetElement(i);
-				if (node._iid() == 1)
+				if (node.GetElementKind() == 1)
 				{
 					this.AppendSimpleElement(sb, indent, (ElementDefinition)node, null);
 				}
 				else
 				{
-					if (node._iid() == 2)
+					if (node.GetElementKind() == 2)
 					{
 						this.AppendCompositeElement(sb, indent, (CompositeNode)node, null);
 					}
@@ -1866,13 +1866,13 @@ namespace Ibe200.Database
 			for (int i = 0; i < groupHeader.GetElementCount(); i++)
 			{
 				SchemaNode3 node = groupHeader.GetElement(i);
-				if (node._iid() == 1)
+				if (node.GetElementKind() == 1)
 				{
 					this.AppendSimpleElement(sb, indent, (ElementDefinition)node, null);
 				}
 				else
 				{
-					if (node._iid() == 2)
+					if (node.GetElementKind() == 2)
 					{
 						this.AppendCompositeElement(sb, indent, (CompositeNode)node, null);
 					}
@@ -1893,10 +1893,10 @@ namespace Ibe200.Database
 			sb.Append("    </xs:sequence>\r\n  </xs:complexType>\r\n");
 			indent = "  ";
 			this.AppendTransactionSetTypes(sb, indent, schemas);
-			sb.Append(this.typeDefinitions._Aac());
-			for (int i = 0; i < this.restrictions._zNE(); i++)
+			sb.Append(this.typeDefinitions.GetValue());
+			for (int i = 0; i < this.restrictions.Size(); i++)
 			{
-				((StringRestriction)this.restrictions._ikd(i)).WriteSchema(sb, indent);
+				((StringRestriction)this.restrictions.Get(i)).WriteSchema(sb, indent);
 			}
 			sb.Append("</xs:schema>");
 		}
@@ -1907,7 +1907,7 @@ namespace Ibe200.Database
 			sb.Append(indent + "<xs:complexType name=\"transactionset\">\r\n");
 			// More than one loaded schema gives an xs:choice of transaction sets; with one it is a
 			// sequence.
-			if (schemas._zNE() > 1)
+			if (schemas.Size() > 1)
 			{
 				sb.Append(indent + "  <xs:choice>\r\n");
 			}
@@ -1915,14 +1915,14 @@ namespace Ibe200.Database
 			{
 				sb.Append(indent + "  <xs:sequence>\r\n");
 			}
-			for (int i = 0; i < schemas._zNE(); i++)
+			for (int i = 0; i < schemas.Size(); i++)
 			{
-				string name = EdiDocumentBuilder.GetErrorCode((DocumentNode)schemas._ikd(i));
+				string name = EdiDocumentBuilder.GetErrorCode((DocumentNode)schemas.Get(i));
 				string typeName = name + "-Type";
 				sb.Append(indent + "    <xs:element name=\"" + name + "\" type=\"" + typeName + "\"/>\r\n");
 				typeNames.Add((object)typeName);
 			}
-			if (schemas._zNE() > 1)
+			if (schemas.Size() > 1)
 			{
 				sb.Append(indent + "  </xs:choice>\r\n");
 			}
@@ -1931,9 +1931,9 @@ namespace Ibe200.Database
 				sb.Append(indent + "  </xs:sequence>\r\n");
 			}
 			sb.Append(indent + "</xs:complexType>\r\n");
-			for (int i = 0; i < schemas._zNE(); i++)
+			for (int i = 0; i < schemas.Size(); i++)
 			{
-				this.AppendTransactionSetType(sb, indent, (DocumentNode)schemas._ikd(i), (string)(typeNames._ikd(i)));
+				this.AppendTransactionSetType(sb, indent, (DocumentNode)schemas.Get(i), (string)(typeNames.Get(i)));
 			}
 		}
 
@@ -1949,13 +1949,13 @@ namespace Ibe200.Database
 			for (int i = 0; i < header.GetElementCount(); i++)
 			{
 				SchemaNode3 node = header.GetElement(i);
-				if (node._iid() == 1)
+				if (node.GetElementKind() == 1)
 				{
 					this.AppendSimpleElement(sb, childIndent, (ElementDefinition)node, null);
 				}
 				else
 				{
-					if (node._iid() == 2)
+					if (node.GetElementKind() == 2)
 					{
 						this.AppendCompositeElement(sb, childIndent, (CompositeNode)node, null);
 					}
@@ -2049,16 +2049,16 @@ namespace Ibe200.Database
 
 		private string FormatElementMaxOccurs(SchemaNode3 node)
 		{
-			if (node._RIC() == -1)
+			if (node.GetMaxOccurs() == -1)
 			{
 				return "unbounded";
 			}
-			return Convert.ToString(node._RIC());
+			return Convert.ToString(node.GetMaxOccurs());
 		}
 
 		private string GetNillableAttribute(ElementDefinition element)
 		{
-			if (element._jPB() && element.GetMinLength() > 0)
+			if (element.IsOptional() && element.GetMinLength() > 0)
 			{
 				return "nillable=\"true\"";
 			}
@@ -2072,7 +2072,7 @@ namespace Ibe200.Database
 				return;
 			}
 			string name = this.ApplyRenamingRule(segment.GetTag());
-			if (name != null && this._FK(name) == 0)
+			if (name != null && this.TextLength(name) == 0)
 			{
 				return;
 			}
@@ -2097,13 +2097,13 @@ namespace Ibe200.Database
 			{
 				SchemaNode3 node = segment.GetElement(i);
 				StringBuilder element = new StringBuilder();
-				if (node._iid() == 1)
+				if (node.GetElementKind() == 1)
 				{
 					this.AppendSimpleElement(element, childIndent, (ElementDefinition)node, elementName);
 				}
 				else
 				{
-					if (node._iid() == 2)
+					if (node.GetElementKind() == 2)
 					{
 						this.AppendCompositeElement(element, childIndent, (CompositeNode)node, elementName);
 					}
@@ -2135,7 +2135,7 @@ namespace Ibe200.Database
 			}
 			sb.Append(indent + "    </xs:sequence>\r\n");
 			sb.Append(indent + "    <xs:attribute name=\"type\" type=\"xs:string\" fixed=\"Segment\" use=\"required\"/>\r\n");
-			if (this._NaA(name, segment.GetTag()) != 0)
+			if (this.CompareText(name, segment.GetTag()) != 0)
 			{
 				sb.Append(indent + "    <xs:attribute name=\"SegmentName\" type=\"xs:string\" fixed=\"" + segment.GetTag() + "\" use=\"required\"/>\r\n");
 			}
@@ -2148,7 +2148,7 @@ namespace Ibe200.Database
 		{
 			// The schema id is used only when UseSchemaId is set and the id is non-empty; the name
 			// is then renamed and made an identifier.
-			string name = Hl7Utilities.ToIdentifier(this.ApplyRenamingRule((this.useSchemaId && this._FK(element._UtC()) > 0) ? element._UtC() : element._02e()));
+			string name = Hl7Utilities.ToIdentifier(this.ApplyRenamingRule((this.useSchemaId && this.TextLength(element.GetId()) > 0) ? element.GetId() : element.GetName()));
 			if (nameOut != null && nameOut.Length != 0)
 			{
 				nameOut[0] = name;
@@ -2165,7 +2165,7 @@ namespace Ibe200.Database
 				"\" type=\"",
 				name,
 				"\" minOccurs=\"",
-				element._P9D(),
+				element.GetMinOccurs(),
 				"\" maxOccurs=\"",
 				this.FormatElementMaxOccurs(element),
 				"\" ",
@@ -2186,13 +2186,13 @@ namespace Ibe200.Database
 					typeDefinition = "  <xs:complexType name=\"" + name + "\">\r\n    <xs:simpleContent>\r\n      <xs:extension base=\"" + this.GetRestrictionType(element) + "\">\r\n        <xs:attribute name=\"desc\" type=\"xs:string\"/>\r\n      </xs:extension>\r\n    </xs:simpleContent>\r\n  </xs:complexType>\r\n";
 				}
 				this.declaredTypes.Add((object)name);
-				this.typeDefinitions._ENd(typeDefinition);
+				this.typeDefinitions.Append(typeDefinition);
 			}
 		}
 
 		private void AppendCompositeElement(StringBuilder sb, string indent, CompositeNode composite, string[] nameOut)
 		{
-			string name = Hl7Utilities.ToIdentifier(this.ApplyRenamingRule((this.useSchemaId && this._FK(composite._UtC()) > 0) ? composite._UtC() : composite._02e()));
+			string name = Hl7Utilities.ToIdentifier(this.ApplyRenamingRule((this.useSchemaId && this.TextLength(composite.GetId()) > 0) ? composite.GetId() : composite.GetName()));
 			if (nameOut != null && nameOut.Length != 0)
 			{
 				nameOut[0] = name;
@@ -2209,7 +2209,7 @@ namespace Ibe200.Database
 				"\" type=\"",
 				name,
 				"\" minOccurs=\"",
-				composite._P9D(),
+				composite.GetMinOccurs(),
 				"\" maxOccurs=\"",
 				this.FormatElementMaxOccurs(composite),
 				"\" />\r\n"
@@ -2223,7 +2223,7 @@ namespace Ibe200.Database
 				{
 					SchemaNode3 node = composite.GetChild(i);
 					StringBuilder child = new StringBuilder();
-					if (node._Cfb())
+					if (node.IsComposite())
 					{
 						this.AppendCompositeElement(child, "      ", (CompositeNode)node, childName);
 					}
@@ -2244,30 +2244,30 @@ namespace Ibe200.Database
 						}
 					}
 				}
-				this.typeDefinitions._ENd("  <xs:complexType name=\"");
-				this.typeDefinitions._ENd(name);
-				this.typeDefinitions._ENd("\">\r\n");
-				this.typeDefinitions._ENd("    <xs:sequence>\r\n");
+				this.typeDefinitions.Append("  <xs:complexType name=\"");
+				this.typeDefinitions.Append(name);
+				this.typeDefinitions.Append("\">\r\n");
+				this.typeDefinitions.Append("    <xs:sequence>\r\n");
 				if (seen.Count < composite.GetChildCount())
 				{
-					this.typeDefinitions._ENd("      <xs:choice maxOccurs=\"unbounded\">\r\n");
+					this.typeDefinitions.Append("      <xs:choice maxOccurs=\"unbounded\">\r\n");
 				}
-				this.typeDefinitions._ENd(children.ToString());
+				this.typeDefinitions.Append(children.ToString());
 				if (seen.Count < composite.GetChildCount())
 				{
-					this.typeDefinitions._ENd("      </xs:choice>\r\n");
+					this.typeDefinitions.Append("      </xs:choice>\r\n");
 				}
-				this.typeDefinitions._ENd("    </xs:sequence>\r\n");
-				this.typeDefinitions._ENd("    <xs:attribute name=\"");
-				this.typeDefinitions._ENd("type");
-				this.typeDefinitions._ENd("\" type=\"xs:string\"");
-				this.typeDefinitions._ENd(" fixed=\"");
-				this.typeDefinitions._ENd("Composite");
-				this.typeDefinitions._ENd("\"/>\r\n");
-				this.typeDefinitions._ENd("    <xs:attribute name=\"");
-				this.typeDefinitions._ENd("desc");
-				this.typeDefinitions._ENd("\" type=\"xs:string\"/>\r\n");
-				this.typeDefinitions._ENd("  </xs:complexType>\r\n");
+				this.typeDefinitions.Append("    </xs:sequence>\r\n");
+				this.typeDefinitions.Append("    <xs:attribute name=\"");
+				this.typeDefinitions.Append("type");
+				this.typeDefinitions.Append("\" type=\"xs:string\"");
+				this.typeDefinitions.Append(" fixed=\"");
+				this.typeDefinitions.Append("Composite");
+				this.typeDefinitions.Append("\"/>\r\n");
+				this.typeDefinitions.Append("    <xs:attribute name=\"");
+				this.typeDefinitions.Append("desc");
+				this.typeDefinitions.Append("\" type=\"xs:string\"/>\r\n");
+				this.typeDefinitions.Append("  </xs:complexType>\r\n");
 				this.declaredTypes.Add((object)name);
 			}
 		}
@@ -2280,9 +2280,9 @@ namespace Ibe200.Database
 			StringRestriction restriction = new StringRestriction(element.GetMinLength(), element.GetMaxLength());
 			if (!restriction.IsDefault())
 			{
-				for (int i = 0; i < this.restrictions._zNE(); i++)
+				for (int i = 0; i < this.restrictions.Size(); i++)
 				{
-					if (restriction.IsSameAs((StringRestriction)this.restrictions._ikd(i)))
+					if (restriction.IsSameAs((StringRestriction)this.restrictions.Get(i)))
 					{
 						return restriction.GetTypeName();
 					}
@@ -2296,18 +2296,18 @@ namespace Ibe200.Database
 		private string GenerateSampleXml()
 		{
 			Core.ObjectList schemas = this.GetSchemaOptions().GetLoadedItems();
-			if (schemas._zNE() == 0)
+			if (schemas.Size() == 0)
 			{
 				throw new EngineException(1005, "No schema.");
 			}
 			// Only the last loaded schema is used for the sample.
-			DocumentNode schema = (DocumentNode)schemas._ikd(schemas._zNE() - 1);
+			DocumentNode schema = (DocumentNode)schemas.Get(schemas.Size() - 1);
 			RecordCodecBase codec = this.GetStrategy();
 			SegmentNode interchangeHeader = codec.CreateNode(codec.GetFirstSlot());
 			SegmentNode groupHeader = codec.CreateNode(codec.GetSecondSlot());
 			StringBuilder sb = new StringBuilder();
 			string indent = "  ";
-			string newLine = _yNb;
+			string newLine = CrLf;
 			sb.Append("<?" + "xml version=\"1.0\" encoding=\"utf-8\"?>");
 			sb.Append(newLine);
 			sb.Append("<Interchange Delimiters=\"Delimiters1\" xmlns=\"" + this.xmlNamespace + "\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">");
@@ -2366,12 +2366,12 @@ namespace Ibe200.Database
 			{
 				return null;
 			}
-			string[] parts = StringUtil._BYB(path, ",", true);
+			string[] parts = StringUtil.Split(path, ",", true);
 			if (parts.Length == 0 || parts.Length > 4)
 			{
 				return null;
 			}
-			int index = StringUtil._Wle(parts[0]);
+			int index = StringUtil.ParseInt(parts[0]);
 			if (index < 0 || index >= group.SegmentCount())
 			{
 				return null;
@@ -2381,7 +2381,7 @@ namespace Ibe200.Database
 			{
 				return element.GetCurrentRaw();
 			}
-			index = StringUtil._Wle(parts[1]);
+			index = StringUtil.ParseInt(parts[1]);
 			// Repeat index 0 is always accepted, even when the element has no repeats.
 			if (index < 0 || (index > 0 && index >= element.GetRepeatCount()))
 			{
@@ -2392,7 +2392,7 @@ namespace Ibe200.Database
 			{
 				return element.GetCurrentRaw();
 			}
-			index = StringUtil._Wle(parts[2]);
+			index = StringUtil.ParseInt(parts[2]);
 			if (index < 0 || index >= element.GetRepetitionCount())
 			{
 				return null;
@@ -2402,7 +2402,7 @@ namespace Ibe200.Database
 			{
 				return component.GetValue();
 			}
-			index = StringUtil._Wle(parts[3]);
+			index = StringUtil.ParseInt(parts[3]);
 			if (index < 0 || index >= component.CountChildren())
 			{
 				return null;
@@ -2492,13 +2492,13 @@ namespace Ibe200.Database
 			for (int i = 0; i < segment.GetElementCount(); i++)
 			{
 				SchemaNode3 node = segment.GetElement(i);
-				if (node._iid() == 1)
+				if (node.GetElementKind() == 1)
 				{
 					this.AppendSampleElement(sb, indent + step, step, newLine, (ElementDefinition)node);
 				}
 				else
 				{
-					if (node._iid() == 2)
+					if (node.GetElementKind() == 2)
 					{
 						this.AppendSampleComposite(sb, indent + step, step, newLine, (CompositeNode)node);
 					}
@@ -2511,7 +2511,7 @@ namespace Ibe200.Database
 
 		private void AppendSampleElement(StringBuilder sb, string indent, string step, string newLine, ElementDefinition element)
 		{
-			string name = Hl7Utilities.ToIdentifier(this.ApplyRenamingRule((this.useSchemaId && this._FK(element._UtC()) > 0) ? element._UtC() : element._02e()));
+			string name = Hl7Utilities.ToIdentifier(this.ApplyRenamingRule((this.useSchemaId && this.TextLength(element.GetId()) > 0) ? element.GetId() : element.GetName()));
 			if (name.Length <= 0)
 			{
 				return;
@@ -2535,7 +2535,7 @@ namespace Ibe200.Database
 
 		private void AppendSampleComposite(StringBuilder sb, string indent, string step, string newLine, CompositeNode composite)
 		{
-			string name = Hl7Utilities.ToIdentifier(this.ApplyRenamingRule((this.useSchemaId && this._FK(composite._UtC()) > 0) ? composite._UtC() : composite._02e()));
+			string name = Hl7Utilities.ToIdentifier(this.ApplyRenamingRule((this.useSchemaId && this.TextLength(composite.GetId()) > 0) ? composite.GetId() : composite.GetName()));
 			if (name.Length <= 0)
 			{
 				return;
@@ -2546,7 +2546,7 @@ namespace Ibe200.Database
 			for (int i = 0; i < composite.GetChildCount(); i++)
 			{
 				SchemaNode3 node = composite.GetChild(i);
-				if (node._Cfb())
+				if (node.IsComposite())
 				{
 					this.AppendSampleComposite(sb, indent + step, step, newLine, (CompositeNode)node);
 				}
@@ -2756,7 +2756,7 @@ namespace Ibe200.Database
 			this.RaiseEndLoop();
 			this.EndLoopOutput();
 			// Removes the innermost loop name; assumes every end matches an earlier start.
-			this.loopStack._3pd(this.loopStack._zNE() - 1);
+			this.loopStack.RemoveAt(this.loopStack.Size() - 1);
 		}
 
 		public void Accept(SegmentGroup group)
@@ -2791,7 +2791,7 @@ namespace Ibe200.Database
 			{
 				try
 				{
-					this.outputStream._Pxd(outputData);
+					this.outputStream.Write(outputData);
 				}
 				catch (Exception)
 				{
@@ -2802,11 +2802,11 @@ namespace Ibe200.Database
 			{
 				// With no output stream, output is decoded with the writer encoding and buffered
 				// for GetOutputData.
-				this.outputBuffer._ENd(StringUtil._cHe(outputData, this.writer.GetEncoding()));
+				this.outputBuffer.Append(StringUtil.GetString(outputData, this.writer.GetEncoding()));
 			}
 		}
 
-		public override void RaiseError(int errorCode, string description)
+		public override void ReportError(int errorCode, string description)
 		{
 			if (this.eventSink != null)
 			{
@@ -2816,7 +2816,7 @@ namespace Ibe200.Database
 
 		void IWarningEvents.FireError(int errorCode, string description)
 		{
-			this.RaiseError(errorCode, description);
+			this.ReportError(errorCode, description);
 		}
 
 		public virtual void RaiseResolveSchema(string schemaName, string standardVersion)

@@ -80,7 +80,7 @@ namespace Ibe200.Database
 		{
 			// A space in the repetition slot means no repetition separator, so it is turned into
 			// '\0' before the base stores the delimiters.
-			ApplyRepetitionSeparator(delimiters, delimiters.GetRepetitionSeparator());
+			ApplyRepetitionSeparator(delimiters, delimiters.RepetitionSeparator());
 			base.LoadBuffer(delimiters);
 		} //LoadBuffer()
 
@@ -100,9 +100,9 @@ namespace Ibe200.Database
 			// Default EDIFACT delimiters, used when no UNA segment is present.
 			delimiters.SetElementSeparator('+');
 			delimiters.SetSegmentTerminator('\'');
-			delimiters.SetComponentSeparator(':');
+			delimiters.SetSubElementSeparator(':');
 			delimiters.SetRepetitionSeparator('*');
-			delimiters.SetReleaseChar('?');
+			delimiters.SetReleaseCharacter('?');
 		} //ResetBuffer()
 
 		public override string FormatValue(SegmentGroup record)
@@ -217,12 +217,12 @@ namespace Ibe200.Database
 			// char, repetition separator or a space. For the defaults this gives "UNA:+.?*'".
 			string una =
 				"UNA" +
-				delimiters.GetComponentSeparator() +
-				delimiters.GetElementSeparator() + 
+				delimiters.SubElementSeparator() +
+				delimiters.ElementSeparator() + 
 				"." +
-				delimiters.GetReleaseChar() +
+				delimiters.ReleaseCharacter() +
 				GetRepetitionOrSpace(delimiters);
-			char terminator = delimiters.GetSegmentTerminator();
+			char terminator = delimiters.SegmentTerminator();
 			// A '\0' terminator is left off, so the signature is then one character shorter.
 			if (terminator != 0)
 			{
@@ -313,7 +313,7 @@ namespace Ibe200.Database
 				throw new EngineException(1099, "Could not locate UNB segment. Make sure the Encoding set matches the document encoding.");
 			}
 
-			char separator = GetWorkBuffer().GetComponentSeparator();
+			char separator = GetWorkBuffer().SubElementSeparator();
 			// The syntax version is the single character after the first component separator, as
 			// in "UNB+UNOC:3+", which gives 3. If no separator is found, IndexOf returns -1 and
 			// character 0 is read instead.
@@ -525,9 +525,9 @@ namespace Ibe200.Database
 
 		private static char GetRepetitionOrSpace(Delimiters delimiters)
 		{
-			if (delimiters.GetRepetitionSeparator() != 0)
+			if (delimiters.RepetitionSeparator() != 0)
 			{
-				return delimiters.GetRepetitionSeparator();
+				return delimiters.RepetitionSeparator();
 			}
 			return ' ';
 		} //GetRepetitionOrSpace()
@@ -550,10 +550,10 @@ namespace Ibe200.Database
 			// The UNA fields are read at fixed positions after "UNA". The decimal mark at position
 			// 5 is skipped. The text must be at least eight characters long or indexing throws.
 			int position = 3;
-			delimiters.SetComponentSeparator(una[position++]);
+			delimiters.SetSubElementSeparator(una[position++]);
 			delimiters.SetElementSeparator(una[position++]);
 			position++;
-			delimiters.SetReleaseChar(una[position++]);
+			delimiters.SetReleaseCharacter(una[position++]);
 			ApplyRepetitionSeparator(delimiters, una[position++]);
 			char terminator = '\0';
 			// The terminator is optional; a missing one, or a CR or LF in its place, is stored as

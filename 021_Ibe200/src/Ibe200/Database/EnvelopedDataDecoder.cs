@@ -163,7 +163,7 @@ namespace Ibe200.Database
 				   System.String algorithm = bundle.PbeParameterSet._3QA._BaB._19A;
 				   if (!useRawIdentifiers)
 				   {
-					   EncryptedContentInfo parameters = bundle.PbeParameterSet._3QA._J4;
+					   Asn1Element parameters = bundle.PbeParameterSet._3QA._J4;
 					   int keySize = 0;
 					   // The RC2 key size takes part in the name mapping; other ciphers pass 0.
 					   if (parameters._G9() && parameters is Rc2CbcParameters)

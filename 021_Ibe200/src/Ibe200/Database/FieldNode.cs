@@ -7,10 +7,10 @@ namespace Ibe200.Database {
 	/// </summary>
 	internal class FieldNode : ValidationErrorRecorder {
 		/// <summary>
-		/// Calls _Faf(5) for every new instance.
+		/// Mode 5 is set for every new instance.
 		/// </summary>
 		public FieldNode(object owner, object context) : base(owner, context) {	
-			_Faf(5);
+			SetMode(5);
 		}
 	}
 }

@@ -32,9 +32,9 @@ return 4;
 public override void ResetBuffer(Delimiters delimiters) {
 delimiters.SetElementSeparator((char)0);
 delimiters.SetSegmentTerminator((char)0);
-delimiters.SetComponentSeparator((char)0);
+delimiters.SetSubElementSeparator((char)0);
 delimiters.SetRepetitionSeparator((char)0);
-delimiters.SetReleaseChar((char)0);
+delimiters.SetReleaseCharacter((char)0);
 }
 public override string FormatValue(SegmentGroup group) {
 return "";
@@ -77,8 +77,8 @@ group.AddSegment(new RepeatingElement());
 RepeatingElement element=group.GetSegment(i);
 string value=remaining;
 if(value.Length>field.GetMaxLength()) {
-value=StringUtil.SubstringRange(value,0,field.GetMaxLength());
-remaining=StringUtil.SubstringFrom(remaining,field.GetMaxLength());
+value=StringUtil.Substring(value,0,field.GetMaxLength());
+remaining=StringUtil.Substring(remaining,field.GetMaxLength());
 }
 else {
 StringBuilder padded=new StringBuilder(value);
@@ -152,10 +152,10 @@ for(;start<value.Length&&(value[start]=='\r'||value[start]=='\n');start++) {
 // characters) hold the control number. The control number stays empty when the record is shorter
 // than 33 characters.
 if(start>=0&&value.Length>=start+5) {
-controlNumber=StringUtil.SubstringRange(value,start+3,start+5);
+controlNumber=StringUtil.Substring(value,start+3,start+5);
 SetText(controlNumber);
 if(value.Length>=start+33) {
-controlNumber=StringUtil.SubstringRange(value,start+28,start+33);
+controlNumber=StringUtil.Substring(value,start+28,start+33);
 }
 else {
 controlNumber="";

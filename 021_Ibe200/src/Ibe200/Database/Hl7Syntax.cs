@@ -47,11 +47,11 @@ internal class Hl7Syntax : RecordCodecBase
     // Default HL7 delimiters; CreateRecord overrides them from each header's own encoding
     // characters.
     d.SetSegmentTerminator('\r');
-    d.SetFieldSeparator('|');
-    d.SetComponentSeparator('^');
+    d.SetElementSeparator('|');
+    d.SetSubElementSeparator('^');
     d.SetRepetitionSeparator('~');
-    d.SetEscapeChar('\\');
-    d.SetSubcomponentSeparator('&');
+    d.SetReleaseCharacter('\\');
+    d.SetAlternateSubSeparator('&');
   }
   public override void Reset()
   {
@@ -168,11 +168,11 @@ internal class Hl7Syntax : RecordCodecBase
     ss.SetSegmentTerminator('\r');
     // After the three-letter name come the field separator, then component, repetition, escape and
     // subcomponent characters, as in "MSH|^~\&|".
-    ss.SetFieldSeparator(data[3]);
-    ss.SetComponentSeparator(data[4]);
+    ss.SetElementSeparator(data[3]);
+    ss.SetSubElementSeparator(data[4]);
     ss.SetRepetitionSeparator(data[5]);
-    ss.SetEscapeChar(data[6]);
-    ss.SetSubcomponentSeparator(data[7]);
+    ss.SetReleaseCharacter(data[6]);
+    ss.SetAlternateSubSeparator(data[7]);
     String segName = StringUtil.Substring(data, 0, 3);
     // Only the first header sets this; later BHS or MSH headers leave it unchanged.
     if (fieldSep.Length <= 0)
@@ -184,9 +184,9 @@ internal class Hl7Syntax : RecordCodecBase
     segHelper.SetCurrentSegment(CreateNode(segName));
     // Characters 3 to 7 are replaced by two field separators, so "MSH|^~\&|A" becomes "MSH||A" and
     // the encoding characters are not split as data.
-    segName = segName + ss.GetFieldSeparator();
-    segName = segName + ss.GetFieldSeparator();
-    segName = segName + StringUtil.SubstringFrom(data, 8);
+    segName = segName + ss.ElementSeparator();
+    segName = segName + ss.ElementSeparator();
+    segName = segName + StringUtil.Substring(data, 8);
     segHelper.ParseText(startLoc, segName);
     segHelper.Flush();
     // Later segments are parsed with this header's delimiters.
@@ -194,9 +194,9 @@ internal class Hl7Syntax : RecordCodecBase
     SegmentGroup sData = segHelper.GetLastEntry();
     // The first two elements were parsed empty, so the separator and the four encoding characters
     // are restored, giving "|" and "^~\&".
-    sData.GetSegment(0).SetCurrentValue(ss.GetFieldSeparator().ToString() + "");
+    sData.GetSegment(0).SetCurrentValue(ss.ElementSeparator().ToString() + "");
     RepeatingElement f2 = sData.GetSegment(1);
-    String val = ss.GetComponentSeparator().ToString() + ss.GetRepetitionSeparator() + ss.GetEscapeChar() + ss.GetSubcomponentSeparator();
+    String val = ss.SubElementSeparator().ToString() + ss.RepetitionSeparator() + ss.ReleaseCharacter() + ss.EffectiveSubSeparator();
     f2.SetCurrentValue(val);
     return sData;
   }
@@ -270,7 +270,7 @@ internal class Hl7Syntax : RecordCodecBase
     if (IsActive())
     {
       // Traces the element just added, which is the last in the segment.
-      Tracer.TraceElement(0, s.GetElement(s.GetElementCount() - 1), name);
+      Tracer.Describe(0, s.GetElement(s.GetElementCount() - 1), name);
     }
   }
   private void AddComponent(CompositeNode f, int eType, int minOcc, int maxOcc, bool req, String desc)
@@ -278,7 +278,7 @@ internal class Hl7Syntax : RecordCodecBase
     f.AddNamedElement(eType, minOcc, maxOcc, req, desc);
     if (IsActive())
     {
-      Tracer.TraceElement(1, f.GetChild(f.GetChildCount() - 1), desc);
+      Tracer.Describe(1, f.GetChild(f.GetChildCount() - 1), desc);
     }
   }
   private void AddComposite(SegmentNode segSchema, String segTag, bool req, String desc, String comp)
@@ -322,7 +322,7 @@ internal class Hl7Syntax : RecordCodecBase
       // A code not listed leaves the composite with no components, though the tag is still set.
       AddComponent(f, 1, 1, 20, true, "Name Of Alternate Coding System\n");
     }
-    f.SetTag(segTag);
+    f.SetName(segTag);
   }
   private void InitSlots()
   {

@@ -429,7 +429,7 @@ internal class Hl7Utilities
       output = new FileOutputStream(new FilePath(path));
       if (writePrefix)
       {
-        output.WriteBytes(prefix);
+        output.Write(prefix);
       }
       if (source != null)
       {
@@ -438,12 +438,12 @@ internal class Hl7Utilities
         int read = 0;
         while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
         {
-          output.WriteRange(buffer, 0, read);
+          output.Write(buffer, 0, read);
         }
       }
       else
       {
-        output.WriteBytes(data);
+        output.Write(data);
       }
     }
     catch (Exception ex)
@@ -483,15 +483,15 @@ internal class Hl7Utilities
       output = new FileOutputStream(path);
       if (!StringUtil.IsNullOrEmpty(headers))
       {
-        output.WriteBytes(StringUtil.GetBytes(headers));
-        output.WriteBytes(ReferenceBase.NewLine);
+        output.Write(StringUtil.GetBytes(headers));
+        output.Write(ReferenceBase.NewLine);
       }
       // The Content-Length line is always written, with 0 for an empty body.
-      output.WriteBytes(StringUtil.GetBytes("Content-Length: " + content.Length));
-      output.WriteBytes(ReferenceBase.HeaderEnd);
+      output.Write(StringUtil.GetBytes("Content-Length: " + content.Length));
+      output.Write(ReferenceBase.HeaderEnd);
       if (content.Length != 0)
       {
-        output.WriteBytes(content);
+        output.Write(content);
       }
     }
     catch (FileNotFoundException ex)

@@ -325,14 +325,14 @@ namespace Ibe200.Database { internal abstract class RecordCodecBase : CloneableB
             // Without a definition, the value is only escaped and never padded.
             if (definition == null)
             {
-                  delimiters.AppendEscaped(value, output);
+                  delimiters.EscapeInto(value, output);
                   return;
             }
             string current = value;
             switch (definition.GetDataType())
             {
             case 3:
-                  delimiters.AppendEscaped(current, output);
+                  delimiters.EscapeInto(current, output);
                   // Text is escaped first, but the padding count comes from the unescaped value.
                   // An escaped value can therefore still end up shorter or longer than the minimum
                   // length.

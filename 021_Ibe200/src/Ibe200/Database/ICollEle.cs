@@ -98,7 +98,7 @@ namespace Ibe200.Database
 			{
 				return GetElement().GetName();
 			}
-			if (!StringUtil.IsEmpty(_name))
+			if (!StringUtil.IsNullOrEmpty(_name))
 			{
 				return _name;
 			}
@@ -124,15 +124,15 @@ namespace Ibe200.Database
 		{
 			// Reads the collection at the repeat index, so every component accessor works on the
 			// current repetition only.
-			return (EdiElementCollection) _repetitions.ItemAt(GetRepeatIndex());
+			return (EdiElementCollection) _repetitions.Get(GetRepeatIndex());
 		}
 
 		public void SetPlaceholder(bool placeholder)
 		{
 			_placeholder = placeholder;
-			for (int i = 0; i < _repetitions.GetCount(); i++)
+			for (int i = 0; i < _repetitions.Size(); i++)
 			{
-				EdiElementCollection components = (EdiElementCollection) _repetitions.ItemAt(i);
+				EdiElementCollection components = (EdiElementCollection) _repetitions.Get(i);
 				for (int j = 0; j < components.GetChildCount(); j++)
 				{
 					components.GetChildAt(j).SetSchemaBound(_placeholder);
@@ -246,7 +246,7 @@ namespace Ibe200.Database
 					// children than the composite depends on GetChild's handling of that index.
 					for (int i = 0; i < count; i++)
 					{
-						EdiElementCollection components = (EdiElementCollection) _repetitions.ItemAt(i);
+						EdiElementCollection components = (EdiElementCollection) _repetitions.Get(i);
 						for (int j = 0; j < components.GetChildCount(); j++)
 						{
 							components.GetChildAt(j).SetSchemaNode(composite.GetChild(j));
@@ -398,7 +398,7 @@ namespace Ibe200.Database
 			SchemaNode3 node = GetCurrentComponentSchema();
 			if (node != null)
 			{
-				return node.GetElementName();
+				return node.GetName();
 			}
 			return "";
 		}
@@ -408,7 +408,7 @@ namespace Ibe200.Database
 			SchemaNode3 node = GetCurrentComponentSchema();
 			if (node != null)
 			{
-				return node.GetTag();
+				return node.GetId();
 			}
 			return "";
 		}
@@ -417,7 +417,7 @@ namespace Ibe200.Database
 		{
 			if (_schemaNode != null)
 			{
-				return _schemaNode.GetTag();
+				return _schemaNode.GetId();
 			}
 			return "";
 		}
@@ -426,7 +426,7 @@ namespace Ibe200.Database
 		{
 			if (_schemaNode != null)
 			{
-				return _schemaNode.GetElementName();
+				return _schemaNode.GetName();
 			}
 			return "";
 		}
@@ -506,7 +506,7 @@ namespace Ibe200.Database
 					GetRepetitionAt(i).WriteTo(delimiters, writeAll, builder);
 					if (i < count - 1)
 					{
-						builder.Append(delimiters.GetComponentSeparator());
+						builder.Append(delimiters.SubElementSeparator());
 					}
 				}
 			}
@@ -519,7 +519,7 @@ namespace Ibe200.Database
 				return;
 			}
 			// Reports the excess once, then still validates each repetition.
-			if (_repeatCount > _schemaNode.GetMaxRepeat())
+			if (_repeatCount > _schemaNode.GetMaxOccurs())
 			{
 				string text = string.Concat(new object[]
 				{
@@ -528,7 +528,7 @@ namespace Ibe200.Database
 					" has ",
 					_repeatCount,
 					" repetitions, but schema only allows ",
-					_schemaNode.GetMaxRepeat(),
+					_schemaNode.GetMaxOccurs(),
 					"."
 				});
 				sink.ReportError(32, text, group.GetSegmentIndex(), group.GetDefinitionName(), "000", "8", "12", position, group.GetLineNumber(position), group.GetOffset(position));
@@ -556,7 +556,7 @@ namespace Ibe200.Database
 			{
 				return;
 			}
-			if (_repeatCount > node.GetMaxRepeat())
+			if (_repeatCount > node.GetMaxOccurs())
 			{
 				string message = string.Concat(new object[]
 				{
@@ -565,7 +565,7 @@ namespace Ibe200.Database
 					" has ",
 					_repeatCount,
 					" repetitions, but schema only allows ",
-					node.GetMaxRepeat(),
+					node.GetMaxOccurs(),
 					"."
 				});
 				sink.ReportError(32, message, group.GetSegmentIndex(), group.GetDefinitionName(), "000", "8", "12", position, group.GetLineNumber(position), group.GetOffset(position));
@@ -764,11 +764,11 @@ namespace Ibe200.Database
 			for (int i = 0; i < count; i++)
 			{
 				// Pads _repetitions so every stored value has a collection at the same index.
-				while (_repetitions.GetCount() <= i)
+				while (_repetitions.Size() <= i)
 				{
 					_repetitions.Add(new EdiElementCollection());
 				}
-				EdiElementCollection components = (EdiElementCollection) _repetitions.ItemAt(i);
+				EdiElementCollection components = (EdiElementCollection) _repetitions.Get(i);
 				if (components.GetChildCount() <= 0 && !Hl7Utilities.IsNullOrEmpty(_values[i]))
 				{
 					EdiElement element = new EdiElement();

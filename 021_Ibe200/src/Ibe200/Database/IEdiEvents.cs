@@ -18,6 +18,7 @@ namespace Ibe200.Database
         void FireEndFunctionalGroup(string tag, string controlNumber, int count, string fullSegment);
         void FireEndInterchange(string tag, string controlNumber, string fullSegment);
         void FireSegment(string tag, string name, string loopName, string fullSegment);
+        void FireError(int errorCode, string description);
         /// <summary>
         /// Places the error both by segment and element and by line and column.
         /// </summary>

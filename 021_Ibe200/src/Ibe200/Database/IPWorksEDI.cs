@@ -208,19 +208,19 @@ namespace Ibe200.Database
 			ColumnSpec column = (ColumnSpec)columns.Get(index);
 			if (column.GetLeadingChar() == '#' || column.GetLeadingChar() == '-')
 			{
-				element.SetRequirement(0);
+				element.SetMinOccurs(0);
 			}
 			if (column.GetLeadingChar() == '@')
 			{
-				element.SetRequirement(1);
+				element.SetMinOccurs(1);
 			}
 			if (column.GetTrailingChar() == 'M')
 			{
-				element.SetRequirement(1);
+				element.SetMinOccurs(1);
 			}
 			if (column.GetTrailingChar() == 'C' || column.GetTrailingChar() == 'X')
 			{
-				element.SetRequirement(0);
+				element.SetMinOccurs(0);
 			}
 			// Kind 1 is a simple element; anything else is treated as a composite, and its column
 			// count picks the composite's note line.
@@ -237,7 +237,7 @@ namespace Ibe200.Database
 				}
 				if (column.GetStep() != -2)
 				{
-					simple.SetPosition(column.GetStep());
+					simple.SetMaxOccurs(column.GetStep());
 					return;
 				}
 			}
@@ -320,7 +320,7 @@ namespace Ibe200.Database
 		private ElementEventHandler BuildRule(RuleDefinition rule, SefDocument document, string prefix)
 		{
 			ElementEventHandler handler = new ElementEventHandler();
-			handler.SetRuleType(MapRuleType(rule.GetRuleType()));
+			handler.SetType(MapRuleType(rule.GetRuleType()));
 			for (int i = 0; i < rule.GetValueCount(); i++)
 			{
 				string value = rule.GetValue(i);
@@ -330,7 +330,7 @@ namespace Ibe200.Database
 				{
 					value = StringUtil.Substring(value, 0, 2);
 				}
-				handler.AddElementName(Hl7Utilities.AppendTwoDigits(prefix, Hl7Utilities.ParseInt(value)));
+				handler.AddSubject(Hl7Utilities.AppendTwoDigits(prefix, Hl7Utilities.ParseInt(value)));
 			}
 			return handler;
 		}
@@ -380,8 +380,8 @@ namespace Ibe200.Database
 			{
 				element.SetMaxLength(range.GetCount());
 			}
-			element.SetPosition(usage.GetPosition());
-			element.SetRequirement((IsElementMandatory(usage, range)) ? 1 : 0);
+			element.SetMaxOccurs(usage.GetPosition());
+			element.SetMinOccurs((IsElementMandatory(usage, range)) ? 1 : 0);
 			FieldGroup codes = document.FindCodeSet(usage.GetElementId());
 			if (codes != null)
 			{
@@ -406,8 +406,8 @@ namespace Ibe200.Database
 			}
 			CompositeNode composite = new CompositeNode();
 			composite.SetId(usage.GetElementId());
-			composite.SetPosition(usage.GetPosition());
-			composite.SetRequirement((IsCompositeMandatory(usage, type)) ? 1 : 0);
+			composite.SetMaxOccurs(usage.GetPosition());
+			composite.SetMinOccurs((IsCompositeMandatory(usage, type)) ? 1 : 0);
 			Core.ObjectList members = type.GetElements();
 			for (int i = 0; i < members.Size(); i++)
 			{
@@ -1325,7 +1325,7 @@ namespace Ibe200.Database
             element.SetDescription(description);
             if (optional)
             {
-                element.SetRequirement(0);
+                element.SetMinOccurs(0);
             }
             AddElement(element);
         }
@@ -1342,7 +1342,7 @@ namespace Ibe200.Database
             composite.SetDescription(description);
             if (optional)
             {
-                composite.SetRequirement(0);
+                composite.SetMinOccurs(0);
             }
             AddElement(composite);
         }
@@ -1497,7 +1497,7 @@ namespace Ibe200.Database
                 escaped = false;
                 return;
             }
-            if (c == delimiters.GetReleaseChar())
+            if (c == delimiters.ReleaseCharacter())
             {
                 escaped = true;
                 return;
@@ -1523,11 +1523,11 @@ namespace Ibe200.Database
             // restarts the last slot instead of adding one.
             if (current != null)
             {
-                if (previousState == StateStart && state == StateSegment || c == delimiters.GetElementSeparator() || c == delimiters.GetAltElementSeparator())
+                if (previousState == StateStart && state == StateSegment || c == delimiters.ElementSeparator() || c == delimiters.EffectiveSubSeparator())
                 {
                     current.AddSegment(new RepeatingElement(context.Offset, context.Length));
                 }
-                else if (c == delimiters.GetRepetitionSeparator())
+                else if (c == delimiters.RepetitionSeparator())
                 {
                     current.ResetLastSegment();
                 }
@@ -1621,7 +1621,7 @@ namespace Ibe200.Database
         /// </summary>
         protected internal virtual void ParseStart(ParseContext context, char c)
         {
-            if (!Hl7Utilities.IsWhitespaceChar(c) || c == delimiters.GetAltElementSeparator())
+            if (!Hl7Utilities.IsWhitespaceChar(c) || c == delimiters.EffectiveSubSeparator())
             {
                 if (IsFieldEnd(c))
                 {

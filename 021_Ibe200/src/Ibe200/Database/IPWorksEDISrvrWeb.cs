@@ -12,8 +12,8 @@ namespace Ibe200.Database {
 		System.Collections.Specialized.NameValueCollection _headers;
 		private string _headerText = "";
 		private byte[] _body = new byte[0];
-		ibe200__rPb.HttpEnvironment _environment = ibe200__rPb.HttpEnvironment._vyD;
-		public HttpRequestReader(ibe200__rPb.HttpEnvironment environment) {
+		HttpWrappers.HttpEnvironment _environment = HttpWrappers.HttpEnvironment._vyD;
+		public HttpRequestReader(HttpWrappers.HttpEnvironment environment) {
 			_environment = environment;
 			Load();
 		}
@@ -31,13 +31,13 @@ namespace Ibe200.Database {
 			}
 		}
 		public void Load() {
-			ibe200__rPb.HttpEnvironment hctx = _environment;
+			HttpWrappers.HttpEnvironment hctx = _environment;
 			if (hctx == null) {
 				throw new EngineException(704, "There is not a current HTTP Context.");
 			}
 
 			try {
-				ibe200__rPb.HttpRequestData req = hctx._cSB;
+				HttpWrappers.HttpRequestData req = hctx._cSB;
 				_headers = req._wbD;
 				System.IO.Stream stream = req._epA;
 				ByteBuffer ms = new ByteBuffer();

@@ -7,5 +7,6 @@ namespace Ibe200.Database
     {
         void FireWarning(int warnCode, string message, int segmentNumber, string segmentTag, string segmentErrorCode, string elementErrorCode, int elementPosition);
         void FireOutput(byte[] outputData);
+        void FireError(int errorCode, string description);
     }
 }

@@ -4,6 +4,7 @@ using Core;
 
 namespace Ibe200.Database
 {
+#if EDI_TRANSPORT
 	internal class TradingPartnerCertificate : CloneableBase
 	{
 		public const int UsageNone = 0;
@@ -35,7 +36,7 @@ namespace Ibe200.Database
 		/// The default source is the text "MY" with data format 0, not certificate bytes. How that
 		/// is read depends on CertificateHandle.
 		/// </summary>
-		private byte[] certBytes = StringUtil.ToBytes("MY");
+		private byte[] certBytes = StringUtil.GetBytes("MY");
 		private string certPassword = "";
 		private string certFilter = "";
 		/// <summary>
@@ -156,7 +157,7 @@ namespace Ibe200.Database
 					// After a successful write, format 8 with certBytes holding the path points
 					// this entry at the file that was just written.
 					dataFormat = 8;
-					certBytes = StringUtil.ToBytes(outputPath);
+					certBytes = StringUtil.GetBytes(outputPath);
 					certFilter = "*";
 					break;
 				}
@@ -340,7 +341,7 @@ namespace Ibe200.Database
 			certUsage = 0;
 			if (tree.Exists(path))
 			{
-				tree.SelectPath(path);
+				tree.SelectXPath(path);
 				for (int count = tree.GetChildCount(), i = 0; i < count; i++)
 				{
 					XmlNode node = (XmlNode)tree.GetChildren().Get(i);
@@ -511,8 +512,8 @@ namespace Ibe200.Database
 				// least significant first.
 				while (hex.Length > 0)
 				{
-					string pair = StringUtil.SubstringFrom(hex, hex.Length - 2);
-					hex = StringUtil.SubstringRange(hex, 0, hex.Length - 2);
+					string pair = StringUtil.Substring(hex, hex.Length - 2);
+					hex = StringUtil.Substring(hex, 0, hex.Length - 2);
 					bytes[0] = (byte) StringUtil.HexToInt(pair);
 					buffer.Append(bytes);
 				}
@@ -718,7 +719,9 @@ namespace Ibe200.Database
 			return base.Clone();
 		}
 	}
+#endif
 
+#if EDI_TRANSPORT
 	internal class CertificateExchangeDocument
 	{
 		public const int KindNone = 0;
@@ -794,7 +797,7 @@ namespace Ibe200.Database
 			builder.Append("      " + GetOrCreateMessageOriginated() + "\r\n");
 			builder.Append("    </MessageOriginated>\r\n");
 			builder.Append("  </TradingPartnerInfo>\r\n");
-			for (int i = 0; i < certificates.GetCount(); i++)
+			for (int i = 0; i < certificates.Size(); i++)
 			{
 				builder.Append(((TradingPartnerCertificate)certificates.Get(i)).BuildTrustRequestXml(includeDetails));
 			}
@@ -816,7 +819,7 @@ namespace Ibe200.Database
 			builder.Append("      " + GetOrCreateMessageOriginated() + "\r\n");
 			builder.Append("    </MessageOriginated>\r\n");
 			builder.Append("  </TradingPartnerInfo>\r\n");
-			for (int i = 0; i < certificates.GetCount(); i++)
+			for (int i = 0; i < certificates.Size(); i++)
 			{
 				builder.Append(((TradingPartnerCertificate)certificates.Get(i)).BuildTrustResponseXml(includeDetails));
 			}
@@ -854,13 +857,13 @@ namespace Ibe200.Database
 		{
 			if (contentId.StartsWith("<", StringComparison.Ordinal))
 			{
-				contentId = StringUtil.SubstringFrom(contentId, 1);
+				contentId = StringUtil.Substring(contentId, 1);
 			}
 			if (contentId.EndsWith(">", StringComparison.Ordinal))
 			{
-				contentId = StringUtil.SubstringRange(contentId, 0, contentId.Length - 1);
+				contentId = StringUtil.Substring(contentId, 0, contentId.Length - 1);
 			}
-			for (int i = 0; i < certificates.GetCount(); i++)
+			for (int i = 0; i < certificates.Size(); i++)
 			{
 				TradingPartnerCertificate certificate = (TradingPartnerCertificate)certificates.Get(i);
 				if (StringUtil.EqualsIgnoreCase(contentId, certificate.GetContentId()))
@@ -879,7 +882,7 @@ namespace Ibe200.Database
 			string path = "/EDIINTCertificateExchangeRequest";
 			if (tree.Exists(path))
 			{
-				tree.SelectPath(path);
+				tree.SelectXPath(path);
 				for (int count = tree.GetChildCount(), i = 0; i < count; i++)
 				{
 					XmlNode node = (XmlNode)tree.GetChildren().Get(i);
@@ -889,7 +892,7 @@ namespace Ibe200.Database
 						// in ParseTrustRequest start at /TrustRequest.
 						string fragment = tree.GetSourceText(node.StartOffset, node.EndOffset);
 						certificates.Add(new TradingPartnerCertificate(false));
-						((TradingPartnerCertificate)certificates.Get(certificates.GetCount() - 1)).ParseTrustRequest(fragment);
+						((TradingPartnerCertificate)certificates.Get(certificates.Size() - 1)).ParseTrustRequest(fragment);
 					}
 				}
 			}
@@ -902,7 +905,7 @@ namespace Ibe200.Database
 			string path = "/EDIINTCertificateExchangeResponse";
 			if (tree.Exists(path))
 			{
-				tree.SelectPath(path);
+				tree.SelectXPath(path);
 				for (int count = tree.GetChildCount(), i = 0; i < count; i++)
 				{
 					XmlNode node = (XmlNode)tree.GetChildren().Get(i);
@@ -910,7 +913,7 @@ namespace Ibe200.Database
 					{
 						string fragment = tree.GetSourceText(node.StartOffset, node.EndOffset);
 						certificates.Add(new TradingPartnerCertificate(false));
-						((TradingPartnerCertificate)certificates.Get(certificates.GetCount() - 1)).ParseTrustResponse(fragment);
+						((TradingPartnerCertificate)certificates.Get(certificates.Size() - 1)).ParseTrustResponse(fragment);
 					}
 				}
 			}
@@ -943,13 +946,14 @@ namespace Ibe200.Database
 		{
 		}
 	}
+#endif
 
 	/// <summary>
 	/// A composite data element that groups child schema nodes. Its kind code is 2.
 	/// </summary>
 	internal class CompositeNode : SchemaNode3
 	{
-		public override int GetNodeKind()
+		public override int GetElementKind()
 		{
 			return 2;
 		}
@@ -957,26 +961,26 @@ namespace Ibe200.Database
 		/// Counts the leaf nodes under this one by summing over the children, not the number of
 		/// direct children.
 		/// </summary>
-		public override int GetNodeCount()
+		public override int GetMaxLength()
 		{
 			int count = 0;
-			for (int i = 0; i < children.GetCount(); i++)
+			for (int i = 0; i < children.Size(); i++)
 			{
 				SchemaNode3 child = (SchemaNode3)children.Get(i);
-				count += child.GetNodeCount();
+				count += child.GetMaxLength();
 			}
 			return count;
 		}
 		public int GetChildCount()
 		{
-			return children.GetCount();
+			return children.Size();
 		}
 		/// <summary>
 		/// Returns null for an index past the end. A negative index is passed straight to the list.
 		/// </summary>
 		public SchemaNode3 GetChild(int index)
 		{
-			if (index >= children.GetCount())
+			if (index >= children.Size())
 			{
 				return null;
 			}
@@ -1001,7 +1005,7 @@ namespace Ibe200.Database
 			element.SetDataType(dataType);
 			element.SetMinLength(minLength);
 			element.SetMaxLength(maxLength);
-			element.SetLabel(label);
+			element.SetDescription(label);
 			if (optional)
 			{
 				element.SetMinOccurs(0);
@@ -1018,22 +1022,22 @@ namespace Ibe200.Database
 		}
 		public void NotifyHandlers(RepeatingElementBase element, int position, string value, int segmentIndex, int elementIndex, int componentIndex, IRecordSink sink)
 		{
-			for (int i = 0; i < handlers.GetCount(); i++)
+			for (int i = 0; i < handlers.Size(); i++)
 			{
-				((ElementEventHandler)handlers.Get(i)).Handle(element, position, value, segmentIndex, elementIndex, componentIndex, sink);
+				((ElementEventHandler)handlers.Get(i)).Validate(element, position, value, segmentIndex, elementIndex, componentIndex, sink);
 			}
 		}
 		/// <summary>
 		/// The kind check comes before the cast, so a node of another kind returns false instead of
 		/// throwing. Handlers are not compared.
 		/// </summary>
-		public override bool IsEqualTo(SchemaNode3 other)
+		public override bool IsSameAs(SchemaNode3 other)
 		{
-			if (other.GetNodeKind() != 2)
+			if (other.GetElementKind() != 2)
 			{
 				return false;
 			}
-			if (!base.IsEqualTo(other))
+			if (!base.IsSameAs(other))
 			{
 				return false;
 			}
@@ -1048,22 +1052,22 @@ namespace Ibe200.Database
 			{
 				theirs = new ObjectList();
 			}
-			if (mine.GetCount() != theirs.GetCount())
+			if (mine.Size() != theirs.Size())
 			{
 				return false;
 			}
-			for (int i = 0; i < mine.GetCount(); i++)
+			for (int i = 0; i < mine.Size(); i++)
 			{
 				SchemaNode3 left = (SchemaNode3)mine.Get(i);
 				SchemaNode3 right = (SchemaNode3)theirs.Get(i);
-				if (left.GetNodeKind() != right.GetNodeKind() || !left.IsEqualTo(right))
+				if (left.GetElementKind() != right.GetElementKind() || !left.IsSameAs(right))
 				{
 					return false;
 				}
 			}
 			return true;
 		}
-		public override XmlNode ToSchemaElement()
+		public override XmlNode ToDescriptor()
 		{
 			ObjectList attributes = new ObjectList();
 			attributes.Add(XmlNodeFactory.CreateAttribute("name", GetName()));
@@ -1073,12 +1077,12 @@ namespace Ibe200.Database
 			for (int i = 0; i < GetChildCount(); i++)
 			{
 				SchemaNode3 child = GetChild(i);
-				node.AddChild(child.ToSchemaElement());
+				node.AddChild(child.ToDescriptor());
 			}
-			for (int i = 0; i < handlers.GetCount(); i++)
+			for (int i = 0; i < handlers.Size(); i++)
 			{
 				ElementEventHandler handler = (ElementEventHandler)handlers.Get(i);
-				node.AddChild(handler.ToSchemaElement());
+				node.AddChild(handler.ToDescriptor());
 			}
 			return node;
 		}
@@ -1087,14 +1091,14 @@ namespace Ibe200.Database
 		/// </summary>
 		public virtual void CopyFrom(CompositeNode source)
 		{
-			base.CopyBaseFrom(source);
+			base.CopyFrom(source);
 			children.Clear();
 			handlers.Clear();
-			for (int i = 0; i < source.children.GetCount(); i++)
+			for (int i = 0; i < source.children.Size(); i++)
 			{
 				children.Add(source.children.Get(i));
 			}
-			for (int i = 0; i < source.handlers.GetCount(); i++)
+			for (int i = 0; i < source.handlers.Size(); i++)
 			{
 				handlers.Add(source.handlers.Get(i));
 			}
@@ -1106,6 +1110,7 @@ namespace Ibe200.Database
 		}
 	}
 
+#if EDI_TRANSPORT
 	internal class DeliveryHeaderDocument : RnifDocument
 	{
 		private TextBuffer domainFreeText = new TextBuffer();
@@ -1322,4 +1327,5 @@ namespace Ibe200.Database
 			SetBoolean(secureTransportRequired, value);
 		}
 	}
+#endif
 }

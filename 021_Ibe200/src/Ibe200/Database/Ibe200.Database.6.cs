@@ -8,6 +8,7 @@ using System.Runtime.Versioning;
 using System.Runtime.CompilerServices;
 
 namespace Ibe200.Database {
+#if EDI_TRANSPORT
 /// <summary>
 /// Streams a multipart body one byte at a time. Each part is preceded by "--", the boundary and a
 /// CRLF, and followed by a CRLF. After the last part the boundary is written again and closed with
@@ -155,7 +156,9 @@ internal class MessageStreamSource : Stream {
 	public override void SetLength (long value) { throw new NotSupportedException (); }
 	public override void Write (byte[] buffer, int offset, int count) { throw new NotSupportedException (); }
 }
+#endif
 
+#if EDI_TRANSPORT
 /// <summary>
 /// Every byte goes to the output first and then to the log sink under the channel name. The header
 /// block is logged in the constructor, ahead of any body bytes.
@@ -216,6 +219,7 @@ internal class LoggingOutputStream : Stream {
             }
         }
 }
+#endif
 
 internal class ComponentEngine : EdiParser2 {
     public ComponentEngine(object owner, object context): base(owner, context) {
@@ -367,6 +371,7 @@ internal class EdiWriterEngine : EdiWriter {
     }
 }
 
+#if EDI_TRANSPORT
 /// <summary>
 /// Headers and whole body of one HTTP request, either read by Load or set with SetHeaders and
 /// SetBodyBytes.
@@ -432,7 +437,7 @@ internal class HttpMessage {
     public Core.StreamHelper OpenInputStream () {
         try {
             if (_normalizeLineEndings) {
-                return new CrLfStream (Core.StreamHelper.FromStream(_request.Body));
+                return new CrLfStream (Core.StreamHelper.Wrap(_request.Body));
                 }
             return new Core.StreamHelper (_request.Body);
             }
@@ -539,6 +544,7 @@ internal class HttpMessage {
         return result;
         }
 }
+#endif
 
 internal class EdiReaderCore : EdiParser2 {
     public EdiReaderCore(object owner, object context) : base(owner, context) {
@@ -597,27 +603,27 @@ internal abstract class SchemaNode3 : CloneableBase {
         _alias = "";
         }
 
-    public int Capacity () {
+    public int GetMaxOccurs () {
         return _capacity;
         }
 
-    public void SetCapacity (int value) {
+    public void SetMaxOccurs (int value) {
         _capacity = value;
         }
 
-    public int Remaining () {
+    public int GetMinOccurs () {
         return _remaining;
         }
 
-    public void SetRemaining (int value) {
+    public void SetMinOccurs (int value) {
         _remaining = value;
         }
 
-    public string Code () {
+    public string GetId () {
         return _code;
         }
 
-    public void SetCode (string value) {
+    public void SetId (string value) {
         _code = value;
         }
 
@@ -625,26 +631,26 @@ internal abstract class SchemaNode3 : CloneableBase {
         return _alias;
         }
 
-    public void SetAlias (string value) {
+    public void SetName (string value) {
         _alias = value;
         }
 
-    public string Value () {
+    public override string GetDescription () {
         return _value;
         }
 
-    public void SetValue (string value) {
+    public void SetDescription (string value) {
         _value = value;
         }
 
-    public bool IsExhausted () {
-        return (Remaining () <= 0);
+    public bool IsOptional () {
+        return (GetMinOccurs () <= 0);
         }
 
     /// <summary>
     /// The alias wins when non-empty; otherwise the code is returned, even if empty.
     /// </summary>
-    public string DisplayName () {
+    public string GetName () {
         if (_alias != null && _alias.Length > 0) {
             return _alias;
             }
@@ -654,24 +660,24 @@ internal abstract class SchemaNode3 : CloneableBase {
     /// <summary>
     /// other must not be null, and base-class fields are not compared.
     /// </summary>
-    public virtual bool IsEquivalentTo (SchemaNode3 other) {
+    public virtual bool IsSameAs (SchemaNode3 other) {
         return _code.Equals (other._code) && _alias.Equals (other._alias) && _remaining == other._remaining && _capacity == other._capacity && _value.Equals (other._value);
         }
 
     /// <summary>
-    /// True only for usage value 2, the same number as EdiConstants.Usage2.
+    /// True only for element kind 2, a composite.
     /// </summary>
-    public bool IsRequiredUsage () {
-        return Usage () == 2;
+    public bool IsComposite () {
+        return GetElementKind () == 2;
         }
 
-    public virtual XmlNode GetChildDefinition () {
+    public virtual XmlNode ToDescriptor () {
         return null;
         }
 
-    public abstract int Usage ();
+    public abstract int GetElementKind ();
 
-    public abstract int MaxLength ();
+    public abstract int GetMaxLength ();
 
     /// <summary>
     /// The base part is copied first, then this node's fields.
@@ -681,8 +687,8 @@ internal abstract class SchemaNode3 : CloneableBase {
         _code = other._code;
         _alias = other._alias;
         _value = other._value;
-        _remaining = other.Remaining ();
-        _capacity = other.Capacity ();
+        _remaining = other.GetMinOccurs ();
+        _capacity = other.GetMaxOccurs ();
         }
 }
 
@@ -825,6 +831,28 @@ internal class Delimiters : CloneableBase {
         }
 
     /// <summary>
+    /// True for a character that ends an element: the element separator or the segment terminator.
+    /// </summary>
+    public bool IsElementSeparator (char c) {
+        return c == ElementSeparator () || IsSegmentTerminator (c);
+        }
+
+    public bool IsComponentSeparator (char c) {
+        return c == SubElementSeparator ();
+        }
+
+    /// <summary>
+    /// Only a separator that is really set counts; without one there are no sub-components.
+    /// </summary>
+    public bool IsSubComponentSeparator (char c) {
+        return _alternateSubSeparator != '\0' && c == _alternateSubSeparator;
+        }
+
+    public bool IsAboveSubComponent (char c) {
+        return IsDelimiter (c) && !IsSubComponentSeparator (c);
+        }
+
+    /// <summary>
     /// Unlike IsSegmentTerminator, there is no CR/LF fallback here. Every unset delimiter compares
     /// as '\0', so a NUL character counts as a delimiter while any delimiter is unset.
     /// </summary>
@@ -946,7 +974,7 @@ internal class DxsStandard : RecordCodecBase {
                 if (definition != null) {
                     string value = element.GetCurrentValue ();
                     if (value.Length > definition.GetMaxLength ()) {
-                        string message = "Value for field " + definition.Code () + " has length (" + value.Length + ") outside of range [" + definition.GetMinLength () + "," + definition.GetMaxLength () + "].";
+                        string message = "Value for field " + definition.GetId () + " has length (" + value.Length + ") outside of range [" + definition.GetMinLength () + "," + definition.GetMaxLength () + "].";
                         throw new EngineException (1099, message);
                         }
                     }
@@ -1061,7 +1089,7 @@ internal class DxsStandard : RecordCodecBase {
     /// </summary>
     public override void WriteAttribute (DocumentNode document, string name, SegmentGroup segment) {
         if (document != null) {
-            segment.SetDefinition (document.GetSegmentNode (0));
+            segment.SetDefinition (document.GetChildAsElement (0));
             }
         else {
             segment.SetDefinitionName ("ST");

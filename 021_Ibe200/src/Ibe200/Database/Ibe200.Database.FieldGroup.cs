@@ -30,9 +30,9 @@ namespace Ibe200.Database
 			if (expandedNames == null)
 			{
 				expandedNames = new ObjectList();
-				for (int i = 0; i < names._zNE(); i++)
+				for (int i = 0; i < names.Size(); i++)
 				{
-					string value = (string)names._ikd(i);
+					string value = (string)names.Get(i);
 					if (PatternExpander.ContainsColon(value))
 					{
 						PatternExpander.ExpandPattern(value, expandedNames);
@@ -60,9 +60,9 @@ namespace Ibe200.Database
 		public ElementGroup2 FindChildById(int id)
 		{
 			ElementGroup2 child;
-			for (int i = 0; i < children._zNE(); i++)
+			for (int i = 0; i < children.Size(); i++)
 			{
-				child = (ElementGroup2)children._ikd(i);
+				child = (ElementGroup2)children.Get(i);
 				if (child.GetId() == id)
 				{
 					return child;
@@ -190,13 +190,13 @@ namespace Ibe200.Database
 		{
 			ConstraintEntry constraint;
 			int i;
-			if (constraints._zNE() == 0)
+			if (constraints.Size() == 0)
 			{
 				return false;
 			}
-			for (i = 0; i < constraints._zNE(); i++)
+			for (i = 0; i < constraints.Size(); i++)
 			{
-				constraint = (ConstraintEntry)constraints._ikd(i);
+				constraint = (ConstraintEntry)constraints.Get(i);
 				// Kind 0 matches on key and index, and any other kind matches on pattern. Both
 				// also need equal min and max values.
 				if (constraint.kind == 0)
@@ -224,10 +224,10 @@ namespace Ibe200.Database
 			string plain;
 			if (expand)
 			{
-				count = source._zNE();
+				count = source.Size();
 				for (i = 0; i < count; i++)
 				{
-					value = (string)source._ikd(i);
+					value = (string)source.Get(i);
 					if (PatternExpander.ContainsColon(value))
 					{
 						PatternExpander.ExpandPattern(value, target);
@@ -240,10 +240,10 @@ namespace Ibe200.Database
 			}
 			else
 			{
-				count = source._zNE();
+				count = source.Size();
 				for (i = 0; i < count; i++)
 				{
-					plain = (string) source._ikd(i);
+					plain = (string) source.Get(i);
 					target.Add(plain);
 				}
 			}
@@ -255,16 +255,16 @@ namespace Ibe200.Database
 			int targetCount;
 			string value;
 			int j;
-			removedCount = removed._zNE();
+			removedCount = removed.Size();
 			for (i = 0; i < removedCount; i++)
 			{
-				targetCount = target._zNE();
-				value = (string)removed._ikd(i);
+				targetCount = target.Size();
+				value = (string)removed.Get(i);
 				for (j = 0; j < targetCount; j++)
 				{
-					if (value.Equals(target._ikd(j)))
+					if (value.Equals(target.Get(j)))
 					{
-						target._3pd(j);
+						target.RemoveAt(j);
 						break;
 					}
 				}

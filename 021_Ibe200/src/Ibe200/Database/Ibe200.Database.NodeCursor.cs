@@ -366,8 +366,8 @@ namespace Ibe200.Database
 		}
 		public void Initialize(string name)
 		{
-			_nFc();
-			_ZdE(name);
+			Reset();
+			SetId(name);
 			if (enumValues != null)
 			{
 				enumValues.Clear();
@@ -437,16 +437,16 @@ namespace Ibe200.Database
 			AddEnumValue(value);
 			if (description != null && description.Length > 0)
 			{
-				HashtableHelper._nhe(attributes, value, description);
+				HashtableHelper.Put(attributes, value, description);
 			}
 		}
 		public string GetAttribute(string value)
 		{
-			if (attributes == null || HashtableHelper._9jB(attributes) <= 0)
+			if (attributes == null || HashtableHelper.Count(attributes) <= 0)
 			{
 				return "";
 			}
-			return (string) HashtableHelper._trD(attributes, value);
+			return (string) HashtableHelper.Get(attributes, value);
 		}
 		public string GetEnumValuesJoined()
 		{
@@ -460,17 +460,17 @@ namespace Ibe200.Database
 			if (enumValues != null)
 			{
 				TextBuilder builder = new TextBuilder();
-				for (int i = 0; i < enumValues._zNE(); i++)
+				for (int i = 0; i < enumValues.Size(); i++)
 				{
-					builder._hOb((string) enumValues._ikd(i))._XwA(separator);
+					builder.Append((string) enumValues.Get(i)).Append(separator);
 				}
-				return builder._ISB();
+				return builder.ToText();
 			}
 			return "";
 		}
 		public bool HasEnumValues()
 		{
-			return (enumValues != null && enumValues._zNE() > 0);
+			return (enumValues != null && enumValues.Size() > 0);
 		}
 		/// <summary>
 		/// An empty value passes when the base flag holds, and any value passes when no enum list
@@ -478,7 +478,7 @@ namespace Ibe200.Database
 		/// </summary>
 		public bool IsValidEnumValue(string value)
 		{
-			if (_jPB() && Hl7Utilities.IsNullOrEmpty(value))
+			if (IsOptional() && Hl7Utilities.IsNullOrEmpty(value))
 			{
 				return true;
 			}
@@ -520,19 +520,19 @@ namespace Ibe200.Database
 			// Enum lists are compared by count only, not by content.
 			if (dataType == element.dataType && minLength == element.minLength && maxLength == element.maxLength)
 			{
-				return (((ownValues != null) ? ownValues._zNE() : 0) == ((otherValues != null) ? otherValues._zNE() : 0));
+				return (((ownValues != null) ? ownValues.Size() : 0) == ((otherValues != null) ? otherValues.Size() : 0));
 			}
 			return false;
 		}
 		public override XmlNode ToDescriptor()
 		{
 			ObjectList nodes = new ObjectList();
-			nodes.Add(XmlNodeFactory.CreateAttribute("name", _02e()));
+			nodes.Add(XmlNodeFactory.CreateAttribute("name", GetName()));
 			nodes.Add(XmlNodeFactory.CreateIntAttribute("type", GetDataType()));
 			nodes.Add(XmlNodeFactory.CreateIntAttribute("minLen", GetMinLength()));
 			nodes.Add(XmlNodeFactory.CreateIntAttribute("maxLen", GetMaxLength()));
-			nodes.Add(XmlNodeFactory.CreateIntAttribute("minOccurs", _P9D()));
-			nodes.Add(XmlNodeFactory.CreateIntAttribute("maxOccurs", _RIC()));
+			nodes.Add(XmlNodeFactory.CreateIntAttribute("minOccurs", GetMinOccurs()));
+			nodes.Add(XmlNodeFactory.CreateIntAttribute("maxOccurs", GetMaxOccurs()));
 			nodes.Add(XmlNodeFactory.CreateAttribute("enum", JoinEnumValues('\0')));
 			return XmlNodeFactory.CreateNode("sde", nodes, "");
 		}

@@ -154,18 +154,18 @@ namespace Ibe200.Database
 			if (key.Length > 5)
 			{
 				fullKey = (key + "-" + messageType).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
-				key = StringUtil._hyB(key, 0, 5);
+				key = StringUtil.Substring(key, 0, 5);
 			}
 			key = key + "-" + messageType;
 			key = key.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
-			int count = versionKeys._zNE();
+			int count = versionKeys.Size();
 			int depth;
 			RecordCodecBase child;
 			for (int i = 0; i < count; i++)
 			{
-				if (fullKey != null && fullKey.Equals(versionKeys._ikd(i)) || key.Equals(versionKeys._ikd(i)))
+				if (fullKey != null && fullKey.Equals(versionKeys.Get(i)) || key.Equals(versionKeys.Get(i)))
 				{
-					return (DocumentNode)documents._ikd(i);
+					return (DocumentNode)documents.Get(i);
 				}
 			}
 			// Depth is taken from the created child when one exists, otherwise from the record
@@ -178,28 +178,28 @@ namespace Ibe200.Database
 			}
 			if ((depth == 1) && (Hl7Utilities.EqualsNullSafe(messageType, "CONTRL")))
 			{
-				count = versionKeys._zNE();
+				count = versionKeys.Size();
 				for (int j = 0; j < count; j++)
 				{
-					key = (string)versionKeys._ikd(j);
+					key = (string)versionKeys.Get(j);
 					// Matches the first key ending in CONTRL, whatever its prefix.
 					if (key.EndsWith("CONTRL", StringComparison.Ordinal))
 					{
-						return (DocumentNode)documents._ikd(j);
+						return (DocumentNode)documents.Get(j);
 					}
 				}
 			}
 			if (depth == 4)
 			{
-				count = fileKeys._zNE();
+				count = fileKeys.Size();
 				for (int i = 0; i < count; i++)
 				{
 					// This does a substring match of the short key against file aliases. The index
 					// taken from fileKeys is then used on documents, which assumes the two lists
 					// are aligned.
-					if (((string)fileKeys._ikd(i)).IndexOf(key, StringComparison.Ordinal) >= 0)
+					if (((string)fileKeys.Get(i)).IndexOf(key, StringComparison.Ordinal) >= 0)
 					{
-						return (DocumentNode)documents._ikd(i);
+						return (DocumentNode)documents.Get(i);
 					}
 				}
 			}
@@ -248,7 +248,7 @@ namespace Ibe200.Database
 		public void LoadWithDefaultName(string path, StreamHelper stream, string name)
 		{
 			DefaultParser parser = new DefaultParser();
-			DocumentNode document = parser._71B(path, stream, name);
+			DocumentNode document = parser.Parse(path, stream, name);
 			documents.Add(document);
 			RegisterVersionKey(document);
 		}
@@ -324,7 +324,7 @@ namespace Ibe200.Database
 		public void RegisterAlias(string path)
 		{
 			string alias = path.Replace("\\", "/");
-			alias = (StringUtil._3VA(alias, alias.LastIndexOf('/') + 1)).Replace("_", "-").ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+			alias = (StringUtil.Substring(alias, alias.LastIndexOf('/') + 1)).Replace("_", "-").ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 			fileKeys.Add(alias);
 		}
 		/// <summary>
@@ -340,15 +340,15 @@ namespace Ibe200.Database
 			suffix = source.suffix;
 			defaultName = source.defaultName;
 			versionKeys.Clear();
-			int count = source.versionKeys._zNE();
+			int count = source.versionKeys.Size();
 			for (int i = 0; i < count; i++)
 			{
-				versionKeys.Add(source.versionKeys._ikd(i));
+				versionKeys.Add(source.versionKeys.Get(i));
 			}
 			documents.Clear();
-			for (int j = 0; j < source.documents._zNE(); j++)
+			for (int j = 0; j < source.documents.Size(); j++)
 			{
-				documents.Add(source.documents._ikd(j));
+				documents.Add(source.documents.Get(j));
 			}
 		}
 		/// <summary>
@@ -365,7 +365,7 @@ namespace Ibe200.Database
 					key = prefix;
 					if (key.Length > 5)
 					{
-						key = StringUtil._hyB(key, 0, 5);
+						key = StringUtil.Substring(key, 0, 5);
 					}
 					key = key + "-" + suffix;
 				}
@@ -400,7 +400,7 @@ namespace Ibe200.Database
 			{
 				stream = new FileInputStream(path);
 				byte[] header = new byte[2];
-				stream._9Ad(header, 0, header.Length);
+				stream.Read(header, 0, header.Length);
 				if (header[0] == 0x07 && header[1] == 0x02)
 				{
 					return true;
@@ -415,7 +415,7 @@ namespace Ibe200.Database
 			{
 				if (stream != null)
 				{
-					stream._lH();
+					stream.Close();
 				}
 			}
 		}

@@ -214,7 +214,7 @@ namespace Ibe200.Database
 		{
 			for (int i = 0; i < GetChildCount(); i++)
 			{
-				node._huB(GetChild(i).CreateDescriptor());
+				node.AddChild(GetChild(i).CreateDescriptor());
 			}
 		}
 	}

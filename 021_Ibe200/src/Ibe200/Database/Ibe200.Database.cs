@@ -12,8 +12,6 @@ using System.Net.Security;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using Core;
-using ipworksedi;
-using ipworksediInternal;
 namespace Ibe200.Database
 {
 	#pragma warning disable CS1591

@@ -167,8 +167,8 @@ namespace Ibe200.Database
 		{
 			CompositeNode omComposite = new CompositeNode();
 
-			omComposite.SetElementName(NormalizeTag(omElement.GetTagName())); //my name
-			omComposite.SetElementMinOccurs(UsageToMinOccurs(omElement.GetEscapeChar()));  //usage: M/O/C
+			omComposite.SetName(NormalizeTag(omElement.GetTagName())); //my name
+			omComposite.SetMinOccurs(UsageToMinOccurs(omElement.GetEscapeChar()));  //usage: M/O/C
 
 			Core.ObjectList v0 = omElement.GetChildren();
 			int lastpos = v0.Size(); // Faster than calling size() every time.
@@ -178,7 +178,7 @@ namespace Ibe200.Database
 				ElementDefinition omSubField = CreateElement(omSubElement);
 				// Sub-elements are renamed from the composite's name with a two-digit position
 				// starting at 1, replacing their own tag names.
-				omSubField.SetElementName(Hl7Utilities.AppendTwoDigitNumber(omComposite.GetElementName(), i + 1));
+				omSubField.SetName(Hl7Utilities.AppendTwoDigitNumber(omComposite.GetName(), i + 1));
 				omComposite.AddChild(omSubField);
 			}
 			return omComposite;
@@ -190,11 +190,11 @@ namespace Ibe200.Database
 		private ElementDefinition CreateElement(ParseState omElement)
 		{
 			ElementDefinition omField = new ElementDefinition();
-			omField.SetElementName(NormalizeTag(omElement.GetTagName())); //my name
+			omField.SetName(NormalizeTag(omElement.GetTagName())); //my name
 			omField.SetMinLength(omElement.GetDepth());        //minlen
 			omField.SetMaxLength(omElement.GetCount());        //maxlen
 			omField.SetDataType(Hl7Utilities.ParseDataTypeCode(omElement.GetText()));
-			omField.SetElementMinOccurs(UsageToMinOccurs(omElement.GetEscapeChar()));  //usage: M/O/C
+			omField.SetMinOccurs(UsageToMinOccurs(omElement.GetEscapeChar()));  //usage: M/O/C
 			return omField;
 		}
 

@@ -2,6 +2,7 @@ using System;
 
 namespace Ibe200.Database
 {
+#if EDI_TRANSPORT
 	internal class CountingWriter
 	{
 	private Core.StreamHelper _stream;
@@ -49,9 +50,9 @@ namespace Ibe200.Database
 	{
 		
 	// Null or empty strings write nothing and leave the count unchanged.
-	if( !StringUtil.IsEmpty(text) )
+	if( !StringUtil.IsNullOrEmpty(text) )
 	{
-		WriteBytes(StringUtil.ToBytes(text));
+		WriteBytes(StringUtil.GetBytes(text));
 	}
 	return this;
 			
@@ -173,6 +174,7 @@ namespace Ibe200.Database
 	}
 
 }
+#endif
 
 /*
  * Implements the SAX DefaultHandler superclass for getting
@@ -217,11 +219,11 @@ namespace Ibe200.Database
 	if( StringUtil.EqualsIgnoreCase(localName, "Field") )	// Field is found
 	{
 		_codes = new Core.ObjectList();
-		_elementName = GetAttributeValue("Name");	// This is the element name from <Field Name="....">
+		_elementName = GetAttribute("Name");	// This is the element name from <Field Name="....">
 	}
 	else if( StringUtil.EqualsIgnoreCase(localName, "Value") )
 	{
-		_codes.Add((object) GetAttributeValue("Code")); // This is the qualifier code
+		_codes.Add((object) GetAttribute("Code")); // This is the qualifier code
 	}
 		
     }
@@ -523,7 +525,7 @@ namespace Ibe200.Database
 	
 	if( StringUtil.EqualsIgnoreCase(localName, "Include") ) // Check if this is a codelist or segment
 	{
-		ProcessInclude(GetAttributeValue("href"));
+		ProcessInclude(GetAttribute("href"));
 	}
 	else if( _groupDepth >= 0 )
 	{
@@ -556,7 +558,7 @@ namespace Ibe200.Database
 	// No codelist info otherwise. Don't need to add attributes even to the overall map node
 	else if( StringUtil.EqualsIgnoreCase(localName, "Group") )
 	{
-		string groupName = Hl7Utilities.ToLowerInvariant(GetAttributeValue("name"));
+		string groupName = Hl7Utilities.ToLowerInvariant(GetAttribute("name"));
 		// Only a group named "message" or "message_..." (matched case-insensitively) starts the
 		// body. Segments and groups outside it are ignored, and the stack is cleared so nothing
 		// from before the body carries over.
@@ -1330,7 +1332,7 @@ namespace Ibe200.Database
 	{
 		
 		ElementTree tree = new ElementTree(null, new object());
-		tree.ParseDocument(path);
+		tree.ParseFile(path);
 		return BuildDocument(tree.Root);
 	}
 
@@ -1499,7 +1501,7 @@ namespace Ibe200.Database
 	Core.ObjectList attributes = node.Attributes;
     for(int i = 0; i < attributes.Size(); i++)
     {
-	    AtomLink attribute = (AtomLink) attributes.ElementAt(i);
+	    AtomLink attribute = (AtomLink) attributes.Get(i);
 		    if(attribute.GetName().Equals(name))
 		    {
 		    	return attribute.GetValue();

@@ -726,7 +726,7 @@ namespace Ibe200.Database
 					for (int attributeIndex = 0; attributeIndex < signerInfo.SignedAttributes.GetChildCount(); attributeIndex++)
 					{
 						Attribute attribute = (Attribute)signerInfo.SignedAttributes.GetChild(attributeIndex);
-						EncryptedContentInfo value = attribute.AttributeValueList.GetChild(0);
+						Asn1Element value = attribute.AttributeValueList.GetChild(0);
 						if (attribute.AttributeOid.Id.Equals("1.2.840.113549.1.9.4"))
 						{
 							Asn1OctetString digest = new Asn1OctetString();
@@ -951,7 +951,7 @@ namespace Ibe200.Database
 				Certificate2 parsedCertificate = new Certificate2();
 				parsedCertificate.Parse(certificate.GetEncoded());
 
-				EncryptedContentInfo publicKey = parsedCertificate.TbsCertificate.SubjectPublicKeyInfo.PublicKey;
+				Asn1Element publicKey = parsedCertificate.TbsCertificate.SubjectPublicKeyInfo.PublicKey;
 
 				// Call chosen hash.
 				string hashName = AlgorithmOids.TryGetDigestName(digestAlgorithm.Algorithm.Id);
@@ -1018,7 +1018,7 @@ namespace Ibe200.Database
 								throw new DbConnectionException(ErrorCodes.ErrorCode196, "Could not find Message Digest in authenticatedAttributes.");
 							}
 
-							EncryptedContentInfo digestValue = digestValues.GetChild(0);
+							Asn1Element digestValue = digestValues.GetChild(0);
 
 							Asn1OctetString messageDigest = new Asn1OctetString();
 							messageDigest.Parse(digestValue.GetEncoded());
@@ -1034,7 +1034,7 @@ namespace Ibe200.Database
 							AttributeValueSet capabilityValues = ((Attribute)signerInfo.SignedAttributes.GetChild(index)).AttributeValueList;
 							if (capabilityValues.GetChildCount() >= 1)
 							{
-								EncryptedContentInfo capabilities = capabilityValues.GetChild(0);
+								Asn1Element capabilities = capabilityValues.GetChild(0);
 								result.signatureAlgorithm = ParseSmimeCapabilities(capabilities.Bytes);
 							}
 						}
@@ -1043,7 +1043,7 @@ namespace Ibe200.Database
 							AttributeValueSet timeValues = ((Attribute)signerInfo.SignedAttributes.GetChild(index)).AttributeValueList;
 							if (timeValues.GetChildCount() >= 1)
 							{
-								EncryptedContentInfo timeValue = timeValues.GetChild(0);
+								Asn1Element timeValue = timeValues.GetChild(0);
 								Asn1Time time = new Asn1Time();
 								time.Parse(timeValue.GetEncoded());
 								try

@@ -48,9 +48,9 @@ namespace Ibe200.Database
 		/// </summary>
 		public void MarkFirstMember()
 		{
-			if (members.GetCount() > 1)
+			if (members.Size() > 1)
 			{
-				object first = members.GetItem(0);
+				object first = members.Get(0);
 				if (first is SegmentRef)
 				{
 					((SegmentRef) first).SetMandatory(true);

@@ -1226,7 +1226,7 @@ namespace Ibe200.Database{
       _rawPayload = buffer.ToArray();
     }
 
-    protected internal override string GetSetting(ConfigItem item) {
+    protected internal override string ApplyProperty(ConfigItem item) {
       if (item.NameEquals("PrependMessageWithCRLF")) {
         if (item.IsQuery()) {
           // The query form returns the flag's string. The set form stores the value and falls
@@ -1237,7 +1237,7 @@ namespace Ibe200.Database{
         _prependCrLf = item.GetBoolValue();
       }
       else {
-        return base.GetSetting(item); // Default implementation.
+        return base.ApplyProperty(item); // Default implementation.
       }
 
       return "";

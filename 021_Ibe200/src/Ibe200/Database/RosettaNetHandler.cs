@@ -66,7 +66,7 @@ namespace Ibe200.Database
         /// Taken from the ambient environment when the object is built. SetHttpContext can replace
         /// it, but the HttpMessage keeps the environment it was given in the constructor.
         /// </summary>
-        private ibe200__rPb.HttpEnvironment httpEnvironment = ibe200__rPb.HttpEnvironment.Current;
+        private HttpWrappers.HttpEnvironment httpEnvironment = HttpWrappers.HttpEnvironment.Current;
 
         private HttpMessage httpMessage;
 
@@ -683,7 +683,7 @@ namespace Ibe200.Database
         {
             if (e != null && e is Microsoft.AspNetCore.Http.HttpContext)
             {
-                httpEnvironment = new ibe200__rPb.HttpEnvironment((Microsoft.AspNetCore.Http.HttpContext)e);
+                httpEnvironment = new HttpWrappers.HttpEnvironment((Microsoft.AspNetCore.Http.HttpContext)e);
             }
         }
 
@@ -694,7 +694,7 @@ namespace Ibe200.Database
         /// "AttachmentFilename" handle only gets; a set on them goes on to the base class. Any name
         /// not listed here is handled by the base class.
         /// </summary>
-        protected internal override string GetProperty(ConfigItem e)
+        protected internal override string ApplyProperty(ConfigItem e)
         {
             if (e.Is("AttachmentOutputPath"))
             {
@@ -916,7 +916,7 @@ namespace Ibe200.Database
                                                                                             }
                                                                                             else
                                                                                             {
-                                                                                                return base.GetProperty(e);
+                                                                                                return base.ApplyProperty(e);
                                                                                             }
                                                                                         }
                                                                                     }
@@ -1140,7 +1140,7 @@ namespace Ibe200.Database
             }
             else
             {
-                ibe200__rPb.HttpEnvironment environment = httpEnvironment;
+                HttpWrappers.HttpEnvironment environment = httpEnvironment;
                 string error;
                 if (environment == null)
                 {
@@ -1149,7 +1149,7 @@ namespace Ibe200.Database
                 }
                 else
                 {
-                    ibe200__rPb.HttpResponse response = environment.Response;
+                    HttpWrappers.HttpResponse response = environment.Response;
                     response.StatusCode = httpStatusCode;
                     HeaderEncoder2 encoder = new HeaderEncoder2();
                     encoder.SetText(message.GetHttpBodyText());
@@ -1188,7 +1188,7 @@ namespace Ibe200.Database
         /// Only forwards the error when the constructor was given an IErrorEvents. Otherwise it
         /// does nothing.
         /// </summary>
-        public override void OnError(int e, string o)
+        public override void ReportError(int e, string o)
         {
             if (errorEvents != null)
             {

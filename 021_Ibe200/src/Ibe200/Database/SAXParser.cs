@@ -40,6 +40,7 @@ namespace Ibe200.Database{
 	}
 }
 namespace Ibe200.Database{
+#if EDI_TRANSPORT
 	internal class MimeAttachment2 : CloneableBase {
 		private string charset;
 		private string contentId;
@@ -101,7 +102,7 @@ namespace Ibe200.Database{
 
 		public void SetBytesRange(byte[] data, int offset, int count) {
 			SetDirty(true);
-			bytes = StringUtil._UGD(data, offset, count);
+			bytes = StringUtil.CopyRange(data, offset, count);
 		}
 
 		public string GetMediaType() {
@@ -116,8 +117,8 @@ namespace Ibe200.Database{
 			SetDirty(true);
 			mediaType = value;
 			Core.ObjectList facts = Fact.ParseFacts(value);
-			for (int i = 0; i < facts._zNE(); i++) {
-				Fact fact = (Fact)facts._dCD(i);
+			for (int i = 0; i < facts.Size(); i++) {
+				Fact fact = (Fact)facts.Get(i);
 				if (fact.KeyMatches("charset")) {
 					charset = fact.GetValue();
 				}
@@ -210,7 +211,7 @@ namespace Ibe200.Database{
 				while (end > start && value[end - 1] == '"') {
 					end--;
 				}
-				fileName = StringUtil._hyB(value, start, end);
+				fileName = StringUtil.Substring(value, start, end);
 			}
 		}
 
@@ -233,7 +234,7 @@ namespace Ibe200.Database{
 		}
 
 		public int GetSegmentCount() {
-			return segments._zNE();
+			return segments.Size();
 		}
 
 		/// <summary>
@@ -241,12 +242,12 @@ namespace Ibe200.Database{
 		/// </summary>
 		public void SetSegmentCount(int count) {
 			SetDirty(true);
-			if (count > segments._zNE()) {
-				for (int i = segments._zNE(); i < count; i++) {
+			if (count > segments.Size()) {
+				for (int i = segments.Size(); i < count; i++) {
 					segments.Add(new NamedProperty());
 				}
-			} else if (count < segments._zNE()) {
-				segments._bS(count);
+			} else if (count < segments.Size()) {
+				segments.SetSize(count);
 			}
 		}
 
@@ -262,21 +263,21 @@ namespace Ibe200.Database{
 		/// selectedIndex is not range-checked against the segment list.
 		/// </summary>
 		public string GetSelectedName() {
-			return ((NamedProperty)segments._ikd(selectedIndex)).GetName();
+			return ((NamedProperty)segments.Get(selectedIndex)).GetName();
 		}
 
 		public void SetSelectedName(string value) {
 			SetDirty(true);
-			((NamedProperty)segments._ikd(selectedIndex)).SetName(value);
+			((NamedProperty)segments.Get(selectedIndex)).SetName(value);
 		}
 
 		public string GetSelectedValue() {
-			return ((NamedProperty)segments._ikd(selectedIndex)).GetValue();
+			return ((NamedProperty)segments.Get(selectedIndex)).GetValue();
 		}
 
 		public void SetSelectedValue(string value) {
 			SetDirty(true);
-			((NamedProperty)segments._ikd(selectedIndex)).SetValue(value);
+			((NamedProperty)segments.Get(selectedIndex)).SetValue(value);
 		}
 
 		public string GetDescription5() {
@@ -331,8 +332,10 @@ namespace Ibe200.Database{
 			pending = value;
 		}
 	}
+#endif
 }
 namespace Ibe200.Database{
+#if EDI_TRANSPORT
 	internal class ErrorInfo : CloneableBase {
 		private string errorCode = "";
 		private string description = "";
@@ -433,9 +436,10 @@ namespace Ibe200.Database{
 		/// The short description and the description are included only when non-empty.
 		/// </summary>
 		public override string FormatError() {
-			return string.Concat(new string[]{"errorCode: ", GetErrorCode(), ", severity: ", EbmsEdiComponent.SeverityName(GetSeverity()), StringUtil._DRA(GetShortDescription()) ? "" : string.Concat(", ShortDescription: ", GetShortDescription()), StringUtil._DRA(GetDescription10()) ? "" : string.Concat(", Description: ", GetDescription10())});
+			return string.Concat(new string[]{"errorCode: ", GetErrorCode(), ", severity: ", EbmsEdiComponent.SeverityName(GetSeverity()), StringUtil.IsNullOrEmpty(GetShortDescription()) ? "" : string.Concat(", ShortDescription: ", GetShortDescription()), StringUtil.IsNullOrEmpty(GetDescription10()) ? "" : string.Concat(", Description: ", GetDescription10())});
 		}
 	}
+#endif
 }
 namespace Ibe200.Database{
 	internal class PartyInfo : CloneableBase {
@@ -469,8 +473,8 @@ namespace Ibe200.Database{
 		}
 
 		public string GetPrimaryPartyId() {
-			if (partyIds._zNE() > 0) {
-				return (string)partyIds._ikd(0);
+			if (partyIds.Size() > 0) {
+				return (string)partyIds.Get(0);
 			}
 			return "";
 		}
@@ -490,8 +494,8 @@ namespace Ibe200.Database{
 		}
 
 		public string GetPrimaryPartyType() {
-			if (partyTypes._zNE() > 0) {
-				return (string)partyTypes._ikd(0);
+			if (partyTypes.Size() > 0) {
+				return (string)partyTypes.Get(0);
 			}
 			return "";
 		}
@@ -510,40 +514,40 @@ namespace Ibe200.Database{
 		}
 
 		public int GetPartyIdCount() {
-			return partyIds._zNE();
+			return partyIds.Size();
 		}
 
 		/// <summary>
 		/// The same index is removed from both lists to keep them aligned.
 		/// </summary>
 		public void RemovePartyId(int index) {
-			partyIds._bS(index);
-			partyTypes._bS(index);
+			partyIds.SetSize(index);
+			partyTypes.SetSize(index);
 		}
 
 		public string GetPartyIdAt(int index) {
-			if (index >= 0 && index < partyIds._zNE()) {
-				return (string)partyIds._ikd(index);
+			if (index >= 0 && index < partyIds.Size()) {
+				return (string)partyIds.Get(index);
 			}
 			return "";
 		}
 
 		public void SetPartyIdAt(int index, string value) {
-			if (index >= 0 && index < partyIds._zNE()) {
-				partyIds._tNb(value, index);
+			if (index >= 0 && index < partyIds.Size()) {
+				partyIds.SetAt(value, index);
 			}
 		}
 
 		public string GetPartyTypeAt(int index) {
-			if (index >= 0 && index < partyTypes._zNE()) {
-				return (string)partyTypes._ikd(index);
+			if (index >= 0 && index < partyTypes.Size()) {
+				return (string)partyTypes.Get(index);
 			}
 			return "";
 		}
 
 		public void SetPartyTypeAt(int index, string value) {
-			if (index >= 0 && index < partyTypes._zNE()) {
-				partyTypes._tNb(value, index);
+			if (index >= 0 && index < partyTypes.Size()) {
+				partyTypes.SetAt(value, index);
 			}
 		}
 
@@ -596,7 +600,7 @@ namespace Ibe200.Database{
 			value = newValue;
 		}
 
-		public override string FormatProperty() {
+		public override string ToString() {
 			return string.Concat(new string[]{"{[", prefix, "]", name, "=", value, "}"});
 		}
 	}
@@ -639,11 +643,12 @@ namespace Ibe200.Database{
 		/// The pair is empty only when both the code and the qualifier are empty.
 		/// </summary>
 		public bool IsEmpty() {
-			return StringUtil._DRA(code) && StringUtil._DRA(qualifier);
+			return StringUtil.IsNullOrEmpty(code) && StringUtil.IsNullOrEmpty(qualifier);
 		}
 	}
 }
 namespace Ibe200.Database{
+#if EDI_TRANSPORT
 	internal class MessageContent : ContentTypeParser {
 		public MessageContent(bool flag, RequestContextBase context) : base(flag, context) {
 		}
@@ -697,6 +702,7 @@ namespace Ibe200.Database{
 			_imc(stream);
 		}
 	}
+#endif
 }
 namespace Ibe200.Database{
 	internal class EdiSchemaLoop : As2Component, IRecordSink {
@@ -744,7 +750,7 @@ namespace Ibe200.Database{
 				codec.SetActive(checkIsaQualifiers);
 				return;
 				case 7:
-				codec = new DxsHandler();
+				codec = new DxsStandard();
 				return;
 				case 1:
 				codec = new EdifactSyntax();
@@ -907,7 +913,7 @@ namespace Ibe200.Database{
 			XsdSchemaReader reader = new XsdSchemaReader();
 			reader.SetLoopTag(loopIdentifier);
 			reader.SetRootElementName(rootElement);
-			reader.ReadFromString(schemaText).CreateMetadata()._hse(target);
+			reader.ReadFromString(schemaText).CreateMetadata().SaveToFile(target);
 		}
 
 		public string GetPrintedSchemas() {
@@ -924,103 +930,103 @@ namespace Ibe200.Database{
 		}
 
 		/// <summary>
-		/// Each property is read when _ahB is true, and otherwise written. Writes return "".
+		/// Each property is read when IsQuery is true, and otherwise written. Writes return "".
 		/// Unmatched names go to the base class.
 		/// </summary>
 		protected internal override string ApplyProperty(ConfigItem item) {
-			if (item._Kxc("XsdLoopIdentifier")) {
-				if (item._ahB()) {
+			if (item.Is("XsdLoopIdentifier")) {
+				if (item.IsQuery()) {
 					return loopIdentifier;
 				}
-				loopIdentifier = item._eb();
-			} else if (item._Kxc("XsdRootElement")) {
-				if (item._ahB()) {
+				loopIdentifier = item.GetValue();
+			} else if (item.Is("XsdRootElement")) {
+				if (item.IsQuery()) {
 					return rootElement;
 				}
-				rootElement = item._eb();
-			} else if (item._Kxc("ISA11IsRepetitionSeparator")) {
-				if (item._ahB()) {
+				rootElement = item.GetValue();
+			} else if (item.Is("ISA11IsRepetitionSeparator")) {
+				if (item.IsQuery()) {
 					return GetIsRepetitionSeparator().ToString();
 				}
-				SetIsRepetitionSeparator(item._wBB());
-			} else if (item._Kxc("AllowSpaceCharAsComponentDelimiter")) {
-				if (item._ahB()) {
+				SetIsRepetitionSeparator(item.GetBool());
+			} else if (item.Is("AllowSpaceCharAsComponentDelimiter")) {
+				if (item.IsQuery()) {
 					return GetAllowSpaceComponentDelimiter().ToString();
 				}
-				SetAllowSpaceComponentDelimiter(item._wBB());
-			} else if (item._Kxc("CheckISAQualifiers")) {
-				if (item._ahB()) {
+				SetAllowSpaceComponentDelimiter(item.GetBool());
+			} else if (item.Is("CheckISAQualifiers")) {
+				if (item.IsQuery()) {
 					return GetCheckIsaQualifiers().ToString();
 				}
-				SetCheckIsaQualifiers(item._wBB());
+				SetCheckIsaQualifiers(item.GetBool());
 			} else {
 				// printSchemas is read-only. A write falls through the chain, reaches no branch
 				// and returns "".
-				if (item._Kxc("printSchemas") && item._ahB()) {
+				if (item.Is("printSchemas") && item.IsQuery()) {
 					return BuildSchemaListing();
 				}
-				if (item._Kxc("SchemaVersion")) {
-					if (item._ahB()) {
+				if (item.Is("SchemaVersion")) {
+					if (item.IsQuery()) {
 						return schemaVersion;
 					}
-					schemaVersion = item._eb();
-				} else if (item._Kxc("SchemaType")) {
-					if (item._ahB()) {
+					schemaVersion = item.GetValue();
+				} else if (item.Is("SchemaType")) {
+					if (item.IsQuery()) {
 						return schemaType;
 					}
-					schemaType = item._eb();
-				} else if (item._Kxc("SchemaDictionaryFile")) {
-					if (item._ahB()) {
+					schemaType = item.GetValue();
+				} else if (item.Is("SchemaDictionaryFile")) {
+					if (item.IsQuery()) {
 						return schemaDictionaryFile;
 					}
-					schemaDictionaryFile = item._eb();
-				} else if (item._Kxc("AddSchemaFilename") && !item._ahB()) {
-					schemaLoader.RegisterAlias(item._eb());
-				} else if (item._Kxc("UseXMLComments")) {
+					schemaDictionaryFile = item.GetValue();
+				} else if (item.Is("AddSchemaFilename") && !item.IsQuery()) {
+					schemaLoader.RegisterAlias(item.GetValue());
+				} else if (item.Is("UseXMLComments")) {
 					// Only level 1 reads back as "True", so level 2 reads as "False". Writing "2"
 					// stores the numeric value, and any other value is taken as a boolean giving 1
 					// or 0.
-					if (item._ahB()) {
+					if (item.IsQuery()) {
 						if (GetXmlCommentLevel() != 1) {
 							return "False";
 						}
 						return "True";
 					}
-					if (item._eb().Trim().Equals("2")) {
-						SetXmlCommentLevel(item._6iD());
+					if (item.GetValue().Trim().Equals("2")) {
+						SetXmlCommentLevel(item.GetInt());
 					} else {
-						SetXmlCommentLevel(item._wBB() ? 1 : 0);
+						SetXmlCommentLevel(item.GetBool() ? 1 : 0);
 					}
-				} else if (item._Kxc("OutputCommentsToJSON")) {
-					if (item._ahB()) {
+				} else if (item.Is("OutputCommentsToJSON")) {
+					if (item.IsQuery()) {
 						return GetOutputCommentsToJson().ToString();
 					}
-					SetOutputCommentsToJson(item._wBB());
-				} else if (item._Kxc("StrictSchemaValidation")) {
-					if (item._ahB()) {
+					SetOutputCommentsToJson(item.GetBool());
+				} else if (item.Is("StrictSchemaValidation")) {
+					if (item.IsQuery()) {
 						return GetValidationLevel().ToString();
 					}
-					SetStrictValidation(item._eb());
-				} else if (item._Kxc("EDIStandard")) {
-					if (item._ahB()) {
+					SetStrictValidation(item.GetValue());
+				} else if (item.Is("EDIStandard")) {
+					if (item.IsQuery()) {
 						return GetMode().ToString();
 					}
-					SetMode(item._6iD());
-				} else if (item._Kxc("CacheJSONSchemas")) {
-					if (item._ahB()) {
-						return _tqC._ird.ToString();
+					SetMode(item.GetInt());
+				} else if (item.Is("CacheJSONSchemas")) {
+					if (item.IsQuery()) {
+						return SchemaCache.Enabled.ToString();
 					}
-					_tqC._ird = item._wBB();
-					if (!item._wBB()) {
-						_tqC._Q2d();
+					SchemaCache.Enabled = item.GetBool();
+					if (!item.GetBool()) {
+						SchemaCache.Clear();
 					}
-				} else if (item._Kxc("ClearSchemaCache")) {
-					_tqC._Q2d();
-				} else if (item._Kxc("JSONElementPrefix")) {
-					if (item._ahB()) {
+				} else if (item.Is("ClearSchemaCache")) {
+					SchemaCache.Clear();
+				} else if (item.Is("JSONElementPrefix")) {
+					if (item.IsQuery()) {
 						return GetJsonElementPrefix() ?? "";
 					}
-					SetJsonElementPrefix(item._eb());
+					SetJsonElementPrefix(item.GetValue());
 				} else {
 					return base.ApplyProperty(item);
 				}
@@ -1050,19 +1056,19 @@ namespace Ibe200.Database{
 		private string BuildSchemaListing() {
 			System.Text.StringBuilder builder = new System.Text.StringBuilder();
 			Core.ObjectList items = schemaLoader.GetLoadedItems();
-			for (int i = 0; i < items._zNE(); i++) {
-				object item = items._ikd(i);
+			for (int i = 0; i < items.Size(); i++) {
+				object item = items.Get(i);
 				if (item is DocumentNode) {
 					DocumentNode document = (DocumentNode)item;
 					int indent = 0;
 					if (i > 0) {
 						builder.Append("\r\n------------------------------------------\r\n");
 					}
-					builder.Append(document._XQd());
-					builder.Append(_yNb);
+					builder.Append(document.GetName());
+					builder.Append(CrLf);
 					indent += 2;
-					for (int j = 0; j < document._gYB(); j++) {
-						object child = document._66A(j);
+					for (int j = 0; j < document.GetChildCount(); j++) {
+						object child = document.GetChild(j);
 						if (child is SchemaNode2) {
 							AppendSchemaNode(indent, (SchemaNode2)child, builder);
 						}
@@ -1090,7 +1096,7 @@ namespace Ibe200.Database{
 				builder.Append(node.GetMaxOccurs());
 				builder.Append("]");
 			}
-			builder.Append(_yNb);
+			builder.Append(CrLf);
 			indent += 2;
 			for (int i = 0; i < node.GetChildCount(); i++) {
 				object child = node.GetChild(i);
@@ -1105,9 +1111,9 @@ namespace Ibe200.Database{
 		/// input, turns validation off (level 0).
 		/// </summary>
 		private void SetStrictValidation(string value) {
-			if (StringUtil._YKe(value, "Fail") || value.Equals("2")) {
+			if (StringUtil.EqualsIgnoreCase(value, "Fail") || value.Equals("2")) {
 				validationLevel = 2;
-			} else if (StringUtil._YKe(value, "Warn") || value.Equals("1")) {
+			} else if (StringUtil.EqualsIgnoreCase(value, "Warn") || value.Equals("1")) {
 				validationLevel = 1;
 			} else {
 				validationLevel = 0;
@@ -1127,14 +1133,14 @@ namespace Ibe200.Database{
 		/// set, and anything else throws.
 		/// </summary>
 		internal char ReadCharValue(ConfigItem item, bool allowEmpty) {
-			string text = item._eb();
+			string text = item.GetValue();
 			if (text.Length == 1) {
 				return text[0];
 			}
 			if (allowEmpty && text.Length == 0) {
 				return '\0';
 			}
-			throw new EngineException(0, "Invalid value for property: " + item._RJ());
+			throw new EngineException(0, "Invalid value for property: " + item.GetName());
 		}
 	}
 }
@@ -1168,8 +1174,8 @@ namespace Ibe200.Database{
 			currentIndex = 0;
 			ClearChildren();
 			if (schemaNode != null) {
-				primaryName = schemaNode._02e();
-				alternateName = schemaNode._UtC();
+				primaryName = schemaNode.GetName();
+				alternateName = schemaNode.GetId();
 			} else {
 				primaryName = "";
 				alternateName = "";
@@ -1193,9 +1199,9 @@ namespace Ibe200.Database{
 		/// </summary>
 		public string GetDisplayName() {
 			if (schemaBound && GetSchemaNode() != null) {
-				return GetSchemaNode()._02e();
+				return GetSchemaNode().GetName();
 			}
-			if (!StringUtil._DRA(primaryName)) {
+			if (!StringUtil.IsNullOrEmpty(primaryName)) {
 				return primaryName;
 			}
 			return alternateName;
@@ -1290,9 +1296,9 @@ namespace Ibe200.Database{
 		public void SetSchemaNode(SchemaNode3 node) {
 			schemaNode = node;
 			if (schemaNode != null) {
-				primaryName = schemaNode._02e();
-				alternateName = schemaNode._UtC();
-				if (schemaNode._Cfb()) {
+				primaryName = schemaNode.GetName();
+				alternateName = schemaNode.GetId();
+				if (schemaNode.IsComposite()) {
 					CompositeNode composite = (CompositeNode)(object)schemaNode;
 					for (int i = 0; i < GetChildCount(); i++) {
 						GetChildAt(i).SetSchemaNode(composite.GetChild(i));
@@ -1307,7 +1313,7 @@ namespace Ibe200.Database{
 		/// </summary>
 		public bool HasChildren() {
 			if (schemaNode != null) {
-				return schemaNode._Cfb();
+				return schemaNode.IsComposite();
 			}
 			return GetChildCount() > 0;
 		}
@@ -1381,7 +1387,7 @@ namespace Ibe200.Database{
 		public string GetSchemaCode() {
 			SchemaNode3 node = GetCurrentChildSchema();
 			if (node != null) {
-				return node._BNE();
+				return node.GetId();
 			}
 			return "";
 		}
@@ -1389,14 +1395,14 @@ namespace Ibe200.Database{
 		public string GetSchemaLabel() {
 			SchemaNode3 node = GetCurrentChildSchema();
 			if (node != null) {
-				return node._34D();
+				return node.GetDescription();
 			}
 			return "";
 		}
 
 		public bool IsOptional() {
 			if (schemaNode != null) {
-				return schemaNode._jPB();
+				return schemaNode.IsOptional();
 			}
 			return true;
 		}
@@ -1434,7 +1440,7 @@ namespace Ibe200.Database{
 		public void AddChildElement(EdiElement child) {
 			int index = GetChildCount();
 			if (child.GetSchemaNode() == null && schemaNode != null) {
-				if (schemaNode._Cfb()) {
+				if (schemaNode.IsComposite()) {
 					CompositeNode composite = (CompositeNode)(object)schemaNode;
 					child.SetSchemaNode(composite.GetChild(index));
 				} else {
@@ -1462,7 +1468,7 @@ namespace Ibe200.Database{
 				// The separator goes only between children, never after the last one written, so
 				// "A:B" is produced rather than "A:B:".
 				if (i < count - 1) {
-					builder.Append(delimiters._aZb());
+					builder.Append(delimiters.SubElementSeparator());
 				}
 			}
 		}
@@ -1505,7 +1511,7 @@ namespace Ibe200.Database{
 			if (schemaNode != null) {
 				CompositeNode composite = (CompositeNode)(object)schemaNode;
 				for (int i = 0; i < composite.GetChildCount(); i++) {
-					if (Hl7Utilities.EqualsNullSafe(name, composite.GetChild(i)._02e())) {
+					if (Hl7Utilities.EqualsNullSafe(name, composite.GetChild(i).GetName())) {
 						return i;
 					}
 				}
@@ -1589,8 +1595,8 @@ namespace Ibe200.Database{
 				CompositeNode composite = (CompositeNode)(object)schemaNode;
 				if (composite.GetChildCount() > GetChildCount()) {
 					SchemaNode3 missing = composite.GetChild(GetChildCount());
-					if (!missing._jPB()) {
-						string message = "Sub component " + missing._02e() + " is required, but it's missing.";
+					if (!missing.IsOptional()) {
+						string message = "Sub component " + missing.GetName() + " is required, but it's missing.";
 						ReportMissingComponent(sink, 13, message, segment, "1", position, segment.GetLineNumber(position), segment.GetOffset(position));
 					}
 				}

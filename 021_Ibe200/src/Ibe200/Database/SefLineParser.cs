@@ -368,9 +368,9 @@ namespace Ibe200.Database
 					ParseCompositeItems(tokenizer, group, token, ordinal);
 					for (int i = 0; i < repeat; i++)
 					{
-						for (int j = 0; j < group.GetCount(); j++)
+						for (int j = 0; j < group.Size(); j++)
 						{
-							items.Add(group.GetItem(j));
+							items.Add(group.Get(j));
 						}
 					}
 				}
@@ -729,51 +729,51 @@ namespace Ibe200.Database
 			entry.SetDecimals(Hl7Utilities.ParseInt(decimalsText));
 			Core.ObjectList fields = new Core.ObjectList();
 			SplitTokens(location, "~", fields);
-			int fieldCount = fields.GetCount();
+			int fieldCount = fields.Size();
 			switch (kind)
 			{
 				
 				case 0: 
 					if (fieldCount > 0)
 					{
-						entry.SetName((string) fields.GetItem(0));
+						entry.SetName((string) fields.Get(0));
 					}
 					if (fieldCount > 1)
 					{
-						entry.SetMinCount(Hl7Utilities.ParseInt((string) fields.GetItem(1)));
+						entry.SetMinCount(Hl7Utilities.ParseInt((string) fields.Get(1)));
 					}
 					if (fieldCount > 2)
 					{
-						entry.SetMaxCount(Hl7Utilities.ParseInt((string) fields.GetItem(2)));
+						entry.SetMaxCount(Hl7Utilities.ParseInt((string) fields.Get(2)));
 					}
 					if (fieldCount > 3)
 					{
-						if (IsInteger((string) fields.GetItem(3)))
+						if (IsInteger((string) fields.Get(3)))
 						{
-							entry.SetUsageCode(Hl7Utilities.ParseInt((string) fields.GetItem(3)));
+							entry.SetUsageCode(Hl7Utilities.ParseInt((string) fields.Get(3)));
 							if (fieldCount > 4)
 							{
-								entry.SetDataType((string) fields.GetItem(4));
+								entry.SetDataType((string) fields.Get(4));
 							}
 							if (fieldCount > 5)
 							{
-								entry.SetLength(Hl7Utilities.ParseInt((string) fields.GetItem(5)));
+								entry.SetLength(Hl7Utilities.ParseInt((string) fields.Get(5)));
 							}
 							if (fieldCount > 6)
 							{
-								entry.SetRepeatCount(Hl7Utilities.ParseInt((string) fields.GetItem(6)));
+								entry.SetRepeatCount(Hl7Utilities.ParseInt((string) fields.Get(6)));
 							}
 						}
 						else
 						{
-							entry.SetDataType((string) fields.GetItem(3));
+							entry.SetDataType((string) fields.Get(3));
 							if (fieldCount > 4)
 							{
-								entry.SetLength(Hl7Utilities.ParseInt((string) fields.GetItem(4)));
+								entry.SetLength(Hl7Utilities.ParseInt((string) fields.Get(4)));
 							}
 							if (fieldCount > 5)
 							{
-								entry.SetRepeatCount(Hl7Utilities.ParseInt((string) fields.GetItem(5)));
+								entry.SetRepeatCount(Hl7Utilities.ParseInt((string) fields.Get(5)));
 							}
 						}
 					}
@@ -782,40 +782,40 @@ namespace Ibe200.Database
 				case 1: 
 					if (fieldCount > 0)
 					{
-						entry.SetSegmentId((string) fields.GetItem(0));
+						entry.SetSegmentId((string) fields.Get(0));
 					}
 					if (fieldCount > 1)
 					{
-						entry.SetMaxCount(Hl7Utilities.ParseInt((string) fields.GetItem(1)));
+						entry.SetMaxCount(Hl7Utilities.ParseInt((string) fields.Get(1)));
 					}
 					if (fieldCount > 2)
 					{
-						if (IsInteger((string) fields.GetItem(2)))
+						if (IsInteger((string) fields.Get(2)))
 						{
-							entry.SetUsageCode(Hl7Utilities.ParseInt((string) fields.GetItem(2)));
+							entry.SetUsageCode(Hl7Utilities.ParseInt((string) fields.Get(2)));
 							if (fieldCount > 3)
 							{
-								entry.SetDataType((string) fields.GetItem(3));
+								entry.SetDataType((string) fields.Get(3));
 							}
 							if (fieldCount > 4)
 							{
-								entry.SetLength(Hl7Utilities.ParseInt((string) fields.GetItem(4)));
+								entry.SetLength(Hl7Utilities.ParseInt((string) fields.Get(4)));
 							}
 							if (fieldCount > 5)
 							{
-								entry.SetRepeatCount(Hl7Utilities.ParseInt((string) fields.GetItem(5)));
+								entry.SetRepeatCount(Hl7Utilities.ParseInt((string) fields.Get(5)));
 							}
 						}
 						else
 						{
-							entry.SetDataType((string) fields.GetItem(2));
+							entry.SetDataType((string) fields.Get(2));
 							if (fieldCount > 3)
 							{
-								entry.SetLength(Hl7Utilities.ParseInt((string) fields.GetItem(3)));
+								entry.SetLength(Hl7Utilities.ParseInt((string) fields.Get(3)));
 							}
 							if (fieldCount > 4)
 							{
-								entry.SetRepeatCount(Hl7Utilities.ParseInt((string) fields.GetItem(4)));
+								entry.SetRepeatCount(Hl7Utilities.ParseInt((string) fields.Get(4)));
 							}
 						}
 					}
@@ -824,36 +824,36 @@ namespace Ibe200.Database
 				case 2: 
 					if (fieldCount > 0)
 					{
-						entry.SetCompositeId((string) fields.GetItem(0));
+						entry.SetCompositeId((string) fields.Get(0));
 					}
 					if (fieldCount > 1)
 					{
-						if (IsInteger((string) fields.GetItem(1)))
+						if (IsInteger((string) fields.Get(1)))
 						{
-							entry.SetUsageCode(Hl7Utilities.ParseInt((string) fields.GetItem(1)));
+							entry.SetUsageCode(Hl7Utilities.ParseInt((string) fields.Get(1)));
 							if (fieldCount > 2)
 							{
-								entry.SetDataType((string) fields.GetItem(2));
+								entry.SetDataType((string) fields.Get(2));
 							}
 							if (fieldCount > 3)
 							{
-								entry.SetLength(Hl7Utilities.ParseInt((string) fields.GetItem(3)));
+								entry.SetLength(Hl7Utilities.ParseInt((string) fields.Get(3)));
 							}
 							if (fieldCount > 4)
 							{
-								entry.SetRepeatCount(Hl7Utilities.ParseInt((string) fields.GetItem(4)));
+								entry.SetRepeatCount(Hl7Utilities.ParseInt((string) fields.Get(4)));
 							}
 						}
 						else
 						{
-							entry.SetDataType((string) fields.GetItem(1));
+							entry.SetDataType((string) fields.Get(1));
 							if (fieldCount > 2)
 							{
-								entry.SetLength(Hl7Utilities.ParseInt((string) fields.GetItem(2)));
+								entry.SetLength(Hl7Utilities.ParseInt((string) fields.Get(2)));
 							}
 							if (fieldCount > 3)
 							{
-								entry.SetRepeatCount(Hl7Utilities.ParseInt((string) fields.GetItem(3)));
+								entry.SetRepeatCount(Hl7Utilities.ParseInt((string) fields.Get(3)));
 							}
 						}
 					}
@@ -862,36 +862,36 @@ namespace Ibe200.Database
 				case 3: 
 					if (fieldCount > 0)
 					{
-						entry.SetElementId((string) fields.GetItem(0));
+						entry.SetElementId((string) fields.Get(0));
 					}
 					if (fieldCount > 1)
 					{
-						if (IsInteger((string) fields.GetItem(1)))
+						if (IsInteger((string) fields.Get(1)))
 						{
-							entry.SetUsageCode(Hl7Utilities.ParseInt((string) fields.GetItem(1)));
+							entry.SetUsageCode(Hl7Utilities.ParseInt((string) fields.Get(1)));
 							if (fieldCount > 2)
 							{
-								entry.SetDataType((string) fields.GetItem(2));
+								entry.SetDataType((string) fields.Get(2));
 							}
 							if (fieldCount > 3)
 							{
-								entry.SetLength(Hl7Utilities.ParseInt((string) fields.GetItem(3)));
+								entry.SetLength(Hl7Utilities.ParseInt((string) fields.Get(3)));
 							}
 							if (fieldCount > 4)
 							{
-								entry.SetRepeatCount(Hl7Utilities.ParseInt((string) fields.GetItem(4)));
+								entry.SetRepeatCount(Hl7Utilities.ParseInt((string) fields.Get(4)));
 							}
 						}
 						else
 						{
-							entry.SetDataType((string) fields.GetItem(1));
+							entry.SetDataType((string) fields.Get(1));
 							if (fieldCount > 2)
 							{
-								entry.SetLength(Hl7Utilities.ParseInt((string) fields.GetItem(2)));
+								entry.SetLength(Hl7Utilities.ParseInt((string) fields.Get(2)));
 							}
 							if (fieldCount > 3)
 							{
-								entry.SetRepeatCount(Hl7Utilities.ParseInt((string) fields.GetItem(3)));
+								entry.SetRepeatCount(Hl7Utilities.ParseInt((string) fields.Get(3)));
 							}
 						}
 					}

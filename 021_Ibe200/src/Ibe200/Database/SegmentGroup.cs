@@ -156,9 +156,9 @@ namespace Ibe200.Database
 
 		public RepeatingElement FindSegment(string _name)
 		{
-			for (int i = 0; i < _segments.GetCount(); i++)
+			for (int i = 0; i < _segments.Size(); i++)
 			{
-				RepeatingElement _el = (RepeatingElement)_segments.GetItem(i);
+				RepeatingElement _el = (RepeatingElement)_segments.Get(i);
 				if (Hl7Utilities.EqualsIgnoreCaseInvariant(_name, _el.GetName()) || Hl7Utilities.EqualsIgnoreCaseInvariant(_name, _el.GetDescription9()))
 					return _el;
 			}
@@ -167,12 +167,12 @@ namespace Ibe200.Database
 
 		public RepeatingElement GetSegment(int _index)
 		{
-			return (RepeatingElement)(_segments.GetItem(_index));
+			return (RepeatingElement)(_segments.Get(_index));
 		}
 
 		public int SegmentCount()
 		{
-			return _segments.GetCount();
+			return _segments.Size();
 		}
 
 		/// <summary>
@@ -195,8 +195,8 @@ namespace Ibe200.Database
 
 		public RepeatingElement GetLastSegment()
 		{
-			if (_segments.GetCount() > 0)
-				return (RepeatingElement)(_segments.GetItem(_segments.GetCount() - 1));
+			if (_segments.Size() > 0)
+				return (RepeatingElement)(_segments.Get(_segments.Size() - 1));
 			else
 				return null;
 		}
@@ -306,25 +306,25 @@ namespace Ibe200.Database
 		/// </summary>
 		public int GetLineNumber(int _ord)
 		{
-			if (_ord == 0 || _segments.GetCount() == 0)
+			if (_ord == 0 || _segments.Size() == 0)
 				return _lineNumber;
 			_ord -= 1;
-			if (_segments.GetCount() <= _ord)
-				return ((RepeatingElement)(_segments.GetItem(_segments.GetCount() - 1))).GetMinOccurs();
+			if (_segments.Size() <= _ord)
+				return ((RepeatingElement)(_segments.Get(_segments.Size() - 1))).GetMinOccurs();
 			else
-				return ((RepeatingElement)(_segments.GetItem(_ord))).GetMinOccurs();
+				return ((RepeatingElement)(_segments.Get(_ord))).GetMinOccurs();
 		}
 
 		public int GetOffset(int _ord)
 		{
-			if (_ord == 0 || _segments.GetCount() == 0)
+			if (_ord == 0 || _segments.Size() == 0)
 				return _offset;
 			_ord -= 1;
 			// Past the end, the position is taken as just after the last element's raw text.
-			if (_segments.GetCount() <= _ord)
-				return ((RepeatingElement)(_segments.GetItem(_segments.GetCount() - 1))).GetMaxOccurs() + this.GetLastSegment().GetCurrentRaw().Length;
+			if (_segments.Size() <= _ord)
+				return ((RepeatingElement)(_segments.Get(_segments.Size() - 1))).GetMaxOccurs() + this.GetLastSegment().GetCurrentRaw().Length;
 			else
-				return ((RepeatingElement)(_segments.GetItem(_ord))).GetMaxOccurs();
+				return ((RepeatingElement)(_segments.Get(_ord))).GetMaxOccurs();
 		}
 
 		public SchemaNode3 GetDefinitionElement(int _index)
@@ -349,15 +349,15 @@ namespace Ibe200.Database
 
 		public void AppendComponent(EdiElement _sr)
 		{
-			if (_segments.GetCount() > 0)
-				((RepeatingElement)(_segments.GetItem(_segments.GetCount() - 1))).AddComponent(_sr);
+			if (_segments.Size() > 0)
+				((RepeatingElement)(_segments.Get(_segments.Size() - 1))).AddComponent(_sr);
 		}
 
 		public void AddSubComponent(EdiElement _sr)
 		{
-			if (_segments.GetCount() > 0)
+			if (_segments.Size() > 0)
 			{
-				EdiElementCollection _comp = ((RepeatingElement)(_segments.GetItem(_segments.GetCount() - 1))).GetCurrentRepetition();
+				EdiElementCollection _comp = ((RepeatingElement)(_segments.Get(_segments.Size() - 1))).GetCurrentRepetition();
 				if (_comp != null && _comp.GetChildCount() > 0)
 					_comp.GetChildAt(_comp.GetChildCount() - 1).AddChildElement(_sr);
 			}
@@ -365,15 +365,15 @@ namespace Ibe200.Database
 
 		public void ResetLastSegment()
 		{
-			if (_segments.GetCount() > 0)
-				((RepeatingElement)(_segments.GetItem(_segments.GetCount() - 1))).AddRepetition();
+			if (_segments.Size() > 0)
+				((RepeatingElement)(_segments.Get(_segments.Size() - 1))).AddRepetition();
 		}
 
 		public void FormatLastSegment(Delimiters _tr)
 		{
-			if (_segments.GetCount() > 0)
+			if (_segments.Size() > 0)
 			{
-				RepeatingElement _el = (RepeatingElement)(_segments.GetItem(_segments.GetCount() - 1));
+				RepeatingElement _el = (RepeatingElement)(_segments.Get(_segments.Size() - 1));
 				StringBuilder _sb = new StringBuilder();
 				_el.AppendTo(_tr, true, _sb);
 				_el.SetCurrentValue(_sb.ToString());
@@ -382,9 +382,9 @@ namespace Ibe200.Database
 
 		public void FormatLastRepetition(Delimiters _tr)
 		{
-			if (_segments.GetCount() > 0)
+			if (_segments.Size() > 0)
 			{
-				EdiElementCollection _comp = ((RepeatingElement)(_segments.GetItem(_segments.GetCount() - 1))).GetCurrentRepetition();
+				EdiElementCollection _comp = ((RepeatingElement)(_segments.Get(_segments.Size() - 1))).GetCurrentRepetition();
 				if (_comp != null && _comp.GetChildCount() > 0)
 				{
 					EdiElement _sr = _comp.GetChildAt(_comp.GetChildCount() - 1);
@@ -409,16 +409,16 @@ namespace Ibe200.Database
 
 		public override bool IsNonEmptyNamed(string _name)
 		{
-			for (int i = 0; i < _segments.GetCount(); i++)
+			for (int i = 0; i < _segments.Size(); i++)
 			{
-				RepeatingElement _el = (RepeatingElement)_segments.GetItem(i);
+				RepeatingElement _el = (RepeatingElement)_segments.Get(i);
 				if (Hl7Utilities.EqualsIgnoreCaseInvariant(_name, _el.GetValue()))
 					return !_el.IsEmptyValue();
 			}
 			return false;
 		}
 
-		public override string GetTitle()
+		public override string ToString()
 		{
 			return this.GetName();
 		}
@@ -436,10 +436,10 @@ namespace Ibe200.Database
 			{
 				// The first element written follows the tag separator if one is set; later ones
 				// follow the element separator. A separator of 0 means none is written.
-				if (i == _block && _tr.GetTagSeparator() != 0)
-					_sb.Append(_tr.GetTagSeparator());
-				else if (_tr.GetElementSeparator() != 0)
-					_sb.Append(_tr.GetElementSeparator());
+				if (i == _block && _tr.TrailerSeparator() != 0)
+					_sb.Append(_tr.TrailerSeparator());
+				else if (_tr.ElementSeparator() != 0)
+					_sb.Append(_tr.ElementSeparator());
 				RepeatingElement _el = GetSegment(i);
 				if (_el != null)
 				{
@@ -453,14 +453,14 @@ namespace Ibe200.Database
 							_el.SetRepeatIndex(j);
 							_el.AppendTo(_tr, _excl, _sb);
 							if (j < _reps - 1)
-								_sb.Append(_tr.GetRepetitionSeparator());
+								_sb.Append(_tr.RepetitionSeparator());
 						}
 					}
 					else
 						_el.AppendTo(_tr, _excl, _sb);
 				}
 			}
-			char _ch = _tr.GetSegmentTerminator();
+			char _ch = _tr.SegmentTerminator();
 			if (_ch != 0)
 				_sb.Append(_ch);
 		}
@@ -626,7 +626,7 @@ namespace Ibe200.Database
 							// IsAllDigits rejects an empty string.
 							int _brk = _el[0] == '-' ? 1 : 0;
 							int _dec = _el.IndexOf('.');
-							if (_dec < 0 && !Hl7Utilities.IsAllDigits(StringUtil.SubstringFrom(_el, _brk)) || _dec >= 0 && (_elss.GetDataType() == DataTypeDecimal || !Hl7Utilities.IsAllDigits(StringUtil.SubstringBetween(_el, _brk, _dec)) || !Hl7Utilities.IsAllDigits(StringUtil.SubstringFrom(_el, _dec + 1))))
+							if (_dec < 0 && !Hl7Utilities.IsAllDigits(StringUtil.Substring(_el, _brk)) || _dec >= 0 && (_elss.GetDataType() == DataTypeDecimal || !Hl7Utilities.IsAllDigits(StringUtil.Substring(_el, _brk, _dec)) || !Hl7Utilities.IsAllDigits(StringUtil.Substring(_el, _dec + 1))))
 							{
 								string _desc = "Value for field " + _elss.GetId() + " is an invalid  decimal numeric.";
 								_out.ReportError(12, _desc, _segval.GetSegmentIndex(), _segval.GetDefinitionName(), "000", "8", "10", _ord, _segval.GetLineNumber(_ord), _segval.GetOffset(_ord));
@@ -643,7 +643,7 @@ namespace Ibe200.Database
 							// Allowed lengths are 4, 6, 7 or 8 digits. Only hours (at most 23) and
 							// minutes (at most 59) are range-checked, so "2360" fails and "235999"
 							// passes.
-							if ((_el.Length != 4 && _el.Length != 6 && _el.Length != 7 && _el.Length != 8) || !Hl7Utilities.IsAllDigits(_el) || Hl7Utilities.ParseInt(StringUtil.SubstringBetween(_el, 0, 2)) > 23 || Hl7Utilities.ParseInt(StringUtil.SubstringBetween(_el, 2, 4)) > 59)
+							if ((_el.Length != 4 && _el.Length != 6 && _el.Length != 7 && _el.Length != 8) || !Hl7Utilities.IsAllDigits(_el) || Hl7Utilities.ParseInt(StringUtil.Substring(_el, 0, 2)) > 23 || Hl7Utilities.ParseInt(StringUtil.Substring(_el, 2, 4)) > 59)
 							{
 								string _desc = "Value for field " + _elss.GetId() + " is an invalid time.";
 								_out.ReportError(12, _desc, _segval.GetSegmentIndex(), _segval.GetDefinitionName(), "000", "8", "9", _ord, _segval.GetLineNumber(_ord), _segval.GetOffset(_ord));
@@ -695,10 +695,10 @@ namespace Ibe200.Database
 		/// </summary>
 		private RepeatingElement GetOrCreateSegment(int _index)
 		{
-			int _len = _segments.GetCount();
+			int _len = _segments.Size();
 			RepeatingElement _el = null;
 			if (_index < _len)
-				_el = (RepeatingElement)(_segments.GetItem(_index));
+				_el = (RepeatingElement)(_segments.Get(_index));
 			if (_el == null)
 			{
 				_el = new RepeatingElement();
@@ -717,7 +717,7 @@ namespace Ibe200.Database
 					}
 					_segments.Add(_el);
 				}
-				_el = (RepeatingElement)(_segments.GetItem(_index));
+				_el = (RepeatingElement)(_segments.Get(_index));
 			}
 			return _el;
 		}

@@ -83,9 +83,9 @@ return 0;
 public override void ResetBuffer(Delimiters delimiters) {
 delimiters.SetElementSeparator('*');
 delimiters.SetSegmentTerminator('~');
-delimiters.SetComponentSeparator('>');
+delimiters.SetSubElementSeparator('>');
 delimiters.SetRepetitionSeparator('^');
-delimiters.SetReleaseChar((char)0);
+delimiters.SetReleaseCharacter((char)0);
 }
 public override void Reset() {
 base.Reset();
@@ -127,7 +127,7 @@ ElementDefinition field=(ElementDefinition)element.GetElement();
 if(field!=null) {
 string text=element.GetCurrentValue();
 if(text.Length>field.GetMaxLength()||!allowShort&&text.Length<field.GetMinLength()) {
-string message="Value for field "+field.GetFieldName()+" has length ("+text.Length+") outside of range ["+field.GetMinLength()+","+field.GetMaxLength()+"].";
+string message="Value for field "+field.GetName()+" has length ("+text.Length+") outside of range ["+field.GetMinLength()+","+field.GetMaxLength()+"].";
 throw new EngineException(1099,message);
 }
 }
@@ -168,7 +168,7 @@ terminator='\0';
 delimiters.CopyFrom(GetWorkBuffer());
 delimiters.SetElementSeparator(elementSeparator);
 delimiters.SetSegmentTerminator(terminator);
-delimiters.SetComponentSeparator('\0');
+delimiters.SetSubElementSeparator('\0');
 delimiters.SetRepetitionSeparator('\0');
 SegmentNode definition=CreateNode("ISA");
 parser.ClearCurrent();
@@ -186,7 +186,7 @@ char componentSeparator=value.Length>0?value[0]:(char)0;
 if(!spaceTrimmed&&componentSeparator==' ') {
 componentSeparator='\0';
 }
-delimiters.SetComponentSeparator(componentSeparator);
+delimiters.SetSubElementSeparator(componentSeparator);
 element=group.GetSegment(11);
 SetText(element.GetCurrentValue());
 // The version defaults to 401 when ISA12 does not parse. A repetition separator from ISA11 is used
@@ -230,7 +230,7 @@ return "";
 }
 public override void WriteFooter(SegmentGroup group) {
 group.SetDefinition(CreateNode("ISA"));
-group.SetValue(15,GetWorkBuffer().GetComponentSeparator().ToString()??"");
+group.SetValue(15,GetWorkBuffer().SubElementSeparator().ToString()??"");
 // On write, ISA11 is always 'U', which means no repetition separator.
 group.SetValue(10,"U");
 }
@@ -306,7 +306,7 @@ AddField(segment,"IEA02",4,9,9,false,"Interchange Control Number");
 private void AddField(SegmentNode segment,string name,int type,int minLength,int maxLength,bool optional,string description) {
 segment.AddSimpleElementFull(name,type,minLength,maxLength,optional,description);
 if(IsActive()) {
-Tracer.Record(0,(ElementDefinition)segment.GetElement(segment.GetElementCount()-1),description);
+Tracer.Describe(0,(ElementDefinition)segment.GetElement(segment.GetElementCount()-1),description);
 }
 }
 private void InitSlots() {

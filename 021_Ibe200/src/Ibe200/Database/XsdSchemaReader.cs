@@ -67,8 +67,8 @@ namespace Ibe200.Database
     {
         DocumentNode xmlStandard = new DocumentNode();
         _tree = new ElementTree(null, new object());
-        _tree.SetBuildDom(true);
-        _tree.LoadString(sPythonFile);
+        _tree.SetBuildTree(true);
+        _tree.ParseFile(sPythonFile);
 
         XmlNode omElement = FindRootElement(xmlStandard);
 
@@ -80,8 +80,8 @@ namespace Ibe200.Database
 
     public DocumentNode ReadFromStream(Core.StreamHelper message) {
       _tree = new ElementTree(null, new object());
-      _tree.SetBuildDom(true);
-      _tree.LoadStream(message);
+      _tree.SetBuildTree(true);
+      _tree.ParseStream(message);
 
       DocumentNode xmlStandard = new DocumentNode();
       XmlNode omElement = FindRootElement(xmlStandard);
@@ -127,7 +127,7 @@ namespace Ibe200.Database
     // an invalid query.
     string xpath = "/schema/element[@name='" + omName + "']";
     _tree.SelectXPath(xpath);
-    XmlNode omElement2 = _tree.CurrentNode;
+    XmlNode omElement2 = _tree.GetCurrentNode();
 
     SchemaNode2 omComponent = ReadElement(omParentComponent, omElement2);
     omComponent.SetMinOccurs(GetMinOccurs(omElement));
@@ -135,7 +135,7 @@ namespace Ibe200.Database
 
     string sSpec = GetNotes(omElement);
 
-    if (!StringUtil.IsEmpty(sSpec)) {
+    if (!StringUtil.IsNullOrEmpty(sSpec)) {
       omComponent.SetDescription(sSpec);
     }
   }
@@ -230,7 +230,7 @@ namespace Ibe200.Database
   {
     // This path uses "appInfo", while the constants use "appinfo". Rules are found only where the
     // case matches this query.
-    Core.PathQuery omXPath = new Core.PathQuery("annotation/appInfo/recordInfo", "/");
+    EdiPathStep omXPath = new EdiPathStep("annotation/appInfo/recordInfo", "/");
     return omChild.SelectNode(omXPath);
   }
 
@@ -240,7 +240,7 @@ namespace Ibe200.Database
     // The condition type comes from the "subjects" attribute, and the qualifier is added as the
     // first subject ahead of the named Subject children.
     string omName = GetAttributeValue(omElement, "subjects");
-    omRule.SetCondition(ParseConditionType(omName));
+    omRule.SetType(ParseConditionType(omName));
     omRule.AddSubject(GetAttributeValue(omElement, "qualifier"));
     for (XmlNode omElement2 = omElement.GetFirstChild();
       omElement2 != null;
@@ -333,13 +333,13 @@ namespace Ibe200.Database
     // A named complexType is tried first, and if absent the type must be a simpleType; SelectXPath
     // is not a Try call there.
     if (_tree.TrySelectXPath(xpath)) {
-      omField = ReadComposite(_tree.CurrentNode);
+      omField = ReadComposite(_tree.GetCurrentNode());
       ReadCompositeRules((CompositeNode)omField, omElement);
     }
     else {
       xpath = "/schema/simpleType[@name='" + omRefName + "']";
       _tree.SelectXPath(xpath);
-      XmlNode omSimpleSchema = _tree.CurrentNode;
+      XmlNode omSimpleSchema = _tree.GetCurrentNode();
       ElementDefinition omSimpleField = ReadSimpleField(omSimpleSchema, null);
       // For a named simple type, the type name decides the data type, replacing the value taken
       // from the restriction base.
@@ -347,12 +347,12 @@ namespace Ibe200.Database
       omField = omSimpleField;
     }
 
-    omField.SetElementName(GetAttributeValue(omElement, NameAttribute));
-    omField.SetElementMinOccurs(GetMinOccurs(omElement));
-    omField.SetElementMaxOccurs(GetMaxOccurs(omElement));
+    omField.SetName(GetAttributeValue(omElement, NameAttribute));
+    omField.SetMinOccurs(GetMinOccurs(omElement));
+    omField.SetMaxOccurs(GetMaxOccurs(omElement));
     string sSpec = GetNotes(omElement);
-    if (!StringUtil.IsEmpty(sSpec)) {
-      omField.SetElementNotes(sSpec);
+    if (!StringUtil.IsNullOrEmpty(sSpec)) {
+      omField.SetDescription(sSpec);
     }
 
     return omField;
@@ -375,10 +375,10 @@ namespace Ibe200.Database
       omField = ReadSimpleField(omElement.SelectChild("simpleType"), omElement.SelectChild("annotation"));
     }
 
-    omField.SetElementName(GetAttributeValue(omElement, NameAttribute));
-    omField.SetElementMinOccurs(GetMinOccurs(omElement));
-    omField.SetElementMaxOccurs(GetMaxOccurs(omElement));
-    omField.SetElementNotes(GetNotes(omElement));
+    omField.SetName(GetAttributeValue(omElement, NameAttribute));
+    omField.SetMinOccurs(GetMinOccurs(omElement));
+    omField.SetMaxOccurs(GetMaxOccurs(omElement));
+    omField.SetDescription(GetNotes(omElement));
 
     return omField;
   }
@@ -389,13 +389,13 @@ namespace Ibe200.Database
 
     string xpath = "/schema/element[@name='" + omRefName + "']";
     _tree.SelectXPath(xpath);
-    XmlNode omGlobalElement = _tree.CurrentNode;
+    XmlNode omGlobalElement = _tree.GetCurrentNode();
     SchemaNode3 omField = ReadField(omGlobalElement);
-    omField.SetElementMinOccurs(GetMinOccurs(omElement));
-    omField.SetElementMaxOccurs(GetMaxOccurs(omElement));
+    omField.SetMinOccurs(GetMinOccurs(omElement));
+    omField.SetMaxOccurs(GetMaxOccurs(omElement));
     string sSpec = GetNotes(omElement);
-    if (!StringUtil.IsEmpty(sSpec)) {
-      omField.SetElementNotes(sSpec);
+    if (!StringUtil.IsNullOrEmpty(sSpec)) {
+      omField.SetDescription(sSpec);
     }
 
     return omField;
@@ -408,9 +408,9 @@ namespace Ibe200.Database
   private CompositeNode ReadComposite(XmlNode omParentElement)
   {
     CompositeNode omComposite = new CompositeNode();
-    omComposite.SetElementName(GetAttributeValue(omParentElement, NameAttribute));
-    omComposite.SetElementMinOccurs(GetMinOccurs(omParentElement));
-    omComposite.SetElementMaxOccurs(GetMaxOccurs(omParentElement));
+    omComposite.SetName(GetAttributeValue(omParentElement, NameAttribute));
+    omComposite.SetMinOccurs(GetMinOccurs(omParentElement));
+    omComposite.SetMaxOccurs(GetMaxOccurs(omParentElement));
 
     //Get the structure from the complexType->name->sequence->element element.
     XmlNode omChildElement = omParentElement.SelectChild("sequence");
@@ -470,8 +470,8 @@ namespace Ibe200.Database
 
     omIntermediateField.SetDataType(nDataType);
 
-    omIntermediateField.SetElementMinOccurs(GetMinOccurs(omRestriction));
-    omIntermediateField.SetElementMaxOccurs(GetMaxOccurs(omRestriction));
+    omIntermediateField.SetMinOccurs(GetMinOccurs(omRestriction));
+    omIntermediateField.SetMaxOccurs(GetMaxOccurs(omRestriction));
     return omIntermediateField;
   }
 
@@ -596,7 +596,7 @@ namespace Ibe200.Database
       }
 
       // SelectXPath positions the tree cursor, and the selected node is read from CurrentNode.
-      return _tree.CurrentNode;
+      return _tree.GetCurrentNode();
     }
     else {
       //Search the schema annotation for the EDI schema info.
@@ -622,7 +622,7 @@ namespace Ibe200.Database
         // If the version does not occur in root_reference, IndexOf gives -1. The cut then starts
         // at version length, giving text that is meaningless.
         int nIndex = omRootElement.IndexOf(omToken, System.StringComparison.Ordinal);
-        string omDocType = StringUtil.SubstringFrom(omRootElement, nIndex + omToken.Length + 1);
+        string omDocType = StringUtil.Substring(omRootElement, nIndex + omToken.Length + 1);
         nIndex = omDocType.IndexOf('_');
         if (nIndex > 0) {
           omDocType = StringUtil.Substring(omDocType, 0, nIndex);
@@ -633,7 +633,7 @@ namespace Ibe200.Database
       //Index the root element, like Release.ISA: /schema/element[@name='ISA']
       xpath = "/schema/element[@name='" + omRootElement + "']";
       _tree.SelectXPath(xpath);
-      return _tree.CurrentNode;
+      return _tree.GetCurrentNode();
 
     }
   }
@@ -644,7 +644,7 @@ namespace Ibe200.Database
     // is absent.
     Core.ObjectList omAttributes = omPSCHEMATAG.Attributes;
     for (int i = 0; i < omAttributes.Size(); i++) {
-      AtomLink omSchemaTAG = (AtomLink)omAttributes.GetItem(i);
+      AtomLink omSchemaTAG = (AtomLink)omAttributes.Get(i);
       if (omSchemaTAG.GetName().Equals(omSelector)) {
         return omSchemaTAG.GetValue();
       }

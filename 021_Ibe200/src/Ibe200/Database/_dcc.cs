@@ -16,6 +16,7 @@ namespace Ibe200.Database
         void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text);
         void FireLog(string logType, byte[] logMessage);
     }
+#if EDI_TRANSPORT
     interface ICertificateProcessor
     {
         /// <summary>
@@ -39,6 +40,7 @@ namespace Ibe200.Database
         void ProcessLimits(string store, int[] result);
         void ApplyProfile(SftpPacket packet, bool enable);
     }
+#endif
     /// <summary>
     /// SSL callbacks shared by the client event interfaces. Setting accept to true in
     /// FireSSLServerAuthentication is how a handler answers the authentication.

@@ -85,7 +85,7 @@ public class Edifactreader : System.ComponentModel.Component , IEdifactEngineHos
 	void DoLicenseCheck() {
 		try {
 
-			LicenseManager._dSB(63, typeof(Edifactreader), rtk);
+			LicenseManager.CheckLicense(63, typeof(Edifactreader), rtk);
 		} catch (LicenseException ex) {
 			string component = "IPWorks EDI 2020 (Edifactreader)";
 			string error = ex.Message;
@@ -118,7 +118,7 @@ public class Edifactreader : System.ComponentModel.Component , IEdifactEngineHos
 			}
 			try {
 				int len = 0;
-				rtk = LicenseManager._w1B(63, typeof(Edifactreader), ref len);
+				rtk = LicenseManager.GetRuntimeLicense(63, typeof(Edifactreader), ref len);
 			}
 			catch (Exception) {}
 			if (rtk != null) {
@@ -168,14 +168,14 @@ public class Edifactreader : System.ComponentModel.Component , IEdifactEngineHos
 		if (OnEndFunctionalGroup != null)
 		{
 			EdifactreaderEndFunctionalGroupEventArgs e = new EdifactreaderEndFunctionalGroupEventArgs();
-			e.Charset = obj._AUc();
+			e.Charset = obj.GetCharset();
 			 e._Tag = tag;
 			 e._ControlNumber = controlNumber;
 			 e._Count = count;
 			 e._FullSegment = fullSegment;
 
 		// Exceptions from user handlers are wrapped with code -1 and the message prefixed with the
-		// event name. They are reported through OnError first, then handed to the engine by _6iA,
+		// event name. They are reported through OnError first, then handed to the engine by SetEventError,
 		// so parsing sees them as engine errors.
 		try
 			{
@@ -185,7 +185,7 @@ public class Edifactreader : System.ComponentModel.Component , IEdifactEngineHos
 				//error in user code
 EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred in the EndFunctionalGroup event handler: " + _ex.Message);
 				ReportEventError(cex);
-				obj._6iA(cex);
+				obj.SetEventError(cex);
 			}
 		}
 	}
@@ -204,7 +204,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 		if (OnEndInterchange != null)
 		{
 			EdifactreaderEndInterchangeEventArgs e = new EdifactreaderEndInterchangeEventArgs();
-			e.Charset = obj._AUc();
+			e.Charset = obj.GetCharset();
 			 e._Tag = tag;
 			 e._ControlNumber = controlNumber;
 			 e._FullSegment = fullSegment;
@@ -217,7 +217,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				//error in user code
 EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred in the EndInterchange event handler: " + _ex.Message);
 				ReportEventError(cex);
-				obj._6iA(cex);
+				obj.SetEventError(cex);
 			}
 		}
 	}
@@ -236,7 +236,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 		if (OnEndLoop != null)
 		{
 			EdifactreaderEndLoopEventArgs e = new EdifactreaderEndLoopEventArgs();
-			e.Charset = obj._AUc();
+			e.Charset = obj.GetCharset();
 
 
 		try
@@ -247,7 +247,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				//error in user code
 EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred in the EndLoop event handler: " + _ex.Message);
 				ReportEventError(cex);
-				obj._6iA(cex);
+				obj.SetEventError(cex);
 			}
 		}
 	}
@@ -266,7 +266,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 		if (OnEndTransaction != null)
 		{
 			EdifactreaderEndTransactionEventArgs e = new EdifactreaderEndTransactionEventArgs();
-			e.Charset = obj._AUc();
+			e.Charset = obj.GetCharset();
 			 e._Tag = tag;
 			 e._ControlNumber = controlNumber;
 			 e._Count = count;
@@ -280,7 +280,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				//error in user code
 EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred in the EndTransaction event handler: " + _ex.Message);
 				ReportEventError(cex);
-				obj._6iA(cex);
+				obj.SetEventError(cex);
 			}
 		}
 	}
@@ -299,7 +299,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 		if (OnError != null)
 		{
 			EdifactreaderErrorEventArgs e = new EdifactreaderErrorEventArgs();
-			e.Charset = obj._AUc();
+			e.Charset = obj.GetCharset();
 			 e._ErrorCode = errorCode;
 			 e._Description = description;
 
@@ -313,7 +313,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 			{
 				//error in user code
 EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred in the Error event handler: " + _ex.Message);
-				obj._6iA(cex);
+				obj.SetEventError(cex);
 			}
 		}
 	}
@@ -332,7 +332,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 		if (OnResolveSchema != null)
 		{
 			EdifactreaderResolveSchemaEventArgs e = new EdifactreaderResolveSchemaEventArgs();
-			e.Charset = obj._AUc();
+			e.Charset = obj.GetCharset();
 			 e._TransactionCode = transactionCode;
 			 e._StandardVersion = standardVersion;
 
@@ -344,7 +344,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				//error in user code
 EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred in the ResolveSchema event handler: " + _ex.Message);
 				ReportEventError(cex);
-				obj._6iA(cex);
+				obj.SetEventError(cex);
 			}
 		}
 	}
@@ -363,7 +363,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 		if (OnSegment != null)
 		{
 			EdifactreaderSegmentEventArgs e = new EdifactreaderSegmentEventArgs();
-			e.Charset = obj._AUc();
+			e.Charset = obj.GetCharset();
 			 e._Tag = tag;
 			 e._Name = name;
 			 e._LoopName = loopName;
@@ -377,7 +377,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				//error in user code
 EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred in the Segment event handler: " + _ex.Message);
 				ReportEventError(cex);
-				obj._6iA(cex);
+				obj.SetEventError(cex);
 			}
 		}
 	}
@@ -396,7 +396,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 		if (OnStartFunctionalGroup != null)
 		{
 			EdifactreaderStartFunctionalGroupEventArgs e = new EdifactreaderStartFunctionalGroupEventArgs();
-			e.Charset = obj._AUc();
+			e.Charset = obj.GetCharset();
 			 e._Tag = tag;
 			 e._ControlNumber = controlNumber;
 			 e._FullSegment = fullSegment;
@@ -409,7 +409,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				//error in user code
 EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred in the StartFunctionalGroup event handler: " + _ex.Message);
 				ReportEventError(cex);
-				obj._6iA(cex);
+				obj.SetEventError(cex);
 			}
 		}
 	}
@@ -428,7 +428,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 		if (OnStartInterchange != null)
 		{
 			EdifactreaderStartInterchangeEventArgs e = new EdifactreaderStartInterchangeEventArgs();
-			e.Charset = obj._AUc();
+			e.Charset = obj.GetCharset();
 			 e._Tag = tag;
 			 e._ControlNumber = controlNumber;
 			 e._FullSegment = fullSegment;
@@ -441,7 +441,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				//error in user code
 EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred in the StartInterchange event handler: " + _ex.Message);
 				ReportEventError(cex);
-				obj._6iA(cex);
+				obj.SetEventError(cex);
 			}
 		}
 	}
@@ -460,7 +460,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 		if (OnStartLoop != null)
 		{
 			EdifactreaderStartLoopEventArgs e = new EdifactreaderStartLoopEventArgs();
-			e.Charset = obj._AUc();
+			e.Charset = obj.GetCharset();
 			 e._Name = name;
 
 		try
@@ -471,7 +471,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				//error in user code
 EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred in the StartLoop event handler: " + _ex.Message);
 				ReportEventError(cex);
-				obj._6iA(cex);
+				obj.SetEventError(cex);
 			}
 		}
 	}
@@ -490,7 +490,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 		if (OnStartTransaction != null)
 		{
 			EdifactreaderStartTransactionEventArgs e = new EdifactreaderStartTransactionEventArgs();
-			e.Charset = obj._AUc();
+			e.Charset = obj.GetCharset();
 			 e._Tag = tag;
 			 e._ControlNumber = controlNumber;
 			 e._Code = code;
@@ -504,7 +504,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				//error in user code
 EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred in the StartTransaction event handler: " + _ex.Message);
 				ReportEventError(cex);
-				obj._6iA(cex);
+				obj.SetEventError(cex);
 			}
 		}
 	}
@@ -523,7 +523,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 		if (OnWarning != null)
 		{
 			EdifactreaderWarningEventArgs e = new EdifactreaderWarningEventArgs();
-			e.Charset = obj._AUc();
+			e.Charset = obj.GetCharset();
 			 e._WarnCode = warnCode;
 			 e._Message = message;
 			 e._SegmentNumber = segmentNumber;
@@ -541,7 +541,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				//error in user code
 EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred in the Warning event handler: " + _ex.Message);
 				ReportEventError(cex);
-				obj._6iA(cex);
+				obj.SetEventError(cex);
 			}
 		}
 	}
@@ -610,8 +610,8 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 	{
 		if (OnError != null) {
 			EdifactreaderErrorEventArgs e = new EdifactreaderErrorEventArgs();
-			e._ErrorCode = cex._55A();
-			e._Description = cex._WZD();
+			e._ErrorCode = cex.GetCode();
+			e._Description = cex.GetDescription();
 			 OnError(this, e);
 		}
 	}
@@ -626,8 +626,8 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 	public object SyncRoot {
 		// Both the getter and setter go to the engine, so the lock object it uses can be replaced
 		// by the caller.
-		get { return obj._eRe(); }
-		set { obj._JHC(value); }
+		get { return obj.GetSyncRoot(); }
+		set { obj.SetSyncRoot(value); }
 	}
 	
 	
@@ -1049,8 +1049,8 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 					// Error fields are set only on failure. On success the args keep their default
 					// values, and that is how handlers tell the two cases apart.
 					if (exception != null) {
-						args._ErrorCode = exception._55A();
-						args._Description = exception._WZD();
+						args._ErrorCode = exception.GetCode();
+						args._Description = exception.GetDescription();
 					}
 					
 					CompileSchemaCompleted(this, args);
@@ -1063,16 +1063,16 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 	public string Config(string configurationString) {
 		// These four keys are answered locally, before the license check and without touching the
 		// engine. Every other key is forwarded to the engine's configuration handler.
-		if (configurationString == "NodeID") return NodeIdentity._9iE();
+		if (configurationString == "NodeID") return NodeIdentity.GetNodeId();
 		if (configurationString == "BuildInfo") return "20.0.8162";
 		if (configurationString == "MajorVersion") return "20";
-		if (configurationString == "LicenseInfo") return LicenseManager._pKc(63, typeof(Edifactreader), rtk, "");
+		if (configurationString == "LicenseInfo") return LicenseManager.GetLicenseInfo(63, typeof(Edifactreader), rtk, "");
 		if (!rtk_pass) {
 			DoLicenseCheck();
 			rtk_pass = true;
 		}
 		try {
-			return obj._s5E(configurationString);
+			return obj.Config(configurationString);
 		} catch (EngineException __ex) {
 			throw new IPWorksEDIEdifactreaderException(__ex);
 		}
@@ -1127,8 +1127,8 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				if (DisplaySchemaInfoCompleted != null) {
 					EdifactreaderAsyncCompletedEventArgs args = new EdifactreaderAsyncCompletedEventArgs();
 					if (exception != null) {
-						args._ErrorCode = exception._55A();
-						args._Description = exception._WZD();
+						args._ErrorCode = exception.GetCode();
+						args._Description = exception.GetDescription();
 					}
 					
 					DisplaySchemaInfoCompleted(this, args);
@@ -1185,8 +1185,8 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				if (DisplayXMLInfoCompleted != null) {
 					EdifactreaderAsyncCompletedEventArgs args = new EdifactreaderAsyncCompletedEventArgs();
 					if (exception != null) {
-						args._ErrorCode = exception._55A();
-						args._Description = exception._WZD();
+						args._ErrorCode = exception.GetCode();
+						args._Description = exception.GetDescription();
 					}
 					
 					DisplayXMLInfoCompleted(this, args);
@@ -1243,8 +1243,8 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				if (FlushCompleted != null) {
 					EdifactreaderAsyncCompletedEventArgs args = new EdifactreaderAsyncCompletedEventArgs();
 					if (exception != null) {
-						args._ErrorCode = exception._55A();
-						args._Description = exception._WZD();
+						args._ErrorCode = exception.GetCode();
+						args._Description = exception.GetDescription();
 					}
 					
 					FlushCompleted(this, args);
@@ -1299,8 +1299,8 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				if (GenerateAckCompleted != null) {
 					EdifactreaderAsyncCompletedEventArgs args = new EdifactreaderAsyncCompletedEventArgs();
 					if (exception != null) {
-						args._ErrorCode = exception._55A();
-						args._Description = exception._WZD();
+						args._ErrorCode = exception.GetCode();
+						args._Description = exception.GetDescription();
 					}
 					
 					GenerateAckCompleted(this, args);
@@ -1360,8 +1360,8 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				if (HasXPathCompleted != null) {
 					EdifactreaderAsyncCompletedEventArgs args = new EdifactreaderAsyncCompletedEventArgs();
 					if (exception != null) {
-						args._ErrorCode = exception._55A();
-						args._Description = exception._WZD();
+						args._ErrorCode = exception.GetCode();
+						args._Description = exception.GetDescription();
 					}
 					
 					HasXPathCompleted(this, args);
@@ -1418,8 +1418,8 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				if (LoadSchemaCompleted != null) {
 					EdifactreaderAsyncCompletedEventArgs args = new EdifactreaderAsyncCompletedEventArgs();
 					if (exception != null) {
-						args._ErrorCode = exception._55A();
-						args._Description = exception._WZD();
+						args._ErrorCode = exception.GetCode();
+						args._Description = exception.GetDescription();
 					}
 					
 					LoadSchemaCompleted(this, args);
@@ -1439,7 +1439,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 		try {
 			// The stream is adapted to the engine's stream type by StreamHelper before loading the
 			// schema.
-			obj.ApplyOptionsFromStream(StreamHelper._snb (schemaStream));
+			obj.ApplyOptionsFromStream(StreamHelper.Wrap (schemaStream));
 		} catch (EngineException __ex) {
 			throw new IPWorksEDIEdifactreaderException(__ex);
 		}
@@ -1465,7 +1465,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 			EngineException exception = null;
 
 			try {
-				obj.ApplyOptionsFromStream(StreamHelper._snb (schemaStream));
+				obj.ApplyOptionsFromStream(StreamHelper.Wrap (schemaStream));
 			}
 			catch(EngineException ex) {
 				exception = ex;
@@ -1475,8 +1475,8 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				if (LoadSchemaStreamCompleted != null) {
 					EdifactreaderAsyncCompletedEventArgs args = new EdifactreaderAsyncCompletedEventArgs();
 					if (exception != null) {
-						args._ErrorCode = exception._55A();
-						args._Description = exception._WZD();
+						args._ErrorCode = exception.GetCode();
+						args._Description = exception.GetDescription();
 					}
 					
 					LoadSchemaStreamCompleted(this, args);
@@ -1532,8 +1532,8 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				if (ParseCompleted != null) {
 					EdifactreaderAsyncCompletedEventArgs args = new EdifactreaderAsyncCompletedEventArgs();
 					if (exception != null) {
-						args._ErrorCode = exception._55A();
-						args._Description = exception._WZD();
+						args._ErrorCode = exception.GetCode();
+						args._Description = exception.GetDescription();
 					}
 					
 					ParseCompleted(this, args);
@@ -1568,7 +1568,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 		}
 		try {
 			// Only the source is set here. Parsing happens when Parse is called.
-			obj.SetInputSource(StreamHelper._snb (inputStream));
+			obj.SetInputSource(StreamHelper.Wrap (inputStream));
 		} catch (EngineException __ex) {
 			throw new IPWorksEDIEdifactreaderException(__ex);
 		}
@@ -1594,7 +1594,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 			EngineException exception = null;
 
 			try {
-				obj.SetInputSource(StreamHelper._snb (inputStream));
+				obj.SetInputSource(StreamHelper.Wrap (inputStream));
 			}
 			catch(EngineException ex) {
 				exception = ex;
@@ -1604,8 +1604,8 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				if (SetInputStreamCompleted != null) {
 					EdifactreaderAsyncCompletedEventArgs args = new EdifactreaderAsyncCompletedEventArgs();
 					if (exception != null) {
-						args._ErrorCode = exception._55A();
-						args._Description = exception._WZD();
+						args._ErrorCode = exception.GetCode();
+						args._Description = exception.GetDescription();
 					}
 					
 					SetInputStreamCompleted(this, args);
@@ -1664,8 +1664,8 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 				if (TryXPathCompleted != null) {
 					EdifactreaderAsyncCompletedEventArgs args = new EdifactreaderAsyncCompletedEventArgs();
 					if (exception != null) {
-						args._ErrorCode = exception._55A();
-						args._Description = exception._WZD();
+						args._ErrorCode = exception.GetCode();
+						args._Description = exception.GetDescription();
 					}
 					
 					TryXPathCompleted(this, args);

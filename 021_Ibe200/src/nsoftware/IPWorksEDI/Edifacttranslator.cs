@@ -53,7 +53,7 @@ public class Edifacttranslator : System.ComponentModel.Component, IEdiTranslator
 
   private void DoLicenseCheck() {
     try {
-      Ibe200.Database.LicenseManager.Validate(65, typeof(Edifacttranslator), this.rtk);
+      Ibe200.Database.LicenseManager.CheckLicense(65, typeof(Edifacttranslator), this.rtk);
     }
     catch (Ibe200.Database.LicenseException e) {
       string title = "IPWorks EDI 2020 (Edifacttranslator)";
@@ -82,7 +82,7 @@ public class Edifacttranslator : System.ComponentModel.Component, IEdiTranslator
 
       try {
       int len = 0;
-      this.rtk = Ibe200.Database.LicenseManager.GetRuntimeKey(65, typeof(Edifacttranslator), ref len);
+      this.rtk = Ibe200.Database.LicenseManager.GetRuntimeLicense(65, typeof(Edifacttranslator), ref len);
       }
       catch (Exception) {
       }
@@ -136,7 +136,7 @@ public class Edifacttranslator : System.ComponentModel.Component, IEdiTranslator
       }catch(Exception ex_1) {
         EngineException target_1 = new EngineException(ex_1, -1, "An unhandled error occurred in the EndFunctionalGroup event handler: " + ex_1.Message);
         ReportEventError(target_1);
-        obj.RaiseError(target_1);
+        obj.SetEventError(target_1);
       }
     }
   } /* OnEndFunctionalGroup */
@@ -160,7 +160,7 @@ public class Edifacttranslator : System.ComponentModel.Component, IEdiTranslator
       }catch(Exception ex_2) {
         EngineException target_2 = new EngineException(ex_2, -1, "An unhandled error occurred in the EndInterchange event handler: " + ex_2.Message);
         ReportEventError(target_2);
-        obj.RaiseError(target_2);
+        obj.SetEventError(target_2);
       }
     }
   } /* OnEndInterchange */
@@ -181,7 +181,7 @@ public class Edifacttranslator : System.ComponentModel.Component, IEdiTranslator
       }catch(Exception ex_3) {
         EngineException target_3 = new EngineException(ex_3, -1, "An unhandled error occurred in the EndLoop event handler: " + ex_3.Message);
         ReportEventError(target_3);
-        obj.RaiseError(target_3);
+        obj.SetEventError(target_3);
       }
     }
   } /* OnEndLoop */
@@ -206,7 +206,7 @@ public class Edifacttranslator : System.ComponentModel.Component, IEdiTranslator
       }catch(Exception ex_4) {
         EngineException target_4 = new EngineException(ex_4, -1, "An unhandled error occurred in the EndTransaction event handler: " + ex_4.Message);
         ReportEventError(target_4);
-        obj.RaiseError(target_4);
+        obj.SetEventError(target_4);
       }
     }
   } /* OnEndTransaction */
@@ -228,7 +228,7 @@ public class Edifacttranslator : System.ComponentModel.Component, IEdiTranslator
         this.OnError(this, e);
       }catch(Exception ex_5) {
         EngineException target_5 = new EngineException(ex_5, -1, "An unhandled error occurred in the Error event handler: " + ex_5.Message);
-        obj.RaiseError(target_5);
+        obj.SetEventError(target_5);
       }
     }
   } /* OnError */
@@ -251,7 +251,7 @@ public class Edifacttranslator : System.ComponentModel.Component, IEdiTranslator
       }catch(Exception ex_6) {
         EngineException target_6 = new EngineException(ex_6, -1, "An unhandled error occurred in the ResolveSchema event handler: " + ex_6.Message);
         ReportEventError(target_6);
-        obj.RaiseError(target_6);
+        obj.SetEventError(target_6);
       }
     }
   } /* OnResolveSchema */
@@ -276,7 +276,7 @@ public class Edifacttranslator : System.ComponentModel.Component, IEdiTranslator
       }catch(Exception ex_7) {
         EngineException target_7 = new EngineException(ex_7, -1, "An unhandled error occurred in the Segment event handler: " + ex_7.Message);
         ReportEventError(target_7);
-        obj.RaiseError(target_7);
+        obj.SetEventError(target_7);
       }
     }
   } /* OnSegment */
@@ -300,7 +300,7 @@ public class Edifacttranslator : System.ComponentModel.Component, IEdiTranslator
       }catch(Exception ex_8) {
         EngineException target_8 = new EngineException(ex_8, -1, "An unhandled error occurred in the StartFunctionalGroup event handler: " + ex_8.Message);
         ReportEventError(target_8);
-        obj.RaiseError(target_8);
+        obj.SetEventError(target_8);
       }
     }
   } /* OnStartFunctionalGroup */
@@ -324,7 +324,7 @@ public class Edifacttranslator : System.ComponentModel.Component, IEdiTranslator
       }catch(Exception ex_9) {
         EngineException target_9 = new EngineException(ex_9, -1, "An unhandled error occurred in the StartInterchange event handler: " + ex_9.Message);
         ReportEventError(target_9);
-        obj.RaiseError(target_9);
+        obj.SetEventError(target_9);
       }
     }
   } /* OnStartInterchange */
@@ -346,7 +346,7 @@ public class Edifacttranslator : System.ComponentModel.Component, IEdiTranslator
       }catch(Exception ex_10) {
         EngineException target_10 = new EngineException(ex_10, -1, "An unhandled error occurred in the StartLoop event handler: " + ex_10.Message);
         ReportEventError(target_10);
-        obj.RaiseError(target_10);
+        obj.SetEventError(target_10);
       }
     }
   } /* OnStartLoop */
@@ -371,7 +371,7 @@ public class Edifacttranslator : System.ComponentModel.Component, IEdiTranslator
       }catch(Exception ex_11) {
         EngineException target_11 = new EngineException(ex_11, -1, "An unhandled error occurred in the StartTransaction event handler: " + ex_11.Message);
         ReportEventError(target_11);
-        obj.RaiseError(target_11);
+        obj.SetEventError(target_11);
       }
     }
   } /* OnStartTransaction */
@@ -400,7 +400,7 @@ public class Edifacttranslator : System.ComponentModel.Component, IEdiTranslator
       }catch(Exception ex_12) {
         EngineException target_12 = new EngineException(ex_12, -1, "An unhandled error occurred in the Warning event handler: " + ex_12.Message);
         ReportEventError(target_12);
-        obj.RaiseError(target_12);
+        obj.SetEventError(target_12);
       }
     }
   } /* OnWarning */

@@ -123,7 +123,7 @@ namespace nsoftware.IPWorksEDI{
                 catch (System.Exception _ex) {
                     EngineException _ce = new EngineException(_ex, -1, "An unhandled error occurred in the EndFunctionalGroup event handler: " + _ex.Message);
                     ReportEventError(_ce);
-                    obj.ReportError(_ce);
+                    obj.SetEventError(_ce);
                 }
             }        
         }
@@ -145,7 +145,7 @@ namespace nsoftware.IPWorksEDI{
                 catch (System.Exception _ex) {
                     EngineException _ce = new EngineException(_ex, -1, "An unhandled error occurred in the EndInterchange event handler: " + _ex.Message);
                     ReportEventError(_ce);
-                    obj.ReportError(_ce);
+                    obj.SetEventError(_ce);
                 }
             }        
         }
@@ -164,7 +164,7 @@ namespace nsoftware.IPWorksEDI{
                 catch (System.Exception _ex) {
                     EngineException _ce = new EngineException(_ex, -1, "An unhandled error occurred in the EndLoop event handler: " + _ex.Message);
                     ReportEventError(_ce);
-                    obj.ReportError(_ce);
+                    obj.SetEventError(_ce);
                 }
             }        
         }
@@ -187,7 +187,7 @@ namespace nsoftware.IPWorksEDI{
                 catch (System.Exception _ex) {
                     EngineException _ce = new EngineException(_ex, -1, "An unhandled error occurred in the EndTransaction event handler: " + _ex.Message);
                     ReportEventError(_ce);
-                    obj.ReportError(_ce);
+                    obj.SetEventError(_ce);
                 }
             }        
         }
@@ -207,7 +207,7 @@ namespace nsoftware.IPWorksEDI{
                 }
                 catch (System.Exception _ex) {
                     EngineException _ce = new EngineException(_ex, -1, "An unhandled error occurred in the Error event handler: " + _ex.Message);
-                    obj.ReportError(_ce);
+                    obj.SetEventError(_ce);
                 }
             }        
         }
@@ -228,7 +228,7 @@ namespace nsoftware.IPWorksEDI{
                 catch (System.Exception _ex) {
                     EngineException _ce = new EngineException(_ex, -1, "An unhandled error occurred in the ResolveSchema event handler: " + _ex.Message);
                     ReportEventError(_ce);
-                    obj.ReportError(_ce);
+                    obj.SetEventError(_ce);
                 }
             }        
         }
@@ -251,7 +251,7 @@ namespace nsoftware.IPWorksEDI{
                 catch (System.Exception _ex) {
                     EngineException _ce = new EngineException(_ex, -1, "An unhandled error occurred in the Segment event handler: " + _ex.Message);
                     ReportEventError(_ce);
-                    obj.ReportError(_ce);
+                    obj.SetEventError(_ce);
                 }
             }        
         }
@@ -273,7 +273,7 @@ namespace nsoftware.IPWorksEDI{
                 catch (System.Exception _ex) {
                     EngineException _ce = new EngineException(_ex, -1, "An unhandled error occurred in the StartFunctionalGroup event handler: " + _ex.Message);
                     ReportEventError(_ce);
-                    obj.ReportError(_ce);
+                    obj.SetEventError(_ce);
                 }
             }        
         }
@@ -295,7 +295,7 @@ namespace nsoftware.IPWorksEDI{
                 catch (System.Exception _ex) {
                     EngineException _ce = new EngineException(_ex, -1, "An unhandled error occurred in the StartInterchange event handler: " + _ex.Message);
                     ReportEventError(_ce);
-                    obj.ReportError(_ce);
+                    obj.SetEventError(_ce);
                 }
             }        
         }
@@ -315,7 +315,7 @@ namespace nsoftware.IPWorksEDI{
                 catch (System.Exception _ex) {
                     EngineException _ce = new EngineException(_ex, -1, "An unhandled error occurred in the StartLoop event handler: " + _ex.Message);
                     ReportEventError(_ce);
-                    obj.ReportError(_ce);
+                    obj.SetEventError(_ce);
                 }
             }        
         }
@@ -338,7 +338,7 @@ namespace nsoftware.IPWorksEDI{
                 catch (System.Exception _ex) {
                     EngineException _ce = new EngineException(_ex, -1, "An unhandled error occurred in the StartTransaction event handler: " + _ex.Message);
                     ReportEventError(_ce);
-                    obj.ReportError(_ce);
+                    obj.SetEventError(_ce);
                 }
             }        
         }
@@ -367,7 +367,7 @@ namespace nsoftware.IPWorksEDI{
                 catch (System.Exception _ex) {
                     EngineException _ce = new EngineException(_ex, -1, "An unhandled error occurred in the ValidationError event handler: " + _ex.Message);
                     ReportEventError(_ce);
-                    obj.ReportError(_ce);
+                    obj.SetEventError(_ce);
                 }
             }        
         }
@@ -745,7 +745,7 @@ namespace nsoftware.IPWorksEDI{
                 rtk_pass = true;
             }
             try {
-                this.obj.ApplyOptionsFromStream(StreamHelper.ReadAllBytes(schemaStream));
+                this.obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream));
             }
             catch (EngineException _ex) {
                 throw new IPWorksEDIEdifactvalidatorException(_ex);
@@ -763,7 +763,7 @@ namespace nsoftware.IPWorksEDI{
             var task = Task.Run(() => {
                 EngineException _exception = null;
                 try {
-                    this.obj.ApplyOptionsFromStream(StreamHelper.ReadAllBytes(schemaStream));
+                    this.obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream));
                 }
                 catch (EngineException _ex1) {
                     _exception = _ex1;
@@ -801,7 +801,7 @@ namespace nsoftware.IPWorksEDI{
                 rtk_pass = true;
             }
             try {
-                this.obj.SetInputSource(StreamHelper.ReadAllBytes(inputStream));
+                this.obj.SetInputSource(StreamHelper.Wrap(inputStream));
             }
             catch (EngineException _ex) {
                 throw new IPWorksEDIEdifactvalidatorException(_ex);
@@ -819,7 +819,7 @@ namespace nsoftware.IPWorksEDI{
             var task = Task.Run(() => {
                 EngineException _exception = null;
                 try {
-                    this.obj.SetInputSource(StreamHelper.ReadAllBytes(inputStream));
+                    this.obj.SetInputSource(StreamHelper.Wrap(inputStream));
                 }
                 catch (EngineException _ex1) {
                     _exception = _ex1;

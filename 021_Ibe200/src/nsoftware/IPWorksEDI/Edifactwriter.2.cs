@@ -172,7 +172,7 @@ namespace nsoftware.IPWorksEDI
 		{
 			try
 			{
-				LicenseManager.Verify(64, typeof(Edifactwriter), rtk);
+				LicenseManager.CheckLicense(64, typeof(Edifactwriter), rtk);
 			}
 			catch (LicenseException ex)
 			{
@@ -204,7 +204,7 @@ namespace nsoftware.IPWorksEDI
 				int num = 0;
 				try
 				{
-					rtk = LicenseManager.GetRuntimeKey(64, typeof(Edifactwriter), ref num);
+					rtk = LicenseManager.GetRuntimeLicense(64, typeof(Edifactwriter), ref num);
 				}
 				catch (Exception)
 				{
@@ -270,7 +270,7 @@ namespace nsoftware.IPWorksEDI
 				catch (Exception handlerException)
 				{
 					EngineException ex = new EngineException(handlerException, -1, "An unhandled error occurred in the Error event handler: " + handlerException.Message);
-					obj.StoreEventError(ex);
+					obj.SetEventError(ex);
 				}
 			}
 		}
@@ -294,7 +294,7 @@ namespace nsoftware.IPWorksEDI
 				{
 					EngineException ex = new EngineException(handlerException, -1, "An unhandled error occurred in the Output event handler: " + handlerException.Message);
 					ReportEventError(ex);
-					obj.StoreEventError(ex);
+					obj.SetEventError(ex);
 				}
 			}
 		}
@@ -328,7 +328,7 @@ namespace nsoftware.IPWorksEDI
 				{
 					EngineException ex = new EngineException(handlerException, -1, "An unhandled error occurred in the Warning event handler: " + handlerException.Message);
 					ReportEventError(ex);
-					obj.StoreEventError(ex);
+					obj.SetEventError(ex);
 				}
 			}
 		}

@@ -82,7 +82,7 @@ public class Hl7translator : Component , IEdiComponent6 , IInterchangeEvents {
   /// </summary>
   private void DoLicenseCheck() {
     try {
-        LicenseManager.Verify(74, typeof(Hl7translator), rtk);
+        LicenseManager.CheckLicense(74, typeof(Hl7translator), rtk);
     }
     catch(LicenseException _ex) {
       string title = "IPWorks EDI 2020 (Hl7translator)";
@@ -109,7 +109,7 @@ public class Hl7translator : Component , IEdiComponent6 , IInterchangeEvents {
       // Any failure while deriving the key is ignored. The getter then returns an empty string,
       // never null.
       try { int p = 0;
-        rtk = LicenseManager.GetRuntimeKey(74, typeof(Hl7translator), ref p);
+        rtk = LicenseManager.GetRuntimeLicense(74, typeof(Hl7translator), ref p);
       }
       catch(System.Exception) { }
       if(rtk != null)
@@ -153,7 +153,7 @@ public class Hl7translator : Component , IEdiComponent6 , IInterchangeEvents {
     e._Count = count;
     e._FullSegment = fullSegment;
     // An exception from a user handler does not escape into the parser as it is. It is wrapped
-    // with code -1, reported through OnError, and then passed to the engine through RaiseError.
+    // with code -1, reported through OnError, and then passed to the engine through SetEventError.
     // The other Fire* methods below follow the same pattern.
     try {
         OnEndFunctionalGroup(this, e);
@@ -162,7 +162,7 @@ public class Hl7translator : Component , IEdiComponent6 , IInterchangeEvents {
       // "An unhandled error occurred in the EndFunctionalGroup event handler: bad tag".
       EngineException _cE = new EngineException(_ex, -1, "An unhandled error occurred in the EndFunctionalGroup event handler: " + _ex.Message);
       ReportEventError(_cE);
-      obj.RaiseError(_cE);
+      obj.SetEventError(_cE);
     }
   }
 
@@ -186,7 +186,7 @@ public class Hl7translator : Component , IEdiComponent6 , IInterchangeEvents {
     } catch(System.Exception _ex) {
       EngineException _cE = new EngineException(_ex, -1, "An unhandled error occurred in the EndInterchange event handler: " + _ex.Message);
       ReportEventError(_cE);
-      obj.RaiseError(_cE);
+      obj.SetEventError(_cE);
     }
   }
 
@@ -207,7 +207,7 @@ public class Hl7translator : Component , IEdiComponent6 , IInterchangeEvents {
     } catch(System.Exception _ex) {
       EngineException _cE = new EngineException(_ex, -1, "An unhandled error occurred in the EndLoop event handler: " + _ex.Message);
       ReportEventError(_cE);
-      obj.RaiseError(_cE);
+      obj.SetEventError(_cE);
     }
   }
 
@@ -232,7 +232,7 @@ public class Hl7translator : Component , IEdiComponent6 , IInterchangeEvents {
     } catch(System.Exception _ex) {
       EngineException _cE = new EngineException(_ex, -1, "An unhandled error occurred in the EndTransaction event handler: " + _ex.Message);
       ReportEventError(_cE);
-      obj.RaiseError(_cE);
+      obj.SetEventError(_cE);
     }
   }
 
@@ -254,7 +254,7 @@ public class Hl7translator : Component , IEdiComponent6 , IInterchangeEvents {
         OnError(this, e);
     } catch(System.Exception _ex) {
       EngineException _cE = new EngineException(_ex, -1, "An unhandled error occurred in the Error event handler: " + _ex.Message);
-      obj.RaiseError(_cE);
+      obj.SetEventError(_cE);
     }
   }
 
@@ -279,7 +279,7 @@ public class Hl7translator : Component , IEdiComponent6 , IInterchangeEvents {
     } catch(System.Exception _ex) {
       EngineException _cE = new EngineException(_ex, -1, "An unhandled error occurred in the ResolveSchema event handler: " + _ex.Message);
       ReportEventError(_cE);
-      obj.RaiseError(_cE);
+      obj.SetEventError(_cE);
     }
   }
 
@@ -304,7 +304,7 @@ public class Hl7translator : Component , IEdiComponent6 , IInterchangeEvents {
     } catch(System.Exception _ex) {
       EngineException _cE = new EngineException(_ex, -1, "An unhandled error occurred in the Segment event handler: " + _ex.Message);
       ReportEventError(_cE);
-      obj.RaiseError(_cE);
+      obj.SetEventError(_cE);
     }
   }
 
@@ -328,7 +328,7 @@ public class Hl7translator : Component , IEdiComponent6 , IInterchangeEvents {
     } catch(System.Exception _ex) {
       EngineException _cE = new EngineException(_ex, -1, "An unhandled error occurred in the StartFunctionalGroup event handler: " + _ex.Message);
       ReportEventError(_cE);
-      obj.RaiseError(_cE);
+      obj.SetEventError(_cE);
     }
   }
 
@@ -352,7 +352,7 @@ public class Hl7translator : Component , IEdiComponent6 , IInterchangeEvents {
     } catch(System.Exception _ex) {
       EngineException _cE = new EngineException(_ex, -1, "An unhandled error occurred in the StartInterchange event handler: " + _ex.Message);
       ReportEventError(_cE);
-      obj.RaiseError(_cE);
+      obj.SetEventError(_cE);
     }
   }
 
@@ -374,7 +374,7 @@ public class Hl7translator : Component , IEdiComponent6 , IInterchangeEvents {
     } catch(System.Exception _ex) {
       EngineException _cE = new EngineException(_ex, -1, "An unhandled error occurred in the StartLoop event handler: " + _ex.Message);
       ReportEventError(_cE);
-      obj.RaiseError(_cE);
+      obj.SetEventError(_cE);
     }
   }
 
@@ -399,7 +399,7 @@ public class Hl7translator : Component , IEdiComponent6 , IInterchangeEvents {
     } catch(System.Exception _ex) {
       EngineException _cE = new EngineException(_ex, -1, "An unhandled error occurred in the StartTransaction event handler: " + _ex.Message);
       ReportEventError(_cE);
-      obj.RaiseError(_cE);
+      obj.SetEventError(_cE);
     }
   }
 
@@ -428,13 +428,13 @@ public class Hl7translator : Component , IEdiComponent6 , IInterchangeEvents {
     } catch(System.Exception _ex) {
       EngineException _cE = new EngineException(_ex, -1, "An unhandled error occurred in the Warning event handler: " + _ex.Message);
       ReportEventError(_cE);
-      obj.RaiseError(_cE);
+      obj.SetEventError(_cE);
     }
   }
 
     /// <summary>
     /// Charset is left unset on these args, unlike those built in the Fire* methods. If OnError
-    /// itself throws here, the exception leaves the caller's catch block before RaiseError is
+    /// itself throws here, the exception leaves the caller's catch block before SetEventError is
     /// reached.
     /// </summary>
     private void ReportEventError(EngineException ce) {
@@ -919,7 +919,7 @@ public class Hl7translator : Component , IEdiComponent6 , IInterchangeEvents {
       rtk_pass = true;
     }
     try {
-      return obj.GetConfig(configurationString);
+      return obj.Config(configurationString);
     }
     catch(EngineException _ex) {
       throw new IPWorksEDIHl7translatorException (_ex);

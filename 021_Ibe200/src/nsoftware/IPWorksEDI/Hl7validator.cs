@@ -187,7 +187,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException err = new EngineException(ex, -1, "An unhandled error occurred in the EndFunctionalGroup event handler: " + ex.Message);
           ReportEventError(err);
-          obj.RaiseError(err);
+          obj.SetEventError(err);
         }
 			}
 
@@ -218,7 +218,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException err = new EngineException(ex, -1, "An unhandled error occurred in the EndInterchange event handler: " + ex.Message);
           ReportEventError(err);
-          obj.RaiseError(err);
+          obj.SetEventError(err);
         }
 			}
 
@@ -244,7 +244,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException err = new EngineException(ex, -1, "An unhandled error occurred in the EndLoop event handler: " + ex.Message);
           ReportEventError(err);
-          obj.RaiseError(err);
+          obj.SetEventError(err);
         }
 			}
 
@@ -276,7 +276,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException err = new EngineException(ex, -1, "An unhandled error occurred in the EndTransaction event handler: " + ex.Message);
           ReportEventError(err);
-          obj.RaiseError(err);
+          obj.SetEventError(err);
         }
 			}
 
@@ -306,7 +306,7 @@ namespace nsoftware.IPWorksEDI {
           // Unlike the other Fire methods, this one does not call ReportEventError. Doing so would
           // send a failure of the OnError handler back into OnError.
           EngineException err = new EngineException(ex, -1, "An unhandled error occurred in the Error event handler: " + ex.Message);
-          obj.RaiseError(err);
+          obj.SetEventError(err);
         }
 			}
 
@@ -336,7 +336,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException err = new EngineException(ex, -1, "An unhandled error occurred in the ResolveSchema event handler: " + ex.Message);
           ReportEventError(err);
-          obj.RaiseError(err);
+          obj.SetEventError(err);
         }
 			}
 
@@ -367,7 +367,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException err = new EngineException(ex, -1, "An unhandled error occurred in the Segment event handler: " + ex.Message);
           ReportEventError(err);
-          obj.RaiseError(err);
+          obj.SetEventError(err);
         }
 			}
 
@@ -398,7 +398,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException err = new EngineException(ex, -1, "An unhandled error occurred in the StartFunctionalGroup event handler: " + ex.Message);
           ReportEventError(err);
-          obj.RaiseError(err);
+          obj.SetEventError(err);
         }
 			}
 
@@ -429,7 +429,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException err = new EngineException(ex, -1, "An unhandled error occurred in the StartInterchange event handler: " + ex.Message);
           ReportEventError(err);
-          obj.RaiseError(err);
+          obj.SetEventError(err);
         }
 			}
 
@@ -456,7 +456,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException err = new EngineException(ex, -1, "An unhandled error occurred in the StartLoop event handler: " + ex.Message);
           ReportEventError(err);
-          obj.RaiseError(err);
+          obj.SetEventError(err);
         }
 			}
 
@@ -488,7 +488,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException err = new EngineException(ex, -1, "An unhandled error occurred in the StartTransaction event handler: " + ex.Message);
           ReportEventError(err);
-          obj.RaiseError(err);
+          obj.SetEventError(err);
         }
 			}
 
@@ -525,7 +525,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException err = new EngineException(ex, -1, "An unhandled error occurred in the ValidationError event handler: " + ex.Message);
           ReportEventError(err);
-          obj.RaiseError(err);
+          obj.SetEventError(err);
         }
 			}
 

@@ -1,6 +1,5 @@
 namespace nsoftware.IPWorksEDI {
 	using System;
-    using nsoftware.Async;
 	
 	public class IPWorksEDIAs1senderException : IPWorksEDIException
 	{

@@ -20,7 +20,7 @@ namespace nsoftware.IPWorksEDI {
     /// <summary>
     /// Only code inside this assembly can wrap an engine error.
     /// </summary>
-    internal IPWorksEDIEdifactreaderException(Asn1Encoding.EngineException e) : base(e){
+    internal IPWorksEDIEdifactreaderException(EngineException e) : base(e){
     }
   }
 }

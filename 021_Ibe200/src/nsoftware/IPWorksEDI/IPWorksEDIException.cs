@@ -20,13 +20,13 @@ public  class IPWorksEDIException : Exception {
 
   public IPWorksEDIException(string msg) : this(msg, null) {}
 
-  internal IPWorksEDIException(Ibe200.Database.EngineException e) : this(e.GetErrorMessage(), e) {}
+  internal IPWorksEDIException(Ibe200.Database.EngineException e) : this(e.GetDescription(), e) {}
 
   public IPWorksEDIException(string msg, Exception e) : base(msg, GetOriginalException(e))
   {
   // Code comes from the outer engine error; other causes leave -1.
   if (e != null && e is Ibe200.Database.EngineException) {
-    code = ((Ibe200.Database.EngineException)e).GetErrorCode();
+    code = ((Ibe200.Database.EngineException)e).GetCode();
   }
 }
 

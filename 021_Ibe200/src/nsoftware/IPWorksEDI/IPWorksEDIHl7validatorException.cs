@@ -1,4 +1,3 @@
-using nsoftware.async;
 using System;
 using Ibe200.Database;
 

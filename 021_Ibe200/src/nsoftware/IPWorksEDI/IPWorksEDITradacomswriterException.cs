@@ -26,6 +26,6 @@ namespace nsoftware.IPWorksEDI {
 
 
     /// <summary>Wraps an engine exception into an IPWorksEDITradacomswriterException.</summary>
-    internal IPWorksEDITradacomswriterException(Asn1Encoding.EngineException e) : base(e){}
+    internal IPWorksEDITradacomswriterException(EngineException e) : base(e){}
   }
 }

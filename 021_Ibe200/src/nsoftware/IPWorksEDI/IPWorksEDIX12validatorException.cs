@@ -9,6 +9,6 @@ namespace nsoftware.IPWorksEDI{
 		/// <summary>
 		/// Internal, so only library code can wrap engine failures in this type.
 		/// </summary>
-		internal IPWorksEDIX12validatorException(Asn1Encoding.EngineException e): base(e) { }
+		internal IPWorksEDIX12validatorException(Ibe200.Database.EngineException e): base(e) { }
 	}
 }

@@ -19,7 +19,7 @@ namespace nsoftware.IPWorksEDI {
 ///    </p>
 ///</remarks>
 public class X12translator : Component, IEventSink, IInterchangeEvents {
-	private X12TranslatorCore obj;
+	private DepthOneOverrideNode obj;
 	private object syncObj;
 	private string rtk;
 	private bool rtk_pass;
@@ -61,7 +61,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 			// The same lock object goes to the engine and backs SyncRoot until a caller replaces
 			// it.
 			syncObj = new Object();
-			obj = new X12TranslatorCore(this, syncObj);
+			obj = new DepthOneOverrideNode(this, syncObj);
 			obj.SetOverwrite(false);
 			obj.SetSchemaFormat(0);
 			obj.SetUseSchemaName(false);

@@ -40,7 +40,7 @@ namespace nsoftware.IPWorksEDI{
 		public string OutputData{
 			// Decoded on every read, not cached, so each access returns a new string built from
 			// OutputDataB using the Charset set internally.
-			get{return Core.TextConverter.getString(OutputDataB, Charset);}
+			get{return Core.TextConverter.BytesToString(OutputDataB, Charset);}
 		}
 		public EdifactwriterOutputEventArgs(){}
 	}
