@@ -20,6 +20,7 @@ namespace Velderen.TaskScheduler
 	public class TaskService
 	{
 		object syncObject = new object();
+		object synchRunObject = new object();
 		object tasksSyncObject;
 		System.Threading.Timer periodicTimer;
 
@@ -465,9 +466,9 @@ namespace Velderen.TaskScheduler
 		/// <param name="timeout">Timeout in seconds.</param>
 		public void RunTaskSynch(string name, int timeout)
 		{
+			Task task = null;
 			lock (syncObject)
 			{
-				Task task = null;
 				if (tasks.ContainsKey(name))
 				{
 					task = tasks[name];
@@ -483,9 +484,9 @@ namespace Velderen.TaskScheduler
 						}
 					}
 				}
-
-				if (task != null) RunTaskSynch(task.Name, new Hashtable(), timeout);
 			}
+
+			if (task != null) RunTaskSynch(task.Name, new Hashtable(), timeout);
 		}
 
 		/// <summary>
@@ -531,9 +532,9 @@ namespace Velderen.TaskScheduler
 		/// <param name="timeout">Seconds to wait for the task to complete.</param>
 		public Hashtable RunTaskSynch(string name, Hashtable props, int timeout)
 		{
+			Task task = null;
 			lock (syncObject)
 			{
-				Task task = null;
 				if (tasks.ContainsKey(name))
 				{
 					task = tasks[name];
@@ -549,8 +550,12 @@ namespace Velderen.TaskScheduler
 						}
 					}
 				}
+			}
 
-
+			// The wait below holds only this lock, so the task can call back into the service
+			// (ConfigureTasks, RemoveTask) and scheduled tasks go on firing meanwhile.
+			lock (synchRunObject)
+			{
 				if (task != null)
 				{
 					ActionContext actionContext = new ActionContext();

@@ -224,7 +224,7 @@ namespace Velderen.LORVENIA.Common
             if (service == null)
                 return;
             IDictionary props = ChannelServices.GetChannelSinkProperties(service);
-            props["timeout"] = 60 * 1000; // 1 min
+            try { props["timeout"] = 60 * 1000; } catch (NotSupportedException) { } // 1 min; Mono's sink properties are read-only
 
             service.StartTask(taskName);
         }
@@ -233,7 +233,7 @@ namespace Velderen.LORVENIA.Common
             if (service == null)
                 return;
             IDictionary props = ChannelServices.GetChannelSinkProperties(service);
-            props["timeout"] = 600 * 1000; // 10 min
+            try { props["timeout"] = 600 * 1000; } catch (NotSupportedException) { } // 10 min; Mono's sink properties are read-only
 
             service.StartTaskSynch(taskName, timeout);
         }
@@ -242,7 +242,7 @@ namespace Velderen.LORVENIA.Common
             if (service == null)
                 return;
             IDictionary channelProps = ChannelServices.GetChannelSinkProperties(service);
-            channelProps["timeout"] = 60 * 1000; // 1 min
+            try { channelProps["timeout"] = 60 * 1000; } catch (NotSupportedException) { } // 1 min; Mono's sink properties are read-only
 
             service.StartTask(taskName, props);
             Logger.WriteInfo("Task [{0}] started remotely.", taskName);
@@ -252,7 +252,7 @@ namespace Velderen.LORVENIA.Common
             if (service == null)
                 return null;
             IDictionary channelProps = ChannelServices.GetChannelSinkProperties(service);
-            channelProps["timeout"] = 600 * 1000; // 10 min
+            try { channelProps["timeout"] = 600 * 1000; } catch (NotSupportedException) { } // 10 min; Mono's sink properties are read-only
 
             Hashtable response = service.StartTaskSynch(taskName, props, timeout); 
             Logger.WriteInfo("Task [{0}] executed remotely.", taskName);

@@ -225,8 +225,9 @@ namespace Velderen.LORVENIA.Common.TaskActions
 				System.Collections.IDictionary properties =
 					System.Runtime.Remoting.Channels.ChannelServices.
 						GetChannelSinkProperties(dicomService);
-				// Sets the remoting channel timeout to 10 seconds before the call.
-				properties["timeout"] = 10000;
+				// Sets the remoting channel timeout to 10 seconds before the call (Mono's sink
+				// properties are read-only: the channel's own timeout stays).
+				try { properties["timeout"] = 10000; } catch (NotSupportedException) { }
 
 				//it is necessary to call any method on the proxy class because the class is not create unless a method is called on it.
 				Microsoft.Practices.EnterpriseLibrary.Logging.Logger.Write(
