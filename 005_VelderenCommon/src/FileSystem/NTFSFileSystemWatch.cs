@@ -157,9 +157,8 @@ namespace Velderen.Common.FileSystem
                 {
                     FileInfo fileInfo = new FileInfo(e.FullPath);
                     long filesize = fileInfo.Length;
-                    // Add throws if the new path is already cached. The exception is logged and no
-                    // event fires.
-                    this.cache.Add(e.FullPath, fileInfo);
+                    // A file renamed over a cached one (an editor's save) replaces its entry.
+                    this.cache[e.FullPath] = fileInfo;
                     if (((this.eventFilter & System.IO.WatcherChangeTypes.Renamed) == System.IO.WatcherChangeTypes.Renamed) &&
                         (!this.waitsForUnlockedFile || !FileSystemHelper.IsFileLocked(e.FullPath, timeout)))
                     {

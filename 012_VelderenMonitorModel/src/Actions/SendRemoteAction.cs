@@ -68,7 +68,7 @@ namespace Velderen.Monitor.Model.Actions
                 System.Collections.IDictionary dictionary =
                     System.Runtime.Remoting.Channels.ChannelServices.GetChannelSinkProperties(remObject);
                 // The channel timeout of 120000 ms is set on the proxy before each call.
-                dictionary["timeout"] = 120000; //mseconds
+                try { dictionary["timeout"] = 120000; } catch (NotSupportedException) { } //mseconds; Mono's sink properties are read-only
                 remObject.EventArrived(args);
                 
                 Logger.WriteInfo(String.Format("{0} {1} sent to server.", args.EventType, args.Id));
@@ -93,6 +93,7 @@ namespace Velderen.Monitor.Model.Actions
         /// </summary>
         private void PingServer(object stateInfo)
         {
+            serverTimer.Change(Timeout.Infinite, Timeout.Infinite);
             if (IsServerAvailable() && Monitoring.EnableOfflineEvents)
             {
                 DequeueAll();
@@ -113,21 +114,20 @@ namespace Velderen.Monitor.Model.Actions
         }
 
         /// <summary>
-        /// The timer is stopped first and re-armed to a 20000 ms period only when the ping fails,
-        /// so pinging continues until the server answers.
+        /// The timer is re-armed to a 20000 ms period only when the ping fails (PingServer stops it
+        /// first, a send that works leaves it running), so pinging continues until the server answers.
         /// </summary>
         protected bool IsServerAvailable()
         {
-            serverTimer.Change(Timeout.Infinite, Timeout.Infinite);
             IRemoteServer remObject = RemotingHelper.GetWellKnownObject<IRemoteServer>();
             bool isAvailable = false;
             try
             {
                 System.Collections.IDictionary dictionary =
                     System.Runtime.Remoting.Channels.ChannelServices.GetChannelSinkProperties(remObject);
-                dictionary["timeout"] = 120000; //mseconds
-                // An empty ping reply counts as unavailable. Exceptions other than WebException
-                // and SocketException propagate to the caller.
+                try { dictionary["timeout"] = 120000; } catch (NotSupportedException) { } //mseconds; Mono's sink properties are read-only
+                // An empty ping reply counts as unavailable. Exceptions other than WebException,
+                // SocketException and RemotingException propagate to the caller.
                 isAvailable = remObject.Ping().Length > 0;
             }
             catch (WebException)
@@ -138,6 +138,11 @@ namespace Velderen.Monitor.Model.Actions
             {
                 isAvailable = false;
 
+            }
+            catch (System.Runtime.Remoting.RemotingException)
+            {
+                // Mono's tcp channel reports a server that is down this way.
+                isAvailable = false;
             }
 
             if (!isAvailable)

@@ -25,7 +25,7 @@ namespace Velderen.Monitor.Model.Actions
             {
                 IRemoteServer remObject = RemotingHelper.GetWellKnownObject<IRemoteServer>();
                 IDictionary dictionary = System.Runtime.Remoting.Channels.ChannelServices.GetChannelSinkProperties(remObject);
-                dictionary["timeout"] = 120000; //mseconds
+                try { dictionary["timeout"] = 120000; } catch (NotSupportedException) { } //mseconds; Mono's sink properties are read-only
                 remObject.UpdateOrCreateState(nodeState);
                 Logger.WriteInfo(string.Format("{0} updated server.", nodeState.EventEntry.EventType));
             }

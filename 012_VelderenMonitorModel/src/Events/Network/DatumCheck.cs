@@ -66,7 +66,7 @@ namespace Velderen.Monitor.Model.Events.Network
                 System.Collections.IDictionary channelProperties = System.Runtime.Remoting.Channels.ChannelServices.GetChannelSinkProperties(svc);
                 // The channel "timeout" is set to 10 seconds, separate from the wait in
                 // PingServiceAsynch, which defaults to 30 seconds.
-                channelProperties["timeout"] = 10000;                
+                try { channelProperties["timeout"] = 10000; } catch (NotSupportedException) { } // Mono's sink properties are read-only
            
                 // Only completion within Timeout counts as up. The returned round-trip time is
                 // ignored.
