@@ -56,7 +56,7 @@ namespace Velderen.Configuration
             }
         }
 
-        private XmlNode SelectValueNode(XmlDocument doc)
+        protected virtual XmlNode SelectValueNode(XmlDocument doc)
         {
             XmlNode node = doc.SelectSingleNode(XPath);
             return node != null ? node.SelectSingleNode("value") : null;
