@@ -5,7 +5,7 @@ namespace Core
 	/// <summary>
 	/// A path on disk, in the engine's java.io-like style.
 	/// </summary>
-	public class FilePath
+	public partial class FilePath
 	{
 		private readonly string path;
 

@@ -6,7 +6,7 @@ namespace Core
 	/// Growable list of objects that the engine uses everywhere a vector is needed; the public
 	/// list wrappers see it as an IList. Indexes are zero based.
 	/// </summary>
-	public class ObjectList : ArrayList
+	public partial class ObjectList : ArrayList
 	{
 		public ObjectList()
 		{

@@ -8,7 +8,7 @@ namespace Core
 	/// The base class works over a System.IO.Stream; subclasses that produce or filter data
 	/// override the virtual members.
 	/// </summary>
-	public class StreamHelper
+	public partial class StreamHelper
 	{
 		protected internal Stream stream;
 
@@ -196,7 +196,7 @@ namespace Core
 	}
 
 	/// <summary>Collects written bytes in memory.</summary>
-	public class MemoryOutputStream : StreamHelper
+	public partial class MemoryOutputStream : StreamHelper
 	{
 		public MemoryOutputStream() : base(new MemoryStream())
 		{

@@ -5,7 +5,7 @@ namespace Core
 	/// <summary>
 	/// Text assembled piece by piece; Append returns the builder so calls can be chained.
 	/// </summary>
-	public class TextBuilder
+	public partial class TextBuilder
 	{
 		private readonly StringBuilder text = new StringBuilder();
 

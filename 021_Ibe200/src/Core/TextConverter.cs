@@ -5,7 +5,7 @@ namespace Core
 	/// <summary>
 	/// Turns bytes into text with a named charset; a missing or unknown name falls back to UTF-8.
 	/// </summary>
-	public class TextConverter
+	public partial class TextConverter
 	{
 		public static string BytesToString(byte[] bytes, string charset)
 		{

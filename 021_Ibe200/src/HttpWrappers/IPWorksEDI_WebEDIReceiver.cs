@@ -286,7 +286,7 @@ namespace HttpWrappers
         /// </summary>
         public void WriteText(string output) {
             // The text-to-byte encoding is decided by StringUtil.ToBytes, not here.
-            byte[] bytes = Ibe200.Database.StringUtil.ToBytes(output);
+            byte[] bytes = Ibe200.Database.StringUtil.GetBytes(output);
             WriteBytes(bytes);
         }
 

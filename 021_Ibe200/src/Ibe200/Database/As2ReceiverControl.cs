@@ -214,7 +214,7 @@ namespace Ibe200.Database
         private string alternateCharsetNames = "";
         private string requiredSignatureAlgorithms = "";
         private bool usePrintWriter = true;
-        private HttpEnvironment httpEnvironment = HttpEnvironment._vyD;
+        private HttpEnvironment httpEnvironment = HttpEnvironment.Current;
         private string inSituErrors = "";
 
         public As2ReceiverControl(object eventSink, object owner) : base(owner)
@@ -247,15 +247,15 @@ namespace Ibe200.Database
         }
 
         public void SetMdnMessageId(string value) {
-            if (StringUtil._DRA(value)) {
+            if (StringUtil.IsNullOrEmpty(value)) {
                 return;
             }
 
             if (value.StartsWith("<", StringComparison.Ordinal)) {
-                value = StringUtil._3VA(value, 1);
+                value = StringUtil.Substring(value, 1);
             }
             if (value.EndsWith(">", StringComparison.Ordinal)) {
-                value = StringUtil._hyB(value, 0, value.Length - 1);
+                value = StringUtil.Substring(value, 0, value.Length - 1);
             }
             if (value.StartsWith("@", StringComparison.Ordinal)) {
                 char[] c = {'"', '(', ')', '<', '>', '[', ']', ':', ';', '@', ',', '.', ' ', '\t', '\r', '\n'};
@@ -263,8 +263,8 @@ namespace Ibe200.Database
                     value = value.Replace(c[i], '_');
                 }
                 try {
-                    string uniqueHostPart = StringUtil._Dgf();
-                    mdnMessageId = uniqueHostPart + "@" + StringUtil._3VA(value, 1);
+                    string uniqueHostPart = StringUtil.NewUniqueId();
+                    mdnMessageId = uniqueHostPart + "@" + StringUtil.Substring(value, 1);
                 }
                 catch (Exception) {
                     mdnMessageId = null;
@@ -323,7 +323,7 @@ namespace Ibe200.Database
         }
 
         public void SetSigningCert(CertificateHandle value) {
-            if (value != null && !value._FiB()) {
+            if (value != null && !value.HasPrivateKey()) {
                 throw new EngineException(ErrorCodes.ErrorCode223, "Certificate must have a private key.");
             }
             if (certificateType == 0) {
@@ -346,7 +346,7 @@ namespace Ibe200.Database
         }
 
         public void SetRolloverCert(CertificateHandle value) {
-            if (value != null && !value._FiB()) {
+            if (value != null && !value.HasPrivateKey()) {
                 throw new EngineException(ErrorCodes.ErrorCode223, "RolloverCertificate must have a private key.");
             }
             rolloverCert = value;
@@ -357,7 +357,7 @@ namespace Ibe200.Database
         }
 
         public void SetSecondaryCert(CertificateHandle value) {
-            if (value != null && !value._FiB()) {
+            if (value != null && !value.HasPrivateKey()) {
                 throw new EngineException(ErrorCodes.ErrorCode223, "SecondaryCertificate must have a private key.");
             }
             secondaryCert = value;
@@ -368,7 +368,7 @@ namespace Ibe200.Database
         }
 
         public void SetSslCert(CertificateHandle value) {
-            if (value != null && !value._FiB()) {
+            if (value != null && !value.HasPrivateKey()) {
                 throw new EngineException(ErrorCodes.ErrorCode223, "SSLCert must have a private key.");
             }
             sslCert = value;
@@ -458,8 +458,8 @@ namespace Ibe200.Database
             if (receivedMic == null || receivedMic.Length == 0) {
                 return "";
             }
-            string ret = StringUtil._X1e(receivedMic) + ", ";
-            int ln = StringUtil._8ND(receivedMic).Length;
+            string ret = StringUtil.GetString(receivedMic) + ", ";
+            int ln = StringUtil.GetString(receivedMic).Length;
 
             switch (ln) {
                 case 16: ret += "md5"; break;
@@ -470,12 +470,12 @@ namespace Ibe200.Database
                 case 64: ret += "sha-512"; break;
                 default:
                     string userExplicitMIC = GetMicAlgorithmName();
-                    if (StringUtil._YKe(userExplicitMIC, "sha1")
-                        || StringUtil._YKe(userExplicitMIC, "md5")
-                        || StringUtil._YKe(userExplicitMIC, "sha-256")
-                        || StringUtil._YKe(userExplicitMIC, "sha-384")
-                        || StringUtil._YKe(userExplicitMIC, "sha-512")
-                        || StringUtil._YKe(userExplicitMIC, "sha-224")) {
+                    if (StringUtil.EqualsIgnoreCase(userExplicitMIC, "sha1")
+                        || StringUtil.EqualsIgnoreCase(userExplicitMIC, "md5")
+                        || StringUtil.EqualsIgnoreCase(userExplicitMIC, "sha-256")
+                        || StringUtil.EqualsIgnoreCase(userExplicitMIC, "sha-384")
+                        || StringUtil.EqualsIgnoreCase(userExplicitMIC, "sha-512")
+                        || StringUtil.EqualsIgnoreCase(userExplicitMIC, "sha-224")) {
                         ret += userExplicitMIC.ToLower(System.Globalization.CultureInfo.InvariantCulture);
                     } else {
                         ret += "sha1";
@@ -483,7 +483,7 @@ namespace Ibe200.Database
                     break;
             }
 
-            return ret + _yNb;
+            return ret + CrLf;
         }
 
         public MdnMessage GetReceipt() {
@@ -589,7 +589,7 @@ namespace Ibe200.Database
         }
 
         public void SetResponseBody(byte[] data, int offset, int length) {
-            SetResponseBody(StringUtil._UGD(data, offset, length));
+            SetResponseBody(StringUtil.CopyRange(data, offset, length));
         }
 
         public void SetResponseBody(byte[] data) {
@@ -686,9 +686,9 @@ namespace Ibe200.Database
         }
 
         public virtual bool TryAddTransactionId(TextBuilder builder, string name) {
-            if (StringUtil._YKe(name, "AS2From")) {
-                builder._hOb(As2From);
-            } else if (StringUtil._YKe(name, "MessageId")) {
+            if (StringUtil.EqualsIgnoreCase(name, "AS2From")) {
+                builder.Append(As2From);
+            } else if (StringUtil.EqualsIgnoreCase(name, "MessageId")) {
                 string messageid = MessageId;
                 if (messageid == null || messageid.Length == 0) {
                     EncodedMessageId = "NULL";
@@ -702,7 +702,7 @@ namespace Ibe200.Database
                     if (messageid[ln - 1] == '>') {
                         ln--;
                     }
-                    messageid = StringUtil._hyB(messageid, x, ln);
+                    messageid = StringUtil.Substring(messageid, x, ln);
                     if (hashLogNames) {
                         EncodedMessageId = As2Sender.ComputeSha1Id(messageid);
                     } else {
@@ -711,13 +711,13 @@ namespace Ibe200.Database
                 }
 
                 if (quoteEncodedMessageId) {
-                    builder._hOb("{" + EncodedMessageId + "}");
+                    builder.Append("{" + EncodedMessageId + "}");
                 }
                 else {
-                    builder._hOb(EncodedMessageId);
+                    builder.Append(EncodedMessageId);
                 }
-            } else if (StringUtil._YKe(name, "CustomData")) {
-                builder._hOb(customData);
+            } else if (StringUtil.EqualsIgnoreCase(name, "CustomData")) {
+                builder.Append(customData);
             } else {
                 return false;
             }
@@ -738,10 +738,10 @@ namespace Ibe200.Database
                     HttpEnvironment httpContext = httpEnvironment;
                     if (httpContext != null)
                     {
-                        HttpRequestData httpSession = httpContext._cSB;
+                        HttpRequestData httpSession = httpContext.Request;
                         if (httpSession != null)
                         {
-                            LogWriter.WriteString(".log", "IP: " + httpSession._Nae + _yNb);
+                            LogWriter.WriteString(".log", "IP: " + httpSession._Nae + CrLf);
                         }
                     }
                 }
@@ -753,15 +753,15 @@ namespace Ibe200.Database
             if (LogEnabled(StatusLogLevel))
             {
                 if (signatureType != null && signatureType.Length > 0)
-                    LogWriter.WriteString(".log", "\r\nSignature: " + signatureType + _yNb);
+                    LogWriter.WriteString(".log", "\r\nSignature: " + signatureType + CrLf);
                 if (encryptionType != null && encryptionType.Length > 0)
-                    LogWriter.WriteString(".log", "\r\nEncryption: " + encryptionType + _yNb);
+                    LogWriter.WriteString(".log", "\r\nEncryption: " + encryptionType + CrLf);
 
                 if (CompressionType == CompressionZlib)
                     LogWriter.WriteString(".log", "\r\nCompression: Zlib\r\n");
 
                 if (fileName != null && fileName.Length > 0)
-                    LogWriter.WriteString(".log", "\r\nFilename: " + fileName + _yNb);
+                    LogWriter.WriteString(".log", "\r\nFilename: " + fileName + CrLf);
 
                 if (partParser._cYe()._zNE() > 0)
                     LogWriter.WriteString(".log", "\r\n\tWith " + partParser._cYe()._zNE() + " attachments.\r\n");
@@ -773,12 +773,12 @@ namespace Ibe200.Database
         {
             if (LogEnabled(ErrorsLogLevel))
             {
-                LogWriter.WriteString(".err", "\r\nERROR: " + message + _yNb);
+                LogWriter.WriteString(".err", "\r\nERROR: " + message + CrLf);
             }
 
             if (LogEnabled(StatusLogLevel))
             {
-                LogWriter.WriteString(".log", "\r\nERROR: " + message + _yNb);
+                LogWriter.WriteString(".log", "\r\nERROR: " + message + CrLf);
             }
         }
 
@@ -806,22 +806,22 @@ namespace Ibe200.Database
             if (httpContext == null) {
                 throw new EngineException(704, "There is not a current HTTP Context.");
             }
-            HttpRequestData httpSession = httpContext._cSB;
+            HttpRequestData httpSession = httpContext.Request;
             if (httpSession == null) {
                 throw new EngineException(704, "There is no valid HTTP session from which to read a request.");
             }
             debugInfo += "[AS2Receiver] Reading request.\r\n";
             try {
-                RequestStream = StreamHelper._snb(httpSession._epA);
+                RequestStream = StreamHelper.Wrap(httpSession.Body);
                 Headers.Clear();
-                System.Collections.Specialized.NameValueCollection headers = httpSession._wbD;
+                System.Collections.Specialized.NameValueCollection headers = httpSession.Headers;
                 foreach (string key in headers.AllKeys) {
                     string val = headers.Get(key);
                     Headers.Add(new KeyValueText(key, val));
                 }
             }
             catch (Exception ex) {
-                throw new EngineException(ex, 703, EngineException._jNc(ex));
+                throw new EngineException(ex, 703, EngineException.GetMessage(ex));
             }
             ParseHeaders();
             debugInfo += "[AS2Receiver] Finished reading request.\r\n";
@@ -855,340 +855,340 @@ namespace Ibe200.Database
 
         protected internal override string ApplyProperty(ConfigItem e)
         {
-            if (e._Kxc("AcceptAnySignerCert"))
+            if (e.Is("AcceptAnySignerCert"))
             {
-                if (e._ahB())
+                if (e.IsQuery())
                     return GetAcceptAnySignerCert().ToString() ?? "";
-                SetAcceptAnySignerCert(e._wBB());
-            } else if (e._Kxc("AcceptAnySSLServerCert") || e._Kxc("AcceptAnyServerCert")) {
-                if (e._ahB())
+                SetAcceptAnySignerCert(e.GetBool());
+            } else if (e.Is("AcceptAnySSLServerCert") || e.Is("AcceptAnyServerCert")) {
+                if (e.IsQuery())
                     return acceptAnyServerCert.ToString() ?? "";
-                acceptAnyServerCert = e._wBB();
-            } else if (e._Kxc("AssumeEncrypted")) {
-                if (e._ahB())
+                acceptAnyServerCert = e.GetBool();
+            } else if (e.Is("AssumeEncrypted")) {
+                if (e.IsQuery())
                     return AssumeEncrypted.ToString() ?? "";
-                AssumeEncrypted = e._wBB();
-            } else if (e._Kxc("AssumeSigned")) {
-                if (e._ahB())
+                AssumeEncrypted = e.GetBool();
+            } else if (e.Is("AssumeSigned")) {
+                if (e.IsQuery())
                     return AssumeSigned.ToString() ?? "";
-                AssumeSigned = e._wBB();
-            } else if (e._Kxc("AsyncMDNClientAuth")) {
-                if (e._ahB())
+                AssumeSigned = e.GetBool();
+            } else if (e.Is("AsyncMDNClientAuth")) {
+                if (e.IsQuery())
                     return (asyncMdnClientAuth.ToString() ?? "");
-                asyncMdnClientAuth = e._wBB();
-            } else if (e._Kxc("User")) {
-                if (e._ahB())
+                asyncMdnClientAuth = e.GetBool();
+            } else if (e.Is("User")) {
+                if (e.IsQuery())
                     return user;
-                user = e._nGB();
-            } else if (e._Kxc("Password")) {
-                if (e._ahB())
+                user = e.GetValue();
+            } else if (e.Is("Password")) {
+                if (e.IsQuery())
                     return password;
-                password = e._nGB();
-            } else if (e._Kxc("AuthScheme")) {
-                if (e._ahB())
+                password = e.GetValue();
+            } else if (e.Is("AuthScheme")) {
+                if (e.IsQuery())
                     return (authScheme.ToString() ?? "");
-                authScheme = e._6iD();
-            } else if (e._Kxc("MaxParts")) {
-                if (e._ahB())
+                authScheme = e.GetInt();
+            } else if (e.Is("MaxParts")) {
+                if (e.IsQuery())
                     return (partParser._PPd().ToString() ?? "");
-                partParser._w7e(e._6iD());
-            } else if (e._Kxc("AS2Version") || e._Kxc("AS2VersionOutgoing")) {
-                if (e._ahB())
+                partParser._w7e(e.GetInt());
+            } else if (e.Is("AS2Version") || e.Is("AS2VersionOutgoing")) {
+                if (e.IsQuery())
                     return GetAs2Version();
-                SetAs2Version(e._nGB());
-            } else if (e._Kxc("AS2VersionIncoming") && e._ahB()) {
+                SetAs2Version(e.GetValue());
+            } else if (e.Is("AS2VersionIncoming") && e.IsQuery()) {
                 return GetAs2VersionIncoming();
-            } else if (e._Kxc("data-dir")) {
-                dataDir = e._nGB();
-            } else if (e._Kxc("debuginfo")) {
+            } else if (e.Is("data-dir")) {
+                dataDir = e.GetValue();
+            } else if (e.Is("debuginfo")) {
                 return debugInfo;
-            } else if (e._Kxc("DecodeQuotedPrintable")) {
-                if (e._ahB())
+            } else if (e.Is("DecodeQuotedPrintable")) {
+                if (e.IsQuery())
                     return (decodeQuotedPrintable.ToString() ?? "");
-                decodeQuotedPrintable = e._wBB();
-            } else if (e._Kxc("EncryptionAlgorithm") && e._ahB()) {
+                decodeQuotedPrintable = e.GetBool();
+            } else if (e.Is("EncryptionAlgorithm") && e.IsQuery()) {
                 return OidMap.ToAlgorithmName(GetEncryptionAlgorithm());
-            } else if (e._Kxc("EncryptionPaddingScheme") && e._ahB()) {
+            } else if (e.Is("EncryptionPaddingScheme") && e.IsQuery()) {
                 return GetEncryptionPadding();
-            } else if (e._Kxc("EncryptionType") && e._ahB()) {
+            } else if (e.Is("EncryptionType") && e.IsQuery()) {
                 return GetEncryptionType();
-            } else if (e._Kxc("ErrorProcessingFlags")) {
-                if (e._ahB())
+            } else if (e.Is("ErrorProcessingFlags")) {
+                if (e.IsQuery())
                     return (GetErrorProcessingFlags().ToString() ?? "");
-                SetErrorProcessingFlags(e._6iD());
-            } else if (e._Kxc("ErrorReportingFlags")) {
-                if (e._ahB())
+                SetErrorProcessingFlags(e.GetInt());
+            } else if (e.Is("ErrorReportingFlags")) {
+                if (e.IsQuery())
                     return (GetErrorReportingFlags().ToString() ?? "");
-                SetErrorReportingFlags(e._6iD());
-            } else if (e._Kxc("FileName") && e._ahB()) {
+                SetErrorReportingFlags(e.GetInt());
+            } else if (e.Is("FileName") && e.IsQuery()) {
                 return fileName;
-            } else if (e._Kxc("InSitu-Archive-Dir")) {
-                inSituArchiveDir = e._nGB();
-            } else if (e._Kxc("InSitu-Log-Dir")) {
-                inSituLogDir = e._nGB();
-            } else if (e._Kxc("InSitu-MyId")) {
-                inSituMyId = e._nGB();
-            } else if (e._Kxc("InSitu-Payload-Dir")) {
-                inSituPayloadDir = e._nGB();
-            } else if (e._Kxc("InSitu-Request-Dir")) {
-                inSituRequestDir = e._nGB();
+            } else if (e.Is("InSitu-Archive-Dir")) {
+                inSituArchiveDir = e.GetValue();
+            } else if (e.Is("InSitu-Log-Dir")) {
+                inSituLogDir = e.GetValue();
+            } else if (e.Is("InSitu-MyId")) {
+                inSituMyId = e.GetValue();
+            } else if (e.Is("InSitu-Payload-Dir")) {
+                inSituPayloadDir = e.GetValue();
+            } else if (e.Is("InSitu-Request-Dir")) {
+                inSituRequestDir = e.GetValue();
                 InSituDirs = new InSituInfo();
-            } else if (e._Kxc("InSitu-Status-Dir")) {
-                inSituStatusDir = e._nGB();
-            } else if (e._Kxc("LogOptions")) {
-                if (e._ahB())
+            } else if (e.Is("InSitu-Status-Dir")) {
+                inSituStatusDir = e.GetValue();
+            } else if (e.Is("LogOptions")) {
+                if (e.IsQuery())
                     return GetLogOptions();
-                SetLogOptions(e._nGB().ToLower(System.Globalization.CultureInfo.InvariantCulture));
-            } else if (e._Kxc("MDNMessageId")) {
-                if (e._ahB())
+                SetLogOptions(e.GetValue().ToLower(System.Globalization.CultureInfo.InvariantCulture));
+            } else if (e.Is("MDNMessageId")) {
+                if (e.IsQuery())
                     return GetMdnMessageId();
-                SetMdnMessageId(e._eb());
-            } else if (e._Kxc("MDNMICAlgorithm")) {
-                if (e._ahB())
+                SetMdnMessageId(e.GetValue());
+            } else if (e.Is("MDNMICAlgorithm")) {
+                if (e.IsQuery())
                     return (GetMdnMicAlgorithm().ToString() ?? "");
-                SetMdnMicAlgorithm(e._6iD());
-            } else if (e._Kxc("MDNReportingUA")) {
-                if (e._ahB())
+                SetMdnMicAlgorithm(e.GetInt());
+            } else if (e.Is("MDNReportingUA")) {
+                if (e.IsQuery())
                     return GetMdnReportingUa();
-                SetMdnReportingUa(e._eb());
-            } else if (e._Kxc("MDNSendingMode")) {
-                if (e._ahB())
+                SetMdnReportingUa(e.GetValue());
+            } else if (e.Is("MDNSendingMode")) {
+                if (e.IsQuery())
                     return (GetMdnSendingMode().ToString() ?? "");
-                SetMdnSendingMode(e._6iD());
-            } else if (e._Kxc("MDNWarning")) {
-                if (e._ahB())
+                SetMdnSendingMode(e.GetInt());
+            } else if (e.Is("MDNWarning")) {
+                if (e.IsQuery())
                     return GetMdnWarning();
-                SetMdnWarning(e._eb());
-            } else if (e._Kxc("ProcessingError")) {
-                if (e._ahB())
+                SetMdnWarning(e.GetValue());
+            } else if (e.Is("ProcessingError")) {
+                if (e.IsQuery())
                     return ((processingFlags != 0).ToString() ?? "");
-                if (e._wBB())
+                if (e.GetBool())
                     processingFlags |= UnexpectedErrorFlag;
                 else
                     processingFlags = NoErrors;
-            } else if (e._Kxc("ProcessMIMEHeaders")) {
-                if (e._ahB())
+            } else if (e.Is("ProcessMIMEHeaders")) {
+                if (e.IsQuery())
                     return (processMimeHeaders.ToString() ?? "");
-                processMimeHeaders = e._wBB();
-            } else if (e._Kxc("RequireAS2To")) {
-                if (e._ahB())
+                processMimeHeaders = e.GetBool();
+            } else if (e.Is("RequireAS2To")) {
+                if (e.IsQuery())
                     return requiredAs2To;
-                requiredAs2To = e._nGB();
-            } else if (e._Kxc("ReceiptSigningProtocol")) {
-                if (e._ahB())
+                requiredAs2To = e.GetValue();
+            } else if (e.Is("ReceiptSigningProtocol")) {
+                if (e.IsQuery())
                     return (GetReceiptSigningProtocol().ToString() ?? "");
-                SetReceiptSigningProtocol(e._6iD());
-            } else if (e._Kxc("RequestFile")) {
-                if (e._ahB())
+                SetReceiptSigningProtocol(e.GetInt());
+            } else if (e.Is("RequestFile")) {
+                if (e.IsQuery())
                     return (requestFile ?? "");
-                requestFile = e._nGB();
-            } else if (e._Kxc("RequestedMICAlgorithms") && e._ahB()) {
+                requestFile = e.GetValue();
+            } else if (e.Is("RequestedMICAlgorithms") && e.IsQuery()) {
                 return GetRequestedMicAlgorithms();
-            } else if (e._Kxc("RequestedSignatureProtocol") && e._ahB()) {
+            } else if (e.Is("RequestedSignatureProtocol") && e.IsQuery()) {
                 return GetRequestedSignatureProtocol();
-            } else if (e._Kxc("RequireEncrypt")) {
-                if (e._ahB())
+            } else if (e.Is("RequireEncrypt")) {
+                if (e.IsQuery())
                     return requireEncrypt.ToString() ?? "";
-                requireEncrypt = e._wBB();
-            } else if (e._Kxc("RequireSign")) {
-                if (e._ahB())
+                requireEncrypt = e.GetBool();
+            } else if (e.Is("RequireSign")) {
+                if (e.IsQuery())
                     return requireSign.ToString() ?? "";
-                requireSign = e._wBB();
-            } else if (e._Kxc("RequireOAEP")) {
-                if (e._ahB())
+                requireSign = e.GetBool();
+            } else if (e.Is("RequireOAEP")) {
+                if (e.IsQuery())
                     return requireOaep.ToString() ?? "";
-                requireOaep = e._wBB();
-            } else if (e._Kxc("RequirePSS")) {
-                if (e._ahB())
+                requireOaep = e.GetBool();
+            } else if (e.Is("RequirePSS")) {
+                if (e.IsQuery())
                     return requirePss.ToString() ?? "";
-                requirePss = e._wBB();
-            } else if (e._Kxc("SenderSignatureAlgorithm")) {
-                if (e._ahB())
+                requirePss = e.GetBool();
+            } else if (e.Is("SenderSignatureAlgorithm")) {
+                if (e.IsQuery())
                     return GetSenderSignatureAlgorithm();
-                SetSenderSignatureAlgorithm(e._nGB());
-            } else if (e._Kxc("SenderSignatureScheme") && e._ahB()) {
+                SetSenderSignatureAlgorithm(e.GetValue());
+            } else if (e.Is("SenderSignatureScheme") && e.IsQuery()) {
                 return GetSenderSignatureScheme();
-            } else if (e._Kxc("SignatureType") && e._ahB()) {
+            } else if (e.Is("SignatureType") && e.IsQuery()) {
                 return GetSignatureType();
-            } else if (e._Kxc("SignWithSecondary")) {
-                if (e._ahB())
+            } else if (e.Is("SignWithSecondary")) {
+                if (e.IsQuery())
                     return signWithSecondary.ToString() ?? "";
-                signWithSecondary = e._wBB();
-            } else if (e._Kxc("SMTPFrom")) {
-                if (e._ahB())
+                signWithSecondary = e.GetBool();
+            } else if (e.Is("SMTPFrom")) {
+                if (e.IsQuery())
                     return smtpFrom;
-                smtpFrom = e._nGB();
-            } else if (e._Kxc("SMTPServer")) {
-                if (e._ahB())
+                smtpFrom = e.GetValue();
+            } else if (e.Is("SMTPServer")) {
+                if (e.IsQuery())
                     return smtpServer;
-                smtpServer = e._nGB();
-            } else if (e._Kxc("SMTPSubject") || e._Kxc("ResponseSubject")) {
-                if (e._ahB())
+                smtpServer = e.GetValue();
+            } else if (e.Is("SMTPSubject") || e.Is("ResponseSubject")) {
+                if (e.IsQuery())
                     return smtpSubject;
-                smtpSubject = e._nGB();
-            } else if (e._Kxc("UseCryptoAPI")) {
-                if (e._ahB())
+                smtpSubject = e.GetValue();
+            } else if (e.Is("UseCryptoAPI")) {
+                if (e.IsQuery())
                     return useCryptoApi.ToString() ?? "";
-                useCryptoApi = e._wBB();
-            } else if (e._Kxc("UseStatusCodeOnly")) {
-                if (e._ahB())
+                useCryptoApi = e.GetBool();
+            } else if (e.Is("UseStatusCodeOnly")) {
+                if (e.IsQuery())
                     return useStatusCodeOnly.ToString() ?? "";
-                useStatusCodeOnly = e._wBB();
-            } else if (e._Kxc("DecodeTempDirectory")) {
-                if (e._ahB())
+                useStatusCodeOnly = e.GetBool();
+            } else if (e.Is("DecodeTempDirectory")) {
+                if (e.IsQuery())
                     return decodeTempDirectory;
-                decodeTempDirectory = e._nGB();
-            } else if (e._Kxc("CloseStreamAfterProcessing")) {
-                if (e._ahB())
+                decodeTempDirectory = e.GetValue();
+            } else if (e.Is("CloseStreamAfterProcessing")) {
+                if (e.IsQuery())
                     return closeStreamAfterProcessing.ToString() ?? "";
-                closeStreamAfterProcessing = e._wBB();
-            } else if (e._Kxc("BufferRequest")) {
-                if (e._ahB())
+                closeStreamAfterProcessing = e.GetBool();
+            } else if (e.Is("BufferRequest")) {
+                if (e.IsQuery())
                     return bufferRequest.ToString() ?? "";
-                bufferRequest = e._wBB();
-            } else if (e._Kxc("EncodedMessageId")) {
-                if (e._ahB())
+                bufferRequest = e.GetBool();
+            } else if (e.Is("EncodedMessageId")) {
+                if (e.IsQuery())
                     return (EncodedMessageId ?? "");
-                EncodedMessageId = e._nGB();
-            } else if (e._Kxc("HashLogNames")) {
-                if (e._ahB())
+                EncodedMessageId = e.GetValue();
+            } else if (e.Is("HashLogNames")) {
+                if (e.IsQuery())
                     return hashLogNames.ToString() ?? "";
-                hashLogNames = e._wBB();
-            } else if (e._Kxc("QuoteEncodedMessageId")) {
-                if (e._ahB())
+                hashLogNames = e.GetBool();
+            } else if (e.Is("QuoteEncodedMessageId")) {
+                if (e.IsQuery())
                     return quoteEncodedMessageId.ToString() ?? "";
-                quoteEncodedMessageId = e._wBB();
-            } else if (e._Kxc("DetectDuplicates")) {
-                if (e._ahB())
+                quoteEncodedMessageId = e.GetBool();
+            } else if (e.Is("DetectDuplicates")) {
+                if (e.IsQuery())
                     return detectDuplicates.ToString() ?? "";
-                detectDuplicates = e._wBB();
-            } else if (e._Kxc("DetectDuplicatesFolder")) {
-                if (e._ahB())
+                detectDuplicates = e.GetBool();
+            } else if (e.Is("DetectDuplicatesFolder")) {
+                if (e.IsQuery())
                     return detectDuplicatesFolder;
-                detectDuplicatesFolder = e._eb();
-            } else if (e._Kxc("WarnOnMDNFailure")) {
-                if (e._ahB())
+                detectDuplicatesFolder = e.GetValue();
+            } else if (e.Is("WarnOnMDNFailure")) {
+                if (e.IsQuery())
                     return warnOnMdnFailure.ToString() ?? "";
-                warnOnMdnFailure = e._wBB();
-            } else if (e._Kxc("NormalizeMIC")) {
-                if (e._ahB())
+                warnOnMdnFailure = e.GetBool();
+            } else if (e.Is("NormalizeMIC")) {
+                if (e.IsQuery())
                     return normalizeMic.ToString() ?? "";
-                normalizeMic = e._wBB();
-            } else if (e._Kxc("LogDebug")) {
-                if (e._ahB())
+                normalizeMic = e.GetBool();
+            } else if (e.Is("LogDebug")) {
+                if (e.IsQuery())
                     return LogWriter.IsSuppressed().ToString() ?? "";
-                LogWriter.SetSuppressed(e._wBB());
-            } else if (e._Kxc("LogHeadersToSeparateFile")) {
-                if (e._ahB())
+                LogWriter.SetSuppressed(e.GetBool());
+            } else if (e.Is("LogHeadersToSeparateFile")) {
+                if (e.IsQuery())
                     return logHeadersToSeparateFile.ToString() ?? "";
-                logHeadersToSeparateFile = e._wBB();
-            } else if (e._Kxc("LogFilename")) {
-                if (e._ahB())
+                logHeadersToSeparateFile = e.GetBool();
+            } else if (e.Is("LogFilename")) {
+                if (e.IsQuery())
                     return GetLogFilename();
-                SetLogFilename(e._eb());
-            } else if (e._Kxc("ETag") && e._ahB()) {
+                SetLogFilename(e.GetValue());
+            } else if (e.Is("ETag") && e.IsQuery()) {
                 string result = GetEtag();
                 if (result != null) {
                     return result;
                 }
                 return "";
-            } else if (e._Kxc("CEMCertDir")) {
-                if (e._ahB())
+            } else if (e.Is("CEMCertDir")) {
+                if (e.IsQuery())
                     return GetCemCertDir();
-                SetCemCertDir(e._nGB());
-            } else if (e._Kxc("InvalidFilenameMDNAction")) {
-                if (e._ahB())
+                SetCemCertDir(e.GetValue());
+            } else if (e.Is("InvalidFilenameMDNAction")) {
+                if (e.IsQuery())
                     return (invalidFilenameAction.ToString() ?? "");
-                invalidFilenameAction = e._6iD();
-            } else if (e._Kxc("SignerCertType")) {
-                if (e._ahB())
+                invalidFilenameAction = e.GetInt();
+            } else if (e.Is("SignerCertType")) {
+                if (e.IsQuery())
                     return (signerCertType.ToString() ?? "");
-                signerCertType = e._6iD();
-            } else if (e._Kxc("CertificateType")) {
-                if (e._ahB())
+                signerCertType = e.GetInt();
+            } else if (e.Is("CertificateType")) {
+                if (e.IsQuery())
                     return (certificateType.ToString() ?? "");
-                certificateType = e._6iD();
-            } else if (e._Kxc("SSLAcceptServerCertType")) {
-                if (e._ahB())
+                certificateType = e.GetInt();
+            } else if (e.Is("SSLAcceptServerCertType")) {
+                if (e.IsQuery())
                     return (sslAcceptServerCertType.ToString() ?? "");
-                sslAcceptServerCertType = e._6iD();
-            } else if (e._Kxc("RequestType") && e._ahB()) {
+                sslAcceptServerCertType = e.GetInt();
+            } else if (e.Is("RequestType") && e.IsQuery()) {
                 return (requestType.ToString() ?? "");
-            } else if (e._Kxc("CEMRequestId") && e._ahB()) {
+            } else if (e.Is("CEMRequestId") && e.IsQuery()) {
                 return certExchange.GetRequestId();
-            } else if (e._Kxc("CustomData")) {
-                if (e._ahB())
+            } else if (e.Is("CustomData")) {
+                if (e.IsQuery())
                     return customData;
-                customData = e._eb();
-            } else if (e._Kxc("OverwriteCEMCerts")) {
-                if (e._ahB()) {
+                customData = e.GetValue();
+            } else if (e.Is("OverwriteCEMCerts")) {
+                if (e.IsQuery()) {
                     return overwriteCemCerts.ToString() ?? "";
                 }
-                overwriteCemCerts = e._wBB();
-            } else if (e._Kxc("MDNDisposition")) {
-                if (e._ahB())
+                overwriteCemCerts = e.GetBool();
+            } else if (e.Is("MDNDisposition")) {
+                if (e.IsQuery())
                     return mdnDisposition;
-                mdnDisposition = e._nGB();
-            } else if (e._Kxc("FilenameSource")) {
-                if (e._ahB())
+                mdnDisposition = e.GetValue();
+            } else if (e.Is("FilenameSource")) {
+                if (e.IsQuery())
                     return (filenameSource.ToString() ?? "");
-                filenameSource = e._6iD();
-            } else if (e._Kxc("ProxyAuthorization") || e._Kxc("ProxyAuthScheme") || e._Kxc("ProxyPassword") || e._Kxc("ProxyPort") || e._Kxc("ProxyServer") || e._Kxc("ProxySSL") || e._Kxc("ProxyUser") || e._Kxc("FirewallData") || e._Kxc("InBufferSize") || e._Kxc("OutBufferSize") || e._Kxc("SSLEnabledProtocols") || e._Kxc("UseIPv6") || e._Kxc("FollowRedirects") || e._Kxc("UserAgent") || e._Kxc("UsePlatformHTTPClient") || e._Kxc("HttpVersion") || e._Kxc("ReuseSSLSession") || e._Kxc("SSLCipherStrength") || e._Kxc("SSLIncludeCertChain") || e._Kxc("SSLSecurityFlags") || e._Kxc("SSLEnabledCipherSuites") || e._Kxc("TLS12SignatureAlgorithms") || e._Kxc("TLS12SupportedGroups") || e._Kxc("TLS13SupportedGroups") || e._Kxc("TLS13KeyShareGroups") || e._Kxc("TLS13SignatureAlgorithms")) {
+                filenameSource = e.GetInt();
+            } else if (e.Is("ProxyAuthorization") || e.Is("ProxyAuthScheme") || e.Is("ProxyPassword") || e.Is("ProxyPort") || e.Is("ProxyServer") || e.Is("ProxySSL") || e.Is("ProxyUser") || e.Is("FirewallData") || e.Is("InBufferSize") || e.Is("OutBufferSize") || e.Is("SSLEnabledProtocols") || e.Is("UseIPv6") || e.Is("FollowRedirects") || e.Is("UserAgent") || e.Is("UsePlatformHTTPClient") || e.Is("HttpVersion") || e.Is("ReuseSSLSession") || e.Is("SSLCipherStrength") || e.Is("SSLIncludeCertChain") || e.Is("SSLSecurityFlags") || e.Is("SSLEnabledCipherSuites") || e.Is("TLS12SignatureAlgorithms") || e.Is("TLS12SupportedGroups") || e.Is("TLS13SupportedGroups") || e.Is("TLS13KeyShareGroups") || e.Is("TLS13SignatureAlgorithms")) {
                 asyncSender._B7B(e);
-            } else if (e._Kxc("AsyncMDNTimeout")) {
-                if (e._ahB())
+            } else if (e.Is("AsyncMDNTimeout")) {
+                if (e.IsQuery())
                     return (asyncSender._SUC().ToString() ?? "");
-                asyncSender._X8c(e._6iD());
-            } else if (e._Kxc("From")) {
-                if (e._ahB())
+                asyncSender._X8c(e.GetInt());
+            } else if (e.Is("From")) {
+                if (e.IsQuery())
                     return asyncSender._uGb();
-                asyncSender._gC(e._eb());
-            } else if (e._Kxc("WrapDigestInfo")) {
-                if (e._ahB())
+                asyncSender._gC(e.GetValue());
+            } else if (e.Is("WrapDigestInfo")) {
+                if (e.IsQuery())
                     return wrapDigestInfo.ToString() ?? "";
-                wrapDigestInfo = e._wBB();
-            } else if (e._Kxc("UsePSS")) {
-                if (e._ahB())
+                wrapDigestInfo = e.GetBool();
+            } else if (e.Is("UsePSS")) {
+                if (e.IsQuery())
                     return usePss.ToString() ?? "";
-                usePss = e._wBB();
-            } else if (e._Kxc("AlternateCharsetNames")) {
-                if (e._ahB())
+                usePss = e.GetBool();
+            } else if (e.Is("AlternateCharsetNames")) {
+                if (e.IsQuery())
                     return alternateCharsetNames ?? "";
-                alternateCharsetNames = e._nGB();
-            } else if (e._Kxc("UsePrintWriter")) {
-                if (e._ahB())
+                alternateCharsetNames = e.GetValue();
+            } else if (e.Is("UsePrintWriter")) {
+                if (e.IsQuery())
                     return usePrintWriter.ToString() ?? "";
-                usePrintWriter = e._wBB();
-            } else if (e._Kxc("AcceptAnyHashAlgorithm")) {
-                if (e._ahB())
+                usePrintWriter = e.GetBool();
+            } else if (e.Is("AcceptAnyHashAlgorithm")) {
+                if (e.IsQuery())
                     return acceptAnyHashAlgorithm.ToString() ?? "";
-                acceptAnyHashAlgorithm = e._wBB();
-            } else if (e._Kxc("RequiredSignatureAlgorithms")) {
-                if (e._ahB())
+                acceptAnyHashAlgorithm = e.GetBool();
+            } else if (e.Is("RequiredSignatureAlgorithms")) {
+                if (e.IsQuery())
                     return requiredSignatureAlgorithms ?? "";
-                requiredSignatureAlgorithms = e._nGB();
-            } else if (e._Kxc("ProcessChunkedEncoding")) {
-                if (e._ahB())
+                requiredSignatureAlgorithms = e.GetValue();
+            } else if (e.Is("ProcessChunkedEncoding")) {
+                if (e.IsQuery())
                     return processChunkedEncoding.ToString() ?? "";
-                processChunkedEncoding = e._wBB();
-            } else if (e._Kxc("ReceivedFileHash")) {
-                if (e._ahB())
-                    return StringUtil._YEf(receivedMic);
-                receivedMic = StringUtil._StE(e._eb());
-            } else if (e._Kxc("SignerCACert")) {
-                if (e._ahB())
+                processChunkedEncoding = e.GetBool();
+            } else if (e.Is("ReceivedFileHash")) {
+                if (e.IsQuery())
+                    return StringUtil.GetString(receivedMic);
+                receivedMic = StringUtil.GetBytes(e.GetValue());
+            } else if (e.Is("SignerCACert")) {
+                if (e.IsQuery())
                     return "";
-                string value = e._eb();
+                string value = e.GetValue();
                 if (value.StartsWith("+", StringComparison.Ordinal)) {
-                    signerCaCerts.Add(StringUtil._3VA(value, 1));
+                    signerCaCerts.Add(StringUtil.Substring(value, 1));
                 } else {
                     signerCaCerts.Clear();
                     signerCaCerts.Add(value);
                 }
-            } else if (e._Kxc("LazyCreateLogFile")) {
-                if (e._ahB())
+            } else if (e.Is("LazyCreateLogFile")) {
+                if (e.IsQuery())
                     return (LogWriter.IsAppending().ToString() ?? "");
-                LogWriter.SetCreateOnOpen(e._wBB());
+                LogWriter.SetCreateOnOpen(e.GetBool());
                 return "";
             } else {
                 return base.ApplyProperty(e);
@@ -1377,10 +1377,10 @@ namespace Ibe200.Database
 
         public void FireSSLServerAuthentication(byte[] certEncoded, string subject, string issuer, string status, bool[] accept)
         {
-            if (trustedCert != null && StringUtil._HkA(certEncoded, trustedCert._cjb())) {
+            if (trustedCert != null && StringUtil.BytesEqual(certEncoded, trustedCert.GetEncoded())) {
                 accept[0] = true;
             }
-            if (!accept[0] && secondaryTrustedCert != null && StringUtil._HkA(certEncoded, secondaryTrustedCert._cjb())) {
+            if (!accept[0] && secondaryTrustedCert != null && StringUtil.BytesEqual(certEncoded, secondaryTrustedCert.GetEncoded())) {
                 accept[0] = true;
             }
 
@@ -1422,7 +1422,7 @@ namespace Ibe200.Database
                     if (asyncSender == null)
                         asyncSender = CreateSender(this, _Pd);
                     asyncSender._s5E("RecordToFile=" + _s5E("RecordToFile"));
-                    if (user != null && !StringUtil._YKe(user, ""))
+                    if (user != null && !StringUtil.EqualsIgnoreCase(user, ""))
                     {
                         asyncSender._oBD(authScheme);
                         asyncSender._0VB(user);
@@ -1434,7 +1434,7 @@ namespace Ibe200.Database
                     asyncSender._C6b(proxyConfig);
                     try
                     {
-                        receiptHeaders = receiptHeaders + "Date: " + As2Sender.GetUtcDateHeader() + _yNb;
+                        receiptHeaders = receiptHeaders + "Date: " + As2Sender.GetUtcDateHeader() + CrLf;
                     }
                     catch (Exception)
                     {
@@ -1444,20 +1444,20 @@ namespace Ibe200.Database
                 }
                 catch (Exception configEx)
                 {
-                    string id = "Could not configure asynchronous post: " + EngineException._jNc(configEx);
+                    string id = "Could not configure asynchronous post: " + EngineException.GetMessage(configEx);
                     throw new EngineException(762, id);
                 }
                 try
                 {
                     if (url.Contains("%"))
                     {
-                        url = StringUtil._eTC(3, url);
+                        url = StringUtil.UrlDecode(3, url);
                     }
                     asyncSender._ioD(url);
                 }
                 catch (Exception postEx)
                 {
-                    string id = "Unable to post asynchronous receipt: " + EngineException._jNc(postEx);
+                    string id = "Unable to post asynchronous receipt: " + EngineException.GetMessage(postEx);
                     throw new EngineException(762, id);
                 }
             }
@@ -1471,7 +1471,7 @@ namespace Ibe200.Database
                     throw new EngineException(761, id);
                 }
                 try {
-                    string address = StringUtil._3VA(url, 7);
+                    string address = StringUtil.Substring(url, 7);
                     SmtpClient smtp = new SmtpClient(null, this);
                     smtp._PBb(smtpServer);
                     smtp._buC(smtpFrom);
@@ -1481,12 +1481,12 @@ namespace Ibe200.Database
                     smtp._CZ();
                 }
                 catch (EngineException mailEx) {
-                    string id = "Could not mail asynchronous receipt: " + mailEx._WZD();
+                    string id = "Could not mail asynchronous receipt: " + mailEx.GetDescription();
                     throw new EngineException(761, id);
                 }
             } else {
                 string id = "Unrecognized value for ReceiptDeliveryOption: " + ReceiptDeliveryOption;
-                throw new EngineException(_2kE, id);
+                throw new EngineException(ErrorNotImplemented, id);
             }
         }
 
@@ -1494,7 +1494,7 @@ namespace Ibe200.Database
         {
             EngineException error = null;
             bool send200message = false;
-            if (StringUtil._DRA(DispositionNotificationTo)) {
+            if (StringUtil.IsNullOrEmpty(DispositionNotificationTo)) {
                 if (LogEnabled(StatusLogLevel)) {
                     if (acknowledged) {
                         LogWriter.WriteString(".log", "Request was already acknowledged. No response to send.\r\n");
@@ -1524,7 +1524,7 @@ namespace Ibe200.Database
                 if (httpContext == null) {
                     throw new EngineException(721, "There is no HTTP environment in which to send a response.");
                 }
-                HttpResponse httpResponse = httpContext._rCB;
+                HttpResponse httpResponse = httpContext.Response;
                 if (httpResponse == null) {
                     throw new EngineException(721, "There is no HTTP session in which to send a response.");
                 }
@@ -1546,7 +1546,7 @@ namespace Ibe200.Database
                             httpResponse._wEf();
                         }
                         else {
-                            httpContext._7vd._an();
+                            httpContext.Flusher._an();
                         }
                     }
                     catch (Exception closeEx) {
@@ -1561,17 +1561,17 @@ namespace Ibe200.Database
                 catch (Exception sendEx) {
                     if (warnOnMdnFailure) {
                         if (LogEnabled(ErrorsLogLevel)) {
-                            LogWriter.WriteString(".wrn", EngineException._jNc(sendEx));
+                            LogWriter.WriteString(".wrn", EngineException.GetMessage(sendEx));
                         }
                     }
                     else {
-                        LogError(EngineException._jNc(sendEx));
+                        LogError(EngineException.GetMessage(sendEx));
                     }
                     if (sendEx is EngineException) {
                         error = (EngineException)sendEx;
                     }
                     else {
-                        string id = "Cannot send response: " + EngineException._jNc(sendEx);
+                        string id = "Cannot send response: " + EngineException.GetMessage(sendEx);
                         error = new EngineException(sendEx, 771, id);
                     }
                 }
@@ -1585,7 +1585,7 @@ namespace Ibe200.Database
                     }
                 }
                 catch (Exception asyncEx) {
-                    string logMessage = "FAILURE delivering asynchronous receipt: " + EngineException._jNc(asyncEx);
+                    string logMessage = "FAILURE delivering asynchronous receipt: " + EngineException.GetMessage(asyncEx);
 
                     if (LogEnabled(StatusLogLevel)) {
                         LogWriter.WriteString(".debug", debugInfo);
@@ -1607,7 +1607,7 @@ namespace Ibe200.Database
                         error = (EngineException)asyncEx;
                     }
                     else {
-                        string id = "Exception: " + EngineException._jNc(asyncEx);
+                        string id = "Exception: " + EngineException.GetMessage(asyncEx);
                         error = new EngineException(asyncEx, 771, id);
                     }
                 }
@@ -1640,7 +1640,7 @@ namespace Ibe200.Database
                     z = i2;
                 }
             }
-            return StringUtil._hyB(text, x, z);
+            return StringUtil.Substring(text, x, z);
         }
 
         private bool HasCertificate()
@@ -1656,10 +1656,10 @@ namespace Ibe200.Database
             }
             try
             {
-                httpContext._cSB._wbD.Remove("Accept-Encoding");
+                httpContext.Request.Headers.Remove("Accept-Encoding");
             }
             catch { }
-            HttpResponse httpResponse = httpContext._rCB;
+            HttpResponse httpResponse = httpContext.Response;
             if (httpResponse == null) {
                 throw new EngineException(721, "There is no HTTP session in which to send a response.");
             }
@@ -1671,7 +1671,7 @@ namespace Ibe200.Database
                         httpResponse._wEf();
                     }
                     else {
-                        httpContext._7vd._an();
+                        httpContext.Flusher._an();
                     }
                 }
                 catch (Exception closeEx) {
@@ -1679,7 +1679,7 @@ namespace Ibe200.Database
                 }
             }
             catch (Exception sendEx) {
-                throw new EngineException(771, EngineException._jNc(sendEx));
+                throw new EngineException(771, EngineException.GetMessage(sendEx));
             }
         }
 
@@ -1808,12 +1808,12 @@ namespace Ibe200.Database
             if (httpContext == null) {
                 throw new EngineException(721, "There is no HTTP environment in which to send a response.");
             }
-            HttpResponse httpResponse = httpContext._rCB;
+            HttpResponse httpResponse = httpContext.Response;
             if (httpResponse == null) {
                 throw new EngineException(721, "There is no HTTP session in which to send a response.");
             }
             if (LogEnabled(StatusLogLevel)) {
-                if (StringUtil._DRA(DispositionNotificationTo)) {
+                if (StringUtil.IsNullOrEmpty(DispositionNotificationTo)) {
                     LogWriter.WriteString(".log", "200 OK returned to client (no receipt requested).\r\n");
                 }
                 else if (!ReceiptDeliveryOption.Equals("")) {
@@ -1835,7 +1835,7 @@ namespace Ibe200.Database
                         httpResponse._wEf();
                     }
                     else {
-                        httpContext._7vd._an();
+                        httpContext.Flusher._an();
                     }
                 }
                 catch (Exception closeEx) {
@@ -1844,7 +1844,7 @@ namespace Ibe200.Database
                 return;
             }
             catch (Exception sendEx) {
-                throw new EngineException(771, EngineException._jNc(sendEx));
+                throw new EngineException(771, EngineException.GetMessage(sendEx));
             }
             finally {
                 acknowledged = true;
@@ -1896,11 +1896,11 @@ namespace Ibe200.Database
                     payloadPart.SetFileName(decoder.GetOutputFormat());
                     payloadPart.SetDescription(payloadPath);
                     payloadPart.SetContentIdValue(fileName);
-                    if (!StringUtil._DRA(alternateCharsetNames) && !StringUtil._DRA(payloadPart.GetDescription())) {
+                    if (!StringUtil.IsNullOrEmpty(alternateCharsetNames) && !StringUtil.IsNullOrEmpty(payloadPart.GetDescription())) {
                         string cs = alternateCharsetNames.ToLower(System.Globalization.CultureInfo.InvariantCulture);
                         string csn = payloadPart.GetDescription().ToLower(System.Globalization.CultureInfo.InvariantCulture);
                         if (cs.Contains(csn)) {
-                            string [] paramValue = StringUtil._BYB(cs, ";", true);
+                            string [] paramValue = StringUtil.Split(cs, ";", true);
                             for (int i = 0; i < paramValue.Length; i++) {
                                 if (paramValue[i].StartsWith(csn+":", StringComparison.Ordinal)) {
                                     payloadPart.SetCharset(paramValue[i].Substring(csn.Length+1));
@@ -1915,7 +1915,7 @@ namespace Ibe200.Database
                 if (RequestStream is LoggingStream) {
                     try {
                         byte[] b = new byte[_fl];
-                        while (RequestStream._SKE(b) > 0) { }
+                        while (RequestStream.Read(b) > 0) { }
                     }
                     catch (Exception) { }
                 }
@@ -1925,11 +1925,11 @@ namespace Ibe200.Database
                 catch (Exception) { }
                 if (decodeTempDirectory.Length > 0 || incomingDir.Length > 0) {
                     if (decoder.GetOutputCharset().Length > 0) {
-                        new FilePath(decoder.GetOutputCharset())._Ntb();
+                        new FilePath(decoder.GetOutputCharset()).Delete();
                     }
                 }
-                string errorMessage = decodeEx._WZD();
-                int errorCode = decodeEx._55A();
+                string errorMessage = decodeEx.GetDescription();
+                int errorCode = decodeEx.GetCode();
                 if (decodeEx is DbOperationException) {
                     if (errorCode == MissingDataErrorCode) {
                         processingFlags |= DecryptionFailedFlag;
@@ -1959,10 +1959,10 @@ namespace Ibe200.Database
                             error = new EngineException(decodeEx, 732, "Unable to verify content integrity: Missing data (check content-length).");
                         }
                     }
-                    else if (errorCode == _HIA) {
+                    else if (errorCode == ErrorWriteFailed) {
                         processingFlags |= WriteFailedFlag;
                         if ((errorProcessingFlags & WriteFailedFlag) == NoErrors) {
-                            error = new EngineException(decodeEx, _HIA, "Unable to write incoming file: " + errorMessage);
+                            error = new EngineException(decodeEx, ErrorWriteFailed, "Unable to write incoming file: " + errorMessage);
                         }
                     }
                     else {
@@ -2033,13 +2033,13 @@ namespace Ibe200.Database
         {
             if (signerCaCerts == null || cert == null)
                 return false;
-            for (int i = 0; i < signerCaCerts._zNE(); i++)
+            for (int i = 0; i < signerCaCerts.Size(); i++)
             {
-                string str = (string)signerCaCerts._ikd(i);
+                string str = (string)signerCaCerts.Get(i);
                 CertificateHandle caCert = new CertificateHandle(7, str, "", "*");
                 try
                 {
-                    if (KeyIdentifierHelper._HBb(cert._uUA(), caCert._uUA()))
+                    if (KeyIdentifierHelper._HBb(cert.GetEncoded(), caCert.GetEncoded()))
                     {
                         return true;
                     }
@@ -2088,7 +2088,7 @@ namespace Ibe200.Database
             if (RequestStream == null) {
                 throw new EngineException(704, "No request present.");
             }
-            if (Headers._zNE() == 0)
+            if (Headers.Size() == 0)
             {
                 ByteBuffer tempHeaders = new ByteBuffer();
                 try
@@ -2096,17 +2096,17 @@ namespace Ibe200.Database
                     bool firstCRLFread = false;
                     while (true)
                     {
-                        int c = RequestStream._J9();
-                        if (c == -1 || tempHeaders._Afe() > 5000)
+                        int c = RequestStream.ReadByte();
+                        if (c == -1 || tempHeaders.Length() > 5000)
                         {
-                            throw new EngineException(_2kE, "Invalid headers: no message headers.");
+                            throw new EngineException(ErrorNotImplemented, "Invalid headers: no message headers.");
                         }
-                        tempHeaders._3IC(c);
+                        tempHeaders.AppendByte(c);
 
                         if (c == '\r')
                         {
-                            c = RequestStream._J9();
-                            tempHeaders._3IC(c);
+                            c = RequestStream.ReadByte();
+                            tempHeaders.AppendByte(c);
                             if (c == '\n')
                             {
                                 if (firstCRLFread) {
@@ -2121,12 +2121,12 @@ namespace Ibe200.Database
                 }
                 catch (System.IO.IOException ex)
                 {
-                    string id = "Cannot read request stream: " + EngineException._jNc(ex);
+                    string id = "Cannot read request stream: " + EngineException.GetMessage(ex);
                     throw new EngineException(703, id);
                 }
-                SetHeadersFromText(tempHeaders._4oB());
+                SetHeadersFromText(tempHeaders.ToText());
             }
-            if (StringUtil._DRA(MessageId)) {
+            if (StringUtil.IsNullOrEmpty(MessageId)) {
                 ParseHeaders();
             }
         }
@@ -2136,10 +2136,10 @@ namespace Ibe200.Database
             int i = name.IndexOf("-duplicate-", StringComparison.Ordinal);
             if (i >= 0)
             {
-                int x = i + _FK("-duplicate-");
+                int x = i + TextLength("-duplicate-");
                 int z = 0;
-                for (; x + z < _FK(name) && Char.IsDigit(name[x + z]); z++) { }
-                return StringUtil._hyB(name, 0, i) + StringUtil._3VA(name, x + z);
+                for (; x + z < TextLength(name) && Char.IsDigit(name[x + z]); z++) { }
+                return StringUtil.Substring(name, 0, i) + StringUtil.Substring(name, x + z);
             }
             return name;
         }
@@ -2148,20 +2148,20 @@ namespace Ibe200.Database
         {
             string filenameWithoutExtension = "";
             string filenameExtension = "";
-            if (StringUtil._DRA(name))
+            if (StringUtil.IsNullOrEmpty(name))
             {
                 name = defaultName;
             }
             name = GetLeafName(name);
-            if (StringUtil._DRA(name) || name.Equals(".") || name.Equals(".."))
+            if (StringUtil.IsNullOrEmpty(name) || name.Equals(".") || name.Equals(".."))
             {
                 name = defaultName;
             }
             int period = name.IndexOf(".", StringComparison.Ordinal);
             if (period > -1)
             {
-                filenameWithoutExtension = System.IO.Path.Combine(directory, StringUtil._hyB(name, 0, period));
-                filenameExtension = StringUtil._3VA(name, period);
+                filenameWithoutExtension = System.IO.Path.Combine(directory, StringUtil.Substring(name, 0, period));
+                filenameExtension = StringUtil.Substring(name, period);
             }
             else
             {
@@ -2191,7 +2191,7 @@ namespace Ibe200.Database
         {
             string sz = baseName + extension;
             FilePath zk = new FilePath(sz);
-            for (int i = 1; zk._UpC() && i <= Int32.MaxValue; i++)
+            for (int i = 1; zk.Exists() && i <= Int32.MaxValue; i++)
             {
                 sz = baseName + "-duplicate-" + i + extension;
                 zk = new FilePath(sz);
@@ -2221,13 +2221,13 @@ namespace Ibe200.Database
             if (requirePss && !"RSASSA-PSS".Equals(SenderSignatureSchemeValue))
             {
                 processingFlags |= InsufficientSecurityFlag;
-                string id = "RSASSA-PSS signature scheme was expected, and an " + (StringUtil._DRA(SenderSignatureSchemeValue) ? "unsigned" : SenderSignatureSchemeValue + " scheme") + " message was received.";
+                string id = "RSASSA-PSS signature scheme was expected, and an " + (StringUtil.IsNullOrEmpty(SenderSignatureSchemeValue) ? "unsigned" : SenderSignatureSchemeValue + " scheme") + " message was received.";
                 throw new EngineException(773, id);
             }
             if (requireOaep && !"RSAES-OAEP".Equals(encryptionPadding))
             {
                 processingFlags |= InsufficientSecurityFlag;
-                string id = "RSAES-OAEP encryption padding scheme was expected, and an " + (StringUtil._DRA(encryptionPadding) ? "unencrypted" : encryptionPadding + " scheme") + " message was received.";
+                string id = "RSAES-OAEP encryption padding scheme was expected, and an " + (StringUtil.IsNullOrEmpty(encryptionPadding) ? "unencrypted" : encryptionPadding + " scheme") + " message was received.";
                 throw new EngineException(773, id);
             }
             if (!incomingDir.Equals(""))
@@ -2237,9 +2237,9 @@ namespace Ibe200.Database
                 try
                 {
                     ObjectList attachments = partParser._cYe();
-                    for (int i = 0; i < attachments._zNE(); i++)
+                    for (int i = 0; i < attachments.Size(); i++)
                     {
-                        ContentTypeParser part = (ContentTypeParser)attachments._dCD(i);
+                        ContentTypeParser part = (ContentTypeParser)attachments.Get(i);
                         string tempFile = part._WLe();
                         string partName = part._RPA();
                         try
@@ -2249,8 +2249,8 @@ namespace Ibe200.Database
                                 string targetFile = ResolveFilePath(incomingDir, partName, "_attachment.dat");
                                 FilePath src = new FilePath(tempFile);
                                 FilePath dest = new FilePath(targetFile);
-                                part._MYb(dest._1d());
-                                HashtableHelper._d8b(src, dest);
+                                part._MYb(dest.GetAbsolutePath());
+                                HashtableHelper.MoveFile(src, dest);
                             }
                             written++;
                         }
@@ -2259,7 +2259,7 @@ namespace Ibe200.Database
                 }
                 catch (Exception ex)
                 {
-                    string id = "Unable to write the incoming data to the directory specified in partner profile:" + EngineException._jNc(ex);
+                    string id = "Unable to write the incoming data to the directory specified in partner profile:" + EngineException.GetMessage(ex);
                     throw new EngineException(ex, 774, id);
                 }
                 if (written != partParser._cYe()._zNE())
@@ -2267,7 +2267,7 @@ namespace Ibe200.Database
                     string id = "Unable to write incoming data.";
                     throw new EngineException(774, id);
                 }
-                new FilePath(fileName)._Ntb();
+                new FilePath(fileName).Delete();
             }
         }
 
@@ -2287,7 +2287,7 @@ namespace Ibe200.Database
             }
             else
             {
-                if (!StringUtil._DRA(inSituRequestDir))
+                if (!StringUtil.IsNullOrEmpty(inSituRequestDir))
                 {
                     acceptAnyServerCert = true;
                 }
@@ -2315,18 +2315,18 @@ namespace Ibe200.Database
                     try
                     {
                         FilePath file = new FilePath(profile.GetLogsPath(), "Received");
-                        if (!file._UpC())
+                        if (!file.Exists())
                         {
-                            file._NmE();
+                            file.MakeDirectories();
                         }
-                        if (file._UpC() && file._hWd())
+                        if (file.Exists() && file.IsDirectory())
                         {
-                            SetLogDirectory(file._9CE());
+                            SetLogDirectory(file.GetAbsolutePath());
                         }
                     }
                     catch (System.IO.IOException)
                     {
-                        string id = "Uanble to access the log directory " + profile.GetLogsPath() + FilePath._zTe + "Received.";
+                        string id = "Uanble to access the log directory " + profile.GetLogsPath() + FilePath.Separator + "Received.";
                         throw new EngineException(701, id);
                     }
                 }
@@ -2355,9 +2355,9 @@ namespace Ibe200.Database
             {
                 FilePath file = new FilePath(System.IO.Path.Combine(logDir, SanitizeName(etag, false)));
                 long fileLength = 0;
-                if (file._UpC())
+                if (file.Exists())
                 {
-                    fileLength = file._XaD;
+                    fileLength = file.Length;
                 }
                 SendRestartResponse(fileLength);
             }
@@ -2368,11 +2368,11 @@ namespace Ibe200.Database
             string etag = As2Sender.UnquoteHeaderValue(GetHeader("Etag"));
             if (etag.StartsWith("<", StringComparison.Ordinal))
             {
-                etag = StringUtil._3VA(etag, 1);
+                etag = StringUtil.Substring(etag, 1);
             }
             if (etag.EndsWith(">", StringComparison.Ordinal))
             {
-                etag = StringUtil._hyB(etag, 0, etag.Length - 1);
+                etag = StringUtil.Substring(etag, 0, etag.Length - 1);
             }
             return etag;
         }
@@ -2394,7 +2394,7 @@ namespace Ibe200.Database
             EngineException error = null;
             bool logRequest = true;
             string ediDocument;
-            if (!StringUtil._DRA(requestFile))
+            if (!StringUtil.IsNullOrEmpty(requestFile))
             {
                 try
                 {
@@ -2403,7 +2403,7 @@ namespace Ibe200.Database
                 }
                 catch (System.IO.IOException openEx)
                 {
-                    throw new EngineException(751, EngineException._jNc(openEx));
+                    throw new EngineException(751, EngineException.GetMessage(openEx));
                 }
             }
             EnsureRequestRead();
@@ -2412,7 +2412,7 @@ namespace Ibe200.Database
             StartLog();
             logRequest = true;
             ediDocument = GetHeaderText();
-            if (StringUtil._DRA(requestFile) && logDir.Length > 0 && HasHeader("etag"))
+            if (StringUtil.IsNullOrEmpty(requestFile) && logDir.Length > 0 && HasHeader("etag"))
             {
                 string etag = GetEtag();
                 string range = GetHeader("Content-Range");
@@ -2422,18 +2422,18 @@ namespace Ibe200.Database
                     int pos = range.IndexOf("bytes", StringComparison.Ordinal) + "bytes".Length;
                     int pos2 = range.LastIndexOf("-", StringComparison.Ordinal);
                     int pos3 = range.IndexOf("/", StringComparison.Ordinal);
-                    fileLength = StringUtil._pbD(StringUtil._hyB(range, pos, pos2).Trim());
-                    StringUtil._pbD(StringUtil._hyB(range, pos2 + 1, pos3).Trim());
-                    StringUtil._pbD(StringUtil._3VA(range, pos3 + 1).Trim());
+                    fileLength = StringUtil.ParseLong(StringUtil.Substring(range, pos, pos2).Trim());
+                    StringUtil.ParseLong(StringUtil.Substring(range, pos2 + 1, pos3).Trim());
+                    StringUtil.ParseLong(StringUtil.Substring(range, pos3 + 1).Trim());
                 }
                 FilePath dest = new FilePath(System.IO.Path.Combine(logDir, SanitizeName(etag, false)));
                 ByteArraySource file = null;
                 try
                 {
                     FilePath dir = new FilePath(logDir);
-                    if (!dir._UpC())
+                    if (!dir.Exists())
                     {
-                        dir._NmE();
+                        dir.MakeDirectories();
                     }
                     if (LogEnabled(RequestLogLevel))
                     {
@@ -2450,29 +2450,29 @@ namespace Ibe200.Database
                     }
                     catch (System.IO.IOException restartEx)
                     {
-                        string id2 = "Unable to open restart log file " + dest._1d() + ": " + EngineException._jNc(restartEx);
+                        string id2 = "Unable to open restart log file " + dest.GetAbsolutePath() + ": " + EngineException.GetMessage(restartEx);
                         throw new EngineException(775, id2);
                     }
                     int len = 0;
                     byte[] block = new byte[65536];
-                    while ((len = RequestStream._9Ad(block, 0, block.Length)) > 0)
+                    while ((len = RequestStream.Read(block, 0, block.Length)) > 0)
                     {
                         file._Kab(block, 0, len);
                     }
                 }
                 catch (System.IO.IOException writeEx)
                 {
-                    string id2 = "Unable to write log file " + dest._1d() + ": " + EngineException._jNc(writeEx);
+                    string id2 = "Unable to write log file " + dest.GetAbsolutePath() + ": " + EngineException.GetMessage(writeEx);
                     throw new EngineException(701, id2);
                 }
                 finally
                 {
                     if (isSpecifiedRequest || RequestStream is LoggingStream) {
                         try {
-                            RequestStream._lH();
+                            RequestStream.Close();
                         }
                         catch (Exception) {
-                            throw new EngineException(_HIA, "Logging file failed to close.");
+                            throw new EngineException(ErrorWriteFailed, "Logging file failed to close.");
                         }
                     }
                     if (file != null)
@@ -2481,7 +2481,7 @@ namespace Ibe200.Database
                         catch (Exception) { }
                     }
                 }
-                requestFile = dest._zgB();
+                requestFile = dest.GetAbsolutePath();
                 try
                 {
                     RequestStream = new FileInputStream(requestFile);
@@ -2489,7 +2489,7 @@ namespace Ibe200.Database
                 }
                 catch (System.IO.IOException reopenEx)
                 {
-                    throw new EngineException(751, EngineException._jNc(reopenEx));
+                    throw new EngineException(751, EngineException.GetMessage(reopenEx));
                 }
             }
             else if (detectDuplicates && CheckDuplicate(false) == DuplicateDetected)
@@ -2517,7 +2517,7 @@ namespace Ibe200.Database
                         }
                     }
                 }
-                if (!StringUtil._DRA(SignatureProtocolHeader) && SignatureProtocolHeader.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("pkcs7-signature", StringComparison.Ordinal) == -1)
+                if (!StringUtil.IsNullOrEmpty(SignatureProtocolHeader) && SignatureProtocolHeader.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("pkcs7-signature", StringComparison.Ordinal) == -1)
                 {
                     processingFlags |= UnsupportedProtocolFlag;
                     if ((errorProcessingFlags & UnsupportedProtocolFlag) == NoErrors)
@@ -2526,7 +2526,7 @@ namespace Ibe200.Database
                         throw new EngineException(733, id);
                     }
                 }
-                if (!StringUtil._DRA(MicHeader) &&
+                if (!StringUtil.IsNullOrEmpty(MicHeader) &&
                     MicHeader.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha1", StringComparison.Ordinal) == -1
                          && MicHeader.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-1", StringComparison.Ordinal) == -1
                          && MicHeader.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("md5", StringComparison.Ordinal) == -1
@@ -2594,9 +2594,9 @@ namespace Ibe200.Database
                         {
                             FilePath unparsedFile = new FilePath(fileName);
                             FilePath mimeParsedFile = new FilePath(fileName + ".mime");
-                            HashtableHelper._d8b(unparsedFile, mimeParsedFile);
-                            fileName = mimeParsedFile._zgB();
-                            partParser._x5B(StringUtil._StE(fileName));
+                            HashtableHelper.MoveFile(unparsedFile, mimeParsedFile);
+                            fileName = mimeParsedFile.GetAbsolutePath();
+                            partParser._x5B(StringUtil.GetBytes(fileName));
                             partParser._MR();
                         }
                         else
@@ -2605,9 +2605,9 @@ namespace Ibe200.Database
                             partParser._JBd();
                         }
                         ObjectList attachmentsList = partParser._cYe();
-                        if (attachmentsList._zNE() > 0) {
-                            MessageContent adoc = (MessageContent)attachmentsList._dCD(0);
-                            attachmentsList._3pd(0);
+                        if (attachmentsList.Size() > 0) {
+                            MessageContent adoc = (MessageContent)attachmentsList.Get(0);
+                            attachmentsList.RemoveAt(0);
                             payloadPart.SetContentType(adoc._BBB());
                             payloadPath = System.IO.Path.Combine(incomingDir, adoc._RPA());
                             payloadPart.SetContentIdFromText(payloadPath);
@@ -2630,14 +2630,14 @@ namespace Ibe200.Database
                                             FilePath src = new FilePath(tempFile);
                                             FilePath dest = new FilePath(targetFile);
                                             payloadPart.SetContentIdFromText(targetFile);
-                                            HashtableHelper._d8b(src, dest);
+                                            HashtableHelper.MoveFile(src, dest);
                                         }
                                     }
                                     catch (Exception) { }
                                 }
                                 catch (Exception copyEx)
                                 {
-                                    string id = "Unable to write the incoming data to the directory specified in partner profile:" + EngineException._jNc(copyEx);
+                                    string id = "Unable to write the incoming data to the directory specified in partner profile:" + EngineException.GetMessage(copyEx);
                                     throw new EngineException(copyEx, 774, id);
                                 }
                             }
@@ -2653,21 +2653,21 @@ namespace Ibe200.Database
                             lock (FileLock)
                             {
                                 FilePath decodedFile = new FilePath(fileName);
-                                if (!StringUtil._DRA(fileName)) {
-                                    string filename2 = RemoveDuplicateSuffix(decodedFile._1d());
+                                if (!StringUtil.IsNullOrEmpty(fileName)) {
+                                    string filename2 = RemoveDuplicateSuffix(decodedFile.GetAbsolutePath());
                                     FilePath anotherFile = new FilePath(ResolveFilePath(incomingDir, filename2, "edi.data"));
-                                    payloadPart.SetContentIdFromText(anotherFile._zgB());
-                                    HashtableHelper._d8b(decodedFile, anotherFile);
+                                    payloadPart.SetContentIdFromText(anotherFile.GetAbsolutePath());
+                                    HashtableHelper.MoveFile(decodedFile, anotherFile);
                                 }
                             }
                         }
-                        fileName = GetDispositionFileName(StringUtilities._QPb(StringUtil._iLc(ediDocument, "content-disposition")));
+                        fileName = GetDispositionFileName(StringUtilities._QPb(StringUtil.GetHeaderValue(ediDocument, "content-disposition")));
                         payloadPath = fileName;
                     }
                 }
             }
             catch (EngineException ew) {
-                LogError(EngineException._jNc(ew));
+                LogError(EngineException.GetMessage(ew));
                 error = ew;
             }
             finally {
@@ -2679,11 +2679,11 @@ namespace Ibe200.Database
                 }
                 if (isSpecifiedRequest || RequestStream is LoggingStream) {
                     try {
-                        RequestStream._lH();
+                        RequestStream.Close();
                     }
                     catch (Exception) {
                         if (error != null) {
-                           throw new EngineException(_HIA, "Logging file failed to close.");
+                           throw new EngineException(ErrorWriteFailed, "Logging file failed to close.");
                         }
                     }
                 }
@@ -2711,20 +2711,20 @@ namespace Ibe200.Database
             try
             {
                 string folder = GetLogFileText().Trim();
-                if (!StringUtil._DRA(detectDuplicatesFolder))
+                if (!StringUtil.IsNullOrEmpty(detectDuplicatesFolder))
                 {
                     folder = detectDuplicatesFolder;
                 }
                 if (folder.EndsWith("\\", StringComparison.Ordinal) || folder.EndsWith("/", StringComparison.Ordinal))
                 {
-                    folder = StringUtil._hyB(folder, 0, folder.Length - 1);
+                    folder = StringUtil.Substring(folder, 0, folder.Length - 1);
                 }
                 TextBuilder sb = new TextBuilder();
-                sb._hOb(folder + FilePath._zTe);
+                sb.Append(folder + FilePath.Separator);
                 if (TryAddTransactionId(sb, "MessageId"))
                 {
-                    FilePath file = new FilePath(sb._ISB());
-                    if (file._UpC())
+                    FilePath file = new FilePath(sb.ToText());
+                    if (file.Exists())
                     {
                         StreamHelper reader = null;
                         try
@@ -2732,28 +2732,28 @@ namespace Ibe200.Database
                             reader = new FileInputStream(file);
                             byte[] b = new byte[256];
                             ByteBuffer data = new ByteBuffer();
-                            int len = reader._9Ad(b, 0, b.Length);
+                            int len = reader.Read(b, 0, b.Length);
                             while (len > 0)
                             {
-                                data._kJb(b, 0, len);
-                                len = reader._9Ad(b, 0, b.Length);
+                                data.Append(b, 0, len);
+                                len = reader.Read(b, 0, b.Length);
                             }
-                            receivedMic = data._B6C();
-                            reader._lH();
+                            receivedMic = data.ToArray();
+                            reader.Close();
                             reader = null;
                         }
                         catch (Exception)
                         {
                             if (reader != null)
                             {
-                                reader._lH();
+                                reader.Close();
                             }
-                            file._Ntb();
+                            file.Delete();
                             return DuplicateCheckFailed;
                         }
                         return DuplicateDetected;
                     }
-                    if (record && file._ZXC())
+                    if (record && file.CreateNewFile())
                     {
                         StreamHelper fos = null;
                         try
@@ -2761,9 +2761,9 @@ namespace Ibe200.Database
                             if (receivedMic != null && receivedMic.Length != 0)
                             {
                                 fos = new FileOutputStream(file);
-                                fos._Pxd(receivedMic);
-                                fos._Uzd();
-                                fos._lH();
+                                fos.Write(receivedMic);
+                                fos.Flush();
+                                fos.Close();
                                 fos = null;
                             }
                         }
@@ -2771,9 +2771,9 @@ namespace Ibe200.Database
                         {
                             if (fos != null)
                             {
-                                fos._lH();
+                                fos.Close();
                             }
-                            file._Ntb();
+                            file.Delete();
                             return DuplicateCheckFailed;
                         }
                         return DuplicateRecorded;
@@ -2789,7 +2789,7 @@ namespace Ibe200.Database
             string d = GetHeaderText();
             while (!d.EndsWith("\r\n\r\n", StringComparison.Ordinal))
             {
-                d += _yNb;
+                d += CrLf;
             }
 
             if (logHeadersToSeparateFile)
@@ -2804,7 +2804,7 @@ namespace Ibe200.Database
             int y = disposition.IndexOf(";", StringComparison.Ordinal);
             if (y > 0)
             {
-                disposition = StringUtil._3VA(disposition, y + 1);
+                disposition = StringUtil.Substring(disposition, y + 1);
             }
             return Fact.GetValueByKey(Fact.ParseFacts(disposition), "filename");
         }
@@ -2822,7 +2822,7 @@ namespace Ibe200.Database
                 OutputFileStream wfile = new OutputFileStream(decodeTempDirectory.Length > 0 ? decodeTempDirectory : incomingDir, GetHeaderText(), false, logger, payloadPart.GetContentSink(), this);
                 HashingStream md = null;
                 string digestFirst = GetMicAlgorithmName();
-                if (StringUtil._DRA(digestFirst))
+                if (StringUtil.IsNullOrEmpty(digestFirst))
                 {
                     digestFirst = "sha1";
                 }
@@ -2831,7 +2831,7 @@ namespace Ibe200.Database
                     md = new HashingStream(digestFirst, wfile);
                     int len = 0;
                     byte[] b = new byte[4096];
-                    while ((len = RequestStream._SKE(b)) > 0)
+                    while ((len = RequestStream.Read(b)) > 0)
                     {
                         md.WriteRange(b, 0, len);
                     }
@@ -2839,10 +2839,10 @@ namespace Ibe200.Database
                 }
                 catch (Exception micEx)
                 {
-                    string id = "Cannot calculate MIC: " + EngineException._jNc(micEx);
+                    string id = "Cannot calculate MIC: " + EngineException.GetMessage(micEx);
                     throw new EngineException(micEx, 751, id);
                 }
-                receivedMic = StringUtil._TH(md.GetHash(), false);
+                receivedMic = StringUtil.Base64Encode(md.GetHash(), false);
                 fileName = wfile._tOb();
                 payloadPath = fileName;
                 payloadPart.SetData(wfile._mEe());
@@ -2853,14 +2853,14 @@ namespace Ibe200.Database
             }
             catch (Exception ex)
             {
-                if (ex is EngineException && ((EngineException)ex)._55A() == _HIA)
+                if (ex is EngineException && ((EngineException)ex).GetCode() == ErrorWriteFailed)
                 {
                     processingFlags |= WriteFailedFlag;
                 }
                 else if (processingFlags == 0) {
                     processingFlags |= UnexpectedErrorFlag;
                 }
-                throw new EngineException(ex, EngineException._jNc(ex));
+                throw new EngineException(ex, EngineException.GetMessage(ex));
             }
         }
 
@@ -2878,7 +2878,7 @@ namespace Ibe200.Database
                 md = new HashingStream("SHA1", wfile);
                 int len = 0;
                 byte[] b = new byte[4096];
-                while ((len = source._SKE(b)) > 0)
+                while ((len = source.Read(b)) > 0)
                 {
                     md.WriteRange(b, 0, len);
                 }
@@ -2886,10 +2886,10 @@ namespace Ibe200.Database
             }
             catch (Exception ex)
             {
-                string id = "Cannot calculate MIC: " + EngineException._jNc(ex);
+                string id = "Cannot calculate MIC: " + EngineException.GetMessage(ex);
                 throw new EngineException(ex, 751, id);
             }
-            receivedMic = StringUtil._TH(md.GetHash(), false);
+            receivedMic = StringUtil.Base64Encode(md.GetHash(), false);
             return wfile._mEe();
         }
 
@@ -2902,18 +2902,18 @@ namespace Ibe200.Database
 
             ObjectList attachments = partParser._cYe();
             int documentType = 0;
-            for (int i = 0; i < attachments._zNE(); i++)
+            for (int i = 0; i < attachments.Size(); i++)
             {
-                MessageContent attachment = (MessageContent)attachments._ikd(i);
+                MessageContent attachment = (MessageContent)attachments.Get(i);
                 if (attachment._BBB().IndexOf("application/ediint-cert-exchange+xml", StringComparison.Ordinal) >= 0)
                 {
-                    documentType = certExchange.ParseDocument(StringUtil._YEf(attachment._aW()));
+                    documentType = certExchange.ParseDocument(StringUtil.GetString(attachment._aW()));
                     break;
                 }
             }
-            for (int i = 0; i < attachments._zNE(); i++)
+            for (int i = 0; i < attachments.Size(); i++)
             {
-                MessageContent attachment = (MessageContent)attachments._ikd(i);
+                MessageContent attachment = (MessageContent)attachments.Get(i);
                 if (attachment._BBB().IndexOf("application/pkcs7-mime", StringComparison.Ordinal) >= 0 && attachment._Yie().IndexOf("certs-only", StringComparison.Ordinal) >= 0)
                 {
                     string newFileName = "";
@@ -2926,28 +2926,28 @@ namespace Ibe200.Database
                             FilePath newly = new FilePath(newFileName);
                             try
                             {
-                                newFileName = newly._zgB();
+                                newFileName = newly.GetAbsolutePath();
                             }
                             catch (Exception)
                             {
                             }
-                            if (newly._UpC())
+                            if (newly.Exists())
                             {
                                 if (!overwriteCemCerts)
                                 {
-                                    _NNA(_O8C, "Failed to create local certificate file \"" + newFileName + "\": It already exists.");
+                                    _NNA(ErrorWriteFailed, "Failed to create local certificate file \"" + newFileName + "\": It already exists.");
                                     newFileName = "";
                                 }
                             }
-                            else if (!newly._ZXC())
+                            else if (!newly.CreateNewFile())
                             {
-                                _NNA(_O8C, "Failed to create local certificate file \"" + newFileName + "\".");
+                                _NNA(ErrorWriteFailed, "Failed to create local certificate file \"" + newFileName + "\".");
                                 newFileName = "";
                             }
                         }
                         catch (System.IO.IOException ex)
                         {
-                            _NNA(_O8C, "Failed to create local certificate file \"" + newFileName + "\": " + EngineException._jNc(ex));
+                            _NNA(ErrorWriteFailed, "Failed to create local certificate file \"" + newFileName + "\": " + EngineException.GetMessage(ex));
                             newFileName = "";
                         }
                     }
@@ -2961,7 +2961,7 @@ namespace Ibe200.Database
                         {
                             try
                             {
-                                new FilePath(newFileName)._Ntb();
+                                new FilePath(newFileName).Delete();
                             }
                             catch (Exception)
                             {
@@ -2988,7 +2988,7 @@ namespace Ibe200.Database
             int i = mdnFieldNames.IndexOf(name);
             if (i != -1)
             {
-                buff._hOb(name + ": " + (string)mdnFieldValues._dCD(i) + _yNb);
+                buff.Append(name + ": " + (string)mdnFieldValues.Get(i) + CrLf);
                 found[i] = true;
                 return true;
             }
@@ -3134,7 +3134,7 @@ namespace Ibe200.Database
             {
                 txt += "\r\nUnexpected processing error.";
             }
-            txt += _yNb;
+            txt += CrLf;
             return txt;
         }
 
@@ -3154,7 +3154,7 @@ namespace Ibe200.Database
                 xvf += "manual-action/MDN-sent-manually; ";
             }
             long actualError = processingFlags & ~errorReportingFlags;
-            if (actualError == NoErrors && StringUtil._DRA(mdnWarning))
+            if (actualError == NoErrors && StringUtil.IsNullOrEmpty(mdnWarning))
             {
                 return xvf + "processed";
             }
@@ -3216,7 +3216,7 @@ namespace Ibe200.Database
                 return "";
             }
             string md = GetReceivedContentMic();
-            if (!StringUtil._DRA(md))
+            if (!StringUtil.IsNullOrEmpty(md))
             {
                 return "Received-Content-MIC: " + md;
             }
@@ -3236,45 +3236,45 @@ namespace Ibe200.Database
         private string BuildMdnFields()
         {
             TextBuilder buff = new TextBuilder();
-            bool[] keyfound = new bool[mdnFieldNames._zNE()];
+            bool[] keyfound = new bool[mdnFieldNames.Size()];
             for (int i = 0; i < keyfound.Length; i++)
             {
                 keyfound[i] = false;
             }
             if (!AppendMdnField("Reporting-UA", buff, keyfound) && mdnReportingUa != null && !mdnReportingUa.Equals(""))
             {
-                buff._hOb("Reporting-UA: " + mdnReportingUa + _yNb);
+                buff.Append("Reporting-UA: " + mdnReportingUa + CrLf);
             }
             AppendMdnField("Reporting-UA", buff, keyfound);
             AppendMdnField("MDN-Gateway", buff, keyfound);
             if (!AppendMdnField("Original-Recipient", buff, keyfound))
             {
-                buff._hOb("Original-Recipient: rfc822;" + As2Sender.QuoteHeaderValue(GetSenderAddress()) + _yNb);
+                buff.Append("Original-Recipient: rfc822;" + As2Sender.QuoteHeaderValue(GetSenderAddress()) + CrLf);
             }
             if (!AppendMdnField("Final-Recipient", buff, keyfound))
             {
-                buff._hOb("Final-Recipient: rfc822;" + As2Sender.QuoteHeaderValue(GetSenderAddress()) + _yNb);
+                buff.Append("Final-Recipient: rfc822;" + As2Sender.QuoteHeaderValue(GetSenderAddress()) + CrLf);
             }
             if (!AppendMdnField("Original-Message-ID", buff, keyfound))
             {
-                buff._hOb("Original-Message-ID: " + MessageId + _yNb);
+                buff.Append("Original-Message-ID: " + MessageId + CrLf);
             }
             if (!AppendMdnField("Disposition", buff, keyfound))
             {
-                buff._hOb("Disposition: " + (StringUtil._DRA(mdnDisposition) ? BuildDisposition() : mdnDisposition) + _yNb);
+                buff.Append("Disposition: " + (StringUtil.IsNullOrEmpty(mdnDisposition) ? BuildDisposition() : mdnDisposition) + CrLf);
             }
             if (!AppendMdnField("Received-Content-MIC", buff, keyfound))
             {
-                buff._hOb(BuildReceivedMicField());
+                buff.Append(BuildReceivedMicField());
             }
             for (int i = 0; i < keyfound.Length; i++)
             {
                 if (!keyfound[i])
                 {
-                    buff._hOb(mdnFieldNames._dCD(i) + ": " + mdnFieldValues._dCD(i) + _yNb);
+                    buff.Append(mdnFieldNames.Get(i) + ": " + mdnFieldValues.Get(i) + CrLf);
                 }
             }
-            return buff._ISB();
+            return buff.ToText();
         }
 
         private string BuildMdnHeaders()
@@ -3282,11 +3282,11 @@ namespace Ibe200.Database
             string preString = "";
             if (As2FromHeader != null && As2FromHeader.Length > 0)
             {
-                preString += As2FromHeader + ": " + As2Sender.QuoteHeaderValue(As2To) + _yNb;
-                preString += As2ToHeader + ": " + As2Sender.QuoteHeaderValue(As2From) + _yNb;
-                preString += As2VersionHeader + ": " + As2Version + _yNb;
-                preString += EdiintFeaturesHeader + ": " + SupportedFeatures + _yNb;
-                preString += "Subject: " + smtpSubject + _yNb;
+                preString += As2FromHeader + ": " + As2Sender.QuoteHeaderValue(As2To) + CrLf;
+                preString += As2ToHeader + ": " + As2Sender.QuoteHeaderValue(As2From) + CrLf;
+                preString += As2VersionHeader + ": " + As2Version + CrLf;
+                preString += EdiintFeaturesHeader + ": " + SupportedFeatures + CrLf;
+                preString += "Subject: " + smtpSubject + CrLf;
                 preString += "Content-Description: MIME Message\r\n";
                 if (mdnMessageId == null) {
                     SetMdnMessageId("@" + As2From);
@@ -3294,7 +3294,7 @@ namespace Ibe200.Database
                 else {
                     SetMdnMessageId(mdnMessageId);
                 }
-                preString += "Message-ID: " + GetMdnMessageId() + _yNb;
+                preString += "Message-ID: " + GetMdnMessageId() + CrLf;
             }
             return preString;
         }
@@ -3303,7 +3303,7 @@ namespace Ibe200.Database
         {
             if (mdnFields != null && mdnFields.StartsWith("@", StringComparison.Ordinal))
             {
-                mdnFields = StringUtil._3VA(mdnFields, 1);
+                mdnFields = StringUtil.Substring(mdnFields, 1);
             }
             else
             {
@@ -3325,14 +3325,14 @@ namespace Ibe200.Database
             RequestContextBase multiPartMime = new RequestContextBase(null, _Pd);
 
             multiPartMime._DdD(true);
-            multiPartMime._cYe()._DOD(new ContentTypeParser("Content-Type: text/plain", StringUtil._D3E(text)));
-            multiPartMime._cYe()._DOD(new ContentTypeParser("Content-Type: message/disposition-notification", StringUtil._D3E(mdnFields)));
+            multiPartMime._cYe()._DOD(new ContentTypeParser("Content-Type: text/plain", StringUtil.GetBytes(text)));
+            multiPartMime._cYe()._DOD(new ContentTypeParser("Content-Type: message/disposition-notification", StringUtil.GetBytes(mdnFields)));
             multiPartMime._ReC("MDNBoundary");
             multiPartMime._NGB();
             string contentMdnHeader = "Content-Type: multipart/report; report-type=disposition-notification; boundary=\"" + multiPartMime._UQC() + "\"\r\n";
             string signingProtocol = GetReceiptSigningProtocolName();
             byte[] body = ProcessorBase._RGA;
-            if (StringUtil._YKe(signingProtocol, "pkcs7-signature"))
+            if (StringUtil.EqualsIgnoreCase(signingProtocol, "pkcs7-signature"))
             {
                 if (certificate != null || signingCert != null)
                 {
@@ -3386,10 +3386,10 @@ namespace Ibe200.Database
             string digest = "";
             if (receivedMic != null && receivedMic.Length != 0)
             {
-                digest = StringUtil._X1e(receivedMic);
+                digest = StringUtil.GetString(receivedMic);
             }
             Receipt = new MdnMessage(As2Sender.UnfoldHeader(headers), body, mdnFields, text, digest);
-            if (StringUtil._YKe(GetReceiptSigningProtocolName(), "pkcs7-signature") && certificate == null && signingCert == null)
+            if (StringUtil.EqualsIgnoreCase(GetReceiptSigningProtocolName(), "pkcs7-signature") && certificate == null && signingCert == null)
             {
                 string id = "The control has been configured to create a signed receipt, but a cert was not specified, or was not found.";
                 throw new EngineException(741, id);
@@ -3418,7 +3418,7 @@ namespace Ibe200.Database
                 }
                 else
                 {
-                    _6iA(new EngineException(801, EngineException._jNc(f)));
+                    _6iA(new EngineException(801, EngineException.GetMessage(f)));
                 }
             }
             _uob();
@@ -3453,7 +3453,7 @@ namespace Ibe200.Database
                 System.IO.FileInfo fi = fis[i];
                 try
                 {
-                    debug += "[AS2Receiver, InSitu] Examining file in directory : " + fi.FullName + _yNb;
+                    debug += "[AS2Receiver, InSitu] Examining file in directory : " + fi.FullName + CrLf;
                     SpecDefinition xml = dirs._dIA(fi.FullName);
                     string xml_from = incoming ? xml.format : xml.prefix;
                     string xml_to = incoming ? xml.prefix : xml.format;
@@ -3490,7 +3490,7 @@ namespace Ibe200.Database
 
         private void WriteTextFile(string path, string text)
         {
-            WriteBinaryFile(path, StringUtil._D3E(text));
+            WriteBinaryFile(path, StringUtil.GetBytes(text));
         }
 
         private void WriteBinaryFile(string path, byte[] data)
@@ -3522,11 +3522,11 @@ namespace Ibe200.Database
             System.IO.FileStream wip = new System.IO.FileStream(dir + what.sizeSpec.name + ".uld", System.IO.FileMode.Create);
 
             string headers = GetHeaderText();
-            byte[] rawHeaders = StringUtil._D3E(headers);
+            byte[] rawHeaders = StringUtil.GetBytes(headers);
             wip.Write(rawHeaders, 0, rawHeaders.Length);
             wip.Write(ProcessorBase._tM, 0, 2);
 
-            RequestStream = new _H4d(RequestStream, StreamHelper._snb(wip), closeOnFinish);
+            RequestStream = new _H4d(RequestStream, StreamHelper.Wrap(wip), closeOnFinish);
         }
 
         private void WriteInSituReport(EngineException error)
@@ -3534,10 +3534,10 @@ namespace Ibe200.Database
             string errorMessage = "";
             if (error != null)
             {
-                errorMessage = error._WZD();
+                errorMessage = error.GetDescription();
                 inSituErrors = errorMessage;
             }
-            debugInfo += "[AS2Receiver, InSitu] After-parse report. Message: " + errorMessage + _yNb;
+            debugInfo += "[AS2Receiver, InSitu] After-parse report. Message: " + errorMessage + CrLf;
             CompositeElement flags = InSituRequest.startComposite;
             if (flags == null)
             {
@@ -3677,7 +3677,7 @@ namespace Ibe200.Database
 
         protected void WriteStatusFiles(EngineException error) {
             bool msgDigestOK = (error == null);
-            string errorMessage = (msgDigestOK ? "" : error._WZD());
+            string errorMessage = (msgDigestOK ? "" : error.GetDescription());
             bool parseSuccess = processingFlags == 0;
             if (parseSuccess) {
                 parseSuccess = VerifyInSituExpectations();
@@ -3696,7 +3696,7 @@ namespace Ibe200.Database
                 if (responseGroup.sizeSpec != null) {
                     if (responseGroup.sizeSpec.kind != ElementKinds.KindComposite || error != null) {
                         System.IO.FileStream tempFile = new System.IO.FileStream(dir + responseGroup.sizeSpec.name + ".uld", System.IO.FileMode.Create);
-                        byte[] temp = StringUtil._D3E(Receipt.GetContentType() + _yNb);
+                        byte[] temp = StringUtil.GetBytes(Receipt.GetContentType() + CrLf);
                         tempFile.Write(temp, 0, temp.Length);
                         temp = Receipt.GetData();
                         tempFile.Write(temp, 0, temp.Length);
@@ -3719,10 +3719,10 @@ namespace Ibe200.Database
 
                 if (!success) {
                     if (!parseSuccess) {
-                        mdnerror = mdnerror + "Receive failed: " + inSituErrors + _yNb;
+                        mdnerror = mdnerror + "Receive failed: " + inSituErrors + CrLf;
                     }
                     if (!msgDigestOK) {
-                        mdnerror = mdnerror + "Send MDN failed: " + errorMessage + _yNb;
+                        mdnerror = mdnerror + "Send MDN failed: " + errorMessage + CrLf;
                     }
                 }
                 string mdnsentFile = dir + mdnsent.name + (success ? "_P" : "_N") + ".sts";

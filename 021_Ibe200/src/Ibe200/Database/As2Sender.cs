@@ -310,23 +310,23 @@ namespace Ibe200.Database
 			}
 			try
 			{
-				AsyncMdnInfoDirectory = new Core.FilePath(directory)._9CE();
+				AsyncMdnInfoDirectory = new Core.FilePath(directory).GetAbsolutePath();
 				// A trailing separator is ensured so file names can be appended to the path
 				// directly.
-				if (!AsyncMdnInfoDirectory.EndsWith(Core.FilePath._PSC.ToString(), StringComparison.Ordinal))
+				if (!AsyncMdnInfoDirectory.EndsWith(Core.FilePath.SeparatorChar.ToString(), StringComparison.Ordinal))
 				{
-					AsyncMdnInfoDirectory += Core.FilePath._PSC.ToString();
+					AsyncMdnInfoDirectory += Core.FilePath.SeparatorChar.ToString();
 				}
-				if (!new Core.FilePath(AsyncMdnInfoDirectory)._UpC())
+				if (!new Core.FilePath(AsyncMdnInfoDirectory).Exists())
 				{
-					new Core.FilePath(AsyncMdnInfoDirectory)._NmE();
+					new Core.FilePath(AsyncMdnInfoDirectory).MakeDirectories();
 				}
 			}
 			catch (Exception ex)
 			{
 				// Any path or creation error is reported as 614, with the cause's text.
 				throw new EngineException(614,
-					EngineException._jNc(ex));
+					EngineException.GetMessage(ex));
 			}
 		}
 
@@ -414,7 +414,7 @@ namespace Ibe200.Database
 			// "<random>@my_host".
 			if (value.StartsWith("@", StringComparison.Ordinal))
 			{
-				value = StringUtil._3VA(value, 1);
+				value = StringUtil.Substring(value, 1);
 				char[] invalidChars = new[] { '"', '(', ')', '<', '>', '[', ']', ':', ';', '@', ',', '.', ' ', '\t', '\r', '\n' };
 				for (int i = 0; i < invalidChars.Length; i++)
 				{
@@ -445,7 +445,7 @@ namespace Ibe200.Database
 				return;
 			}
 			// The tokens are split on _yNb, the same line terminator used elsewhere in this class.
-			Core.PathQuery tokens = new Core.PathQuery(value, _yNb);
+			Core.PathQuery tokens = new Core.PathQuery(value, CrLf);
 			while (tokens._Qgd())
 			{
 				string token = tokens._FiC();
@@ -454,37 +454,37 @@ namespace Ibe200.Database
 				if (token.EndsWith(", sha1", StringComparison.Ordinal))
 				{
 					micAlgorithm = 1;
-					MicDigest = StringUtil._StE(StringUtil._hyB(token, 0, token.ToLower(CultureInfo.InvariantCulture).IndexOf(", sha1", StringComparison.Ordinal)));
+					MicDigest = StringUtil.GetBytes(StringUtil.Substring(token, 0, token.ToLower(CultureInfo.InvariantCulture).IndexOf(", sha1", StringComparison.Ordinal)));
 				}
 				else if (token.EndsWith(", sha-1", StringComparison.Ordinal))
 				{
 					micAlgorithm = 1;
-					MicDigest = StringUtil._StE(StringUtil._hyB(token, 0, token.ToLower(CultureInfo.InvariantCulture).IndexOf(", sha-1", StringComparison.Ordinal)));
+					MicDigest = StringUtil.GetBytes(StringUtil.Substring(token, 0, token.ToLower(CultureInfo.InvariantCulture).IndexOf(", sha-1", StringComparison.Ordinal)));
 				}
 				else if (token.EndsWith(", md5", StringComparison.Ordinal))
 				{
 					micAlgorithm = 2;
-					MicDigest = StringUtil._StE(StringUtil._hyB(token, 0, token.ToLower(CultureInfo.InvariantCulture).IndexOf(", md5", StringComparison.Ordinal)));
+					MicDigest = StringUtil.GetBytes(StringUtil.Substring(token, 0, token.ToLower(CultureInfo.InvariantCulture).IndexOf(", md5", StringComparison.Ordinal)));
 				}
 				else if (token.EndsWith(", sha-256", StringComparison.Ordinal))
 				{
 					micAlgorithm = 4;
-					MicDigest = StringUtil._StE(StringUtil._hyB(token, 0, token.ToLower(CultureInfo.InvariantCulture).IndexOf(", sha-256", StringComparison.Ordinal)));
+					MicDigest = StringUtil.GetBytes(StringUtil.Substring(token, 0, token.ToLower(CultureInfo.InvariantCulture).IndexOf(", sha-256", StringComparison.Ordinal)));
 				}
 				else if (token.EndsWith(", sha-384", StringComparison.Ordinal))
 				{
 					micAlgorithm = 5;
-					MicDigest = StringUtil._StE(StringUtil._hyB(token, 0, token.ToLower(CultureInfo.InvariantCulture).IndexOf(", sha-384", StringComparison.Ordinal)));
+					MicDigest = StringUtil.GetBytes(StringUtil.Substring(token, 0, token.ToLower(CultureInfo.InvariantCulture).IndexOf(", sha-384", StringComparison.Ordinal)));
 				}
 				else if (token.EndsWith(", sha-512", StringComparison.Ordinal))
 				{
 					micAlgorithm = 6;
-					MicDigest = StringUtil._StE(StringUtil._hyB(token, 0, token.ToLower(CultureInfo.InvariantCulture).IndexOf(", sha-512", StringComparison.Ordinal)));
+					MicDigest = StringUtil.GetBytes(StringUtil.Substring(token, 0, token.ToLower(CultureInfo.InvariantCulture).IndexOf(", sha-512", StringComparison.Ordinal)));
 				}
 				else if (token.EndsWith(", sha-224", StringComparison.Ordinal))
 				{
 					micAlgorithm = 3;
-					MicDigest = StringUtil._StE(StringUtil._hyB(token, 0, token.ToLower(CultureInfo.InvariantCulture).IndexOf(", sha-224", StringComparison.Ordinal)));
+					MicDigest = StringUtil.GetBytes(StringUtil.Substring(token, 0, token.ToLower(CultureInfo.InvariantCulture).IndexOf(", sha-224", StringComparison.Ordinal)));
 				}
 				else
 				{
@@ -504,7 +504,7 @@ namespace Ibe200.Database
 			string result = "";
 			if (MicDigest != null)
 			{
-				result += StringUtil._X1e(MicDigest);
+				result += StringUtil.GetString(MicDigest);
 				if (micAlgorithm == 2)
 				{
 					result += ", md5\r\n";
@@ -626,7 +626,7 @@ namespace Ibe200.Database
 					logger.CreateLogFile();
 				}
 				string logText = "Could not parse incoming message as an MDN: " +
-					EngineException._jNc(ex);
+					EngineException.GetMessage(ex);
 				if (IsLogEnabled(StatusLogTag))
 				{
 					logger.WriteString(".log", logText);
@@ -637,8 +637,8 @@ namespace Ibe200.Database
 				}
 				if (IsLogEnabled(MdnLogTag))
 				{
-					logger.WriteBytes(".mdn", StringUtil._D3E(
-						ReceivedMdn.GetContentType() + _yNb));
+					logger.WriteBytes(".mdn", StringUtil.GetBytes(
+						ReceivedMdn.GetContentType() + CrLf));
 					logger.WriteBytes(".mdn", ReceivedMdn.GetData());
 				}
 				string message = "Message was not a valid Message Disposition Notification.";
@@ -663,8 +663,8 @@ namespace Ibe200.Database
 				}
 				if (IsLogEnabled(MdnLogTag))
 				{
-					logger.WriteBytes(".mdn", StringUtil._D3E(
-						ReceivedMdn.GetContentType() + _yNb));
+					logger.WriteBytes(".mdn", StringUtil.GetBytes(
+						ReceivedMdn.GetContentType() + CrLf));
 					logger.WriteBytes(".mdn", ReceivedMdn.GetData());
 				}
 				string message = "Was not able to find a MessageId.";
@@ -719,7 +719,7 @@ namespace Ibe200.Database
 		/// </summary>
 		public void SetSigningCertificate(CertificateHandle cert)
 		{
-			if ((cert != null) && !cert._FiB())
+			if ((cert != null) && !cert.HasPrivateKey())
 			{
 				throw new EngineException(ErrorCodes.ErrorCode223,
 					"SigningCert must have a private key.");
@@ -729,7 +729,7 @@ namespace Ibe200.Database
 
 		public void SetRolloverSigningCert(CertificateHandle cert)
 		{
-			if ((cert != null) && !cert._FiB())
+			if ((cert != null) && !cert.HasPrivateKey())
 			{
 				throw new EngineException(ErrorCodes.ErrorCode223,
 					"RolloverSigningCert must have a private key.");
@@ -862,7 +862,7 @@ namespace Ibe200.Database
 			return oaepParams;
 		}
 
-		private HttpWrappers.HttpEnvironment httpContext = HttpWrappers.HttpEnvironment._vyD;
+		private HttpWrappers.HttpEnvironment httpContext = HttpWrappers.HttpEnvironment.Current;
 
 		/// <summary>
 		/// Only an ASP.NET Core HttpContext is accepted. Any other object, or null, leaves the
@@ -907,8 +907,8 @@ namespace Ibe200.Database
 		/// </summary>
 		private void SetDefaultMessageId()
 		{
-			string localPart = StringUtil._Dgf();
-			string domainPart = StringUtil._Dgf();
+			string localPart = StringUtil.NewUniqueId();
+			string domainPart = StringUtil.NewUniqueId();
 			MessageId = localPart + "@" + domainPart;
 			UserSetMessageId = false;
 		}
@@ -923,8 +923,8 @@ namespace Ibe200.Database
 			// preceding random string.
 			try
 			{
-				string localPart = StringUtil._Dgf();
-				MessageId = localPart + StringUtil._3VA(
+				string localPart = StringUtil.NewUniqueId();
+				MessageId = localPart + StringUtil.Substring(
 					MessageId, MessageId.IndexOf('@'));
 				UserSetMessageId = false;
 			}
@@ -1012,8 +1012,8 @@ namespace Ibe200.Database
 				if (message.Contains("Negotiated SSL parameters"))
 				{
 					int index = message.IndexOf("Negotiated SSL parameters", StringComparison.Ordinal);
-					message = StringUtil._3VA(message, index);
-					logger.WriteString(".log", _yNb + message + _yNb);
+					message = StringUtil.Substring(message, index);
+					logger.WriteString(".log", CrLf + message + CrLf);
 				}
 			}
 		}
@@ -1040,10 +1040,10 @@ namespace Ibe200.Database
 		{
 			if (SentData != null)
 			{
-				SentData._NO(data);
+				SentData.Append(data);
 				if (appendNewline)
 				{
-					SentData._NO(_IPC());
+					SentData.Append(_IPC());
 				}
 			}
 			base.OnSentData(data, appendNewline);
@@ -1053,7 +1053,7 @@ namespace Ibe200.Database
 		{
 			if (ReceivedData != null)
 			{
-				ReceivedData._NO(data);
+				ReceivedData.Append(data);
 			}
 			base.OnReceivedData(code, data);
 		}
@@ -1065,9 +1065,9 @@ namespace Ibe200.Database
 		/// </summary>
 		public int FindCustomHeaderIndex(string name)
 		{
-			for (int i = 0; i < customHeaderNames._zNE(); i++)
+			for (int i = 0; i < customHeaderNames.Size(); i++)
 			{
-				if (StringUtil._YKe(name, (string)customHeaderNames._dCD(i)))
+				if (StringUtil.EqualsIgnoreCase(name, (string)customHeaderNames.Get(i)))
 				{
 					return i;
 				}
@@ -1079,7 +1079,7 @@ namespace Ibe200.Database
 		{
 			for (int i = 0; i < protectedHeaders.Length; i++)
 			{
-				if (StringUtil._YKe(name, protectedHeaders[i]))
+				if (StringUtil.EqualsIgnoreCase(name, protectedHeaders[i]))
 				{
 					return true;
 				}
@@ -1127,13 +1127,13 @@ namespace Ibe200.Database
 				try
 				{
 					Core.FilePath sentDir = new Core.FilePath(partner.GetLogsPath(), "Sent");
-					if (!sentDir._UpC())
+					if (!sentDir.Exists())
 					{
-						sentDir._NmE();
+						sentDir.MakeDirectories();
 					}
-					if (sentDir._UpC() && sentDir._hWd())
+					if (sentDir.Exists() && sentDir.IsDirectory())
 					{
-						SetLogPath(sentDir._9CE());
+						SetLogPath(sentDir.GetAbsolutePath());
 					}
 				}
 				catch (Exception)
@@ -1258,19 +1258,19 @@ namespace Ibe200.Database
 			int index;
 			if ((index = FindCustomHeaderIndex("Accept")) != -1)
 			{
-				_Dqb((string)customHeaderValues._dCD(index));
+				_Dqb((string)customHeaderValues.Get(index));
 			}
 			if ((index = FindCustomHeaderIndex("From")) != -1)
 			{
-				_gC((string)customHeaderValues._dCD(index));
+				_gC((string)customHeaderValues.Get(index));
 			}
 			if ((index = FindCustomHeaderIndex("Referer")) != -1)
 			{
-				_T1E((string)customHeaderValues._dCD(index));
+				_T1E((string)customHeaderValues.Get(index));
 			}
 			if ((index = FindCustomHeaderIndex("Pragma")) != -1)
 			{
-				_MVd((string)customHeaderValues._dCD(index));
+				_MVd((string)customHeaderValues.Get(index));
 			}
 		}
 
@@ -1301,7 +1301,7 @@ namespace Ibe200.Database
 				else
 				{
 					headers += SecureMailMessage.FormatHeaderLineFull(
-						"Date", (string)customHeaderValues._dCD(index));
+						"Date", (string)customHeaderValues.Get(index));
 				}
 				headers += SecureMailMessage.FormatHeaderLineFull("Subject", Subject);
 				headers += SecureMailMessage.FormatHeaderLineFull("Message-Id", "<" + MessageId + ">");
@@ -1318,12 +1318,12 @@ namespace Ibe200.Database
 			}
 			// Custom headers whose names are protected are dropped here. Date and the four
 			// base-class headers are handled separately.
-			for (int i = 0; i < customHeaderNames._zNE(); i++)
+			for (int i = 0; i < customHeaderNames.Size(); i++)
 			{
-				if (!IsProtectedHeader((string)customHeaderNames._dCD(i)))
+				if (!IsProtectedHeader((string)customHeaderNames.Get(i)))
 				{
 					headers += SecureMailMessage.FormatHeaderLineFull(
-						(string)customHeaderNames._dCD(i), (string)customHeaderValues._dCD(i));
+						(string)customHeaderNames.Get(i), (string)customHeaderValues.Get(i));
 				}
 			}
 			return headers;
@@ -1491,7 +1491,7 @@ namespace Ibe200.Database
 			line += "---TIMESTAMP " +
 				DateStamper._Sw("ddd, d MMM yyyy HH:mm:ss zzz") +
 				" [" +
-				Core.ArrayCopyHelper._ej() +
+				Core.ArrayCopyHelper.CurrentThreadId() +
 				"]---\r\n";
 			return line;
 		}
@@ -1519,13 +1519,13 @@ namespace Ibe200.Database
 			{
 				// The offset 7 skips "failed/", so "failed/Failure: unsupported format" leaves
 				// "Failure: unsupported format".
-				string failure = StringUtil._3VA(disposition, failedIndex + 7);
-				if (StringUtil._YKe(failure, "Failure: unsupported format"))
+				string failure = StringUtil.Substring(disposition, failedIndex + 7);
+				if (StringUtil.EqualsIgnoreCase(failure, "Failure: unsupported format"))
 				{
 					throw new EngineException(600,
 						"MDN Error: Unsupported signing protocol");
 				}
-				else if (StringUtil._YKe(failure, "Failure: unsupported MIC-algorithms"))
+				else if (StringUtil.EqualsIgnoreCase(failure, "Failure: unsupported MIC-algorithms"))
 				{
 					throw new EngineException(601,
 						"MDN Error: Unsupported MIC algorithms");
@@ -1542,23 +1542,23 @@ namespace Ibe200.Database
 			{
 				// The offset 10 skips "processed/", leaving the text from "error..." onward. The
 				// processed/failure and processed/warning branches use the same offset.
-				string errorText = StringUtil._3VA(disposition, errorIndex + 10);
-				if (StringUtil._YKe(errorText, "Error: decryption-failed"))
+				string errorText = StringUtil.Substring(disposition, errorIndex + 10);
+				if (StringUtil.EqualsIgnoreCase(errorText, "Error: decryption-failed"))
 				{
 					throw new EngineException(611,
 						"MDN Error: Decryption failed.");
 				}
-				else if (StringUtil._YKe(errorText, "Error: authentication-failed"))
+				else if (StringUtil.EqualsIgnoreCase(errorText, "Error: authentication-failed"))
 				{
 					throw new EngineException(612,
 						"MDN Error: Authentication failed.");
 				}
-				else if (StringUtil._YKe(errorText, "Error: integrity-check-failed"))
+				else if (StringUtil.EqualsIgnoreCase(errorText, "Error: integrity-check-failed"))
 				{
 					throw new EngineException(613,
 						"MDN Error: Could not verify content integrity.");
 				}
-				else if (StringUtil._YKe(errorText, "Error: unexpected-processing-error"))
+				else if (StringUtil.EqualsIgnoreCase(errorText, "Error: unexpected-processing-error"))
 				{
 					throw new EngineException(614,
 						"MDN Error: Unexpected processing error.");
@@ -1573,7 +1573,7 @@ namespace Ibe200.Database
 				"processed/failure", StringComparison.Ordinal);
 			if (failureIndex != -1)
 			{
-				string failureText = StringUtil._3VA(disposition, failureIndex + 10);
+				string failureText = StringUtil.Substring(disposition, failureIndex + 10);
 				throw new EngineException(602,
 					"MDN Error: " + failureText);
 			}
@@ -1597,9 +1597,9 @@ namespace Ibe200.Database
 					throw new EngineException(523,
 						"Unable to parse Message Integrity Check.");
 				}
-				string micAlgName = StringUtil._3VA(micHeader,
+				string micAlgName = StringUtil.Substring(micHeader,
 					commaIndex + 1).Trim().ToLower(CultureInfo.InvariantCulture);
-				string receivedMic = StringUtil._hyB(micHeader, 0, commaIndex).Trim();
+				string receivedMic = StringUtil.Substring(micHeader, 0, commaIndex).Trim();
 				string expectedMic = "<not calculated for this algorithm>";
 				// Maps the "sha2_" spelling to the hyphenated form. Only eight-character names are
 				// changed, for example "sha2_256" becomes "sha-256".
@@ -1608,7 +1608,7 @@ namespace Ibe200.Database
 				{
 					micAlgName = micAlgName.Replace("sha2_", "sha-");
 				}
-				if (StringUtil._YKe(micAlgName, "sha1") || StringUtil._YKe(micAlgName, "sha-1"))
+				if (StringUtil.EqualsIgnoreCase(micAlgName, "sha1") || StringUtil.EqualsIgnoreCase(micAlgName, "sha-1"))
 				{
 					// The receipt's MIC algorithm must match the one used when sending. A digest
 					// computed with another algorithm cannot be compared, so the mismatch throws
@@ -1619,9 +1619,9 @@ namespace Ibe200.Database
 						throw new EngineException(524,
 							message);
 					}
-					expectedMic = StringUtil._X1e(MicDigest);
+					expectedMic = StringUtil.GetString(MicDigest);
 				}
-				else if (StringUtil._YKe(micAlgName, "md5"))
+				else if (StringUtil.EqualsIgnoreCase(micAlgName, "md5"))
 				{
 					if ((MicDigest == null) || (micAlgorithm != 2))
 					{
@@ -1629,9 +1629,9 @@ namespace Ibe200.Database
 						throw new EngineException(524,
 							message);
 					}
-					expectedMic = StringUtil._X1e(MicDigest);
+					expectedMic = StringUtil.GetString(MicDigest);
 				}
-				else if (StringUtil._YKe(micAlgName, "sha-256") || StringUtil._YKe(micAlgName, "sha256"))
+				else if (StringUtil.EqualsIgnoreCase(micAlgName, "sha-256") || StringUtil.EqualsIgnoreCase(micAlgName, "sha256"))
 				{
 					if ((MicDigest == null) || (micAlgorithm != 4))
 					{
@@ -1639,9 +1639,9 @@ namespace Ibe200.Database
 						throw new EngineException(524,
 							message);
 					}
-					expectedMic = StringUtil._X1e(MicDigest);
+					expectedMic = StringUtil.GetString(MicDigest);
 				}
-				else if (StringUtil._YKe(micAlgName, "sha-384") || StringUtil._YKe(micAlgName, "sha384"))
+				else if (StringUtil.EqualsIgnoreCase(micAlgName, "sha-384") || StringUtil.EqualsIgnoreCase(micAlgName, "sha384"))
 				{
 					if ((MicDigest == null) || (micAlgorithm != 5))
 					{
@@ -1649,9 +1649,9 @@ namespace Ibe200.Database
 						throw new EngineException(524,
 							message);
 					}
-					expectedMic = StringUtil._X1e(MicDigest);
+					expectedMic = StringUtil.GetString(MicDigest);
 				}
-				else if (StringUtil._YKe(micAlgName, "sha-512") || StringUtil._YKe(micAlgName, "sha512"))
+				else if (StringUtil.EqualsIgnoreCase(micAlgName, "sha-512") || StringUtil.EqualsIgnoreCase(micAlgName, "sha512"))
 				{
 					if ((MicDigest == null) || (micAlgorithm != 6))
 					{
@@ -1659,9 +1659,9 @@ namespace Ibe200.Database
 						throw new EngineException(524,
 							message);
 					}
-					expectedMic = StringUtil._X1e(MicDigest);
+					expectedMic = StringUtil.GetString(MicDigest);
 				}
-				else if (StringUtil._YKe(micAlgName, "sha-224") || StringUtil._YKe(micAlgName, "sha224"))
+				else if (StringUtil.EqualsIgnoreCase(micAlgName, "sha-224") || StringUtil.EqualsIgnoreCase(micAlgName, "sha224"))
 				{
 					if ((MicDigest == null) || (micAlgorithm != 3))
 					{
@@ -1669,7 +1669,7 @@ namespace Ibe200.Database
 						throw new EngineException(524,
 							message);
 					}
-					expectedMic = StringUtil._X1e(MicDigest);
+					expectedMic = StringUtil.GetString(MicDigest);
 				}
 				else
 				{
@@ -1695,11 +1695,11 @@ namespace Ibe200.Database
 				// Angle brackets are stripped because MessageId is stored without them.
 				if (originalId.StartsWith("<", StringComparison.Ordinal))
 				{
-					originalId = StringUtil._3VA(originalId, 1);
+					originalId = StringUtil.Substring(originalId, 1);
 				}
 				if (originalId.EndsWith(">", StringComparison.Ordinal))
 				{
-					originalId = StringUtil._hyB(originalId, 0, originalId.Length - 1);
+					originalId = StringUtil.Substring(originalId, 0, originalId.Length - 1);
 				}
 				if (!originalId.Equals(MessageId))
 				{
@@ -1717,13 +1717,13 @@ namespace Ibe200.Database
 					"processed/warning", StringComparison.Ordinal);
 				if (warningIndex != -1)
 				{
-					string warning = StringUtil._3VA(disposition,
+					string warning = StringUtil.Substring(disposition,
 						warningIndex + 10);
 					// A duplicate-document warning always passes. Every other warning throws
 					// unless AllowMDNWarnings is set.
-					if (!StringUtil._YKe(warning, "Warning: duplicate-document"))
+					if (!StringUtil.EqualsIgnoreCase(warning, "Warning: duplicate-document"))
 					{
-						if (StringUtil._YKe(warning, "Warning: authentication-failed, " +
+						if (StringUtil.EqualsIgnoreCase(warning, "Warning: authentication-failed, " +
 							"processing continued"))
 						{
 							string message = "MDN Warning: Authentication failed, processing continued by receiver.";
@@ -1751,11 +1751,11 @@ namespace Ibe200.Database
 				// MDN file format: headers, CRLFCRLF, content
 				input = new Core.FileInputStream(fileName);
 				byte[] chunk = new byte[4096];
-				int read = input._SKE(chunk);
+				int read = input.Read(chunk);
 				while (read > 0)
 				{
-					buffer._kJb(chunk, 0, read);
-					read = input._SKE(chunk);
+					buffer.Append(chunk, 0, read);
+					read = input.Read(chunk);
 				}
 			}
 			catch (EngineException ex)
@@ -1766,24 +1766,24 @@ namespace Ibe200.Database
 			{
 				throw new EngineException(_6bc,
 					"Failed to process MDN file (" +
-					EngineException._jNc(ex) +
+					EngineException.GetMessage(ex) +
 					").");
 			}
 			finally
 			{
 				if (input != null)
 				{
-					try { input._lH(); input = null; } catch (Exception) { }
+					try { input.Close(); input = null; } catch (Exception) { }
 				}
 			}
-			separatorIndex = buffer._AeD(ProcessorBase._E2b);
+			separatorIndex = buffer.IndexOf(ProcessorBase._E2b);
 			if (separatorIndex > 0)
 			{
-				string headers = StringUtil._YEf(
-					buffer._9YE(
+				string headers = StringUtil.GetString(
+					buffer.Slice(
 						0, separatorIndex));
 				byte[] body =
-					buffer._lsB(
+					buffer.GetFrom(
 						separatorIndex + ProcessorBase._E2b.Length);
 				SetReceivedMdn(new MdnMessage(headers, body, false));
 			}
@@ -1808,8 +1808,8 @@ namespace Ibe200.Database
 			{
 				logger.WriteString(".log",
 					BuildTimestampLine());
-				logger.WriteBytes(".mdn", StringUtil._D3E(
-					ReceivedMdn.GetContentType() + _yNb));
+				logger.WriteBytes(".mdn", StringUtil.GetBytes(
+					ReceivedMdn.GetContentType() + CrLf));
 				logger.WriteBytes(".mdn", ReceivedMdn.GetData());
 			}
 			// Reads as asyncReceipt, or a synchronous request: MdnTo is set and no delivery URL is
@@ -1826,8 +1826,8 @@ namespace Ibe200.Database
 			if (ReceivedMdn.IsMultipartSigned())
 			{
 				string protocol = ReceivedMdn.GetProtocol();
-				if (!StringUtil._YKe(protocol, "application/pkcs7-signature") &&
-					!StringUtil._YKe(protocol,
+				if (!StringUtil.EqualsIgnoreCase(protocol, "application/pkcs7-signature") &&
+					!StringUtil.EqualsIgnoreCase(protocol,
 						"application/x-pkcs7-signature"))
 				{
 					string message = "The receipt is signed with an unsupported signature format: " +
@@ -1857,9 +1857,9 @@ namespace Ibe200.Database
 							certs.Add(receiptSignerCert);
 						}
 					}
-					else if (Security.GetRecipients()._zNE() > 0)
+					else if (Security.GetRecipients().Size() > 0)
 					{
-						certs.Add(Security.GetRecipients()._ikd(0));
+						certs.Add(Security.GetRecipients().Get(0));
 					}
 					decoder.SetCertificates(
 						certs);
@@ -1883,7 +1883,7 @@ namespace Ibe200.Database
 				catch (EngineException ex)
 				{
 					string message = "The receipt signature could not be verified: " +
-						ex._WZD();
+						ex.GetDescription();
 					error = new EngineException(ex,
 						532, message);
 				}
@@ -1918,8 +1918,8 @@ namespace Ibe200.Database
 				}
 			}
 			DebugInfo = DebugInfo + "[AS2Sender] Doing InSitu? " +
-				(CurrentInSitu == null).ToString() + _yNb;
-			string responseText = error == null ? "" : error._WZD();
+				(CurrentInSitu == null).ToString() + CrLf;
+			string responseText = error == null ? "" : error.GetDescription();
 			// InSitu result files are written before the stored error is thrown, so a failed check
 			// still leaves its status files.
 			if ((CurrentInSitu != null) & mdnExpected)
@@ -1967,7 +1967,7 @@ namespace Ibe200.Database
 			else
 			{
 				// It is, set the new value.
-				customHeaderValues._tNb(value, index);
+				customHeaderValues.SetAt(value, index);
 			}
 		}
 
@@ -2001,12 +2001,12 @@ namespace Ibe200.Database
 					}
 					Core.FilePath infoFile = new Core.FilePath(AsyncMdnInfoDirectory,
 						EncodedMessageId);
-					if (infoFile._UpC())
+					if (infoFile.Exists())
 					{
 						ElementTree reader = new ElementTree(null, this);
 						reader._eBA(true);
 						reader._XBD(
-							infoFile._9CE());
+							infoFile.GetAbsolutePath());
 						if (reader._YZD("/AsyncMDNVerificationData/CustomData"))
 						{
 							customData = reader._qtA();
@@ -2034,15 +2034,15 @@ namespace Ibe200.Database
 				catch (Exception ex)
 				{
 					throw new EngineException(614,
-						EngineException._jNc(
+						EngineException.GetMessage(
 							ex));
 				}
 			}
 			DebugInfo += "[AS2Sender] VerifyReceipt called.\r\n";
 			DebugInfo = DebugInfo + "[AS2Sender] AS2From: " +
-				As2From + _yNb;
+				As2From + CrLf;
 			DebugInfo = DebugInfo + "[AS2Sender] AS2To: " +
-				As2To + _yNb;
+				As2To + CrLf;
 			if (CurrentInSitu != null)
 			{
 				DebugInfo += "[AS2Sender, InSitu] There is a current InSitu test. \r\n";
@@ -2060,13 +2060,13 @@ namespace Ibe200.Database
 				logger.WriteString(".log",
 					"MDN verification requested.\r\n");
 				logger.WriteString(".log",
-					"Original message Id: " + ReceivedMdn.GetOriginalMessageId() + _yNb);
+					"Original message Id: " + ReceivedMdn.GetOriginalMessageId() + CrLf);
 				if ((GetOriginalMic() != null) && !GetOriginalMic().Equals(""))
 				{
 					logger.WriteString(".log",
-						"Original message MIC: " + GetOriginalMic() + _yNb);
+						"Original message MIC: " + GetOriginalMic() + CrLf);
 				}
-				logger.WriteString(".log", "MDN Options: " + MdnOptions + _yNb);
+				logger.WriteString(".log", "MDN Options: " + MdnOptions + CrLf);
 			}
 			try
 			{
@@ -2083,13 +2083,13 @@ namespace Ibe200.Database
 				{
 					logger.WriteString(".err",
 						"FAILURE: " +
-						EngineException._jNc(ex));
+						EngineException.GetMessage(ex));
 				}
 				if (IsLogEnabled(StatusLogTag))
 				{
 					logger.WriteString(".log",
 						"FAILURE: " +
-						EngineException._jNc(ex));
+						EngineException.GetMessage(ex));
 				}
 				// Errors that are not engine errors are logged but not rethrown.
 				if (ex is EngineException)
@@ -2112,11 +2112,11 @@ namespace Ibe200.Database
 				certExchange.SetRequestId(requestId);
 				Core.ObjectList details = certExchange.GetCertificates();
 				Core.StreamHelper content;
-				for (int i = 0; i < details._zNE(); i++)
+				for (int i = 0; i < details.Size(); i++)
 				{
 					// A request needs full certificate data for every detail, and index i names
 					// the first bad entry.
-					if (!((TradingPartnerCertificate)details._ikd(i)).HasValidCertificate())
+					if (!((TradingPartnerCertificate)details.Get(i)).HasValidCertificate())
 					{
 						throw new EngineException(0,
 							"Missing certificate information for the CEMDetail object at index "
@@ -2137,7 +2137,7 @@ namespace Ibe200.Database
 		{
 			// A response must answer an existing request id, so an empty id throws 619 before any
 			// state changes.
-			if (StringUtil._DRA(requestId))
+			if (StringUtil.IsNullOrEmpty(requestId))
 			{
 				throw new EngineException(619, "Invalid request id.");
 			}
@@ -2149,9 +2149,9 @@ namespace Ibe200.Database
 				Core.ObjectList details =
 					certExchange.GetCertificates();
 				Core.StreamHelper content;
-				for (int i = 0; i < details._zNE(); i++)
+				for (int i = 0; i < details.Size(); i++)
 				{
-					if (!((TradingPartnerCertificate)details._ikd(i)).HasCertificateInfo())
+					if (!((TradingPartnerCertificate)details.Get(i)).HasCertificateInfo())
 					{
 						throw new EngineException(0,
 							"Missing certificate information for the CEMDetail object at index "
@@ -2192,12 +2192,12 @@ namespace Ibe200.Database
 					}
 					Core.FilePath infoFile = new Core.FilePath(AsyncMdnInfoDirectory,
 					EncodedMessageId);
-					if (infoFile._UpC())
+					if (infoFile.Exists())
 					{
 						ElementTree reader = new ElementTree(null, this);
 						reader._eBA(true);
 						reader._XBD(
-							infoFile._9CE());
+							infoFile.GetAbsolutePath());
 						if (reader._YZD("/AsyncMDNVerificationData/CustomData"))
 						{
 							customData = reader._qtA();
@@ -2228,15 +2228,15 @@ namespace Ibe200.Database
 				catch (Exception ex)
 				{
 					throw new EngineException(614,
-						EngineException._jNc(
+						EngineException.GetMessage(
 							ex));
 				}
 			}
 			DebugInfo += "[AS2Sender] VerifyReceipt called.\r\n";
 			DebugInfo = DebugInfo + "[AS2Sender] AS2From: " +
-				As2From + _yNb;
+				As2From + CrLf;
 			DebugInfo = DebugInfo + "[AS2Sender] AS2To: " +
-				As2To + _yNb;
+				As2To + CrLf;
 			if (CurrentInSitu != null)
 			{
 				DebugInfo += "[AS2Sender, InSitu] There is a current InSitu test. \r\n";
@@ -2254,13 +2254,13 @@ namespace Ibe200.Database
 				logger.WriteString(".log",
 					"MDN verification requested.\r\n");
 				logger.WriteString(".log",
-					"Original message Id: " + ReceivedMdn.GetOriginalMessageId() + _yNb);
+					"Original message Id: " + ReceivedMdn.GetOriginalMessageId() + CrLf);
 				if ((GetOriginalMic() != null) && !GetOriginalMic().Equals(""))
 				{
 					logger.WriteString(".log",
-						"Original message MIC: " + GetOriginalMic() + _yNb);
+						"Original message MIC: " + GetOriginalMic() + CrLf);
 				}
-				logger.WriteString(".log", "MDN Options: " + MdnOptions + _yNb);
+				logger.WriteString(".log", "MDN Options: " + MdnOptions + CrLf);
 			}
 			try
 			{
@@ -2277,13 +2277,13 @@ namespace Ibe200.Database
 				{
 					logger.WriteString(".err",
 						"FAILURE: " +
-						EngineException._jNc(ex));
+						EngineException.GetMessage(ex));
 				}
 				if (IsLogEnabled(StatusLogTag))
 				{
 					logger.WriteString(".log",
 						"FAILURE: " +
-						EngineException._jNc(ex));
+						EngineException.GetMessage(ex));
 				}
 				if (ex is EngineException)
 				{
@@ -2306,7 +2306,7 @@ namespace Ibe200.Database
 				throw new EngineException(523,
 					"Unable to parse Message Integrity Check.");
 			}
-			return StringUtil._hyB(micHeader, 0, commaIndex).Trim();
+			return StringUtil.Substring(micHeader, 0, commaIndex).Trim();
 		}
 
 		protected internal virtual SpecDefinition GetInSituTest()
@@ -2408,11 +2408,11 @@ namespace Ibe200.Database
 			string result = value.Trim();
 			if (value[value.Length - 1] == '"')
 			{
-				result = StringUtil._hyB(result, 1, result.Length - 1);
+				result = StringUtil.Substring(result, 1, result.Length - 1);
 			} // Missing trailing quote, strip the leading quote only.
 			else
 			{
-				result = StringUtil._hyB(result, 1, result.Length);
+				result = StringUtil.Substring(result, 1, result.Length);
 			}
 			result = ReplaceText(result, "\\\"", "\"");
 			result = ReplaceText(result, "\\\\", "\\");
@@ -2431,75 +2431,75 @@ namespace Ibe200.Database
 
 		protected internal override string HandleConfigProperty(ConfigItem item)
 		{
-			if (item._Kxc("AS2Version"))
+			if (item.Is("AS2Version"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return GetAs2Version();
 				}
-				SetAs2Version(item._nGB());
+				SetAs2Version(item.GetValue());
 			}
-			else if (item._Kxc("AuthScheme"))
+			else if (item.Is("AuthScheme"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return _FfC() + "";
 				}
-				_oBD(item._6iD());
+				_oBD(item.GetInt());
 			}
-			else if (item._Kxc("BinarySignature"))
+			else if (item.Is("BinarySignature"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return binarySignature + "";
 				}
-				binarySignature = item._wBB();
+				binarySignature = item.GetBool();
 			}
-			else if (item._Kxc("Data-Dir"))
+			else if (item.Is("Data-Dir"))
 			{
-				DataDirectory = item._nGB();
+				DataDirectory = item.GetValue();
 			}
-			else if (item._Kxc("DebugInfo"))
+			else if (item.Is("DebugInfo"))
 			{
 				return DebugInfo;
 			}
-			else if (item._Kxc("AcceptAnySignerCert"))
+			else if (item.Is("AcceptAnySignerCert"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return GetAcceptAnySignerCert() + "";
 				}
-				SetAcceptAnySignerCert(item._wBB());
+				SetAcceptAnySignerCert(item.GetBool());
 			}
-			else if (item._Kxc("FollowRedirects"))
+			else if (item.Is("FollowRedirects"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return _QGb() + "";
 				}
-				_Q0b(item._6iD());
+				_Q0b(item.GetInt());
 			}
-			else if (item._Kxc("From"))
+			else if (item.Is("From"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return _uGb();
 				}
-				_gC(item._eb());
+				_gC(item.GetValue());
 			}
-			else if (item._Kxc("GetSSLUrl"))
+			else if (item.Is("GetSSLUrl"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return "";
 				}
-				_3v(item._eb());
+				_3v(item.GetValue());
 			}
-			else if (item._Kxc("InSitu-Archive-Dir"))
+			else if (item.Is("InSitu-Archive-Dir"))
 			{
-				InSituArchiveDir = item._nGB();
+				InSituArchiveDir = item.GetValue();
 			}
-			else if (item._Kxc("InSitu-File"))
+			else if (item.Is("InSitu-File"))
 			{
 				// Loading an InSitu file uses the directory settings made so far, so the dir and
 				// id options must be set before this one.
@@ -2511,35 +2511,35 @@ namespace Ibe200.Database
 				InSituSettings._e6B(InSituStatusDir);
 				InSituSettings._eTB(InSituArchiveDir);
 				InSituSettings._aoE(InSituLogDir);
-				InSituSettings._ZVd(item._nGB());
+				InSituSettings._ZVd(item.GetValue());
 				DebugInfo = DebugInfo + "[AS2Sender, InSitu] -- InSitu log info from parsing test: \r\n" +
 					InSituSettings._QQC;
 			}
-			else if (item._Kxc("InSitu-Log-Dir"))
+			else if (item.Is("InSitu-Log-Dir"))
 			{
-				InSituLogDir = item._nGB();
+				InSituLogDir = item.GetValue();
 			}
-			else if (item._Kxc("InSitu-MyId"))
+			else if (item.Is("InSitu-MyId"))
 			{
-				InSituMyId = item._nGB();
+				InSituMyId = item.GetValue();
 			}
-			else if (item._Kxc("InSitu-Originator"))
+			else if (item.Is("InSitu-Originator"))
 			{
 				return InSituSettings._rQe();
 			}
-			else if (item._Kxc("InSitu-Payload-Dir"))
+			else if (item.Is("InSitu-Payload-Dir"))
 			{
-				InSituPayloadDir = item._nGB();
+				InSituPayloadDir = item.GetValue();
 			}
-			else if (item._Kxc("InSitu-Recipient"))
+			else if (item.Is("InSitu-Recipient"))
 			{
 				return InSituSettings._A1D();
 			}
-			else if (item._Kxc("InSitu-Request-Dir"))
+			else if (item.Is("InSitu-Request-Dir"))
 			{
-				InSituRequestDir = item._nGB();
+				InSituRequestDir = item.GetValue();
 			}
-			else if (item._Kxc("InSitu-Start"))
+			else if (item.Is("InSitu-Start"))
 			{
 				DebugInfo += "[AS2Sender, InSitu] Starting InSitu test.";
 				// InSitu-Start needs InSitu-File or an MDN-triggered setup first, and otherwise
@@ -2551,47 +2551,47 @@ namespace Ibe200.Database
 				}
 				return InSituSettings._foE(this);
 			}
-			else if (item._Kxc("InSitu-Status-Dir"))
+			else if (item.Is("InSitu-Status-Dir"))
 			{
-				InSituStatusDir = item._nGB();
+				InSituStatusDir = item.GetValue();
 			}
-			else if (item._Kxc("LogOptions"))
+			else if (item.Is("LogOptions"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return GetLogOptions();
 				}
-				SetLogOptions(item._nGB().ToLower(CultureInfo.InvariantCulture));
+				SetLogOptions(item.GetValue().ToLower(CultureInfo.InvariantCulture));
 			}
-			else if (item._Kxc("Password"))
+			else if (item.Is("Password"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return _6cE();
 				}
-				_Rbc(item._eb());
+				_Rbc(item.GetValue());
 			}
-			else if (item._Kxc("PostToFile"))
+			else if (item.Is("PostToFile"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return "";
 				}
 				// The value is "path" or "path;cemreq" / "path;cemres". A separator at index 0 is
 				// not treated as a mode. sendMode is always reset after the write.
-				string target = item._nGB();
+				string target = item.GetValue();
 				string mode = "";
 				int separator = target.IndexOf(";", StringComparison.Ordinal);
 				if (separator > 0)
 				{
-					mode = StringUtil._3VA(target, separator + 1);
-					target = StringUtil._hyB(target, 0, separator);
+					mode = StringUtil.Substring(target, separator + 1);
+					target = StringUtil.Substring(target, 0, separator);
 				}
-				if (StringUtil._YKe(mode, "cemreq"))
+				if (StringUtil.EqualsIgnoreCase(mode, "cemreq"))
 				{
 					sendMode = SendModeCemRequest;
 				}
-				else if (StringUtil._YKe(mode, "cemres"))
+				else if (StringUtil.EqualsIgnoreCase(mode, "cemres"))
 				{
 					sendMode = SendModeCemResponse;
 				}
@@ -2604,9 +2604,9 @@ namespace Ibe200.Database
 					sendMode = SendModeNormal;
 				}
 			}
-			else if (item._Kxc("IncludeHeaders"))
+			else if (item.Is("IncludeHeaders"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					if (!includeHeaders)
 					{
@@ -2614,163 +2614,163 @@ namespace Ibe200.Database
 					}
 					return "True";
 				}
-				includeHeaders = item._wBB();
+				includeHeaders = item.GetBool();
 			}
-			else if (item._Kxc("MDNFile"))
+			else if (item.Is("MDNFile"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return "";
 				}
-				LoadMdnFile(item._nGB());
+				LoadMdnFile(item.GetValue());
 			}
-			else if (item._Kxc("MessageHeaders") && item._ahB())
+			else if (item.Is("MessageHeaders") && item.IsQuery())
 			{
 				return messageHeaders;
 			}
-			else if (item._Kxc("Subject"))
+			else if (item.Is("Subject"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return GetSubject();
 				}
-				SetSubject(item._eb());
+				SetSubject(item.GetValue());
 			}
-			else if (item._Kxc("User"))
+			else if (item.Is("User"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return _ihd();
 				}
-				_0VB(item._eb());
+				_0VB(item.GetValue());
 			}
-			else if (item._Kxc("UserAgent"))
+			else if (item.Is("UserAgent"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return _7iD();
 				}
-				_ugb(item._eb());
+				_ugb(item.GetValue());
 			}
-			else if (item._Kxc("EncodedMessageId"))
+			else if (item.Is("EncodedMessageId"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return EncodedMessageId;
 				}
-				EncodedMessageId = item._eb();
+				EncodedMessageId = item.GetValue();
 			}
-			else if (item._Kxc("HashLogNames"))
+			else if (item.Is("HashLogNames"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return hashLogNames + "";
 				}
-				hashLogNames = item._wBB();
+				hashLogNames = item.GetBool();
 			}
-			else if (item._Kxc("QuoteEncodedMessageId"))
+			else if (item.Is("QuoteEncodedMessageId"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return quoteEncodedMessageId + "";
 				}
-				quoteEncodedMessageId = item._wBB();
+				quoteEncodedMessageId = item.GetBool();
 			}
-			else if (item._Kxc("EncodeToTempDir"))
+			else if (item.Is("EncodeToTempDir"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return encodeToTempDir;
 				}
-				encodeToTempDir = item._eb();
+				encodeToTempDir = item.GetValue();
 			}
-			else if (item._Kxc("LogFilename"))
+			else if (item.Is("LogFilename"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return GetLogFilename();
 				}
-				SetLogFilename(item._eb());
+				SetLogFilename(item.GetValue());
 			}
-			else if (item._Kxc("SendContentTransferEncoding"))
+			else if (item.Is("SendContentTransferEncoding"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return sendContentTransferEncoding + "";
 				}
-				sendContentTransferEncoding = item._wBB();
+				sendContentTransferEncoding = item.GetBool();
 			}
-			else if (item._Kxc("CompressFirst"))
+			else if (item.Is("CompressFirst"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return Security.GetCompressFirst() + "";
 				}
 				Security.SetCompressFirst(
-					item._wBB());
+					item.GetBool());
 			}
-			else if (item._Kxc("UsePSS"))
+			else if (item.Is("UsePSS"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return Security.GetSuppressErrors() + "";
 				}
-				Security.SetSuppressErrors(item._wBB());
+				Security.SetSuppressErrors(item.GetBool());
 			}
-			else if (item._Kxc("LogDebug"))
+			else if (item.Is("LogDebug"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return logger.IsSuppressed() + "";
 				}
-				logger.SetSuppressed(item._wBB());
+				logger.SetSuppressed(item.GetBool());
 			}
-			else if (item._Kxc("LogHeadersToSeparateFile"))
+			else if (item.Is("LogHeadersToSeparateFile"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return logHeadersToSeparateFile + "";
 				}
-				logHeadersToSeparateFile = item._wBB();
+				logHeadersToSeparateFile = item.GetBool();
 			}
 			// CEM Parameters
-			else if (item._Kxc("CEMRequestId") && item._ahB())
+			else if (item.Is("CEMRequestId") && item.IsQuery())
 			{
 				return certExchange.GetRequestId();
 			}
-			else if (item._Kxc("CEMNormalizeIssuer"))
+			else if (item.Is("CEMNormalizeIssuer"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return certExchange.GetIncludeDetails() + "";
 				}
-				certExchange.SetIncludeDetails(item._wBB());
+				certExchange.SetIncludeDetails(item.GetBool());
 			}
-			else if (item._Kxc("SSLAcceptServerCertType"))
+			else if (item.Is("SSLAcceptServerCertType"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return sslAcceptServerCertType + "";
 				}
-				sslAcceptServerCertType = item._6iD();
+				sslAcceptServerCertType = item.GetInt();
 			}
-			else if (item._Kxc("ReceiptSignerCertType"))
+			else if (item.Is("ReceiptSignerCertType"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return receiptSignerCertType + "";
 				}
-				receiptSignerCertType = item._6iD();
+				receiptSignerCertType = item.GetInt();
 			}
-			else if (item._Kxc("CustomData"))
+			else if (item.Is("CustomData"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return customData;
 				}
-				customData = item._eb();
+				customData = item.GetValue();
 			}
-			else if (item._Kxc("MDNDisposition") && item._ahB())
+			else if (item.Is("MDNDisposition") && item.IsQuery())
 			{
 				if (ReceivedMdn != null)
 				{
@@ -2778,114 +2778,114 @@ namespace Ibe200.Database
 				}
 				return "";
 			}
-			else if (item._Kxc("AllowMDNWarnings"))
+			else if (item.Is("AllowMDNWarnings"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return allowMdnWarnings + "";
 				}
-				allowMdnWarnings = item._wBB();
+				allowMdnWarnings = item.GetBool();
 			}
-			else if (item._Kxc("WrapDigestInfo"))
+			else if (item.Is("WrapDigestInfo"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return Security.GetValidateChain() + "";
 				}
 				Security.SetValidateChain(
-					item._wBB());
+					item.GetBool());
 			}
-			else if (item._Kxc("UseOAEP"))
+			else if (item.Is("UseOAEP"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return Security.GetPadding() + "";
 				}
-				Security.SetPadding(item._wBB());
+				Security.SetPadding(item.GetBool());
 			}
-			else if (item._Kxc("NormalizeMIC"))
+			else if (item.Is("NormalizeMIC"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return normalizeMic + "";
 				}
-				normalizeMic = item._wBB();
+				normalizeMic = item.GetBool();
 			}
-			else if (item._Kxc("RSAHashAlgorithm") ||
-				item._Kxc("OAEPRSAHashAlgorithm"))
+			else if (item.Is("RSAHashAlgorithm") ||
+				item.Is("OAEPRSAHashAlgorithm"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return GetRsaHashAlgorithm() ?? "";
 				}
-				SetRsaHashAlgorithm(item._nGB());
+				SetRsaHashAlgorithm(item.GetValue());
 			}
-			else if (item._Kxc("MGF1HashAlgorithm") ||
-				item._Kxc("OAEPMGF1HashAlgorithm"))
+			else if (item.Is("MGF1HashAlgorithm") ||
+				item.Is("OAEPMGF1HashAlgorithm"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return GetMgf1HashAlgorithm() ?? "";
 				}
-				SetMgf1HashAlgorithm(item._nGB());
+				SetMgf1HashAlgorithm(item.GetValue());
 			}
-			else if (item._Kxc("OAEPParams"))
+			else if (item.Is("OAEPParams"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return GetOaepParams() ?? "";
 				}
-				SetOaepParams(item._nGB());
+				SetOaepParams(item.GetValue());
 			}
-			else if (item._Kxc("ApplyB64Encoding"))
+			else if (item.Is("ApplyB64Encoding"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return applyB64Encoding + "";
 				}
-				applyB64Encoding = item._wBB();
+				applyB64Encoding = item.GetBool();
 			}
-			else if (item._Kxc("AcceptAnyHashAlgorithm"))
+			else if (item.Is("AcceptAnyHashAlgorithm"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return acceptAnyHashAlgorithm + "";
 				}
-				acceptAnyHashAlgorithm = item._wBB();
+				acceptAnyHashAlgorithm = item.GetBool();
 			}
-			else if (item._Kxc("RequiredSignatureAlgorithms"))
+			else if (item.Is("RequiredSignatureAlgorithms"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return requiredSignatureAlgorithms;
 				}
-				requiredSignatureAlgorithms = item._nGB();
+				requiredSignatureAlgorithms = item.GetValue();
 			}
-			else if (item._Kxc("UseQuotesInHeaders"))
+			else if (item.Is("UseQuotesInHeaders"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return useQuotesInHeaders + "";
 				}
-				useQuotesInHeaders = item._wBB();
+				useQuotesInHeaders = item.GetBool();
 			}
-			else if (item._Kxc("UseNewSMIMEErrorCodes"))
+			else if (item.Is("UseNewSMIMEErrorCodes"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return ErrorCodes.IsOffsetEnabled() + "";
 				}
 				ErrorCodes.SetOffsetEnabled(
-					item._wBB());
+					item.GetBool());
 				return "";
 			}
-			else if (item._Kxc("LazyCreateLogFile"))
+			else if (item.Is("LazyCreateLogFile"))
 			{
-				if (item._ahB())
+				if (item.IsQuery())
 				{
 					return logger.IsAppending() + "";
 				}
-				logger.SetCreateOnOpen(item._wBB());
+				logger.SetCreateOnOpen(item.GetBool());
 				return "";
 			}
 			else
@@ -2915,46 +2915,46 @@ namespace Ibe200.Database
 					// Don't use temp files.
 					ByteBuffer buffer = new ByteBuffer();
 					byte[] chunk = new byte[65536];
-					while ((read = input._9Ad(chunk, 0, chunk.Length)) > 0)
+					while ((read = input.Read(chunk, 0, chunk.Length)) > 0)
 					{
-						buffer._kJb(chunk, 0, read);
+						buffer.Append(chunk, 0, read);
 						contentLength += read;
 					}
-					return new Core.MemoryReadStream(buffer._0DC(),
-						0, buffer._Afe());
+					return new Core.MemoryReadStream(buffer.ToArray(),
+						0, buffer.Length());
 				}
 				else // Use temp files.
 				{
 					tempFile =
-						Core.FilePath._8ac(
+						Core.FilePath.CreateTempFile(
 							encodeToTempDir);
 					output = new Core.FileOutputStream(tempFile, false);
 					byte[] chunk = new byte[4096];
-					while ((read = input._9Ad(chunk, 0, chunk.Length)) > 0)
+					while ((read = input.Read(chunk, 0, chunk.Length)) > 0)
 					{
-						output._qZd(chunk, 0, read);
+						output.Write(chunk, 0, read);
 						contentLength += read;
 					}
-					output._Uzd();
-					output._lH();
+					output.Flush();
+					output.Close();
 					return new Core.FileInputStream(tempFile);
 				}
 			}
 			catch (System.IO.IOException ex)
 			{
 				throw new EngineException(751,
-					EngineException._jNc(ex));
+					EngineException.GetMessage(ex));
 			}
 			finally
 			{
 				if (output != null)
 				{
-					try { output._lH(); output = null; }
+					try { output.Close(); output = null; }
 					catch (System.IO.IOException) { }
 				}
 				if (input != null)
 				{
-					try { input._lH(); input = null; }
+					try { input.Close(); input = null; }
 					catch (System.IO.IOException) { }
 				}
 			}
@@ -2999,10 +2999,10 @@ namespace Ibe200.Database
 				Core.ObjectList parts =
 					mimeBuilder._cYe();
 				parts.Clear();
-				parts._DOD(mainPart);
-				for (int i = 0; i < attachments._zNE(); i++)
+				parts.Add(mainPart);
+				for (int i = 0; i < attachments.Size(); i++)
 				{
-					MessageContent attachment = (MessageContent)attachments._dCD(i);
+					MessageContent attachment = (MessageContent)attachments.Get(i);
 					ContentTypeParser part = new ContentTypeParser();
 					if (attachment.GetContentStream() != null)
 					{
@@ -3016,11 +3016,11 @@ namespace Ibe200.Database
 					}
 					// An attachment's transfer encoding is applied, and also used as the part's
 					// value when that is still empty.
-					if (!StringUtil._DRA(attachment._cbb()))
+					if (!StringUtil.IsNullOrEmpty(attachment._cbb()))
 					{
 						// If attribute specifies a transfer encoding, apply it.
 						part._rU(attachment._cbb());
-						if (StringUtil._DRA(part._RPA()))
+						if (StringUtil.IsNullOrEmpty(part._RPA()))
 						{
 							part._MYb(attachment._cbb());
 						}
@@ -3030,16 +3030,16 @@ namespace Ibe200.Database
 					{
 						part._LJe(attachment._BBB());
 					}
-					parts._DOD(part);
+					parts.Add(part);
 				}
 				// Every part gets a Content-ID by position. For example, the main part is
 				// <mime-part-0> and the second attachment is <mime-part-2>.
 				for (int i = 0;
-					i < parts._zNE();
+					i < parts.Size();
 					i++)
 				{
 					ContentTypeParser part =
-						(ContentTypeParser)parts._dCD(i);
+						(ContentTypeParser)parts.Get(i);
 					part._Sac("");
 					part._clC("<mime-part-" + i + ">");
 					if (applyB64Encoding)
@@ -3066,7 +3066,7 @@ namespace Ibe200.Database
 			}
 			finally
 			{
-				try { content._lH(); } catch (System.IO.IOException) { }
+				try { content.Close(); } catch (System.IO.IOException) { }
 				// The builder is cleared even on failure, so leftover parts do not reach the next
 				// message.
 				mimeBuilder._11E();
@@ -3102,7 +3102,7 @@ namespace Ibe200.Database
 			//
 			ContentTypeParser xmlPart = new ContentTypeParser();
 			xmlPart._mae(
-				StringUtil._XFA(
+				StringUtil.GetBytes(
 					xml));
 			xmlPart._LJe("application/ediint-cert-exchange+xml");
 			xmlPart._clC("<" + CertificateExchangeDocument.GenerateRequestId() + ".xml>");
@@ -3111,9 +3111,9 @@ namespace Ibe200.Database
 			//
 			// Add X.509 parts.
 			//
-			for (int i = 0; isRequest && (i < details._zNE()); i++)
+			for (int i = 0; isRequest && (i < details.Size()); i++)
 			{
-				TradingPartnerCertificate detail = (TradingPartnerCertificate)details._ikd(
+				TradingPartnerCertificate detail = (TradingPartnerCertificate)details.Get(
 					i);
 				ContentTypeParser certPart = new ContentTypeParser();
 				certPart._mae(detail.GetRawP7b());
@@ -3131,11 +3131,11 @@ namespace Ibe200.Database
 
 		public virtual bool TryAddTransactionId(Core.TextBuilder builder, string name)
 		{
-			if (StringUtil._YKe(name, "AS2To"))
+			if (StringUtil.EqualsIgnoreCase(name, "AS2To"))
 			{
-				builder._hOb(As2To);
+				builder.Append(As2To);
 			}
-			else if (StringUtil._YKe(name, "MessageId"))
+			else if (StringUtil.EqualsIgnoreCase(name, "MessageId"))
 			{
 				// Angle brackets are stripped before encoding. An empty id is written as the
 				// literal NULL.
@@ -3152,7 +3152,7 @@ namespace Ibe200.Database
 					int end = id.Length;
 					if (id[end - 1] == '>')
 					{ end--; }
-					id = StringUtil._hyB(id, start, end);
+					id = StringUtil.Substring(id, start, end);
 					if (hashLogNames)
 					{
 						EncodedMessageId = ComputeSha1Id(id);
@@ -3165,16 +3165,16 @@ namespace Ibe200.Database
 				}
 				if (quoteEncodedMessageId)
 				{
-					builder._hOb("{" + EncodedMessageId + "}");
+					builder.Append("{" + EncodedMessageId + "}");
 				}
 				else
 				{
-					builder._hOb(EncodedMessageId);
+					builder.Append(EncodedMessageId);
 				}
 			}
-			else if (StringUtil._YKe(name, "CustomData"))
+			else if (StringUtil.EqualsIgnoreCase(name, "CustomData"))
 			{
-				builder._hOb(customData);
+				builder.Append(customData);
 			}
 			else
 			{
@@ -3212,8 +3212,8 @@ namespace Ibe200.Database
 			try
 			{
 				byte[] hash = CipherFactory._DB("sha1").ComputeHash(
-					StringUtil._StE(value));
-				value = StringUtil._YEf(StringUtil._Qi(8, hash));
+					StringUtil.GetBytes(value));
+				value = StringUtil.GetString(StringUtil.Encode(8, hash));
 			}
 			catch (Exception ex)
 			{
@@ -3236,11 +3236,11 @@ namespace Ibe200.Database
 			_qNE(null);
 			DebugInfo += "[ --- CAS2Sender --- ]\r\n";
 			DebugInfo = DebugInfo + " AS2From = " +
-				As2From + _yNb;
+				As2From + CrLf;
 			DebugInfo = DebugInfo + " AS2To = " +
-				As2To + _yNb;
+				As2To + CrLf;
 			DebugInfo = DebugInfo + " URL: " +
-				_V2D() + _yNb;
+				_V2D() + CrLf;
 			if (!logger.IsDirectoryEmpty())
 			{
 				logger.CreateLogFile();
@@ -3287,8 +3287,8 @@ namespace Ibe200.Database
 						catch (System.IO.IOException ex)
 						{
 							string message = "Could not open EDI data file: " +
-								EngineException._jNc(ex);
-							throw new EngineException(ex, _6Nc, message);
+								EngineException.GetMessage(ex);
+							throw new EngineException(ex, ErrorReadFailed, message);
 						}
 					}
 					else if (OutgoingFile.GetData() != null)
@@ -3296,7 +3296,7 @@ namespace Ibe200.Database
 						content = new Core.MemoryReadStream(OutgoingFile.GetData());
 					}
 				}
-				if (attachments._zNE() > 0)
+				if (attachments.Size() > 0)
 				{
 					content = BuildAttachmentsBody(content);
 				}
@@ -3321,31 +3321,31 @@ namespace Ibe200.Database
 			// Headers are built after the id check so the Message-Id line matches the final
 			// MessageId.
 			OutgoingHeaders = BuildMessageHeaders();
-			bool encrypt = GetEncryptionCerts()._zNE() > 0 && !GetEncryptionAlgorithm().Equals("");
+			bool encrypt = GetEncryptionCerts().Size() > 0 && !GetEncryptionAlgorithm().Equals("");
 			bool sign = GetSigningCertificate() != null;
 			bool compress = GetCompressionFormat() == CompressionGzip;
 			DebugInfo = DebugInfo + "[AS2Sender] Sign: " + sign.ToString() +
 			" Encrypt: " + encrypt.ToString() +
-			" Compress: " + compress.ToString() + _yNb;
+			" Compress: " + compress.ToString() + CrLf;
 			if (IsLogEnabled(StatusLogTag))
 			{
 				if (!_V2D().Equals(""))
 				{
 					logger.WriteString(".log", "OUTGOING TRANSMISSION TO " +
-						_V2D() + _yNb);
+						_V2D() + CrLf);
 				}
-				logger.WriteString(".log", "Originator: " + GetOriginatorId() + _yNb);
-				logger.WriteString(".log", "Recipient: " + GetRecipientId() + _yNb);
+				logger.WriteString(".log", "Originator: " + GetOriginatorId() + CrLf);
+				logger.WriteString(".log", "Recipient: " + GetRecipientId() + CrLf);
 				logger.WriteString(".log", "Signature: " +
 					(sign ? "on (" + GetSignatureAlgorithm() + ")" : "off") +
-					_yNb);
+					CrLf);
 				logger.WriteString(".log", "Encryption: " +
 					(encrypt ? "on (" + GetEncryptionAlgorithm() + ")" : "off") +
-					_yNb);
+					CrLf);
 				logger.WriteString(".log", "Compression: " +
-					(compress ? "on" : "off") + _yNb);
+					(compress ? "on" : "off") + CrLf);
 				logger.WriteString(".log", "Filename: " +
-					OutgoingFile.GetFileName() + _yNb);
+					OutgoingFile.GetFileName() + CrLf);
 				logger.WriteString(".log", "MDN Requested: ");
 				if (!MdnTo.Equals("") &&
 					ReceiptDeliveryOption.Equals(""))
@@ -3354,7 +3354,7 @@ namespace Ibe200.Database
 				}
 				else if (!MdnTo.Equals(""))
 				{
-					logger.WriteString(".log", "Asynchronous: " + ReceiptDeliveryOption + _yNb);
+					logger.WriteString(".log", "Asynchronous: " + ReceiptDeliveryOption + CrLf);
 				}
 				else
 				{
@@ -3410,7 +3410,7 @@ namespace Ibe200.Database
 					OutgoingHeaders += builder._iBA();
 					// The base-64 path always records a SHA-1 MIC, whatever SetMicAlgorithm chose.
 					micAlgorithm = 1;
-					MicDigest = StringUtil._TH(
+					MicDigest = StringUtil.Base64Encode(
 						digestStream.GetDigest(),
 						false);
 					content =
@@ -3525,7 +3525,7 @@ namespace Ibe200.Database
 								ContentTypeHeader);
 						// A custom Content-Type ends the MIME header block with an extra line
 						// break, and no Disposition or Transfer-Encoding line is added.
-						mimeHeader += _yNb;
+						mimeHeader += CrLf;
 					}
 				}
 				else
@@ -3590,7 +3590,7 @@ namespace Ibe200.Database
 				while (!loggedHeaders.EndsWith("\r\n\r\n",
 					StringComparison.Ordinal))
 				{
-					loggedHeaders += _yNb;
+					loggedHeaders += CrLf;
 				}
 				if (logHeadersToSeparateFile)
 				{
@@ -3616,16 +3616,16 @@ namespace Ibe200.Database
 				if (includeHeaders)
 				{
 					content = BufferContent(content);
-					_bWb("Content-Length: " + contentLength + _yNb +
+					_bWb("Content-Length: " + contentLength + CrLf +
 					OutgoingHeaders);
-					output._Pxd(
+					output.Write(
 						_GzE(
 							"POST"));
 					byte[] buffer = new byte[4096];
 					int read = 0;
-					while ((read = content._9Ad(buffer, 0, buffer.Length)) > 0)
+					while ((read = content.Read(buffer, 0, buffer.Length)) > 0)
 					{
-						output._qZd(buffer, 0, read);
+						output.Write(buffer, 0, read);
 					}
 				}
 				else
@@ -3634,19 +3634,19 @@ namespace Ibe200.Database
 					byte[] buffer = new byte[4096];
 					int read = 0;
 					long length = 0L;
-					while ((read = content._9Ad(buffer, 0, buffer.Length)) > 0)
+					while ((read = content.Read(buffer, 0, buffer.Length)) > 0)
 					{
-						output._qZd(buffer, 0, read);
+						output.Write(buffer, 0, read);
 						length += read;
 					}
-					_bWb("Content-Length: " + length + _yNb + OutgoingHeaders);
+					_bWb("Content-Length: " + length + CrLf + OutgoingHeaders);
 					messageHeaders = _2PA("POST");
 				}
 				return;
 			}
 			catch (Exception ex)
 			{
-				throw new EngineException(614, EngineException._jNc(ex));
+				throw new EngineException(614, EngineException.GetMessage(ex));
 			}
 			finally
 			{
@@ -3658,15 +3658,15 @@ namespace Ibe200.Database
 					{
 						MicDigest = Security.GetDigest();
 					}
-					content._lH();
+					content.Close();
 					if (tempFile != null)
 					{
-						try { tempFile._Ntb(); tempFile = null; }
+						try { tempFile.Delete(); tempFile = null; }
 						catch (Exception) { }
 					}
 				}
 				catch (System.IO.IOException) { }
-				try { if (output != null) { output._lH(); } }
+				try { if (output != null) { output.Close(); } }
 				catch (System.IO.IOException) { }
 			}
 		}
@@ -3711,21 +3711,21 @@ namespace Ibe200.Database
 			if (restartETag.Length == 0)
 			{
 				Core.FilePath restartDir = new Core.FilePath(RestartDirectory);
-				if (!restartDir._UpC())
+				if (!restartDir.Exists())
 				{
-					restartDir._NmE();
+					restartDir.MakeDirectories();
 				}
 				Core.FilePath urlFile =
-					Core.FilePath._8ac(
+					Core.FilePath.CreateTempFile(
 						RestartDirectory);
 				Core.FilePath headersFile =
-					Core.FilePath._8ac(
+					Core.FilePath.CreateTempFile(
 						RestartDirectory);
 				Core.FilePath bodyFile =
-					Core.FilePath._8ac(
+					Core.FilePath.CreateTempFile(
 						RestartDirectory);
 				Core.FilePath infoFile =
-					Core.FilePath._8ac(
+					Core.FilePath.CreateTempFile(
 						RestartDirectory);
 				// Request logging is off here because the request is logged when it is actually
 				// sent below.
@@ -3739,21 +3739,21 @@ namespace Ibe200.Database
 					bodyOut = new Core.FileOutputStream(bodyFile);
 					byte[] buffer = new byte[4096];
 					int read = 0;
-					while ((read = source._9Ad(buffer, 0, buffer.Length)) > 0)
+					while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
 					{
-						bodyOut._qZd(buffer, 0, read);
+						bodyOut.Write(buffer, 0, read);
 					}
 
 					// Headers
 					headersOut = new Core.FileOutputStream(headersFile);
 					headers = OutgoingHeaders;
-					headersOut._Pxd(
-						StringUtil._StE(headers));
+					headersOut.Write(
+						StringUtil.GetBytes(headers));
 
 					// URL
 					urlOut = new Core.FileOutputStream(urlFile);
-					urlOut._Pxd(
-						StringUtil._StE(
+					urlOut.Write(
+						StringUtil.GetBytes(
 							_V2D()));
 
 					// MIC
@@ -3764,28 +3764,28 @@ namespace Ibe200.Database
 
 					// Info
 					Core.TextBuilder info = new Core.TextBuilder();
-					info._hOb("<RestartMDNVerificationData>\n");
-					info._hOb("<MessageId>" + MessageId + "</MessageId>\n");
-					info._hOb("<MDNTo>" + MdnTo + "</MDNTo>\n");
-					info._hOb("<OriginalContentMIC>" +
+					info.Append("<RestartMDNVerificationData>\n");
+					info.Append("<MessageId>" + MessageId + "</MessageId>\n");
+					info.Append("<MDNTo>" + MdnTo + "</MDNTo>\n");
+					info.Append("<OriginalContentMIC>" +
 						GetOriginalMic() + "</OriginalContentMIC>\n");
-					info._hOb("<OriginalMDNOptions>" + GetMdnOptions() +
+					info.Append("<OriginalMDNOptions>" + GetMdnOptions() +
 						"</OriginalMDNOptions>\n");
-					if (!StringUtil._DRA(customData))
+					if (!StringUtil.IsNullOrEmpty(customData))
 					{
-						info._hOb("<CustomData>" + customData + "</CustomData>\n");
+						info.Append("<CustomData>" + customData + "</CustomData>\n");
 					}
-					info._hOb("</RestartMDNVerificationData>\n");
+					info.Append("</RestartMDNVerificationData>\n");
 					infoOut = new Core.FileOutputStream(infoFile);
-					infoOut._Pxd(StringUtil._D3E(info._ISB()));
+					infoOut.Write(StringUtil.GetBytes(info.ToText()));
 				}
 				catch (Exception ex)
 				{
-					headersFile._Ntb();
-					bodyFile._Ntb();
-					urlFile._Ntb();
-					infoFile._Ntb();
-					throw new EngineException(614, EngineException._jNc(ex));
+					headersFile.Delete();
+					bodyFile.Delete();
+					urlFile.Delete();
+					infoFile.Delete();
+					throw new EngineException(614, EngineException.GetMessage(ex));
 				}
 				finally
 				{
@@ -3796,74 +3796,74 @@ namespace Ibe200.Database
 						MicDigest = Security.GetDigest();
 						if (MicDigest == null)
 						{
-							string randomText = StringUtil._Dgf();
+							string randomText = StringUtil.NewUniqueId();
 							MicDigest =
 								HashProvider._tkC(
-									StringUtil._D3E(randomText));
+									StringUtil.GetBytes(randomText));
 						}
 					}
-					try { if (source != null) { source._lH(); } }
+					try { if (source != null) { source.Close(); } }
 					catch (System.IO.IOException) { }
-					try { if (urlOut != null) { urlOut._lH(); } }
+					try { if (urlOut != null) { urlOut.Close(); } }
 					catch (System.IO.IOException) { }
-					try { if (bodyOut != null) { bodyOut._lH(); } }
+					try { if (bodyOut != null) { bodyOut.Close(); } }
 					catch (System.IO.IOException) { }
-					try { if (headersOut != null) { headersOut._lH(); } }
+					try { if (headersOut != null) { headersOut.Close(); } }
 					catch (System.IO.IOException) { }
-					try { if (infoOut != null) { infoOut._lH(); } }
+					try { if (infoOut != null) { infoOut.Close(); } }
 					catch (System.IO.IOException) { }
 					// The ETag is StringUtil._maf of the AS2-To bytes, then "_" and the MIC in
 					// lower-case hex, so the same body to the same partner gives the same key.
 					// Saved files are moved to "<etag>.url", ".headers", ".body" and ".info",
 					// replacing older ones.
 					restartETag =
-						StringUtil._maf(
-							StringUtil._StE(As2To)) + "_" +
+						StringUtil.ToHexString(
+							StringUtil.GetBytes(As2To)) + "_" +
 						ToHex(MicDigest);
 					if (IsLogEnabled(EtagLogTag))
 					{
-						logger.WriteBytes(".etag", StringUtil._StE(restartETag));
+						logger.WriteBytes(".etag", StringUtil.GetBytes(restartETag));
 					}
 					string basePath = System.IO.Path.Combine(
 						RestartDirectory,
 						restartETag);
 					Core.FilePath urlTarget =
 						new Core.FilePath(basePath + ".url");
-					if (urlTarget._UpC())
+					if (urlTarget.Exists())
 					{
-						urlTarget._Ntb();
+						urlTarget.Delete();
 					}
-					HashtableHelper._d8b(
+					HashtableHelper.MoveFile(
 						urlFile,
 						urlTarget);
 					Core.FilePath headersTarget =
 						new Core.FilePath(
 							basePath + ".headers");
-					if (headersTarget._UpC())
+					if (headersTarget.Exists())
 					{
-						headersTarget._Ntb();
+						headersTarget.Delete();
 					}
-					HashtableHelper._d8b(
+					HashtableHelper.MoveFile(
 						headersFile,
 						headersTarget);
 					Core.FilePath bodyTarget =
 						new Core.FilePath(
 							basePath + ".body");
-					if (bodyTarget._UpC())
+					if (bodyTarget.Exists())
 					{
-						bodyTarget._Ntb();
+						bodyTarget.Delete();
 					}
-					HashtableHelper._d8b(
+					HashtableHelper.MoveFile(
 						bodyFile,
 						bodyTarget);
 					Core.FilePath infoTarget =
 						new Core.FilePath(
 							basePath + ".info");
-					if (infoTarget._UpC())
+					if (infoTarget.Exists())
 					{
-						infoTarget._Ntb();
+						infoTarget.Delete();
 					}
-					HashtableHelper._d8b(
+					HashtableHelper.MoveFile(
 						infoFile,
 						infoTarget);
 				}
@@ -3878,12 +3878,12 @@ namespace Ibe200.Database
 							restartETag + ".info"));
 				try
 				{
-					if (savedInfo._UpC())
+					if (savedInfo.Exists())
 					{
 						ElementTree reader = new ElementTree(null, this);
 						reader._eBA(true);
 						reader._XBD(
-							savedInfo._9CE());
+							savedInfo.GetAbsolutePath());
 						if (reader._YZD("/RestartMDNVerificationData/CustomData"))
 						{
 							customData = reader._qtA();
@@ -3937,14 +3937,14 @@ namespace Ibe200.Database
 					ByteBuffer buffer = new ByteBuffer();
 					byte[] chunk = new byte[4096];
 					int read = 0;
-					while ((read = headersIn._SKE(chunk)) > 0)
+					while ((read = headersIn.Read(chunk)) > 0)
 					{
-						buffer._kJb(
+						buffer.Append(
 							chunk,
 							0,
 							read);
 					}
-					headers = buffer._PFe();
+					headers = buffer.ToText();
 					// The saved URL is used only when no URL is currently set.
 					if (_V2D().Length == 0)
 					{
@@ -3953,26 +3953,26 @@ namespace Ibe200.Database
 								System.IO.Path.Combine(
 									RestartDirectory,
 									restartETag + ".url"));
-						buffer._oBf();
-						while ((read = urlIn._SKE(chunk)) > 0)
+						buffer.Clear();
+						while ((read = urlIn.Read(chunk)) > 0)
 						{
-							buffer._kJb(
+							buffer.Append(
 								chunk,
 								0,
 								read);
 						}
-						_BkD(buffer._PFe());
+						_BkD(buffer.ToText());
 					}
 				}
 				catch (Exception ex)
 				{
-					throw new EngineException(_6Nc, EngineException._jNc(ex));
+					throw new EngineException(ErrorReadFailed, EngineException.GetMessage(ex));
 				}
 				finally
 				{
-					try { if (headersIn != null) { headersIn._lH(); } }
+					try { if (headersIn != null) { headersIn.Close(); } }
 					catch (System.IO.IOException) { }
-					try { if (urlIn != null) { urlIn._lH(); } }
+					try { if (urlIn != null) { urlIn.Close(); } }
 					catch (System.IO.IOException) { }
 				}
 			}
@@ -4002,7 +4002,7 @@ namespace Ibe200.Database
 			{
 				// The server's Content-Length is taken as the number of bytes it already holds.
 				// Negative values become 0.
-				rangeStart = StringUtil._pbD(lengthHeader);
+				rangeStart = StringUtil.ParseLong(lengthHeader);
 			}
 			if (rangeStart < 0L)
 			{
@@ -4015,7 +4015,7 @@ namespace Ibe200.Database
 					System.IO.Path.Combine(
 						RestartDirectory,
 						restartETag + ".body"));
-				long length = bodyFile._XaD;
+				long length = bodyFile.Length;
 				long rangeEnd =
 					length - 1L;
 				// The start is clamped into the file. For example, a 1000-byte body with 400
@@ -4036,7 +4036,7 @@ namespace Ibe200.Database
 					headers;
 				if (rangeStart > 0L)
 				{
-					body._Pxc(rangeStart);
+					body.Skip(rangeStart);
 				}
 				OutgoingHeaders = headers;
 				if (IsLogEnabled(RequestLogTag))
@@ -4052,11 +4052,11 @@ namespace Ibe200.Database
 			catch (EngineException ex) { throw ex; }
 			catch (Exception ex)
 			{
-				throw new EngineException(_6Nc, EngineException._jNc(ex));
+				throw new EngineException(ErrorReadFailed, EngineException.GetMessage(ex));
 			}
 			finally
 			{
-				try { body._lH(); }
+				try { body.Close(); }
 				catch (Exception) { }
 			}
 			return restartETag;
@@ -4155,12 +4155,12 @@ namespace Ibe200.Database
 				_pm(null);
 				if (content != null)
 				{
-					try { content._lH(); content = null; }
+					try { content.Close(); content = null; }
 					catch (System.IO.IOException) { }
 				}
 				if (tempFile != null)
 				{
-					try { tempFile._Ntb(); tempFile = null; }
+					try { tempFile.Delete(); tempFile = null; }
 					catch (Exception) { }
 				}
 				// _ZmE takes precedence over any error caught here.
@@ -4170,8 +4170,8 @@ namespace Ibe200.Database
 				}
 				if (error != null)
 				{
-					string message = error._WZD();
-					DebugInfo = DebugInfo + "[AS2Sender] ERROR: " + message + _yNb;
+					string message = error.GetDescription();
+					DebugInfo = DebugInfo + "[AS2Sender] ERROR: " + message + CrLf;
 					if (IsLogEnabled(StatusLogTag))
 					{
 						logger.WriteString(".log", "\r\n\r\nFAILURE: " + message);
@@ -4213,9 +4213,9 @@ namespace Ibe200.Database
 		{
 			try
 			{
-				output._Uzd();
+				output.Flush();
 				return
-					new Core.MemoryReadStream(output._FsB());
+					new Core.MemoryReadStream(output.ToArray());
 			}
 			catch (System.IO.IOException ex)
 			{
@@ -4235,7 +4235,7 @@ namespace Ibe200.Database
 			string contentEncoding,
 			Core.MemoryOutputStream output)
 		{
-			if ((data == null) || (data.Length == 0) || StringUtil._DRA(contentEncoding))
+			if ((data == null) || (data.Length == 0) || StringUtil.IsNullOrEmpty(contentEncoding))
 			{
 				return false;
 			}
@@ -4309,7 +4309,7 @@ namespace Ibe200.Database
 			do
 			{
 				count = inflater._z5E(buffer, 0, buffer.Length);
-				output._qZd(buffer, 0, count);
+				output.Write(buffer, 0, count);
 			} while (inflater._8KE() > 0);
 			return true;
 		}
@@ -4362,7 +4362,7 @@ namespace Ibe200.Database
 			if ((element is SizedElement) && !isMdnRequest)
 			{
 				if (((SizedElement)element).minLength == ElementKinds.LevelOne)
-					contents = ReceivedData._B6C();
+					contents = ReceivedData.ToArray();
 				else if (CurrentInSitu.entries.Count > 1)
 				{
 					try
@@ -4408,11 +4408,11 @@ namespace Ibe200.Database
 			{
 				if (((SizedElement)element).minLength == ElementKinds.LevelOne)
 				{
-					contents = SentData._B6C();
+					contents = SentData.ToArray();
 				}
 				else
 				{
-					contents = StringUtil._D3E(
+					contents = StringUtil.GetBytes(
 						ReceivedMdn.GetDispositionMessage());
 				}
 			}
@@ -4421,17 +4421,17 @@ namespace Ibe200.Database
 				ByteBuffer buffer = new ByteBuffer();
 				if (((SizedElement)element).minLength == ElementKinds.LevelOne)
 				{
-					buffer._NO(
-						StringUtil._D3E(
-							ReceivedMdn.GetContentType() + _yNb));
+					buffer.Append(
+						StringUtil.GetBytes(
+							ReceivedMdn.GetContentType() + CrLf));
 				}
-				buffer._NO(
+				buffer.Append(
 					ReceivedMdn.GetData());
-				contents = buffer._B6C();
+				contents = buffer.ToArray();
 			}
 			else
 			{
-				contents = StringUtil._D3E(response);
+				contents = StringUtil.GetBytes(response);
 			}
 			if (contents != null)
 			{

@@ -15,20 +15,20 @@ internal abstract class Asn1ConstructedElement : Asn1Element {
   }
 
   public int GetChildCount() {
-    return Children.GetCount();
+    return Children.Size();
   }
 
   public Asn1Element GetChild(int index) {
-    return (Asn1Element)Children.GetAt(index);
+    return (Asn1Element)Children.Get(index);
   }
 
   /// <summary>
   /// Parsing can resume across calls: an unfinished last child is continued instead of a new one
   /// being created, and the current offset is returned as soon as a child runs out of data.
   /// </summary>
-  protected internal override int ReadChildren(byte[] data, int offset) {
+  protected internal override int DecodeContent(byte[] data, int offset) {
     while (IsComplete == false) {
-      int count = Children.GetCount();
+      int count = Children.Size();
       Asn1Element child;
       if (count > 0 &&
           !(GetChild(count - 1)).IsComplete) {

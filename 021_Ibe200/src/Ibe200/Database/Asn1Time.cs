@@ -80,7 +80,7 @@ internal class Asn1Time : Asn1Element {
     }
 
     public override void Encode(Asn1Writer writer) {
-      writer.WritePrimitive(StringUtil.ToBytes(TimeText), Tag);
+      writer.WritePrimitive(StringUtil.GetBytes(TimeText), Tag);
     }
 
     /// <summary>

@@ -227,26 +227,26 @@ namespace Ibe200.Database
 					case 1:  ;
 						// The mask keeps the low 8 bits, because the shift of a 6-bit value leaves
 						// bits above bit 7.
-						output._Vr((byte) (((quad[0] << 2 | quad[1] >> 4) & 0xFF)));
+						output.Append((byte) (((quad[0] << 2 | quad[1] >> 4) & 0xFF)));
 						break;
 					
 					case 2:  ;
-						output._Vr((byte) (((quad[0] << 2 | quad[1] >> 4) & 0xFF)));
-						output._Vr((byte) (((quad[1] << 4 | quad[2] >> 2) & 0xFF)));
+						output.Append((byte) (((quad[0] << 2 | quad[1] >> 4) & 0xFF)));
+						output.Append((byte) (((quad[1] << 4 | quad[2] >> 2) & 0xFF)));
 						break;
 					
 					case 3:  ;
-						output._Vr((byte) (((quad[0] << 2 | quad[1] >> 4) & 0xFF)));
-						output._Vr((byte) (((quad[1] << 4 | quad[2] >> 2) & 0xFF)));
+						output.Append((byte) (((quad[0] << 2 | quad[1] >> 4) & 0xFF)));
+						output.Append((byte) (((quad[1] << 4 | quad[2] >> 2) & 0xFF)));
 						// quad[3] is at most 63 here, since the padding value 99 takes the other
 						// branches.
-						output._Vr((byte) (((quad[2] << 6 | (byte) quad[3]) & 0xFF)));
+						output.Append((byte) (((quad[2] << 6 | (byte) quad[3]) & 0xFF)));
 						break;
 				}
 				// Resets only after a full quad, so padding inside the data also ends a group.
 				quadCount = 0;
 			}
-			return output._B6C();
+			return output.ToArray();
 		}
 	}
 }

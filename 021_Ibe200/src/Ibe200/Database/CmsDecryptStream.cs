@@ -272,8 +272,8 @@ internal class CmsDecryptStream : IBlockSink
       } else {
         bool noSerial = true;
         bool noKeyId = true;
-        for (int i = 0; i < certificates.GetCount(); i++) {
-          CertificateHandle candidate = (CertificateHandle)certificates.GetItem(i);
+        for (int i = 0; i < certificates.Size(); i++) {
+          CertificateHandle candidate = (CertificateHandle)certificates.Get(i);
           if (noSerial) {
             noSerial = StringUtil.IsNullOrEmpty(candidate.GetSerialNumber());
           }
@@ -289,12 +289,12 @@ internal class CmsDecryptStream : IBlockSink
 
       }
 
-         if (!(contentInfo.Content.Value is EncryptedKeyBundle))
+         if (!(contentInfo.Content.InnerValue is EncryptedKeyBundle))
          {
             throw new EngineException(ErrorCodes.ErrorCode193, "Data is not encrypted data!");
          }
 
-          bundle = (EncryptedKeyBundle)contentInfo.Content.Value;
+          bundle = (EncryptedKeyBundle)contentInfo.Content.InnerValue;
           LogRecipients(logSink, bundle, "DECRYPT");
           
          if (!bundle.PbeParameterSet.ContentType.Id.Equals("1.2.840.113549.1.7.1"))
@@ -324,7 +324,7 @@ internal class CmsDecryptStream : IBlockSink
             contentAlgorithm.StartsWith("2.16.840.1.101.3.4.1", System.StringComparison.Ordinal))
        {
           //IV is an octet string.
-          iv = ivParameters.Value;
+          iv = ivParameters.Content;
        }
        else if (contentAlgorithm.Equals("1.2.840.113549.3.2"))
        {
@@ -333,7 +333,7 @@ internal class CmsDecryptStream : IBlockSink
           Rc2CbcParameters rc2Parameters = new Rc2CbcParameters();
 
           rc2Parameters.Decode(encodedParameters);
-          iv = rc2Parameters.InitializationVector.Value;
+          iv = rc2Parameters.InitializationVector.Content;
            
           rc2Parameters.GetKeySize();
 
@@ -372,7 +372,7 @@ internal class CmsDecryptStream : IBlockSink
           //current certificate
           PrivateKeyInfo candidate = (PrivateKeyInfo)bundle.PrivateKeys.GetElement(j);
           byte[] rawSerial = candidate.RawPrivateKeyValue.RawValue.Value;
-          byte[] keyId = candidate.ContextPrivateKeyValue.Value;
+          byte[] keyId = candidate.ContextPrivateKeyValue.Content;
           byte[] serialBytes = new BigDecimalText(1, rawSerial).ToByteArray();
           string serialHex = StringUtil.ToHex(serialBytes).ToUpper(CultureInfo.InvariantCulture);
           string issuerText = KeyIdentifierHelper.DecodeDn(candidate.RawPrivateKeyValue.RawName.EncodedBytes);
@@ -390,7 +390,7 @@ internal class CmsDecryptStream : IBlockSink
              serialMatched = true;
              issuerMatched = IssuerMatches(issuer, ((PrivateKeyInfo)bundle.PrivateKeys.GetElement(j)).RawPrivateKeyValue);
              matchedIndex = j;
-             certIndex = certificates.GetCount() - 1;
+             certIndex = certificates.Size() - 1;
              if (issuerMatched) {
                matchedIssuer[0] = issuer;
              }
@@ -399,7 +399,7 @@ internal class CmsDecryptStream : IBlockSink
           {
              keyIdMatched = true;
              matchedIndex = j;
-             certIndex = certificates.GetCount() - 1;
+             certIndex = certificates.Size() - 1;
           }
           else
           {
@@ -409,8 +409,8 @@ internal class CmsDecryptStream : IBlockSink
              {
                 certificateMatched = true;
                 matchedIndex = j;
-                issuer = ((CertificateHandle)certificates.GetItem(certIndex)).GetIssuer();
-                serial = StringUtil.HexToBytes(((CertificateHandle)certificates.GetItem(certIndex)).GetSerialNumber());
+                issuer = ((CertificateHandle)certificates.Get(certIndex)).GetIssuer();
+                serial = StringUtil.HexToBytes(((CertificateHandle)certificates.Get(certIndex)).GetSerialNumber());
              }
           }
 
@@ -432,8 +432,8 @@ internal class CmsDecryptStream : IBlockSink
              {
                  certificateMatched = true;
                 matchedIndex = j;
-                issuer = ((CertificateHandle)certificates.GetItem(certIndex)).GetIssuer();
-                serial = StringUtil.HexToBytes(((CertificateHandle)certificates.GetItem(certIndex)).GetSerialNumber());
+                issuer = ((CertificateHandle)certificates.Get(certIndex)).GetIssuer();
+                serial = StringUtil.HexToBytes(((CertificateHandle)certificates.Get(certIndex)).GetSerialNumber());
 
              }
           }
@@ -494,7 +494,7 @@ internal class CmsDecryptStream : IBlockSink
        LogMessage(logSink, 3, "DECRYPT", "EncryptedKey        : (" + recipient.PrivateKeyData.Value.Length + " bytes) " + StringUtil.ToHex(recipient.PrivateKeyData.Value));
        // 
        encryptedKey = recipient.PrivateKeyData.Value;
-       certificate = (CertificateHandle)certificates.GetItem(certIndex);
+       certificate = (CertificateHandle)certificates.Get(certIndex);
        secretKey = null;
 
        keyEncryptionAlgorithm = AlgorithmOids.GetRsaesPaddingName(recipient.PrivateKeyAlgorithm.Algorithm.Id);
@@ -545,8 +545,8 @@ internal class CmsDecryptStream : IBlockSink
               mgfHash = AlgorithmOids.GetDigestName(oaepParameters.MaskGenAlgorithm.DigestAlgorithm.Algorithm.Id);
             }
 
-            if (oaepParameters.PSourceAlgorithm != null && oaepParameters.PSourceAlgorithm.Parameters != null && oaepParameters.PSourceAlgorithm.Parameters.Value != null && oaepParameters.PSourceAlgorithm.Parameters.Value.Length != 0) {
-              oaepLabel = oaepParameters.PSourceAlgorithm.Parameters.Value;
+            if (oaepParameters.PSourceAlgorithm != null && oaepParameters.PSourceAlgorithm.Parameters != null && oaepParameters.PSourceAlgorithm.Parameters.Content != null && oaepParameters.PSourceAlgorithm.Parameters.Content.Length != 0) {
+              oaepLabel = oaepParameters.PSourceAlgorithm.Parameters.Content;
             }
           
           }
@@ -631,14 +631,14 @@ internal class CmsDecryptStream : IBlockSink
    {
     int found = -1;
       
-      if (candidates == null || candidates.GetCount() == 0)
+      if (candidates == null || candidates.Size() == 0)
       {
          return -1;
       }
       byte[] recipientSerial = new BigDecimalText(1, recipientId.RawValue.Value).ToByteArray();
-      for (int i = 0; i < candidates.GetCount(); i++)
+      for (int i = 0; i < candidates.Size(); i++)
       {
-        CertificateHandle candidate = (CertificateHandle)candidates.GetItem(i);
+        CertificateHandle candidate = (CertificateHandle)candidates.Get(i);
         string serialText = candidate.GetSerialNumber();
         serialText = serialText.Length % 2 == 1 ? "0" + serialText : serialText;
         if (!StringUtil.IsNullOrEmpty(serialText)) {
@@ -679,9 +679,9 @@ internal class CmsDecryptStream : IBlockSink
         LogMessage(sink, 2, category, "-----BEGIN RecipientInfo " + i + "-----");
         LogMessage(sink, 2, category, "CMSVersion      : " + info.Version.IntValue);
         //Only one will be published in S/MIME
-        if (info.ContextPrivateKeyValue.Value.Length != 0)
+        if (info.ContextPrivateKeyValue.Content.Length != 0)
         {
-           LogMessage(sink, 2, category, "SubjectKeyIdentifier   : " + StringUtil.ToHex(info.ContextPrivateKeyValue.Value));
+           LogMessage(sink, 2, category, "SubjectKeyIdentifier   : " + StringUtil.ToHex(info.ContextPrivateKeyValue.Content));
         }
         else
         {

@@ -314,7 +314,7 @@ namespace Ibe200.Database
                 bundle.PbeParameterSet.ContentEncryptionAlgorithm.Parameters = algorithmParams;
             }
 
-            contentInfo.Content.Element = bundle;
+            contentInfo.Content.InnerValue = bundle;
 
             // log the recipients
             CmsDecryptStream.LogRecipients(logger, bundle, "ENCRYPT");

@@ -852,7 +852,9 @@ internal class EdiParser : IStructureEvents
         dialect.WriteAttribute(null, group.GetDefinitionName(), header); //find msg type for header
         header.SetDefinitionName(dialect.GetThirdSlot()); //generated notify
         ProcessSegment(header);
-        if (cursor != null && group.GetDefinition() == null)
+        // The header started a new cursor, so the segment is matched even when the look-ahead in
+        // BeginSchemaSegment already gave it its definition.
+        if (cursor != null)
         {
           MatchSchema(group);
           dialect.ClearRecord(group);

@@ -417,6 +417,7 @@ namespace Ibe200.Database {
 			CheckNotBusy();
 			_busy = true;
 			try {
+				_parser.EnsureEnvelopeStarted();
 				int length = text.Length;
 				for (int i = 0; i < length; i++) {
 					_parser.ParseChar(text[i]);

@@ -24,16 +24,16 @@ namespace Ibe200.Database
          contentInfo = new ContentInfo();
 		   // Short names used for the distinguished name attributes; an OID not listed here is
 		   // reported as it is.
-		   HashtableHelper._nhe(attributeNames, "1.2.840.113549.1.9.1", "E");
-		   HashtableHelper._nhe(attributeNames, "2.5.4.3", "CN");
-		   HashtableHelper._nhe(attributeNames, "2.5.4.6", "C");
-		   HashtableHelper._nhe(attributeNames, "2.5.4.7", "L");
-		   HashtableHelper._nhe(attributeNames, "2.5.4.8", "S");
-		   HashtableHelper._nhe(attributeNames, "2.5.4.9", "STREET");
-		   HashtableHelper._nhe(attributeNames, "2.5.4.10", "O");
-		   HashtableHelper._nhe(attributeNames, "2.5.4.11", "OU");
-		   HashtableHelper._nhe(attributeNames, "2.5.4.12", "T");
-		   HashtableHelper._nhe(attributeNames,"2.5.4.17","PostalCode");
+		   HashtableHelper.Put(attributeNames, "1.2.840.113549.1.9.1", "E");
+		   HashtableHelper.Put(attributeNames, "2.5.4.3", "CN");
+		   HashtableHelper.Put(attributeNames, "2.5.4.6", "C");
+		   HashtableHelper.Put(attributeNames, "2.5.4.7", "L");
+		   HashtableHelper.Put(attributeNames, "2.5.4.8", "S");
+		   HashtableHelper.Put(attributeNames, "2.5.4.9", "STREET");
+		   HashtableHelper.Put(attributeNames, "2.5.4.10", "O");
+		   HashtableHelper.Put(attributeNames, "2.5.4.11", "OU");
+		   HashtableHelper.Put(attributeNames, "2.5.4.12", "T");
+		   HashtableHelper.Put(attributeNames,"2.5.4.17","PostalCode");
 	   }
 
 	   public void SetUseRawIdentifiers(bool value)
@@ -95,7 +95,7 @@ namespace Ibe200.Database
 
                // Stops reading as soon as the recipient list has been parsed; the encrypted
                // content itself is not consumed.
-               if (contentInfo.Content._RYc is EncryptedKeyBundle && ((EncryptedKeyBundle) contentInfo.Content._RYc).PrivateKeys._BOc)
+               if (contentInfo.Content.InnerValue is EncryptedKeyBundle && ((EncryptedKeyBundle) contentInfo.Content.InnerValue).PrivateKeys._BOc)
 					{
                   ReadRecipientInfos();
 						break;
@@ -112,7 +112,7 @@ namespace Ibe200.Database
 	   {
 		   try
 		   {
-			   EncryptedKeyBundle bundle = (EncryptedKeyBundle) contentInfo.Content._RYc;
+			   EncryptedKeyBundle bundle = (EncryptedKeyBundle) contentInfo.Content.InnerValue;
                // Only the content type OID 1.2.840.113549.1.7.1 is accepted.
                if (!bundle.PbeParameterSet._ATe._19A.Equals("1.2.840.113549.1.7.1"))
                {
@@ -124,34 +124,34 @@ namespace Ibe200.Database
 			   for (int i = 0; i < bundle.PrivateKeys.GetChildCount(); i++)
 			   {
 				   PrivateKeyInfo keyInfo = (PrivateKeyInfo) bundle.PrivateKeys.GetChild(i);
-				   byte[] contextValue = (byte[]) keyInfo.ContextPrivateKeyValue._62;
-				   System.String rawValueHex = StringUtil._bIc((byte[]) keyInfo.RawPrivateKeyValue._Gtd._62).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
-				   ObjectList rdnList = keyInfo.RawPrivateKeyValue._leb._acC.Children;
+				   byte[] contextValue = (byte[]) keyInfo.ContextPrivateKeyValue.Content;
+				   System.String rawValueHex = StringUtil.ToHexString((byte[]) keyInfo.RawPrivateKeyValue.RawValue._62).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+				   ObjectList rdnList = keyInfo.RawPrivateKeyValue.RawName._acC.Children;
 				   System.String distinguishedName = "";
-				   for (int j = 0; j < rdnList._zNE(); j++)
+				   for (int j = 0; j < rdnList.Size(); j++)
 				   {
-                       ObjectList attributes = ((RelativeDistinguishedNameList) rdnList._ikd(j)).Children;
-					   for (int k = 0; k < attributes._zNE(); k++)
+                       ObjectList attributes = ((RelativeDistinguishedNameList) rdnList.Get(j)).Children;
+					   for (int k = 0; k < attributes.Size(); k++)
 					   {
-						   RelativeDistinguishedName attribute = (RelativeDistinguishedName) attributes._ikd(k);
-						   System.String attributeName = attribute.AttributeType._19A;
+						   RelativeDistinguishedName attribute = (RelativeDistinguishedName) attributes.Get(k);
+						   System.String attributeName = attribute.AttributeType.Value;
 						   System.String attributeValue = "";
 						   // ASN.1 tag 30 is BMPString, which is UTF-16 big-endian.
-						   if (attribute.AttributeValues._Def == 30) // BMPString
+						   if (attribute.AttributeValues.Tag == 30) // BMPString
 						   {
-							   attributeValue = StringUtil._cHe((byte[]) attribute.AttributeValues._62, "UTF-16BE");
+							   attributeValue = StringUtil.GetString((byte[]) attribute.AttributeValues.Content, "UTF-16BE");
 						   }
-						   else if (attribute.AttributeValues._Def == 12) // UTF8String
+						   else if (attribute.AttributeValues.Tag == 12) // UTF8String
 						   {
-							   attributeValue = StringUtil._TIe((byte[]) attribute.AttributeValues._62);
+							   attributeValue = StringUtil.GetString((byte[]) attribute.AttributeValues.Content);
 						   }
 						   else
 						   {
-							   attributeValue = StringUtil._X1e((byte[]) attribute.AttributeValues._62);
+							   attributeValue = StringUtil.GetString((byte[]) attribute.AttributeValues.Content);
 						   }
-						   if (HashtableHelper._trD(attributeNames, attributeName) != null)
+						   if (HashtableHelper.Get(attributeNames, attributeName) != null)
 						   {
-							   attributeName = ((System.String) HashtableHelper._trD(attributeNames, attributeName));
+							   attributeName = ((System.String) HashtableHelper.Get(attributeNames, attributeName));
 						   }
 						   // Each attribute is prepended, so the last one comes first and the
 						   // lines are joined by CRLF. For example, C then CN yields
@@ -166,22 +166,22 @@ namespace Ibe200.Database
 					   Asn1Element parameters = bundle.PbeParameterSet._3QA._J4;
 					   int keySize = 0;
 					   // The RC2 key size takes part in the name mapping; other ciphers pass 0.
-					   if (parameters._G9() && parameters is Rc2CbcParameters)
+					   if (parameters.IsPresent() && parameters is Rc2CbcParameters)
 					   {
 						   keySize = ((Rc2CbcParameters) parameters).GetKeySize();
 					   }
 					   algorithm = SmimeDecoder.MapOidToCipherName(bundle.PbeParameterSet._3QA._BaB._19A, keySize);
 				   }
-				   events.OnHeaderAdded(distinguishedName, rawValueHex, StringUtil._bIc(contextValue).ToUpper(System.Globalization.CultureInfo.InvariantCulture), algorithm);
+				   events.OnHeaderAdded(distinguishedName, rawValueHex, StringUtil.ToHexString(contextValue).ToUpper(System.Globalization.CultureInfo.InvariantCulture), algorithm);
 			   }
 
 		   }
 		   catch (System.Exception ex)
 		   {
-			   System.String message = "Unable to decrypt message: get recipient info - " + EngineException._jNc(ex);
+			   System.String message = "Unable to decrypt message: get recipient info - " + EngineException.GetMessage(ex);
 			   if (ex is EngineException)
 			   {
-				   message += " (Code " + ((EngineException) ex)._55A() + ")";
+				   message += " (Code " + ((EngineException) ex).GetCode() + ")";
 			   }
 			   // Any failure, including an EngineException, is wrapped, and its code goes into the
 			   // message text.
@@ -198,7 +198,7 @@ namespace Ibe200.Database
          byte[] combined = new byte[pendingData.Length + length];
 			Array.Copy(pendingData, 0, combined, 0, pendingData.Length);
 			Array.Copy(data, offset, combined, pendingData.Length, length);
-         int consumed = contentInfo._EvC(combined, 0);
+         int consumed = contentInfo.ReadFrom(combined, 0);
          pendingData = new byte[combined.Length - consumed];
 			Array.Copy(combined, consumed, pendingData, 0, combined.Length - consumed);
          return consumed;

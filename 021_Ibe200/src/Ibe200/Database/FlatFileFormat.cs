@@ -75,6 +75,7 @@ if(group.SegmentCount()==i) {
 group.AddSegment(new RepeatingElement());
 }
 RepeatingElement element=group.GetSegment(i);
+element.SetElement(field);
 string value=remaining;
 if(value.Length>field.GetMaxLength()) {
 value=StringUtil.Substring(value,0,field.GetMaxLength());
@@ -172,6 +173,7 @@ transactionStartSegment.SetParent(document);
 }
 public override void WriteNamedRecord(DocumentNode document,SegmentGroup header,SegmentGroup group,int count) {
 group.SetDefinition(transactionEndSegment);
+group.SetNumericValue(0,count);
 }
 public override void WriteValueRecord(SegmentGroup header,SegmentGroup group,int count) {
 group.SetDefinition(interchangeEndSegment);
@@ -205,7 +207,7 @@ segment.AddSimpleElementFull("CtrlNum",4,5,5,true,"Control Number");
 }
 else if(TransactionEnd.Equals(tag)) {
 segment.AddSimpleElementFull("",4,1,10,false,"Number of Included Segments");
-segment.AddSimpleElementFull("",4,1,5,false,"Number of Included Functional Groups");
+segment.AddSimpleElementFull("",4,1,5,true,"Number of Included Functional Groups");
 }
 }
 }

@@ -47,7 +47,7 @@ internal class HashingStream : StreamHelper
   {
     try
     {
-      hash.TransformFinalBlock(ReferenceBase.EmptyArray, 0, 0);
+      hash.TransformFinalBlock(ReferenceBase.EmptyBytes, 0, 0);
     }
     catch (CryptoException)
     {

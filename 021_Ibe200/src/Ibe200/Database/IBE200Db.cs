@@ -32,7 +32,7 @@ namespace Ibe200.Database
 			writer.Write(content.ToArray());
 		}
 
-		protected internal override int Decode(byte[] data, int offset)
+		protected internal override int DecodeContent(byte[] data, int offset)
 		{
 			offset = BagType.ReadFrom(data, offset);
 			if (!BagType.IsDecoded)
@@ -127,13 +127,13 @@ namespace Ibe200.Database
 			Asn1Writer content = new Asn1Writer();
 			// Every child must be a PKCS#12 attribute, otherwise encoding throws error 222 before
 			// anything is written.
-			for (int i = 0; i < Children.GetCount(); i++)
+			for (int i = 0; i < Children.Size(); i++)
 			{
-				if (!(Children.GetAt(i) is Pkcs12Attribute))
+				if (!(Children.Get(i) is Pkcs12Attribute))
 				{
 					throw new EdiException(222, "Type validation error in PKCS12AttrSet.");
 				}
-				((Pkcs12Attribute)Children.GetAt(i)).Encode(content);
+				((Pkcs12Attribute)Children.Get(i)).Encode(content);
 			}
 			content.WrapInTag(Tag);
 			writer.Write(content.ToArray());
@@ -178,7 +178,7 @@ namespace Ibe200.Database
 			writer.Write(content.ToArray());
 		}
 
-		protected internal override int Decode(byte[] data, int offset)
+		protected internal override int DecodeContent(byte[] data, int offset)
 		{
 			offset = Salt.ReadFrom(data, offset);
 			if (!Salt.IsDecoded)
@@ -214,7 +214,7 @@ namespace Ibe200.Database
 			writer.Write(content.ToArray());
 		}
 
-		protected internal override int Decode(byte[] data, int offset)
+		protected internal override int DecodeContent(byte[] data, int offset)
 		{
 			offset = CertBagType.ReadFrom(data, offset);
 			if (!CertBagType.IsDecoded)
@@ -648,7 +648,7 @@ namespace Ibe200.Database
 			writer.Write(content.ToArray());
 		}
 
-		protected internal override int Decode(byte[] data, int offset)
+		protected internal override int DecodeContent(byte[] data, int offset)
 		{
 			offset = AttributeType.ReadFrom(data, offset);
 			if (!AttributeType.IsDecoded)
@@ -677,13 +677,13 @@ namespace Ibe200.Database
 		public override void Encode(Asn1Writer writer)
 		{
 			Asn1Writer content = new Asn1Writer();
-			for (int i = 0; i < Children.GetCount(); i++)
+			for (int i = 0; i < Children.Size(); i++)
 			{
-				if (!(Children.GetAt(i) is Asn1Element))
+				if (!(Children.Get(i) is Asn1Element))
 				{
 					throw new EdiException(222, "Type validation error in SetOfAttributeValues.");
 				}
-				((Asn1Element)Children.GetAt(i)).Encode(content);
+				((Asn1Element)Children.Get(i)).Encode(content);
 			}
 			content.WrapInTag(Tag);
 			writer.Write(content.ToArray());
@@ -714,7 +714,7 @@ namespace Ibe200.Database
 			writer.Write(content.ToArray());
 		}
 
-		protected internal override int Decode(byte[] data, int offset)
+		protected internal override int DecodeContent(byte[] data, int offset)
 		{
 			offset = AttributeOid.ReadFrom(data, offset);
 			if (!AttributeOid.IsDecoded)
@@ -741,24 +741,24 @@ namespace Ibe200.Database
 		public override void Encode(Asn1Writer writer)
 		{
 			Asn1Writer content = new Asn1Writer();
-			for (int i = 0; i < Children.GetCount(); i++)
+			for (int i = 0; i < Children.Size(); i++)
 			{
-				if (!(Children.GetAt(i) is Attribute))
+				if (!(Children.Get(i) is Attribute))
 				{
 					throw new EdiException(222, "Type validation error in SetOfAttributeValues.");
 				}
-				((Attribute)Children.GetAt(i)).Encode(content);
+				((Attribute)Children.Get(i)).Encode(content);
 			}
 			content.WrapInTag(Tag);
 			writer.Write(content.ToArray());
 		}
 
-		protected internal override int Decode(byte[] data, int offset)
+		protected internal override int DecodeContent(byte[] data, int offset)
 		{
 			// Keeps a copy of the undecoded set content before the children are parsed.
 			// ContentLength must already be known from the header at this point.
 			Encoded = StringUtil.SubArray(data, offset, ContentLength);
-			return base.Decode(data, offset);
+			return base.DecodeContent(data, offset);
 		}
 
 		protected internal override Asn1Element CreateChild()
@@ -777,13 +777,13 @@ namespace Ibe200.Database
 		public override void Encode(Asn1Writer writer)
 		{
 			Asn1Writer content = new Asn1Writer();
-			for (int i = 0; i < Children.GetCount(); i++)
+			for (int i = 0; i < Children.Size(); i++)
 			{
-				if (!(Children.GetAt(i) is RelativeDistinguishedName))
+				if (!(Children.Get(i) is RelativeDistinguishedName))
 				{
 					throw new EdiException(222, "Type validation error in RDNSequence.");
 				}
-				((RelativeDistinguishedName)Children.GetAt(i)).Encode(content);
+				((RelativeDistinguishedName)Children.Get(i)).Encode(content);
 			}
 			content.WrapInTag(Tag);
 			writer.Write(content.ToArray());
@@ -805,13 +805,13 @@ namespace Ibe200.Database
 		public override void Encode(Asn1Writer writer)
 		{
 			Asn1Writer content = new Asn1Writer();
-			for (int i = 0; i < Children.GetCount(); i++)
+			for (int i = 0; i < Children.Size(); i++)
 			{
-				if (!(Children.GetAt(i) is RelativeDistinguishedNameList))
+				if (!(Children.Get(i) is RelativeDistinguishedNameList))
 				{
 					throw new EdiException(222, "Type validation error in RDNSequence.");
 				}
-				((RelativeDistinguishedNameList)Children.GetAt(i)).Encode(content);
+				((RelativeDistinguishedNameList)Children.Get(i)).Encode(content);
 			}
 			content.WrapInTag(Tag);
 			writer.Write(content.ToArray());
@@ -833,13 +833,13 @@ namespace Ibe200.Database
 		public override void Encode(Asn1Writer writer)
 		{
 			Asn1Writer content = new Asn1Writer();
-			for (int i = 0; i < Children.GetCount(); i++)
+			for (int i = 0; i < Children.Size(); i++)
 			{
-				if (!(Children.GetAt(i) is AlgorithmIdentifier))
+				if (!(Children.Get(i) is AlgorithmIdentifier))
 				{
 					throw new EdiException(222, "Type validation error in RDNSequence.");
 				}
-				((AlgorithmIdentifier)Children.GetAt(i)).Encode(content);
+				((AlgorithmIdentifier)Children.Get(i)).Encode(content);
 			}
 			content.WrapInTag(Tag);
 			writer.Write(content.ToArray());
@@ -918,7 +918,7 @@ namespace Ibe200.Database
 			base.Encode(writer);
 		}
 
-		protected internal override int Decode(byte[] data, int offset)
+		protected internal override int DecodeContent(byte[] data, int offset)
 		{
 			// A zero-length value leaves RawContent null, so Encode falls back to the base
 			// encoding.
@@ -926,7 +926,7 @@ namespace Ibe200.Database
 			{
 				RawContent = StringUtil.SubArray(data, offset, ContentLength);
 			}
-			return base.Decode(data, offset);
+			return base.DecodeContent(data, offset);
 		}
 	}
 
@@ -949,7 +949,7 @@ namespace Ibe200.Database
 			writer.Write(content.ToArray());
 		}
 
-		protected internal override int Decode(byte[] data, int offset)
+		protected internal override int DecodeContent(byte[] data, int offset)
 		{
 			offset = RawName.ReadFrom(data, offset);
 			if (!RawName.IsDecoded)
@@ -1030,7 +1030,7 @@ namespace Ibe200.Database
 			writer.Write(content.ToArray());
 		}
 
-		protected internal override int Decode(byte[] data, int offset)
+		protected internal override int DecodeContent(byte[] data, int offset)
 		{
 			offset = EffectiveKeyVersion.ReadFrom(data, offset);
 			if (!EffectiveKeyVersion.IsDecoded)
@@ -1072,7 +1072,7 @@ namespace Ibe200.Database
 		/// These are [0] 0xA0, [1] 0xA1 and [2] 0xA2, and they must stay in that order. An absent
 		/// field keeps the value set in the constructor, so the hash stays SHA-1.
 		/// </summary>
-		protected internal override int Decode(byte[] data, int offset)
+		protected internal override int DecodeContent(byte[] data, int offset)
 		{
 			if (PeekTag(data, offset) == 160)
 			{
@@ -1164,7 +1164,7 @@ namespace Ibe200.Database
 			writer.Write(content.ToArray());
 		}
 
-		protected internal override int Decode(byte[] data, int offset)
+		protected internal override int DecodeContent(byte[] data, int offset)
 		{
 			offset = Algorithm.ReadFrom(data, offset);
 			// In indefinite form, stop when fewer than two bytes remain after the OID, because the
@@ -1303,7 +1303,7 @@ namespace Ibe200.Database
 			writer.Write(content.ToArray());
 		}
 
-		protected internal override int Decode(byte[] data, int offset)
+		protected internal override int DecodeContent(byte[] data, int offset)
 		{
 			offset = Version.ReadFrom(data, offset);
 			if (!Version.IsDecoded)
@@ -1360,13 +1360,13 @@ namespace Ibe200.Database
 		public override void Encode(Asn1Writer writer)
 		{
 			Asn1Writer content = new Asn1Writer();
-			for (int i = 0; i < Children.GetCount(); i++)
+			for (int i = 0; i < Children.Size(); i++)
 			{
-				if (!(Children.GetAt(i) is PrivateKeyInfo))
+				if (!(Children.Get(i) is PrivateKeyInfo))
 				{
 					throw new EdiException(222, "Type validation error in RDNSequence.");
 				}
-				((PrivateKeyInfo)Children.GetAt(i)).Encode(content);
+				((PrivateKeyInfo)Children.Get(i)).Encode(content);
 			}
 			content.WrapInTag(Tag);
 			writer.Write(content.ToArray());
@@ -1412,7 +1412,7 @@ namespace Ibe200.Database
 			writer.Write(content.ToArray());
 		}
 
-		protected internal override int Decode(byte[] data, int offset)
+		protected internal override int DecodeContent(byte[] data, int offset)
 		{
 			offset = PbeAlgorithm.ReadFrom(data, offset);
 			if (!PbeAlgorithm.IsDecoded)
@@ -1464,7 +1464,7 @@ namespace Ibe200.Database
 			writer.Write(content.ToArray());
 		}
 
-		protected internal override int Decode(byte[] data, int offset)
+		protected internal override int DecodeContent(byte[] data, int offset)
 		{
 			offset = BundleVersion.ReadFrom(data, offset);
 			if (!BundleVersion.IsDecoded)
@@ -1557,7 +1557,7 @@ namespace Ibe200.Database
 		/// <summary>
 		/// Returns without consuming anything. The inner content is read by ReadFrom or ReadTagged.
 		/// </summary>
-		protected internal override int Decode(byte[] data, int offset)
+		protected internal override int DecodeContent(byte[] data, int offset)
 		{
 			return offset;
 		}

@@ -12,7 +12,7 @@ namespace Ibe200.Database {
 		System.Collections.Specialized.NameValueCollection _headers;
 		private string _headerText = "";
 		private byte[] _body = new byte[0];
-		HttpWrappers.HttpEnvironment _environment = HttpWrappers.HttpEnvironment._vyD;
+		HttpWrappers.HttpEnvironment _environment = HttpWrappers.HttpEnvironment.Current;
 		public HttpRequestReader(HttpWrappers.HttpEnvironment environment) {
 			_environment = environment;
 			Load();
@@ -37,18 +37,18 @@ namespace Ibe200.Database {
 			}
 
 			try {
-				HttpWrappers.HttpRequestData req = hctx._cSB;
-				_headers = req._wbD;
-				System.IO.Stream stream = req._epA;
+				HttpWrappers.HttpRequestData req = hctx.Request;
+				_headers = req.Headers;
+				System.IO.Stream stream = req.Body;
 				ByteBuffer ms = new ByteBuffer();
 				int nb;
 				byte[] buf = new byte[4096];
 				// Reads the stream until Read returns 0, so the whole body is held in memory.
 				while((nb = stream.Read(buf, 0, buf.Length)) > 0)
 				{
-					ms._kJb(buf, 0, nb);
+					ms.Append(buf, 0, nb);
 				}
-				_body = ms._B6C();
+				_body = ms.ToArray();
 				BuildHeaderText();
 			}
 			catch(System.Exception e)
@@ -58,7 +58,7 @@ namespace Ibe200.Database {
 				if (e is EngineException)
 					throw (EngineException)e;
 				else
-					throw new EngineException(703, "System error: " + EngineException._jNc(e));
+					throw new EngineException(703, "System error: " + EngineException.GetMessage(e));
 			}
 			// The header collection is dropped once it has been flattened into _headerText.
 			// Callers read only the text and the body.
@@ -104,9 +104,9 @@ namespace Ibe200.Database {
 				}
 			}
 
-			HeaderText = StringUtil._XFB(data, start, end);
+			HeaderText = StringUtil.GetStringRange(data, start, end);
 			Body = new byte[data.Length - end - 4];
-			Core.ArrayCopyHelper._0de(data, end + 4, Body, 0, Body.Length);
+			Core.ArrayCopyHelper.Copy(data, end + 4, Body, 0, Body.Length);
 		}
 	}
 }

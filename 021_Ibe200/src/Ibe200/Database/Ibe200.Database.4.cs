@@ -4,7 +4,7 @@ using Core;
 
 namespace Ibe200.Database
 {
-#if EDI_TRANSPORT
+#if EDI_AS2
 	internal class TradingPartnerCertificate : CloneableBase
 	{
 		public const int UsageNone = 0;
@@ -721,7 +721,7 @@ namespace Ibe200.Database
 	}
 #endif
 
-#if EDI_TRANSPORT
+#if EDI_AS2
 	internal class CertificateExchangeDocument
 	{
 		public const int KindNone = 0;

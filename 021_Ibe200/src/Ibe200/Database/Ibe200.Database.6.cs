@@ -831,10 +831,11 @@ internal class Delimiters : CloneableBase {
         }
 
     /// <summary>
-    /// True for a character that ends an element: the element separator or the segment terminator.
+    /// True for a character that ends an element: the element separator, the segment terminator or
+    /// a set trailer separator (the '=' after a TRADACOMS tag).
     /// </summary>
     public bool IsElementSeparator (char c) {
-        return c == ElementSeparator () || IsSegmentTerminator (c);
+        return c == ElementSeparator () || IsSegmentTerminator (c) || (_trailerSeparator != '\0' && IsTrailerSeparator (c));
         }
 
     public bool IsComponentSeparator (char c) {

@@ -114,7 +114,7 @@ namespace Ibe200.Database {
             string prefix = "", charset = "", language = "";
             Fact continued = null;
             for (int i = 0; i < facts.Size(); i++) {
-                Fact fact = (Fact)facts.GetItem(i);
+                Fact fact = (Fact)facts.Get(i);
                 key = fact.GetKey();
                 value = fact.GetValue();
                 // A "*0" after the key name starts a continuation run. The following facts whose
@@ -136,7 +136,7 @@ namespace Ibe200.Database {
                     if (firstQuote > 0 && secondQuote > firstQuote) {
                         charset = StringUtil.Substring(value, 0, firstQuote);
                         language = StringUtil.Substring(value, firstQuote + 1, secondQuote);
-                        value = StringUtil.SubstringFrom(value, secondQuote + 1);
+                        value = StringUtil.Substring(value, secondQuote + 1);
                         fact._charset = charset;
                         fact._language = language;
                     }
@@ -161,7 +161,7 @@ namespace Ibe200.Database {
             // Decoding runs only after continuations are joined, so a %XX escape split across
             // parts is decoded whole.
             for (int i = 0; i < facts.Size(); i++) {
-                Fact fact = (Fact)facts.GetItem(i);
+                Fact fact = (Fact)facts.Get(i);
                 if (fact._isEncoded) {
                     fact.Decode();
                 }
@@ -172,7 +172,7 @@ namespace Ibe200.Database {
 
         public static bool ContainsKey(ObjectList facts, string key) {
             for (int i = 0; i < facts.Size(); i++) {
-                if (((Fact)facts.GetItem(i)).KeyMatches(key)) {
+                if (((Fact)facts.Get(i)).KeyMatches(key)) {
                     return true;
                 }
             }
@@ -181,7 +181,7 @@ namespace Ibe200.Database {
 
         public static string GetValueByKey(ObjectList facts, string key) {
             for (int i = 0; i < facts.Size(); i++) {
-                Fact fact = (Fact)facts.GetItem(i);
+                Fact fact = (Fact)facts.Get(i);
                 if (fact.KeyMatches(key)) {
                     return fact.GetValue();
                 }

@@ -71,7 +71,7 @@ namespace Ibe200.Database
 								if (next == '\r')
 								{
 									next = NextByte();
-									chunkLength = StringUtil._7sd(line);
+									chunkLength = StringUtil.HexToLong(line);
 									if (chunkLength == 0)
 									{
 										finished = true;
@@ -96,7 +96,7 @@ namespace Ibe200.Database
 									{
 										// A short read trims the buffer so that NextByte switches
 										// to the inner stream at the right position.
-										chunk = StringUtil._UGD(chunk, 0, bytes);
+										chunk = StringUtil.CopyRange(chunk, 0, bytes);
 									}
 									state = DataState;
 									break;

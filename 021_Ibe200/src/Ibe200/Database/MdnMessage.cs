@@ -67,10 +67,10 @@ internal class MdnMessage : CloneableBase
   string contentTypeValue = SecureMailMessage.FindHeaderValue(signedHeaders, "Content-Type");
   // Only the parameters after the first ";" are parsed; if no ";" exists, IndexOf gives -1, the
   // start becomes 0 and the whole value is parsed as parameters.
-  ObjectList facts = Fact.ParseFacts(StringUtil.SubstringFrom(contentTypeValue, contentTypeValue.IndexOf(";", System.StringComparison.Ordinal) + 1));
+  ObjectList facts = Fact.ParseFacts(StringUtil.Substring(contentTypeValue, contentTypeValue.IndexOf(";", System.StringComparison.Ordinal) + 1));
   // No break here, so when "protocol" appears more than once the last occurrence wins.
   for (int i = 0; i < facts.Size(); i++) {
-  Fact fact = (Fact)facts.GetAt(i);
+  Fact fact = (Fact)facts.Get(i);
   if (fact.KeyMatches("protocol")) {
   protocol = fact.GetValue();
   }
@@ -111,7 +111,7 @@ internal class MdnMessage : CloneableBase
   if (messageId.StartsWith("<", System.StringComparison.Ordinal)) {
   end--;
   }
-  originalMessageId = StringUtil.SubstringRange(messageId, start, end);
+  originalMessageId = StringUtil.Substring(messageId, start, end);
   }
 
   /// <summary>

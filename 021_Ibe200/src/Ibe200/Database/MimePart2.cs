@@ -86,9 +86,9 @@ namespace Ibe200.Database
 			// Only a charset fact overwrites _charset; a content type without one keeps the
 			// previous charset.
 			Core.ObjectList facts = Fact.ParseFacts(contentType);
-			for(int i = 0; i < facts.GetCount(); i++)
+			for(int i = 0; i < facts.Size(); i++)
 			{
-				Fact fact = (Fact) facts.GetItem(i);
+				Fact fact = (Fact) facts.Get(i);
 				if (fact.KeyMatches("charset"))
 				{
 					_charset = fact.GetValue();

@@ -428,7 +428,7 @@ namespace Ibe200.Database
 				}
 				else if (ex is EngineException && ((EngineException)ex).GetCode() == 304)
 				{
-					throw new DbConnectionException(ex, 304, EngineException.Describe(ex));
+					throw new DbConnectionException(ex, 304, EngineException.GetMessage(ex));
 				}
 				throw new DbConnectionException(ex, ErrorCodes.ErrorCode196, "Signature is not a correct PKCS7 signature.");
 			}
@@ -487,7 +487,7 @@ namespace Ibe200.Database
 					EngineException engineError = (EngineException)ex;
 					throw new DbConnectionException(engineError, engineError.GetCode(), engineError.GetDescription());
 				}
-				throw new DbConnectionException(ex, ErrorCodes.ErrorCode196, EngineException.Describe(ex));
+				throw new DbConnectionException(ex, ErrorCodes.ErrorCode196, EngineException.GetMessage(ex));
 			}
 		}
 
@@ -509,7 +509,7 @@ namespace Ibe200.Database
 					EngineException engineError = (EngineException)ex;
 					throw new DbConnectionException(engineError, engineError.GetCode(), engineError.GetDescription());
 				}
-				throw new DbConnectionException(ex, ErrorCodes.ErrorCode196, EngineException.Describe(ex));
+				throw new DbConnectionException(ex, ErrorCodes.ErrorCode196, EngineException.GetMessage(ex));
 			}
 		}
 
@@ -522,13 +522,13 @@ namespace Ibe200.Database
 			}
 
 			// Make sure it's really a PKCS7 signature.
-			if (!(content.Content.Value is SignedData))
+			if (!(content.Content.InnerValue is SignedData))
 			{
 				throw new DbConnectionException(ErrorCodes.ErrorCode196, "Signature is not a correct PKCS7 signature.");
 			}
 
 			// Now get the object as a signed data.
-			SignedData signedData = (SignedData)content.Content.Value;
+			SignedData signedData = (SignedData)content.Content.InnerValue;
 
 			// Decode included certs (if any).
 			this.includedCertificates = this.DecodeCertificates(signedData);
@@ -669,7 +669,7 @@ namespace Ibe200.Database
 			}
 
 			TbsCertificate tbs = certificate.TbsCertificate;
-			Log(logger, 2, method, "Version          : " + ((VersionNumber)tbs.Version.Value).IntValue);
+			Log(logger, 2, method, "Version          : " + ((VersionNumber)tbs.Version.InnerValue).IntValue);
 			Log(logger, 2, method, "Issuer           : " + KeyIdentifierHelper.NormalizeDistinguishedName(KeyIdentifierHelper.FormatDistinguishedName(tbs.Issuer.RdnSequence)));
 			Log(logger, 2, method, "SerialNumber     : " + StringUtil.ToHex(tbs.SerialNumber.Bytes));
 			Log(logger, 2, method, "Subject          : " + KeyIdentifierHelper.FormatDistinguishedName(tbs.Subject.RdnSequence));
@@ -769,7 +769,7 @@ namespace Ibe200.Database
 			{
 				SignatureRequest result = new SignatureRequest();
 
-				SignedData signedData = (SignedData)content.Content.Value;
+				SignedData signedData = (SignedData)content.Content.InnerValue;
 
 				// Find any digest algorithms, and pick the first one.  There should
 				// always be at least one.
@@ -930,7 +930,7 @@ namespace Ibe200.Database
 					Core.ObjectList chain = new Core.ObjectList();
 					for (int index = 0; index < this.additionalCertificates.Size(); index++)
 					{
-						chain.Add(StringUtil.ToBytes(((CertificateHandle)this.additionalCertificates.Get(index)).GetEncodedText()));
+						chain.Add(StringUtil.GetBytes(((CertificateHandle)this.additionalCertificates.Get(index)).GetEncodedText()));
 					}
 
 					uint chainStatus = KeyIdentifierHelper.ValidateChain(certificate, chain, "", "", 0, null, null, chainWarning, chainError);
@@ -1112,7 +1112,7 @@ namespace Ibe200.Database
 					EngineException engineError = (EngineException)ex;
 					throw new DbConnectionException(engineError, engineError.GetCode(), engineError.GetDescription());
 				}
-				throw new DbConnectionException(ex, ErrorCodes.ErrorCode196, EngineException.Describe(ex));
+				throw new DbConnectionException(ex, ErrorCodes.ErrorCode196, EngineException.GetMessage(ex));
 			}
 		}
 
@@ -1305,7 +1305,7 @@ namespace Ibe200.Database
 			HeaderEncoder2.ParseHeaders(headerList, headers);
 			for (int index = 0; index < headerList.Size(); index++)
 			{
-				KeyValueText header = (KeyValueText)headerList.GetItem(index);
+				KeyValueText header = (KeyValueText)headerList.Get(index);
 
 				if (header.KeyStartsWith("Content-Type"))
 				{

@@ -16,8 +16,8 @@ namespace Ibe200.Database
 		/// '-' near the end.
 		/// </summary>
 		private ByteBuffer pending = new ByteBuffer();
-		public static byte[] BeginMarker = StringUtil._StE("-----BEGIN CMS-----");
-      public static byte[] EndMarker = StringUtil._StE("-----END CMS-----");
+		public static byte[] BeginMarker = StringUtil.GetBytes("-----BEGIN CMS-----");
+      public static byte[] EndMarker = StringUtil.GetBytes("-----END CMS-----");
 
 		public byte[] GetOutputBuffer()
 		{
@@ -48,16 +48,16 @@ namespace Ibe200.Database
 		{
 			// Once the header has been found, the held tail must be exactly the end marker
 			// followed by whitespace.
-			if (headerFound && !ByteBuffer._xt(pending._B6C(), EndMarker))
+			if (headerFound && !ByteBuffer.EndsWith(pending.ToArray(), EndMarker))
 			{
 				throw new EngineException(10000, "Invalid PEM data.");
 			}
 			// Only when the stream ended before enough bytes arrived to decide on the marker; the
 			// held bytes are then plain data.
-			if (searchingHeader && !headerFound && pending._Afe() > 0)
+			if (searchingHeader && !headerFound && pending.Length() > 0)
 			{
-				byte[] held = pending._B6C();
-				pending._oBf();
+				byte[] held = pending.ToArray();
+				pending.Clear();
 				searchingHeader = headerFound = false;
 				return held;
 			}
@@ -80,21 +80,21 @@ namespace Ibe200.Database
 			// Let's find the header if we haven't yet
 			if (searchingHeader)
 			{
-				int needed = BeginMarker.Length - pending._Afe();
+				int needed = BeginMarker.Length - pending.Length();
 				// The marker may be split across reads, so only the bytes still missing are taken
 				// from this chunk.
 				if (count < needed)
 				{
 					needed = count;
 				}
-				pending._kJb(input, offset, offset+needed);
-				if (ByteBuffer._4Cf(BeginMarker, pending._B6C()))
+				pending.Append(input, offset, offset+needed);
+				if (ByteBuffer.StartsWith(BeginMarker, pending.ToArray()))
 				{
-					if (pending._Afe() == BeginMarker.Length)
+					if (pending.Length() == BeginMarker.Length)
 					{
 						headerFound = true;
 						searchingHeader = false; // header search is done
-						pending._oBf();
+						pending.Clear();
 						offset += needed;
 						count -= needed;
 						outputBuffer = input;
@@ -116,7 +116,7 @@ namespace Ibe200.Database
 					searchingHeader = false; // header wasn't found, stop searching
 					// Nothing beyond the held bytes remains; result false lets the caller use the
 					// input as it is.
-					if (needed == pending._Afe())
+					if (needed == pending.Length())
 					{
 						result = false;
 					}
@@ -124,27 +124,27 @@ namespace Ibe200.Database
 					{
 						// Returns the held bytes together with the rest of this chunk, so no input
 						// is lost when the marker does not match.
-						pending._kJb(input, offset + needed, count - needed);
-						outputBuffer = pending._B6C();
+						pending.Append(input, offset + needed, count - needed);
+						outputBuffer = pending.ToArray();
 						outputOffset = 0;
 						outputLength = outputBuffer.Length;
 						result = true;
 					}
 				}
-				pending._oBf();
+				pending.Clear();
 			}
 			
 			if (headerFound)
 			{
 				// The end marker was already started in an earlier chunk; every later byte belongs
 				// to the trailer and none to the body.
-				if (pending._Afe() > 0)
+				if (pending.Length() > 0)
 				{
-					pending._kJb(input, offset, offset + count);
-					if (pending._Afe() > EndMarker.Length)
+					pending.Append(input, offset, offset + count);
+					if (pending.Length() > EndMarker.Length)
 					{
 						// Everything after the end marker may only be spaces, tabs, CR or LF.
-						byte[] trailer = pending._lsB(EndMarker.Length);
+						byte[] trailer = pending.GetFrom(EndMarker.Length);
 						for (int i = 0; i < trailer.Length; i++)
 						{
 							if (trailer[i] != 0x20 && trailer[i] != 0x09 && trailer[i] != 0x0D &&
@@ -153,7 +153,7 @@ namespace Ibe200.Database
 								throw new EngineException(10000, "Invalid PEM data.");
 							}
 						}
-						pending._z7A(EndMarker.Length);
+						pending.RemoveLast(EndMarker.Length);
 					}
 					outputBuffer = ProcessorBase._RGA;
 					outputOffset = 0;
@@ -172,10 +172,10 @@ namespace Ibe200.Database
 				{
 					if (input[position] == 0x2D)
 					{
-						pending._kJb(input, position, offset + count);
-						if (pending._Afe() > EndMarker.Length)
+						pending.Append(input, position, offset + count);
+						if (pending.Length() > EndMarker.Length)
 						{
-							byte[] trailer = pending._lsB(EndMarker.Length);
+							byte[] trailer = pending.GetFrom(EndMarker.Length);
 							for (int j = 0; j < trailer.Length; j++)
 							{
 								if (trailer[j] != 0x20 && trailer[j] != 0x09 && trailer[j] != 0x0D &&
@@ -184,7 +184,7 @@ namespace Ibe200.Database
 									throw new EngineException(10000, "Invalid PEM data.");
 								}
 							}
-							pending._z7A(EndMarker.Length);
+							pending.RemoveLast(EndMarker.Length);
 						}
 						outputBuffer = input;
 						outputOffset = offset;

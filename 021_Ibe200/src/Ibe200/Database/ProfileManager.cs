@@ -70,7 +70,7 @@ namespace Ibe200.Database
         public static string EncodePartnerDirectory (string directory)
         {
             Base64Encoder replacer = new Base64Encoder(null, new Object());
-            replacer.SetDecodedData(StringUtil.ToBytes(directory));
+            replacer.SetDecodedData(StringUtil.GetBytes(directory));
             replacer.SetFormat(3);
             replacer.SetAction(2);
             string temp = StringUtil.FromBytes(replacer.GetEncodedData());
@@ -178,7 +178,7 @@ namespace Ibe200.Database
                 dir.AppendChar(c);
             }
             Base64Encoder replacer = new Base64Encoder(null, this);
-            replacer.SetEncodedData(StringUtil.ToBytes(dir.ToText()));
+            replacer.SetEncodedData(StringUtil.GetBytes(dir.ToText()));
             replacer.SetFormat(3);
             replacer.SetAction(1);
             return StringUtil.FromBytes(replacer.GetDecodedData());
@@ -259,7 +259,7 @@ namespace Ibe200.Database
         /// </summary>
         private void LoadConfig(string config_file, string root, bool aggregate) {
             _tree.Reset();
-            _tree.SetBuildDom(true);
+            _tree.SetBuildTree(true);
             int num_nodes = 0;
             if (aggregate) _tree.SetInputFile(config_file);
             else _tree.SetInputData(config_file);
@@ -351,7 +351,7 @@ namespace Ibe200.Database
         /// Overwrites me.cfg with the current properties. DataDir is never written here.
         /// </summary>
         private void SaveSelfProfile() {
-            byte[] config = StringUtil.ToBytes(BuildConfig("MyInfo", false).ToText());
+            byte[] config = StringUtil.GetBytes(BuildConfig("MyInfo", false).ToText());
             string filename = _dataDir + FilePath.Separator + SelfConfigFile;
             FileOutputStream spr = null;
             try {
@@ -483,7 +483,7 @@ namespace Ibe200.Database
             }
 
             // DataDir is not written into partner.cfg; only exports carry it.
-            byte[] config = StringUtil.ToBytes(BuildConfig("PartnerInfo", false).ToText());
+            byte[] config = StringUtil.GetBytes(BuildConfig("PartnerInfo", false).ToText());
             string filename = _dataDir + FilePath.Separator + tempS + FilePath.Separator + PartnerConfigFile;
             FileOutputStream spr = null;
             try {
@@ -1114,7 +1114,7 @@ namespace Ibe200.Database
         public void ResetState ()
         {
             _tree.Reset();
-            _tree.SetBuildDom(true);
+            _tree.SetBuildTree(true);
             _dataDir = "";
             _partnerName = "";
             _createDirs = true;

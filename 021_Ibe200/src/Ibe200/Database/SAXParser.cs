@@ -648,7 +648,7 @@ namespace Ibe200.Database{
 	}
 }
 namespace Ibe200.Database{
-#if EDI_TRANSPORT
+#if EDI_AS2
 	internal class MessageContent : ContentTypeParser {
 		public MessageContent(bool flag, RequestContextBase context) : base(flag, context) {
 		}

@@ -938,7 +938,7 @@ namespace Ibe200.Database
 			StreamHelper result = session.CreateOutputStream(activeInput, true, false, false, IncludeInternalHeaders ? MimeHeaderText : "", ApplyBase64Encoding, 0);
 			try {
 				if (IncludeHeaders) {
-					activeOutput.WriteBytes(StringUtil.ToBytes(session.GetContentHeaders()));
+					activeOutput.Write(StringUtil.GetBytes(session.GetContentHeaders()));
 				} else {
 					SetOutputHeadersFromText(session.GetContentHeaders());
 				}
@@ -948,7 +948,7 @@ namespace Ibe200.Database
 					activeOutput.Write(buffer, 0, count);
 				}
 			} catch (IOException ex) {
-				throw new EngineException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + EngineException.FormatMessage(ex, true) + ").");
+				throw new EngineException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + EngineException.GetMessage(ex, true) + ").");
 			}
 		}
 		public void SignCore()
@@ -977,7 +977,7 @@ namespace Ibe200.Database
 			StreamHelper result = session.CreateOutputStream(activeInput, false, false, true, IncludeInternalHeaders ? MimeHeaderText : "", ApplyBase64Encoding, 0);
 			try {
 				if (IncludeHeaders) {
-					activeOutput.WriteBytes(StringUtil.ToBytes(session.GetContentHeaders()));
+					activeOutput.Write(StringUtil.GetBytes(session.GetContentHeaders()));
 				} else {
 					SetOutputHeadersFromText(session.GetContentHeaders());
 				}
@@ -987,7 +987,7 @@ namespace Ibe200.Database
 					activeOutput.Write(buffer, 0, count);
 				}
 			} catch (IOException ex) {
-				throw new EngineException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + EngineException.FormatMessage(ex, true) + ").");
+				throw new EngineException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + EngineException.GetMessage(ex, true) + ").");
 			}
 		}
 		public void EncryptAndSignCore()
@@ -1023,7 +1023,7 @@ namespace Ibe200.Database
 			StreamHelper result = session.CreateOutputStream(activeInput, true, false, true, MimeHeaderText, ApplyBase64Encoding, 0);
 			try {
 				if (IncludeHeaders) {
-					activeOutput.WriteBytes(StringUtil.ToBytes(session.GetContentHeaders()));
+					activeOutput.Write(StringUtil.GetBytes(session.GetContentHeaders()));
 				} else {
 					SetOutputHeadersFromText(session.GetContentHeaders());
 				}
@@ -1033,7 +1033,7 @@ namespace Ibe200.Database
 					activeOutput.Write(buffer, 0, count);
 				}
 			} catch (IOException ex) {
-				throw new EngineException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + EngineException.FormatMessage(ex, true) + ").");
+				throw new EngineException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + EngineException.GetMessage(ex, true) + ").");
 			}
 		}
 		public void VerifyCore()
@@ -1128,7 +1128,7 @@ namespace Ibe200.Database
 		{
 			ContentInfo info = new ContentInfo();
 			info.Decode(data);
-			SignedData signedData = (SignedData) info.Content.Value;
+			SignedData signedData = (SignedData) info.Content.InnerValue;
 			TextBuilder builder = new TextBuilder();
 			for (int i = 0; i < signedData.Certificates.Size(); i++) {
 				ExtendedCertificateOrCertificate entry = (ExtendedCertificateOrCertificate) signedData.Certificates.Get(i);
@@ -1255,7 +1255,7 @@ namespace Ibe200.Database
 			OwnsInputStream = OwnsOutputStream = false;
 			activeInput = InputStream;
 			if (activeInput == null) {
-				if (!StringUtil.IsEmpty(inputFileName)) {
+				if (!StringUtil.IsNullOrEmpty(inputFileName)) {
 					try {
 						activeInput = StreamHelper.Wrap(new BufferedStreamReader(StreamHelper.Adapt(new FileInputStream(inputFileName))));
 					} catch (FileNotFoundException ex) {
@@ -1268,7 +1268,7 @@ namespace Ibe200.Database
 			}
 			activeOutput = OutputStream;
 			if (activeOutput == null) {
-				if (!StringUtil.IsEmpty(outputFileName)) {
+				if (!StringUtil.IsNullOrEmpty(outputFileName)) {
 					try {
 						activeOutput = StreamHelper.Wrap(new FileWriterWrapper(StreamHelper.Adapt(new FileOutputStream(outputFileName))));
 					} catch (FileNotFoundException ex) {
@@ -1306,7 +1306,7 @@ namespace Ibe200.Database
 					activeOutput = null;
 				}
 			} catch (IOException ex) {
-				throw new EngineException(0, "Error writing data (" + EngineException.FormatMessage(ex, true) + ").");
+				throw new EngineException(0, "Error writing data (" + EngineException.GetMessage(ex, true) + ").");
 			}
 		}
 		protected internal void CheckDigitalIdSpecified()
@@ -1345,7 +1345,7 @@ namespace Ibe200.Database
 					SetOutputHeadersFromText(session.GetContentHeaders());
 					return;
 				} catch (IOException ex) {
-					throw new EngineException(ErrorCodes.ErrorCode220, "Unable to encrypt stream(" + EngineException.FormatMessage(ex, true) + ").");
+					throw new EngineException(ErrorCodes.ErrorCode220, "Unable to encrypt stream(" + EngineException.GetMessage(ex, true) + ").");
 				}
 			} finally {
 				CloseStreams();
@@ -1384,7 +1384,7 @@ namespace Ibe200.Database
 				SetOutputHeadersFromText(decoder.GetCurrentHeaders());
 				RecipientCertificate = decoder.GetVerifierCertificate();
 				VerifiedCertificates = decoder.GetSignerCertificates();
-				DigestValue = StringUtil.Decode(decoder.GetUnhashedBytes());
+				DigestValue = StringUtil.DecodeBase64(decoder.GetUnhashedBytes());
 			} finally {
 				CloseStreams();
 			}
@@ -1465,11 +1465,11 @@ namespace Ibe200.Database
 				}
 			} else if (operation == 3 || operation == 4) {
 				string[] detected = null;
-				if (ApplyContentHeaders && InputStream == null && !StringUtil.IsEmpty(inputFileName)) {
+				if (ApplyContentHeaders && InputStream == null && !StringUtil.IsNullOrEmpty(inputFileName)) {
 					detected = ContentTypeParser.FromFileName(inputFileName);
 				}
 				if (ApplyContentHeaders) {
-					if (detected != null || !StringUtil.IsEmpty(InputContentTransferEncoding) || IndexOfHeader(headers, "Content-Transfer-Encoding") >= 0) {
+					if (detected != null || !StringUtil.IsNullOrEmpty(InputContentTransferEncoding) || IndexOfHeader(headers, "Content-Transfer-Encoding") >= 0) {
 						decodeInputTransfer = true;
 					}
 				}
@@ -1484,20 +1484,20 @@ namespace Ibe200.Database
 						headers.Add(new KeyValueText("Content-Type", detected[0]));
 					}
 				}
-				if (!StringUtil.IsEmpty(InputContentType)) {
+				if (!StringUtil.IsNullOrEmpty(InputContentType)) {
 					int index = IndexOfHeader(headers, "Content-Type");
 					if (index < 0) {
 						headers.Add(new KeyValueText("Content-Type", InputContentType));
 					} else {
-						((KeyValueText) headers.ElementAt(index)).SetValue(InputContentType);
+						((KeyValueText) headers.Get(index)).SetValue(InputContentType);
 					}
 				}
-				if (!StringUtil.IsEmpty(InputContentTransferEncoding)) {
+				if (!StringUtil.IsNullOrEmpty(InputContentTransferEncoding)) {
 					int index = IndexOfHeader(headers, "Content-Transfer-Encoding");
 					if (index < 0) {
 						headers.Add(new KeyValueText("Content-Transfer-Encoding", InputContentTransferEncoding));
 					} else {
-						((KeyValueText) headers.ElementAt(index)).SetValue(InputContentTransferEncoding);
+						((KeyValueText) headers.Get(index)).SetValue(InputContentTransferEncoding);
 					}
 				}
 			}

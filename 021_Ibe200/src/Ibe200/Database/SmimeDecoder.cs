@@ -130,7 +130,7 @@ namespace Ibe200.Database
                 return new byte[0];
             }
 
-            return StringUtil.FormatDigest(_digest, false);
+            return StringUtil.Base64Encode(_digest, false);
         }
 
         public byte[] GetUnhashedBytes()
@@ -140,7 +140,7 @@ namespace Ibe200.Database
                 return new byte[0];
             }
 
-            return StringUtil.FormatDigest(_digest, false);
+            return StringUtil.Base64Encode(_digest, false);
         }
 
         public void SetDigestAlgorithm(int value)
@@ -984,7 +984,7 @@ namespace Ibe200.Database
             }
             catch (Exception ex)
             {
-                throw new EngineException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + EngineException.Describe(ex));
+                throw new EngineException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + EngineException.GetMessage(ex));
             }
         }
 
@@ -1144,12 +1144,12 @@ namespace Ibe200.Database
             headers = new ObjectList();
             error = new string[1];
             HeaderEncoder2.ParseHeaders(headers, text, error);
-            if (error[0] != null || headers.GetCount() == 0)
+            if (error[0] != null || headers.Size() == 0)
             {
                 return false;
             }
 
-            for (int i = 0; i < headers.GetCount(); i++)
+            for (int i = 0; i < headers.Size(); i++)
             {
                 string key = ((KeyValueText)headers.Get(i)).GetKey();
                 for (int j = 0; j < key.Length; j++)
@@ -1180,7 +1180,7 @@ namespace Ibe200.Database
         {
             if (_logger != null && _logger.IsEnabled())
             {
-                byte[] bytes = StringUtil.ToBytes(text);
+                byte[] bytes = StringUtil.GetBytes(text);
                 _logger.LogData(tag, bytes, 0, bytes.Length);
             }
         }

@@ -78,7 +78,7 @@ namespace Ibe200.Database
 						headers += "\r\n\r\n";
 					}
 				}
-				byte[] array = StringUtil._D3E(headers);
+				byte[] array = StringUtil.GetBytes(headers);
 				_logger._LdE(_name, array, 0, array.Length);
 			}
 		}

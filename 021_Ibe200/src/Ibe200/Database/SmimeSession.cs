@@ -65,20 +65,20 @@ namespace Ibe200.Database
 
 		public CertificateHandle GetSigner()
 		{
-			if (_signers._zNE() <= 0)
+			if (_signers.Size() <= 0)
 			{
 				return null;
 			}
-			return (CertificateHandle) _signers._ikd(0);
+			return (CertificateHandle) _signers.Get(0);
 		}
 
 		public CertificateHandle GetSecondSigner()
 		{
-			if (_signers._zNE() <= 1)
+			if (_signers.Size() <= 1)
 			{
 				return null;
 			}
-			return (CertificateHandle) _signers._ikd(1);
+			return (CertificateHandle) _signers.Get(1);
 		}
 
 		public void SetSecondSigner(CertificateHandle certificate)
@@ -86,11 +86,11 @@ namespace Ibe200.Database
 			if (certificate != null)
 			{
 				// Pads the list with nulls so that index 1 exists. A null certificate is ignored.
-				while (_signers._zNE() < 2)
+				while (_signers.Size() < 2)
 				{
 					_signers.Add((object) null);
 				}
-				_signers._tNb(certificate, 1);
+				_signers.SetAt(certificate, 1);
 			}
 		}
 
@@ -98,13 +98,13 @@ namespace Ibe200.Database
 		{
 			if (certificate != null)
 			{
-				if (_signers._zNE() == 0)
+				if (_signers.Size() == 0)
 				{
 					_signers.Add((object) certificate);
 				}
 				else
 				{
-					_signers._tNb(certificate, 0);
+					_signers.SetAt(certificate, 0);
 				}
 			}
 		}
@@ -166,9 +166,9 @@ namespace Ibe200.Database
 		public string GetCipherName()
 		{
 			string name = OidMap.ToAlgorithmName(_cipher);
-			if (!StringUtil._DRA(name))
+			if (!StringUtil.IsNullOrEmpty(name))
 			{
-				if (StringUtil._YKe(name, "AES") || StringUtil._YKe(name, "RC2"))
+				if (StringUtil.EqualsIgnoreCase(name, "AES") || StringUtil.EqualsIgnoreCase(name, "RC2"))
 				{
 					name = name + "CBC" + _keyLength;
 				}
@@ -183,7 +183,7 @@ namespace Ibe200.Database
 		public void SetCipherName(string name)
 		{
 			name = name.ToUpper(CultureInfo.InvariantCulture);
-			_cipher = StringUtil._ypE(name);
+			_cipher = StringUtil.Normalize(name);
 			// The OID alternatives in the later RC2 branches can never match, because the first
 			// branch already takes that OID. A bare RC2 OID therefore resolves to 40 bits.
 			if (_cipher.Equals("RC2CBC40") || _cipher.Equals("1.2.840.113549.3.2"))
@@ -373,7 +373,7 @@ namespace Ibe200.Database
 		/// </summary>
 		public Core.StreamHelper CreateOutputStream(Core.StreamHelper input, bool encrypt, bool compress, bool sign, string headers, bool encode, int digestId)
 		{
-			if (!StringUtil._DRA(headers))
+			if (!StringUtil.IsNullOrEmpty(headers))
 			{
 				Log(_logger, 2, "Input headers: " + headers);
 			}
@@ -502,7 +502,7 @@ namespace Ibe200.Database
 			{
 				Log(_logger, 1, "Beginning encryption");
 				// Encrypted output always ends the chain, so base64 here follows encode directly.
-				output = new CmsEncryptStream(output, _contentHeaders, _recipients, _recipients._zNE(), _cipher, _keyLength, _padding, _hashName, _keyIdentifier, _recipientKey, _encryptionFlags, _logger);
+				output = new CmsEncryptStream(output, _contentHeaders, _recipients, _recipients.Size(), _cipher, _keyLength, _padding, _hashName, _keyIdentifier, _recipientKey, _encryptionFlags, _logger);
 				_contentHeaders = "Mime-Version: 1.0\r\n";
 				_contentHeaders += "Content-Type: application/pkcs7-mime; smime-type=enveloped-data; name=\"smime.p7m\"\r\n";
 				if (encode)
@@ -617,7 +617,7 @@ namespace Ibe200.Database
 		/// </summary>
 		private string GenerateBoundary()
 		{
-			byte[] seed = StringUtil._R7b(GetHashCode());
+			byte[] seed = StringUtil.IntToBytes(GetHashCode());
 			Base64Encoder encoder = new Base64Encoder(null, new object());
 			encoder._CdC(seed);
 			try
@@ -628,7 +628,7 @@ namespace Ibe200.Database
 			catch (EngineException)
 			{
 			}
-			return "boundary" + StringUtil._YEf(encoder._6Ye());
+			return "boundary" + StringUtil.GetString(encoder._6Ye());
 		}
 
 		private static void Log(ILogSink logger, int level, string message)

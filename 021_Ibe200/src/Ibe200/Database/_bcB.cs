@@ -20,6 +20,7 @@ namespace Ibe200.Database
         void FireError(int errorCode, string description);
         void FireLog(string logType, byte[] logMessage);
     }
+#if EDI_TRANSPORT
     /// <summary>
     /// Segment parse callbacks. Every callback carries the same id and index first, so a handler
     /// can tie open, data and close calls for one element together.
@@ -48,6 +49,8 @@ namespace Ibe200.Database
         void OnMessageHeader(string id, int index, string tag, string controlNumber, string code, string segment);
         void OnMessageFooter(string id, int index, string tag, string controlNumber, string segment);
     }
+#endif
+#if EDI_TRANSPORT
     /// <summary>
     /// A byte stream combined with connection settings. The Set calls configure it and the read and
     /// write calls move data.
@@ -84,6 +87,8 @@ namespace Ibe200.Database
         void Flush();
         void SetDirty(bool dirty);
     }
+#endif
+#if EDI_TRANSPORT
     /// <summary>
     /// A file sink that can report progress. The cancel array lets the handler stop the chunked
     /// write.
@@ -93,6 +98,7 @@ namespace Ibe200.Database
         void SetFileName(string fileName);
         void ReportFileChunk(long offset, int length, int percent, bool[] cancel);
     }
+#endif
     /// <summary>
     /// The last flag on each write tells the receiver that no further data follows for that unit.
     /// </summary>
@@ -146,6 +152,7 @@ namespace Ibe200.Database
         void ReportFlagged(string name, bool[] flags);
         void ReportSignedBlock(string issuer, string serialNumber, string keyId, byte[] data);
     }
+#if EDI_TRANSPORT
     /// <summary>
     /// Receive-state control. Start and Stop bracket the period in which ConsumeBytes is fed data.
     /// </summary>
@@ -163,6 +170,8 @@ namespace Ibe200.Database
         void SetLabel(string label);
         void SetOffset(long offset);
     }
+#endif
+#if EDI_TRANSPORT
     /// <summary>
     /// FTP client events. Each transfer callback carries both the local and remote file names, so
     /// concurrent transfers can be told apart.
@@ -181,6 +190,7 @@ namespace Ibe200.Database
         /// </summary>
         void FireTransfer(int direction, string localFile, string remoteFile, long bytesTransferred, int percentDone, byte[] text, bool[] cancel);
     }
+#endif
     public interface IMessageWriter
     {
         void WriteStatus(int code, string text);

@@ -82,10 +82,12 @@ namespace Ibe200.Database
         void ReportSocketNotice(int code, string text);
         void CloseSocket();
     }
+#if EDI_TRANSPORT
     interface INodeFactory : IResolver, IWriterBase, IByteSource
     {
         BigDecimalText CreateNode();
     }
+#endif
     /// <summary>
     /// Inherits IBaseEvents both directly and through ITransferStatusEvents. C# merges these into
     /// one set of SSL callbacks.

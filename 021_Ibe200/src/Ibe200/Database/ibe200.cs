@@ -192,7 +192,7 @@ namespace Ibe200.Database {
 			signedData.Version.Value = 1;
 			signedData.DigestAlgorithms.AddChild(digestAlgorithm);
 			signedData.EncapContentInfo.ContentType.Value = this.contentTypeOid;
-			signedData.EncapContentInfo.Content.Element = new ConstructedOctetString();
+			signedData.EncapContentInfo.Content.InnerValue = new ConstructedOctetString();
 			signedData.EncapContentInfo.Content.SetPresent(true);
 			signedData.Certificates.SetPresent(this.includeCertificates);
 			if (!isFinal) {
@@ -215,7 +215,7 @@ namespace Ibe200.Database {
 			}
 			MimeSignatureVerifier.LogCertificates(this.log, "SIGN", signedData);
 			MimeSignatureVerifier.LogSignerInfos(this.log, "SIGN", signedData);
-			EncodedOutput encoded = new ContentInfo { ContentType = { Value = "1.2.840.113549.1.7.2" }, Content = { Element = signedData } }.Encode();
+			EncodedOutput encoded = new ContentInfo { ContentType = { Value = "1.2.840.113549.1.7.2" }, Content = { InnerValue = signedData } }.Encode();
 			// The split at ContentOffset puts everything before the encapsulated content in the
 			// prefix and everything after it in the suffix.
 			this.prefix = StringUtil.SubArray(encoded.Bytes, 0, encoded.ContentOffset);
@@ -490,6 +490,7 @@ namespace Ibe200.Database {
 			}
 		}
 	}
+#if EDI_TRANSPORT
 	internal class SignerWrapper : PgpSignerBase {
 		internal SecureMailMessage signer;
 		
@@ -639,6 +640,8 @@ namespace Ibe200.Database {
 			return base.GetOption(item);
 		}
 	}
+#endif
+#if EDI_TRANSPORT
 	/// <summary>
 	/// Same as SignerWrapper, but when UseTempFile is on, input and output go through files instead
 	/// of memory.
@@ -949,6 +952,8 @@ namespace Ibe200.Database {
 			return base.GetOption(item);
 		}
 	}
+#endif
+#if EDI_TRANSPORT
 	internal class SignedDataVerifier : PgpDecryptorBase {
 		internal SecureMailMessage verifier;
 		public SignedDataVerifier(
@@ -1084,4 +1089,5 @@ namespace Ibe200.Database {
 			return base.GetOption(item);
 		}
 	}
+#endif
 }

@@ -8,7 +8,7 @@ namespace Ibe200.Database
 	/// one. A name may carry an index or parameter in brackets or parentheses, for example
 	/// "FromId[2]=x" or "GetFieldValue(path)".
 	/// </summary>
-	class ConfigItem
+	partial class ConfigItem
 	{
 		private readonly string name;
 		private readonly string parameter;

@@ -7,7 +7,7 @@ namespace Ibe200.Database
 	/// <summary>
 	/// Small helpers the engine uses for its keyed tables, and for opening text files.
 	/// </summary>
-	static class HashtableHelper
+	static partial class HashtableHelper
 	{
 		/// <summary>Adds or replaces the value under the key; a null key or value is ignored.</summary>
 		public static void Put(Hashtable table, object key, object value)

@@ -9,7 +9,7 @@ namespace Ibe200.Database
 	/// String and byte helpers shared by the engine. Substring takes a begin and an end index (the
 	/// end is exclusive); text without a named encoding is UTF-8.
 	/// </summary>
-	static class StringUtil
+	static partial class StringUtil
 	{
 		public static bool IsNullOrEmpty(string text)
 		{

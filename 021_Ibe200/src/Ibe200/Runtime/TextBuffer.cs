@@ -8,7 +8,7 @@ namespace Ibe200.Database
 	/// SetBytes come back unchanged from GetBytes, and read as UTF-8 text; text comes back from
 	/// GetBytes as UTF-8. A read position serves the scanning helpers.
 	/// </summary>
-	class TextBuffer
+	partial class TextBuffer
 	{
 		private StringBuilder text = new StringBuilder();
 		private byte[] bytes;

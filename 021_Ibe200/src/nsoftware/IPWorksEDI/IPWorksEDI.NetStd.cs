@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Microsoft.AspNetCore.Http;
 
 namespace nsoftware.IPWorksEDI {
 	#region Event Args Classes

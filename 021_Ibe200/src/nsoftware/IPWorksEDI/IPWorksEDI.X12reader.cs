@@ -85,10 +85,10 @@ namespace nsoftware.IPWorksEDI
 			try {
 				this.syncObj = new object();
 				this.obj = new EdiReaderCore(this, this.syncObj);
-				this.obj.SetBuildDom(0);
-				this.obj.SetInputData("");
-				this.obj.SetSchemaFormat(0);
-				this.obj.SetXPath("");
+				this.obj.SetMode2(0);
+				this.obj.SetExtraData("");
+				this.obj.SetPosition(0);
+				this.obj.ValidatePath("");
 			}
 			catch (EngineException e) {
 			}
@@ -123,7 +123,7 @@ namespace nsoftware.IPWorksEDI
 		private void DoLicenseCheck()
 		{
 			try {
-				LicenseManager.Validate(((Int32) 60),typeof(X12reader),this.rtk);
+				LicenseManager.CheckLicense(((Int32) 60),typeof(X12reader),this.rtk);
 			} catch (LicenseException e) {
 				string title = "IPWorks EDI 2020 (X12reader)" ;
 				string error = e.Message;
@@ -529,8 +529,8 @@ obj.SetEventError(ce);
 			if (OnError != null)
 			{
 				X12readerErrorEventArgs e = new X12readerErrorEventArgs();
-				e._ErrorCode = ce.GetErrorCode();
-				e._Description = ce.GetErrorDescription();
+				e._ErrorCode = ce.GetCode();
+				e._Description = ce.GetDescription();
 				OnError(this, e);
 			}
 		}
@@ -581,7 +581,7 @@ obj.SetEventError(ce);
 			get {
 				try {
 					// Casts the engine's int straight to the enum with no range check.
-					return (X12readerBuildDOMs)(this.obj.GetBuildDom());
+					return (X12readerBuildDOMs)(this.obj.GetMode2());
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -589,7 +589,7 @@ obj.SetEventError(ce);
 			}
 			set {
 				try {
-					this.obj.SetBuildDom((Int32) value);
+					this.obj.SetMode2((Int32) value);
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -606,7 +606,7 @@ obj.SetEventError(ce);
 		public string EDIStandardVersion {
 			get {
 				try {
-					return this.obj.GetEdiStandardVersion();
+					return this.obj.GetStrategyName();
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -623,7 +623,7 @@ obj.SetEventError(ce);
 		public string ExtraData {
 			get {
 				try {
-					return this.obj.GetExtraData();
+					return this.obj.GetPendingSegmentText();
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -640,7 +640,7 @@ obj.SetEventError(ce);
 		public string InputData {
 			get {
 				try {
-					return this.obj.GetInputData();
+					return this.obj.GetExtraData();
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -648,7 +648,7 @@ obj.SetEventError(ce);
 			}
 			set {
 				try {
-					this.obj.SetInputData(value);
+					this.obj.SetExtraData(value);
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -665,7 +665,7 @@ obj.SetEventError(ce);
 		public string InputFile {
 			get {
 				try {
-					return this.obj.GetInputFile();
+					return this.obj.GetInputFilePath();
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -673,7 +673,7 @@ obj.SetEventError(ce);
 			}
 			set {
 				try {
-					this.obj.SetInputFile(value);
+					this.obj.SetInputFilePath(value);
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -690,7 +690,7 @@ obj.SetEventError(ce);
 		public long Offset {
 			get {
 				try {
-					return this.obj.GetOffset();
+					return this.obj.GetCharactersRead();
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -707,7 +707,7 @@ obj.SetEventError(ce);
 		public X12readerSchemaFormats SchemaFormat {
 			get {
 				try {
-					return (X12readerSchemaFormats)(this.obj.GetSchemaFormat());
+					return (X12readerSchemaFormats)(this.obj.GetPosition());
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -715,7 +715,7 @@ obj.SetEventError(ce);
 			}
 			set {
 				try {
-					this.obj.SetSchemaFormat((Int32) value);
+					this.obj.SetPosition((Int32) value);
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -732,7 +732,7 @@ obj.SetEventError(ce);
 		public int XChildren {
 			get {
 				try {
-					return this.obj.GetXChildren();
+					return this.obj.GetSelectedNodeChildCount();
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -750,7 +750,7 @@ obj.SetEventError(ce);
 				try {
 					// A new EDIElementList wrapper is built on every get, so reads made at
 					// different times can reflect different segments.
-					return new EDIElementList(this.obj.GetXElements(), true);
+					return new EDIElementList(this.obj.GetSegmentCollection(), true);
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -767,7 +767,7 @@ obj.SetEventError(ce);
 		public string XPath {
 			get {
 				try {
-					return this.obj.GetXPath();
+					return this.obj.GetCurrentPath();
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -775,7 +775,7 @@ obj.SetEventError(ce);
 			}
 			set {
 				try {
-					this.obj.SetXPath(value);
+					this.obj.ValidatePath(value);
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -792,7 +792,7 @@ obj.SetEventError(ce);
 		public string XSegment {
 			get {
 				try {
-					return this.obj.GetXSegment();
+					return this.obj.GetSelectedNodeName();
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -809,7 +809,7 @@ obj.SetEventError(ce);
 		public int XSegmentNumber {
 			get {
 				try {
-					return this.obj.GetXSegmentNumber();
+					return this.obj.GetSelectedSegmentIndex();
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -827,7 +827,7 @@ obj.SetEventError(ce);
 			get {
 				try {
 					// Casts the engine's int straight to the enum with no range check.
-					return (X12readerXSegmentTypes)(this.obj.GetXSegmentType());
+					return (X12readerXSegmentTypes)(this.obj.GetSelectedNodeType());
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -844,7 +844,7 @@ obj.SetEventError(ce);
 		public string XTag {
 			get {
 				try {
-					return this.obj.GetXTag();
+					return this.obj.GetSelectedNodeTag();
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -861,7 +861,7 @@ obj.SetEventError(ce);
 		public string XTransactionCode {
 			get {
 				try {
-					return this.obj.GetXTransactionCode();
+					return this.obj.GetSelectedNodeText();
 				}
 				catch (EngineException ex) {
 					throw new IPWorksEDIX12readerException(ex);
@@ -882,7 +882,7 @@ obj.SetEventError(ce);
 				rtk_pass = true;
 			}
 			try {
-				this.obj.CompileSchema(xsdSchema, binSchema);
+				this.obj.BuildLoopReference(xsdSchema, binSchema);
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIX12readerException(ex);
@@ -911,7 +911,7 @@ obj.SetEventError(ce);
 			() => {
 				EngineException ex = null;
 				try {
-					this.obj.CompileSchema(xsdSchema, binSchema);
+					this.obj.BuildLoopReference(xsdSchema, binSchema);
 				}
 				catch (EngineException tex) {
 					ex = tex;
@@ -923,8 +923,8 @@ obj.SetEventError(ce);
 					if (CompileSchemaCompleted != null) {
 						X12readerAsyncCompletedEventArgs e = new X12readerAsyncCompletedEventArgs();
 						if (ex != null) {
-							e._ErrorCode = ex.GetErrorCode();
-							e._Description = ex.GetErrorDescription();
+							e._ErrorCode = ex.GetCode();
+							e._Description = ex.GetDescription();
 						}
 						CompileSchemaCompleted(this, e);
 					}
@@ -963,7 +963,7 @@ obj.SetEventError(ce);
 				rtk_pass = true;
 			}
 			try {
-				return this.obj.DisplaySchemaInfo();
+				return this.obj.GetPrintedSchemas();
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIX12readerException(ex);
@@ -991,7 +991,7 @@ obj.SetEventError(ce);
 				string ret = null;
 				EngineException ex = null;
 				try {
-					ret = this.obj.DisplaySchemaInfo();
+					ret = this.obj.GetPrintedSchemas();
 				}
 				catch (EngineException tex) {
 					ex = tex;
@@ -1001,8 +1001,8 @@ obj.SetEventError(ce);
 					if (DisplaySchemaInfoCompleted != null) {
 						X12readerAsyncCompletedEventArgs e = new X12readerAsyncCompletedEventArgs();
 						if (ex != null) {
-							e._ErrorCode = ex.GetErrorCode();
-							e._Description = ex.GetErrorDescription();
+							e._ErrorCode = ex.GetCode();
+							e._Description = ex.GetDescription();
 						}
 						DisplaySchemaInfoCompleted(this, e);
 					}
@@ -1021,7 +1021,7 @@ obj.SetEventError(ce);
 				rtk_pass = true;
 			}
 			try {
-				return this.obj.DisplayXmlInfo();
+				return this.obj.GetDocumentXml();
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIX12readerException(ex);
@@ -1047,7 +1047,7 @@ obj.SetEventError(ce);
 				string ret = null;
 				EngineException ex = null;
 				try {
-					ret = this.obj.DisplayXmlInfo();
+					ret = this.obj.GetDocumentXml();
 				}
 				catch (EngineException tex) {
 					ex = tex;
@@ -1057,8 +1057,8 @@ obj.SetEventError(ce);
 					if (DisplayXMLInfoCompleted != null) {
 						X12readerAsyncCompletedEventArgs e = new X12readerAsyncCompletedEventArgs();
 						if (ex != null) {
-							e._ErrorCode = ex.GetErrorCode();
-							e._Description = ex.GetErrorDescription();
+							e._ErrorCode = ex.GetCode();
+							e._Description = ex.GetDescription();
 						}
 						DisplayXMLInfoCompleted(this, e);
 					}
@@ -1077,7 +1077,7 @@ obj.SetEventError(ce);
 				rtk_pass = true;
 			}
 			try {
-				this.obj.Flush();
+				this.obj.CheckDocumentComplete();
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIX12readerException(ex);
@@ -1102,7 +1102,7 @@ obj.SetEventError(ce);
 			() => {
 				EngineException ex = null;
 				try {
-					this.obj.Flush();
+					this.obj.CheckDocumentComplete();
 				}
 				catch (EngineException tex) {
 					ex = tex;
@@ -1112,8 +1112,8 @@ obj.SetEventError(ce);
 					if (FlushCompleted != null) {
 						X12readerAsyncCompletedEventArgs e = new X12readerAsyncCompletedEventArgs();
 						if (ex != null) {
-							e._ErrorCode = ex.GetErrorCode();
-							e._Description = ex.GetErrorDescription();
+							e._ErrorCode = ex.GetCode();
+							e._Description = ex.GetDescription();
 						}
 						FlushCompleted(this, e);
 					}
@@ -1130,7 +1130,7 @@ obj.SetEventError(ce);
 				rtk_pass = true;
 			}
 			try {
-				return this.obj.GenerateAck();
+				return this.obj.ThrowNotImplemented();
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIX12readerException(ex);
@@ -1158,7 +1158,7 @@ obj.SetEventError(ce);
 				string ret = null;
 				EngineException ex = null;
 				try {
-					ret = this.obj.GenerateAck();
+					ret = this.obj.ThrowNotImplemented();
 				}
 				catch (EngineException tex) {
 					ex = tex;
@@ -1168,8 +1168,8 @@ obj.SetEventError(ce);
 					if (GenerateAckCompleted != null) {
 						X12readerAsyncCompletedEventArgs e = new X12readerAsyncCompletedEventArgs();
 						if (ex != null) {
-							e._ErrorCode = ex.GetErrorCode();
-							e._Description = ex.GetErrorDescription();
+							e._ErrorCode = ex.GetCode();
+							e._Description = ex.GetDescription();
 						}
 						GenerateAckCompleted(this, e);
 					}
@@ -1188,7 +1188,7 @@ obj.SetEventError(ce);
 				rtk_pass = true;
 			}
 			try {
-				return this.obj.HasXPath(XPath);
+				return this.obj.PathExists(XPath);
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIX12readerException(ex);
@@ -1217,7 +1217,7 @@ obj.SetEventError(ce);
 				bool ret = false;
 				EngineException ex = null;
 				try {
-					ret = this.obj.HasXPath(XPath);
+					ret = this.obj.PathExists(XPath);
 				}
 				catch (EngineException tex) {
 					ex = tex;
@@ -1227,8 +1227,8 @@ obj.SetEventError(ce);
 					if (HasXPathCompleted != null) {
 						X12readerAsyncCompletedEventArgs e = new X12readerAsyncCompletedEventArgs();
 						if (ex != null) {
-							e._ErrorCode = ex.GetErrorCode();
-							e._Description = ex.GetErrorDescription();
+							e._ErrorCode = ex.GetCode();
+							e._Description = ex.GetDescription();
 						}
 						HasXPathCompleted(this, e);
 					}
@@ -1246,7 +1246,7 @@ obj.SetEventError(ce);
 				rtk_pass = true;
 			}
 			try {
-				this.obj.LoadSchema(fileName);
+				this.obj.ApplyOptions(fileName);
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIX12readerException(ex);
@@ -1271,7 +1271,7 @@ obj.SetEventError(ce);
 			() => {
 				EngineException ex = null;
 				try {
-					this.obj.LoadSchema(fileName);
+					this.obj.ApplyOptions(fileName);
 				}
 				catch (EngineException tex) {
 					ex = tex;
@@ -1281,8 +1281,8 @@ obj.SetEventError(ce);
 					if (LoadSchemaCompleted != null) {
 						X12readerAsyncCompletedEventArgs e = new X12readerAsyncCompletedEventArgs();
 						if (ex != null) {
-							e._ErrorCode = ex.GetErrorCode();
-							e._Description = ex.GetErrorDescription();
+							e._ErrorCode = ex.GetCode();
+							e._Description = ex.GetDescription();
 						}
 						LoadSchemaCompleted(this, e);
 					}
@@ -1301,7 +1301,7 @@ obj.SetEventError(ce);
 			try {
 				// The caller's stream is wrapped, not copied, and must stay open until loading
 				// finishes.
-				this.obj.LoadSchemaStream(StreamHelper.Wrap(schemaStream));
+				this.obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream));
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIX12readerException(ex);
@@ -1328,7 +1328,7 @@ obj.SetEventError(ce);
 				try {
 					// The stream is read on the worker thread, so the caller must not touch it
 					// until the task completes.
-					this.obj.LoadSchemaStream(StreamHelper.Wrap(schemaStream));
+					this.obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream));
 				}
 				catch (EngineException tex) {
 					ex = tex;
@@ -1338,8 +1338,8 @@ obj.SetEventError(ce);
 					if (LoadSchemaStreamCompleted != null) {
 						X12readerAsyncCompletedEventArgs e = new X12readerAsyncCompletedEventArgs();
 						if (ex != null) {
-							e._ErrorCode = ex.GetErrorCode();
-							e._Description = ex.GetErrorDescription();
+							e._ErrorCode = ex.GetCode();
+							e._Description = ex.GetDescription();
 						}
 						LoadSchemaStreamCompleted(this, e);
 					}
@@ -1392,8 +1392,8 @@ obj.SetEventError(ce);
 					if (ParseCompleted != null) {
 						X12readerAsyncCompletedEventArgs e = new X12readerAsyncCompletedEventArgs();
 						if (ex != null) {
-							e._ErrorCode = ex.GetErrorCode();
-							e._Description = ex.GetErrorDescription();
+							e._ErrorCode = ex.GetCode();
+							e._Description = ex.GetDescription();
 						}
 						ParseCompleted(this, e);
 					}
@@ -1427,7 +1427,7 @@ obj.SetEventError(ce);
 			}
 			try {
 				// The caller's stream is wrapped and must stay open until Parse completes.
-				this.obj.SetInputStream(StreamHelper.Wrap(inputStream));
+				this.obj.SetInputSource(StreamHelper.Wrap(inputStream));
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIX12readerException(ex);
@@ -1452,7 +1452,7 @@ obj.SetEventError(ce);
 			() => {
 				EngineException ex = null;
 				try {
-					this.obj.SetInputStream(StreamHelper.Wrap(inputStream));
+					this.obj.SetInputSource(StreamHelper.Wrap(inputStream));
 				}
 				catch (EngineException tex) {
 					ex = tex;
@@ -1462,8 +1462,8 @@ obj.SetEventError(ce);
 					if (SetInputStreamCompleted != null) {
 						X12readerAsyncCompletedEventArgs e = new X12readerAsyncCompletedEventArgs();
 						if (ex != null) {
-							e._ErrorCode = ex.GetErrorCode();
-							e._Description = ex.GetErrorDescription();
+							e._ErrorCode = ex.GetCode();
+							e._Description = ex.GetDescription();
 						}
 						SetInputStreamCompleted(this, e);
 					}
@@ -1480,7 +1480,7 @@ obj.SetEventError(ce);
 				rtk_pass = true;
 			}
 			try {
-				return this.obj.TryXPath(xpath);
+				return this.obj.CanNavigateTo(xpath);
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIX12readerException(ex);
@@ -1508,7 +1508,7 @@ obj.SetEventError(ce);
 				bool ret = false;
 				EngineException ex = null;
 				try {
-					ret = this.obj.TryXPath(xpath);
+					ret = this.obj.CanNavigateTo(xpath);
 				}
 				catch (EngineException tex) {
 					ex = tex;
@@ -1518,8 +1518,8 @@ obj.SetEventError(ce);
 					if (TryXPathCompleted != null) {
 						X12readerAsyncCompletedEventArgs e = new X12readerAsyncCompletedEventArgs();
 						if (ex != null) {
-							e._ErrorCode = ex.GetErrorCode();
-							e._Description = ex.GetErrorDescription();
+							e._ErrorCode = ex.GetCode();
+							e._Description = ex.GetDescription();
 						}
 						TryXPathCompleted(this, e);
 					}

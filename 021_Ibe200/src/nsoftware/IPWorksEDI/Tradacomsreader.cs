@@ -17,7 +17,7 @@ namespace nsoftware.IPWorksEDI {
 		/// <summary>Validates the runtime license.</summary>
 		private void DoLicenseCheck() {
 			try {
-				LicenseManager.Check(66, typeof(Tradacomsreader), rtk);
+				LicenseManager.CheckLicense(66, typeof(Tradacomsreader), rtk);
 			} catch (LicenseException eE) {
 				string caption = "IPWorks EDI 2020 (Tradacomsreader)";
 				string message = eE.Message;
@@ -103,10 +103,10 @@ namespace nsoftware.IPWorksEDI {
 		try {
 		syncObj = new object();
 		obj = new ComponentEngine(this, syncObj);
-		obj.SetBuildDOM((int)TradacomsreaderBuildDOMs.bdEntireDocument);
-		obj.SetInputData("");
-		obj.SetSchemaFormat((int)TradacomsreaderSchemaFormats.schemaAutomatic);
-		obj.SetXPath("");
+		obj.SetMode2((int)TradacomsreaderBuildDOMs.bdEntireDocument);
+		obj.SetExtraData("");
+		obj.SetPosition((int)TradacomsreaderSchemaFormats.schemaAutomatic);
+		obj.ValidatePath("");
 		} catch (EngineException) {
 		}
 		// A key given to the constructor is checked at once and the flag is set, so no method call
@@ -169,7 +169,7 @@ e._FullSegment = fullSegment;
         // The pending error is handed to the engine after OnError has run. If an OnError handler
         // throws from ReportEventError, the exception escapes this catch block and this line is
         // skipped.
-        obj.SetPendingError(__ce);
+        obj.SetEventError(__ce);
       }
     }
   }
@@ -200,7 +200,7 @@ e._FullSegment = fullSegment;
       catch (Exception __ex) {
         EngineException __ce = new EngineException(__ex, -1, "An unhandled error occurred in the EndFunctionalGroup event handler: " + __ex.Message);
         ReportEventError(__ce);
-        obj.SetPendingError(__ce);
+        obj.SetEventError(__ce);
       }
     }
   }
@@ -230,7 +230,7 @@ e._FullSegment = fullSegment;
       catch (Exception __ex) {
         EngineException __ce = new EngineException(__ex, -1, "An unhandled error occurred in the EndInterchange event handler: " + __ex.Message);
         ReportEventError(__ce);
-        obj.SetPendingError(__ce);
+        obj.SetEventError(__ce);
       }
     }
   }
@@ -257,7 +257,7 @@ e.Charset = obj.GetCharset();
       catch (Exception __ex) {
         EngineException __ce = new EngineException(__ex, -1, "An unhandled error occurred in the EndLoop event handler: " + __ex.Message);
         ReportEventError(__ce);
-        obj.SetPendingError(__ce);
+        obj.SetEventError(__ce);
       }
     }
   }
@@ -282,7 +282,7 @@ e._Description = description;
       }
       catch (Exception __ex) {
         EngineException __ce = new EngineException(__ex, -1, "An unhandled error occurred in the Error event handler: " + __ex.Message);
-        obj.SetPendingError(__ce);
+        obj.SetEventError(__ce);
       }
     }
   }
@@ -311,7 +311,7 @@ e._StandardVersion = standardVersion;
       catch (Exception __ex) {
         EngineException __ce = new EngineException(__ex, -1, "An unhandled error occurred in the ResolveSchema event handler: " + __ex.Message);
         ReportEventError(__ce);
-        obj.SetPendingError(__ce);
+        obj.SetEventError(__ce);
       }
     }
   }
@@ -342,7 +342,7 @@ e._FullSegment = fullSegment;
       catch (Exception __ex) {
         EngineException __ce = new EngineException(__ex, -1, "An unhandled error occurred in the Segment event handler: " + __ex.Message);
         ReportEventError(__ce);
-        obj.SetPendingError(__ce);
+        obj.SetEventError(__ce);
       }
     }
   }
@@ -372,7 +372,7 @@ e._FullSegment = fullSegment;
       catch (Exception __ex) {
         EngineException __ce = new EngineException(__ex, -1, "An unhandled error occurred in the StartFunctionalGroup event handler: " + __ex.Message);
         ReportEventError(__ce);
-        obj.SetPendingError(__ce);
+        obj.SetEventError(__ce);
       }
     }
   }
@@ -402,7 +402,7 @@ e._FullSegment = fullSegment;
       catch (Exception __ex) {
         EngineException __ce = new EngineException(__ex, -1, "An unhandled error occurred in the StartInterchange event handler: " + __ex.Message);
         ReportEventError(__ce);
-        obj.SetPendingError(__ce);
+        obj.SetEventError(__ce);
       }
     }
   }
@@ -430,7 +430,7 @@ e._Name = name;
       catch (Exception __ex) {
         EngineException __ce = new EngineException(__ex, -1, "An unhandled error occurred in the StartLoop event handler: " + __ex.Message);
         ReportEventError(__ce);
-        obj.SetPendingError(__ce);
+        obj.SetEventError(__ce);
       }
     }
   }
@@ -461,7 +461,7 @@ e._FullSegment = fullSegment;
       catch (Exception __ex) {
         EngineException __ce = new EngineException(__ex, -1, "An unhandled error occurred in the StartTransaction event handler: " + __ex.Message);
         ReportEventError(__ce);
-        obj.SetPendingError(__ce);
+        obj.SetEventError(__ce);
       }
     }
   }
@@ -496,7 +496,7 @@ e._ElementPosition = elementPosition;
       catch (Exception __ex) {
         EngineException __ce = new EngineException(__ex, -1, "An unhandled error occurred in the Warning event handler: " + __ex.Message);
         ReportEventError(__ce);
-        obj.SetPendingError(__ce);
+        obj.SetEventError(__ce);
       }
     }
   }
@@ -538,7 +538,7 @@ e._ElementPosition = elementPosition;
   public TradacomsreaderBuildDOMs BuildDOM {
     get {
       try {
-        return (TradacomsreaderBuildDOMs) obj.GetBuildDOM();
+        return (TradacomsreaderBuildDOMs) obj.GetMode2();
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -546,7 +546,7 @@ e._ElementPosition = elementPosition;
     set {
       // The enum is passed to the engine as its integer value, so only defined members map to
       // engine modes.
-      try {obj.SetBuildDOM((int) value);
+      try {obj.SetMode2((int) value);
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -565,7 +565,7 @@ e._ElementPosition = elementPosition;
   public string EDIStandardVersion {
     get {
       try {
-        return obj.GetEDIStandardVersion();
+        return obj.GetStrategyName();
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -581,7 +581,7 @@ e._ElementPosition = elementPosition;
   public string ExtraData {
     get {
       try {
-        return obj.GetExtraData();
+        return obj.GetPendingSegmentText();
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -600,7 +600,7 @@ e._ElementPosition = elementPosition;
   public string InputData {
     get {
       try {
-        return obj.GetInputData();
+        return obj.GetExtraData();
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -608,7 +608,7 @@ e._ElementPosition = elementPosition;
     set {
       // The text is handed to the engine directly; this is the alternative to SetInputStream for
       // supplying a document.
-      try {obj.SetInputData(value);
+      try {obj.SetExtraData(value);
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -624,13 +624,13 @@ e._ElementPosition = elementPosition;
   public string InputFile {
     get {
       try {
-        return obj.GetInputFile();
+        return obj.GetInputFilePath();
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
     }
     set {
-      try {obj.SetInputFile(value);
+      try {obj.SetInputFilePath(value);
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -651,7 +651,7 @@ e._ElementPosition = elementPosition;
       try {
         // This is the parser's position in the source. Read it with ExtraData to find input that
         // was not parsed.
-        return obj.GetOffset();
+        return obj.GetCharactersRead();
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -670,13 +670,13 @@ e._ElementPosition = elementPosition;
   public TradacomsreaderSchemaFormats SchemaFormat {
     get {
       try {
-        return (TradacomsreaderSchemaFormats) obj.GetSchemaFormat();
+        return (TradacomsreaderSchemaFormats) obj.GetPosition();
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
     }
     set {
-      try {obj.SetSchemaFormat((int) value);
+      try {obj.SetPosition((int) value);
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -692,7 +692,7 @@ e._ElementPosition = elementPosition;
   public int XChildren {
     get {
       try {
-        return obj.GetXChildren();
+        return obj.GetSelectedNodeChildCount();
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -712,7 +712,7 @@ e._ElementPosition = elementPosition;
       try {
         // Each read builds a new list wrapper around the engine's elements, so the same collection
         // object is not returned twice.
-        return new EDIElementList(obj.GetXElements(), true);
+        return new EDIElementList(obj.GetSegmentCollection(), true);
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -729,7 +729,7 @@ e._ElementPosition = elementPosition;
   public string XPath {
     get {
       try {
-        return obj.GetXPath();
+        return obj.GetCurrentPath();
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -737,7 +737,7 @@ e._ElementPosition = elementPosition;
     set {
       // Setting the path selects the current segment. XSegment, XTag, XElements and the other X
       // members are read relative to it.
-      try {obj.SetXPath(value);
+      try {obj.ValidatePath(value);
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -753,7 +753,7 @@ e._ElementPosition = elementPosition;
   public string XSegment {
     get {
       try {
-        return obj.GetXSegment();
+        return obj.GetSelectedNodeName();
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -769,7 +769,7 @@ e._ElementPosition = elementPosition;
   public int XSegmentNumber {
     get {
       try {
-        return obj.GetXSegmentNumber();
+        return obj.GetSelectedSegmentIndex();
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -785,7 +785,7 @@ e._ElementPosition = elementPosition;
   public TradacomsreaderXSegmentTypes XSegmentType {
     get {
       try {
-        return (TradacomsreaderXSegmentTypes) obj.GetXSegmentType();
+        return (TradacomsreaderXSegmentTypes) obj.GetSelectedNodeType();
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -801,7 +801,7 @@ e._ElementPosition = elementPosition;
   public string XTag {
     get {
       try {
-        return obj.GetXTag();
+        return obj.GetSelectedNodeTag();
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -817,7 +817,7 @@ e._ElementPosition = elementPosition;
   public string XTransactionCode {
     get {
       try {
-        return obj.GetXTransactionCode();
+        return obj.GetSelectedNodeText();
       } catch(EngineException __ex) {
         throw new IPWorksEDITradacomsreaderException(__ex);
       }
@@ -841,7 +841,7 @@ e._ElementPosition = elementPosition;
 		}
     // The XSD in the first path is compiled and written to the second. Engine errors are rethrown
     // as the component exception.
-    try {obj.CompileSchema(xsdSchema, binSchema);
+    try {obj.BuildLoopReference(xsdSchema, binSchema);
     } catch(EngineException __ex) {
       throw new IPWorksEDITradacomsreaderException(__ex);
     }
@@ -862,7 +862,7 @@ e._ElementPosition = elementPosition;
     return Task.Run(() => {
       EngineException __ex = null;
       try {
-      obj.CompileSchema(xsdSchema, binSchema);
+      obj.BuildLoopReference(xsdSchema, binSchema);
         return;
       } catch(EngineException e) {
         __ex = e;
@@ -924,7 +924,7 @@ e._ElementPosition = elementPosition;
 			rtk_pass = true;
 		}
     try {
-      return obj.DisplaySchemaInfo();
+      return obj.GetPrintedSchemas();
     } catch(EngineException __ex) {
       throw new IPWorksEDITradacomsreaderException(__ex);
     }
@@ -944,7 +944,7 @@ e._ElementPosition = elementPosition;
         // The value is returned from inside the try, and the finally block runs before the task
         // completes. The completion event therefore fires before an awaiting caller sees the
         // result.
-        return retval = obj.DisplaySchemaInfo();
+        return retval = obj.GetPrintedSchemas();
       } catch(EngineException e) {
         // After a failure, control falls past the finally block to the trailing return, so the
         // task yields null rather than faulting.
@@ -977,7 +977,7 @@ e._ElementPosition = elementPosition;
 			rtk_pass = true;
 		}
     try {
-      return obj.DisplayXMLInfo();
+      return obj.GetDocumentXml();
     } catch(EngineException __ex) {
       throw new IPWorksEDITradacomsreaderException(__ex);
     }
@@ -994,7 +994,7 @@ e._ElementPosition = elementPosition;
       EngineException __ex = null;
       string retval = null;
       try {
-        return retval = obj.DisplayXMLInfo();
+        return retval = obj.GetDocumentXml();
       } catch(EngineException e) {
         __ex = e;
       } finally {
@@ -1025,7 +1025,7 @@ e._ElementPosition = elementPosition;
 			rtk_pass = true;
 		}
     // Flush is a licensed call like the others. Its task-based form shares the single busy slot.
-    try {obj.Flush();
+    try {obj.CheckDocumentComplete();
     } catch(EngineException __ex) {
       throw new IPWorksEDITradacomsreaderException(__ex);
     }
@@ -1041,7 +1041,7 @@ e._ElementPosition = elementPosition;
     return Task.Run(() => {
       EngineException __ex = null;
       try {
-      obj.Flush();
+      obj.CheckDocumentComplete();
         return;
       } catch(EngineException e) {
         __ex = e;
@@ -1074,7 +1074,7 @@ e._ElementPosition = elementPosition;
 		}
     try {
       // The acknowledgement is built from what the engine has parsed so far.
-      return obj.GenerateAck();
+      return obj.ThrowNotImplemented();
     } catch(EngineException __ex) {
       throw new IPWorksEDITradacomsreaderException(__ex);
     }
@@ -1091,7 +1091,7 @@ e._ElementPosition = elementPosition;
       EngineException __ex = null;
       string retval = null;
       try {
-        return retval = obj.GenerateAck();
+        return retval = obj.ThrowNotImplemented();
       } catch(EngineException e) {
         __ex = e;
       } finally {
@@ -1128,7 +1128,7 @@ e._ElementPosition = elementPosition;
     try {
       // The argument is passed straight to the engine, unlike the XPath property, so the current
       // segment is not changed by this query.
-      return obj.HasXPath(XPath);
+      return obj.PathExists(XPath);
     } catch(EngineException __ex) {
       throw new IPWorksEDITradacomsreaderException(__ex);
     }
@@ -1147,7 +1147,7 @@ e._ElementPosition = elementPosition;
       // completion event's error code tells the two apart.
       bool retval = false;
       try {
-        return retval = obj.HasXPath(XPath);
+        return retval = obj.PathExists(XPath);
       } catch(EngineException e) {
         __ex = e;
       } finally {
@@ -1180,7 +1180,7 @@ e._ElementPosition = elementPosition;
 		}
     // Accepts either an XSD or a compiled schema file, as the summary says; the path goes to the
     // engine unchanged.
-    try {obj.LoadSchema(fileName);
+    try {obj.ApplyOptions(fileName);
     } catch(EngineException __ex) {
       throw new IPWorksEDITradacomsreaderException(__ex);
     }
@@ -1198,7 +1198,7 @@ e._ElementPosition = elementPosition;
     return Task.Run(() => {
       EngineException __ex = null;
       try {
-      obj.LoadSchema(fileName);
+      obj.ApplyOptions(fileName);
         return;
       } catch(EngineException e) {
         __ex = e;
@@ -1232,7 +1232,7 @@ e._ElementPosition = elementPosition;
 		}
     // Each call wraps the caller's stream afresh. The stream stays owned by the caller, and
     // disposing of it is not done here.
-    try {obj.LoadSchemaStream(StreamHelper.Wrap(schemaStream));
+    try {obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream));
     } catch(EngineException __ex) {
       throw new IPWorksEDITradacomsreaderException(__ex);
     }
@@ -1250,7 +1250,7 @@ e._ElementPosition = elementPosition;
       try {
       // The wrapping happens on the worker thread, so the caller must keep the stream open until
       // the task completes.
-      obj.LoadSchemaStream(StreamHelper.Wrap(schemaStream));
+      obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream));
         return;
       } catch(EngineException e) {
         __ex = e;
@@ -1359,7 +1359,7 @@ e._ElementPosition = elementPosition;
 		}
     // The stream is wrapped and handed to the engine for a later Parse call. It must stay readable
     // until parsing finishes.
-    try {obj.SetInputStream(StreamHelper.Wrap(inputStream));
+    try {obj.SetInputSource(StreamHelper.Wrap(inputStream));
     } catch(EngineException __ex) {
       throw new IPWorksEDITradacomsreaderException(__ex);
     }
@@ -1375,7 +1375,7 @@ e._ElementPosition = elementPosition;
     return Task.Run(() => {
       EngineException __ex = null;
       try {
-      obj.SetInputStream(StreamHelper.Wrap(inputStream));
+      obj.SetInputSource(StreamHelper.Wrap(inputStream));
         return;
       } catch(EngineException e) {
         __ex = e;
@@ -1413,7 +1413,7 @@ e._ElementPosition = elementPosition;
     try {
       // The xpath is passed straight to the engine and the current segment selected by the XPath
       // property is left as it is.
-      return obj.TryXPath(xpath);
+      return obj.CanNavigateTo(xpath);
     } catch(EngineException __ex) {
       throw new IPWorksEDITradacomsreaderException(__ex);
     }
@@ -1432,7 +1432,7 @@ e._ElementPosition = elementPosition;
       try {
         // A failed check returns false here as well, which is indistinguishable from a badly
         // formed path unless the completion event is observed.
-        return retval = obj.TryXPath(xpath);
+        return retval = obj.CanNavigateTo(xpath);
       } catch(EngineException e) {
         __ex = e;
       } finally {

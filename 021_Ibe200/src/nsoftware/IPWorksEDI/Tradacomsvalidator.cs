@@ -40,8 +40,8 @@ namespace nsoftware.IPWorksEDI {
 				obj = new ValidatorEngine(this, syncObj);
 				// The engine starts with empty input data and schema format 0, which the
 				// SchemaFormat property exposes as the enum value cast from that integer.
-				obj.SetInputData("");
-				obj.SetSchemaFormat(0);
+				obj.SetExtraData("");
+				obj.SetPosition(0);
 				
 			}
 			 catch(EngineException __ex) {
@@ -509,7 +509,7 @@ namespace nsoftware.IPWorksEDI {
 				// Engine failures reach callers only as IPWorksEDITradacomsvalidatorException,
 				// with the EngineException as the source. Every property and method here keeps
 				// that rule.
-				return obj.GetEDIStandardVersion();
+				return obj.GetStrategyName();
 			}
 			catch(EngineException __ex) {
 				throw new IPWorksEDITradacomsvalidatorException(__ex);
@@ -524,7 +524,7 @@ namespace nsoftware.IPWorksEDI {
 	public string InputData {
 		get {
 			try {
-				return obj.GetInputData();
+				return obj.GetExtraData();
 			}
 			catch(EngineException __ex) {
 				throw new IPWorksEDITradacomsvalidatorException(__ex);
@@ -532,7 +532,7 @@ namespace nsoftware.IPWorksEDI {
 		}
 		set {
 			try {
-				obj.SetInputData(value);
+				obj.SetExtraData(value);
 			}
 			catch(EngineException __ex) {
 				throw new IPWorksEDITradacomsvalidatorException(__ex);
@@ -547,7 +547,7 @@ namespace nsoftware.IPWorksEDI {
 	public string InputFile {
 		get {
 			try {
-				return obj.GetInputFile();
+				return obj.GetInputFilePath();
 			}
 			catch(EngineException __ex) {
 				throw new IPWorksEDITradacomsvalidatorException(__ex);
@@ -555,7 +555,7 @@ namespace nsoftware.IPWorksEDI {
 		}
 		set {
 			try {
-				obj.SetInputFile(value);
+				obj.SetInputFilePath(value);
 			}
 			catch(EngineException __ex) {
 				throw new IPWorksEDITradacomsvalidatorException(__ex);
@@ -572,7 +572,7 @@ namespace nsoftware.IPWorksEDI {
 			try {
 				// The engine stores the format as an integer. Values outside the enum come back
 				// cast as they are, with no check.
-				return (TradacomsvalidatorSchemaFormats) obj.GetSchemaFormat();
+				return (TradacomsvalidatorSchemaFormats) obj.GetPosition();
 			}
 			catch(EngineException __ex) {
 				throw new IPWorksEDITradacomsvalidatorException(__ex);
@@ -582,7 +582,7 @@ namespace nsoftware.IPWorksEDI {
 			try {
 				// The enum is passed to the engine as its underlying integer, so the order of the
 				// enum members must match the engine's codes.
-				obj.SetSchemaFormat((int) value);
+				obj.SetPosition((int) value);
 			}
 			catch(EngineException __ex) {
 				throw new IPWorksEDITradacomsvalidatorException(__ex);
@@ -598,7 +598,7 @@ namespace nsoftware.IPWorksEDI {
 			try {
 				// A new list wrapper is built around the engine's current errors on every read.
 				// Callers should cache the list instead of reading this property in a loop.
-				return new ValidationErrorDetailList(obj.GetValidationErrors(), true);
+				return new ValidationErrorDetailList(obj.GetErrors(), true);
 			}
 			catch(EngineException __ex) {
 				throw new IPWorksEDITradacomsvalidatorException(__ex);
@@ -621,7 +621,7 @@ namespace nsoftware.IPWorksEDI {
 		try {
 			// The XSD schema is compiled into the binary schema file named by binSchema.
 			// LoadSchema can later load that file without recompiling.
-			obj.CompileSchema(xsdSchema, binSchema);
+			obj.BuildLoopReference(xsdSchema, binSchema);
 		}
 		catch(EngineException __ex) {
 			throw new IPWorksEDITradacomsvalidatorException(__ex);
@@ -648,7 +648,7 @@ namespace nsoftware.IPWorksEDI {
 		return System.Threading.Tasks.Task.Run(() => {
 			EngineException ex = null;
 			try {
-				obj.CompileSchema(xsdSchema, binSchema);
+				obj.BuildLoopReference(xsdSchema, binSchema);
 			}
 			catch (EngineException e) {
 				ex = e;
@@ -701,7 +701,7 @@ namespace nsoftware.IPWorksEDI {
 		}
 
 		try {
-			return obj.DisplaySchemaInfo();
+			return obj.GetPrintedSchemas();
 		}
 		catch(EngineException __ex) {
 			throw new IPWorksEDITradacomsvalidatorException(__ex);
@@ -726,7 +726,7 @@ namespace nsoftware.IPWorksEDI {
 			EngineException ex = null;
 			string z_retval = null;
 			try {
-				z_retval = obj.DisplaySchemaInfo();
+				z_retval = obj.GetPrintedSchemas();
 				return z_retval;
 			}
 			catch (EngineException e) {
@@ -756,7 +756,7 @@ namespace nsoftware.IPWorksEDI {
 		}
 
 		try {
-			return obj.DisplayXMLInfo();
+			return obj.GetDocumentXml();
 		}
 		catch(EngineException __ex) {
 			throw new IPWorksEDITradacomsvalidatorException(__ex);
@@ -781,7 +781,7 @@ namespace nsoftware.IPWorksEDI {
 			EngineException ex = null;
 			string z_retval = null;
 			try {
-				z_retval = obj.DisplayXMLInfo();
+				z_retval = obj.GetDocumentXml();
 				return z_retval;
 			}
 			catch (EngineException e) {
@@ -813,7 +813,7 @@ namespace nsoftware.IPWorksEDI {
 		try {
 			// Flush is meant for moving to a new interchange between Reset calls without loading
 			// the schema again.
-			obj.Flush();
+			obj.CheckDocumentComplete();
 		}
 		catch(EngineException __ex) {
 			throw new IPWorksEDITradacomsvalidatorException(__ex);
@@ -834,7 +834,7 @@ namespace nsoftware.IPWorksEDI {
 		return System.Threading.Tasks.Task.Run(() => {
 			EngineException ex = null;
 			try {
-				obj.Flush();
+				obj.CheckDocumentComplete();
 			}
 			catch (EngineException e) {
 				ex = e;
@@ -864,7 +864,7 @@ namespace nsoftware.IPWorksEDI {
 		try {
 			// LoadSchema compiles the file into memory. SchemaFormat controls how the file is
 			// read, so set it first when automatic detection is not wanted.
-			obj.LoadSchema(fileName);
+			obj.ApplyOptions(fileName);
 		}
 		catch(EngineException __ex) {
 			throw new IPWorksEDITradacomsvalidatorException(__ex);
@@ -885,7 +885,7 @@ namespace nsoftware.IPWorksEDI {
 		return System.Threading.Tasks.Task.Run(() => {
 			EngineException ex = null;
 			try {
-				obj.LoadSchema(fileName);
+				obj.ApplyOptions(fileName);
 			}
 			catch (EngineException e) {
 				ex = e;
@@ -915,7 +915,7 @@ namespace nsoftware.IPWorksEDI {
 		try {
 			// StreamHelper.Wrap adapts the .NET stream for the engine. The caller keeps ownership
 			// of the stream, which must stay open until the load finishes.
-			obj.LoadSchemaStream(StreamHelper.Wrap(schemaStream));
+			obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream));
 		}
 		catch(EngineException __ex) {
 			throw new IPWorksEDITradacomsvalidatorException(__ex);
@@ -938,7 +938,7 @@ namespace nsoftware.IPWorksEDI {
 			try {
 				// The stream is wrapped on the background thread, so the caller must not use, move
 				// or close it until LoadSchemaStreamCompleted fires or the Task ends.
-				obj.LoadSchemaStream(StreamHelper.Wrap(schemaStream));
+				obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream));
 			}
 			catch (EngineException e) {
 				ex = e;
@@ -985,7 +985,7 @@ namespace nsoftware.IPWorksEDI {
 		try {
 			// This sets the document source for the next Validate call. The stream must stay open
 			// until validation has read it.
-			obj.SetInputStream(StreamHelper.Wrap(inputStream));
+			obj.SetInputSource(StreamHelper.Wrap(inputStream));
 		}
 		catch(EngineException __ex) {
 			throw new IPWorksEDITradacomsvalidatorException(__ex);
@@ -1008,7 +1008,7 @@ namespace nsoftware.IPWorksEDI {
 			try {
 				// As with the schema stream, the input stream is wrapped inside the task and must
 				// stay usable until the operation completes.
-				obj.SetInputStream(StreamHelper.Wrap(inputStream));
+				obj.SetInputSource(StreamHelper.Wrap(inputStream));
 			}
 			catch (EngineException e) {
 				ex = e;
@@ -1038,7 +1038,7 @@ namespace nsoftware.IPWorksEDI {
 		try {
 			// Validate reads whichever input was set last, from InputData, InputFile or
 			// SetInputStream. Segment, loop and error events fire synchronously during this call.
-			obj.Validate();
+			obj.ClearErrors();
 		}
 		catch(EngineException __ex) {
 			throw new IPWorksEDITradacomsvalidatorException(__ex);
@@ -1062,7 +1062,7 @@ namespace nsoftware.IPWorksEDI {
 				// During a background validation, every OnSegment, OnStartLoop and
 				// OnValidationError handler runs on the worker thread. Handlers that touch UI or
 				// shared state must marshal or lock for themselves.
-				obj.Validate();
+				obj.ClearErrors();
 			}
 			catch (EngineException e) {
 				ex = e;

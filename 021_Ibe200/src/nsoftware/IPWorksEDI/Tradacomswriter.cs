@@ -25,7 +25,7 @@ namespace nsoftware.IPWorksEDI {
 		/// depends on that charset; OutputDataB stays the exact produced bytes.
 		/// </summary>
 		public string OutputData { 
-			get { return Core.TextConverter.GetString(OutputDataB, Charset); }
+			get { return Core.TextConverter.BytesToString(OutputDataB, Charset); }
 		 }
 		public TradacomswriterOutputEventArgs() {}
 	}

@@ -33,10 +33,10 @@ public Vdareader(string rtk) {
   try {
     syncObj = new object();
     obj = new Ibe200.Database.ReaderEngine(this, syncObj);
-    obj.SetBuildDOM(0);
-    obj.SetInputData("");
-    obj.SetSchemaFormat(0);
-    obj.SetXPath("");
+    obj.SetMode2(0);
+    obj.SetExtraData("");
+    obj.SetPosition(0);
+    obj.ValidatePath("");
   }
   catch (Ibe200.Database.EngineException) {
   }
@@ -106,7 +106,7 @@ public Vdareader(string rtk) {
 				try {
 					int x1 = 0;
           
-					rtk = Ibe200.Database.LicenseManager.GetRuntimeKey(69, typeof(Vdareader), ref x1);
+					rtk = Ibe200.Database.LicenseManager.GetRuntimeLicense(69, typeof(Vdareader), ref x1);
 				} catch (Exception) {}
 				if (rtk != null) {
 					return rtk;
@@ -164,7 +164,7 @@ public Vdareader(string rtk) {
 				// returns.
 				Ibe200.Database.EngineException ibi_ex = new Ibe200.Database.EngineException(ex_, -1, "An unhandled error occurred in the EndFunctionalGroup event handler: " + ex_.Message);
 				ReportEventError(ibi_ex);
-				obj.SetEventException(ibi_ex);
+				obj.SetEventError(ibi_ex);
 			}
 		}
 		}
@@ -190,7 +190,7 @@ public Vdareader(string rtk) {
 			} catch (Exception ex_) {
 				Ibe200.Database.EngineException ibi_ex = new Ibe200.Database.EngineException(ex_, -1, "An unhandled error occurred in the EndInterchange event handler: " + ex_.Message);
 				ReportEventError(ibi_ex);
-				obj.SetEventException(ibi_ex);
+				obj.SetEventError(ibi_ex);
 			}
 		}
 		}
@@ -213,7 +213,7 @@ public Vdareader(string rtk) {
 			} catch (Exception ex_) {
 				Ibe200.Database.EngineException ibi_ex = new Ibe200.Database.EngineException(ex_, -1, "An unhandled error occurred in the EndLoop event handler: " + ex_.Message);
 				ReportEventError(ibi_ex);
-				obj.SetEventException(ibi_ex);
+				obj.SetEventError(ibi_ex);
 			}
 		}
 		}
@@ -240,7 +240,7 @@ public Vdareader(string rtk) {
 			} catch (Exception ex_) {
 				Ibe200.Database.EngineException ibi_ex = new Ibe200.Database.EngineException(ex_, -1, "An unhandled error occurred in the EndTransaction event handler: " + ex_.Message);
 				ReportEventError(ibi_ex);
-				obj.SetEventException(ibi_ex);
+				obj.SetEventError(ibi_ex);
 			}
 		}
 		}
@@ -267,7 +267,7 @@ public Vdareader(string rtk) {
 				// This is the Error event itself, so the failure is not routed back through
 				// ReportEventError. Doing that would call the same failing OnError handler again.
 				// The exception is only stored on the engine.
-				obj.SetEventException(ibi_ex);
+				obj.SetEventError(ibi_ex);
 			}
 		}
 		}
@@ -294,7 +294,7 @@ public Vdareader(string rtk) {
 			} catch (Exception ex_) {
 				Ibe200.Database.EngineException ibi_ex = new Ibe200.Database.EngineException(ex_, -1, "An unhandled error occurred in the ResolveSchema event handler: " + ex_.Message);
 				ReportEventError(ibi_ex);
-				obj.SetEventException(ibi_ex);
+				obj.SetEventError(ibi_ex);
 			}
 		}
 		}
@@ -321,7 +321,7 @@ public Vdareader(string rtk) {
 			} catch (Exception ex_) {
 				Ibe200.Database.EngineException ibi_ex = new Ibe200.Database.EngineException(ex_, -1, "An unhandled error occurred in the Segment event handler: " + ex_.Message);
 				ReportEventError(ibi_ex);
-				obj.SetEventException(ibi_ex);
+				obj.SetEventError(ibi_ex);
 			}
 		}
 		}
@@ -347,7 +347,7 @@ public Vdareader(string rtk) {
 			} catch (Exception ex_) {
 				Ibe200.Database.EngineException ibi_ex = new Ibe200.Database.EngineException(ex_, -1, "An unhandled error occurred in the StartFunctionalGroup event handler: " + ex_.Message);
 				ReportEventError(ibi_ex);
-				obj.SetEventException(ibi_ex);
+				obj.SetEventError(ibi_ex);
 			}
 		}
 		}
@@ -373,7 +373,7 @@ public Vdareader(string rtk) {
 			} catch (Exception ex_) {
 				Ibe200.Database.EngineException ibi_ex = new Ibe200.Database.EngineException(ex_, -1, "An unhandled error occurred in the StartInterchange event handler: " + ex_.Message);
 				ReportEventError(ibi_ex);
-				obj.SetEventException(ibi_ex);
+				obj.SetEventError(ibi_ex);
 			}
 		}
 		}
@@ -397,7 +397,7 @@ public Vdareader(string rtk) {
 			} catch (Exception ex_) {
 				Ibe200.Database.EngineException ibi_ex = new Ibe200.Database.EngineException(ex_, -1, "An unhandled error occurred in the StartLoop event handler: " + ex_.Message);
 				ReportEventError(ibi_ex);
-				obj.SetEventException(ibi_ex);
+				obj.SetEventError(ibi_ex);
 			}
 		}
 		}
@@ -424,7 +424,7 @@ public Vdareader(string rtk) {
 			} catch (Exception ex_) {
 				Ibe200.Database.EngineException ibi_ex = new Ibe200.Database.EngineException(ex_, -1, "An unhandled error occurred in the StartTransaction event handler: " + ex_.Message);
 				ReportEventError(ibi_ex);
-				obj.SetEventException(ibi_ex);
+				obj.SetEventError(ibi_ex);
 			}
 		}
 		}
@@ -455,7 +455,7 @@ public Vdareader(string rtk) {
 			} catch (Exception ex_) {
 				Ibe200.Database.EngineException ibi_ex = new Ibe200.Database.EngineException(ex_, -1, "An unhandled error occurred in the Warning event handler: " + ex_.Message);
 				ReportEventError(ibi_ex);
-				obj.SetEventException(ibi_ex);
+				obj.SetEventError(ibi_ex);
 			}
 		}
 		}
@@ -467,7 +467,7 @@ public Vdareader(string rtk) {
 		private void ReportEventError(Ibe200.Database.EngineException ce) {
 			if (OnError != null) {
 				VdareaderErrorEventArgs e = new VdareaderErrorEventArgs();
-				e._ErrorCode = ce.GetErrorCode();
+				e._ErrorCode = ce.GetCode();
 				e._Description = ce.GetDescription();
 				OnError(this, e);
 			}
@@ -551,7 +551,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 					// The engine's integer is cast directly to the enum. An engine value outside
 					// the defined members gives an enum holding an unnamed number rather than an
 					// error.
-					return (VdareaderBuildDOMs) obj.GetBuildDOM();
+					return (VdareaderBuildDOMs) obj.GetMode2();
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
@@ -560,7 +560,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 				try {
 					// The enum is sent to the engine as its underlying integer, so its member
 					// values must match the engine's codes.
-					obj.SetBuildDOM((int) value);
+					obj.SetMode2((int) value);
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
@@ -573,7 +573,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 		public string EDIStandardVersion {
 			get {
 				try {
-					return obj.GetEDIStandardVersion();
+					return obj.GetStrategyName();
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
@@ -586,7 +586,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 		public string ExtraData {
 			get {
 				try {
-					return obj.GetExtraData();
+					return obj.GetPendingSegmentText();
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
@@ -599,14 +599,14 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 		public string InputData {
 			get {
 				try {
-					return obj.GetInputData();
+					return obj.GetExtraData();
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
 			}
 			set {
 				try {
-					obj.SetInputData(value);
+					obj.SetExtraData(value);
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
@@ -619,14 +619,14 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 		public string InputFile {
 			get {
 				try {
-					return obj.GetInputFile();
+					return obj.GetInputFilePath();
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
 			}
 			set {
 				try {
-					obj.SetInputFile(value);
+					obj.SetInputFilePath(value);
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
@@ -639,7 +639,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 		public long Offset {
 			get {
 				try {
-					return obj.GetOffset();
+					return obj.GetCharactersRead();
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
@@ -653,14 +653,14 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 			get {
 				try {
 					// The value is cast directly from the engine's integer, just as for BuildDOM.
-					return (VdareaderSchemaFormats) obj.GetSchemaFormat();
+					return (VdareaderSchemaFormats) obj.GetPosition();
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
 			}
 			set {
 				try {
-					obj.SetSchemaFormat((int) value);
+					obj.SetPosition((int) value);
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
@@ -673,7 +673,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 		public int XChildren {
 			get {
 				try {
-					return obj.GetXChildren();
+					return obj.GetSelectedNodeChildCount();
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
@@ -688,7 +688,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 					// Each read builds a new EDIElementList over the engine's current segment
 					// elements. Holding on to one list does not follow later changes to the
 					// current segment.
-					return new EDIElementList(obj.GetXElements(), true);
+					return new EDIElementList(obj.GetSegmentCollection(), true);
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
@@ -701,7 +701,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 		public string XPath {
 			get {
 				try {
-					return obj.GetXPath();
+					return obj.GetCurrentPath();
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
@@ -710,7 +710,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 				try {
 					// Setting the path moves the engine's current segment. XSegment, XTag,
 					// XElements and the other X properties then describe the segment at this path.
-					obj.SetXPath(value);
+					obj.ValidatePath(value);
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
@@ -723,7 +723,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 		public string XSegment {
 			get {
 				try {
-					return obj.GetXSegment();
+					return obj.GetSelectedNodeName();
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
@@ -736,7 +736,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 		public int XSegmentNumber {
 			get {
 				try {
-					return obj.GetXSegmentNumber();
+					return obj.GetSelectedSegmentIndex();
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
@@ -751,7 +751,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 				try {
 					// The engine's integer is cast to the segment type enum, and stNone is the
 					// advertised default when no segment is current.
-					return (VdareaderXSegmentTypes) obj.GetXSegmentType();
+					return (VdareaderXSegmentTypes) obj.GetSelectedNodeType();
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
@@ -764,7 +764,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 		public string XTag {
 			get {
 				try {
-					return obj.GetXTag();
+					return obj.GetSelectedNodeTag();
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
@@ -777,7 +777,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 		public string XTransactionCode {
 			get {
 				try {
-					return obj.GetXTransactionCode();
+					return obj.GetSelectedNodeText();
 				} catch(Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 				}
@@ -795,7 +795,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         rtk_pass = true;
 			}
 			try {
-				obj.CompileSchema(xsdSchema,binSchema);
+				obj.BuildLoopReference(xsdSchema,binSchema);
 			} catch (Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 			}
@@ -819,7 +819,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
       return System.Threading.Tasks.Task.Run(() => { 
         Ibe200.Database.EngineException ibi_ex = null;
 				try {
-					obj.CompileSchema(xsdSchema,binSchema);
+					obj.BuildLoopReference(xsdSchema,binSchema);
 				} catch (Ibe200.Database.EngineException e) {
 					ibi_ex = e;
   			// Returning here still runs the finally block, so the guard is cleared and
@@ -836,7 +836,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
           // A successful run leaves the error code and description at their defaults. Handlers
           // tell success from failure by whether these two fields were filled.
           if (ibi_ex != null) {
-						e._ErrorCode = ibi_ex.GetErrorCode(); 
+						e._ErrorCode = ibi_ex.GetCode(); 
 						e._Description = ibi_ex.GetDescription(); 
           } 
 					CompileSchemaCompleted(this, e); 
@@ -883,7 +883,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         rtk_pass = true;
 			}
 			try {
-				return obj.DisplaySchemaInfo();
+				return obj.GetPrintedSchemas();
 			} catch (Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 			}
@@ -906,7 +906,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         Ibe200.Database.EngineException ibi_ex = null;
         string ret_val = null;
 				try {
-					ret_val = obj.DisplaySchemaInfo();
+					ret_val = obj.GetPrintedSchemas();
 				} catch (Ibe200.Database.EngineException e) {
 					ibi_ex = e;
   			} finally {
@@ -914,7 +914,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         if (DisplaySchemaInfoCompleted != null) {
           var e = new VdareaderAsyncCompletedEventArgs();
           if (ibi_ex != null) {
-						e._ErrorCode = ibi_ex.GetErrorCode(); 
+						e._ErrorCode = ibi_ex.GetCode(); 
 						e._Description = ibi_ex.GetDescription(); 
           } 
 					DisplaySchemaInfoCompleted(this, e); 
@@ -934,7 +934,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         rtk_pass = true;
 			}
 			try {
-				return obj.DisplayXMLInfo();
+				return obj.GetDocumentXml();
 			} catch (Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 			}
@@ -953,7 +953,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         Ibe200.Database.EngineException ibi_ex = null;
         string ret_val = null;
 				try {
-					ret_val = obj.DisplayXMLInfo();
+					ret_val = obj.GetDocumentXml();
 				} catch (Ibe200.Database.EngineException e) {
 					ibi_ex = e;
   			} finally {
@@ -961,7 +961,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         if (DisplayXMLInfoCompleted != null) {
           var e = new VdareaderAsyncCompletedEventArgs();
           if (ibi_ex != null) {
-						e._ErrorCode = ibi_ex.GetErrorCode(); 
+						e._ErrorCode = ibi_ex.GetCode(); 
 						e._Description = ibi_ex.GetDescription(); 
           } 
 					DisplayXMLInfoCompleted(this, e); 
@@ -983,7 +983,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 			try {
 				// Flush frees the engine's internal structures. Properties that read parsed state
 				// reflect that afterwards.
-				obj.Flush();
+				obj.CheckDocumentComplete();
 			} catch (Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 			}
@@ -1001,7 +1001,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
       return System.Threading.Tasks.Task.Run(() => { 
         Ibe200.Database.EngineException ibi_ex = null;
 				try {
-					obj.Flush();
+					obj.CheckDocumentComplete();
 				} catch (Ibe200.Database.EngineException e) {
 					ibi_ex = e;
   			return;         
@@ -1010,7 +1010,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         if (FlushCompleted != null) {
           var e = new VdareaderAsyncCompletedEventArgs();
           if (ibi_ex != null) {
-						e._ErrorCode = ibi_ex.GetErrorCode(); 
+						e._ErrorCode = ibi_ex.GetCode(); 
 						e._Description = ibi_ex.GetDescription(); 
           } 
 					FlushCompleted(this, e); 
@@ -1027,7 +1027,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         rtk_pass = true;
 			}
 			try {
-				return obj.GenerateAck();
+				return obj.ThrowNotImplemented();
 			} catch (Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 			}
@@ -1046,7 +1046,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         Ibe200.Database.EngineException ibi_ex = null;
         string ret_val = null;
 				try {
-					ret_val = obj.GenerateAck();
+					ret_val = obj.ThrowNotImplemented();
 				} catch (Ibe200.Database.EngineException e) {
 					ibi_ex = e;
   			} finally {
@@ -1054,7 +1054,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         if (GenerateAckCompleted != null) {
           var e = new VdareaderAsyncCompletedEventArgs();
           if (ibi_ex != null) {
-						e._ErrorCode = ibi_ex.GetErrorCode(); 
+						e._ErrorCode = ibi_ex.GetCode(); 
 						e._Description = ibi_ex.GetDescription(); 
           } 
 					GenerateAckCompleted(this, e); 
@@ -1074,7 +1074,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         rtk_pass = true;
 			}
 			try {
-				return obj.HasXPath(XPath);
+				return obj.PathExists(XPath);
 			} catch (Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 			}
@@ -1097,7 +1097,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         Ibe200.Database.EngineException ibi_ex = null;
         bool ret_val = false;
 				try {
-					ret_val = obj.HasXPath(XPath);
+					ret_val = obj.PathExists(XPath);
 				} catch (Ibe200.Database.EngineException e) {
 					ibi_ex = e;
   			} finally {
@@ -1105,7 +1105,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         if (HasXPathCompleted != null) {
           var e = new VdareaderAsyncCompletedEventArgs();
           if (ibi_ex != null) {
-						e._ErrorCode = ibi_ex.GetErrorCode(); 
+						e._ErrorCode = ibi_ex.GetCode(); 
 						e._Description = ibi_ex.GetDescription(); 
           } 
 					HasXPathCompleted(this, e); 
@@ -1127,7 +1127,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 			try {
 				// Engine errors are rethrown as IPWorksEDIVdareaderException, just as in every
 				// other synchronous method.
-				obj.LoadSchema(fileName);
+				obj.ApplyOptions(fileName);
 			} catch (Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 			}
@@ -1145,7 +1145,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
       return System.Threading.Tasks.Task.Run(() => { 
         Ibe200.Database.EngineException ibi_ex = null;
 				try {
-					obj.LoadSchema(fileName);
+					obj.ApplyOptions(fileName);
 				} catch (Ibe200.Database.EngineException e) {
 					ibi_ex = e;
   			return;         
@@ -1154,7 +1154,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         if (LoadSchemaCompleted != null) {
           var e = new VdareaderAsyncCompletedEventArgs();
           if (ibi_ex != null) {
-						e._ErrorCode = ibi_ex.GetErrorCode(); 
+						e._ErrorCode = ibi_ex.GetCode(); 
 						e._Description = ibi_ex.GetDescription(); 
           } 
 					LoadSchemaCompleted(this, e); 
@@ -1172,7 +1172,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 			}
 			try {
 				// The .NET stream is wrapped for the engine. The engine reads through the wrapper.
-				obj.LoadSchemaStream(Core.StreamHelper.WrapStream(schemaStream));
+				obj.ApplyOptionsFromStream(Core.StreamHelper.Wrap(schemaStream));
 			} catch (Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 			}
@@ -1192,7 +1192,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 				try {
 					// The stream is wrapped on the worker thread. The caller must not close it or
 					// read from it until LoadSchemaStreamCompleted fires or the task finishes.
-					obj.LoadSchemaStream(Core.StreamHelper.WrapStream(schemaStream));
+					obj.ApplyOptionsFromStream(Core.StreamHelper.Wrap(schemaStream));
 				} catch (Ibe200.Database.EngineException e) {
 					ibi_ex = e;
   			return;         
@@ -1201,7 +1201,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         if (LoadSchemaStreamCompleted != null) {
           var e = new VdareaderAsyncCompletedEventArgs();
           if (ibi_ex != null) {
-						e._ErrorCode = ibi_ex.GetErrorCode(); 
+						e._ErrorCode = ibi_ex.GetCode(); 
 						e._Description = ibi_ex.GetDescription(); 
           } 
 					LoadSchemaStreamCompleted(this, e); 
@@ -1248,7 +1248,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         if (ParseCompleted != null) {
           var e = new VdareaderAsyncCompletedEventArgs();
           if (ibi_ex != null) {
-						e._ErrorCode = ibi_ex.GetErrorCode(); 
+						e._ErrorCode = ibi_ex.GetCode(); 
 						e._Description = ibi_ex.GetDescription(); 
           } 
 					ParseCompleted(this, e); 
@@ -1284,7 +1284,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 			try {
 				// Wrapping the stream here hands reading over to the engine. Parse reads from this
 				// stream, so it must stay open until parsing is done.
-				obj.SetInputStream(Core.StreamHelper.WrapStream(inputStream));
+				obj.SetInputSource(Core.StreamHelper.Wrap(inputStream));
 			} catch (Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 			}
@@ -1304,7 +1304,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
 				try {
 					// The wrap runs on the worker thread. The stream must remain usable until the
 					// task completes.
-					obj.SetInputStream(Core.StreamHelper.WrapStream(inputStream));
+					obj.SetInputSource(Core.StreamHelper.Wrap(inputStream));
 				} catch (Ibe200.Database.EngineException e) {
 					ibi_ex = e;
   			return;         
@@ -1313,7 +1313,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         if (SetInputStreamCompleted != null) {
           var e = new VdareaderAsyncCompletedEventArgs();
           if (ibi_ex != null) {
-						e._ErrorCode = ibi_ex.GetErrorCode(); 
+						e._ErrorCode = ibi_ex.GetCode(); 
 						e._Description = ibi_ex.GetDescription(); 
           } 
 					SetInputStreamCompleted(this, e); 
@@ -1330,7 +1330,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         rtk_pass = true;
 			}
 			try {
-				return obj.TryXPath(xpath);
+				return obj.CanNavigateTo(xpath);
 			} catch (Ibe200.Database.EngineException e) {
 					throw new IPWorksEDIVdareaderException(e);
 			}
@@ -1349,7 +1349,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         Ibe200.Database.EngineException ibi_ex = null;
         bool ret_val = false;
 				try {
-					ret_val = obj.TryXPath(xpath);
+					ret_val = obj.CanNavigateTo(xpath);
 				} catch (Ibe200.Database.EngineException e) {
 					ibi_ex = e;
   			} finally {
@@ -1357,7 +1357,7 @@ public delegate void OnTryXPathCompletedHandler(object sender, VdareaderAsyncCom
         if (TryXPathCompleted != null) {
           var e = new VdareaderAsyncCompletedEventArgs();
           if (ibi_ex != null) {
-						e._ErrorCode = ibi_ex.GetErrorCode(); 
+						e._ErrorCode = ibi_ex.GetCode(); 
 						e._Description = ibi_ex.GetDescription(); 
           } 
 					TryXPathCompleted(this, e); 

@@ -41,9 +41,9 @@ namespace nsoftware.IPWorksEDI {
 				// The engine shares syncObj with this wrapper as its lock object until SyncRoot is
 				// replaced.
 				obj = new TranslatorCore(this, syncObj);
-				obj.SetOverwrite(false);
-				obj.SetSchemaFormat((int) VdatranslatorSchemaFormats.schemaAutomatic);
-				obj.SetUseSchemaName(false);
+				obj.SetOverwriteFiles(false);
+				obj.SetPosition((int) VdatranslatorSchemaFormats.schemaAutomatic);
+				obj.SetUseSchemaId(false);
 			} catch (EngineException) {
 			}
 
@@ -80,7 +80,7 @@ namespace nsoftware.IPWorksEDI {
 		/// </summary>
 		private void DoLicenseCheck() {
 			try {
-				LicenseManager.Check(71, typeof(Vdatranslator), rtk);
+				LicenseManager.CheckLicense(71, typeof(Vdatranslator), rtk);
 			} catch (LicenseException _e) {
 				String _c = "IPWorks EDI 2020 (Vdatranslator)";
 				String _d = _e.Message;
@@ -112,7 +112,7 @@ namespace nsoftware.IPWorksEDI {
 				// falling through to the null check below.
 				try {
 					int _c = 0;
-					rtk = LicenseManager.GetRuntimeKey(71, typeof(Vdatranslator), ref _c);
+					rtk = LicenseManager.GetRuntimeLicense(71, typeof(Vdatranslator), ref _c);
 				} catch (Exception) {
 				}
 
@@ -183,7 +183,7 @@ namespace nsoftware.IPWorksEDI {
 					// engine errors rather than propagating raw.
 					EngineException _f = new EngineException(_e, -1, "An unhandled error occurred in the EndFunctionalGroup event handler: " + _e.Message);
 					ReportEventError(_f);
-					obj.RaiseEventError(_f);
+					obj.SetEventError(_f);
 				}
 			}
 		}
@@ -209,7 +209,7 @@ namespace nsoftware.IPWorksEDI {
 				} catch (Exception _e) {
 					EngineException _f = new EngineException(_e, -1, "An unhandled error occurred in the EndInterchange event handler: " + _e.Message);
 					ReportEventError(_f);
-					obj.RaiseEventError(_f);
+					obj.SetEventError(_f);
 				}
 			}
 		}
@@ -232,7 +232,7 @@ namespace nsoftware.IPWorksEDI {
 				} catch (Exception _e) {
 					EngineException _f = new EngineException(_e, -1, "An unhandled error occurred in the EndLoop event handler: " + _e.Message);
 					ReportEventError(_f);
-					obj.RaiseEventError(_f);
+					obj.SetEventError(_f);
 				}
 			}
 		}
@@ -259,7 +259,7 @@ namespace nsoftware.IPWorksEDI {
 				} catch (Exception _e) {
 					EngineException _f = new EngineException(_e, -1, "An unhandled error occurred in the EndTransaction event handler: " + _e.Message);
 					ReportEventError(_f);
-					obj.RaiseEventError(_f);
+					obj.SetEventError(_f);
 				}
 			}
 		}
@@ -285,7 +285,7 @@ namespace nsoftware.IPWorksEDI {
 					// Unlike the other events, a failing Error handler is not routed back through
 					// ReportEventError, which would call the same handler again.
 					EngineException _f = new EngineException(_e, -1, "An unhandled error occurred in the Error event handler: " + _e.Message);
-					obj.RaiseEventError(_f);
+					obj.SetEventError(_f);
 				}
 			}
 		}
@@ -320,7 +320,7 @@ namespace nsoftware.IPWorksEDI {
 				} catch (Exception _e) {
 					EngineException _f = new EngineException(_e, -1, "An unhandled error occurred in the ResolveSchema event handler: " + _e.Message);
 					ReportEventError(_f);
-					obj.RaiseEventError(_f);
+					obj.SetEventError(_f);
 				}
 			}
 		}
@@ -347,7 +347,7 @@ namespace nsoftware.IPWorksEDI {
 				} catch (Exception _e) {
 					EngineException _f = new EngineException(_e, -1, "An unhandled error occurred in the Segment event handler: " + _e.Message);
 					ReportEventError(_f);
-					obj.RaiseEventError(_f);
+					obj.SetEventError(_f);
 				}
 			}
 		}
@@ -373,7 +373,7 @@ namespace nsoftware.IPWorksEDI {
 				} catch (Exception _e) {
 					EngineException _f = new EngineException(_e, -1, "An unhandled error occurred in the StartFunctionalGroup event handler: " + _e.Message);
 					ReportEventError(_f);
-					obj.RaiseEventError(_f);
+					obj.SetEventError(_f);
 				}
 			}
 		}
@@ -399,7 +399,7 @@ namespace nsoftware.IPWorksEDI {
 				} catch (Exception _e) {
 					EngineException _f = new EngineException(_e, -1, "An unhandled error occurred in the StartInterchange event handler: " + _e.Message);
 					ReportEventError(_f);
-					obj.RaiseEventError(_f);
+					obj.SetEventError(_f);
 				}
 			}
 		}
@@ -423,7 +423,7 @@ namespace nsoftware.IPWorksEDI {
 				} catch (Exception _e) {
 					EngineException _f = new EngineException(_e, -1, "An unhandled error occurred in the StartLoop event handler: " + _e.Message);
 					ReportEventError(_f);
-					obj.RaiseEventError(_f);
+					obj.SetEventError(_f);
 				}
 			}
 		}
@@ -450,7 +450,7 @@ namespace nsoftware.IPWorksEDI {
 				} catch (Exception _e) {
 					EngineException _f = new EngineException(_e, -1, "An unhandled error occurred in the StartTransaction event handler: " + _e.Message);
 					ReportEventError(_f);
-					obj.RaiseEventError(_f);
+					obj.SetEventError(_f);
 				}
 			}
 		}
@@ -481,7 +481,7 @@ namespace nsoftware.IPWorksEDI {
 				} catch (Exception _e) {
 					EngineException _f = new EngineException(_e, -1, "An unhandled error occurred in the Warning event handler: " + _e.Message);
 					ReportEventError(_f);
-					obj.RaiseEventError(_f);
+					obj.SetEventError(_f);
 				}
 			}
 		}
@@ -526,14 +526,14 @@ namespace nsoftware.IPWorksEDI {
 			// exception type so callers catch one type.
 			get {
 				try {
-					return obj.GetInputData();
+					return obj.GetInputText();
 				} catch(EngineException __ex) {
 					throw new IPWorksEDIVdatranslatorException(__ex);
 				}
 			}
 			set {
 				try {
-					obj.SetInputData(value);
+					obj.SetInputText(value);
 				} catch(EngineException __ex) {
 					throw new IPWorksEDIVdatranslatorException(__ex);
 				}
@@ -684,14 +684,14 @@ namespace nsoftware.IPWorksEDI {
 		public bool Overwrite {
 			get {
 				try {
-					return obj.GetOverwrite();
+					return obj.GetOverwriteFiles();
 				} catch(EngineException __ex) {
 					throw new IPWorksEDIVdatranslatorException(__ex);
 				}
 			}
 			set {
 				try {
-					obj.SetOverwrite(value);
+					obj.SetOverwriteFiles(value);
 				} catch(EngineException __ex) {
 					throw new IPWorksEDIVdatranslatorException(__ex);
 				}
@@ -710,14 +710,14 @@ namespace nsoftware.IPWorksEDI {
 		public string RenamingRule {
 			get {
 				try {
-					return obj.GetRenamingRule();
+					return obj.GetCurrentRenamingRule();
 				} catch(EngineException __ex) {
 					throw new IPWorksEDIVdatranslatorException(__ex);
 				}
 			}
 			set {
 				try {
-					obj.SetRenamingRule(value);
+					obj.SetCurrentRenamingRule(value);
 				} catch(EngineException __ex) {
 					throw new IPWorksEDIVdatranslatorException(__ex);
 				}
@@ -783,14 +783,14 @@ namespace nsoftware.IPWorksEDI {
 		public VdatranslatorSchemaFormats SchemaFormat {
 			get {
 				try {
-					return (VdatranslatorSchemaFormats) obj.GetSchemaFormat();
+					return (VdatranslatorSchemaFormats) obj.GetPosition();
 				} catch(EngineException __ex) {
 					throw new IPWorksEDIVdatranslatorException(__ex);
 				}
 			}
 			set {
 				try {
-					obj.SetSchemaFormat((int) value);
+					obj.SetPosition((int) value);
 				} catch(EngineException __ex) {
 					throw new IPWorksEDIVdatranslatorException(__ex);
 				}
@@ -809,14 +809,14 @@ namespace nsoftware.IPWorksEDI {
 		public VdatranslatorSuffixes Suffix {
 			get {
 				try {
-					return (VdatranslatorSuffixes) obj.GetSuffix();
+					return (VdatranslatorSuffixes) obj.GetVersion();
 				} catch(EngineException __ex) {
 					throw new IPWorksEDIVdatranslatorException(__ex);
 				}
 			}
 			set {
 				try {
-					obj.SetSuffix((int) value);
+					obj.SetVersion((int) value);
 				} catch(EngineException __ex) {
 					throw new IPWorksEDIVdatranslatorException(__ex);
 				}
@@ -835,14 +835,14 @@ namespace nsoftware.IPWorksEDI {
 		public bool UseSchemaName {
 			get {
 				try {
-					return obj.GetUseSchemaName();
+					return obj.GetUseSchemaId();
 				} catch(EngineException __ex) {
 					throw new IPWorksEDIVdatranslatorException(__ex);
 				}
 			}
 			set {
 				try {
-					obj.SetUseSchemaName(value);
+					obj.SetUseSchemaId(value);
 				} catch(EngineException __ex) {
 					throw new IPWorksEDIVdatranslatorException(__ex);
 				}
@@ -961,7 +961,7 @@ namespace nsoftware.IPWorksEDI {
 			}
 
 			try {
-				return obj.DisplaySchemaInfo();
+				return obj.GetPrintedSchemas();
 			} catch(EngineException __ex) {
 				throw new IPWorksEDIVdatranslatorException(__ex);
 			}
@@ -983,7 +983,7 @@ namespace nsoftware.IPWorksEDI {
 				EngineException _e = null;
 				string _retval = null;
 				try {
-					_retval = obj.DisplaySchemaInfo();
+					_retval = obj.GetPrintedSchemas();
 				} catch (EngineException _exc) {
 					_e = _exc;
 				} finally {
@@ -1016,7 +1016,7 @@ namespace nsoftware.IPWorksEDI {
 			}
 
 			try {
-				obj.ExportXMLSchema(schemaFile);
+				obj.GenerateSchema(schemaFile);
 			} catch(EngineException __ex) {
 				throw new IPWorksEDIVdatranslatorException(__ex);
 			}
@@ -1037,7 +1037,7 @@ namespace nsoftware.IPWorksEDI {
 			{
 				EngineException _e = null;
 				try {
-					obj.ExportXMLSchema(schemaFile);
+					obj.GenerateSchema(schemaFile);
 				} catch (EngineException _exc) {
 					_e = _exc;
 				} finally {
@@ -1068,7 +1068,7 @@ namespace nsoftware.IPWorksEDI {
 			}
 
 			try {
-				return obj.GenerateAck();
+				return obj.GetUnsupportedFeature();
 			} catch(EngineException __ex) {
 				throw new IPWorksEDIVdatranslatorException(__ex);
 			}
@@ -1090,7 +1090,7 @@ namespace nsoftware.IPWorksEDI {
 				EngineException _e = null;
 				string _retval = null;
 				try {
-					_retval = obj.GenerateAck();
+					_retval = obj.GetUnsupportedFeature();
 				} catch (EngineException _exc) {
 					_e = _exc;
 				} finally {
@@ -1173,7 +1173,7 @@ namespace nsoftware.IPWorksEDI {
 			}
 
 			try {
-				obj.LoadSchema(fileName);
+				obj.ApplyOptions(fileName);
 			} catch(EngineException __ex) {
 				throw new IPWorksEDIVdatranslatorException(__ex);
 			}
@@ -1194,7 +1194,7 @@ namespace nsoftware.IPWorksEDI {
 			{
 				EngineException _e = null;
 				try {
-					obj.LoadSchema(fileName);
+					obj.ApplyOptions(fileName);
 				} catch (EngineException _exc) {
 					_e = _exc;
 				} finally {
@@ -1227,7 +1227,7 @@ namespace nsoftware.IPWorksEDI {
 			try {
 				// The caller's stream is wrapped for the engine and not closed here; the caller
 				// keeps ownership of it.
-				obj.LoadSchemaStream(Core.StreamHelper.Wrap(schemaStream));
+				obj.ApplyOptionsFromStream(Core.StreamHelper.Wrap(schemaStream));
 			} catch(EngineException __ex) {
 				throw new IPWorksEDIVdatranslatorException(__ex);
 			}
@@ -1250,7 +1250,7 @@ namespace nsoftware.IPWorksEDI {
 				try {
 					// The stream is wrapped on the worker thread, so the caller must not use or
 					// dispose it until the task completes.
-					obj.LoadSchemaStream(Core.StreamHelper.Wrap(schemaStream));
+					obj.ApplyOptionsFromStream(Core.StreamHelper.Wrap(schemaStream));
 				} catch (EngineException _exc) {
 					_e = _exc;
 				} finally {
@@ -1283,7 +1283,7 @@ namespace nsoftware.IPWorksEDI {
 			try {
 				// Resets engine state only; the license flag and any pending asynchronous name are
 				// left as they are.
-				obj.Reset();
+				obj.ResetAll();
 			} catch(EngineException __ex) {
 				throw new IPWorksEDIVdatranslatorException(__ex);
 			}

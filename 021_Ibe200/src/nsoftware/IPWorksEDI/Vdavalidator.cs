@@ -53,8 +53,8 @@ namespace nsoftware.IPWorksEDI {
 			try {
 				syncObj = new Object();
 				obj = new ValidatorEngine2(this, syncObj);
-				obj.SetInputData("");
-				obj.SetSchemaFormat(0);
+				obj.SetExtraData("");
+				obj.SetPosition(0);
 			}
 			catch (EngineException) {
 			}
@@ -183,7 +183,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException _e = new EngineException(ex, -1, "An unhandled error occurred in the EndFunctionalGroup event handler: " + ex.Message);
           ReportEventError(_e);
-          obj.RaiseEventError(_e);
+          obj.SetEventError(_e);
         }
       }
     }
@@ -211,7 +211,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException _e = new EngineException(ex, -1, "An unhandled error occurred in the EndInterchange event handler: " + ex.Message);
           ReportEventError(_e);
-          obj.RaiseEventError(_e);
+          obj.SetEventError(_e);
         }
       }
     }
@@ -236,7 +236,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException _e = new EngineException(ex, -1, "An unhandled error occurred in the EndLoop event handler: " + ex.Message);
           ReportEventError(_e);
-          obj.RaiseEventError(_e);
+          obj.SetEventError(_e);
         }
       }
     }
@@ -265,7 +265,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException _e = new EngineException(ex, -1, "An unhandled error occurred in the EndTransaction event handler: " + ex.Message);
           ReportEventError(_e);
-          obj.RaiseEventError(_e);
+          obj.SetEventError(_e);
         }
       }
     }
@@ -294,7 +294,7 @@ namespace nsoftware.IPWorksEDI {
           OnError(this, e);
         } catch (Exception ex) {
           EngineException _e = new EngineException(ex, -1, "An unhandled error occurred in the Error event handler: " + ex.Message);
-          obj.RaiseEventError(_e);
+          obj.SetEventError(_e);
         }
       }
     }
@@ -321,7 +321,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException _e = new EngineException(ex, -1, "An unhandled error occurred in the ResolveSchema event handler: " + ex.Message);
           ReportEventError(_e);
-          obj.RaiseEventError(_e);
+          obj.SetEventError(_e);
         }
       }
     }
@@ -350,7 +350,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException _e = new EngineException(ex, -1, "An unhandled error occurred in the Segment event handler: " + ex.Message);
           ReportEventError(_e);
-          obj.RaiseEventError(_e);
+          obj.SetEventError(_e);
         }
       }
     }
@@ -378,7 +378,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException _e = new EngineException(ex, -1, "An unhandled error occurred in the StartFunctionalGroup event handler: " + ex.Message);
           ReportEventError(_e);
-          obj.RaiseEventError(_e);
+          obj.SetEventError(_e);
         }
       }
     }
@@ -406,7 +406,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException _e = new EngineException(ex, -1, "An unhandled error occurred in the StartInterchange event handler: " + ex.Message);
           ReportEventError(_e);
-          obj.RaiseEventError(_e);
+          obj.SetEventError(_e);
         }
       }
     }
@@ -432,7 +432,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException _e = new EngineException(ex, -1, "An unhandled error occurred in the StartLoop event handler: " + ex.Message);
           ReportEventError(_e);
-          obj.RaiseEventError(_e);
+          obj.SetEventError(_e);
         }
       }
     }
@@ -461,7 +461,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException _e = new EngineException(ex, -1, "An unhandled error occurred in the StartTransaction event handler: " + ex.Message);
           ReportEventError(_e);
-          obj.RaiseEventError(_e);
+          obj.SetEventError(_e);
         }
       }
     }
@@ -496,7 +496,7 @@ namespace nsoftware.IPWorksEDI {
         } catch (Exception ex) {
           EngineException _e = new EngineException(ex, -1, "An unhandled error occurred in the ValidationError event handler: " + ex.Message);
           ReportEventError(_e);
-          obj.RaiseEventError(_e);
+          obj.SetEventError(_e);
         }
       }
     }
@@ -566,7 +566,7 @@ namespace nsoftware.IPWorksEDI {
 		public string EDIStandardVersion {
 			 get {
 					try {
-						return obj.GetEDIStandardVersion();
+						return obj.GetStrategyName();
 					}
 					catch (EngineException ex) {
 						throw new IPWorksEDIVdavalidatorException(ex);
@@ -583,7 +583,7 @@ namespace nsoftware.IPWorksEDI {
 		public string InputData {
 			 get {
 					try {
-						return obj.GetInputData();
+						return obj.GetExtraData();
 					}
 					catch (EngineException ex) {
 						throw new IPWorksEDIVdavalidatorException(ex);
@@ -591,7 +591,7 @@ namespace nsoftware.IPWorksEDI {
 			 }
 			 set {
 					try {
-						obj.SetInputData(value);
+						obj.SetExtraData(value);
 					}
 					catch (EngineException ex) {
 						throw new IPWorksEDIVdavalidatorException(ex);
@@ -608,7 +608,7 @@ namespace nsoftware.IPWorksEDI {
 		public string InputFile {
 			 get {
 					try {
-						return obj.GetInputFile();
+						return obj.GetInputFilePath();
 					}
 					catch (EngineException ex) {
 						throw new IPWorksEDIVdavalidatorException(ex);
@@ -616,7 +616,7 @@ namespace nsoftware.IPWorksEDI {
 			 }
 			 set {
 					try {
-						obj.SetInputFile(value);
+						obj.SetInputFilePath(value);
 					}
 					catch (EngineException ex) {
 						throw new IPWorksEDIVdavalidatorException(ex);
@@ -635,7 +635,7 @@ namespace nsoftware.IPWorksEDI {
 					try {
 						// The engine stores the format as an int. The enum values must stay in
 						// step with the engine's numbering, because the cast is not range-checked.
-						return (VdavalidatorSchemaFormats) obj.GetSchemaFormat();
+						return (VdavalidatorSchemaFormats) obj.GetPosition();
 					}
 					catch (EngineException ex) {
 						throw new IPWorksEDIVdavalidatorException(ex);
@@ -646,7 +646,7 @@ namespace nsoftware.IPWorksEDI {
 					try {
 						// Any int value of the enum is passed through as-is, and the engine
 						// decides whether it is valid.
-						obj.SetSchemaFormat((int) value);
+						obj.SetPosition((int) value);
 					}
 					catch (EngineException ex) {
 						throw new IPWorksEDIVdavalidatorException(ex);
@@ -664,7 +664,7 @@ namespace nsoftware.IPWorksEDI {
 			 // result only as long as the document it came from is current.
 			 get {
 					try {
-						return new ValidationErrorDetailList(obj.GetValidationErrors(), true);
+						return new ValidationErrorDetailList(obj.GetErrors(), true);
 					}
 					catch (EngineException ex) {
 						throw new IPWorksEDIVdavalidatorException(ex);
@@ -683,7 +683,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.CompileSchema(xsdSchema, binSchema);
+				obj.BuildLoopReference(xsdSchema, binSchema);
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIVdavalidatorException(ex);
@@ -711,7 +711,7 @@ namespace nsoftware.IPWorksEDI {
 			EngineException ce = null;
 			return Task.Run(() => {
 				try {
-					obj.CompileSchema(xsdSchema, binSchema);
+					obj.BuildLoopReference(xsdSchema, binSchema);
 					return;
 				} catch (EngineException e) {
 					ce = e;
@@ -767,7 +767,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				return obj.DisplaySchemaInfo();
+				return obj.GetPrintedSchemas();
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIVdavalidatorException(ex);
@@ -795,7 +795,7 @@ namespace nsoftware.IPWorksEDI {
 			// failure, and the error is in the completed event args.
 			return Task.Run<string>(() => {
 				try {
-					return obj.DisplaySchemaInfo();
+					return obj.GetPrintedSchemas();
 				} catch (EngineException e) {
 					ce = e;
 				} finally {
@@ -822,7 +822,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				return obj.DisplayXMLInfo();
+				return obj.GetDocumentXml();
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIVdavalidatorException(ex);
@@ -848,7 +848,7 @@ namespace nsoftware.IPWorksEDI {
 			// an EngineException, with the error reported only through DisplayXMLInfoCompleted.
 			return Task.Run<string>(() => {
 				try {
-					return obj.DisplayXMLInfo();
+					return obj.GetDocumentXml();
 				} catch (EngineException e) {
 					ce = e;
 				} finally {
@@ -875,7 +875,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.Flush();
+				obj.CheckDocumentComplete();
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIVdavalidatorException(ex);
@@ -898,7 +898,7 @@ namespace nsoftware.IPWorksEDI {
 			EngineException ce = null;
 			return Task.Run(() => {
 				try {
-					obj.Flush();
+					obj.CheckDocumentComplete();
 					return;
 				} catch (EngineException e) {
 					ce = e;
@@ -925,7 +925,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.LoadSchema(fileName);
+				obj.ApplyOptions(fileName);
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIVdavalidatorException(ex);
@@ -948,7 +948,7 @@ namespace nsoftware.IPWorksEDI {
 			EngineException ce = null;
 			return Task.Run(() => {
 				try {
-					obj.LoadSchema(fileName);
+					obj.ApplyOptions(fileName);
 					return;
 				} catch (EngineException e) {
 					ce = e;
@@ -977,7 +977,7 @@ namespace nsoftware.IPWorksEDI {
 			try {
 				// The caller's stream is wrapped for the engine rather than copied, so it must
 				// stay open until loading finishes.
-				obj.LoadSchemaStream(StreamHelper.WrapStream(schemaStream));
+				obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream));
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIVdavalidatorException(ex);
@@ -1002,7 +1002,7 @@ namespace nsoftware.IPWorksEDI {
 				try {
 					// The wrapping happens on the worker thread, so the stream must not be used or
 					// closed by the caller until LoadSchemaStreamCompleted fires or the task ends.
-					obj.LoadSchemaStream(StreamHelper.WrapStream(schemaStream));
+					obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream));
 					return;
 				} catch (EngineException e) {
 					ce = e;
@@ -1049,7 +1049,7 @@ namespace nsoftware.IPWorksEDI {
 			try {
 				// The engine reads from the wrapped caller stream during validation, so the stream
 				// should remain open and unmoved until Validate has run.
-				obj.SetInputStream(StreamHelper.WrapStream(inputStream));
+				obj.SetInputSource(StreamHelper.Wrap(inputStream));
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIVdavalidatorException(ex);
@@ -1074,7 +1074,7 @@ namespace nsoftware.IPWorksEDI {
 				try {
 					// As with the sync form, the stream is read later by the engine and must
 					// outlive this task.
-					obj.SetInputStream(StreamHelper.WrapStream(inputStream));
+					obj.SetInputSource(StreamHelper.Wrap(inputStream));
 					return;
 				} catch (EngineException e) {
 					ce = e;
@@ -1103,7 +1103,7 @@ namespace nsoftware.IPWorksEDI {
 			try {
 				// Events fire synchronously on this thread during validation, and handler errors
 				// are routed to OnError rather than ending the call.
-				obj.Validate();
+				obj.ClearErrors();
 			}
 			catch (EngineException ex) {
 				throw new IPWorksEDIVdavalidatorException(ex);
@@ -1129,7 +1129,7 @@ namespace nsoftware.IPWorksEDI {
 			EngineException ce = null;
 			return Task.Run(() => {
 				try {
-					obj.Validate();
+					obj.ClearErrors();
 					return;
 				} catch (EngineException e) {
 					ce = e;

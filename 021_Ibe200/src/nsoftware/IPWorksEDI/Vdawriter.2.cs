@@ -52,8 +52,8 @@ namespace nsoftware.IPWorksEDI {
 			// Engine defaults are set before any license check, so the properties read
 			// consistently even for an unlicensed instance.
 			obj.SetFileWriteMode(0);
-			obj.SetOutputFile("");
-			obj.SetSchemaFormat(0);
+			obj.SetFileName("");
+			obj.SetPosition(0);
 		}
 		catch(Ibe200.Database.EngineException) {
 		}
@@ -117,7 +117,7 @@ namespace nsoftware.IPWorksEDI {
 
 			try {
 				int c = 0;
-				rtk = Ibe200.Database.LicenseManager.GetComponentLicense(70, typeof(Vdawriter), ref c);
+				rtk = Ibe200.Database.LicenseManager.GetRuntimeLicense(70, typeof(Vdawriter), ref c);
 			} catch (System.Exception ) {
 			}
 
@@ -171,7 +171,7 @@ namespace nsoftware.IPWorksEDI {
 			}
 			catch (System.Exception ex) {
 				Ibe200.Database.EngineException ibe = new Ibe200.Database.EngineException(ex, -1, "An unhandled error occurred in the Error event handler: " + ex.Message);
-				obj.SetPendingError(ibe);
+				obj.SetEventError(ibe);
 				return;
 			}
 		}
@@ -198,7 +198,7 @@ namespace nsoftware.IPWorksEDI {
 			catch (System.Exception ex) {
 				Ibe200.Database.EngineException ibe = new Ibe200.Database.EngineException(ex, -1, "An unhandled error occurred in the Output event handler: " + ex.Message);
 				ReportEventError(ibe);
-				obj.SetPendingError(ibe);
+				obj.SetEventError(ibe);
 				return;
 			}
 		}
@@ -230,7 +230,7 @@ namespace nsoftware.IPWorksEDI {
 			catch (System.Exception ex) {
 				Ibe200.Database.EngineException ibe = new Ibe200.Database.EngineException(ex, -1, "An unhandled error occurred in the Warning event handler: " + ex.Message);
 				ReportEventError(ibe);
-				obj.SetPendingError(ibe);
+				obj.SetEventError(ibe);
 				return;
 			}
 		}
@@ -359,7 +359,7 @@ namespace nsoftware.IPWorksEDI {
 		public byte[] OutputDataB {
 				get {
 					try {
-						return (byte[]) obj.GetOutputData();
+						return (byte[]) obj.GetOutputBytes();
 					}
 					catch(Ibe200.Database.EngineException ase) {
 						throw new IPWorksEDIVdawriterException(ase);
@@ -375,7 +375,7 @@ namespace nsoftware.IPWorksEDI {
 				// Changing the charset changes this string but not the bytes.
 				get {
 					try {
-						return (string)(Core.TextConverter.BytesToString((byte[])obj.GetOutputData(), obj.GetCharset()));
+						return (string)(Core.TextConverter.BytesToString((byte[])obj.GetOutputBytes(), obj.GetCharset()));
 					}
 					catch(Ibe200.Database.EngineException ase) {
 						throw new IPWorksEDIVdawriterException(ase);
@@ -389,7 +389,7 @@ namespace nsoftware.IPWorksEDI {
 		public string OutputFile {
 				get {
 					try {
-						return (string) obj.GetOutputFile();
+						return (string) obj.GetFileName();
 					}
 					catch(Ibe200.Database.EngineException ase) {
 						throw new IPWorksEDIVdawriterException(ase);
@@ -397,7 +397,7 @@ namespace nsoftware.IPWorksEDI {
 				}
 				set {
 					try {
-							obj.SetOutputFile(value);
+							obj.SetFileName(value);
 					}
 					catch(Ibe200.Database.EngineException ase) {
 						throw new IPWorksEDIVdawriterException(ase);
@@ -410,7 +410,7 @@ namespace nsoftware.IPWorksEDI {
 		public VdawriterSchemaFormats SchemaFormat {
 				get {
 					try {
-						return (VdawriterSchemaFormats) obj.GetSchemaFormat();
+						return (VdawriterSchemaFormats) obj.GetPosition();
 					}
 					catch(Ibe200.Database.EngineException ase) {
 						throw new IPWorksEDIVdawriterException(ase);
@@ -418,7 +418,7 @@ namespace nsoftware.IPWorksEDI {
 				}
 				set {
 					try {
-							obj.SetSchemaFormat((int)value);
+							obj.SetPosition((int)value);
 					}
 					catch(Ibe200.Database.EngineException ase) {
 						throw new IPWorksEDIVdawriterException(ase);
@@ -432,7 +432,7 @@ namespace nsoftware.IPWorksEDI {
 				// Applied after each segment delimiter when output is produced.
 				get {
 					try {
-						return (VdawriterSuffixes) obj.GetSuffix();
+						return (VdawriterSuffixes) obj.GetSegmentSuffix();
 					}
 					catch(Ibe200.Database.EngineException ase) {
 						throw new IPWorksEDIVdawriterException(ase);
@@ -440,7 +440,7 @@ namespace nsoftware.IPWorksEDI {
 				}
 				set {
 					try {
-							obj.SetSuffix((int)value);
+							obj.SetSegmentSuffix((int)value);
 					}
 					catch(Ibe200.Database.EngineException ase) {
 						throw new IPWorksEDIVdawriterException(ase);
@@ -457,7 +457,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.CompileSchema(xsdSchema, binSchema);
+				obj.BuildLoopReference(xsdSchema, binSchema);
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -484,7 +484,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
 				try {
-					obj.CompileSchema(xsdSchema, binSchema);
+					obj.BuildLoopReference(xsdSchema, binSchema);
 
 				}
 				catch(Ibe200.Database.EngineException ase) {
@@ -545,7 +545,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.CreateFunctionalGroupFooter();
+				obj.EndGroup();
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -565,7 +565,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
 				try {
-					obj.CreateFunctionalGroupFooter();
+					obj.EndGroup();
 
 				}
 				catch(Ibe200.Database.EngineException ase) {
@@ -593,7 +593,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.CreateInterchangeFooter();
+				obj.EndInterchange();
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -613,7 +613,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
 				try {
-					obj.CreateInterchangeFooter();
+					obj.EndInterchange();
 
 				}
 				catch(Ibe200.Database.EngineException ase) {
@@ -641,7 +641,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.CreateTransactionFooter();
+				obj.EndTransaction();
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -661,7 +661,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
 				try {
-					obj.CreateTransactionFooter();
+					obj.EndTransaction();
 
 				}
 				catch(Ibe200.Database.EngineException ase) {
@@ -689,7 +689,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				return (string) obj.DisplaySchemaInfo();
+				return (string) obj.GetPrintedSchemas();
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -716,7 +716,7 @@ namespace nsoftware.IPWorksEDI {
 						// The result is returned from inside try, but the finally block still
 						// runs. The completion event therefore fires before the Task's result
 						// becomes available.
-						return obj.DisplaySchemaInfo();
+						return obj.GetPrintedSchemas();
 
 					}
 					catch(Ibe200.Database.EngineException ase) {
@@ -842,7 +842,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.Flush();
+				obj.Close();
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -862,7 +862,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
 				try {
-					obj.Flush();
+					obj.Close();
 
 				}
 				catch(Ibe200.Database.EngineException ase) {
@@ -890,7 +890,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.LoadSchema(fileName);
+				obj.ApplyOptions(fileName);
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -910,7 +910,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
 				try {
-					obj.LoadSchema(fileName);
+					obj.ApplyOptions(fileName);
 
 				}
 				catch(Ibe200.Database.EngineException ase) {
@@ -939,7 +939,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.LoadSchemaStream(Core.StreamHelper.Wrap(schemaStream));
+				obj.ApplyOptionsFromStream(Core.StreamHelper.Wrap(schemaStream));
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -961,7 +961,7 @@ namespace nsoftware.IPWorksEDI {
 				try {
 					// The wrapped stream is read on a pool thread, so the caller must not use it
 					// until LoadSchemaStreamCompleted fires.
-					obj.LoadSchemaStream(Core.StreamHelper.Wrap(schemaStream));
+					obj.ApplyOptionsFromStream(Core.StreamHelper.Wrap(schemaStream));
 
 				}
 				catch(Ibe200.Database.EngineException ase) {
@@ -989,7 +989,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.RepeatElement();
+				obj.StartRepetition();
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -1009,7 +1009,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
 				try {
-					obj.RepeatElement();
+					obj.StartRepetition();
 
 				}
 				catch(Ibe200.Database.EngineException ase) {
@@ -1102,7 +1102,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.SkipComponent();
+				obj.StartElement();
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -1122,7 +1122,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
 				try {
-					obj.SkipComponent();
+					obj.StartElement();
 
 				}
 				catch(Ibe200.Database.EngineException ase) {
@@ -1150,7 +1150,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.SkipElement();
+				obj.WriteEmptyElement();
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -1170,7 +1170,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
 				try {
-					obj.SkipElement();
+					obj.WriteEmptyElement();
 
 				}
 				catch(Ibe200.Database.EngineException ase) {
@@ -1198,7 +1198,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.StartElement();
+				obj.BeginElement();
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -1218,7 +1218,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
 				try {
-					obj.StartElement();
+					obj.BeginElement();
 
 				}
 				catch(Ibe200.Database.EngineException ase) {
@@ -1243,7 +1243,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.StartFunctionalGroupHeader();
+				obj.StartGroup();
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -1263,7 +1263,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
 				try {
-					obj.StartFunctionalGroupHeader();
+					obj.StartGroup();
 
 				}
 				catch(Ibe200.Database.EngineException ase) {
@@ -1291,7 +1291,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.StartInterchangeHeader(version);
+				obj.StartInterchange(version);
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -1311,7 +1311,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
 				try {
-					obj.StartInterchangeHeader(version);
+					obj.StartInterchange(version);
 
 				}
 				catch(Ibe200.Database.EngineException ase) {
@@ -1339,7 +1339,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.StartSegment(segmentType);
+				obj.StartSegmentWithTag(segmentType);
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -1359,7 +1359,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
 				try {
-					obj.StartSegment(segmentType);
+					obj.StartSegmentWithTag(segmentType);
 
 				}
 				catch(Ibe200.Database.EngineException ase) {
@@ -1387,7 +1387,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.StartTransactionHeader(code);
+				obj.StartTransaction(code);
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -1407,7 +1407,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
 				try {
-					obj.StartTransactionHeader(code);
+					obj.StartTransaction(code);
 
 				}
 				catch(Ibe200.Database.EngineException ase) {
@@ -1435,7 +1435,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.WriteComponentString(value);
+				obj.WriteComponent(value);
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -1455,7 +1455,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
 				try {
-					obj.WriteComponentString(value);
+					obj.WriteComponent(value);
 
 				}
 				catch(Ibe200.Database.EngineException ase) {
@@ -1483,7 +1483,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.WriteElementString(value);
+				obj.WriteElement(value);
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -1503,7 +1503,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
 				try {
-					obj.WriteElementString(value);
+					obj.WriteElement(value);
 
 				}
 				catch(Ibe200.Database.EngineException ase) {
@@ -1531,7 +1531,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.WriteTransaction(value);
+				obj.WriteRawSegment(value);
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -1551,7 +1551,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
 				try {
-					obj.WriteTransaction(value);
+					obj.WriteRawSegment(value);
 
 				}
 				catch(Ibe200.Database.EngineException ase) {

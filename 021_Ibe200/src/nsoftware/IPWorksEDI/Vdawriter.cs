@@ -60,7 +60,7 @@ public class VdawriterOutputEventArgs : EventArgs {
     get {
       // Decoded from OutputDataB with Charset on every read, so each access returns a fresh string
       // and the charset must already be set when the event is raised.
-      return Core.TextConverter.GetString(OutputDataB, Charset);
+      return Core.TextConverter.BytesToString(OutputDataB, Charset);
     }
   }
   #endregion Properties

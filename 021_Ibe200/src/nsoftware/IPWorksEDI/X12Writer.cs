@@ -6,6 +6,8 @@ namespace nsoftware.IPWorksEDI {
 	using System.Threading.Tasks;
 	using Ibe200.Database;
 	using Core;
+	using LicenseManager = Ibe200.Database.LicenseManager;
+	using LicenseException = Ibe200.Database.LicenseException;
 
 	/// <summary>
 	/// The X12writer component is used to create X12 documents.
@@ -47,9 +49,9 @@ namespace nsoftware.IPWorksEDI {
 			try {
 				syncObj = new object();
 				obj = new WriterCore(this, syncObj);
-				obj._zJe((int) 0);
-				obj._BAd("");
-				obj._Gnc((int) 0);
+				obj.SetFileWriteMode((int) 0);
+				obj.SetFileName("");
+				obj.SetPosition((int) 0);
 			}
 			catch (EngineException) {
 			}
@@ -74,7 +76,7 @@ namespace nsoftware.IPWorksEDI {
 
 		private void DoLicenseCheck() {
 			try {
-				LicenseManager._dSB(61, typeof(X12writer), this.rtk);
+				LicenseManager.CheckLicense(61, typeof(X12writer), this.rtk);
 			} catch (LicenseException e) {
 				string title = "IPWorks EDI 2020 (X12writer)";
 				string message = e.Message;
@@ -99,7 +101,7 @@ namespace nsoftware.IPWorksEDI {
 				}
 				try {
 					int error = 0;
-					this.rtk = LicenseManager._w1B(61, typeof(X12writer), ref error);
+					this.rtk = LicenseManager.GetRuntimeLicense(61, typeof(X12writer), ref error);
 				} catch (Exception) {}
 				if (rtk != null) {
 					return rtk;
@@ -139,14 +141,14 @@ namespace nsoftware.IPWorksEDI {
 		public void FireError(int errorCode, string description) {
 			if (OnError != null) {
 				X12writerErrorEventArgs e = new X12writerErrorEventArgs();
-				e.Charset = obj._AUc();
+				e.Charset = obj.GetCharset();
 				e._ErrorCode = errorCode;
 				e._Description = description;
 				try {
 					this.OnError(this, e);
 				} catch (Exception ex) {
 					EngineException ex2 = new EngineException((Exception)ex, -1, "An unhandled error occurred in the Error event handler: " + ex.Message);
-					obj._6iA((EngineException) ex2);
+					obj.SetEventError((EngineException) ex2);
 				}
 			}
 		}
@@ -162,14 +164,14 @@ namespace nsoftware.IPWorksEDI {
 		public void FireOutput(byte[] outputData) {
 			if (OnOutput != null) {
 				X12writerOutputEventArgs e = new X12writerOutputEventArgs();
-				e.Charset = obj._AUc();
+				e.Charset = obj.GetCharset();
 				e._OutputDataB = (byte[]) outputData;
 				try {
 					this.OnOutput(this, e);
 				} catch (Exception ex) {
 					EngineException ex2 = new EngineException((Exception)ex, -1, "An unhandled error occurred in the Output event handler: " + ex.Message);
 					this.ReportEventError(ex2);
-					obj._6iA((EngineException) ex2);
+					obj.SetEventError((EngineException) ex2);
 				}
 			}
 		}
@@ -184,7 +186,7 @@ namespace nsoftware.IPWorksEDI {
 		public void FireWarning(int warnCode, string message, int segmentNumber, string segmentTag, string segmentErrorCode, string elementErrorCode, int elementPosition) {
 			if (OnWarning != null) {
 				X12writerWarningEventArgs e = new X12writerWarningEventArgs();
-				e.Charset = obj._AUc();
+				e.Charset = obj.GetCharset();
 				e._WarnCode = warnCode;
 				e._Message = message;
 				e._SegmentNumber = segmentNumber;
@@ -197,7 +199,7 @@ namespace nsoftware.IPWorksEDI {
 				} catch (Exception ex) {
 					EngineException ex2 = new EngineException((Exception)ex, -1, "An unhandled error occurred in the Warning event handler: " + ex.Message);
 					this.ReportEventError(ex2);
-					obj._6iA((EngineException) ex2);
+					obj.SetEventError((EngineException) ex2);
 				}
 			}
 		}
@@ -205,8 +207,8 @@ namespace nsoftware.IPWorksEDI {
 		private void ReportEventError(EngineException ce) {
 			if (OnError != null) {
 				X12writerErrorEventArgs e = new X12writerErrorEventArgs();
-				e._ErrorCode = ce._55A();
-				e._Description = ce._WZD();
+				e._ErrorCode = ce.GetCode();
+				e._Description = ce.GetDescription();
 				OnError(this, e);
 			}
 		}
@@ -262,10 +264,10 @@ namespace nsoftware.IPWorksEDI {
 		[Description("Gets or sets an object that can be used to synchronize access to this component.")]
 		public System.Object SyncRoot {
 			get {
-				return obj._eRe();
+				return obj.GetSyncRoot();
 			}
 			set {
-				obj._JHC(value);
+				obj.SetSyncRoot(value);
 			}
 		}
 
@@ -278,13 +280,13 @@ namespace nsoftware.IPWorksEDI {
 		public X12writerFileWriteModes FileWriteMode {
 			get {
 				try {
-					return (X12writerFileWriteModes) obj._rCC();
+					return (X12writerFileWriteModes) obj.GetFileWriteMode();
 				}
 				catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 			}
 			set {
 				try {
-					obj._zJe((int) value);
+					obj.SetFileWriteMode((int) value);
 				}
 				catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 			}
@@ -298,7 +300,7 @@ namespace nsoftware.IPWorksEDI {
 		public byte[] OutputDataB {
 			get {
 				try {
-					return obj._DCc();
+					return obj.GetOutputBytes();
 				}
 				catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 			}
@@ -313,7 +315,7 @@ namespace nsoftware.IPWorksEDI {
 		public string OutputData {
 			get {
 				try {
-					return TextConverter._5ZD(obj._DCc(), obj._AUc());
+					return TextConverter.BytesToString(obj.GetOutputBytes(), obj.GetCharset());
 				}
 				catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 			}
@@ -328,13 +330,13 @@ namespace nsoftware.IPWorksEDI {
 		public string OutputFile {
 			get {
 				try {
-					return obj._YDA();
+					return obj.GetFileName();
 				}
 				catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 			}
 			set {
 				try {
-					obj._BAd(value);
+					obj.SetFileName(value);
 				}
 				catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 			}
@@ -349,13 +351,13 @@ namespace nsoftware.IPWorksEDI {
 		public X12writerSchemaFormats SchemaFormat {
 			get {
 				try {
-					return (X12writerSchemaFormats) obj._N3E();
+					return (X12writerSchemaFormats) obj.GetPosition();
 				}
 				catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 			}
 			set {
 				try {
-					obj._Gnc((int) value);
+					obj.SetPosition((int) value);
 				}
 				catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 			}
@@ -370,13 +372,13 @@ namespace nsoftware.IPWorksEDI {
 		public X12writerSuffixes Suffix {
 			get {
 				try {
-					return (X12writerSuffixes) obj._tte();
+					return (X12writerSuffixes) obj.GetSegmentSuffix();
 				}
 				catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 			}
 			set {
 				try {
-					obj._x6b((int) value);
+					obj.SetSegmentSuffix((int) value);
 				}
 				catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 			}
@@ -393,7 +395,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._MB(xsdSchema, binSchema);
+				obj.BuildLoopReference(xsdSchema, binSchema);
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -410,7 +412,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._MB(xsdSchema, binSchema);
+					obj.BuildLoopReference(xsdSchema, binSchema);
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -418,8 +420,8 @@ namespace nsoftware.IPWorksEDI {
 					if (CompileSchemaCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.CompileSchemaCompleted(this, args);
 					}
@@ -432,7 +434,7 @@ namespace nsoftware.IPWorksEDI {
 		/// </summary>
 		public string Config(string configurationString) {
 			if (configurationString == "NodeID") {
-				return NodeIdentity._9iE();
+				return NodeIdentity.GetNodeId();
 			}
 			if (configurationString == "BuildInfo") {
 				return "20.0.8162";
@@ -441,14 +443,14 @@ namespace nsoftware.IPWorksEDI {
 				return "20";
 			}
 			if (configurationString == "LicenseInfo") {
-				return LicenseManager._pKc(61, typeof(X12writer), this.rtk, "");
+				return LicenseManager.GetLicenseInfo(61, typeof(X12writer), this.rtk, "");
 			}
 			if (!rtk_pass) {
 				DoLicenseCheck();
 				rtk_pass = true;
 			}
 			try {
-				return obj._s5E(configurationString);
+				return obj.Config(configurationString);
 			}
 				catch(EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -462,7 +464,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._M3A();
+				obj.EndGroup();
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -479,7 +481,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._M3A();
+					obj.EndGroup();
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -487,8 +489,8 @@ namespace nsoftware.IPWorksEDI {
 					if (CreateFunctionalGroupFooterCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.CreateFunctionalGroupFooterCompleted(this, args);
 					}
@@ -505,7 +507,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._9TD();
+				obj.EndInterchange();
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -522,7 +524,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._9TD();
+					obj.EndInterchange();
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -530,8 +532,8 @@ namespace nsoftware.IPWorksEDI {
 					if (CreateInterchangeFooterCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.CreateInterchangeFooterCompleted(this, args);
 					}
@@ -548,7 +550,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._CA();
+				obj.EndTransaction();
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -565,7 +567,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._CA();
+					obj.EndTransaction();
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -573,8 +575,8 @@ namespace nsoftware.IPWorksEDI {
 					if (CreateTransactionFooterCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.CreateTransactionFooterCompleted(this, args);
 					}
@@ -591,7 +593,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				return obj._DCE();
+				return obj.GetPrintedSchemas();
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -608,7 +610,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					return obj._DCE();
+					return obj.GetPrintedSchemas();
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -616,8 +618,8 @@ namespace nsoftware.IPWorksEDI {
 					if (DisplaySchemaInfoCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.DisplaySchemaInfoCompleted(this, args);
 					}
@@ -635,7 +637,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._dRb();
+				obj.EndElement();
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -652,7 +654,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._dRb();
+					obj.EndElement();
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -660,8 +662,8 @@ namespace nsoftware.IPWorksEDI {
 					if (EndElementCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.EndElementCompleted(this, args);
 					}
@@ -678,7 +680,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._P6E();
+				obj.EndSegment();
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -695,7 +697,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._P6E();
+					obj.EndSegment();
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -703,8 +705,8 @@ namespace nsoftware.IPWorksEDI {
 					if (EndSegmentCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.EndSegmentCompleted(this, args);
 					}
@@ -721,7 +723,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._GXb();
+				obj.Close();
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -738,7 +740,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._GXb();
+					obj.Close();
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -746,8 +748,8 @@ namespace nsoftware.IPWorksEDI {
 					if (FlushCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.FlushCompleted(this, args);
 					}
@@ -764,7 +766,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._a1c(fileName);
+				obj.ApplyOptions(fileName);
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -781,7 +783,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._a1c(fileName);
+					obj.ApplyOptions(fileName);
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -789,8 +791,8 @@ namespace nsoftware.IPWorksEDI {
 					if (LoadSchemaCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.LoadSchemaCompleted(this, args);
 					}
@@ -807,7 +809,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._3HB(StreamHelper._snb(schemaStream));
+				obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream));
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -824,7 +826,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._3HB(StreamHelper._snb(schemaStream));
+					obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream));
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -832,8 +834,8 @@ namespace nsoftware.IPWorksEDI {
 					if (LoadSchemaStreamCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.LoadSchemaStreamCompleted(this, args);
 					}
@@ -850,7 +852,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._Qqb();
+				obj.StartRepetition();
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -867,7 +869,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._Qqb();
+					obj.StartRepetition();
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -875,8 +877,8 @@ namespace nsoftware.IPWorksEDI {
 					if (RepeatElementCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.RepeatElementCompleted(this, args);
 					}
@@ -893,7 +895,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._tpA();
+				obj.Reset();
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -907,7 +909,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._eMC(StreamHelper._snb(outputStream));
+				obj.SetOutputStream(StreamHelper.Wrap(outputStream));
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -924,7 +926,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._eMC(StreamHelper._snb(outputStream));
+					obj.SetOutputStream(StreamHelper.Wrap(outputStream));
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -932,8 +934,8 @@ namespace nsoftware.IPWorksEDI {
 					if (SetOutputStreamCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.SetOutputStreamCompleted(this, args);
 					}
@@ -950,7 +952,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._yD();
+				obj.StartElement();
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -967,7 +969,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._yD();
+					obj.StartElement();
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -975,8 +977,8 @@ namespace nsoftware.IPWorksEDI {
 					if (SkipComponentCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.SkipComponentCompleted(this, args);
 					}
@@ -993,7 +995,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._qPe();
+				obj.WriteEmptyElement();
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -1010,7 +1012,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._qPe();
+					obj.WriteEmptyElement();
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -1018,8 +1020,8 @@ namespace nsoftware.IPWorksEDI {
 					if (SkipElementCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.SkipElementCompleted(this, args);
 					}
@@ -1036,7 +1038,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._xHb();
+				obj.BeginElement();
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -1053,7 +1055,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._xHb();
+					obj.BeginElement();
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -1061,8 +1063,8 @@ namespace nsoftware.IPWorksEDI {
 					if (StartElementCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.StartElementCompleted(this, args);
 					}
@@ -1079,7 +1081,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._3y();
+				obj.StartGroup();
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -1096,7 +1098,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._3y();
+					obj.StartGroup();
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -1104,8 +1106,8 @@ namespace nsoftware.IPWorksEDI {
 					if (StartFunctionalGroupHeaderCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.StartFunctionalGroupHeaderCompleted(this, args);
 					}
@@ -1122,7 +1124,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._UWD(version);
+				obj.StartInterchange(version);
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -1139,7 +1141,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._UWD(version);
+					obj.StartInterchange(version);
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -1147,8 +1149,8 @@ namespace nsoftware.IPWorksEDI {
 					if (StartInterchangeHeaderCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.StartInterchangeHeaderCompleted(this, args);
 					}
@@ -1165,7 +1167,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._KJb(segmentType);
+				obj.StartSegmentWithTag(segmentType);
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -1182,7 +1184,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._KJb(segmentType);
+					obj.StartSegmentWithTag(segmentType);
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -1190,8 +1192,8 @@ namespace nsoftware.IPWorksEDI {
 					if (StartSegmentCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.StartSegmentCompleted(this, args);
 					}
@@ -1208,7 +1210,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._t(code);
+				obj.StartTransaction(code);
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -1225,7 +1227,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._t(code);
+					obj.StartTransaction(code);
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -1233,8 +1235,8 @@ namespace nsoftware.IPWorksEDI {
 					if (StartTransactionHeaderCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.StartTransactionHeaderCompleted(this, args);
 					}
@@ -1251,7 +1253,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._zJc(value);
+				obj.WriteComponent(value);
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -1268,7 +1270,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._zJc(value);
+					obj.WriteComponent(value);
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -1276,8 +1278,8 @@ namespace nsoftware.IPWorksEDI {
 					if (WriteComponentStringCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.WriteComponentStringCompleted(this, args);
 					}
@@ -1294,7 +1296,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._hrb(value);
+				obj.WriteElement(value);
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -1311,7 +1313,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._hrb(value);
+					obj.WriteElement(value);
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -1319,8 +1321,8 @@ namespace nsoftware.IPWorksEDI {
 					if (WriteElementStringCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.WriteElementStringCompleted(this, args);
 					}
@@ -1337,7 +1339,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj._HeE(value);
+				obj.WriteRawSegment(value);
 			}
 			catch (EngineException e) { throw new IPWorksEDIX12writerException(e); }
 		}
@@ -1354,7 +1356,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException ex = null;
 				try {
-					obj._HeE(value);
+					obj.WriteRawSegment(value);
 				}
 				catch (EngineException e) { ex = e; }
 				finally {
@@ -1362,8 +1364,8 @@ namespace nsoftware.IPWorksEDI {
 					if (WriteTransactionCompleted != null) {
 						X12writerAsyncCompletedEventArgs args = new X12writerAsyncCompletedEventArgs();
 						if (ex != null) {
-							args._ErrorCode = ex._55A();
-							args._Description = ex._WZD();
+							args._ErrorCode = ex.GetCode();
+							args._Description = ex.GetDescription();
 						}
 						this.WriteTransactionCompleted(this, args);
 					}

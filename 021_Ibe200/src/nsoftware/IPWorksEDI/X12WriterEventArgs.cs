@@ -31,7 +31,7 @@ namespace nsoftware.IPWorksEDI
         /// Decoded on every read with the Charset of this instance, so each access builds a new
         /// string; OutputDataB keeps the exact bytes.
         /// </summary>
-        public string OutputData { get { return TextConverter.B2S(OutputDataB, Charset); } }
+        public string OutputData { get { return TextConverter.BytesToString(OutputDataB, Charset); } }
 
     }
 

@@ -62,9 +62,9 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 			// it.
 			syncObj = new Object();
 			obj = new DepthOneOverrideNode(this, syncObj);
-			obj.SetOverwrite(false);
-			obj.SetSchemaFormat(0);
-			obj.SetUseSchemaName(false);
+			obj.SetOverwriteFiles(false);
+			obj.SetPosition(0);
+			obj.SetUseSchemaId(false);
 		}
 		catch(EngineException) {
 		}
@@ -107,7 +107,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 	/// </summary>
 	private void DoLicenseCheck() {
 		try {
-			LicenseManager.Check(62, typeof(X12translator), rtk);
+			LicenseManager.CheckLicense(62, typeof(X12translator), rtk);
 		}catch(LicenseException ex) {
 			String componentName = "IPWorks EDI 2020 (X12translator)";
 			String message = ex.Message;
@@ -133,7 +133,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 			try {
 				int currentAction = 0;
 				// The result is stored in rtk, so later calls and the license check reuse it.
-				rtk = LicenseManager.GetRuntimeKey(62, typeof(X12translator), ref currentAction);
+				rtk = LicenseManager.GetRuntimeLicense(62, typeof(X12translator), ref currentAction);
 			}
 			catch(Exception) {
 			}
@@ -193,7 +193,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 			}catch(Exception __ex) {
 				EngineException handlerError = new EngineException(__ex, -1, "An unhandled error occurred in the EndFunctionalGroup event handler: " + __ex.Message);
 				ReportEventError(handlerError);
-				obj.ReportError(handlerError);
+				obj.SetEventError(handlerError);
 			}
 		}
 	}
@@ -219,7 +219,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 			}catch(Exception __ex) {
 				EngineException handlerError = new EngineException(__ex, -1, "An unhandled error occurred in the EndInterchange event handler: " + __ex.Message);
 				ReportEventError(handlerError);
-				obj.ReportError(handlerError);
+				obj.SetEventError(handlerError);
 			}
 		}
 	}
@@ -242,7 +242,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 			}catch(Exception __ex) {
 				EngineException handlerError = new EngineException(__ex, -1, "An unhandled error occurred in the EndLoop event handler: " + __ex.Message);
 				ReportEventError(handlerError);
-				obj.ReportError(handlerError);
+				obj.SetEventError(handlerError);
 			}
 		}
 	}
@@ -269,7 +269,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 			}catch(Exception __ex) {
 				EngineException handlerError = new EngineException(__ex, -1, "An unhandled error occurred in the EndTransaction event handler: " + __ex.Message);
 				ReportEventError(handlerError);
-				obj.ReportError(handlerError);
+				obj.SetEventError(handlerError);
 			}
 		}
 	}
@@ -295,7 +295,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 				EngineException handlerError = new EngineException(__ex, -1, "An unhandled error occurred in the Error event handler: " + __ex.Message);
 				// A handler's exception is passed to the engine instead of escaping into the
 				// parser, so one faulty handler does not unwind the translation midway.
-				obj.ReportError(handlerError);
+				obj.SetEventError(handlerError);
 			}
 		}
 	}
@@ -320,7 +320,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 			}catch(Exception __ex) {
 				EngineException handlerError = new EngineException(__ex, -1, "An unhandled error occurred in the ResolveSchema event handler: " + __ex.Message);
 				ReportEventError(handlerError);
-				obj.ReportError(handlerError);
+				obj.SetEventError(handlerError);
 			}
 		}
 	}
@@ -347,7 +347,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 			}catch(Exception __ex) {
 				EngineException handlerError = new EngineException(__ex, -1, "An unhandled error occurred in the Segment event handler: " + __ex.Message);
 				ReportEventError(handlerError);
-				obj.ReportError(handlerError);
+				obj.SetEventError(handlerError);
 			}
 		}
 	}
@@ -373,7 +373,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 			}catch(Exception __ex) {
 				EngineException handlerError = new EngineException(__ex, -1, "An unhandled error occurred in the StartFunctionalGroup event handler: " + __ex.Message);
 				ReportEventError(handlerError);
-				obj.ReportError(handlerError);
+				obj.SetEventError(handlerError);
 			}
 		}
 	}
@@ -399,7 +399,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 			}catch(Exception __ex) {
 				EngineException handlerError = new EngineException(__ex, -1, "An unhandled error occurred in the StartInterchange event handler: " + __ex.Message);
 				ReportEventError(handlerError);
-				obj.ReportError(handlerError);
+				obj.SetEventError(handlerError);
 			}
 		}
 	}
@@ -423,7 +423,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 			}catch(Exception __ex) {
 				EngineException handlerError = new EngineException(__ex, -1, "An unhandled error occurred in the StartLoop event handler: " + __ex.Message);
 				ReportEventError(handlerError);
-				obj.ReportError(handlerError);
+				obj.SetEventError(handlerError);
 			}
 		}
 	}
@@ -450,7 +450,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 			}catch(Exception __ex) {
 				EngineException handlerError = new EngineException(__ex, -1, "An unhandled error occurred in the StartTransaction event handler: " + __ex.Message);
 				ReportEventError(handlerError);
-				obj.ReportError(handlerError);
+				obj.SetEventError(handlerError);
 			}
 		}
 	}
@@ -481,7 +481,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 			}catch(Exception __ex) {
 				EngineException handlerError = new EngineException(__ex, -1, "An unhandled error occurred in the Warning event handler: " + __ex.Message);
 				ReportEventError(handlerError);
-				obj.ReportError(handlerError);
+				obj.SetEventError(handlerError);
 			}
 		}
 	}
@@ -588,13 +588,13 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 		get {
 			// Engine exceptions are rewrapped as the component's public exception type, so callers
 			// never see EngineException. Every property below does the same.
-			try { return obj.GetInputData(); }
+			try { return obj.GetInputText(); }
 			catch(EngineException __ex) {
 				throw new IPWorksEDIX12translatorException(__ex);
 			}
 		}
 		set {
-			try { obj.SetInputData(value); }
+			try { obj.SetInputText(value); }
 			catch(EngineException __ex) {
 				throw new IPWorksEDIX12translatorException(__ex);
 			}
@@ -727,13 +727,13 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 	]
 	public bool Overwrite {
 		get {
-			try { return obj.GetOverwrite(); }
+			try { return obj.GetOverwriteFiles(); }
 			catch(EngineException __ex) {
 				throw new IPWorksEDIX12translatorException(__ex);
 			}
 		}
 		set {
-			try { obj.SetOverwrite(value); }
+			try { obj.SetOverwriteFiles(value); }
 			catch(EngineException __ex) {
 				throw new IPWorksEDIX12translatorException(__ex);
 			}
@@ -751,13 +751,13 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 	]
 	public string RenamingRule {
 		get {
-			try { return obj.GetRenamingRule(); }
+			try { return obj.GetCurrentRenamingRule(); }
 			catch(EngineException __ex) {
 				throw new IPWorksEDIX12translatorException(__ex);
 			}
 		}
 		set {
-			try { obj.SetRenamingRule(value); }
+			try { obj.SetCurrentRenamingRule(value); }
 			catch(EngineException __ex) {
 				throw new IPWorksEDIX12translatorException(__ex);
 			}
@@ -815,7 +815,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 	]
 	public X12translatorSchemaFormats SchemaFormat {
 		get {
-			try { return (X12translatorSchemaFormats) obj.GetSchemaFormat(); }
+			try { return (X12translatorSchemaFormats) obj.GetPosition(); }
 			catch(EngineException __ex) {
 				throw new IPWorksEDIX12translatorException(__ex);
 			}
@@ -823,7 +823,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 		set {
 			// init sets this to 0 before any caller can, so that value is the starting schema
 			// format.
-			try { obj.SetSchemaFormat((int) value); }
+			try { obj.SetPosition((int) value); }
 			catch(EngineException __ex) {
 				throw new IPWorksEDIX12translatorException(__ex);
 			}
@@ -837,14 +837,14 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 	]
 	public X12translatorSuffixes Suffix {
 		get {
-			try { return (X12translatorSuffixes) obj.GetSuffix(); }
+			try { return (X12translatorSuffixes) obj.GetVersion(); }
 			catch(EngineException __ex) {
 				throw new IPWorksEDIX12translatorException(__ex);
 			}
 		}
 		set {
 			// The enum's integer value crosses to the engine unchanged.
-			try { obj.SetSuffix((int) value); }
+			try { obj.SetVersion((int) value); }
 			catch(EngineException __ex) {
 				throw new IPWorksEDIX12translatorException(__ex);
 			}
@@ -862,13 +862,13 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 	]
 	public bool UseSchemaName {
 		get {
-			try { return obj.GetUseSchemaName(); }
+			try { return obj.GetUseSchemaId(); }
 			catch(EngineException __ex) {
 				throw new IPWorksEDIX12translatorException(__ex);
 			}
 		}
 		set {
-			try { obj.SetUseSchemaName(value); }
+			try { obj.SetUseSchemaId(value); }
 			catch(EngineException __ex) {
 				throw new IPWorksEDIX12translatorException(__ex);
 			}
@@ -991,7 +991,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 		}
 		// The output is whatever the engine reports for the loaded schema. With no schema loaded,
 		// the result depends on the engine.
-		try { 	return obj.DisplaySchemaInfo();}
+		try { 	return obj.GetPrintedSchemas();}
 		catch(EngineException __ex) {
 			throw new IPWorksEDIX12translatorException(__ex);
 		}
@@ -1014,7 +1014,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 			// The result stays null when the engine throws, so awaiting callers get null rather
 			// than an exception.
 			string result = null;
-			try { result = obj.DisplaySchemaInfo(); }
+			try { result = obj.GetPrintedSchemas(); }
 			catch(EngineException caught){
 				__ex = caught;
 			}
@@ -1050,7 +1050,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 		}
 		// An XML Schema is written from whatever schema is currently loaded, so LoadSchema or
 		// LoadSchemaStream must come first.
-		try { obj.ExportXMLSchema(schemaFile); }
+		try { obj.GenerateSchema(schemaFile); }
 		catch(EngineException __ex) {
 			throw new IPWorksEDIX12translatorException(__ex);
 		}
@@ -1068,7 +1068,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 
 		return System.Threading.Tasks.Task.Run(() => {
 			EngineException __ex = null;
-			try { obj.ExportXMLSchema(schemaFile); }
+			try { obj.GenerateSchema(schemaFile); }
 			catch(EngineException caught){
 				__ex = caught;
 			}
@@ -1103,7 +1103,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 		}
 		// This parses the current input to build the 997/999 elements, so InputData, InputFile or
 		// an input stream must be set first.
-		try { return obj.GenerateAck(); }
+		try { return obj.GetUnsupportedFeature(); }
 		catch(EngineException __ex) {
 			throw new IPWorksEDIX12translatorException(__ex);
 		}
@@ -1126,7 +1126,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 			// The result stays null when the engine throws, so awaiting callers get null rather
 			// than an exception.
 			string result = null;
-			try { result = obj.GenerateAck(); }
+			try { result = obj.GetUnsupportedFeature(); }
 			catch(EngineException caught){
 				__ex = caught;
 			}
@@ -1212,7 +1212,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 		}
 		// The file is read according to SchemaFormat, so set the format before loading. The
 		// automatic default leaves detection to the engine.
-		try { obj.LoadSchema(fileName); }
+		try { obj.ApplyOptions(fileName); }
 		catch(EngineException __ex) {
 			throw new IPWorksEDIX12translatorException(__ex);
 		}
@@ -1230,7 +1230,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 
 		return System.Threading.Tasks.Task.Run(() => {
 			EngineException __ex = null;
-			try { obj.LoadSchema(fileName); }
+			try { obj.ApplyOptions(fileName); }
 			catch(EngineException caught){
 				__ex = caught;
 			}
@@ -1265,7 +1265,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 		}
 		// The caller's stream is wrapped for the engine. This call does not close or dispose the
 		// stream.
-		try { obj.LoadSchemaStream(StreamHelper.Wrap(schemaStream)); }
+		try { obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream)); }
 		catch(EngineException __ex) {
 			throw new IPWorksEDIX12translatorException(__ex);
 		}
@@ -1285,7 +1285,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 			EngineException __ex = null;
 			// The stream is wrapped on the worker thread, so the caller must not read, write or
 			// dispose it until the task completes.
-			try { obj.LoadSchemaStream(StreamHelper.Wrap(schemaStream)); }
+			try { obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream)); }
 			catch(EngineException caught){
 				__ex = caught;
 			}
@@ -1318,7 +1318,7 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 		}
 		// The engine returns to its defaults. The license state and the busy marker for
 		// asynchronous calls are kept on this wrapper and are not touched.
-		try { obj.Reset(); }
+		try { obj.ResetAll(); }
 		catch(EngineException __ex) {
 			throw new IPWorksEDIX12translatorException(__ex);
 		}
@@ -1540,6 +1540,8 @@ public class X12translator : Component, IEventSink, IInterchangeEvents {
 		}
 }
 
+// The same event args stand in X12translatorEventArgs.cs, which is the copy built.
+#if X12TRANSLATOR_INFILE_EVENTARGS
 ///<summary>Arguments to the EndFunctionalGroup event of the X12translator class.</summary>
 public class X12translatorEndFunctionalGroupEventArgs : EventArgs {
 	/// <summary>
@@ -1816,4 +1818,5 @@ public class X12translatorWarningEventArgs : EventArgs {
 	public int ElementPosition { get { return _ElementPosition; } }
 
 }
+#endif
 }

@@ -43,8 +43,8 @@ namespace nsoftware.IPWorksEDI {
 			try { 
 				syncObj = new Object();
 				obj = new Engine(this, syncObj);
-				obj._Fsb("");
-				obj._Gnc(0);
+				obj.SetExtraData("");
+				obj.SetPosition(0);
 			} catch (EngineException _ex) {}
 			// A null or empty key skips the check and leaves rtk_pass false, so the check will run
 			// later on first method use instead.
@@ -79,7 +79,7 @@ namespace nsoftware.IPWorksEDI {
 		/// </summary>
 		private void DoLicenseCheck() {
 			try {
-				Ibe200.Database.LicenseManager._dSB(35, typeof(X12validator), rtk);
+				Ibe200.Database.LicenseManager.CheckLicense(35, typeof(X12validator), rtk);
 			} catch (Ibe200.Database.LicenseException _ex) {
 				string title = "IPWorks EDI 2020 (X12validator)";
 
@@ -109,7 +109,7 @@ namespace nsoftware.IPWorksEDI {
 					int mtc = 0;
 					// The derived key is cached in rtk, so later reads and later licence checks
 					// use it without asking the licence manager again.
-					rtk = Ibe200.Database.LicenseManager._w1B(35, typeof(X12validator), ref mtc);
+					rtk = Ibe200.Database.LicenseManager.GetRuntimeLicense(35, typeof(X12validator), ref mtc);
 					if (rtk != null) {
 						return rtk;
 					}
@@ -151,7 +151,7 @@ namespace nsoftware.IPWorksEDI {
 
 				// Charset comes from the engine at fire time, so it reflects the engine setting in
 				// force when the segment was read.
-				e.Charset = obj._AUc();
+				e.Charset = obj.GetCharset();
 				e._Tag = tag;
 				e._ControlNumber = controlNumber;
 				e._Count = count;
@@ -162,7 +162,7 @@ namespace nsoftware.IPWorksEDI {
 				catch (Exception _ex) {
 					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the EndFunctionalGroup event handler: " + _ex.Message);
 					ReportEventError(_ece);
-					obj._6iA(_ece);
+					obj.SetEventError(_ece);
 				}
 			}
 		}
@@ -175,7 +175,7 @@ namespace nsoftware.IPWorksEDI {
 				X12validatorEndInterchangeEventArgs e = new X12validatorEndInterchangeEventArgs();
 				
 
-				e.Charset = obj._AUc();
+				e.Charset = obj.GetCharset();
 				e._Tag = tag;
 				e._ControlNumber = controlNumber;
 				e._FullSegment = fullSegment;
@@ -185,7 +185,7 @@ namespace nsoftware.IPWorksEDI {
 				catch (Exception _ex) {
 					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the EndInterchange event handler: " + _ex.Message);
 					ReportEventError(_ece);
-					obj._6iA(_ece);
+					obj.SetEventError(_ece);
 				}
 			}
 		}
@@ -198,14 +198,14 @@ namespace nsoftware.IPWorksEDI {
 				X12validatorEndLoopEventArgs e = new X12validatorEndLoopEventArgs();
 				
 
-				e.Charset = obj._AUc();
+				e.Charset = obj.GetCharset();
 				try {
 					this.OnEndLoop(this, e);
 				}
 				catch (Exception _ex) {
 					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the EndLoop event handler: " + _ex.Message);
 					ReportEventError(_ece);
-					obj._6iA(_ece);
+					obj.SetEventError(_ece);
 				}
 			}
 		}
@@ -218,7 +218,7 @@ namespace nsoftware.IPWorksEDI {
 				X12validatorEndTransactionEventArgs e = new X12validatorEndTransactionEventArgs();
 				
 
-				e.Charset = obj._AUc();
+				e.Charset = obj.GetCharset();
 				e._Tag = tag;
 				e._ControlNumber = controlNumber;
 				e._Count = count;
@@ -229,7 +229,7 @@ namespace nsoftware.IPWorksEDI {
 				catch (Exception _ex) {
 					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the EndTransaction event handler: " + _ex.Message);
 					ReportEventError(_ece);
-					obj._6iA(_ece);
+					obj.SetEventError(_ece);
 				}
 			}
 		}
@@ -242,7 +242,7 @@ namespace nsoftware.IPWorksEDI {
 				X12validatorErrorEventArgs e = new X12validatorErrorEventArgs();
 				
 
-				e.Charset = obj._AUc();
+				e.Charset = obj.GetCharset();
 				e._ErrorCode = errorCode;
 				e._Description = description;
 				try {
@@ -250,7 +250,7 @@ namespace nsoftware.IPWorksEDI {
 				}
 				catch (Exception _ex) {
 					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the Error event handler: " + _ex.Message);
-					obj._6iA(_ece);
+					obj.SetEventError(_ece);
 				}
 			}
 		}
@@ -263,7 +263,7 @@ namespace nsoftware.IPWorksEDI {
 				X12validatorResolveSchemaEventArgs e = new X12validatorResolveSchemaEventArgs();
 				
 
-				e.Charset = obj._AUc();
+				e.Charset = obj.GetCharset();
 				e._TransactionCode = transactionCode;
 				e._StandardVersion = standardVersion;
 				try {
@@ -272,7 +272,7 @@ namespace nsoftware.IPWorksEDI {
 				catch (Exception _ex) {
 					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the ResolveSchema event handler: " + _ex.Message);
 					ReportEventError(_ece);
-					obj._6iA(_ece);
+					obj.SetEventError(_ece);
 				}
 			}
 		}
@@ -285,7 +285,7 @@ namespace nsoftware.IPWorksEDI {
 				X12validatorSegmentEventArgs e = new X12validatorSegmentEventArgs();
 				
 
-				e.Charset = obj._AUc();
+				e.Charset = obj.GetCharset();
 				e._Tag = tag;
 				e._Name = name;
 				e._LoopName = loopName;
@@ -296,7 +296,7 @@ namespace nsoftware.IPWorksEDI {
 				catch (Exception _ex) {
 					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the Segment event handler: " + _ex.Message);
 					ReportEventError(_ece);
-					obj._6iA(_ece);
+					obj.SetEventError(_ece);
 				}
 			}
 		}
@@ -309,7 +309,7 @@ namespace nsoftware.IPWorksEDI {
 				X12validatorStartFunctionalGroupEventArgs e = new X12validatorStartFunctionalGroupEventArgs();
 				
 
-				e.Charset = obj._AUc();
+				e.Charset = obj.GetCharset();
 				e._Tag = tag;
 				e._ControlNumber = controlNumber;
 				e._FullSegment = fullSegment;
@@ -319,7 +319,7 @@ namespace nsoftware.IPWorksEDI {
 				catch (Exception _ex) {
 					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the StartFunctionalGroup event handler: " + _ex.Message);
 					ReportEventError(_ece);
-					obj._6iA(_ece);
+					obj.SetEventError(_ece);
 				}
 			}
 		}
@@ -332,7 +332,7 @@ namespace nsoftware.IPWorksEDI {
 				X12validatorStartInterchangeEventArgs e = new X12validatorStartInterchangeEventArgs();
 				
 
-				e.Charset = obj._AUc();
+				e.Charset = obj.GetCharset();
 				e._Tag = tag;
 				e._ControlNumber = controlNumber;
 				e._FullSegment = fullSegment;
@@ -342,7 +342,7 @@ namespace nsoftware.IPWorksEDI {
 				catch (Exception _ex) {
 					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the StartInterchange event handler: " + _ex.Message);
 					ReportEventError(_ece);
-					obj._6iA(_ece);
+					obj.SetEventError(_ece);
 				}
 			}
 		}
@@ -355,7 +355,7 @@ namespace nsoftware.IPWorksEDI {
 				X12validatorStartLoopEventArgs e = new X12validatorStartLoopEventArgs();
 				
 
-				e.Charset = obj._AUc();
+				e.Charset = obj.GetCharset();
 				e._Name = name;
 				try {
 					this.OnStartLoop(this, e);
@@ -363,7 +363,7 @@ namespace nsoftware.IPWorksEDI {
 				catch (Exception _ex) {
 					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the StartLoop event handler: " + _ex.Message);
 					ReportEventError(_ece);
-					obj._6iA(_ece);
+					obj.SetEventError(_ece);
 				}
 			}
 		}
@@ -376,7 +376,7 @@ namespace nsoftware.IPWorksEDI {
 				X12validatorStartTransactionEventArgs e = new X12validatorStartTransactionEventArgs();
 				
 
-				e.Charset = obj._AUc();
+				e.Charset = obj.GetCharset();
 				e._Tag = tag;
 				e._ControlNumber = controlNumber;
 				e._Code = code;
@@ -387,7 +387,7 @@ namespace nsoftware.IPWorksEDI {
 				catch (Exception _ex) {
 					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the StartTransaction event handler: " + _ex.Message);
 					ReportEventError(_ece);
-					obj._6iA(_ece);
+					obj.SetEventError(_ece);
 				}
 			}
 		}
@@ -400,7 +400,7 @@ namespace nsoftware.IPWorksEDI {
 				X12validatorValidationErrorEventArgs e = new X12validatorValidationErrorEventArgs();
 				
 
-				e.Charset = obj._AUc();
+				e.Charset = obj.GetCharset();
 				e._ErrorCode = errorCode;
 				e._Message = message;
 				e._SegmentNumber = segmentNumber;
@@ -417,7 +417,7 @@ namespace nsoftware.IPWorksEDI {
 				catch (Exception _ex) {
 					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the ValidationError event handler: " + _ex.Message);
 					ReportEventError(_ece);
-					obj._6iA(_ece);
+					obj.SetEventError(_ece);
 				}
 			}
 		}
@@ -434,8 +434,8 @@ namespace nsoftware.IPWorksEDI {
 				
 				// The code and description are copied from the wrapped exception; Charset is not
 				// set on this path.
-				e._ErrorCode = ce._55A();
-				e._Description = ce._WZD();
+				e._ErrorCode = ce.GetCode();
+				e._Description = ce.GetDescription();
 				OnError(this, e);
 			}
 		}
@@ -455,8 +455,8 @@ namespace nsoftware.IPWorksEDI {
 		public object SyncRoot {
 			// SyncRoot is stored in the engine, not in this class, so Reset may affect it
 			// depending on the engine.
-			get { return obj._eRe(); }
-			set { obj._JHC(value); }
+			get { return obj.GetSyncRoot(); }
+			set { obj.SetSyncRoot(value); }
 		}
 
 	/*************************************
@@ -470,7 +470,7 @@ namespace nsoftware.IPWorksEDI {
 		public string EDIStandardVersion {
 			get {
 				try {
-					return obj._XF();
+					return obj.GetStrategyName();
 				}
 				catch (EngineException _ex)
 				{
@@ -488,7 +488,7 @@ namespace nsoftware.IPWorksEDI {
 		public string InputData {
 			get {
 				try {
-					return obj._n4D();
+					return obj.GetExtraData();
 				}
 				catch (EngineException _ex)
 				{
@@ -498,7 +498,7 @@ namespace nsoftware.IPWorksEDI {
 			}
 			set {
 				try {
-					obj._Fsb(value);
+					obj.SetExtraData(value);
 				}
 				catch (EngineException _ex)
 				{
@@ -516,7 +516,7 @@ namespace nsoftware.IPWorksEDI {
 		public string InputFile {
 			get {
 				try {
-					return obj._zbc();
+					return obj.GetInputFilePath();
 				}
 				catch (EngineException _ex)
 				{
@@ -526,7 +526,7 @@ namespace nsoftware.IPWorksEDI {
 			}
 			set {
 				try {
-					obj._Uwd(value);
+					obj.SetInputFilePath(value);
 				}
 				catch (EngineException _ex)
 				{
@@ -544,7 +544,7 @@ namespace nsoftware.IPWorksEDI {
 		public X12validatorSchemaFormats SchemaFormat {
 			get {
 				try {
-					return (X12validatorSchemaFormats) obj._N3E();
+					return (X12validatorSchemaFormats) obj.GetPosition();
 				}
 				catch (EngineException _ex)
 				{
@@ -554,7 +554,7 @@ namespace nsoftware.IPWorksEDI {
 			}
 			set {
 				try {
-					obj._Gnc((int) value);
+					obj.SetPosition((int) value);
 				}
 				catch (EngineException _ex)
 				{
@@ -573,7 +573,7 @@ namespace nsoftware.IPWorksEDI {
 				try {
 					// A new list wrapper is built on every read, so hold the result in a local
 					// when iterating instead of reading the property repeatedly.
-					return new ValidationErrorDetailList( obj._Vve(), true );
+					return new ValidationErrorDetailList( obj.GetErrors(), true );
 				}
 				catch (EngineException _ex)
 				{
@@ -596,7 +596,7 @@ namespace nsoftware.IPWorksEDI {
 			
 			try
 			{
-				obj._MB(xsdSchema, binSchema);
+				obj.BuildLoopReference(xsdSchema, binSchema);
 			}
 			catch (EngineException _ex)
 			{	
@@ -621,7 +621,7 @@ namespace nsoftware.IPWorksEDI {
 	
 				try {
 				
-					obj._MB(xsdSchema, binSchema);
+					obj.BuildLoopReference(xsdSchema, binSchema);
 					return;
 				}
 				catch (EngineException _ex) {
@@ -639,8 +639,8 @@ namespace nsoftware.IPWorksEDI {
 						// success from failure.
 						if (mtd != null)
 						{
-							e._ErrorCode = mtd._55A();
-							e._Description = mtd._WZD();
+							e._ErrorCode = mtd.GetCode();
+							e._Description = mtd.GetDescription();
 						}
 						
 						this.CompileSchemaCompleted(this, e);
@@ -654,7 +654,7 @@ namespace nsoftware.IPWorksEDI {
 	
 			// These four keys are answered before the licence check and without the engine, so
 			// they work even before any licence is set.
-			if (configurationString == "NodeID") return NodeIdentity._9iE();
+			if (configurationString == "NodeID") return NodeIdentity.GetNodeId();
 
 			if (configurationString == "BuildInfo") return "20.0.8162";
 
@@ -662,13 +662,13 @@ namespace nsoftware.IPWorksEDI {
 
 			// Uses the current rtk as stored, without deriving it, so it can differ from what
 			// reading RuntimeLicense would return.
-			if (configurationString == "LicenseInfo") return Ibe200.Database.LicenseManager._pKc(35, typeof(X12validator), rtk, "");
+			if (configurationString == "LicenseInfo") return Ibe200.Database.LicenseManager.GetLicenseInfo(35, typeof(X12validator), rtk, "");
 	
 			if (!rtk_pass) { DoLicenseCheck(); rtk_pass = true; }
 			
 			try
 			{
-				return obj._s5E(configurationString);
+				return obj.Config(configurationString);
 			}
 			catch (EngineException _ex)
 			{	
@@ -686,7 +686,7 @@ namespace nsoftware.IPWorksEDI {
 			
 			try
 			{
-				return obj._DCE();
+				return obj.GetPrintedSchemas();
 			}
 			catch (EngineException _ex)
 			{	
@@ -705,7 +705,7 @@ namespace nsoftware.IPWorksEDI {
 				String retVal = null;
 	
 				try {
-					retVal = obj._DCE();
+					retVal = obj.GetPrintedSchemas();
 	
 				}
 				catch (EngineException _ex) {
@@ -718,8 +718,8 @@ namespace nsoftware.IPWorksEDI {
 						X12validatorAsyncCompletedEventArgs e = new X12validatorAsyncCompletedEventArgs();
 						if (mtd != null)
 						{
-							e._ErrorCode = mtd._55A();
-							e._Description = mtd._WZD();
+							e._ErrorCode = mtd.GetCode();
+							e._Description = mtd.GetDescription();
 						}
 						
 						this.DisplaySchemaInfoCompleted(this, e);
@@ -736,7 +736,7 @@ namespace nsoftware.IPWorksEDI {
 			
 			try
 			{
-				return obj._ItB();
+				return obj.GetDocumentXml();
 			}
 			catch (EngineException _ex)
 			{	
@@ -753,7 +753,7 @@ namespace nsoftware.IPWorksEDI {
 				String retVal = null;
 	
 				try {
-					retVal = obj._ItB();
+					retVal = obj.GetDocumentXml();
 	
 				}
 				catch (EngineException _ex) {
@@ -766,8 +766,8 @@ namespace nsoftware.IPWorksEDI {
 						X12validatorAsyncCompletedEventArgs e = new X12validatorAsyncCompletedEventArgs();
 						if (mtd != null)
 						{
-							e._ErrorCode = mtd._55A();
-							e._Description = mtd._WZD();
+							e._ErrorCode = mtd.GetCode();
+							e._Description = mtd.GetDescription();
 						}
 						
 						this.DisplayXMLInfoCompleted(this, e);
@@ -784,7 +784,7 @@ namespace nsoftware.IPWorksEDI {
 			
 			try
 			{
-				obj._u0e();
+				obj.CheckDocumentComplete();
 			}
 			catch (EngineException _ex)
 			{	
@@ -801,7 +801,7 @@ namespace nsoftware.IPWorksEDI {
 	
 				try {
 				
-					obj._u0e();
+					obj.CheckDocumentComplete();
 					return;
 				}
 				catch (EngineException _ex) {
@@ -815,8 +815,8 @@ namespace nsoftware.IPWorksEDI {
 						X12validatorAsyncCompletedEventArgs e = new X12validatorAsyncCompletedEventArgs();
 						if (mtd != null)
 						{
-							e._ErrorCode = mtd._55A();
-							e._Description = mtd._WZD();
+							e._ErrorCode = mtd.GetCode();
+							e._Description = mtd.GetDescription();
 						}
 						
 						this.FlushCompleted(this, e);
@@ -832,7 +832,7 @@ namespace nsoftware.IPWorksEDI {
 			
 			try
 			{
-				obj._a1c(fileName);
+				obj.ApplyOptions(fileName);
 			}
 			catch (EngineException _ex)
 			{	
@@ -849,7 +849,7 @@ namespace nsoftware.IPWorksEDI {
 	
 				try {
 				
-					obj._a1c(fileName);
+					obj.ApplyOptions(fileName);
 					return;
 				}
 				catch (EngineException _ex) {
@@ -863,8 +863,8 @@ namespace nsoftware.IPWorksEDI {
 						X12validatorAsyncCompletedEventArgs e = new X12validatorAsyncCompletedEventArgs();
 						if (mtd != null)
 						{
-							e._ErrorCode = mtd._55A();
-							e._Description = mtd._WZD();
+							e._ErrorCode = mtd.GetCode();
+							e._Description = mtd.GetDescription();
 						}
 						
 						this.LoadSchemaCompleted(this, e);
@@ -882,7 +882,7 @@ namespace nsoftware.IPWorksEDI {
 			{
 				// The stream is adapted for the engine before loading; how much of it is read, and
 				// whether it is closed, is up to the engine.
-				obj._3HB(StreamHelper._snb(schemaStream));
+				obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream));
 			}
 			catch (EngineException _ex)
 			{	
@@ -901,7 +901,7 @@ namespace nsoftware.IPWorksEDI {
 				
 					// schemaStream is captured by the closure and read later on a pool thread, so
 					// the caller must keep it open until the task completes.
-					obj._3HB(StreamHelper._snb(schemaStream));
+					obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream));
 					return;
 				}
 				catch (EngineException _ex) {
@@ -915,8 +915,8 @@ namespace nsoftware.IPWorksEDI {
 						X12validatorAsyncCompletedEventArgs e = new X12validatorAsyncCompletedEventArgs();
 						if (mtd != null)
 						{
-							e._ErrorCode = mtd._55A();
-							e._Description = mtd._WZD();
+							e._ErrorCode = mtd.GetCode();
+							e._Description = mtd.GetDescription();
 						}
 						
 						this.LoadSchemaStreamCompleted(this, e);
@@ -933,7 +933,7 @@ namespace nsoftware.IPWorksEDI {
 			try
 			{
 				// Reset does not clear rtk or rtk_pass, so a reset component is not checked again.
-				obj._Y2e();
+				obj.Reset();
 			}
 			catch (EngineException _ex)
 			{	
@@ -951,7 +951,7 @@ namespace nsoftware.IPWorksEDI {
 			
 			try
 			{
-				obj._mIB(StreamHelper._snb(inputStream));
+				obj.SetInputSource(StreamHelper.Wrap(inputStream));
 			}
 			catch (EngineException _ex)
 			{	
@@ -970,7 +970,7 @@ namespace nsoftware.IPWorksEDI {
 				
 					// inputStream is read on a pool thread after this method returns, so it must
 					// stay open and unused by the caller until completion.
-					obj._mIB(StreamHelper._snb(inputStream));
+					obj.SetInputSource(StreamHelper.Wrap(inputStream));
 					return;
 				}
 				catch (EngineException _ex) {
@@ -984,8 +984,8 @@ namespace nsoftware.IPWorksEDI {
 						X12validatorAsyncCompletedEventArgs e = new X12validatorAsyncCompletedEventArgs();
 						if (mtd != null)
 						{
-							e._ErrorCode = mtd._55A();
-							e._Description = mtd._WZD();
+							e._ErrorCode = mtd.GetCode();
+							e._Description = mtd.GetDescription();
 						}
 						
 						this.SetInputStreamCompleted(this, e);
@@ -1005,7 +1005,7 @@ namespace nsoftware.IPWorksEDI {
 			{
 				// Parse and validation events fire synchronously on the calling thread during this
 				// call.
-				obj._VFf();
+				obj.ClearErrors();
 			}
 			catch (EngineException _ex)
 			{	
@@ -1024,7 +1024,7 @@ namespace nsoftware.IPWorksEDI {
 	
 				try {
 				
-					obj._VFf();
+					obj.ClearErrors();
 					return;
 				}
 				catch (EngineException _ex) {
@@ -1038,8 +1038,8 @@ namespace nsoftware.IPWorksEDI {
 						X12validatorAsyncCompletedEventArgs e = new X12validatorAsyncCompletedEventArgs();
 						if (mtd != null)
 						{
-							e._ErrorCode = mtd._55A();
-							e._Description = mtd._WZD();
+							e._ErrorCode = mtd.GetCode();
+							e._Description = mtd.GetDescription();
 						}
 						
 						this.ValidateCompleted(this, e);

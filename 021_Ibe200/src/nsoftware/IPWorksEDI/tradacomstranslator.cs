@@ -70,9 +70,9 @@ public Tradacomstranslator (string rtk) {
       // These three calls reach the same engine setters as Overwrite, SchemaFormat and
       // UseSchemaName. They set false, 0 and false, which match those properties' DefaultValue
       // attributes.
-      obj._hwC(false);
-      obj._Gnc((int)0);
-      obj._1FC(false);
+      obj.SetOverwriteFiles(false);
+      obj.SetPosition((int)0);
+      obj.SetUseSchemaId(false);
    } catch (EngineException) {}
 
    // A null or empty key does nothing here. A non-empty key is checked at once, and rtk_pass is
@@ -109,7 +109,7 @@ protected override void Dispose(bool disposing) {
 /// </summary>
 private void DoLicenseCheck() {
    try {
-      LicenseManager._dSB(68, typeof(Tradacomstranslator), rtk);
+      LicenseManager.CheckLicense(68, typeof(Tradacomstranslator), rtk);
    }
    catch (LicenseException exc) {
       string s1 = "IPWorks EDI 2020 (Tradacomstranslator)";
@@ -139,7 +139,7 @@ public string RuntimeLicense {
          // One-element array used only to pass a ref int to the derivation call. Its result is not
          // read.
          int[] arr = new int[1];
-         rtk = LicenseManager._w1B(68, typeof(Tradacomstranslator), ref arr[0]);
+         rtk = LicenseManager.GetRuntimeLicense(68, typeof(Tradacomstranslator), ref arr[0]);
       } catch (Exception) {}
       // Never returns null. When no key could be found or derived, the result is "".
       if (rtk != null) return rtk;
@@ -180,7 +180,7 @@ public string About {
         TradacomstranslatorEndFunctionalGroupEventArgs e = new TradacomstranslatorEndFunctionalGroupEventArgs();
         // Charset comes from the engine so handlers decode the string fields the same way the
         // engine does.
-        e.Charset = obj._AUc();
+        e.Charset = obj.GetCharset();
         e._Tag = tag;
         e._ControlNumber = controlNumber;
         e._Count = count;
@@ -195,7 +195,7 @@ public string About {
         }catch (Exception ex) {
             EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the EndFunctionalGroup event handler: " + ex.Message);
             ReportEventError(_cTb);
-            obj._6iA(_cTb);
+            obj.SetEventError(_cTb);
         }
       }
     }
@@ -208,7 +208,7 @@ public string About {
     public void FireEndInterchange(string tag, string controlNumber, string fullSegment) {
       if (OnEndInterchange != null) {
         TradacomstranslatorEndInterchangeEventArgs e = new TradacomstranslatorEndInterchangeEventArgs();
-        e.Charset = obj._AUc();
+        e.Charset = obj.GetCharset();
         e._Tag = tag;
         e._ControlNumber = controlNumber;
         e._FullSegment = fullSegment;
@@ -219,7 +219,7 @@ public string About {
         }catch (Exception ex) {
             EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the EndInterchange event handler: " + ex.Message);
             ReportEventError(_cTb);
-            obj._6iA(_cTb);
+            obj.SetEventError(_cTb);
         }
       }
     }
@@ -232,7 +232,7 @@ public string About {
     public void FireEndLoop() {
       if (OnEndLoop != null) {
         TradacomstranslatorEndLoopEventArgs e = new TradacomstranslatorEndLoopEventArgs();
-        e.Charset = obj._AUc();
+        e.Charset = obj.GetCharset();
 
         try {
           OnEndLoop(this, e);
@@ -240,7 +240,7 @@ public string About {
         }catch (Exception ex) {
             EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the EndLoop event handler: " + ex.Message);
             ReportEventError(_cTb);
-            obj._6iA(_cTb);
+            obj.SetEventError(_cTb);
         }
       }
     }
@@ -253,7 +253,7 @@ public string About {
     public void FireEndTransaction(string tag, string controlNumber, int count, string fullSegment) {
       if (OnEndTransaction != null) {
         TradacomstranslatorEndTransactionEventArgs e = new TradacomstranslatorEndTransactionEventArgs();
-        e.Charset = obj._AUc();
+        e.Charset = obj.GetCharset();
         e._Tag = tag;
         e._ControlNumber = controlNumber;
         e._Count = count;
@@ -265,7 +265,7 @@ public string About {
         }catch (Exception ex) {
             EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the EndTransaction event handler: " + ex.Message);
             ReportEventError(_cTb);
-            obj._6iA(_cTb);
+            obj.SetEventError(_cTb);
         }
       }
     }
@@ -278,7 +278,7 @@ public string About {
     public void FireError(int errorCode, string description) {
       if (OnError != null) {
         TradacomstranslatorErrorEventArgs e = new TradacomstranslatorErrorEventArgs();
-        e.Charset = obj._AUc();
+        e.Charset = obj.GetCharset();
         e._ErrorCode = errorCode;
         e._Description = description;
 
@@ -288,7 +288,7 @@ public string About {
         }catch (Exception ex) {
             EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the Error event handler: " + ex.Message);
             
-            obj._6iA(_cTb);
+            obj.SetEventError(_cTb);
         }
       }
     }
@@ -301,7 +301,7 @@ public string About {
     public void FireResolveSchema(string transactionCode, string standardVersion) {
       if (OnResolveSchema != null) {
         TradacomstranslatorResolveSchemaEventArgs e = new TradacomstranslatorResolveSchemaEventArgs();
-        e.Charset = obj._AUc();
+        e.Charset = obj.GetCharset();
         e._TransactionCode = transactionCode;
         e._StandardVersion = standardVersion;
 
@@ -311,7 +311,7 @@ public string About {
         }catch (Exception ex) {
             EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the ResolveSchema event handler: " + ex.Message);
             ReportEventError(_cTb);
-            obj._6iA(_cTb);
+            obj.SetEventError(_cTb);
         }
       }
     }
@@ -324,7 +324,7 @@ public string About {
     public void FireSegment(string tag, string name, string loopName, string fullSegment) {
       if (OnSegment != null) {
         TradacomstranslatorSegmentEventArgs e = new TradacomstranslatorSegmentEventArgs();
-        e.Charset = obj._AUc();
+        e.Charset = obj.GetCharset();
         e._Tag = tag;
         e._Name = name;
         e._LoopName = loopName;
@@ -336,7 +336,7 @@ public string About {
         }catch (Exception ex) {
             EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the Segment event handler: " + ex.Message);
             ReportEventError(_cTb);
-            obj._6iA(_cTb);
+            obj.SetEventError(_cTb);
         }
       }
     }
@@ -349,7 +349,7 @@ public string About {
     public void FireStartFunctionalGroup(string tag, string controlNumber, string fullSegment) {
       if (OnStartFunctionalGroup != null) {
         TradacomstranslatorStartFunctionalGroupEventArgs e = new TradacomstranslatorStartFunctionalGroupEventArgs();
-        e.Charset = obj._AUc();
+        e.Charset = obj.GetCharset();
         e._Tag = tag;
         e._ControlNumber = controlNumber;
         e._FullSegment = fullSegment;
@@ -360,7 +360,7 @@ public string About {
         }catch (Exception ex) {
             EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the StartFunctionalGroup event handler: " + ex.Message);
             ReportEventError(_cTb);
-            obj._6iA(_cTb);
+            obj.SetEventError(_cTb);
         }
       }
     }
@@ -373,7 +373,7 @@ public string About {
     public void FireStartInterchange(string tag, string controlNumber, string fullSegment) {
       if (OnStartInterchange != null) {
         TradacomstranslatorStartInterchangeEventArgs e = new TradacomstranslatorStartInterchangeEventArgs();
-        e.Charset = obj._AUc();
+        e.Charset = obj.GetCharset();
         e._Tag = tag;
         e._ControlNumber = controlNumber;
         e._FullSegment = fullSegment;
@@ -384,7 +384,7 @@ public string About {
         }catch (Exception ex) {
             EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the StartInterchange event handler: " + ex.Message);
             ReportEventError(_cTb);
-            obj._6iA(_cTb);
+            obj.SetEventError(_cTb);
         }
       }
     }
@@ -397,7 +397,7 @@ public string About {
     public void FireStartLoop(string name) {
       if (OnStartLoop != null) {
         TradacomstranslatorStartLoopEventArgs e = new TradacomstranslatorStartLoopEventArgs();
-        e.Charset = obj._AUc();
+        e.Charset = obj.GetCharset();
         e._Name = name;
 
         try {
@@ -406,7 +406,7 @@ public string About {
         }catch (Exception ex) {
             EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the StartLoop event handler: " + ex.Message);
             ReportEventError(_cTb);
-            obj._6iA(_cTb);
+            obj.SetEventError(_cTb);
         }
       }
     }
@@ -419,7 +419,7 @@ public string About {
     public void FireStartTransaction(string tag, string controlNumber, string code, string fullSegment) {
       if (OnStartTransaction != null) {
         TradacomstranslatorStartTransactionEventArgs e = new TradacomstranslatorStartTransactionEventArgs();
-        e.Charset = obj._AUc();
+        e.Charset = obj.GetCharset();
         e._Tag = tag;
         e._ControlNumber = controlNumber;
         e._Code = code;
@@ -431,7 +431,7 @@ public string About {
         }catch (Exception ex) {
             EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the StartTransaction event handler: " + ex.Message);
             ReportEventError(_cTb);
-            obj._6iA(_cTb);
+            obj.SetEventError(_cTb);
         }
       }
     }
@@ -444,7 +444,7 @@ public string About {
     public void FireWarning(int warnCode, string message, int segmentNumber, string segmentTag, string technicalErrorCode, string segmentErrorCode, string elementErrorCode, int elementPosition) {
       if (OnWarning != null) {
         TradacomstranslatorWarningEventArgs e = new TradacomstranslatorWarningEventArgs();
-        e.Charset = obj._AUc();
+        e.Charset = obj.GetCharset();
         e._WarnCode = warnCode;
         e._Message = message;
         e._SegmentNumber = segmentNumber;
@@ -460,7 +460,7 @@ public string About {
         }catch (Exception ex) {
             EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the Warning event handler: " + ex.Message);
             ReportEventError(_cTb);
-            obj._6iA(_cTb);
+            obj.SetEventError(_cTb);
         }
       }
     }
@@ -473,8 +473,8 @@ public string About {
 private void ReportEventError(EngineException ce) {
    if (OnError != null) {
       TradacomstranslatorErrorEventArgs e1 = new TradacomstranslatorErrorEventArgs();
-      e1._ErrorCode = ce._55A();
-      e1._Description = ce._WZD();
+      e1._ErrorCode = ce.GetCode();
+      e1._Description = ce.GetDescription();
       OnError(this, e1);
    }
 }
@@ -491,8 +491,8 @@ private void ReportEventError(EngineException ce) {
     public object SyncRoot {
       // Reads and writes the engine's lock object. Replacing it changes what the engine locks on,
       // not the syncObj field.
-      get { return obj._eRe(); }
-      set { obj._JHC(value); }
+      get { return obj.GetSyncRoot(); }
+      set { obj.SetSyncRoot(value); }
     }
 #region TradacomstranslatorEventArgs
 
@@ -651,7 +651,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       // The raw input text held by the engine.
       get {
         try {
-          return obj._V1B();
+          return obj.GetInputText();
         }
         catch (EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -661,7 +661,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       // rejection comes back as the component exception.
       set {
         try {
-          obj._XRd(value);
+          obj.SetInputText(value);
         }
         catch(EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -678,7 +678,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
     public string InputFile {
       get {
         try {
-          return obj._eK();
+          return obj.GetInputFile();
         }
         catch (EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -686,7 +686,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       }
       set {
         try {
-          obj._MNb(value);
+          obj.SetInputFile(value);
         }
         catch(EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -705,7 +705,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
         try {
           // The engine's int is cast to the enum without a range check, so an unknown engine value
           // becomes an undefined enum member instead of an error.
-          return (TradacomstranslatorInputFormats) obj._Q2b();
+          return (TradacomstranslatorInputFormats) obj.GetInputFormat();
         }
         catch (EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -715,7 +715,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
         try {
           // The enum is passed as its underlying int. The engine does the validation, and a
           // rejected value surfaces as IPWorksEDITradacomstranslatorException.
-          obj._kcB(((int)value));
+          obj.SetInputFormat(((int)value));
         }
         catch(EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -733,7 +733,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       // After a translation, this holds the result when no output file or stream was set.
       get {
         try {
-          return obj._iEC();
+          return obj.GetOutputData();
         }
         catch (EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -741,7 +741,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       }
       set {
         try {
-          obj._5fB(value);
+          obj.SetOutputData(value);
         }
         catch(EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -758,7 +758,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
     public string OutputFile {
       get {
         try {
-          return obj._sGE();
+          return obj.GetOutputFile();
         }
         catch (EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -766,7 +766,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       }
       set {
         try {
-          obj._JWb(value);
+          obj.SetOutputFile(value);
         }
         catch(EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -784,7 +784,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       get {
         try {
           // The engine's int is cast without a range check, the same as InputFormat.
-          return (TradacomstranslatorOutputFormats) obj._uwA();
+          return (TradacomstranslatorOutputFormats) obj.GetOutputFormat();
         }
         catch (EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -792,7 +792,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       }
       set {
         try {
-          obj._rGB(((int)value));
+          obj.SetOutputFormat(((int)value));
         }
         catch(EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -810,7 +810,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       // Starts as false because the constructor sets it through the same engine setter.
       get {
         try {
-          return obj._87e();
+          return obj.GetOverwriteFiles();
         }
         catch (EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -818,7 +818,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       }
       set {
         try {
-          obj._hwC(value);
+          obj.SetOverwriteFiles(value);
         }
         catch(EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -837,7 +837,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       // the engine.
       get {
         try {
-          return obj._p6C();
+          return obj.GetCurrentRenamingRule();
         }
         catch (EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -845,7 +845,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       }
       set {
         try {
-          obj._SXb(value);
+          obj.SetCurrentRenamingRule(value);
         }
         catch(EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -863,7 +863,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       // Read-only. It grows through AddRenamingRule and LoadRenamingRules.
       get {
         try {
-          return obj._nYd();
+          return obj.GetRenamingRuleCount();
         }
         catch (EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -882,7 +882,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       // before using RenamingRule.
       get {
         try {
-          return obj._M0B();
+          return obj.GetRenamingRuleIndex();
         }
         catch (EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -890,7 +890,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       }
       set {
         try {
-          obj._tXe(value);
+          obj.SetRenamingRuleIndex(value);
         }
         catch(EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -909,7 +909,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
         try {
           // Starts at 0 through the constructor, which matches the schemaAutomatic default
           // declared on the property.
-          return (TradacomstranslatorSchemaFormats) obj._N3E();
+          return (TradacomstranslatorSchemaFormats) obj.GetPosition();
         }
         catch (EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -917,7 +917,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       }
       set {
         try {
-          obj._Gnc(((int)value));
+          obj.SetPosition(((int)value));
         }
         catch(EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -935,7 +935,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       get {
         try {
           // Defaults to CRLF. Only the separator written after each segment delimiter changes.
-          return (TradacomstranslatorSuffixes) obj._AKd();
+          return (TradacomstranslatorSuffixes) obj.GetVersion();
         }
         catch (EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -943,7 +943,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       }
       set {
         try {
-          obj._xac(((int)value));
+          obj.SetVersion(((int)value));
         }
         catch(EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -961,7 +961,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       get {
         try {
           // Starts as false through the constructor.
-          return obj._dJA();
+          return obj.GetUseSchemaId();
         }
         catch (EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -969,7 +969,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       }
       set {
         try {
-          obj._1FC(value);
+          obj.SetUseSchemaId(value);
         }
         catch(EngineException ex) {
           throw new IPWorksEDITradacomstranslatorException(ex);
@@ -992,7 +992,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       try {
         // The rule text goes to the engine as is, and the engine parses it. A parse failure
         // surfaces as the component exception.
-        obj._euD(rule);
+        obj.AddRenamingRule(rule);
       }
       catch(EngineException ex) {
         throw new IPWorksEDITradacomstranslatorException(ex);
@@ -1024,7 +1024,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       return Task.Run(() => {
       EngineException ex = null;
       try {
-          obj._euD(rule);
+          obj.AddRenamingRule(rule);
       }
       catch(EngineException _ex) {
         // An engine failure is kept for the event args, not rethrown, so the returned Task
@@ -1040,8 +1040,8 @@ public event OnTranslateCompletedHandler TranslateCompleted;
           // On success, ErrorCode and Description keep their defaults. Only an engine failure
           // fills them in.
           if (ex != null) {
-            e._ErrorCode = ex._55A();
-            e._Description = ex._WZD();
+            e._ErrorCode = ex.GetCode();
+            e._Description = ex.GetDescription();
           }
           AddRenamingRuleCompleted(this, e);
         }
@@ -1057,7 +1057,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       // These four keys are answered before the license check, so they work even on an unlicensed
       // instance. NodeID is computed, and BuildInfo and MajorVersion are constants.
       if (configurationString == "NodeID") {
-        return NodeIdentity._9iE();
+        return NodeIdentity.GetNodeId();
       }
       if (configurationString == "BuildInfo") {
         return "20.0.8162";
@@ -1068,7 +1068,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       if (configurationString == "LicenseInfo") {
         // Reports license state using the key held in rtk, which may be null when no key was given
         // or derived.
-        return LicenseManager._pKc(68, typeof(Tradacomstranslator), this.rtk, "");
+        return LicenseManager.GetLicenseInfo(68, typeof(Tradacomstranslator), this.rtk, "");
       }
        // Every other setting requires the license check and is then resolved by the engine.
        if (!rtk_pass) {
@@ -1077,7 +1077,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
        }
 
       try {
-        return obj._s5E(configurationString);
+        return obj.Config(configurationString);
       }
       catch(EngineException ex) {
         throw new IPWorksEDITradacomstranslatorException(ex);
@@ -1093,7 +1093,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
         rtk_pass = true;
       }
       try {
-        return obj._DCE();
+        return obj.GetPrintedSchemas();
       }
       catch(EngineException ex) {
         throw new IPWorksEDITradacomstranslatorException(ex);
@@ -1122,7 +1122,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       // failure shows only in the completed event.
       string s = null;
       try {
-          s = obj._DCE();
+          s = obj.GetPrintedSchemas();
       }
       catch(EngineException _ex) {
         ex = _ex;
@@ -1132,8 +1132,8 @@ public event OnTranslateCompletedHandler TranslateCompleted;
         if (DisplaySchemaInfoCompleted != null) {
           TradacomstranslatorAsyncCompletedEventArgs e = new TradacomstranslatorAsyncCompletedEventArgs();
           if (ex != null) {
-            e._ErrorCode = ex._55A();
-            e._Description = ex._WZD();
+            e._ErrorCode = ex.GetCode();
+            e._Description = ex.GetDescription();
           }
           DisplaySchemaInfoCompleted(this, e);
         }
@@ -1155,7 +1155,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       }
       try {
         // The engine writes the XSD for the currently loaded schema to the given path.
-        obj._t7(schemaFile);
+        obj.GenerateSchema(schemaFile);
       }
       catch(EngineException ex) {
         throw new IPWorksEDITradacomstranslatorException(ex);
@@ -1181,7 +1181,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       return Task.Run(() => {
       EngineException ex = null;
       try {
-          obj._t7(schemaFile);
+          obj.GenerateSchema(schemaFile);
       }
       catch(EngineException _ex) {
         ex = _ex;
@@ -1191,8 +1191,8 @@ public event OnTranslateCompletedHandler TranslateCompleted;
         if (ExportXMLSchemaCompleted != null) {
           TradacomstranslatorAsyncCompletedEventArgs e = new TradacomstranslatorAsyncCompletedEventArgs();
           if (ex != null) {
-            e._ErrorCode = ex._55A();
-            e._Description = ex._WZD();
+            e._ErrorCode = ex.GetCode();
+            e._Description = ex.GetDescription();
           }
           ExportXMLSchemaCompleted(this, e);
         }
@@ -1211,7 +1211,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       try {
         // Built from the last interchange the engine processed, so it should follow a Translate
         // call.
-        return obj._MiA();
+        return obj.GetUnsupportedFeature();
       }
       catch(EngineException ex) {
         throw new IPWorksEDITradacomstranslatorException(ex);
@@ -1240,7 +1240,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       // tell a failure from an empty acknowledgement.
       string s = null;
       try {
-          s = obj._MiA();
+          s = obj.GetUnsupportedFeature();
       }
       catch(EngineException _ex) {
         ex = _ex;
@@ -1250,8 +1250,8 @@ public event OnTranslateCompletedHandler TranslateCompleted;
         if (GenerateAckCompleted != null) {
           TradacomstranslatorAsyncCompletedEventArgs e = new TradacomstranslatorAsyncCompletedEventArgs();
           if (ex != null) {
-            e._ErrorCode = ex._55A();
-            e._Description = ex._WZD();
+            e._ErrorCode = ex.GetCode();
+            e._Description = ex.GetDescription();
           }
           GenerateAckCompleted(this, e);
         }
@@ -1271,7 +1271,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
         rtk_pass = true;
       }
       try {
-        obj._OMD(ruleFile);
+        obj.LoadRenamingRules(ruleFile);
       }
       catch(EngineException ex) {
         throw new IPWorksEDITradacomstranslatorException(ex);
@@ -1297,7 +1297,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       return Task.Run(() => {
       EngineException ex = null;
       try {
-          obj._OMD(ruleFile);
+          obj.LoadRenamingRules(ruleFile);
       }
       catch(EngineException _ex) {
         ex = _ex;
@@ -1307,8 +1307,8 @@ public event OnTranslateCompletedHandler TranslateCompleted;
         if (LoadRenamingRulesCompleted != null) {
           TradacomstranslatorAsyncCompletedEventArgs e = new TradacomstranslatorAsyncCompletedEventArgs();
           if (ex != null) {
-            e._ErrorCode = ex._55A();
-            e._Description = ex._WZD();
+            e._ErrorCode = ex.GetCode();
+            e._Description = ex.GetDescription();
           }
           LoadRenamingRulesCompleted(this, e);
         }
@@ -1328,7 +1328,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       try {
         // Schemas are kept by the engine and picked per transaction. If none matches,
         // ResolveSchema fires during translation.
-        obj._a1c(fileName);
+        obj.ApplyOptions(fileName);
       }
       catch(EngineException ex) {
         throw new IPWorksEDITradacomstranslatorException(ex);
@@ -1354,7 +1354,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       return Task.Run(() => {
       EngineException ex = null;
       try {
-          obj._a1c(fileName);
+          obj.ApplyOptions(fileName);
       }
       catch(EngineException _ex) {
         ex = _ex;
@@ -1364,8 +1364,8 @@ public event OnTranslateCompletedHandler TranslateCompleted;
         if (LoadSchemaCompleted != null) {
           TradacomstranslatorAsyncCompletedEventArgs e = new TradacomstranslatorAsyncCompletedEventArgs();
           if (ex != null) {
-            e._ErrorCode = ex._55A();
-            e._Description = ex._WZD();
+            e._ErrorCode = ex.GetCode();
+            e._Description = ex.GetDescription();
           }
           LoadSchemaCompleted(this, e);
         }
@@ -1385,7 +1385,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       try {
         // The stream is wrapped for the engine. Read timing and ownership of the stream are
         // decided by the engine, not here.
-        obj._3HB(StreamHelper._snb(schemaStream));
+        obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream));
       }
       catch(EngineException ex) {
         throw new IPWorksEDITradacomstranslatorException(ex);
@@ -1413,7 +1413,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       try {
           // The stream is wrapped on the worker thread, so the caller must not touch it until the
           // completed event fires.
-          obj._3HB(StreamHelper._snb(schemaStream));
+          obj.ApplyOptionsFromStream(StreamHelper.Wrap(schemaStream));
       }
       catch(EngineException _ex) {
         ex = _ex;
@@ -1423,8 +1423,8 @@ public event OnTranslateCompletedHandler TranslateCompleted;
         if (LoadSchemaStreamCompleted != null) {
           TradacomstranslatorAsyncCompletedEventArgs e = new TradacomstranslatorAsyncCompletedEventArgs();
           if (ex != null) {
-            e._ErrorCode = ex._55A();
-            e._Description = ex._WZD();
+            e._ErrorCode = ex.GetCode();
+            e._Description = ex.GetDescription();
           }
           LoadSchemaStreamCompleted(this, e);
         }
@@ -1443,7 +1443,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       try {
         // Returns the engine to its starting state. The license flag, the async guard and event
         // subscriptions live on this class and are untouched.
-        obj._28c();
+        obj.ResetAll();
       }
       catch(EngineException ex) {
         throw new IPWorksEDITradacomstranslatorException(ex);
@@ -1459,7 +1459,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
         rtk_pass = true;
       }
       try {
-        obj._ahE(ruleFile);
+        obj.SaveRenamingRules(ruleFile);
       }
       catch(EngineException ex) {
         throw new IPWorksEDITradacomstranslatorException(ex);
@@ -1485,7 +1485,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       return Task.Run(() => {
       EngineException ex = null;
       try {
-          obj._ahE(ruleFile);
+          obj.SaveRenamingRules(ruleFile);
       }
       catch(EngineException _ex) {
         ex = _ex;
@@ -1495,8 +1495,8 @@ public event OnTranslateCompletedHandler TranslateCompleted;
         if (SaveRenamingRulesCompleted != null) {
           TradacomstranslatorAsyncCompletedEventArgs e = new TradacomstranslatorAsyncCompletedEventArgs();
           if (ex != null) {
-            e._ErrorCode = ex._55A();
-            e._Description = ex._WZD();
+            e._ErrorCode = ex.GetCode();
+            e._Description = ex.GetDescription();
           }
           SaveRenamingRulesCompleted(this, e);
         }
@@ -1516,7 +1516,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       try {
         // Only the wrapper is handed to the engine here. The stream is read later, when Translate
         // runs.
-        obj._mVE(StreamHelper._snb(inputStream));
+        obj.SetInputStream(StreamHelper.Wrap(inputStream));
       }
       catch(EngineException ex) {
         throw new IPWorksEDITradacomstranslatorException(ex);
@@ -1544,7 +1544,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       try {
           // Keep the stream open and unused by other code until translation has finished, since
           // the engine reads it later.
-          obj._mVE(StreamHelper._snb(inputStream));
+          obj.SetInputStream(StreamHelper.Wrap(inputStream));
       }
       catch(EngineException _ex) {
         ex = _ex;
@@ -1554,8 +1554,8 @@ public event OnTranslateCompletedHandler TranslateCompleted;
         if (SetInputStreamCompleted != null) {
           TradacomstranslatorAsyncCompletedEventArgs e = new TradacomstranslatorAsyncCompletedEventArgs();
           if (ex != null) {
-            e._ErrorCode = ex._55A();
-            e._Description = ex._WZD();
+            e._ErrorCode = ex.GetCode();
+            e._Description = ex.GetDescription();
           }
           SetInputStreamCompleted(this, e);
         }
@@ -1575,7 +1575,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       try {
         // Translated output goes to this stream when Translate runs. The caller must keep it open
         // until then.
-        obj._HNA(StreamHelper._snb(outputStream));
+        obj.SetOutputStream(StreamHelper.Wrap(outputStream));
       }
       catch(EngineException ex) {
         throw new IPWorksEDITradacomstranslatorException(ex);
@@ -1603,7 +1603,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       try {
           // The wrapper is created on the worker thread, so the stream must not be disposed before
           // the completed event fires.
-          obj._HNA(StreamHelper._snb(outputStream));
+          obj.SetOutputStream(StreamHelper.Wrap(outputStream));
       }
       catch(EngineException _ex) {
         ex = _ex;
@@ -1613,8 +1613,8 @@ public event OnTranslateCompletedHandler TranslateCompleted;
         if (SetOutputStreamCompleted != null) {
           TradacomstranslatorAsyncCompletedEventArgs e = new TradacomstranslatorAsyncCompletedEventArgs();
           if (ex != null) {
-            e._ErrorCode = ex._55A();
-            e._Description = ex._WZD();
+            e._ErrorCode = ex.GetCode();
+            e._Description = ex.GetDescription();
           }
           SetOutputStreamCompleted(this, e);
         }
@@ -1633,7 +1633,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       try {
         // Runs the whole translation on the calling thread. The interchange, group, transaction,
         // loop, segment and warning events all fire synchronously during this call.
-        obj._HoA();
+        obj.Translate();
       }
       catch(EngineException ex) {
         throw new IPWorksEDITradacomstranslatorException(ex);
@@ -1661,7 +1661,7 @@ public event OnTranslateCompletedHandler TranslateCompleted;
       return Task.Run(() => {
       EngineException ex = null;
       try {
-          obj._HoA();
+          obj.Translate();
       }
       catch(EngineException _ex) {
         ex = _ex;
@@ -1671,8 +1671,8 @@ public event OnTranslateCompletedHandler TranslateCompleted;
         if (TranslateCompleted != null) {
           TradacomstranslatorAsyncCompletedEventArgs e = new TradacomstranslatorAsyncCompletedEventArgs();
           if (ex != null) {
-            e._ErrorCode = ex._55A();
-            e._Description = ex._WZD();
+            e._ErrorCode = ex.GetCode();
+            e._Description = ex.GetDescription();
           }
           TranslateCompleted(this, e);
         }
