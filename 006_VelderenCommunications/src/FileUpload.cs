@@ -140,7 +140,10 @@ namespace Velderen.Communications
             }
 
             // The response is requested only after the whole body has been written.
-            return req.GetResponse() as HttpWebResponse;
+            // Closed here, as no caller reads it: an open response keeps its connection from the next upload.
+            HttpWebResponse response = req.GetResponse() as HttpWebResponse;
+            response.Close();
+            return response;
         }
     }
 }

@@ -109,7 +109,7 @@ Would you like to continue or cancel the connection?";
 
 		public int LocalSocketTimeout { get; set; }
 
-		public bool LocalBinaryMode { get; set; }
+		public bool LocalBinaryMode { get; set; } = true;
 
 		public bool LocalUseListDirectoryLong { get; set; }
 
@@ -129,6 +129,7 @@ Would you like to continue or cancel the connection?";
                 Login();
             }
 		    clientftp.RemoteFile = mask;
+		    listFile.Clear();
 		    try
 		    {
 		        if (!LocalUseListDirectoryLong)
@@ -479,8 +480,8 @@ Would you like to continue or cancel the connection?";
             {
                 Login();
             }
-            clientftp.ChangeRemotePath(RemotePath);	
-            logMsg= "Current directory is " + RemotePath + ". " + logTask;
+            clientftp.ChangeRemotePath(dirName);	
+            logMsg= "Current directory is " + dirName + ". " + logTask;
             Logger.WriteInfo(logMsg);
         }
 		
@@ -582,7 +583,7 @@ Would you like to continue or cancel the connection?";
             }
             
             var tempRemoteName = Path.ChangeExtension(remoteFileName, "tmp");
-            var sizeRemoteFile = GetFileSize(tempRemoteName);
+            var sizeRemoteFile = FileExists(tempRemoteName) ? GetFileSize(tempRemoteName) : 0;
             if (sizeRemoteFile < ms.Length)
             {
                 clientftp.StartByte = sizeRemoteFile.ToString();
@@ -632,7 +633,7 @@ Would you like to continue or cancel the connection?";
             }
             clientftp.LocalFile = localFilePath;
 		    clientftp.RemoteFile = remoteName;
-            if (fileAction == FileAction.Move)
+            if (fileAction == FileAction.Append)
             {
                 try
                 {
@@ -672,7 +673,7 @@ Would you like to continue or cancel the connection?";
         public void WaitForDeletion(string fileName, int timeout, int sleep = 2000)
         {
             DateTime endingTime = DateTime.Now.AddSeconds(timeout);
-            while ((GetFileSize(fileName)) > 0 && endingTime > DateTime.Now)
+            while (FileExists(fileName) && endingTime > DateTime.Now)
             {
                 Thread.Sleep(sleep);
             }

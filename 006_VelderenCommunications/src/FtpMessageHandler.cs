@@ -84,6 +84,7 @@ namespace Velderen.Communications
                 catch (Exception ex)
                 {
                     SendExceptionEvent(ex, String.Format("FTP Error: {0}", ex));
+                    throw;
                 }
             }
 

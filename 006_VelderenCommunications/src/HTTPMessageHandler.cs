@@ -80,7 +80,9 @@ namespace Velderen.Communications
 
 		public bool SendFile(Binding binding, DicomAddress destnode, string localFilePath, string remoteName)
 		{
-			throw new ApplicationException("Not IMplemented!");
+			DicomMessage<byte[]> message = new DicomMessage<byte[]>(File.ReadAllBytes(localFilePath));
+			message.FileName = string.IsNullOrEmpty(remoteName) ? localFilePath : remoteName;
+			return Send(binding, message);
 		}
 
 		public HandlerCapabilites Capabilities

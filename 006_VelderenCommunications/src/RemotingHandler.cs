@@ -128,8 +128,8 @@ namespace Velderen.Communications
 			IDicomMessaging dicomMessaging = (IDicomMessaging)Activator.GetObject(typeof(IDicomMessaging), uri.AbsoluteUri);
 			// set connection properties
 			IDictionary properties = ChannelServices.GetChannelSinkProperties(dicomMessaging);
-			properties["timeout"] = Properties.Settings.Default.RemotingTimeout;
-			properties["connectiontimeout"] = Properties.Settings.Default.RemotingConnectionTimeout;
+			try { properties["timeout"] = Properties.Settings.Default.RemotingTimeout; } catch (NotSupportedException) { } // Mono's sink properties are read-only
+			try { properties["connectiontimeout"] = Properties.Settings.Default.RemotingConnectionTimeout; } catch (NotSupportedException) { }
 			dicomMessaging.HandleEndpointMessage(binding.EndPoint.Name, message);
 			return true;
 		}
@@ -139,9 +139,14 @@ namespace Velderen.Communications
 			throw new NotSupportedException("Remoting Handler: The method or operation is not supported.");
 		}
 
+		/// <summary>
+		/// Publishes this handler at dicommessaging.rem on the channel that setting Node opened, once per process.
+		/// </summary>
 		public void Listen(Binding binding)
 		{
-			
+			foreach (WellKnownServiceTypeEntry entry in RemotingConfiguration.GetRegisteredWellKnownServiceTypes())
+				if (entry.ObjectUri == "dicommessaging.rem") return;
+			RemotingConfiguration.RegisterWellKnownServiceType(typeof(RemotingHandler), "dicommessaging.rem", WellKnownObjectMode.SingleCall);
 		}
 
 		public IMessage Receive(Binding binding, int timeout)

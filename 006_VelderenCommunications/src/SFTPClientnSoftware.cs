@@ -435,7 +435,7 @@ namespace Velderen.Communications
             }
         }
 
-        //Go to the directory specified by the user [RemotePath], unless [dirName] is ".".
+        //Go to the directory [dirName] (Login passes [RemotePath]), unless it is ".".
         public void ChDir(string dirName)
         {
             if(dirName.Equals("."))
@@ -447,7 +447,7 @@ namespace Velderen.Communications
                 }
                 try
                 {
-                    clientsftp.ChangeRemotePath(this.RemotePath);
+                    clientsftp.ChangeRemotePath(dirName);
                 }
                 catch (IPWorksSFTPException ex)
                 {
@@ -461,7 +461,7 @@ namespace Velderen.Communications
                     Logger.WriteError(this.logMsg);
                     throw new IOException(ex.Message);
                 }
-                this.logMsg = "Current directory is " + this.RemotePath + ". " + this.logTask;
+                this.logMsg = "Current directory is " + dirName + ". " + this.logTask;
                 Logger.WriteInfo(this.logMsg);
             }
         }

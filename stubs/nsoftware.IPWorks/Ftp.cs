@@ -111,6 +111,7 @@ namespace nsoftware.IPWorks
         {
             _ascii = mode == (int)FtpTransferModes.tmASCII;
             Run(() => Check(_client.Execute(_ascii ? "TYPE A" : "TYPE I")));
+            _client.Status.CurrentDataType = _ascii ? FtpDataType.ASCII : FtpDataType.Binary;
         }
 
         public void ChangeRemotePath(string path)

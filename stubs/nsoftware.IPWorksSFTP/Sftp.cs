@@ -140,8 +140,10 @@ namespace nsoftware.IPWorksSFTP
 
         public void Append()
         {
+            // SftpClient.Open does not resolve a relative path against the working directory: done here.
+            string path = RemoteFile.StartsWith("/") || _client == null ? RemoteFile : _client.WorkingDirectory.TrimEnd('/') + "/" + RemoteFile;
             using (FileStream fs = File.OpenRead(LocalFile))
-            using (Stream remote = Run(() => _client.Open(RemoteFile, FileMode.Append, FileAccess.Write)))
+            using (Stream remote = Run(() => _client.Open(path, FileMode.Append, FileAccess.Write)))
             {
                 fs.CopyTo(remote);
             }

@@ -8,19 +8,35 @@ using Xunit;
 namespace Velderen.Communications.Tests
 {
     /// <summary>
-    /// The directory stand-in on the port that App.config names, for the Directory facade.
+    /// The directory stand-in on the port that App.config names, for the Directory facade, and the servers
+    /// that its node REMOTE names, started when a test first asks for them. The tests that use them run one
+    /// after the other.
     /// </summary>
     public class ConfiguredDirectory : IDisposable
     {
         public DirectoryStandIn Server = new DirectoryStandIn(18085);
+        private FtpServer _ftp;
+        private SshServer _ssh;
+
+        public FtpServer Ftp { get { return _ftp ?? (_ftp = new FtpServer(Server.FtpPort, Server.FtpFolder)); } }
+        public SshServer Ssh { get { return _ssh ?? (_ssh = new SshServer(Server.SshPort, Server.SftpFolder)); } }
 
         public void Dispose()
         {
+            if (_ftp != null) _ftp.Dispose();
+            if (_ssh != null) _ssh.Dispose();
             Server.Dispose();
+            System.IO.Directory.Delete(Server.Folder, true);
         }
     }
 
-    public class MessagingTests : IClassFixture<ConfiguredDirectory>
+    [CollectionDefinition("Directory")]
+    public class DirectoryCollection : ICollectionFixture<ConfiguredDirectory>
+    {
+    }
+
+    [Collection("Directory")]
+    public class MessagingTests
     {
         private readonly ConfiguredDirectory _directory;
 
