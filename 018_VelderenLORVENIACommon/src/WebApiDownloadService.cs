@@ -335,7 +335,7 @@ namespace Velderen.LORVENIA.Common
                 switch (fa)
                 {
                     case FileAction.Rename:
-                        var existingFiles = Directory.GetFiles(fileInfo.UploadPath, Path.GetFileNameWithoutExtension(fileName) + ".*", System.IO.SearchOption.TopDirectoryOnly).ToList();
+                        var existingFiles = Directory.GetFiles(fileInfo.UploadPath, Path.GetFileNameWithoutExtension(fileName) + ".*", System.IO.SearchOption.TopDirectoryOnly).Select(Path.GetFileName).ToList();
                         info = "files already present";
                         foreach (var e in existingFiles)
                             info += "  \n" + e;

@@ -2,7 +2,9 @@
 // responder on HttpListener for the calls of Velderen.Communications (WebApiTools, WebApiMessageHandler,
 // MessagingManager.SendFileWebApi) and of the agent's web API download service. Tokens are JWTs signed with a
 // key made at start; nodes and their bindings come from the directory web service (DirectoryWS).
-// Usage: mono WebApiServer.exe --port 8090 --store files --directory http://127.0.0.1:8085/DirectoryWS/Service.asmx
+// Also stands in for the REST files service of the agent's RestCallActionGetFiles (no token) and for the
+// administrative web API that FeDrarimexCheckVATNumberAction asks for a licence's client data (--clients file).
+// Usage: mono WebApiServer.exe --port 8090 --store files --directory http://127.0.0.1:8085/DirectoryWS/Service.asmx [--clients clients.json]
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -51,6 +53,31 @@ namespace Velderen.Stubs.WebApiServer
         public bool? FileNameTempGuidShort { get; set; }
     }
 
+    /// <summary>
+    /// One file of the REST files service, as its list gives it (Content only when it is posted).
+    /// </summary>
+    public class RestFile
+    {
+        public string Filename { get; set; }
+        public string Sha256 { get; set; }
+        public string Guid { get; set; }
+        public string Type { get; set; }
+        public bool DecompressArchive { get; set; }
+        [JsonIgnore] public string Node { get; set; }
+        [JsonIgnore] public string LocalPath { get; set; }
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public string Content { get; set; }
+    }
+
+    /// <summary>
+    /// A client of the administrative web API: the VAT number and tax code registered for a licence code.
+    /// </summary>
+    public class ClientRecord
+    {
+        public string LicenseCode { get; set; }
+        public string PartitaIva { get; set; }
+        public string CodiceFiscale { get; set; }
+    }
+
     public class WebApiServer
     {
         /// <summary>
@@ -65,28 +92,32 @@ namespace Velderen.Stubs.WebApiServer
         private readonly SymmetricSecurityKey _key;
         private readonly JwtSecurityTokenHandler _tokens = new JwtSecurityTokenHandler();
         private readonly List<FileEntry> _entries = new List<FileEntry>();
+        private readonly List<RestFile> _restFiles = new List<RestFile>();
+        private readonly List<ClientRecord> _clients;
         private readonly HttpListener _listener = new HttpListener();
         private readonly object _lock = new object();
 
         public static int Main(string[] args)
         {
             int port = 8090;
-            string store = "files", directory = "http://127.0.0.1:8085/DirectoryWS/Service.asmx";
+            string store = "files", directory = "http://127.0.0.1:8085/DirectoryWS/Service.asmx", clients = null;
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 if (args[i] == "--port") port = int.Parse(args[i + 1]);
                 else if (args[i] == "--store") store = args[i + 1];
                 else if (args[i] == "--directory") directory = args[i + 1];
+                else if (args[i] == "--clients") clients = args[i + 1];
             }
-            WebApiServer server = new WebApiServer(store, directory);
+            WebApiServer server = new WebApiServer(store, directory, clients);
             server.Start(port);
             Console.WriteLine("Web API stand-in listening on http://127.0.0.1:{0}/ with files in {1}", port, Path.GetFullPath(store));
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }
 
-        public WebApiServer(string store, string directoryUrl)
+        public WebApiServer(string store, string directoryUrl, string clientsFile = null)
         {
+            _clients = clientsFile == null ? new List<ClientRecord>() : JsonConvert.DeserializeObject<List<ClientRecord>>(File.ReadAllText(clientsFile));
             _store = System.IO.Directory.CreateDirectory(store).FullName;
             _directory = new Service { Url = directoryUrl };
             byte[] key = new byte[32];
@@ -122,8 +153,13 @@ namespace Velderen.Stubs.WebApiServer
             object result;
             try
             {
+                string restNode;
                 if (request.HttpMethod == "POST" && route == "connect/token")
                     result = Token(HttpUtility.ParseQueryString(new StreamReader(request.InputStream).ReadToEnd()), out status);
+                else if (request.HttpMethod == "POST" && route == "auth/token")
+                    result = ClientToken(JsonConvert.DeserializeObject<Dictionary<string, string>>(new StreamReader(request.InputStream).ReadToEnd()), out status);
+                else if ((restNode = RestNode(path)) != null)
+                    result = Rest(request, restNode, path.Length == 4 ? path[3] : null, out status);
                 else if (!Authorized(request.Headers["Authorization"]))
                     result = Error(401, "invalid_token", out status);
                 else if (request.HttpMethod == "POST" && route == "api/files/postfile")
@@ -134,6 +170,10 @@ namespace Velderen.Stubs.WebApiServer
                     result = List(new Guid(path[4]), int.Parse(path[5]));
                 else if (route == "api/files/marked" && path.Length >= 4)
                     result = Entry(request.HttpMethod, new Guid(path[3]), path.Length == 5 ? path[4].ToLowerInvariant() : string.Empty, out status);
+                else if (request.HttpMethod == "GET" && route == "api/flows/getflowinstanceid" && path.Length == 4)
+                    result = FlowInstance(new Guid(path[3]), out status);
+                else if (request.HttpMethod == "GET" && route == "api/administrative/nodelicense" && path.Length == 4 && path[3].ToLowerInvariant() == "clientinfo")
+                    result = ClientInfo(request.QueryString["licenseCode"], out status);
                 else
                     result = Error(404, "not_found", out status);
             }
@@ -186,6 +226,97 @@ namespace Velderen.Stubs.WebApiServer
                 { "token_type", "Bearer" },
                 { "scope", form["scope"] ?? string.Empty }
             };
+        }
+
+        /// <summary>
+        /// Token endpoint of the administrative web API: a JSON request with username, password, clientname
+        /// and apiname (clientsecret unchecked: no accounts kept here) answered with user, client and a token
+        /// that the /api calls accept.
+        /// </summary>
+        private object ClientToken(Dictionary<string, string> request, out int status)
+        {
+            Func<string, string> field = name => request != null && request.ContainsKey(name) ? request[name] : null;
+            if (string.IsNullOrEmpty(field("username")) || string.IsNullOrEmpty(field("password")) || string.IsNullOrEmpty(field("clientname")))
+                return Error(401, "invalid_client", out status);
+            NameValueCollection form = new NameValueCollection { { "grant_type", "password" }, { "username", field("username") },
+                { "password", field("password") }, { "client_id", field("clientname") }, { "scope", field("apiname") } };
+            Dictionary<string, object> token = (Dictionary<string, object>)Token(form, out status);
+            return new Dictionary<string, object>
+            {
+                { "user", new Dictionary<string, string> { { "username", field("username") } } },
+                { "requestapi", field("apiname") },
+                { "client", new Dictionary<string, string> { { "clientname", field("clientname") } } },
+                { "token", token["access_token"] }
+            };
+        }
+
+        /// <summary>Administrative/NodeLicense/ClientInfo?licenseCode=: VAT number and tax code of the licence's client.</summary>
+        private object ClientInfo(string licenseCode, out int status)
+        {
+            status = 200;
+            ClientRecord client = _clients.FirstOrDefault(c => string.Equals(c.LicenseCode, licenseCode, StringComparison.OrdinalIgnoreCase));
+            if (client == null) return Error(404, "unknown licence", out status);
+            return new Dictionary<string, string> { { "PartitaIva", client.PartitaIva }, { "CodiceFiscale", client.CodiceFiscale } };
+        }
+
+        /// <summary>Flows/GetFlowInstanceId/{flowId}: a new instance of a flow the directory knows, as a JSON string.</summary>
+        private object FlowInstance(Guid flowId, out int status)
+        {
+            status = 200;
+            if (_directory.GetDataFlowById(flowId) == null) return Error(404, "unknown flow", out status);
+            return Guid.NewGuid().ToString();
+        }
+
+        /// <summary>
+        /// The node of a REST files call (api/Files/{base64 of the node name}[/{guid}]), or null for other paths.
+        /// </summary>
+        private static string RestNode(string[] path)
+        {
+            if ((path.Length != 3 && path.Length != 4) || path[0].ToLowerInvariant() != "api" || path[1].ToLowerInvariant() != "files"
+                || new[] { "postfile", "localpath", "marked" }.Contains(path[2].ToLowerInvariant()))
+                return null;
+            try { return Encoding.UTF8.GetString(Convert.FromBase64String(path[2])); }
+            catch (FormatException) { return null; }
+        }
+
+        /// <summary>
+        /// REST files service, by node: GET lists the node's files, POST adds one (JSON with Filename, Type,
+        /// DecompressArchive and Content in base64; the SHA-256 is computed here); GET {guid} gives the file,
+        /// DELETE {guid} removes it.
+        /// </summary>
+        private object Rest(HttpListenerRequest request, string node, string id, out int status)
+        {
+            status = 200;
+            lock (_lock)
+            {
+                if (id == null && request.HttpMethod == "GET")
+                    return _restFiles.Where(f => f.Node == node).ToArray();
+                if (id == null && request.HttpMethod == "POST")
+                {
+                    RestFile file = JsonConvert.DeserializeObject<RestFile>(new StreamReader(request.InputStream).ReadToEnd());
+                    if (file == null || string.IsNullOrEmpty(file.Filename) || file.Content == null) return Error(400, "Filename and Content needed", out status);
+                    byte[] content = Convert.FromBase64String(file.Content);
+                    file.Content = null;
+                    file.Node = node;
+                    file.Guid = System.Guid.NewGuid().ToString();
+                    using (SHA256 sha = SHA256.Create())
+                        file.Sha256 = string.Concat(sha.ComputeHash(content).Select(b => b.ToString("x2")));
+                    file.LocalPath = Path.Combine(System.IO.Directory.CreateDirectory(Path.Combine(_store, "rest")).FullName, file.Guid + ".dat");
+                    File.WriteAllBytes(file.LocalPath, content);
+                    _restFiles.Add(file);
+                    return file;
+                }
+                RestFile found = _restFiles.FirstOrDefault(f => f.Node == node && string.Equals(f.Guid, id, StringComparison.OrdinalIgnoreCase));
+                if (found == null) return Error(404, "unknown file", out status);
+                if (request.HttpMethod == "GET") return File.ReadAllBytes(found.LocalPath);
+                if (request.HttpMethod == "DELETE")
+                {
+                    _restFiles.Remove(found);
+                    File.Delete(found.LocalPath);
+                    return found;
+                }
+            }
+            return Error(405, "method_not_allowed", out status);
         }
 
         private bool Authorized(string header)

@@ -321,7 +321,7 @@ namespace Velderen.LORVENIA.Common.TaskActions
 
 		/// <summary>
 		/// This moves the file when the destination is absent; otherwise it copies over it with the
-		/// given FileAction.
+		/// given FileAction and removes the downloaded copy.
 		/// </summary>
 		private static void MoveToDestDir(string fromPath, string toPath, FileAction fileAction)
 		{
@@ -332,6 +332,7 @@ namespace Velderen.LORVENIA.Common.TaskActions
 			else
 			{
 				FileSystemHelper.CopyFile(fromPath, toPath, fileAction, false);
+				File.Delete(fromPath);
 			}
 		}
 

@@ -281,7 +281,7 @@ namespace Velderen.LORVENIA.Common.TaskActions
 
             // A fresh Guid goes with every send, so sending one file to two endpoints gives two
             // distinct ids.
-            com.SendFileWebApi(new DicomAddress(address, endpoint), file, file, flowInstanceId, FlowId, Guid.NewGuid(),
+            com.SendFileWebApi(new DicomAddress(address, endpoint), file, Path.GetFileName(file), flowInstanceId, FlowId, Guid.NewGuid(),
                                             Communications.Properties.Settings.Default.WebApiProtocolServerUrl,
                                             Communications.Properties.Settings.Default.NodeName,
                                             Communications.Properties.Settings.Default.NodePassword,
