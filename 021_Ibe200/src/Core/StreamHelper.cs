@@ -193,6 +193,10 @@ namespace Core
 		public FileOutputStream(string path, bool append) : base(new FileStream(path, append ? FileMode.Append : FileMode.Create, FileAccess.Write, FileShare.Read))
 		{
 		}
+
+		public FileOutputStream(FilePath path, bool append) : this(path.GetPath(), append)
+		{
+		}
 	}
 
 	/// <summary>Collects written bytes in memory.</summary>

@@ -68,6 +68,13 @@ namespace HttpWrappers
         }
 
         /// <summary>
+        /// Returns the address of the client.
+        /// </summary>
+        public string RemoteAddress {
+            get { return System.Convert.ToString(request.HttpContext.Connection.RemoteIpAddress); }
+        }
+
+        /// <summary>
         /// Returns the physical directory of the server application.
         /// </summary>
         public string WorkingDirectory {

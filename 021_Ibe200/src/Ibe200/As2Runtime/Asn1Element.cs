@@ -113,7 +113,8 @@ namespace Ibe200.Database
 				headerLength += count;
 			}
 			ChunkTag = tag;
-			if (!tagFixed)
+			// A generic element (no tag of its own yet, 0) takes the tag it reads.
+			if (!tagFixed || Tag == 0)
 			{
 				Tag = tag;
 			}
@@ -135,12 +136,14 @@ namespace Ibe200.Database
 				if (offset + 1 < data.Length && data[offset] == 0 && data[offset + 1] == 0)
 				{
 					Complete = true;
+					Decode();
 					return offset + 2;
 				}
 				Complete = false;
 				return offset;
 			}
 			Complete = true;
+			Decode();
 			return offset;
 		}
 
@@ -206,7 +209,7 @@ namespace Ibe200.Database
 			return FinishDecode(data, offset);
 		}
 
-		/// <summary>Called after the element has been read completely.</summary>
+		/// <summary>Called after the element has been read completely (FinishDecode calls it; it may run again).</summary>
 		protected internal virtual void Decode()
 		{
 		}
@@ -250,6 +253,41 @@ namespace Ibe200.Database
 			Asn1Writer writer = new Asn1Writer();
 			Encode(writer);
 			return writer.ToArray();
+		}
+
+		/// <summary>Reads from data at offset, like ReadFrom.</summary>
+		public int Decode(byte[] data, int offset)
+		{
+			return ReadFrom(data, offset);
+		}
+
+		/// <summary>
+		/// Encodes for streaming: the empty constructed octet string inside is where content will be
+		/// streamed, so it and every element around it get an indefinite length; ContentOffset is the
+		/// position right after its header.
+		/// </summary>
+		public EncodedOutput Encode()
+		{
+			byte[] marker = Guid.NewGuid().ToByteArray();
+			byte[] encoded;
+			Asn1Writer.StreamMarker = marker;
+			try
+			{
+				encoded = GetEncoded();
+			}
+			finally
+			{
+				Asn1Writer.StreamMarker = null;
+			}
+			int at = ByteBuffer.Find(encoded, marker);
+			if (at < 0)
+			{
+				return new EncodedOutput { Bytes = encoded, ContentOffset = encoded.Length };
+			}
+			byte[] result = new byte[encoded.Length - marker.Length];
+			Array.Copy(encoded, 0, result, 0, at);
+			Array.Copy(encoded, at + marker.Length, result, at, encoded.Length - at - marker.Length);
+			return new EncodedOutput { Bytes = result, ContentOffset = at };
 		}
 	}
 

@@ -87,16 +87,10 @@ namespace Ibe200.Database
 
 		public void WriteTagged(byte[] content, int tag) { WritePrimitive(content, tag); }
 
-		/// <summary>BIT STRING: a leading count of unused bits (0), then the bytes.</summary>
+		/// <summary>BIT STRING: the content as decoded, which starts with its count of unused bits.</summary>
 		public void WriteBitString(byte[] content, int tag)
 		{
-			if (content == null)
-			{
-				content = new byte[0];
-			}
-			Append(EncodeHeader(tag, content.Length + 1));
-			buffer.WriteByte(0);
-			Append(content);
+			WritePrimitive(content, tag);
 		}
 
 		public void WriteOid(string oid)
@@ -104,12 +98,32 @@ namespace Ibe200.Database
 			WritePrimitive(EncodeOid(oid), 6);
 		}
 
+		/// <summary>
+		/// Set while Asn1Element.Encode() encodes for streaming: an empty indefinite-length element
+		/// (the content still to come) holds these bytes, and every element around them is written
+		/// with an indefinite length.
+		/// </summary>
+		[ThreadStatic]
+		internal static byte[] StreamMarker;
+
 		/// <summary>Replaces what was written so far by one element of the given tag holding it.</summary>
 		public void WrapInTag(int tag)
 		{
 			byte[] content = buffer.ToArray();
 			buffer = new MemoryStream();
-			if (definiteLength)
+			bool indefinite = !definiteLength;
+			if (StreamMarker != null)
+			{
+				if (!definiteLength && content.Length == 0)
+				{
+					content = StreamMarker;
+				}
+				else if ((tag & 32) == 32 && ByteBuffer.Find(content, StreamMarker) >= 0)
+				{
+					indefinite = true;
+				}
+			}
+			if (!indefinite)
 			{
 				Append(EncodeHeader(tag, content.Length));
 				Append(content);

@@ -176,6 +176,24 @@ namespace Ibe200.Database
 
 		public static int FindIndex(byte[] data, byte[] pattern) { return Find(data, pattern); }
 
+		/// <summary>First index at or after start where pattern occurs; -1 when it does not.</summary>
+		public static int Find(byte[] data, byte[] pattern, int start)
+		{
+			for (int i = Math.Max(0, start); i + pattern.Length <= data.Length; i++)
+			{
+				int j = 0;
+				while (j < pattern.Length && data[i + j] == pattern[j])
+				{
+					j++;
+				}
+				if (j == pattern.Length)
+				{
+					return i;
+				}
+			}
+			return -1;
+		}
+
 		public static bool StartsWith(byte[] prefix, byte[] data)
 		{
 			return Matches(data, 0, prefix);

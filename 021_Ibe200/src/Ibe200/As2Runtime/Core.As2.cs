@@ -131,6 +131,14 @@ namespace Core
 		{
 			Add(item);
 		}
+
+		/// <summary>A shallow copy that is again an ObjectList.</summary>
+		public override object Clone()
+		{
+			ObjectList copy = new ObjectList(Count);
+			copy.AddRange(this);
+			return copy;
+		}
 	}
 
 	public partial class TextBuilder

@@ -232,7 +232,7 @@ namespace Ibe200.Database
 namespace Core
 {
 	/// <summary>Array copy and small process helpers.</summary>
-	public static class ArrayCopyHelper
+	public static partial class ArrayCopyHelper
 	{
 		public static void Copy(Array source, int sourceIndex, Array target, int targetIndex, int count)
 		{

@@ -198,7 +198,7 @@ namespace Ibe200.Database
         private string inSituArchiveDir = "";
         private string inSituPayloadDir = "";
         protected internal ObjectList Headers = new ObjectList();
-        protected internal byte[] responseBody = ProcessorBase._RGA;
+        protected internal byte[] responseBody = ProcessorBase.EmptyBytes;
         protected internal string As2FromHeader = "AS2-From";
         protected internal string As2ToHeader = "AS2-To";
         protected internal string As2VersionHeader = "AS2-Version";
@@ -235,11 +235,11 @@ namespace Ibe200.Database
         }
 
         public virtual void SetPassword(string value) {
-            asyncSender._BDC(value);
+            asyncSender.SetLocalHost(value);
         }
 
         public virtual string GetPassword() {
-            return asyncSender._Ozd();
+            return asyncSender.GetLocalHost();
         }
 
         public string GetMdnMessageId() {
@@ -595,7 +595,7 @@ namespace Ibe200.Database
         public void SetResponseBody(byte[] data) {
             processingFlags = NoDataProcessedFlag;
             RequestStream = null;
-            responseBody = data ?? ProcessorBase._RGA;
+            responseBody = data ?? ProcessorBase.EmptyBytes;
             if (responseBody.Length != 0)
                 RequestStream = new MemoryReadStream(data);
         }
@@ -610,11 +610,11 @@ namespace Ibe200.Database
         }
 
         public string GetHeaderText() {
-            return HeaderEncoder2._UuE(Headers);
+            return HeaderEncoder2.BuildHeaders(Headers);
         }
 
         public void SetHeadersFromText(string value) {
-            HeaderEncoder2._tkE(Headers, value);
+            HeaderEncoder2.ParseHeaders(Headers, value);
             processingFlags = NoDataProcessedFlag;
             ParseHeaders();
         }
@@ -636,7 +636,7 @@ namespace Ibe200.Database
         }
 
         public ObjectList GetAttachments() {
-            return partParser._cYe();
+            return partParser.GetParts();
         }
 
         public ObjectList GetRecipients() {
@@ -652,11 +652,11 @@ namespace Ibe200.Database
         }
 
         public void SetParsedMessage(ProxyHandle value) {
-            asyncSender._6bC(value);
+            asyncSender.SetProxy(value);
         }
 
         public ProxyHandle GetParsedMessage() {
-            return asyncSender._4FE();
+            return asyncSender.GetProxy();
         }
 
         public string GetLogFilename() {
@@ -741,7 +741,7 @@ namespace Ibe200.Database
                         HttpRequestData httpSession = httpContext.Request;
                         if (httpSession != null)
                         {
-                            LogWriter.WriteString(".log", "IP: " + httpSession._Nae + CrLf);
+                            LogWriter.WriteString(".log", "IP: " + httpSession.RemoteAddress + CrLf);
                         }
                     }
                 }
@@ -763,8 +763,8 @@ namespace Ibe200.Database
                 if (fileName != null && fileName.Length > 0)
                     LogWriter.WriteString(".log", "\r\nFilename: " + fileName + CrLf);
 
-                if (partParser._cYe()._zNE() > 0)
-                    LogWriter.WriteString(".log", "\r\n\tWith " + partParser._cYe()._zNE() + " attachments.\r\n");
+                if (partParser.GetParts().Size() > 0)
+                    LogWriter.WriteString(".log", "\r\n\tWith " + partParser.GetParts().Size() + " attachments.\r\n");
                 LogWriter.WriteString(".log", logNotes);
             }
         }
@@ -792,7 +792,7 @@ namespace Ibe200.Database
             if (LogEnabled(MdnLogLevel))
             {
                 LogWriter.WriteString(".mdn", Receipt.GetContentType());
-                LogWriter.WriteBytes(".mdn", ProcessorBase._tM);
+                LogWriter.WriteBytes(".mdn", ProcessorBase.NewLineBytes);
                 LogWriter.WriteBytes(".mdn", Receipt.GetData());
             }
         }
@@ -832,7 +832,7 @@ namespace Ibe200.Database
         }
 
         private bool HasHeader(string name) {
-            return HeaderEncoder2._oXD(Headers, name);
+            return HeaderEncoder2.HasHeader(Headers, name);
         }
 
         protected internal void ParseHeaders() {
@@ -890,8 +890,8 @@ namespace Ibe200.Database
                 authScheme = e.GetInt();
             } else if (e.Is("MaxParts")) {
                 if (e.IsQuery())
-                    return (partParser._PPd().ToString() ?? "");
-                partParser._w7e(e.GetInt());
+                    return (partParser.GetMaxParts().ToString() ?? "");
+                partParser.SetMaxParts(e.GetInt());
             } else if (e.Is("AS2Version") || e.Is("AS2VersionOutgoing")) {
                 if (e.IsQuery())
                     return GetAs2Version();
@@ -1076,7 +1076,7 @@ namespace Ibe200.Database
                 normalizeMic = e.GetBool();
             } else if (e.Is("LogDebug")) {
                 if (e.IsQuery())
-                    return LogWriter.IsSuppressed().ToString() ?? "";
+                    return LogWriter.IsEnabled().ToString() ?? "";
                 LogWriter.SetSuppressed(e.GetBool());
             } else if (e.Is("LogHeadersToSeparateFile")) {
                 if (e.IsQuery())
@@ -1134,15 +1134,15 @@ namespace Ibe200.Database
                     return (filenameSource.ToString() ?? "");
                 filenameSource = e.GetInt();
             } else if (e.Is("ProxyAuthorization") || e.Is("ProxyAuthScheme") || e.Is("ProxyPassword") || e.Is("ProxyPort") || e.Is("ProxyServer") || e.Is("ProxySSL") || e.Is("ProxyUser") || e.Is("FirewallData") || e.Is("InBufferSize") || e.Is("OutBufferSize") || e.Is("SSLEnabledProtocols") || e.Is("UseIPv6") || e.Is("FollowRedirects") || e.Is("UserAgent") || e.Is("UsePlatformHTTPClient") || e.Is("HttpVersion") || e.Is("ReuseSSLSession") || e.Is("SSLCipherStrength") || e.Is("SSLIncludeCertChain") || e.Is("SSLSecurityFlags") || e.Is("SSLEnabledCipherSuites") || e.Is("TLS12SignatureAlgorithms") || e.Is("TLS12SupportedGroups") || e.Is("TLS13SupportedGroups") || e.Is("TLS13KeyShareGroups") || e.Is("TLS13SignatureAlgorithms")) {
-                asyncSender._B7B(e);
+                asyncSender.ApplyProperty(e);
             } else if (e.Is("AsyncMDNTimeout")) {
                 if (e.IsQuery())
-                    return (asyncSender._SUC().ToString() ?? "");
-                asyncSender._X8c(e.GetInt());
+                    return (asyncSender.GetTimeout().ToString() ?? "");
+                asyncSender.SetTimeout(e.GetInt());
             } else if (e.Is("From")) {
                 if (e.IsQuery())
-                    return asyncSender._uGb();
-                asyncSender._gC(e.GetValue());
+                    return asyncSender.GetFrom();
+                asyncSender.SetFrom(e.GetValue());
             } else if (e.Is("WrapDigestInfo")) {
                 if (e.IsQuery())
                     return wrapDigestInfo.ToString() ?? "";
@@ -1294,21 +1294,21 @@ namespace Ibe200.Database
                     processingFlags |= DuplicateFilenameFlag;
                     if ((errorProcessingFlags & DuplicateFilenameFlag) == NoErrors) {
                         string id = "Duplicate filename.";
-                        throw new _81e(776, id);
+                        throw new InvalidFilenameException(776, id);
                     }
                 }
                 else if (isIllegal) {
                     processingFlags |= IllegalFilenameFlag;
                     if ((errorProcessingFlags & IllegalFilenameFlag) == NoErrors) {
                         string id = "Do not accept illegal filename.";
-                        throw new _81e(777, id);
+                        throw new InvalidFilenameException(777, id);
                     }
                 }
                 else if (isEmpty) {
                     processingFlags |= EmptyFilenameFlag;
                     if ((errorProcessingFlags & EmptyFilenameFlag) == NoErrors) {
                         string id = "Do not accept empty filename.";
-                        throw new _81e(778, id);
+                        throw new InvalidFilenameException(778, id);
                     }
                 }
             }
@@ -1420,18 +1420,18 @@ namespace Ibe200.Database
                 try
                 {
                     if (asyncSender == null)
-                        asyncSender = CreateSender(this, _Pd);
-                    asyncSender._s5E("RecordToFile=" + _s5E("RecordToFile"));
+                        asyncSender = CreateSender(this, syncRoot);
+                    asyncSender.Config("RecordToFile=" + Config("RecordToFile"));
                     if (user != null && !StringUtil.EqualsIgnoreCase(user, ""))
                     {
-                        asyncSender._oBD(authScheme);
-                        asyncSender._0VB(user);
-                        asyncSender._Rbc(password);
+                        asyncSender.SetAuthScheme(authScheme);
+                        asyncSender.SetUser(user);
+                        asyncSender.SetPassword(password);
                     }
-                    asyncSender._eLE(acceptAnyServerCert);
-                    asyncSender._zZb(trustedCert);
-                    asyncSender._bsd(sslCert);
-                    asyncSender._C6b(proxyConfig);
+                    asyncSender.SetAcceptAnyServerCert(acceptAnyServerCert);
+                    asyncSender.SetSslAcceptServerCert(trustedCert);
+                    asyncSender.SetSslCert(sslCert);
+                    asyncSender.SetFirewall(proxyConfig);
                     try
                     {
                         receiptHeaders = receiptHeaders + "Date: " + As2Sender.GetUtcDateHeader() + CrLf;
@@ -1439,8 +1439,8 @@ namespace Ibe200.Database
                     catch (Exception)
                     {
                     }
-                    asyncSender._bWb(receiptHeaders);
-                    asyncSender._Mud(receipt);
+                    asyncSender.SetOtherHeaders(receiptHeaders);
+                    asyncSender.SetPostData(receipt);
                 }
                 catch (Exception configEx)
                 {
@@ -1453,7 +1453,7 @@ namespace Ibe200.Database
                     {
                         url = StringUtil.UrlDecode(3, url);
                     }
-                    asyncSender._ioD(url);
+                    asyncSender.Post(url);
                 }
                 catch (Exception postEx)
                 {
@@ -1473,12 +1473,12 @@ namespace Ibe200.Database
                 try {
                     string address = StringUtil.Substring(url, 7);
                     SmtpClient smtp = new SmtpClient(null, this);
-                    smtp._PBb(smtpServer);
-                    smtp._buC(smtpFrom);
-                    smtp._qRB(receiptHeaders);
-                    smtp._fcE(receipt);
-                    smtp._fEE(address);
-                    smtp._CZ();
+                    smtp.SetMailServer(smtpServer);
+                    smtp.SetFrom(smtpFrom);
+                    smtp.SetHeaders(receiptHeaders);
+                    smtp.SetMessage(receipt);
+                    smtp.SetSendTo(address);
+                    smtp.Send();
                 }
                 catch (EngineException mailEx) {
                     string id = "Could not mail asynchronous receipt: " + mailEx.GetDescription();
@@ -1533,20 +1533,20 @@ namespace Ibe200.Database
                 }
                 try {
                     HeaderEncoder2 mimeHelper = new HeaderEncoder2();
-                    mimeHelper._tde(Receipt.GetContentType());
-                    mimeHelper._8P();
-                    for (int i = 0; i < mimeHelper._DMB(); i++) {
-                        httpResponse._hkD(mimeHelper._Bib(i), mimeHelper._W3C(i));
+                    mimeHelper.SetText(Receipt.GetContentType());
+                    mimeHelper.Parse();
+                    for (int i = 0; i < mimeHelper.GetCount(); i++) {
+                        httpResponse.AddHeader(mimeHelper.GetName(i), mimeHelper.GetValue(i));
                     }
-                    httpResponse._hkD("Content-Length", (Receipt.GetData().Length.ToString() ?? ""));
-                    httpResponse._rJc(Receipt.GetData());
-                    httpResponse._EhB();
+                    httpResponse.AddHeader("Content-Length", (Receipt.GetData().Length.ToString() ?? ""));
+                    httpResponse.WriteBytes(Receipt.GetData());
+                    httpResponse.Flush();
                     try {
                         if (closeResponseStream) {
-                            httpResponse._wEf();
+                            httpResponse.Close();
                         }
                         else {
-                            httpContext.Flusher._an();
+                            httpContext.Flusher.Flush();
                         }
                     }
                     catch (Exception closeEx) {
@@ -1664,14 +1664,14 @@ namespace Ibe200.Database
                 throw new EngineException(721, "There is no HTTP session in which to send a response.");
             }
             try {
-                httpResponse._hYB = 200;
-                httpResponse._hkD("Content-Length", (length.ToString() ?? ""));
+                httpResponse.StatusCode = 200;
+                httpResponse.AddHeader("Content-Length", (length.ToString() ?? ""));
                 try {
                     if (closeResponseStream) {
-                        httpResponse._wEf();
+                        httpResponse.Close();
                     }
                     else {
-                        httpContext.Flusher._an();
+                        httpContext.Flusher.Flush();
                     }
                 }
                 catch (Exception closeEx) {
@@ -1780,7 +1780,7 @@ namespace Ibe200.Database
             inSituPayloadDir = "";
 
             Headers = new ObjectList();
-            responseBody = ProcessorBase._RGA;
+            responseBody = ProcessorBase.EmptyBytes;
             acknowledged = false;
             useCryptoApi = false;
             As2FromHeader = "AS2-From";
@@ -1795,8 +1795,8 @@ namespace Ibe200.Database
             decoder = null;
             normalizeMic = false;
             closeResponseStream = false;
-            partParser = new HttpContextWrapper(_Pd);
-            asyncSender = CreateSender(this, _Pd);
+            partParser = new HttpContextWrapper(syncRoot);
+            asyncSender = CreateSender(this, syncRoot);
             signerCaCerts.Clear();
         }
 
@@ -1821,21 +1821,21 @@ namespace Ibe200.Database
                 }
             }
             try {
-                httpResponse._hYB = 200;
+                httpResponse.StatusCode = 200;
                 if (!useStatusCodeOnly) {
-                    httpResponse._hkD("Content-Length", "6");
-                    httpResponse._Hqc("200 OK");
+                    httpResponse.AddHeader("Content-Length", "6");
+                    httpResponse.WriteText("200 OK");
                 }
                 else {
-                    httpResponse._hkD("Content-Length", "0");
+                    httpResponse.AddHeader("Content-Length", "0");
                 }
-                httpResponse._EhB();
+                httpResponse.Flush();
                 try {
                     if (closeResponseStream) {
-                        httpResponse._wEf();
+                        httpResponse.Close();
                     }
                     else {
-                        httpContext.Flusher._an();
+                        httpContext.Flusher.Flush();
                     }
                 }
                 catch (Exception closeEx) {
@@ -1865,8 +1865,8 @@ namespace Ibe200.Database
 
         private void DecodeSecureMessage(StreamHelper sink)
         {
-            decoder = new SmimeDecoder(this, _Pd, sink, true, requireEncrypt, requireSign);
-            decoder._lEA(_aDb());
+            decoder = new SmimeDecoder(this, syncRoot, sink, true, requireEncrypt, requireSign);
+            decoder.SetCharset(GetCharset());
             string messageDigest = GetMicAlgorithmName();
             bool messageDigestSpecified = !messageDigest.Equals("");
             decoder.SetOutputPending(true);
@@ -1914,7 +1914,7 @@ namespace Ibe200.Database
             catch (EngineException decodeEx) {
                 if (RequestStream is LoggingStream) {
                     try {
-                        byte[] b = new byte[_fl];
+                        byte[] b = new byte[DefaultBufferSize];
                         while (RequestStream.Read(b) > 0) { }
                     }
                     catch (Exception) { }
@@ -1972,7 +1972,7 @@ namespace Ibe200.Database
                         }
                     }
                 }
-                else if (decodeEx is _81e) {
+                else if (decodeEx is InvalidFilenameException) {
                     error = decodeEx;
                 }
                 else {
@@ -2016,7 +2016,7 @@ namespace Ibe200.Database
             }
             receivedMic = decoder.GetDigestBytes();
             ObjectList headerList = new ObjectList();
-            HeaderEncoder2._tkE(headerList, decoder.GetCurrentHeaders());
+            HeaderEncoder2.ParseHeaders(headerList, decoder.GetCurrentHeaders());
             string strContentType = SecureMailMessage.FindHeaderValue(headerList, "Content-Type");
             if (strContentType.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("multipart/related", StringComparison.Ordinal) != -1) {
                 multipleAttachments = true;
@@ -2039,7 +2039,7 @@ namespace Ibe200.Database
                 CertificateHandle caCert = new CertificateHandle(7, str, "", "*");
                 try
                 {
-                    if (KeyIdentifierHelper._HBb(cert.GetEncoded(), caCert.GetEncoded()))
+                    if (KeyIdentifierHelper.IsSignedBy(cert.GetEncoded(), caCert.GetEncoded()))
                     {
                         return true;
                     }
@@ -2236,12 +2236,12 @@ namespace Ibe200.Database
                 payloadPart.GetContentId();
                 try
                 {
-                    ObjectList attachments = partParser._cYe();
+                    ObjectList attachments = partParser.GetParts();
                     for (int i = 0; i < attachments.Size(); i++)
                     {
                         ContentTypeParser part = (ContentTypeParser)attachments.Get(i);
-                        string tempFile = part._WLe();
-                        string partName = part._RPA();
+                        string tempFile = part.GetDataFile();
+                        string partName = part.GetFileName();
                         try
                         {
                             lock (FileLock)
@@ -2249,7 +2249,7 @@ namespace Ibe200.Database
                                 string targetFile = ResolveFilePath(incomingDir, partName, "_attachment.dat");
                                 FilePath src = new FilePath(tempFile);
                                 FilePath dest = new FilePath(targetFile);
-                                part._MYb(dest.GetAbsolutePath());
+                                part.SetFileName(dest.GetAbsolutePath());
                                 HashtableHelper.MoveFile(src, dest);
                             }
                             written++;
@@ -2262,7 +2262,7 @@ namespace Ibe200.Database
                     string id = "Unable to write the incoming data to the directory specified in partner profile:" + EngineException.GetMessage(ex);
                     throw new EngineException(ex, 774, id);
                 }
-                if (written != partParser._cYe()._zNE())
+                if (written != partParser.GetParts().Size())
                 {
                     string id = "Unable to write incoming data.";
                     throw new EngineException(774, id);
@@ -2445,7 +2445,7 @@ namespace Ibe200.Database
                         file = new ByteArraySource(dest, "rw");
                         if (range.Length > 0 && fileLength > 0)
                         {
-                            file._R3D(fileLength);
+                            file.Seek(fileLength);
                         }
                     }
                     catch (System.IO.IOException restartEx)
@@ -2457,7 +2457,7 @@ namespace Ibe200.Database
                     byte[] block = new byte[65536];
                     while ((len = RequestStream.Read(block, 0, block.Length)) > 0)
                     {
-                        file._Kab(block, 0, len);
+                        file.Write(block, 0, len);
                     }
                 }
                 catch (System.IO.IOException writeEx)
@@ -2477,7 +2477,7 @@ namespace Ibe200.Database
                     }
                     if (file != null)
                     {
-                        try { file._zDC(); }
+                        try { file.Close(); }
                         catch (Exception) { }
                     }
                 }
@@ -2503,12 +2503,12 @@ namespace Ibe200.Database
             }
             try {
                 if (InSituDirs != null) {
-                    InSituDirs._wlB(inSituRequestDir);
-                    InSituDirs._H4A(inSituPayloadDir);
-                    InSituDirs._e6B(inSituStatusDir);
-                    InSituDirs._eTB(inSituArchiveDir);
-                    InSituDirs._aoE(inSituLogDir);
-                    InSituDirs._ds(inSituMyId);
+                    InSituDirs.SetRequestDirectory(inSituRequestDir);
+                    InSituDirs.SetPayloadDirectory(inSituPayloadDir);
+                    InSituDirs.SetStatusDirectory(inSituStatusDir);
+                    InSituDirs.SetArchiveDirectory(inSituArchiveDir);
+                    InSituDirs.SetLogDirectory(inSituLogDir);
+                    InSituDirs.SetMyId(inSituMyId);
                     InSituRequest = CreateTestCase();
                     if (InSituRequest != null) {
                         StartInSituCapture(isSpecifiedRequest);
@@ -2584,44 +2584,44 @@ namespace Ibe200.Database
                         SavePayload();
                     }
                 }
-                responseBody = ProcessorBase._RGA;
+                responseBody = ProcessorBase.EmptyBytes;
                 if (!isCertExchange)
                 {
-                    partParser._CCf();
+                    partParser.Reset();
                     if (processMimeHeaders && multipleAttachments && payloadPart.GetContentSink() == null) {
-                        partParser._HvE(ediDocument);
+                        partParser.SetHeaders(ediDocument);
                         if (payloadPath.Length > 0)
                         {
                             FilePath unparsedFile = new FilePath(fileName);
                             FilePath mimeParsedFile = new FilePath(fileName + ".mime");
                             HashtableHelper.MoveFile(unparsedFile, mimeParsedFile);
                             fileName = mimeParsedFile.GetAbsolutePath();
-                            partParser._x5B(StringUtil.GetBytes(fileName));
-                            partParser._MR();
+                            partParser.SetMessage(StringUtil.GetBytes(fileName));
+                            partParser.ParseFile();
                         }
                         else
                         {
-                            partParser._x5B(payloadPart.GetData());
-                            partParser._JBd();
+                            partParser.SetMessage(payloadPart.GetData());
+                            partParser.Parse();
                         }
-                        ObjectList attachmentsList = partParser._cYe();
+                        ObjectList attachmentsList = partParser.GetParts();
                         if (attachmentsList.Size() > 0) {
                             MessageContent adoc = (MessageContent)attachmentsList.Get(0);
                             attachmentsList.RemoveAt(0);
-                            payloadPart.SetContentType(adoc._BBB());
-                            payloadPath = System.IO.Path.Combine(incomingDir, adoc._RPA());
+                            payloadPart.SetContentType(adoc.GetContentType());
+                            payloadPath = System.IO.Path.Combine(incomingDir, adoc.GetFileName());
                             payloadPart.SetContentIdFromText(payloadPath);
                             payloadPart.SetDescription(payloadPath);
                             if (payloadPart.GetContentSink() != null)
                             {
-                                adoc._imc(payloadPart.GetContentSink());
+                                adoc.SetOutputStream(payloadPart.GetContentSink());
                             }
                             else if (incomingDir.Length > 0)
                             {
                                 try
                                 {
-                                    string tempFile = adoc._WLe();
-                                    string partName = adoc._RPA();
+                                    string tempFile = adoc.GetDataFile();
+                                    string partName = adoc.GetFileName();
                                     try
                                     {
                                         lock (FileLock)
@@ -2643,8 +2643,8 @@ namespace Ibe200.Database
                             }
                             else
                             {
-                                payloadPart.SetData(adoc._aW());
-                                payloadPart.SetCharset(adoc._iwb());
+                                payloadPart.SetData(adoc.GetBody());
+                                payloadPart.SetCharset(adoc.GetCharset());
                             }
                         }
                     } else {
@@ -2661,7 +2661,7 @@ namespace Ibe200.Database
                                 }
                             }
                         }
-                        fileName = GetDispositionFileName(StringUtilities._QPb(StringUtil.GetHeaderValue(ediDocument, "content-disposition")));
+                        fileName = GetDispositionFileName(StringUtilities.DecodeHeaderValue(StringUtil.GetHeaderValue(ediDocument, "content-disposition")));
                         payloadPath = fileName;
                     }
                 }
@@ -2843,11 +2843,11 @@ namespace Ibe200.Database
                     throw new EngineException(micEx, 751, id);
                 }
                 receivedMic = StringUtil.Base64Encode(md.GetHash(), false);
-                fileName = wfile._tOb();
+                fileName = wfile.GetFileName();
                 payloadPath = fileName;
-                payloadPart.SetData(wfile._mEe());
-                payloadPart.SetContentType(wfile._dtD());
-                payloadPart.SetFileName(wfile._8YC());
+                payloadPart.SetData(wfile.GetBytes());
+                payloadPart.SetContentType(wfile.GetContentType());
+                payloadPart.SetFileName(wfile.GetOriginalFileName());
                 payloadPart.SetDescription(payloadPath);
                 payloadPart.SetContentIdValue(fileName);
             }
@@ -2890,36 +2890,36 @@ namespace Ibe200.Database
                 throw new EngineException(ex, 751, id);
             }
             receivedMic = StringUtil.Base64Encode(md.GetHash(), false);
-            return wfile._mEe();
+            return wfile.GetBytes();
         }
 
         private void ProcessCertExchange(byte[] data, string headers)
         {
-            partParser._CCf();
-            partParser._HvE(headers);
-            partParser._x5B(data);
-            partParser._JBd();
+            partParser.Reset();
+            partParser.SetHeaders(headers);
+            partParser.SetMessage(data);
+            partParser.Parse();
 
-            ObjectList attachments = partParser._cYe();
+            ObjectList attachments = partParser.GetParts();
             int documentType = 0;
             for (int i = 0; i < attachments.Size(); i++)
             {
                 MessageContent attachment = (MessageContent)attachments.Get(i);
-                if (attachment._BBB().IndexOf("application/ediint-cert-exchange+xml", StringComparison.Ordinal) >= 0)
+                if (attachment.GetContentType().IndexOf("application/ediint-cert-exchange+xml", StringComparison.Ordinal) >= 0)
                 {
-                    documentType = certExchange.ParseDocument(StringUtil.GetString(attachment._aW()));
+                    documentType = certExchange.ParseDocument(StringUtil.GetString(attachment.GetBody()));
                     break;
                 }
             }
             for (int i = 0; i < attachments.Size(); i++)
             {
                 MessageContent attachment = (MessageContent)attachments.Get(i);
-                if (attachment._BBB().IndexOf("application/pkcs7-mime", StringComparison.Ordinal) >= 0 && attachment._Yie().IndexOf("certs-only", StringComparison.Ordinal) >= 0)
+                if (attachment.GetContentType().IndexOf("application/pkcs7-mime", StringComparison.Ordinal) >= 0 && attachment.GetContentTypeHeader().IndexOf("certs-only", StringComparison.Ordinal) >= 0)
                 {
                     string newFileName = "";
                     if (cemCertDir.Length > 0)
                     {
-                        string certFileName = SanitizeName(certExchange.GetRequestId() + "_" + attachment._mX(), true) + ".cer";
+                        string certFileName = SanitizeName(certExchange.GetRequestId() + "_" + attachment.GetContentId(), true) + ".cer";
                         newFileName = System.IO.Path.Combine(cemCertDir, certFileName);
                         try
                         {
@@ -2935,25 +2935,25 @@ namespace Ibe200.Database
                             {
                                 if (!overwriteCemCerts)
                                 {
-                                    _NNA(ErrorWriteFailed, "Failed to create local certificate file \"" + newFileName + "\": It already exists.");
+                                    ReportError(ErrorWriteFailed, "Failed to create local certificate file \"" + newFileName + "\": It already exists.");
                                     newFileName = "";
                                 }
                             }
                             else if (!newly.CreateNewFile())
                             {
-                                _NNA(ErrorWriteFailed, "Failed to create local certificate file \"" + newFileName + "\".");
+                                ReportError(ErrorWriteFailed, "Failed to create local certificate file \"" + newFileName + "\".");
                                 newFileName = "";
                             }
                         }
                         catch (System.IO.IOException ex)
                         {
-                            _NNA(ErrorWriteFailed, "Failed to create local certificate file \"" + newFileName + "\": " + EngineException.GetMessage(ex));
+                            ReportError(ErrorWriteFailed, "Failed to create local certificate file \"" + newFileName + "\": " + EngineException.GetMessage(ex));
                             newFileName = "";
                         }
                     }
                     try
                     {
-                        certExchange.ApplyCertificateByContentId(attachment._mX(), attachment._aW(), newFileName);
+                        certExchange.ApplyCertificateByContentId(attachment.GetContentId(), attachment.GetBody(), newFileName);
                     }
                     catch (EngineException ex)
                     {
@@ -3322,23 +3322,23 @@ namespace Ibe200.Database
             {
                 headers = "";
             }
-            RequestContextBase multiPartMime = new RequestContextBase(null, _Pd);
+            RequestContextBase multiPartMime = new RequestContextBase(null, syncRoot);
 
-            multiPartMime._DdD(true);
-            multiPartMime._cYe()._DOD(new ContentTypeParser("Content-Type: text/plain", StringUtil.GetBytes(text)));
-            multiPartMime._cYe()._DOD(new ContentTypeParser("Content-Type: message/disposition-notification", StringUtil.GetBytes(mdnFields)));
-            multiPartMime._ReC("MDNBoundary");
-            multiPartMime._NGB();
-            string contentMdnHeader = "Content-Type: multipart/report; report-type=disposition-notification; boundary=\"" + multiPartMime._UQC() + "\"\r\n";
+            multiPartMime.SetNoHeaderFolding(true);
+            multiPartMime.GetParts().Add(new ContentTypeParser("Content-Type: text/plain", StringUtil.GetBytes(text)));
+            multiPartMime.GetParts().Add(new ContentTypeParser("Content-Type: message/disposition-notification", StringUtil.GetBytes(mdnFields)));
+            multiPartMime.SetBoundary("MDNBoundary");
+            multiPartMime.Build();
+            string contentMdnHeader = "Content-Type: multipart/report; report-type=disposition-notification; boundary=\"" + multiPartMime.GetBoundary() + "\"\r\n";
             string signingProtocol = GetReceiptSigningProtocolName();
-            byte[] body = ProcessorBase._RGA;
+            byte[] body = ProcessorBase.EmptyBytes;
             if (StringUtil.EqualsIgnoreCase(signingProtocol, "pkcs7-signature"))
             {
                 if (certificate != null || signingCert != null)
                 {
-                    SecureMailMessage mimeMachine = new SecureMailMessage(null, _Pd);
+                    SecureMailMessage mimeMachine = new SecureMailMessage(null, syncRoot);
                     if (useCryptoApi) {
-                        mimeMachine._s5E("UseCryptoAPI=true");
+                        mimeMachine.Config("UseCryptoAPI=true");
                     }
                     mimeMachine.SetUsePss(usePss);
                     if (!signWithSecondary)
@@ -3364,7 +3364,7 @@ namespace Ibe200.Database
                     {
                         mimeMachine.SetSignerCertificate(secondaryCert);
                     }
-                    mimeMachine.SetInputBytes(multiPartMime._5BC());
+                    mimeMachine.SetInputBytes(multiPartMime.GetMessage());
                     mimeMachine.ParseInputContentHeaders(contentMdnHeader);
                     mimeMachine.SetDigestAlgorithm(GetMicAlgorithmName().ToUpper(System.Globalization.CultureInfo.InvariantCulture));
                     mimeMachine.SetWrapDigestInfo(wrapDigestInfo);
@@ -3374,12 +3374,12 @@ namespace Ibe200.Database
                 }
                 else
                 {
-                    body = multiPartMime._5BC();
+                    body = multiPartMime.GetMessage();
                 }
             }
             else
             {
-                body = multiPartMime._5BC();
+                body = multiPartMime.GetMessage();
             }
             headers = BuildMdnHeaders() + contentMdnHeader + headers;
 
@@ -3404,7 +3404,7 @@ namespace Ibe200.Database
             }
             catch (EngineException f)
             {
-                _6iA(f);
+                SetEventError(f);
             }
             try
             {
@@ -3414,21 +3414,21 @@ namespace Ibe200.Database
             {
                 if (f is EngineException)
                 {
-                    _6iA(f);
+                    SetEventError(f);
                 }
                 else
                 {
-                    _6iA(new EngineException(801, EngineException.GetMessage(f)));
+                    SetEventError(new EngineException(801, EngineException.GetMessage(f)));
                 }
             }
-            _uob();
+            DoEvents();
         }
 
         private static SenderBase CreateSender(As2ReceiverControl owner, object context)
         {
             SenderBase ret = new SenderBase(owner, context);
-            ret._PQB("1.1");
-            ret._ugb("IPWorks EDI AS2Receiver Component - www.componentvendor.example");
+            ret.SetHttpVersion("1.1");
+            ret.SetUserAgent("IPWorks EDI AS2Receiver Component - www.componentvendor.example");
             return ret;
         }
 
@@ -3443,7 +3443,7 @@ namespace Ibe200.Database
 
         internal static SpecDefinition FindInSituFile(string from, string to, bool incoming, InSituInfo dirs, ref string debug) {
             debug += "[AS2Receiver, InSitu] Looking for InSitu File from " + from + ".\r\n";
-            System.IO.DirectoryInfo xd = new System.IO.DirectoryInfo(dirs._XxB());
+            System.IO.DirectoryInfo xd = new System.IO.DirectoryInfo(dirs.GetRequestDirectory());
             System.IO.FileInfo[] fis = xd.GetFiles("*.xml");
             long mostRecentXml = 0;
             int mostRecentIndex = NotFound;
@@ -3454,7 +3454,7 @@ namespace Ibe200.Database
                 try
                 {
                     debug += "[AS2Receiver, InSitu] Examining file in directory : " + fi.FullName + CrLf;
-                    SpecDefinition xml = dirs._dIA(fi.FullName);
+                    SpecDefinition xml = dirs.LoadSpec(fi.FullName);
                     string xml_from = incoming ? xml.format : xml.prefix;
                     string xml_to = incoming ? xml.prefix : xml.format;
                     debug += "[AS2Receiver, InSitu] Looking for " + from + "; this file from " + xml_from + " to " + xml_to + ".\r\n";
@@ -3473,7 +3473,7 @@ namespace Ibe200.Database
                 }
                 catch (Exception ex)
                 {
-                    debug += "[AS2Receiver, InSitu] An InSitu error has occured. " + ex.Message + "\r\n\r\nDebug info: \r\n" + dirs._QQC;
+                    debug += "[AS2Receiver, InSitu] An InSitu error has occured. " + ex.Message + "\r\n\r\nDebug info: \r\n" + dirs.DebugInfo;
                 }
             }
 
@@ -3483,7 +3483,7 @@ namespace Ibe200.Database
             }
             System.IO.FileInfo fi2 = fis[mostRecentIndex];
             debug += "[AS2Receiver, InSitu] Returning the file " + fi2.FullName + ".\r\n";
-            System.IO.File.Copy(fi2.FullName, dirs._M9D() + fi2.Name, true);
+            System.IO.File.Copy(fi2.FullName, dirs.GetArchivePrefix() + fi2.Name, true);
             System.IO.File.Delete(fi2.FullName);
             return result;
         }
@@ -3515,7 +3515,7 @@ namespace Ibe200.Database
 
         private void StartInSituCapture(bool closeOnFinish)
         {
-            string dir = InSituDirs._KvA();
+            string dir = InSituDirs.GetLogPrefix();
 
             CompositeElement what = InSituRequest.startComposite;
 
@@ -3524,9 +3524,9 @@ namespace Ibe200.Database
             string headers = GetHeaderText();
             byte[] rawHeaders = StringUtil.GetBytes(headers);
             wip.Write(rawHeaders, 0, rawHeaders.Length);
-            wip.Write(ProcessorBase._tM, 0, 2);
+            wip.Write(ProcessorBase.NewLineBytes, 0, 2);
 
-            RequestStream = new _H4d(RequestStream, StreamHelper.Wrap(wip), closeOnFinish);
+            RequestStream = new CaptureStream(RequestStream, StreamHelper.Wrap(wip), closeOnFinish);
         }
 
         private void WriteInSituReport(EngineException error)
@@ -3543,7 +3543,7 @@ namespace Ibe200.Database
             {
                 return;
             }
-            string dir = InSituDirs._KvA();
+            string dir = InSituDirs.GetLogPrefix();
             if (ShouldWrite(flags.primaryChild, true))
             {
                 string statusFilename = dir + flags.primaryChild.name + ".sts";
@@ -3569,7 +3569,7 @@ namespace Ibe200.Database
                 }
             }
 
-            if (flags.components.Count > 1 && partParser._cYe()._zNE() == (flags.components.Count - 1))
+            if (flags.components.Count > 1 && partParser.GetParts().Size() == (flags.components.Count - 1))
             {
                 for (int i = 1; i < flags.components.Count; i++)
                 {
@@ -3577,7 +3577,7 @@ namespace Ibe200.Database
                     if (ShouldWrite(extra, msgDigestOK))
                     {
                         string extraFinalFile = dir + extra.name + ".uld";
-                        System.IO.File.Move(((MessageContent)partParser._cYe()._dCD(i - 1))._WLe(), extraFinalFile);
+                        System.IO.File.Move(((MessageContent)partParser.GetParts().Get(i - 1)).GetDataFile(), extraFinalFile);
                     }
                 }
             }
@@ -3613,7 +3613,7 @@ namespace Ibe200.Database
                     }
                     else
                     {
-                        actualUrl = ((MessageContent)partParser._cYe()._dCD(i - 1))._RPA().Trim(new char[] { '"', ' ' });
+                        actualUrl = ((MessageContent)partParser.GetParts().Get(i - 1)).GetFileName().Trim(new char[] { '"', ' ' });
                     }
                     bool urlMatch = expectedUrl.Equals(actualUrl);
                     string filterCheckFile = dir + expected.name + (urlMatch ? "_P" : "_N") + ".sts";
@@ -3663,7 +3663,7 @@ namespace Ibe200.Database
                         actualUrl = payloadPath.ToString().Trim(new char[] { '"', ' ' });
                     }
                     else {
-                        actualUrl = ((MessageContent)partParser._cYe()._dCD(i - 1))._RPA().Trim(new char[] { '"', ' ' });
+                        actualUrl = ((MessageContent)partParser.GetParts().Get(i - 1)).GetFileName().Trim(new char[] { '"', ' ' });
                     }
                     if (!expectedUrl.Equals(actualUrl)) {
                         result = false;
@@ -3682,7 +3682,7 @@ namespace Ibe200.Database
             if (parseSuccess) {
                 parseSuccess = VerifyInSituExpectations();
             }
-            string dir = InSituDirs._KvA();
+            string dir = InSituDirs.GetLogPrefix();
             ElementGroup responseGroup = InSituRequest.rightGroup;
             ElementBase mdnsent = InSituRequest.child;
             if (responseGroup != null) {

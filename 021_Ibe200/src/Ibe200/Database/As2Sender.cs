@@ -116,9 +116,9 @@ namespace Ibe200.Database
 			Security = new SmimeSession(context);
 			SetDefaultMessageId();
 			InitStandardHeaders();
-			_PQB(_kq);
-			_ugb("EDI AS2Sender Component - www.vendor.example");
-			_jqA(_fl);
+			SetHttpVersion(DefaultHttpVersion);
+			SetUserAgent("EDI AS2Sender Component - www.vendor.example");
+			SetInBufferSize(DefaultBufferSize);
 			// This file name template is also restored in Reset, so both places must change
 			// together.
 			logger.SetFileNameTemplate("%Timestamp%-sent");
@@ -157,7 +157,7 @@ namespace Ibe200.Database
 		/// </summary>
 		public override void Reset()
 		{
-			_tc();
+			ClearRequestState();
 			CurrentInSitu = null;
 			MicDigest = null;
 			OutgoingFile = new MimePart2();
@@ -176,12 +176,12 @@ namespace Ibe200.Database
 			Subject = "";
 			restartETag = "";
 			encodeToTempDir = "";
-			_qNE(null);
+			SetAttachedFile(null);
 			selfProfile = "";
 			partnerProfile = "";
 			customHeaderNames = new Core.ObjectList();
 			customHeaderValues = new Core.ObjectList();
-			mimeBuilder._CCf();
+			mimeBuilder.Reset();
 			sendContentTransferEncoding = false;
 			includeHeaders = true;
 			messageHeaders = "";
@@ -445,10 +445,10 @@ namespace Ibe200.Database
 				return;
 			}
 			// The tokens are split on _yNb, the same line terminator used elsewhere in this class.
-			Core.PathQuery tokens = new Core.PathQuery(value, CrLf);
-			while (tokens._Qgd())
+			EdiPathStep tokens = new EdiPathStep(value, CrLf);
+			while (tokens.HasMoreTokens())
 			{
-				string token = tokens._FiC();
+				string token = tokens.NextToken();
 				// The suffix tests are case-sensitive, so ", SHA1" does not match and throws. The
 				// cut point is searched in a lower-cased copy, which gives the same index.
 				if (token.EndsWith(", sha1", StringComparison.Ordinal))
@@ -564,19 +564,19 @@ namespace Ibe200.Database
 		{
 			if (sslAcceptServerCertType == CertTypeExplicit)
 			{
-				_C1E = cert;
+				explicitServerCert = cert;
 				return;
 			}
-			_zZb(cert);
+			SetSslAcceptServerCert(cert);
 		}
 
 		public CertificateHandle GetEncryptionCert()
 		{
 			if (sslAcceptServerCertType == CertTypeExplicit)
 			{
-				return _C1E;
+				return explicitServerCert;
 			}
-			return _Fpb();
+			return GetSslAcceptServerCert();
 		}
 
 		public MdnMessage GetReceivedMdn()
@@ -599,7 +599,7 @@ namespace Ibe200.Database
 			try
 			{
 				Core.ObjectList headers = new Core.ObjectList();
-				HeaderEncoder2._tkE(headers, ReceivedMdn.GetContentType());
+				HeaderEncoder2.ParseHeaders(headers, ReceivedMdn.GetContentType());
 
 				As2To = UnquoteHeaderValue(SecureMailMessage.FindHeaderValue(headers, As2FromHeaderName));
 				As2From = UnquoteHeaderValue(SecureMailMessage.FindHeaderValue(headers, As2ToHeaderName));
@@ -1006,7 +1006,7 @@ namespace Ibe200.Database
 		public override void FireSSLStatus(string message)
 		{
 			base.FireSSLStatus(message);
-			if ((_8Fb != null) && ReferenceEquals(HashtableHelper._GxB(), _8Fb)
+			if ((TransferThread != null) && ReferenceEquals(HashtableHelper.CurrentThread(), TransferThread)
 				&& IsLogEnabled(StatusLogTag))
 			{
 				if (message.Contains("Negotiated SSL parameters"))
@@ -1043,7 +1043,7 @@ namespace Ibe200.Database
 				SentData.Append(data);
 				if (appendNewline)
 				{
-					SentData.Append(_IPC());
+					SentData.Append(GetCrLfBytes());
 				}
 			}
 			base.OnSentData(data, appendNewline);
@@ -1118,7 +1118,7 @@ namespace Ibe200.Database
 					string message = "SSL cert specified, but SSL cert password omitted.";
 					throw new EngineException(618, message);
 				}
-				_bsd(self.GetSslCert());
+				SetSslCert(self.GetSslCert());
 			}
 			// The "Sent" log directory is optional. If it cannot be created or used, the log path
 			// is left unchanged without an error.
@@ -1242,7 +1242,7 @@ namespace Ibe200.Database
 			}
 			if (partner.GetUrl() != null)
 			{
-				_BkD(partner.GetUrl());
+				SetUrl(partner.GetUrl());
 			}
 			if (partner.GetPendingInfoPath() != null)
 			{
@@ -1258,19 +1258,19 @@ namespace Ibe200.Database
 			int index;
 			if ((index = FindCustomHeaderIndex("Accept")) != -1)
 			{
-				_Dqb((string)customHeaderValues.Get(index));
+				SetAccept((string)customHeaderValues.Get(index));
 			}
 			if ((index = FindCustomHeaderIndex("From")) != -1)
 			{
-				_gC((string)customHeaderValues.Get(index));
+				SetFrom((string)customHeaderValues.Get(index));
 			}
 			if ((index = FindCustomHeaderIndex("Referer")) != -1)
 			{
-				_T1E((string)customHeaderValues.Get(index));
+				SetReferer((string)customHeaderValues.Get(index));
 			}
 			if ((index = FindCustomHeaderIndex("Pragma")) != -1)
 			{
-				_MVd((string)customHeaderValues.Get(index));
+				SetPragma((string)customHeaderValues.Get(index));
 			}
 		}
 
@@ -1489,7 +1489,7 @@ namespace Ibe200.Database
 		{
 			string line = "";
 			line += "---TIMESTAMP " +
-				DateStamper._Sw("ddd, d MMM yyyy HH:mm:ss zzz") +
+				DateStamper.FormatNow("ddd, d MMM yyyy HH:mm:ss zzz") +
 				" [" +
 				Core.ArrayCopyHelper.CurrentThreadId() +
 				"]---\r\n";
@@ -1509,7 +1509,7 @@ namespace Ibe200.Database
 		private void CheckMdn(bool checkMic, bool checkMessageId)
 		{
 			Core.ObjectList headers = new Core.ObjectList();
-			HeaderEncoder2._tkE(headers, ReceivedMdn.GetDispositionMessage());
+			HeaderEncoder2.ParseHeaders(headers, ReceivedMdn.GetDispositionMessage());
 			string disposition = SecureMailMessage.FindHeaderValue(headers, "Disposition");
 			ReceivedMdn.SetTag(disposition);
 			string lowerDisposition = disposition.ToLower(CultureInfo.InvariantCulture);
@@ -1764,7 +1764,7 @@ namespace Ibe200.Database
 			}
 			catch (Exception ex)
 			{
-				throw new EngineException(_6bc,
+				throw new EngineException(ErrorReadFailed,
 					"Failed to process MDN file (" +
 					EngineException.GetMessage(ex) +
 					").");
@@ -1776,7 +1776,7 @@ namespace Ibe200.Database
 					try { input.Close(); input = null; } catch (Exception) { }
 				}
 			}
-			separatorIndex = buffer.IndexOf(ProcessorBase._E2b);
+			separatorIndex = buffer.IndexOf(ProcessorBase.HeaderSeparator);
 			if (separatorIndex > 0)
 			{
 				string headers = StringUtil.GetString(
@@ -1784,13 +1784,13 @@ namespace Ibe200.Database
 						0, separatorIndex));
 				byte[] body =
 					buffer.GetFrom(
-						separatorIndex + ProcessorBase._E2b.Length);
+						separatorIndex + ProcessorBase.HeaderSeparator.Length);
 				SetReceivedMdn(new MdnMessage(headers, body, false));
 			}
 			else
 			{
 				throw new EngineException(
-					_6bc,
+					ErrorReadFailed,
 					"Cannot find headers separator(CRLFCRLF) of MDN file.");
 			}
 		}
@@ -1836,9 +1836,9 @@ namespace Ibe200.Database
 				}
 				try
 				{
-					SmimeDecoder decoder = new SmimeDecoder(this, _Pd,
+					SmimeDecoder decoder = new SmimeDecoder(this, syncRoot,
 						new Core.MemoryOutputStream(), true);
-					decoder._lEA(_aDb());
+					decoder.SetCharset(GetCharset());
 					decoder.SetRequireCertificate(normalizeMic);
 					decoder.SetAllowMissingCerts(acceptAnyHashAlgorithm);
 					decoder.SetRequiredSignatureAlgorithms(requiredSignatureAlgorithms);
@@ -1924,11 +1924,11 @@ namespace Ibe200.Database
 			// still leaves its status files.
 			if ((CurrentInSitu != null) & mdnExpected)
 			{
-				WriteInSituFile(responseText, CurrentInSitu.endComposite._ydB, true);
-				WriteInSituFile(responseText, CurrentInSitu.endComposite._VGe, true);
-				if (CurrentInSitu.endComposite._w5B != null)
+				WriteInSituFile(responseText, CurrentInSitu.endComposite.sizeSpec, true);
+				WriteInSituFile(responseText, CurrentInSitu.endComposite.primaryChild, true);
+				if (CurrentInSitu.endComposite.secondaryChild != null)
 				{
-					WriteInSituFile(responseText, CurrentInSitu.endComposite._w5B, false);
+					WriteInSituFile(responseText, CurrentInSitu.endComposite.secondaryChild, false);
 				}
 			}
 			if (CurrentInSitu != null)
@@ -1939,7 +1939,7 @@ namespace Ibe200.Database
 				{
 					WriteInSituFile(responseText, CurrentInSitu.child, false);
 					DebugInfo = DebugInfo + "[AS2Sender, InSitu] Results of moving file: " +
-						InSituSettings._bef(CurrentInSitu);
+						InSituSettings.ArchiveRequest(CurrentInSitu);
 				}
 			}
 			verifyingAsyncMdn = false;
@@ -2004,21 +2004,21 @@ namespace Ibe200.Database
 					if (infoFile.Exists())
 					{
 						ElementTree reader = new ElementTree(null, this);
-						reader._eBA(true);
-						reader._XBD(
+						reader.SetIgnorePrefixes(true);
+						reader.SetInputFile(
 							infoFile.GetAbsolutePath());
-						if (reader._YZD("/AsyncMDNVerificationData/CustomData"))
+						if (reader.TrySelectXPath("/AsyncMDNVerificationData/CustomData"))
 						{
-							customData = reader._qtA();
+							customData = reader.GetXText();
 						}
-						reader._2qd("/AsyncMDNVerificationData/OriginalContentMIC");
-						string originalMic = reader._qtA();
+						reader.SetXPath("/AsyncMDNVerificationData/OriginalContentMIC");
+						string originalMic = reader.GetXText();
 						if (originalMic != null)
 						{
 							SetOriginalMic(originalMic);
 						}
-						reader._2qd("/AsyncMDNVerificationData/OriginalMDNOptions");
-						string originalOptions = reader._qtA();
+						reader.SetXPath("/AsyncMDNVerificationData/OriginalMDNOptions");
+						string originalOptions = reader.GetXText();
 						if (originalOptions != null)
 						{
 							SetMdnOptions(originalOptions);
@@ -2195,23 +2195,23 @@ namespace Ibe200.Database
 					if (infoFile.Exists())
 					{
 						ElementTree reader = new ElementTree(null, this);
-						reader._eBA(true);
-						reader._XBD(
+						reader.SetIgnorePrefixes(true);
+						reader.SetInputFile(
 							infoFile.GetAbsolutePath());
-						if (reader._YZD("/AsyncMDNVerificationData/CustomData"))
+						if (reader.TrySelectXPath("/AsyncMDNVerificationData/CustomData"))
 						{
-							customData = reader._qtA();
+							customData = reader.GetXText();
 						}
-						reader._2qd(
+						reader.SetXPath(
 							"/AsyncMDNVerificationData/OriginalContentMIC");
-						string originalMic = reader._qtA();
+						string originalMic = reader.GetXText();
 						if (originalMic != null)
 						{
 							SetOriginalMic(originalMic);
 						}
-						reader._2qd(
+						reader.SetXPath(
 							"/AsyncMDNVerificationData/OriginalMDNOptions");
-						string originalOptions = reader._qtA();
+						string originalOptions = reader.GetXText();
 						if (originalOptions != null)
 						{
 							SetMdnOptions(originalOptions);
@@ -2292,8 +2292,8 @@ namespace Ibe200.Database
 			}
 			// The disposition headers are parsed into the base-class list _Woe. The MIC header
 			// must still be present and hold a comma. The part before the comma is returned.
-			HeaderEncoder2._tkE(_Woe, ReceivedMdn.GetDispositionMessage());
-			string micHeader = SecureMailMessage.FindHeaderValue(_Woe, "Received-Content-MIC");
+			HeaderEncoder2.ParseHeaders(ParsedHeaders, ReceivedMdn.GetDispositionMessage());
+			string micHeader = SecureMailMessage.FindHeaderValue(ParsedHeaders, "Received-Content-MIC");
 			if (micHeader.Equals(""))
 			{
 				string message = "A Message Integrity Check was requested, but not provided in the MDN.";
@@ -2326,13 +2326,13 @@ namespace Ibe200.Database
 		private void InitInSitu()
 		{
 			InSituSettings = new InSituInfo();
-			InSituSettings._Zn(DataDirectory);
-			InSituSettings._wlB(InSituRequestDir);
-			InSituSettings._H4A(InSituPayloadDir);
-			InSituSettings._e6B(InSituStatusDir);
-			InSituSettings._eTB(InSituArchiveDir);
-			InSituSettings._aoE(InSituLogDir);
-			InSituSettings._ds(InSituMyId);
+			InSituSettings.SetDataDirectory(DataDirectory);
+			InSituSettings.SetRequestDirectory(InSituRequestDir);
+			InSituSettings.SetPayloadDirectory(InSituPayloadDir);
+			InSituSettings.SetStatusDirectory(InSituStatusDir);
+			InSituSettings.SetArchiveDirectory(InSituArchiveDir);
+			InSituSettings.SetLogDirectory(InSituLogDir);
+			InSituSettings.SetMyId(InSituMyId);
 			CurrentInSitu = GetInSituTest();
 			if (CurrentInSitu != null)
 			{
@@ -2429,7 +2429,7 @@ namespace Ibe200.Database
 			return As2To;
 		}
 
-		protected internal override string HandleConfigProperty(ConfigItem item)
+		protected internal override string ApplyProperty(ConfigItem item)
 		{
 			if (item.Is("AS2Version"))
 			{
@@ -2443,9 +2443,9 @@ namespace Ibe200.Database
 			{
 				if (item.IsQuery())
 				{
-					return _FfC() + "";
+					return GetAuthScheme() + "";
 				}
-				_oBD(item.GetInt());
+				SetAuthScheme(item.GetInt());
 			}
 			else if (item.Is("BinarySignature"))
 			{
@@ -2475,17 +2475,17 @@ namespace Ibe200.Database
 			{
 				if (item.IsQuery())
 				{
-					return _QGb() + "";
+					return GetFollowRedirects() + "";
 				}
-				_Q0b(item.GetInt());
+				SetFollowRedirects(item.GetInt());
 			}
 			else if (item.Is("From"))
 			{
 				if (item.IsQuery())
 				{
-					return _uGb();
+					return GetFrom();
 				}
-				_gC(item.GetValue());
+				SetFrom(item.GetValue());
 			}
 			else if (item.Is("GetSSLUrl"))
 			{
@@ -2493,7 +2493,7 @@ namespace Ibe200.Database
 				{
 					return "";
 				}
-				_3v(item.GetValue());
+				FetchServerCertificate(item.GetValue());
 			}
 			else if (item.Is("InSitu-Archive-Dir"))
 			{
@@ -2504,16 +2504,16 @@ namespace Ibe200.Database
 				// Loading an InSitu file uses the directory settings made so far, so the dir and
 				// id options must be set before this one.
 				InSituSettings = new InSituInfo();
-				InSituSettings._ds(InSituMyId);
-				InSituSettings._Zn(DataDirectory);
-				InSituSettings._wlB(InSituRequestDir);
-				InSituSettings._H4A(InSituPayloadDir);
-				InSituSettings._e6B(InSituStatusDir);
-				InSituSettings._eTB(InSituArchiveDir);
-				InSituSettings._aoE(InSituLogDir);
-				InSituSettings._ZVd(item.GetValue());
+				InSituSettings.SetMyId(InSituMyId);
+				InSituSettings.SetDataDirectory(DataDirectory);
+				InSituSettings.SetRequestDirectory(InSituRequestDir);
+				InSituSettings.SetPayloadDirectory(InSituPayloadDir);
+				InSituSettings.SetStatusDirectory(InSituStatusDir);
+				InSituSettings.SetArchiveDirectory(InSituArchiveDir);
+				InSituSettings.SetLogDirectory(InSituLogDir);
+				InSituSettings.LoadFile(item.GetValue());
 				DebugInfo = DebugInfo + "[AS2Sender, InSitu] -- InSitu log info from parsing test: \r\n" +
-					InSituSettings._QQC;
+					InSituSettings.DebugInfo;
 			}
 			else if (item.Is("InSitu-Log-Dir"))
 			{
@@ -2525,7 +2525,7 @@ namespace Ibe200.Database
 			}
 			else if (item.Is("InSitu-Originator"))
 			{
-				return InSituSettings._rQe();
+				return InSituSettings.GetOriginator();
 			}
 			else if (item.Is("InSitu-Payload-Dir"))
 			{
@@ -2533,7 +2533,7 @@ namespace Ibe200.Database
 			}
 			else if (item.Is("InSitu-Recipient"))
 			{
-				return InSituSettings._A1D();
+				return InSituSettings.GetRecipient();
 			}
 			else if (item.Is("InSitu-Request-Dir"))
 			{
@@ -2549,7 +2549,7 @@ namespace Ibe200.Database
 					throw new EngineException(0,
 						"InSituInfo is null.");
 				}
-				return InSituSettings._foE(this);
+				return InSituSettings.Start(this);
 			}
 			else if (item.Is("InSitu-Status-Dir"))
 			{
@@ -2567,9 +2567,9 @@ namespace Ibe200.Database
 			{
 				if (item.IsQuery())
 				{
-					return _6cE();
+					return GetPassword();
 				}
-				_Rbc(item.GetValue());
+				SetPassword(item.GetValue());
 			}
 			else if (item.Is("PostToFile"))
 			{
@@ -2640,17 +2640,17 @@ namespace Ibe200.Database
 			{
 				if (item.IsQuery())
 				{
-					return _ihd();
+					return GetUser();
 				}
-				_0VB(item.GetValue());
+				SetUser(item.GetValue());
 			}
 			else if (item.Is("UserAgent"))
 			{
 				if (item.IsQuery())
 				{
-					return _7iD();
+					return GetUserAgent();
 				}
-				_ugb(item.GetValue());
+				SetUserAgent(item.GetValue());
 			}
 			else if (item.Is("EncodedMessageId"))
 			{
@@ -2721,7 +2721,7 @@ namespace Ibe200.Database
 			{
 				if (item.IsQuery())
 				{
-					return logger.IsSuppressed() + "";
+					return logger.IsEnabled() + "";
 				}
 				logger.SetSuppressed(item.GetBool());
 			}
@@ -2890,7 +2890,7 @@ namespace Ibe200.Database
 			}
 			else
 			{
-				return base.HandleConfigProperty(item);
+				return base.ApplyProperty(item);
 			}
 			return "";
 		}
@@ -2977,27 +2977,27 @@ namespace Ibe200.Database
 				// multipart start parameter.
 				if (useQuotesInHeaders)
 				{
-					mainPart._Ize(
+					mainPart.SetDisposition(
 						"attachment; name=\"" + OutgoingFile.GetFileName() +
 						"\"; filename=\"" + OutgoingFile.GetFileName() + "\"");
 				}
 				else
 				{
-					mainPart._Ize(
+					mainPart.SetDisposition(
 						"attachment; name=" + OutgoingFile.GetFileName() +
 						"; filename=" + OutgoingFile.GetFileName());
 				}
 				if ((OutgoingFile.GetContentType() != null) &&
 					!OutgoingFile.GetContentType().Equals(""))
 				{
-					mainPart._LJe(OutgoingFile.GetContentType());
+					mainPart.SetContentType(OutgoingFile.GetContentType());
 				}
 				else
 				{
-					mainPart._LJe("application/octet-stream");
+					mainPart.SetContentType("application/octet-stream");
 				}
 				Core.ObjectList parts =
-					mimeBuilder._cYe();
+					mimeBuilder.GetParts();
 				parts.Clear();
 				parts.Add(mainPart);
 				for (int i = 0; i < attachments.Size(); i++)
@@ -3006,29 +3006,29 @@ namespace Ibe200.Database
 					ContentTypeParser part = new ContentTypeParser();
 					if (attachment.GetContentStream() != null)
 					{
-						part._1xc(attachment.GetContentStream());
-						part._MYb(attachment._RPA());
-						part._Ize("attachment");
+						part.SetContentStream(attachment.GetContentStream());
+						part.SetFileName(attachment.GetFileName());
+						part.SetDisposition("attachment");
 					}
 					else
 					{
-						part._9mA(attachment._RPA());
+						part.SetDataFile(attachment.GetFileName());
 					}
 					// An attachment's transfer encoding is applied, and also used as the part's
 					// value when that is still empty.
-					if (!StringUtil.IsNullOrEmpty(attachment._cbb()))
+					if (!StringUtil.IsNullOrEmpty(attachment.GetTransferEncodingName()))
 					{
 						// If attribute specifies a transfer encoding, apply it.
-						part._rU(attachment._cbb());
-						if (StringUtil.IsNullOrEmpty(part._RPA()))
+						part.ApplyTransferEncoding(attachment.GetTransferEncodingName());
+						if (StringUtil.IsNullOrEmpty(part.GetFileName()))
 						{
-							part._MYb(attachment._cbb());
+							part.SetFileName(attachment.GetTransferEncodingName());
 						}
 					}
-					string contentType = attachment._BBB();
+					string contentType = attachment.GetContentType();
 					if (contentType != null && contentType.Length > 0)
 					{
-						part._LJe(attachment._BBB());
+						part.SetContentType(attachment.GetContentType());
 					}
 					parts.Add(part);
 				}
@@ -3040,36 +3040,36 @@ namespace Ibe200.Database
 				{
 					ContentTypeParser part =
 						(ContentTypeParser)parts.Get(i);
-					part._Sac("");
-					part._clC("<mime-part-" + i + ">");
+					part.SetHeaders("");
+					part.SetContentId("<mime-part-" + i + ">");
 					if (applyB64Encoding)
 					{
-						part._TNB(2);
+						part.SetEncoding(2);
 					}
 					else
 					{
-						part._TNB(4);
+						part.SetEncoding(4);
 					}
 				}
-				mimeBuilder._NGB();
+				mimeBuilder.Build();
 				if (useQuotesInHeaders)
 				{
-					ContentTypeHeader = "multipart/related;  boundary=\"" + mimeBuilder._UQC() + "\";  start=\"" + mainPart._mX() + "\";  type=\"" +
-						mainPart._BBB() + "\"";
+					ContentTypeHeader = "multipart/related;  boundary=\"" + mimeBuilder.GetBoundary() + "\";  start=\"" + mainPart.GetContentId() + "\";  type=\"" +
+						mainPart.GetContentType() + "\"";
 				}
 				else
 				{
-					ContentTypeHeader = "multipart/related;  boundary=" + mimeBuilder._UQC() + ";  start=" + mainPart._mX() + ";  type=" +
-					mainPart._BBB();
+					ContentTypeHeader = "multipart/related;  boundary=" + mimeBuilder.GetBoundary() + ";  start=" + mainPart.GetContentId() + ";  type=" +
+					mainPart.GetContentType();
 				}
-				encoded = mimeBuilder._5BC();
+				encoded = mimeBuilder.GetMessage();
 			}
 			finally
 			{
 				try { content.Close(); } catch (System.IO.IOException) { }
 				// The builder is cleared even on failure, so leftover parts do not reach the next
 				// message.
-				mimeBuilder._11E();
+				mimeBuilder.ClearParts();
 			}
 			offset = 0;
 			// A leading CRLF from the builder is dropped so the body starts with the first
@@ -3095,18 +3095,18 @@ namespace Ibe200.Database
 			string xml = isRequest ? certExchange.BuildRequestXml() : certExchange.BuildResponseXml();
 			RequestContextBase builder = new RequestContextBase(null, new object());
 			Core.ObjectList parts =
-				builder._cYe();
-			builder._BfE(false);
+				builder.GetParts();
+			builder.SetHeadersEnabled(false);
 			//
 			// Add XML part.
 			//
 			ContentTypeParser xmlPart = new ContentTypeParser();
-			xmlPart._mae(
+			xmlPart.SetBody(
 				StringUtil.GetBytes(
 					xml));
-			xmlPart._LJe("application/ediint-cert-exchange+xml");
-			xmlPart._clC("<" + CertificateExchangeDocument.GenerateRequestId() + ".xml>");
-			xmlPart._9gE("");
+			xmlPart.SetContentType("application/ediint-cert-exchange+xml");
+			xmlPart.SetContentId("<" + CertificateExchangeDocument.GenerateRequestId() + ".xml>");
+			xmlPart.SetContentDescription("");
 			parts.Add(xmlPart);
 			//
 			// Add X.509 parts.
@@ -3116,17 +3116,17 @@ namespace Ibe200.Database
 				TradingPartnerCertificate detail = (TradingPartnerCertificate)details.Get(
 					i);
 				ContentTypeParser certPart = new ContentTypeParser();
-				certPart._mae(detail.GetRawP7b());
-				certPart._LJe(
+				certPart.SetBody(detail.GetRawP7b());
+				certPart.SetContentType(
 					"application/pkcs7-mime; smime-type=certs-only");
-				certPart._clC("<" + detail.GetContentId() + ">");
-				certPart._9gE("");
+				certPart.SetContentId("<" + detail.GetContentId() + ">");
+				certPart.SetContentDescription("");
 				parts.Add(certPart);
 			}
 
-			builder._NGB();
-			boundaryHolder[0] = builder._UQC();
-			return new Core.MemoryReadStream(builder._5BC());
+			builder.Build();
+			boundaryHolder[0] = builder.GetBoundary();
+			return new Core.MemoryReadStream(builder.GetMessage());
 		}
 
 		public virtual bool TryAddTransactionId(Core.TextBuilder builder, string name)
@@ -3211,7 +3211,7 @@ namespace Ibe200.Database
 		{
 			try
 			{
-				byte[] hash = CipherFactory._DB("sha1").ComputeHash(
+				byte[] hash = CipherFactory.CreateHash("sha1").ComputeHash(
 					StringUtil.GetBytes(value));
 				value = StringUtil.GetString(StringUtil.Encode(8, hash));
 			}
@@ -3233,14 +3233,14 @@ namespace Ibe200.Database
 		private Core.StreamHelper BuildTransmission(bool logRequest)
 		{
 			MicDigest = null;
-			_qNE(null);
+			SetAttachedFile(null);
 			DebugInfo += "[ --- CAS2Sender --- ]\r\n";
 			DebugInfo = DebugInfo + " AS2From = " +
 				As2From + CrLf;
 			DebugInfo = DebugInfo + " AS2To = " +
 				As2To + CrLf;
 			DebugInfo = DebugInfo + " URL: " +
-				_V2D() + CrLf;
+				GetUrl() + CrLf;
 			if (!logger.IsDirectoryEmpty())
 			{
 				logger.CreateLogFile();
@@ -3262,11 +3262,11 @@ namespace Ibe200.Database
 			}
 			Core.StreamHelper content;
 			string[] boundaryHolder;
-			if (CurrentInSitu != null && CurrentInSitu.leftGroup._Hqe != null)
+			if (CurrentInSitu != null && CurrentInSitu.leftGroup.items != null)
 			{
-				for (int i = 0; i < CurrentInSitu.leftGroup._Hqe.Count; i++)
+				for (int i = 0; i < CurrentInSitu.leftGroup.items.Count; i++)
 				{
-					SizedElement log = (SizedElement)CurrentInSitu.leftGroup._Hqe[i];
+					SizedElement log = (SizedElement)CurrentInSitu.leftGroup.items[i];
 					WriteInSituFile("", log, false);
 				}
 			}
@@ -3308,8 +3308,8 @@ namespace Ibe200.Database
 			// The signature algorithm must be fixed before SetMicAlgorithm maps it to a code.
 			SetDefaultSignatureAlgorithm();
 			SetMicAlgorithm();
-			_Mud(null);
-			_oyb(0L);
+			SetPostData(null);
+			SetStartByte(0L);
 			// A repeat send with the same id gets a new local part, so two transmissions never
 			// share a Message-Id. This happens even when the caller set the id.
 			if (lastMessageId.Equals(MessageId))
@@ -3329,10 +3329,10 @@ namespace Ibe200.Database
 			" Compress: " + compress.ToString() + CrLf;
 			if (IsLogEnabled(StatusLogTag))
 			{
-				if (!_V2D().Equals(""))
+				if (!GetUrl().Equals(""))
 				{
 					logger.WriteString(".log", "OUTGOING TRANSMISSION TO " +
-						_V2D() + CrLf);
+						GetUrl() + CrLf);
 				}
 				logger.WriteString(".log", "Originator: " + GetOriginatorId() + CrLf);
 				logger.WriteString(".log", "Recipient: " + GetRecipientId() + CrLf);
@@ -3388,26 +3388,26 @@ namespace Ibe200.Database
 						new DigestStream(content, "", 1);
 					Core.MemoryOutputStream output =
 						new Core.MemoryOutputStream();
-					RequestContextBase builder = new RequestContextBase(null, _Pd);
+					RequestContextBase builder = new RequestContextBase(null, syncRoot);
 					ContentTypeParser part =
 						new ContentTypeParser();
-					part._TNB(
+					part.SetEncoding(
 						2);
 					if (ContentTypeHeader.Equals(""))
 					{
-						part._LJe(
+						part.SetContentType(
 							OutgoingFile
 								.GetContentType());
 					}
 					else
 					{
-						part._LJe(
+						part.SetContentType(
 							ContentTypeHeader);
 					}
-					part._1xc(digestStream);
-					builder._cYe()._DOD(part);
-					builder._ObB(output);
-					OutgoingHeaders += builder._iBA();
+					part.SetContentStream(digestStream);
+					builder.GetParts().Add(part);
+					builder.BuildTo(output);
+					OutgoingHeaders += builder.GetHeaders();
 					// The base-64 path always records a SHA-1 MIC, whatever SetMicAlgorithm chose.
 					micAlgorithm = 1;
 					MicDigest = StringUtil.Base64Encode(
@@ -3616,10 +3616,10 @@ namespace Ibe200.Database
 				if (includeHeaders)
 				{
 					content = BufferContent(content);
-					_bWb("Content-Length: " + contentLength + CrLf +
+					SetOtherHeaders("Content-Length: " + contentLength + CrLf +
 					OutgoingHeaders);
 					output.Write(
-						_GzE(
+						BuildRequestHeaders(
 							"POST"));
 					byte[] buffer = new byte[4096];
 					int read = 0;
@@ -3639,8 +3639,8 @@ namespace Ibe200.Database
 						output.Write(buffer, 0, read);
 						length += read;
 					}
-					_bWb("Content-Length: " + length + CrLf + OutgoingHeaders);
-					messageHeaders = _2PA("POST");
+					SetOtherHeaders("Content-Length: " + length + CrLf + OutgoingHeaders);
+					messageHeaders = BuildRequestHeaderText("POST");
 				}
 				return;
 			}
@@ -3754,7 +3754,7 @@ namespace Ibe200.Database
 					urlOut = new Core.FileOutputStream(urlFile);
 					urlOut.Write(
 						StringUtil.GetBytes(
-							_V2D()));
+							GetUrl()));
 
 					// MIC
 					if (MicDigest == null)
@@ -3798,7 +3798,7 @@ namespace Ibe200.Database
 						{
 							string randomText = StringUtil.NewUniqueId();
 							MicDigest =
-								HashProvider._tkC(
+								HashProvider.ComputeSha1(
 									StringUtil.GetBytes(randomText));
 						}
 					}
@@ -3881,36 +3881,36 @@ namespace Ibe200.Database
 					if (savedInfo.Exists())
 					{
 						ElementTree reader = new ElementTree(null, this);
-						reader._eBA(true);
-						reader._XBD(
+						reader.SetIgnorePrefixes(true);
+						reader.SetInputFile(
 							savedInfo.GetAbsolutePath());
-						if (reader._YZD("/RestartMDNVerificationData/CustomData"))
+						if (reader.TrySelectXPath("/RestartMDNVerificationData/CustomData"))
 						{
-							customData = reader._qtA();
+							customData = reader.GetXText();
 						}
-						reader._2qd("/RestartMDNVerificationData/OriginalContentMIC");
-						string originalMic = reader._qtA();
+						reader.SetXPath("/RestartMDNVerificationData/OriginalContentMIC");
+						string originalMic = reader.GetXText();
 						if (originalMic != null)
 						{
 							SetOriginalMic(originalMic);
 						}
-						reader._2qd(
+						reader.SetXPath(
 							"/RestartMDNVerificationData/OriginalMDNOptions");
 						string originalOptions =
-							reader._qtA();
+							reader.GetXText();
 						if (originalOptions != null)
 						{
 							SetMdnOptions(originalOptions);
 						}
-						reader._2qd("/RestartMDNVerificationData/MDNTo");
-						string mdnTo = reader._qtA();
+						reader.SetXPath("/RestartMDNVerificationData/MDNTo");
+						string mdnTo = reader.GetXText();
 						if (mdnTo != null)
 						{
 							SetMdnTo(mdnTo);
 						}
-						reader._2qd("/RestartMDNVerificationData/MessageId");
+						reader.SetXPath("/RestartMDNVerificationData/MessageId");
 						string messageId =
-							reader._qtA();
+							reader.GetXText();
 						if (messageId != null)
 						{
 							SetMessageId(messageId);
@@ -3946,7 +3946,7 @@ namespace Ibe200.Database
 					}
 					headers = buffer.ToText();
 					// The saved URL is used only when no URL is currently set.
-					if (_V2D().Length == 0)
+					if (GetUrl().Length == 0)
 					{
 						urlIn =
 							new Core.FileInputStream(
@@ -3961,7 +3961,7 @@ namespace Ibe200.Database
 								0,
 								read);
 						}
-						_BkD(buffer.ToText());
+						SetUrl(buffer.ToText());
 					}
 				}
 				catch (Exception ex)
@@ -3977,24 +3977,24 @@ namespace Ibe200.Database
 				}
 			}
 			headers = SecureMailMessage.FormatHeaderLineFull("Etag", "\"" + restartETag + "\"") + headers;
-			_bWb(headers);
-			respondingSeparately = _lrC();
+			SetOtherHeaders(headers);
+			respondingSeparately = GetExpectContinue();
 			// Separate responding is turned off for the probe request and then restored.
-			_zyb(
+			SetExpectContinue(
 				false);
 			try
 			{
-				_aVE(
-					_V2D());
+				Head(
+					GetUrl());
 			}
 			finally
 			{
-				_zyb(
+				SetExpectContinue(
 					respondingSeparately);
 			}
 			Core.ObjectList responseHeaders = new Core.ObjectList();
-			HeaderEncoder2._tkE(
-				responseHeaders, _T7d());
+			HeaderEncoder2.ParseHeaders(
+				responseHeaders, GetTransferredHeaders());
 			rangeStart = 0L;
 			lengthHeader = SecureMailMessage.FindHeaderValue(
 				responseHeaders, "Content-Length");
@@ -4076,17 +4076,17 @@ namespace Ibe200.Database
 			{
 				// When _zjc() is false, the content is buffered first, which also gives it a known
 				// length.
-				if (_zjc())
+				if (GetUseChunkedEncoding())
 				{
-					_pm(content);
+					SetPostDataStream(content);
 				}
 				else
 				{
 					content = BufferContent(content);
-					_pm(content);
+					SetPostDataStream(content);
 				}
-				_bWb(OutgoingHeaders);
-				_ioD(_V2D());
+				SetOtherHeaders(OutgoingHeaders);
+				Post(GetUrl());
 				// Restartable sends set MicDigest in RestartVerifyMdn. Here it is filled only for
 				// plain sends and CEM sends.
 				if ((RestartDirectory.Length == 0) ||
@@ -4109,18 +4109,18 @@ namespace Ibe200.Database
 				if (CurrentInSitu != null)
 				{
 					sentRequestFile = true;
-					WriteInSituFile("", CurrentInSitu.leftGroup._r9e, false);
-					if (CurrentInSitu.leftGroup._0AA != null)
+					WriteInSituFile("", CurrentInSitu.leftGroup.head, false);
+					if (CurrentInSitu.leftGroup.sizeSpec != null)
 					{
-						WriteInSituFile("", CurrentInSitu.leftGroup._0AA, false);
+						WriteInSituFile("", CurrentInSitu.leftGroup.sizeSpec, false);
 					}
 				}
 				// The HTTP reply is always parsed as an MDN. CheckReceipt decides whether one was
 				// expected.
 				ReceivedMdn =
 					new MdnMessage(
-						_T7d(),
-						_UfA(),
+						GetTransferredHeaders(),
+						GetTransferredData(),
 						false);
 				CheckReceipt(false);
 				if (IsLogEnabled(StatusLogTag))
@@ -4152,7 +4152,7 @@ namespace Ibe200.Database
 			}
 			finally
 			{
-				_pm(null);
+				SetPostDataStream(null);
 				if (content != null)
 				{
 					try { content.Close(); content = null; }
@@ -4164,9 +4164,9 @@ namespace Ibe200.Database
 					catch (Exception) { }
 				}
 				// _ZmE takes precedence over any error caught here.
-				if (_ZmE != null)
+				if (PendingError != null)
 				{
-					error = _ZmE;
+					error = PendingError;
 				}
 				if (error != null)
 				{
@@ -4184,21 +4184,21 @@ namespace Ibe200.Database
 					// InSitu log and status file receives the error text.
 					if ((CurrentInSitu != null) && !sentRequestFile)
 					{
-						if (CurrentInSitu.leftGroup._Hqe != null)
+						if (CurrentInSitu.leftGroup.items != null)
 						{
-							for (int i = 0; i < CurrentInSitu.leftGroup._Hqe.Count; i++)
+							for (int i = 0; i < CurrentInSitu.leftGroup.items.Count; i++)
 							{
-								SizedElement log = (SizedElement)CurrentInSitu.leftGroup._Hqe[i];
+								SizedElement log = (SizedElement)CurrentInSitu.leftGroup.items[i];
 								WriteInSituFile(message, log, false);
 							}
 						}
-						if (CurrentInSitu.leftGroup._0AA != null)
+						if (CurrentInSitu.leftGroup.sizeSpec != null)
 						{
-							WriteInSituFile(message, CurrentInSitu.leftGroup._0AA, false);
+							WriteInSituFile(message, CurrentInSitu.leftGroup.sizeSpec, false);
 						}
 						WriteInSituFile(message, CurrentInSitu.child, false);
 						DebugInfo = DebugInfo + "[AS2Sender, InSitu] Results of moving file: " +
-							InSituSettings._bef(CurrentInSitu);
+							InSituSettings.ArchiveRequest(CurrentInSitu);
 					}
 				}
 				if (error != null)
@@ -4304,13 +4304,13 @@ namespace Ibe200.Database
 			}
 			Inflater2 inflater = new Inflater2();
 			byte[] buffer = new byte[65536];
-			inflater._4mE(data, index, data.Length - index);
+			inflater.SetInput(data, index, data.Length - index);
 			int count = 0;
 			do
 			{
-				count = inflater._z5E(buffer, 0, buffer.Length);
+				count = inflater.Inflate(buffer, 0, buffer.Length);
 				output.Write(buffer, 0, count);
-			} while (inflater._8KE() > 0);
+			} while (inflater.GetRemaining() > 0);
 			return true;
 		}
 
@@ -4334,7 +4334,7 @@ namespace Ibe200.Database
 			ElementBase element,
 			bool isMdnRequest)
 		{
-			string logName = InSituSettings._KvA();
+			string logName = InSituSettings.GetLogPrefix();
 			// A composite element is written only when there is an error text.
 			if ((element.kind == ElementKinds.KindComposite) && response.Equals(""))
 			{

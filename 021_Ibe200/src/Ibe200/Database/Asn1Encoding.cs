@@ -313,7 +313,7 @@ namespace Ibe200.Database
         public override void Encode(Asn1Writer writer)
         {
             Asn1Writer inner = new Asn1Writer();
-            for (int i = 0; i < Items.Count(); i++)
+            for (int i = 0; i < Items.Size(); i++)
             {
                 ((Certificate2)Items.Get(i)).Encode(inner);
             }
@@ -562,7 +562,6 @@ namespace Ibe200.Database
             Validity.Encode(inner);
             Subject.Encode(inner);
             SubjectPublicKeyInfo.Encode(inner);
-            inner.WrapInTag(Tag);
             if (IssuerUniqueId.IsPresent())
             {
                 IssuerUniqueId.SetTag(161);
@@ -578,6 +577,7 @@ namespace Ibe200.Database
                 Extensions.SetTag(163);
                 Extensions.Encode(inner);
             }
+            inner.WrapInTag(Tag);
             writer.Append(inner.ToArray());
         }
         protected internal override int DecodeContent(byte[] data, int offset)
@@ -1071,7 +1071,7 @@ namespace Ibe200.Database
         public override void Encode(Asn1Writer writer)
         {
             Asn1Writer inner = new Asn1Writer();
-            for (int i = 0; i < Children.Count(); i++)
+            for (int i = 0; i < Children.Size(); i++)
             {
                 if (!(Children.Get(i) is Asn1Element))
                 {
@@ -1105,7 +1105,7 @@ namespace Ibe200.Database
         public override void Encode(Asn1Writer writer)
         {
             Asn1Writer inner = new Asn1Writer();
-            for (int i = 0; i < Children.Count(); i++)
+            for (int i = 0; i < Children.Size(); i++)
             {
                 if (!(Children.Get(i) is DigestAlgorithmIdentifier))
                 {
@@ -1289,7 +1289,7 @@ namespace Ibe200.Database
         public override void Encode(Asn1Writer writer)
         {
             Asn1Writer inner = new Asn1Writer();
-            for (int i = 0; i < Children.Count(); i++)
+            for (int i = 0; i < Children.Size(); i++)
             {
                 if (!(Children.Get(i) is SignerInfo))
                 {

@@ -81,59 +81,59 @@ namespace Ibe200.Database {
             return nakChar;
         }
 
-        protected internal override string ApplySetting (ConfigItem item) {
-            if (item.NameEquals ("StartBlockChar")) {
+        protected internal override string ApplyProperty (ConfigItem item) {
+            if (item.Is ("StartBlockChar")) {
                 if (item.IsQuery ()) {
                     return startBlockCharText;
                 }
                 // Only the low byte is kept, so a value of 0x10B becomes 0x0B; the text is stored
                 // as given and is what a query returns.
                 startBlockChar = (byte) (item.GetIntValue () & 0xFF);
-                startBlockCharText = item.GetStringValue ();
+                startBlockCharText = item.GetValue ();
             }
-            else if (item.NameEquals ("EndBlockChar")) {
+            else if (item.Is ("EndBlockChar")) {
                 if (item.IsQuery ()) {
                     return endBlockCharText;
                 }
                 endBlockChar = (byte) (item.GetIntValue () & 0xFF);
-                endBlockCharText = item.GetStringValue ();
+                endBlockCharText = item.GetValue ();
             }
-            else if (item.NameEquals ("EOLChar")) {
+            else if (item.Is ("EOLChar")) {
                 if (item.IsQuery ()) {
                     return eolCharText;
                 }
                 eolChar = (byte) (item.GetIntValue () & 0xFF);
-                eolCharText = item.GetStringValue ();
+                eolCharText = item.GetValue ();
             }
-            else if (item.NameEquals ("ACKChar")) {
+            else if (item.Is ("ACKChar")) {
                 if (item.IsQuery ()) {
                     return ackCharText;
                 }
                 ackChar = (byte) (item.GetIntValue () & 0xFF);
-                ackCharText = item.GetStringValue ();
+                ackCharText = item.GetValue ();
             }
-            else if (item.NameEquals ("NAKChar")) {
+            else if (item.Is ("NAKChar")) {
                 if (item.IsQuery ()) {
                     return nakCharText;
                 }
                 nakChar = (byte) (item.GetIntValue () & 0xFF);
-                nakCharText = item.GetStringValue ();
+                nakCharText = item.GetValue ();
             }
-            else if (item.NameEquals ("ReceiveTimeout")) {
+            else if (item.Is ("ReceiveTimeout")) {
                 if (item.IsQuery ()) {
                     // Queries return the value as text; the setters return an empty string.
                     return receiveTimeout + "";
                 }
                 receiveTimeout = item.GetIntValue ();
             }
-            else if (item.NameEquals ("LogLevel")) {
+            else if (item.Is ("LogLevel")) {
                 if (item.IsQuery ()) {
                     return logLevel + "";
                 }
                 logLevel = item.GetIntValue ();
             }
             else {
-                base.ApplySetting (item);
+                base.ApplyProperty (item);
             }
             return "";
         }
@@ -181,7 +181,7 @@ namespace Ibe200.Database {
                 System.Collections.IEnumerator keys = HashtableHelper.GetKeys (GetConnections ());
                 while ((keys.MoveNext ())) {
                     string connectionId = (string) keys.Current;
-                    MllpServerConnection connection = (MllpServerConnection) HashtableHelper.GetValue (GetConnections (), connectionId);
+                    MllpServerConnection connection = (MllpServerConnection) HashtableHelper.Get (GetConnections (), connectionId);
                     // A deadline of zero or less means no transfer is in progress, so only
                     // connections with a pending deadline that has passed are reset.
                     if (connection.GetReceiveDeadline () > 0 && Core.ArrayCopyHelper.CurrentTimeMillis () > connection.GetReceiveDeadline ()) {

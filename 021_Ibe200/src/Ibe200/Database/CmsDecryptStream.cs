@@ -225,7 +225,7 @@ internal class CmsDecryptStream : IBlockSink
    private static bool IssuerMatches(string issuer, RawEncodedValue recipientId)
   {
 
-    string recipientIssuer = KeyIdentifierHelper.NormalizeDn(KeyIdentifierHelper.DecodeDn(recipientId.RawName.EncodedBytes));
+    string recipientIssuer = KeyIdentifierHelper.NormalizeDn(KeyIdentifierHelper.DecodeDn(recipientId.RawName.RawBytes));
     string certIssuer = KeyIdentifierHelper.NormalizeDn(issuer);
     return recipientIssuer.Equals(certIssuer);
   }
@@ -297,13 +297,13 @@ internal class CmsDecryptStream : IBlockSink
           bundle = (EncryptedKeyBundle)contentInfo.Content.InnerValue;
           LogRecipients(logSink, bundle, "DECRYPT");
           
-         if (!bundle.PbeParameterSet.ContentType.Id.Equals("1.2.840.113549.1.7.1"))
+         if (!bundle.PbeParameterSet.PbeAlgorithm.Id.Equals("1.2.840.113549.1.7.1"))
          {
             throw new EngineException(ErrorCodes.ErrorCode193, "Unrecognized encrypted content type.");
          }
 
          // Get algorithm type
-         contentAlgorithm = bundle.PbeParameterSet.ContentEncryptionAlgorithm.Algorithm.Id;
+         contentAlgorithm = bundle.PbeParameterSet.KeyDerivation.Algorithm.Id;
          if (!contentAlgorithm.Equals("1.2.840.113549.3.7") &&
            !contentAlgorithm.Equals("1.2.840.113549.3.2") &&
            !contentAlgorithm.Equals("1.2.840.113549.3.4") &&
@@ -316,7 +316,7 @@ internal class CmsDecryptStream : IBlockSink
          }
 
        // Get IV 
-       ivParameters = bundle.PbeParameterSet.ContentEncryptionAlgorithm.Parameters;
+       ivParameters = bundle.PbeParameterSet.KeyDerivation.Parameters;
        iv = null;
        
        if(contentAlgorithm.Equals("1.2.840.113549.3.7") ||
@@ -356,7 +356,7 @@ internal class CmsDecryptStream : IBlockSink
          // Look through all RecipientInfo objects
          //to find a match
 
-       if (bundle.PrivateKeys.GetSize() == 0)
+       if (bundle.PrivateKeys.GetChildCount() == 0)
        {
           throw new EngineException(ErrorCodes.ErrorCode192, "No RecipientInfos specified!");
        }
@@ -365,17 +365,17 @@ internal class CmsDecryptStream : IBlockSink
        int matchedIndex = -1;
        certIndex = -1;
        unmatched = "";
-       for (int j = 0; j < bundle.PrivateKeys.GetSize(); j++)
+       for (int j = 0; j < bundle.PrivateKeys.GetChildCount(); j++)
        {
           //Get our RecipientInfo out of the Set of recipientInfos
           //to see if this messages should be decrypted using the 
           //current certificate
-          PrivateKeyInfo candidate = (PrivateKeyInfo)bundle.PrivateKeys.GetElement(j);
-          byte[] rawSerial = candidate.RawPrivateKeyValue.RawValue.Value;
+          PrivateKeyInfo candidate = (PrivateKeyInfo)bundle.PrivateKeys.GetChild(j);
+          byte[] rawSerial = candidate.RawPrivateKeyValue.RawValue.Content;
           byte[] keyId = candidate.ContextPrivateKeyValue.Content;
           byte[] serialBytes = new BigDecimalText(1, rawSerial).ToByteArray();
           string serialHex = StringUtil.ToHex(serialBytes).ToUpper(CultureInfo.InvariantCulture);
-          string issuerText = KeyIdentifierHelper.DecodeDn(candidate.RawPrivateKeyValue.RawName.EncodedBytes);
+          string issuerText = KeyIdentifierHelper.DecodeDn(candidate.RawPrivateKeyValue.RawName.RawBytes);
           string[] matchedIssuer = new string[]{""};
           bool serialMatched = false;
           bool issuerMatched = false;
@@ -388,7 +388,7 @@ internal class CmsDecryptStream : IBlockSink
           if (serial != null && KeyIdentifierHelper.SerialEquals(serialBytes, serial) )
           {
              serialMatched = true;
-             issuerMatched = IssuerMatches(issuer, ((PrivateKeyInfo)bundle.PrivateKeys.GetElement(j)).RawPrivateKeyValue);
+             issuerMatched = IssuerMatches(issuer, ((PrivateKeyInfo)bundle.PrivateKeys.GetChild(j)).RawPrivateKeyValue);
              matchedIndex = j;
              certIndex = certificates.Size() - 1;
              if (issuerMatched) {
@@ -404,7 +404,7 @@ internal class CmsDecryptStream : IBlockSink
           else
           {
              // see if we can find the recipient info in the RecipientInfos.
-              certIndex = FindRecipientCertificate(((PrivateKeyInfo)bundle.PrivateKeys.GetElement(j)).RawPrivateKeyValue, keyId, certificates, matchedIssuer);
+              certIndex = FindRecipientCertificate(((PrivateKeyInfo)bundle.PrivateKeys.GetChild(j)).RawPrivateKeyValue, keyId, certificates, matchedIssuer);
              if (certIndex >= 0)
              {
                 certificateMatched = true;
@@ -427,7 +427,7 @@ internal class CmsDecryptStream : IBlockSink
           if (!certificateMatched && !serialMatched && !keyIdMatched)
           {
              // we didn't match at all.  lets try again.
-             certIndex = FindRecipientCertificate(((PrivateKeyInfo)bundle.PrivateKeys.GetElement(j)).RawPrivateKeyValue, keyId, certificates, matchedIssuer);
+             certIndex = FindRecipientCertificate(((PrivateKeyInfo)bundle.PrivateKeys.GetChild(j)).RawPrivateKeyValue, keyId, certificates, matchedIssuer);
              if (certIndex >= 0)
              {
                  certificateMatched = true;
@@ -442,7 +442,7 @@ internal class CmsDecryptStream : IBlockSink
           {
              //the issuer is serialized in a funny way. check to see its the same
              //if it is, pass over the correct value.
-             issuerMatched = IssuerMatches(issuer, ((PrivateKeyInfo)bundle.PrivateKeys.GetElement(j)).RawPrivateKeyValue);
+             issuerMatched = IssuerMatches(issuer, ((PrivateKeyInfo)bundle.PrivateKeys.GetChild(j)).RawPrivateKeyValue);
              if (issuerMatched) {
                matchedIssuer[0] = issuer;
              }
@@ -452,7 +452,7 @@ internal class CmsDecryptStream : IBlockSink
           if ((serialMatched && issuerMatched) || keyIdMatched || certificateMatched)
           {
              // found
-             recipient = (PrivateKeyInfo)bundle.PrivateKeys.GetElement(j);
+             recipient = (PrivateKeyInfo)bundle.PrivateKeys.GetChild(j);
              break;
           }
           else
@@ -469,7 +469,7 @@ internal class CmsDecryptStream : IBlockSink
        //we'll go with it.
        if (recipient == null && matchedIndex != -1)
        {
-         recipient = (PrivateKeyInfo)bundle.PrivateKeys.GetElement(matchedIndex);
+         recipient = (PrivateKeyInfo)bundle.PrivateKeys.GetChild(matchedIndex);
 
        }
        
@@ -480,7 +480,7 @@ internal class CmsDecryptStream : IBlockSink
 
             if (events != null)
             {
-                events.OnError(ErrorCodes.ErrorCode201, sMsg);
+                events.ReportError(ErrorCodes.ErrorCode201, sMsg);
             }
 
             throw new EngineException(ErrorCodes.ErrorCode201, "This certificate cannot be used to decrypt " +
@@ -491,9 +491,9 @@ internal class CmsDecryptStream : IBlockSink
        LogMessage(logSink, 1, "DECRYPT", "Matched Issuer      : " + (KeyIdentifierHelper.NormalizeDn(issuer)));
        LogMessage(logSink, 1, "DECRYPT", "Matched SerialNumber: " + StringUtil.ToHex(serial));
        LogMessage(logSink, 1, "DECRYPT", "Encryption algorithm: " + contentAlgorithm + " (" + KeyIdentifierHelper.GetOidName(contentAlgorithm) + ")");
-       LogMessage(logSink, 3, "DECRYPT", "EncryptedKey        : (" + recipient.PrivateKeyData.Value.Length + " bytes) " + StringUtil.ToHex(recipient.PrivateKeyData.Value));
+       LogMessage(logSink, 3, "DECRYPT", "EncryptedKey        : (" + recipient.PrivateKeyData.Content.Length + " bytes) " + StringUtil.ToHex(recipient.PrivateKeyData.Content));
        // 
-       encryptedKey = recipient.PrivateKeyData.Value;
+       encryptedKey = recipient.PrivateKeyData.Content;
        certificate = (CertificateHandle)certificates.Get(certIndex);
        secretKey = null;
 
@@ -542,7 +542,7 @@ internal class CmsDecryptStream : IBlockSink
             }
 
             if (oaepParameters.MaskGenAlgorithm != null) {
-              mgfHash = AlgorithmOids.GetDigestName(oaepParameters.MaskGenAlgorithm.DigestAlgorithm.Algorithm.Id);
+              mgfHash = AlgorithmOids.GetDigestName(oaepParameters.MaskGenAlgorithm.HashAlgorithm.Algorithm.Id);
             }
 
             if (oaepParameters.PSourceAlgorithm != null && oaepParameters.PSourceAlgorithm.Parameters != null && oaepParameters.PSourceAlgorithm.Parameters.Content != null && oaepParameters.PSourceAlgorithm.Parameters.Content.Length != 0) {
@@ -635,7 +635,7 @@ internal class CmsDecryptStream : IBlockSink
       {
          return -1;
       }
-      byte[] recipientSerial = new BigDecimalText(1, recipientId.RawValue.Value).ToByteArray();
+      byte[] recipientSerial = new BigDecimalText(1, recipientId.RawValue.Content).ToByteArray();
       for (int i = 0; i < candidates.Size(); i++)
       {
         CertificateHandle candidate = (CertificateHandle)candidates.Get(i);
@@ -667,15 +667,15 @@ internal class CmsDecryptStream : IBlockSink
   public static void LogRecipients(ILogSink sink, EncryptedKeyBundle bundle, string category)
   {
 
-     if (sink == null || sink.GetLevel() < 2 || !sink.IsEnabled())
+     if (sink == null || sink.GetLogLevel() < 2 || !sink.IsEnabled())
      {
         return;
      }
-     LogMessage(sink, 2, category, "RecipientInfo count: " + bundle.PrivateKeys.GetSize());
+     LogMessage(sink, 2, category, "RecipientInfo count: " + bundle.PrivateKeys.GetChildCount());
 
-     for (int i = 0; i < bundle.PrivateKeys.GetSize(); i++)
+     for (int i = 0; i < bundle.PrivateKeys.GetChildCount(); i++)
      {
-        PrivateKeyInfo info = (PrivateKeyInfo)bundle.PrivateKeys.GetElement(i);
+        PrivateKeyInfo info = (PrivateKeyInfo)bundle.PrivateKeys.GetChild(i);
         LogMessage(sink, 2, category, "-----BEGIN RecipientInfo " + i + "-----");
         LogMessage(sink, 2, category, "CMSVersion      : " + info.Version.IntValue);
         //Only one will be published in S/MIME
@@ -686,14 +686,14 @@ internal class CmsDecryptStream : IBlockSink
         else
         {
            //Issuer and Serial number
-           LogMessage(sink, 2, category, "Issuer          : " + KeyIdentifierHelper.DecodeDn(info.RawPrivateKeyValue.RawName.EncodedBytes));
-           LogMessage(sink, 2, category, "SerialNumber    : " + StringUtil.ToHex(info.RawPrivateKeyValue.RawValue.Value));
+           LogMessage(sink, 2, category, "Issuer          : " + KeyIdentifierHelper.DecodeDn(info.RawPrivateKeyValue.RawName.RawBytes));
+           LogMessage(sink, 2, category, "SerialNumber    : " + StringUtil.ToHex(info.RawPrivateKeyValue.RawValue.Content));
         }
         LogMessage(sink, 2, category, "KeyEncryptionAlg: " + info.PrivateKeyAlgorithm.Algorithm.Id + " (" + KeyIdentifierHelper.GetOidName(info.PrivateKeyAlgorithm.Algorithm.Id) + ")");
-        LogMessage(sink, 3, category, "EncryptedKey    : (" + info.PrivateKeyData.Value.Length + " bytes) " + StringUtil.ToHex(info.PrivateKeyData.Value));
+        LogMessage(sink, 3, category, "EncryptedKey    : (" + info.PrivateKeyData.Content.Length + " bytes) " + StringUtil.ToHex(info.PrivateKeyData.Content));
         LogMessage(sink, 2, category, "-----END RecipientInfo " + i + "-----");
      }
-     LogMessage(sink, 2, category, "ContentEncryptionAlg: " + bundle.PbeParameterSet.ContentEncryptionAlgorithm.Algorithm.Id + " (" + KeyIdentifierHelper.GetOidName(bundle.PbeParameterSet.ContentEncryptionAlgorithm.Algorithm.Id) + ") ");
+     LogMessage(sink, 2, category, "ContentEncryptionAlg: " + bundle.PbeParameterSet.KeyDerivation.Algorithm.Id + " (" + KeyIdentifierHelper.GetOidName(bundle.PbeParameterSet.KeyDerivation.Algorithm.Id) + ") ");
   }
 
   public void Finish()
@@ -795,7 +795,7 @@ internal class CmsDecryptStream : IBlockSink
 
   private static void LogMessage(ILogSink sink, int level, string category, string message)
   {
-     if (sink != null && sink.GetLevel() >= level && sink.IsEnabled())
+     if (sink != null && sink.GetLogLevel() >= level && sink.IsEnabled())
      {
         sink.Log(level, message, category);
      }

@@ -98,7 +98,7 @@ namespace Ibe200.Database
                 // A DSA key can only sign and cannot carry an encrypted session key, so it is
                 // rejected before any key is made.
                 if (StringUtil.AreEqual(
-                        certs[i].TbsCertificate.SubjectPublicKeyInfo.AlgorithmId.Algorithm.Value,
+                        certs[i].TbsCertificate.SubjectPublicKeyInfo.Algorithm.Algorithm.Value,
                         "1.2.840.10040.4.1"))
                 {
                     throw new EngineException(ErrorCodes.ErrorCode199,
@@ -150,7 +150,7 @@ namespace Ibe200.Database
                 {
                     EcSecretKey ecKey = new EcSecretKey();
 
-                    ecKey.SetCurve(((Asn1Identifier)certs[i].TbsCertificate.SubjectPublicKeyInfo.AlgorithmId.Parameters).Value);
+                    ecKey.SetCurve(((Asn1Identifier)certs[i].TbsCertificate.SubjectPublicKeyInfo.Algorithm.Parameters).Value);
                     ecKey.SetPublicKey(publicKeys[i].Data);
                     keyParams = ecKey;
                 }
@@ -229,12 +229,12 @@ namespace Ibe200.Database
                     recipient.Version.Number = 0; // issuer and serial
 
                     // write the rdn of the issuer of the certificate
-                    recipient.RawPrivateKeyValue.Issuer = certs[i].TbsCertificate.Issuer;
-                    recipient.RawPrivateKeyValue.Issuer.Names = certs[i].TbsCertificate.Issuer.Names;
+                    recipient.RawPrivateKeyValue.RawName = certs[i].TbsCertificate.Issuer;
+                    recipient.RawPrivateKeyValue.RawName.ParsedName = certs[i].TbsCertificate.Issuer.ParsedName;
 
-                    recipient.RawPrivateKeyValue.SerialNumber = certs[i].TbsCertificate.SerialNumber;
+                    recipient.RawPrivateKeyValue.RawValue = certs[i].TbsCertificate.SerialNumber;
 
-                    recipient.RawPrivateKeyValue.SerialNumber.RawBytes = certs[i].TbsCertificate.SerialNumber.Data;
+                    recipient.RawPrivateKeyValue.RawValue.RawContent = certs[i].TbsCertificate.SerialNumber.Data;
                 }
                 else
                 {
@@ -275,13 +275,13 @@ namespace Ibe200.Database
                     recipient.PrivateKeyAlgorithm.Parameters = oaep;
                 }
 
-                bundle.PrivateKeys.Add(recipient);
+                bundle.PrivateKeys.AddChild(recipient);
             }
 
             // The inner content type is plain data, and the encrypted bytes are streamed in later
             // between the header and the footer.
-            bundle.PbeParameterSet.ContentType.Value = "1.2.840.113549.1.7.1";
-            bundle.PbeParameterSet.ContentEncryptionAlgorithm.Algorithm.Value = algorithmOid;
+            bundle.PbeParameterSet.PbeAlgorithm.Value = "1.2.840.113549.1.7.1";
+            bundle.PbeParameterSet.KeyDerivation.Algorithm.Value = algorithmOid;
 
             // add the initialization vector to the content encryption
             // algorithm
@@ -307,11 +307,11 @@ namespace Ibe200.Database
             {
                 // RC4 is a stream cipher and has no IV, so the parameters field is left out
                 // entirely rather than encoded as null.
-                bundle.PbeParameterSet.ContentEncryptionAlgorithm.Parameters.SetPresent(false);
+                bundle.PbeParameterSet.KeyDerivation.Parameters.SetPresent(false);
             }
             else
             {
-                bundle.PbeParameterSet.ContentEncryptionAlgorithm.Parameters = algorithmParams;
+                bundle.PbeParameterSet.KeyDerivation.Parameters = algorithmParams;
             }
 
             contentInfo.Content.InnerValue = bundle;

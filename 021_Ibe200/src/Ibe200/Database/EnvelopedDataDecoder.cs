@@ -95,7 +95,7 @@ namespace Ibe200.Database
 
                // Stops reading as soon as the recipient list has been parsed; the encrypted
                // content itself is not consumed.
-               if (contentInfo.Content.InnerValue is EncryptedKeyBundle && ((EncryptedKeyBundle) contentInfo.Content.InnerValue).PrivateKeys._BOc)
+               if (contentInfo.Content.InnerValue is EncryptedKeyBundle && ((EncryptedKeyBundle) contentInfo.Content.InnerValue).PrivateKeys.IsComplete)
 					{
                   ReadRecipientInfos();
 						break;
@@ -114,7 +114,7 @@ namespace Ibe200.Database
 		   {
 			   EncryptedKeyBundle bundle = (EncryptedKeyBundle) contentInfo.Content.InnerValue;
                // Only the content type OID 1.2.840.113549.1.7.1 is accepted.
-               if (!bundle.PbeParameterSet._ATe._19A.Equals("1.2.840.113549.1.7.1"))
+               if (!bundle.PbeParameterSet.PbeAlgorithm.Value.Equals("1.2.840.113549.1.7.1"))
                {
                   throw new EngineException(ErrorCodes.ErrorCode193, "Unrecognized encrypted content type.");
                }
@@ -125,8 +125,8 @@ namespace Ibe200.Database
 			   {
 				   PrivateKeyInfo keyInfo = (PrivateKeyInfo) bundle.PrivateKeys.GetChild(i);
 				   byte[] contextValue = (byte[]) keyInfo.ContextPrivateKeyValue.Content;
-				   System.String rawValueHex = StringUtil.ToHexString((byte[]) keyInfo.RawPrivateKeyValue.RawValue._62).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
-				   ObjectList rdnList = keyInfo.RawPrivateKeyValue.RawName._acC.Children;
+				   System.String rawValueHex = StringUtil.ToHexString((byte[]) keyInfo.RawPrivateKeyValue.RawValue.Content).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+				   ObjectList rdnList = keyInfo.RawPrivateKeyValue.RawName.ParsedName.Children;
 				   System.String distinguishedName = "";
 				   for (int j = 0; j < rdnList.Size(); j++)
 				   {
@@ -160,17 +160,17 @@ namespace Ibe200.Database
 						   
 					   }
 				   }
-				   System.String algorithm = bundle.PbeParameterSet._3QA._BaB._19A;
+				   System.String algorithm = bundle.PbeParameterSet.KeyDerivation.Algorithm.Value;
 				   if (!useRawIdentifiers)
 				   {
-					   Asn1Element parameters = bundle.PbeParameterSet._3QA._J4;
+					   Asn1Element parameters = bundle.PbeParameterSet.KeyDerivation.Parameters;
 					   int keySize = 0;
 					   // The RC2 key size takes part in the name mapping; other ciphers pass 0.
 					   if (parameters.IsPresent() && parameters is Rc2CbcParameters)
 					   {
 						   keySize = ((Rc2CbcParameters) parameters).GetKeySize();
 					   }
-					   algorithm = SmimeDecoder.MapOidToCipherName(bundle.PbeParameterSet._3QA._BaB._19A, keySize);
+					   algorithm = SmimeDecoder.MapOidToCipherName(bundle.PbeParameterSet.KeyDerivation.Algorithm.Value, keySize);
 				   }
 				   events.OnHeaderAdded(distinguishedName, rawValueHex, StringUtil.ToHexString(contextValue).ToUpper(System.Globalization.CultureInfo.InvariantCulture), algorithm);
 			   }

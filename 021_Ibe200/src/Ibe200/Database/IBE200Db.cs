@@ -889,8 +889,8 @@ namespace Ibe200.Database
 			else
 			{
 				byte[] combined = new byte[RawBytes.Length + (offset - start)];
-				ArrayCopier.Copy(RawBytes, 0, combined, 0, RawBytes.Length);
-				ArrayCopier.Copy(data, start, combined, RawBytes.Length, offset - start);
+				Core.ArrayCopyHelper.Copy(RawBytes, 0, combined, 0, RawBytes.Length);
+				Core.ArrayCopyHelper.Copy(data, start, combined, RawBytes.Length, offset - start);
 				RawBytes = combined;
 			}
 			// Decoded only when the parsed name finished. Otherwise the next call continues and

@@ -7,5 +7,6 @@ namespace Ibe200.Database
     {
         void OnHeaderAdded(string messageId, string partId, string field, string value);
         void OnBinaryPartAdded(string messageId, string partId, string contentType, byte[] data);
+        void ReportError(int errorCode, string description);
     }
 }

@@ -26,21 +26,21 @@ namespace Ibe200.Database
 
 		public static string GetTimestamp()
 		{
-			return DateStamper.Format("yyyy-MM-dd-HH-mm-ss-fff");
+			return DateStamper.FormatNow("yyyy-MM-dd-HH-mm-ss-fff");
 		}
 
 		public static string GetDefaultTimestamp()
 		{
-			return DateStamper.Format("yyyyMMddHHmmss");
+			return DateStamper.FormatNow("yyyyMMddHHmmss");
 		}
 
 		public static string FormatTimestamp(string format)
 		{
 			if (format == null || format.Trim().Length == 0)
 			{
-				return DateStamper.Format("yyyyMMddHHmmss");
+				return DateStamper.FormatNow("yyyyMMddHHmmss");
 			}
-			return DateStamper.Format(format);
+			return DateStamper.FormatNow(format);
 		}
 
 		private string _logFilePath = "";
@@ -253,12 +253,12 @@ namespace Ibe200.Database
 						}
 						else if (StringUtil.EqualsIgnoreCase(name, "Date"))
 						{
-							result.AppendString(DateStamper.Format("yyyy-MM-dd"));
+							result.AppendString(DateStamper.FormatNow("yyyy-MM-dd"));
 						}
 						else if (name.ToLower(CultureInfo.InvariantCulture).StartsWith("date:", StringComparison.Ordinal))
 						{
 							string format = StringUtil.Substring(name, 5);
-							result.AppendString(DateStamper.Format(format));
+							result.AppendString(DateStamper.FormatNow(format));
 						}
 						else if (!events.TryAddTransactionId(result, name))
 						{
@@ -375,7 +375,7 @@ namespace Ibe200.Database
 			}
 		}
 
-		public void WriteDataFile(string extension, byte[] data, int offset, int count)
+		public void LogData(string extension, byte[] data, int offset, int count)
 		{
 			WriteBytesRange(".dat" + extension, data, offset, count);
 		}
@@ -385,19 +385,19 @@ namespace Ibe200.Database
 			WriteBytesRange(extension, data, offset, count);
 		}
 
-		public bool IsSuppressed() => _suppressed;
+		public bool IsEnabled() => _suppressed;
 
 		public void SetSuppressed(bool value)
 		{
 			_suppressed = value;
 		}
 
-		public int GetSequence()
+		public int GetLogLevel()
 		{
 			return 0;
 		}
 
-		public void ReserveSlot(int slot, string name, string caller)
+		public void Log(int slot, string name, string caller)
 		{
 		}
 	}

@@ -17,7 +17,7 @@ namespace Ibe200.Database
 		/// <summary>
 		/// Data never holds null: SetData swaps a null array for the shared empty array.
 		/// </summary>
-		private byte[] _data = ReferenceBase.Empty;
+		private byte[] _data = ReferenceBase.EmptyBytes;
 		private string _contentType = "application/edi-x12";
 		
 		private string _contentId = "";
@@ -67,7 +67,7 @@ namespace Ibe200.Database
 		public void SetData(byte[] data)
 		{
 			// Null becomes the shared empty array, so GetData callers need no null check.
-			_data = (data == null ? ReferenceBase.Empty : data);
+			_data = (data == null ? ReferenceBase.EmptyBytes : data);
 		}
 
 		public void SetDataRange(byte[] data, int offset, int count)

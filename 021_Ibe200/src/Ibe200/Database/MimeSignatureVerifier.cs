@@ -599,8 +599,8 @@ namespace Ibe200.Database
 			for (int index = 0; index < signedData.SignerInfos.GetChildCount(); index++)
 			{
 				SignerInfo signerInfo = (SignerInfo)signedData.SignerInfos.GetChild(index);
-				issuer = KeyIdentifierHelper.FormatDistinguishedName(signerInfo.IssuerAndSerial.Issuer.RdnSequence);
-				serialNumber = StringUtil.ToHex(signerInfo.IssuerAndSerial.SerialNumber.Bytes);
+				issuer = KeyIdentifierHelper.FormatDistinguishedName(signerInfo.IssuerAndSerial.RawName.ParsedName);
+				serialNumber = StringUtil.ToHex(signerInfo.IssuerAndSerial.RawValue.Bytes);
 				byte[] subjectKeyId = signerInfo.SubjectKeyId.Bytes;
 
 				EngineException[] findError = new EngineException[1];
@@ -653,7 +653,7 @@ namespace Ibe200.Database
 					Log(logger, 2, method, "CMSVersion      : " + extended.Info.Version.IntValue);
 
 					LogCertificate(logger, method, extended.Info.Certificate);
-					Log(logger, 2, method, "UnauthAttributes: " + StringUtil.ToHex(extended.Info.Attributes.Bytes));
+					Log(logger, 2, method, "UnauthAttributes: " + StringUtil.ToHex(extended.Info.Extensions.Bytes));
 					Log(logger, 2, method, "SignatureAlg    : " + extended.Algorithm.Algorithm.Id + " (" + KeyIdentifierHelper.GetSignatureAlgorithmName(extended.Algorithm.Algorithm.Id) + ")");
 					Log(logger, 2, method, "SignatureVal    : (" + extended.Signature.Bytes.Length + " bytes) " + StringUtil.ToHex(extended.Signature.Bytes));
 				}
@@ -670,11 +670,11 @@ namespace Ibe200.Database
 
 			TbsCertificate tbs = certificate.TbsCertificate;
 			Log(logger, 2, method, "Version          : " + ((VersionNumber)tbs.Version.InnerValue).IntValue);
-			Log(logger, 2, method, "Issuer           : " + KeyIdentifierHelper.NormalizeDistinguishedName(KeyIdentifierHelper.FormatDistinguishedName(tbs.Issuer.RdnSequence)));
+			Log(logger, 2, method, "Issuer           : " + KeyIdentifierHelper.NormalizeDistinguishedName(KeyIdentifierHelper.FormatDistinguishedName(tbs.Issuer.ParsedName)));
 			Log(logger, 2, method, "SerialNumber     : " + StringUtil.ToHex(tbs.SerialNumber.Bytes));
-			Log(logger, 2, method, "Subject          : " + KeyIdentifierHelper.FormatDistinguishedName(tbs.Subject.RdnSequence));
-			Log(logger, 2, method, "ValidityFrom     : " + tbs.Validity.NotBefore.GetFullYearTime());
-			Log(logger, 2, method, "ValidityTo       : " + tbs.Validity.NotAfter.GetFullYearTime());
+			Log(logger, 2, method, "Subject          : " + KeyIdentifierHelper.FormatDistinguishedName(tbs.Subject.ParsedName));
+			Log(logger, 2, method, "ValidityFrom     : " + tbs.Validity.RValue.GetFullYearTime());
+			Log(logger, 2, method, "ValidityTo       : " + tbs.Validity.SValue.GetFullYearTime());
 			Log(logger, 2, method, "PublicKeyAlg     : " + tbs.SubjectPublicKeyInfo.Algorithm.Algorithm.Id + KeyIdentifierHelper.GetOidName(tbs.SubjectPublicKeyInfo.Algorithm.Algorithm.Id));
 			if (tbs.IssuerUniqueId.IsPresent())
 			{
@@ -715,8 +715,8 @@ namespace Ibe200.Database
 				}
 				else
 				{
-					Log(logger, 2, method, "Issuer       : " + KeyIdentifierHelper.FormatDistinguishedName(signerInfo.IssuerAndSerial.Issuer.RdnSequence));
-					Log(logger, 2, method, "SerialNumber : " + StringUtil.ToHex(signerInfo.IssuerAndSerial.SerialNumber.Bytes));
+					Log(logger, 2, method, "Issuer       : " + KeyIdentifierHelper.FormatDistinguishedName(signerInfo.IssuerAndSerial.RawName.ParsedName));
+					Log(logger, 2, method, "SerialNumber : " + StringUtil.ToHex(signerInfo.IssuerAndSerial.RawValue.Bytes));
 				}
 
 				Log(logger, 2, method, "DigestAlg    : " + signerInfo.DigestAlgorithm.Algorithm.Id + " (" + AlgorithmOids.GetDigestName(signerInfo.DigestAlgorithm.Algorithm.Id) + ")");
@@ -746,7 +746,7 @@ namespace Ibe200.Database
 				{
 					OriginatorInfo pssParameters = (OriginatorInfo)signerInfo.SignatureAlgorithm.Parameters;
 					Log(logger, 2, method, "PSS sigAlgorithm:     " + pssParameters.DigestAlgorithm.Algorithm.Id);
-					Log(logger, 2, method, "PSS maskGenAlgorithm: " + pssParameters.Parameters.MaskHash.Algorithm.Id);
+					Log(logger, 2, method, "PSS maskGenAlgorithm: " + pssParameters.Parameters.HashAlgorithm.Algorithm.Id);
 					Log(logger, 2, method, "PSS saltLength:       " + pssParameters.KeyLength.IntValue);
 				}
 
@@ -815,13 +815,13 @@ namespace Ibe200.Database
 				}
 
 				// Calculate and check serial number.
-				string serialNumber = StringUtil.ToHex(signerInfo.IssuerAndSerial.SerialNumber.Bytes).ToUpper(CultureInfo.InvariantCulture);
+				string serialNumber = StringUtil.ToHex(signerInfo.IssuerAndSerial.RawValue.Bytes).ToUpper(CultureInfo.InvariantCulture);
 
 				// get signature info
 				byte[] signature = signerInfo.Signature.Bytes;
 
 				// Issuer is a SEQUENCE of DNs, we will build a distinguished name
-				Core.ObjectList issuerRdns = signerInfo.IssuerAndSerial.Issuer.RdnSequence.Children;
+				Core.ObjectList issuerRdns = signerInfo.IssuerAndSerial.RawName.ParsedName.Children;
 				string issuer = "";
 				for (int rdnIndex = 0; rdnIndex < issuerRdns.Size(); rdnIndex++)
 				{
@@ -903,7 +903,7 @@ namespace Ibe200.Database
 
 				// show what we matched
 				Log(this.logger, 1, "VERIFY", "Matched Issuer      : " + KeyIdentifierHelper.NormalizeDistinguishedName(issuer));
-				Log(this.logger, 1, "VERIFY", "Matched SerialNumber: " + StringUtil.ToHex(signerInfo.IssuerAndSerial.SerialNumber.Bytes));
+				Log(this.logger, 1, "VERIFY", "Matched SerialNumber: " + StringUtil.ToHex(signerInfo.IssuerAndSerial.RawValue.Bytes));
 
 				// Collect the included certificates that follow the signer certificate.
 				bool afterSigner = false;
@@ -937,7 +937,7 @@ namespace Ibe200.Database
 
 					if (events != null && !StringUtil.IsNullOrEmpty(chainWarning[0]))
 					{
-						events.OnError(280, chainWarning[0]);
+						events.ReportError(280, chainWarning[0]);
 					}
 
 					if (chainStatus != ChainStatus.Valid)
@@ -998,7 +998,7 @@ namespace Ibe200.Database
 				byte[] signedHash = null;
 
 				// Check for AuthenticatedAttributes
-				if (!signerInfo.SignedAttributes.HasContent)
+				if (!signerInfo.SignedAttributes.HasValue)
 				{
 					signedHash = computedHash;
 				}
@@ -1054,7 +1054,7 @@ namespace Ibe200.Database
 								{
 									if (events != null)
 									{
-										events.OnError(ErrorCodes.ErrorCode192, ex.GetDescription());
+										events.ReportError(ErrorCodes.ErrorCode192, ex.GetDescription());
 									}
 									Log(this.logger, 1, "VERIFY", ex.GetDescription());
 								}
@@ -1139,7 +1139,7 @@ namespace Ibe200.Database
 				{
 					if (this.eventSink != null)
 					{
-						this.eventSink.OnError(ErrorCodes.ErrorCode196, "Signed content contained an empty certificate.");
+						this.eventSink.ReportError(ErrorCodes.ErrorCode196, "Signed content contained an empty certificate.");
 					}
 				}
 			}
@@ -1469,7 +1469,7 @@ namespace Ibe200.Database
 		{
 			if (logger != null && (logger.GetLogLevel() >= level && logger.IsEnabled()))
 			{
-				logger.WriteEntry(level, message, category);
+				logger.Log(level, message, category);
 			}
 		}
 	}

@@ -113,51 +113,51 @@ internal class MllpClient : ConnectionBase
   receiveDeadline = ArrayCopyHelper.CurrentTimeMillis() + seconds * 1000L;
   }
 
-  protected internal override string GetOrSetOption(ConfigItem item) {
-  if (item.NameEquals("StartBlockChar")) {
+  protected internal override string ApplyProperty(ConfigItem item) {
+  if (item.Is("StartBlockChar")) {
   if (item.IsQuery()) {
   return startBlockCharText;
   }
   // Only the low byte is kept, so 0x10B would become 0x0B, while the text form is stored exactly
   // as given for later queries.
   startBlockChar = (byte)(item.GetIntValue() & 255);
-  startBlockCharText = item.GetStringValue();
-  } else if (item.NameEquals("EndBlockChar")) {
+  startBlockCharText = item.GetValue();
+  } else if (item.Is("EndBlockChar")) {
   if (item.IsQuery()) {
   return endBlockCharText;
   }
   endBlockChar = (byte)(item.GetIntValue() & 255);
-  endBlockCharText = item.GetStringValue();
-  } else if (item.NameEquals("EOLChar")) {
+  endBlockCharText = item.GetValue();
+  } else if (item.Is("EOLChar")) {
   if (item.IsQuery()) {
   return eolCharText;
   }
   eolChar = (byte)(item.GetIntValue() & 255);
-  eolCharText = item.GetStringValue();
-  } else if (item.NameEquals("ACKChar")) {
+  eolCharText = item.GetValue();
+  } else if (item.Is("ACKChar")) {
   if (item.IsQuery()) {
   return ackCharText;
   }
   ackChar = (byte)(item.GetIntValue() & 255);
-  ackCharText = item.GetStringValue();
-  } else if (item.NameEquals("NAKChar")) {
+  ackCharText = item.GetValue();
+  } else if (item.Is("NAKChar")) {
   if (item.IsQuery()) {
   return nakCharText;
   }
   nakChar = (byte)(item.GetIntValue() & 255);
-  nakCharText = item.GetStringValue();
-  } else if (item.NameEquals("ReceiveTimeout")) {
+  nakCharText = item.GetValue();
+  } else if (item.Is("ReceiveTimeout")) {
   if (item.IsQuery()) {
   return string.Concat((object)receiveTimeout)??"";
   }
   receiveTimeout = item.GetIntValue();
-  } else if (item.NameEquals("LogLevel")) {
+  } else if (item.Is("LogLevel")) {
   if (item.IsQuery()) {
   return string.Concat((object)logLevel)??"";
   }
   logLevel = item.GetIntValue();
   } else {
-  base.GetOrSetOption(item);
+  base.ApplyProperty(item);
   }
   return "";
   }

@@ -106,7 +106,7 @@ namespace Ibe200.Database
 					{
 						// A partial match so far: the caller gets an empty buffer and the bytes
 						// stay held for the next call.
-						outputBuffer = ProcessorBase._RGA;
+						outputBuffer = ProcessorBase.EmptyBytes;
 						outputOffset = outputLength = 0;
 						return true;
 					}
@@ -155,7 +155,7 @@ namespace Ibe200.Database
 						}
 						pending.RemoveLast(EndMarker.Length);
 					}
-					outputBuffer = ProcessorBase._RGA;
+					outputBuffer = ProcessorBase.EmptyBytes;
 					outputOffset = 0;
 					outputLength = 0;
 					return true;

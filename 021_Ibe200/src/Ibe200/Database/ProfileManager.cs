@@ -283,7 +283,7 @@ namespace Ibe200.Database
             }
             _tree.SetXPath("/" + root);
             ObjectList node = _tree.GetChildren();
-            num_nodes = node.Count();
+            num_nodes = node.Size();
             for(int t = 0; t < num_nodes; t ++)
             {
                 XmlNode subnode = (XmlNode) node.Get(t);

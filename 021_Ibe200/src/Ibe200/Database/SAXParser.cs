@@ -667,39 +667,39 @@ namespace Ibe200.Database{
 		/// passed on.
 		/// </summary>
 		public MessageContent(string first, string second, string third) {
-			_MYb(first);
+			SetFileName(first);
 			if (second.Length > 0) {
-				_LJe(second);
+				SetContentType(second);
 			}
-			_fkc(third);
+			SetTransferEncodingName(third);
 		}
 
 		public byte[] ToBytes() {
-			return _aW();
+			return GetBody();
 		}
 
 		public Core.StreamHelper GetContentStream() {
-			return _QAb();
+			return GetContentStream();
 		}
 
 		public Core.StreamHelper GetAlternateStream() {
-			return _CBB();
+			return GetOutputStream();
 		}
 
 		public void SetBytes(byte[] data) {
-			_mae(data);
+			SetBody(data);
 		}
 
 		public void SetBytesRange(byte[] data, int offset, int count) {
-			_Nn(data, offset, count);
+			SetBodyRange(data, offset, count);
 		}
 
 		public void SetContentStream(Core.StreamHelper stream) {
-			_1xc(stream);
+			SetContentStream(stream);
 		}
 
 		public void SetAlternateStream(Core.StreamHelper stream) {
-			_imc(stream);
+			SetOutputStream(stream);
 		}
 	}
 #endif

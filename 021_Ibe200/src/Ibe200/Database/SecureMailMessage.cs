@@ -120,9 +120,9 @@ namespace Ibe200.Database
 		}
 		public string GetProperty(ConfigItem item)
 		{
-			return GetPropertyCore(item);
+			return ApplyProperty(item);
 		}
-		protected internal override string GetPropertyCore(ConfigItem item)
+		protected internal override string ApplyProperty(ConfigItem item)
 		{
 			if (item.Is("GenerateSignatureTimestamp")) {
 				if (!IsInternalSecurityApi()) {
@@ -371,12 +371,12 @@ namespace Ibe200.Database
 				}
 				if (item.Is("UseFIPSCompliantAPI")) {
 					if (!item.IsQuery()) {
-						return base.GetPropertyCore(item);
+						return base.ApplyProperty(item);
 					}
 					return FipsCompliant.ToString();
 				}
 			}
-			return base.GetPropertyCore(item);
+			return base.ApplyProperty(item);
 		}
 		public void SetInputStream(StreamHelper stream)
 		{
@@ -1130,8 +1130,8 @@ namespace Ibe200.Database
 			info.Decode(data);
 			SignedData signedData = (SignedData) info.Content.InnerValue;
 			TextBuilder builder = new TextBuilder();
-			for (int i = 0; i < signedData.Certificates.Size(); i++) {
-				ExtendedCertificateOrCertificate entry = (ExtendedCertificateOrCertificate) signedData.Certificates.Get(i);
+			for (int i = 0; i < signedData.Certificates.GetChildCount(); i++) {
+				ExtendedCertificateOrCertificate entry = (ExtendedCertificateOrCertificate) signedData.Certificates.GetChild(i);
 				CertificateHandle certificate = null;
 				if (entry.Certificate != null) {
 					certificate = new CertificateHandle(entry.Certificate.GetEncoded());
@@ -1401,10 +1401,10 @@ namespace Ibe200.Database
 				throw new EngineException(ErrorCodes.ErrorCode199, "An encryption certificate was not specified.");
 			}
 		}
-		public override void OnProgress(int percent, string message)
+		public override void ReportError(int percent, string message)
 		{
 			if (events != null) {
-				events.FireProgress(percent, message);
+				events.ReportError(percent, message);
 			}
 		}
 		public static string FormatHeaderLine(string name, string value, int maxLength)

@@ -548,7 +548,7 @@ namespace Ibe200.Database
                     FinishHash();
                 }
 
-                FinishOutput();
+                FlushOutput();
                 if (_output != null)
                 {
                     try
@@ -602,7 +602,7 @@ namespace Ibe200.Database
 
             LogText(InputTag, "\r\n\r\n==Input Content==\r\n");
             count = 0;
-            buffer = new byte[BufferSize];
+            buffer = new byte[DefaultBufferSize];
 
             try
             {
@@ -620,7 +620,7 @@ namespace Ibe200.Database
                         WriteSegment(buffer, 0, count, false);
                     }
 
-                    ProcessEvents(0);
+                    DoEvents(0);
                 }
 
                 if (_decryptor != null)
@@ -668,7 +668,7 @@ namespace Ibe200.Database
                     FinishHash();
                 }
 
-                FinishOutput();
+                FlushOutput();
                 if (_output != null)
                 {
                     try

@@ -61,7 +61,7 @@ namespace Ibe200.Database
 		/// </summary>
 		private void LogHeaders(string headers)
 		{
-			if (_logger != null && _logger._usA())
+			if (_logger != null && _logger.IsEnabled())
 			{
 				if (headers == null || headers.Length == 0)
 				{
@@ -79,15 +79,15 @@ namespace Ibe200.Database
 					}
 				}
 				byte[] array = StringUtil.GetBytes(headers);
-				_logger._LdE(_name, array, 0, array.Length);
+				_logger.LogData(_name, array, 0, array.Length);
 			}
 		}
 
 		private void LogData(byte[] buffer, int offset, int count)
 		{
-			if (_logger != null && _logger._usA())
+			if (_logger != null && _logger.IsEnabled())
 			{
-				_logger._LdE(_name, buffer, offset, count);
+				_logger.LogData(_name, buffer, offset, count);
 			}
 		}
 

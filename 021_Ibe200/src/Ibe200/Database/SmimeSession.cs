@@ -337,7 +337,7 @@ namespace Ibe200.Database
 
 		public bool LoggerEnabled()
 		{
-			return _logger != null && _logger._usA();
+			return _logger != null && _logger.IsEnabled();
 		}
 
 		public bool GetValidateChain()
@@ -449,9 +449,9 @@ namespace Ibe200.Database
 					string boundary = GenerateBoundary();
 					Log(_logger, 2, "Generated boundary: " + boundary);
 					output = new MultipartSignStream(_digestStream, boundary, _includeSignerCert, _signHeaders, _includeBodyHash, _verifyCertificates, digestId, _signers, _validateChain, _suppressErrors, _digestMode);
-					((MultipartSignStream)output)._oYD(_signatureOid);
-					((MultipartSignStream)output)._FHB(_signingFlags != 0);
-					((MultipartSignStream)output)._sSb(_signingDigest);
+					((MultipartSignStream)output).SetContentType(_signatureOid);
+					((MultipartSignStream)output).SetCanonicalize(_signingFlags != 0);
+					((MultipartSignStream)output).SetSmimeCapabilities(_signingDigest);
 					// These headers replace whatever compress-first produced; the compression
 					// headers travel inside the signed content instead.
 					_contentHeaders = "MIME-Version: 1.0\r\n";
@@ -530,7 +530,7 @@ namespace Ibe200.Database
 				// Recomputes the MIC over the received data using the algorithm from _digestName,
 				// then checks it against the signers. A CryptoException is rethrown as
 				// EngineException so callers see a single exception type.
-				return MultipartSignStream._41B(HashProvider._wZD(GetMicAlgorithm(digestId), data), _signers, digestId, _signHeaders, _includeBodyHash, _verifyCertificates, _validateChain, _suppressErrors, _digestMode, _signatureOid, _logger, "");
+				return MultipartSignStream.CreateDetachedSignature(HashProvider.ComputeHash(GetMicAlgorithm(digestId), data), _signers, digestId, _signHeaders, _includeBodyHash, _verifyCertificates, _validateChain, _suppressErrors, _digestMode, _signatureOid, _logger, "");
 			}
 			catch (CryptoException ex)
 			{
@@ -619,23 +619,23 @@ namespace Ibe200.Database
 		{
 			byte[] seed = StringUtil.IntToBytes(GetHashCode());
 			Base64Encoder encoder = new Base64Encoder(null, new object());
-			encoder._CdC(seed);
+			encoder.SetDecodedData(seed);
 			try
 			{
-				encoder._XL(1);
-				encoder._gDe(2);
+				encoder.SetFormat(1);
+				encoder.SetAction(2);
 			}
 			catch (EngineException)
 			{
 			}
-			return "boundary" + StringUtil.GetString(encoder._6Ye());
+			return "boundary" + StringUtil.GetString(encoder.GetEncodedData());
 		}
 
 		private static void Log(ILogSink logger, int level, string message)
 		{
-			if (logger != null && logger._wsd() >= level && logger._usA())
+			if (logger != null && logger.GetLogLevel() >= level && logger.IsEnabled())
 			{
-				logger._roE(level, message, "INFO");
+				logger.Log(level, message, "INFO");
 			}
 		}
 

@@ -33,7 +33,7 @@ namespace Ibe200.Database
 			if (sink != null)
 			{
 				singleByte[0] = (byte) (value & 0xff);
-				sink._Uo(label, singleByte, 0, 1);
+				sink.LogData(label, singleByte, 0, 1);
 			}
 		}
 
@@ -58,7 +58,7 @@ namespace Ibe200.Database
 			}
 			if (sink != null)
 			{
-				sink._Uo(label, data, offset, count);
+				sink.LogData(label, data, offset, count);
 			}
 		}
 		

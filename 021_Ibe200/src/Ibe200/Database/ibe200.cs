@@ -199,7 +199,7 @@ namespace Ibe200.Database {
 				Log(this.log, 1, "Using signature hash algorithm: " + digestAlgorithm.Algorithm.Value + " (" + AlgorithmOids.GetDigestName(digestAlgorithm.Algorithm.Value) + ")", "SIGN");
 			}
 			ExtendedCertificatesAndCertificates certificateSet = new ExtendedCertificatesAndCertificates();
-			for (int i = 0; i < this.certificates.Count(); i++) {
+			for (int i = 0; i < this.certificates.Size(); i++) {
 				CertificateHandle handle = (CertificateHandle)this.certificates.Get(i);
 				if (isFinal) {
 					Log(this.log, 1, "Signing with certificate \"" + KeyIdentifierHelper.FormatName(handle.GetSubject()) + "\"", "SIGN");

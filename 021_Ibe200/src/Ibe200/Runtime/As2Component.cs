@@ -7,7 +7,7 @@ namespace Ibe200.Database
 	/// shares with its engine, configuration by name (Config), the error hook, and the error that
 	/// an event handler leaves behind for the running operation.
 	/// </summary>
-	class As2Component
+	partial class As2Component
 	{
 		/// <summary>Line end written between header lines and listing lines.</summary>
 		protected internal const string CrLf = "\r\n";

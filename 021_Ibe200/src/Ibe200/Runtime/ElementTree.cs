@@ -32,7 +32,7 @@ namespace Ibe200.Database
 	/// a tree of XmlNode; the tree can then be searched with simple paths ("/a/b[@name='x']",
 	/// "/[1]") or written out again.
 	/// </summary>
-	internal class ElementTree
+	internal partial class ElementTree
 	{
 		private static readonly byte[] CompiledMarker = { 0x07, 0x02 };
 		private readonly object owner;
@@ -45,6 +45,11 @@ namespace Ibe200.Database
 		private XmlNode document;
 		private XmlNode current;
 		private readonly StringBuilder pending = new StringBuilder();
+		/// <summary>All text read since the last reset, and where the markup being read starts and ends in it.</summary>
+		private readonly StringBuilder source = new StringBuilder();
+		private int sourceBase;
+		private int markupStart;
+		private int markupEnd;
 		private readonly System.Collections.Generic.Stack<XmlNode> open = new System.Collections.Generic.Stack<XmlNode>();
 		private readonly System.Collections.Generic.Stack<System.Collections.Generic.Dictionary<string, string>> namespaces = new System.Collections.Generic.Stack<System.Collections.Generic.Dictionary<string, string>>();
 
@@ -106,6 +111,8 @@ namespace Ibe200.Database
 			document = new XmlNode(null, "", "", "", "", null, null, 0, 0);
 			current = null;
 			pending.Length = 0;
+			source.Length = 0;
+			sourceBase = 0;
 			open.Clear();
 			namespaces.Clear();
 			namespaces.Push(new System.Collections.Generic.Dictionary<string, string>());
@@ -159,6 +166,7 @@ namespace Ibe200.Database
 		/// </summary>
 		public void Parse(string xml)
 		{
+			source.Append(xml);
 			pending.Append(xml);
 			ReadPending();
 		}
@@ -252,9 +260,12 @@ namespace Ibe200.Database
 				{
 					break;
 				}
+				markupStart = sourceBase + lt;
+				markupEnd = sourceBase + end + 1;
 				Markup(text.Substring(lt, end - lt + 1));
 				position = end + 1;
 			}
+			sourceBase += position;
 			pending.Remove(0, position);
 			loaded = true;
 		}
@@ -381,6 +392,7 @@ namespace Ibe200.Database
 					Fail("Unexpected end tag " + name + ".");
 				}
 				XmlNode closed = open.Pop();
+				closed.EndOffset = markupEnd;
 				current = closed;
 				HandleEndElement(closed.NamespaceUri, closed.GetLocalName(), name, false);
 				namespaces.Pop();
@@ -457,7 +469,7 @@ namespace Ibe200.Database
 			string namespaceUri;
 			scope.TryGetValue(prefix, out namespaceUri);
 			XmlNode parent = OpenElement();
-			XmlNode node = new XmlNode(null, prefix, localName, namespaceUri ?? "", name, attributes, null, 0, 0);
+			XmlNode node = new XmlNode(null, prefix, localName, namespaceUri ?? "", name, attributes, null, markupStart, markupEnd);
 			if (buildTree)
 			{
 				parent.AddChild(node);

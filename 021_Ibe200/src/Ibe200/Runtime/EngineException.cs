@@ -22,6 +22,11 @@ namespace Ibe200.Database
 		{
 		}
 
+		/// <summary>Wraps another exception with a new description; an engine error keeps its code.</summary>
+		public EngineException(Exception inner, string description) : this(inner, (inner is EngineException) ? ((EngineException)inner).GetCode() : 0, description)
+		{
+		}
+
 		public EngineException(int code, string description) : base(description)
 		{
 			this.code = code;
@@ -58,6 +63,16 @@ namespace Ibe200.Database
 				return ((EngineException)ex).GetDescription();
 			}
 			return ex.Message;
+		}
+
+		/// <summary>As GetMessage; withType puts the exception's type name before a message that is not an engine error's.</summary>
+		public static string GetMessage(Exception ex, bool withType)
+		{
+			if (!withType || ex == null || ex is EngineException)
+			{
+				return GetMessage(ex);
+			}
+			return ex.GetType().Name + ": " + ex.Message;
 		}
 	}
 }

@@ -73,7 +73,10 @@ namespace nsoftware.IPWorksEDI
 		public string EDIType { get { return part.GetContentType(); } set { part.SetContentType(value); } }
 
 		/// <summary>File the payload is read from (when sending) or was written to (when receiving).</summary>
-		public string Filename { get { return part.GetFileName(); } set { part.SetFileName(value); } }
+		public string Filename { get { return part.GetContentId(); } set { part.SetContentIdFromText(value); } }
+
+		/// <summary>Name given to the payload in the message (the file's name unless set).</summary>
+		public string Name { get { return part.GetFileName(); } set { part.SetFileName(value); } }
 
 		internal MimePart2 Unwrap()
 		{

@@ -199,7 +199,7 @@ public class As2profilemgr : System.ComponentModel.Component, Ibe200.Database.IP
       // A failure inside the Error handler goes only to the engine. It is not raised through
       // OnError again, which would re-enter the handler that just failed.
       EngineException err = new EngineException(ex, -1, "An unhandled error occurred in the Error event handler: " + ex.Message);
-      this.obj.ReportError(err);
+      this.obj.SetEventError(err);
     }
   }
 
@@ -225,7 +225,7 @@ public class As2profilemgr : System.ComponentModel.Component, Ibe200.Database.IP
       // A handler failure here is raised through OnError first and then reported to the engine. If
       // the Error handler throws in turn, that exception is not caught here.
       ReportEventError(err);
-      this.obj.ReportError(err);
+      this.obj.SetEventError(err);
     }
   }
 
@@ -251,7 +251,7 @@ public class As2profilemgr : System.ComponentModel.Component, Ibe200.Database.IP
     catch (System.Exception ex) {
       EngineException err = new EngineException(ex, -1, "An unhandled error occurred in the PartnerDirectory event handler: " + ex.Message);
       ReportEventError(err);
-      this.obj.ReportError(err);
+      this.obj.SetEventError(err);
     }
     // This runs even when the handler threw, so whatever Directory held when the handler stopped
     // is passed back to the engine.
@@ -278,7 +278,7 @@ public class As2profilemgr : System.ComponentModel.Component, Ibe200.Database.IP
     catch (System.Exception ex) {
       EngineException err = new EngineException(ex, -1, "An unhandled error occurred in the Property event handler: " + ex.Message);
       ReportEventError(err);
-      this.obj.ReportError(err);
+      this.obj.SetEventError(err);
     }
   }
 

@@ -189,7 +189,7 @@ namespace nsoftware.IPWorksEDI {
                 // method except FireError.
                 Ibe200.Database.EngineException ex2 = new Ibe200.Database.EngineException(ex, -1, "An unhandled error occurred in the CEMRequest event handler: " + ex.Message);
 				this.ReportEventError(ex2);
-                this.obj.HandleEventError(ex2);
+                this.obj.SetEventError(ex2);
             }
         }
 
@@ -210,7 +210,7 @@ namespace nsoftware.IPWorksEDI {
             } catch(Exception ex) {
                 Ibe200.Database.EngineException ex2 = new Ibe200.Database.EngineException(ex, -1, "An unhandled error occurred in the CEMResponse event handler: " + ex.Message);
 				this.ReportEventError(ex2);
-                this.obj.HandleEventError(ex2);
+                this.obj.SetEventError(ex2);
             }
         }
 
@@ -234,7 +234,7 @@ namespace nsoftware.IPWorksEDI {
             } catch(Exception ex) {
                 Ibe200.Database.EngineException ex2 = new Ibe200.Database.EngineException(ex, -1, "An unhandled error occurred in the EDIDataInfo event handler: " + ex.Message);
 				this.ReportEventError(ex2);
-                this.obj.HandleEventError(ex2);
+                this.obj.SetEventError(ex2);
             }
             // Copies the handler's choice back into the one-element array, so the engine that
             // passed the array sees whether the handler marked the data as a duplicate. If the
@@ -260,7 +260,7 @@ namespace nsoftware.IPWorksEDI {
                 Ibe200.Database.EngineException ex2 = new Ibe200.Database.EngineException(ex, -1, "An unhandled error occurred in the Error event handler: " + ex.Message);
                 // No ReportEventError here. A handler that throws inside OnError would otherwise
                 // raise OnError again, and it could keep recursing.
-                this.obj.HandleEventError(ex2);
+                this.obj.SetEventError(ex2);
             }
         }
 
@@ -283,7 +283,7 @@ namespace nsoftware.IPWorksEDI {
             } catch(Exception ex) {
                 Ibe200.Database.EngineException ex2 = new Ibe200.Database.EngineException(ex, -1, "An unhandled error occurred in the Log event handler: " + ex.Message);
 				this.ReportEventError(ex2);
-                this.obj.HandleEventError(ex2);
+                this.obj.SetEventError(ex2);
             }
         }
 
@@ -306,7 +306,7 @@ namespace nsoftware.IPWorksEDI {
             } catch(Exception ex) {
                 Ibe200.Database.EngineException ex2 = new Ibe200.Database.EngineException(ex, -1, "An unhandled error occurred in the RecipientInfo event handler: " + ex.Message);
 				this.ReportEventError(ex2);
-                this.obj.HandleEventError(ex2);
+                this.obj.SetEventError(ex2);
             }
         }
 
@@ -330,7 +330,7 @@ namespace nsoftware.IPWorksEDI {
             } catch(Exception ex) {
                 Ibe200.Database.EngineException ex2 = new Ibe200.Database.EngineException(ex, -1, "An unhandled error occurred in the SignerCertInfo event handler: " + ex.Message);
 				this.ReportEventError(ex2);
-                this.obj.HandleEventError(ex2);
+                this.obj.SetEventError(ex2);
             }
         }
 
@@ -356,7 +356,7 @@ namespace nsoftware.IPWorksEDI {
             } catch(Exception ex) {
                 Ibe200.Database.EngineException ex2 = new Ibe200.Database.EngineException(ex, -1, "An unhandled error occurred in the SSLServerAuthentication event handler: " + ex.Message);
 				this.ReportEventError(ex2);
-                this.obj.HandleEventError(ex2);
+                this.obj.SetEventError(ex2);
             }
             // Copies the handler's accept decision back into the one-element array, which is how
             // the engine learns whether to continue with the server certificate. If the handler
@@ -380,7 +380,7 @@ namespace nsoftware.IPWorksEDI {
             } catch(Exception ex) {
                 Ibe200.Database.EngineException ex2 = new Ibe200.Database.EngineException(ex, -1, "An unhandled error occurred in the SSLStatus event handler: " + ex.Message);
 				this.ReportEventError(ex2);
-                this.obj.HandleEventError(ex2);
+                this.obj.SetEventError(ex2);
             }
         }
 
@@ -810,7 +810,7 @@ namespace nsoftware.IPWorksEDI {
 		{
 			get {
 				try {
-					return this.obj.GetRequest();
+					return this.obj.GetResponseBody();
 				}
 				catch(Ibe200.Database.EngineException ex) {
 					throw new IPWorksEDIAs2receiverException(ex);
@@ -820,7 +820,7 @@ namespace nsoftware.IPWorksEDI {
 				try {
 					// The array is cloned, so changing the caller's array later does not change
 					// the stored request.
-					this.obj.SetRequest((value == null) ? null : (byte[])value.Clone());
+					this.obj.SetResponseBody((value == null) ? null : (byte[])value.Clone());
 				}
 				catch(Ibe200.Database.EngineException ex) {
 					throw new IPWorksEDIAs2receiverException(ex);
@@ -840,7 +840,7 @@ namespace nsoftware.IPWorksEDI {
 				try {
 					// Converted with the engine's charset at the time of the call. Changing the
 					// charset later changes how the same bytes read back as a string.
-					return Core.TextConverter.BytesToString(this.obj.GetRequest(), obj.GetCharset());
+					return Core.TextConverter.BytesToString(this.obj.GetResponseBody(), obj.GetCharset());
 				}
 				catch(Ibe200.Database.EngineException ex) {
 					throw new IPWorksEDIAs2receiverException(ex);
@@ -850,7 +850,7 @@ namespace nsoftware.IPWorksEDI {
 				try {
 					// Encoded with the current engine charset before it is stored, so set the
 					// charset before assigning text.
-					this.obj.SetRequest(Core.TextConverter.StringToBytes(value, obj.GetCharset()));
+					this.obj.SetResponseBody(Core.TextConverter.StringToBytes(value, obj.GetCharset()));
 				}
 				catch(Ibe200.Database.EngineException ex) {
 					throw new IPWorksEDIAs2receiverException(ex);
@@ -861,7 +861,7 @@ namespace nsoftware.IPWorksEDI {
 			try {
 				// Only the range of bytes from offset with the given length is copied and stored.
 				// A length of zero stores an empty request.
-				this.obj.SetRequest( Ibe200.Database.StringUtil.CopyRange(value, offset, length) );
+				this.obj.SetResponseBody( Ibe200.Database.StringUtil.CopyRange(value, offset, length) );
 			}
 			catch (Ibe200.Database.EngineException ex) { 
 				throw new IPWorksEDIAs2receiverException(ex); 

@@ -814,7 +814,7 @@ public class Mllpclient : System.ComponentModel.Component , ISocketEvents, IBase
 		{
 			EngineException ce = new EngineException(_e, -1, "An unhandled error occurred in the AckIn event handler: " + _e.Message);
 			ReportEventError(ce);
-			obj.HandleEventError(ce);
+			obj.SetEventError(ce);
 		}
 	}
 
@@ -841,7 +841,7 @@ public class Mllpclient : System.ComponentModel.Component , ISocketEvents, IBase
 		{
 			EngineException ce = new EngineException(_e, -1, "An unhandled error occurred in the AckOut event handler: " + _e.Message);
 			ReportEventError(ce);
-			obj.HandleEventError(ce);
+			obj.SetEventError(ce);
 		}
 		// The handler's choice is copied back into the shared one-element array even when the
 		// handler threw, so the caller reads whatever the handler last set on the event args, or
@@ -871,7 +871,7 @@ public class Mllpclient : System.ComponentModel.Component , ISocketEvents, IBase
 		{
 			EngineException ce = new EngineException(_e, -1, "An unhandled error occurred in the Connected event handler: " + _e.Message);
 			ReportEventError(ce);
-			obj.HandleEventError(ce);
+			obj.SetEventError(ce);
 		}
 	}
 
@@ -898,7 +898,7 @@ public class Mllpclient : System.ComponentModel.Component , ISocketEvents, IBase
 		{
 			EngineException ce = new EngineException(_e, -1, "An unhandled error occurred in the ConnectionStatus event handler: " + _e.Message);
 			ReportEventError(ce);
-			obj.HandleEventError(ce);
+			obj.SetEventError(ce);
 		}
 	}
 
@@ -924,7 +924,7 @@ public class Mllpclient : System.ComponentModel.Component , ISocketEvents, IBase
 		{
 			EngineException ce = new EngineException(_e, -1, "An unhandled error occurred in the Disconnected event handler: " + _e.Message);
 			ReportEventError(ce);
-			obj.HandleEventError(ce);
+			obj.SetEventError(ce);
 		}
 	}
 
@@ -948,7 +948,7 @@ public class Mllpclient : System.ComponentModel.Component , ISocketEvents, IBase
 		{
 			EngineException ce = new EngineException(_e, -1, "An unhandled error occurred in the EndTransfer event handler: " + _e.Message);
 			ReportEventError(ce);
-			obj.HandleEventError(ce);
+			obj.SetEventError(ce);
 		}
 	}
 
@@ -975,7 +975,7 @@ public class Mllpclient : System.ComponentModel.Component , ISocketEvents, IBase
 			EngineException ce = new EngineException(_e, -1, "An unhandled error occurred in the Error event handler: " + _e.Message);
 			// The Error handler's own failure is not reported through OnError again, because that
 			// would re-enter the handler that just threw. It goes only to the engine.
-			obj.HandleEventError(ce);
+			obj.SetEventError(ce);
 		}
 	}
 
@@ -1002,7 +1002,7 @@ public class Mllpclient : System.ComponentModel.Component , ISocketEvents, IBase
 		{
 			EngineException ce = new EngineException(_e, -1, "An unhandled error occurred in the Log event handler: " + _e.Message);
 			ReportEventError(ce);
-			obj.HandleEventError(ce);
+			obj.SetEventError(ce);
 		}
 	}
 
@@ -1034,7 +1034,7 @@ public class Mllpclient : System.ComponentModel.Component , ISocketEvents, IBase
 		{
 			EngineException ce = new EngineException(_e, -1, "An unhandled error occurred in the SSLServerAuthentication event handler: " + _e.Message);
 			ReportEventError(ce);
-			obj.HandleEventError(ce);
+			obj.SetEventError(ce);
 		}
 		// The handler's decision is written back through the one-element array after the try
 		// block, so it reaches the caller even if the handler threw. With no subscriber the method
@@ -1063,7 +1063,7 @@ public class Mllpclient : System.ComponentModel.Component , ISocketEvents, IBase
 		{
 			EngineException ce = new EngineException(_e, -1, "An unhandled error occurred in the SSLStatus event handler: " + _e.Message);
 			ReportEventError(ce);
-			obj.HandleEventError(ce);
+			obj.SetEventError(ce);
 		}
 	}
 
@@ -1087,7 +1087,7 @@ public class Mllpclient : System.ComponentModel.Component , ISocketEvents, IBase
 		{
 			EngineException ce = new EngineException(_e, -1, "An unhandled error occurred in the StartTransfer event handler: " + _e.Message);
 			ReportEventError(ce);
-			obj.HandleEventError(ce);
+			obj.SetEventError(ce);
 		}
 	}
 
@@ -1115,7 +1115,7 @@ public class Mllpclient : System.ComponentModel.Component , ISocketEvents, IBase
 		{
 			EngineException ce = new EngineException(_e, -1, "An unhandled error occurred in the Transfer event handler: " + _e.Message);
 			ReportEventError(ce);
-			obj.HandleEventError(ce);
+			obj.SetEventError(ce);
 		}
 	}
 

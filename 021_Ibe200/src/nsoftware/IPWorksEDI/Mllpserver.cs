@@ -168,7 +168,7 @@ namespace nsoftware.IPWorksEDI {
                     int nr = 0;
                     // Any failure here is ignored, so the getter returns "" rather than throwing
                     // when no key can be derived.
-                    rtk = LicenseManager.GetRuntimeKey(82, typeof(Mllpserver), ref nr);
+                    rtk = LicenseManager.GetRuntimeLicense(82, typeof(Mllpserver), ref nr);
                 }
                 catch (Exception e) {
                     //ignore potential issues in grabbing the rtk
@@ -221,7 +221,7 @@ namespace nsoftware.IPWorksEDI {
                 catch(Exception ex) {
                     EngineException ex_ = new EngineException(ex, -1, "An unhandled error occurred in the AckIn event handler: " + ex.Message);
                     ReportEventError(ex_);
-                    obj.RaiseEventError(ex_);}}}
+                    obj.SetEventError(ex_);}}}
 
         public delegate void OnAckOutHandler(object sender, MllpserverAckOutEventArgs e);
         /// <summary>
@@ -246,7 +246,7 @@ namespace nsoftware.IPWorksEDI {
                 catch(Exception ex) {
                     EngineException ex_ = new EngineException(ex, -1, "An unhandled error occurred in the AckOut event handler: " + ex.Message);
                     ReportEventError(ex_);
-                    obj.RaiseEventError(ex_);}
+                    obj.SetEventError(ex_);}
 
                 // This runs even when the handler threw. Whatever the handler set on e before the
                 // exception is still written back.
@@ -276,7 +276,7 @@ namespace nsoftware.IPWorksEDI {
                 catch(Exception ex) {
                     EngineException ex_ = new EngineException(ex, -1, "An unhandled error occurred in the Connected event handler: " + ex.Message);
                     ReportEventError(ex_);
-                    obj.RaiseEventError(ex_);}}}
+                    obj.SetEventError(ex_);}}}
 
         public delegate void OnConnectionRequestHandler(object sender, MllpserverConnectionRequestEventArgs e);
         /// <summary>
@@ -306,7 +306,7 @@ namespace nsoftware.IPWorksEDI {
                 catch(Exception ex) {
                     EngineException ex_ = new EngineException(ex, -1, "An unhandled error occurred in the ConnectionRequest event handler: " + ex.Message);
                     ReportEventError(ex_);
-                    obj.RaiseEventError(ex_);}
+                    obj.SetEventError(ex_);}
 
                 accept[0] = e._Accept;
             }
@@ -338,7 +338,7 @@ namespace nsoftware.IPWorksEDI {
                 catch(Exception ex) {
                     EngineException ex_ = new EngineException(ex, -1, "An unhandled error occurred in the Disconnected event handler: " + ex.Message);
                     ReportEventError(ex_);
-                    obj.RaiseEventError(ex_);}}}
+                    obj.SetEventError(ex_);}}}
 
         public delegate void OnEndTransferHandler(object sender, MllpserverEndTransferEventArgs e);
         /// <summary>
@@ -360,7 +360,7 @@ namespace nsoftware.IPWorksEDI {
                 catch(Exception ex) {
                     EngineException ex_ = new EngineException(ex, -1, "An unhandled error occurred in the EndTransfer event handler: " + ex.Message);
                     ReportEventError(ex_);
-                    obj.RaiseEventError(ex_);}}}
+                    obj.SetEventError(ex_);}}}
 
         public delegate void OnErrorHandler(object sender, MllpserverErrorEventArgs e);
         /// <summary>
@@ -392,7 +392,7 @@ namespace nsoftware.IPWorksEDI {
                 }
                 catch(Exception ex) {
                     EngineException ex_ = new EngineException(ex, -1, "An unhandled error occurred in the Error event handler: " + ex.Message);
-                    obj.RaiseEventError(ex_);}}}
+                    obj.SetEventError(ex_);}}}
 
         public delegate void OnLogHandler(object sender, MllpserverLogEventArgs e);
         /// <summary>
@@ -421,7 +421,7 @@ namespace nsoftware.IPWorksEDI {
                 catch(Exception ex) {
                     EngineException ex_ = new EngineException(ex, -1, "An unhandled error occurred in the Log event handler: " + ex.Message);
                     ReportEventError(ex_);
-                    obj.RaiseEventError(ex_);}}}
+                    obj.SetEventError(ex_);}}}
 
         public delegate void OnSSLClientAuthenticationHandler(object sender, MllpserverSSLClientAuthenticationEventArgs e);
         /// <summary>
@@ -455,7 +455,7 @@ namespace nsoftware.IPWorksEDI {
                 catch(Exception ex) {
                     EngineException ex_ = new EngineException(ex, -1, "An unhandled error occurred in the SSLClientAuthentication event handler: " + ex.Message);
                     ReportEventError(ex_);
-                    obj.RaiseEventError(ex_);}
+                    obj.SetEventError(ex_);}
 
                 accept[0] = e._Accept;
             }
@@ -499,7 +499,7 @@ namespace nsoftware.IPWorksEDI {
                 catch(Exception ex) {
                     EngineException ex_ = new EngineException(ex, -1, "An unhandled error occurred in the SSLConnectionRequest event handler: " + ex.Message);
                     ReportEventError(ex_);
-                    obj.RaiseEventError(ex_);}
+                    obj.SetEventError(ex_);}
 
                 certStoreType[0] = e._CertStoreType;
                 certStore[0] = e._CertStore;
@@ -534,7 +534,7 @@ namespace nsoftware.IPWorksEDI {
                 catch(Exception ex) {
                     EngineException ex_ = new EngineException(ex, -1, "An unhandled error occurred in the SSLStatus event handler: " + ex.Message);
                     ReportEventError(ex_);
-                    obj.RaiseEventError(ex_);}}}
+                    obj.SetEventError(ex_);}}}
 
         public delegate void OnStartTransferHandler(object sender, MllpserverStartTransferEventArgs e);
         /// <summary>
@@ -556,7 +556,7 @@ namespace nsoftware.IPWorksEDI {
                 catch(Exception ex) {
                     EngineException ex_ = new EngineException(ex, -1, "An unhandled error occurred in the StartTransfer event handler: " + ex.Message);
                     ReportEventError(ex_);
-                    obj.RaiseEventError(ex_);}}}
+                    obj.SetEventError(ex_);}}}
 
         public delegate void OnTransferHandler(object sender, MllpserverTransferEventArgs e);
         /// <summary>
@@ -582,7 +582,7 @@ namespace nsoftware.IPWorksEDI {
                 catch(Exception ex) {
                     EngineException ex_ = new EngineException(ex, -1, "An unhandled error occurred in the Transfer event handler: " + ex.Message);
                     ReportEventError(ex_);
-                    obj.RaiseEventError(ex_);}}}
+                    obj.SetEventError(ex_);}}}
 
         /// <summary>
         /// The OnError args built here carry only the code and description. Charset and

@@ -1,0 +1,308 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Ibe200.Database;
+using nsoftware.IPWorksEDI;
+using Xunit;
+
+namespace Ibe200.Tests
+{
+	/// <summary>
+	/// Certificates for the AS2 tests, made with Debian's openssl: a self-signed RSA certificate and
+	/// key for each side, as a PFX file (with the PBE the .NET and Mono readers take) and as DER.
+	/// </summary>
+	public sealed class As2Certificates : IDisposable
+	{
+		public const string Password = "test";
+		public readonly string Directory;
+
+		public As2Certificates()
+		{
+			Directory = Path.Combine(Path.GetTempPath(), "ibe200-as2-" + Guid.NewGuid().ToString("N"));
+			System.IO.Directory.CreateDirectory(Directory);
+			Make("sender");
+			Make("receiver");
+		}
+
+		private void Make(string name)
+		{
+			OpenSsl("req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=" + name + "/O=Velderen -keyout " + name + ".key -out " + name + ".pem");
+			OpenSsl("pkcs12 -export -in " + name + ".pem -inkey " + name + ".key -out " + name + ".pfx -passout pass:" + Password + " -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
+			OpenSsl("x509 -in " + name + ".pem -outform DER -out " + name + ".cer");
+		}
+
+		private void OpenSsl(string arguments)
+		{
+			ProcessStartInfo start = new ProcessStartInfo("openssl", arguments) { WorkingDirectory = Directory, UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true };
+			using (Process process = Process.Start(start))
+			{
+				string error = process.StandardError.ReadToEnd();
+				process.WaitForExit();
+				Assert.True(process.ExitCode == 0, "openssl " + arguments + ": " + error);
+			}
+		}
+
+		/// <summary>The side's certificate with its private key.</summary>
+		public Certificate Private(string name)
+		{
+			return new Certificate(CertStoreTypes.cstPFXFile, Path.Combine(Directory, name + ".pfx"), Password, "*");
+		}
+
+		/// <summary>The side's certificate alone, as a partner holds it.</summary>
+		public Certificate Public(string name)
+		{
+			return new Certificate(File.ReadAllBytes(Path.Combine(Directory, name + ".cer")));
+		}
+
+		public void Dispose()
+		{
+			try
+			{
+				System.IO.Directory.Delete(Directory, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+	}
+
+	/// <summary>
+	/// An AS2 partner on 127.0.0.1: an HttpListener that hands each request's headers and body to an
+	/// As2receiver, lets it parse the message and make the receipt, and answers with that receipt.
+	/// </summary>
+	public sealed class As2Host : IDisposable
+	{
+		private readonly HttpListener listener = new HttpListener();
+		private readonly Thread thread;
+		private readonly Func<As2receiver> createReceiver;
+		public readonly string Url;
+		/// <summary>Changes the request body on its way to the receiver (a tampered message).</summary>
+		public Func<byte[], byte[]> Tamper = body => body;
+		public Exception LastError;
+		public string LastPayload;
+
+		public As2Host(Func<As2receiver> createReceiver)
+		{
+			this.createReceiver = createReceiver;
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			Url = "http://127.0.0.1:" + port + "/as2/";
+			listener.Prefixes.Add(Url);
+			listener.Start();
+			thread = new Thread(Serve) { IsBackground = true };
+			thread.Start();
+		}
+
+		private void Serve()
+		{
+			while (listener.IsListening)
+			{
+				HttpListenerContext context;
+				try
+				{
+					context = listener.GetContext();
+				}
+				catch (Exception)
+				{
+					return;
+				}
+				try
+				{
+					Handle(context);
+				}
+				catch (Exception ex)
+				{
+					LastError = ex;
+					context.Response.StatusCode = 500;
+					byte[] text = Encoding.UTF8.GetBytes(ex.Message);
+					context.Response.OutputStream.Write(text, 0, text.Length);
+				}
+				context.Response.Close();
+			}
+		}
+
+		private void Handle(HttpListenerContext context)
+		{
+			StringBuilder headers = new StringBuilder();
+			foreach (string name in context.Request.Headers.AllKeys)
+			{
+				headers.Append(name).Append(": ").Append(context.Request.Headers[name]).Append("\r\n");
+			}
+			MemoryStream body = new MemoryStream();
+			context.Request.InputStream.CopyTo(body);
+
+			As2receiver receiver = createReceiver();
+			receiver.RequestHeadersString = headers.ToString();
+			receiver.RequestB = Tamper(body.ToArray());
+			try
+			{
+				receiver.ParseRequest();
+				LastPayload = Encoding.ASCII.GetString(receiver.EDIData.Data);
+			}
+			catch (Exception ex)
+			{
+				LastError = ex;
+			}
+			receiver.CreateMDNReceipt("", "", "");
+			MDNReceipt receipt = receiver.MDNReceipt;
+			foreach (string line in receipt.Headers.Replace("\r\n", "\n").Split('\n'))
+			{
+				int colon = line.IndexOf(':');
+				if (colon > 0)
+				{
+					string name = line.Substring(0, colon).Trim();
+					string value = line.Substring(colon + 1).Trim();
+					if (name.Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
+					{
+						context.Response.ContentType = value;
+					}
+					else if (!name.Equals("Content-Length", StringComparison.OrdinalIgnoreCase))
+					{
+						context.Response.Headers.Add(name, value);
+					}
+				}
+			}
+			byte[] content = receipt.ContentB;
+			context.Response.ContentLength64 = content.Length;
+			context.Response.OutputStream.Write(content, 0, content.Length);
+		}
+
+		public void Dispose()
+		{
+			listener.Stop();
+			listener.Close();
+		}
+	}
+
+	public class As2Tests
+	{
+		internal const string Invoice = "ISA*00*          *00*          *ZZ*SENDER         *ZZ*RECEIVER       *200101*1000*U*00401*000000001*0*P*>~GS*IN*SENDER*RECEIVER*20200101*1000*1*X*004010~ST*810*0001~BIG*20200101*INV1~SE*3*0001~GE*1*1~IEA*1*000000001~";
+
+		[Fact]
+		public void SignedAndEncryptedPostGetsAVerifiedSignedReceipt()
+		{
+			using (As2Certificates certificates = new As2Certificates())
+			using (As2Host host = new As2Host(() =>
+			{
+				As2receiver receiver = new As2receiver();
+				receiver.Certificate = certificates.Private("receiver");
+				receiver.SignerCert = certificates.Public("sender");
+				return receiver;
+			}))
+			{
+				As2sender sender = new As2sender();
+				sender.AS2From = "VelderenSender";
+				sender.AS2To = "VelderenReceiver";
+				sender.URL = host.Url;
+				sender.SigningCert = certificates.Private("sender");
+				sender.RecipientCerts.Add(certificates.Public("receiver"));
+				sender.ReceiptSignerCert = certificates.Public("receiver");
+				sender.MDNTo = "as2@velderen.example";
+				string file = Path.Combine(certificates.Directory, "invoice.x12");
+				File.WriteAllText(file, Invoice);
+				sender.EDIData = new EDIData();
+				sender.EDIData.Filename = file;
+
+				sender.Post();
+
+				Assert.Null(host.LastError);
+				Assert.Equal(Invoice, host.LastPayload);
+				Assert.Contains("processed", sender.MDNReceipt.MDN);
+				Assert.Contains("multipart/signed", sender.MDNReceipt.Headers);
+			}
+		}
+	
+		[Fact]
+		public void UnsignedPostGetsAnUnsignedReceipt()
+		{
+			using (As2Host host = new As2Host(() => new As2receiver()))
+			{
+				As2sender sender = new As2sender();
+				sender.AS2From = "VelderenSender";
+				sender.AS2To = "VelderenReceiver";
+				sender.URL = host.Url;
+				sender.MDNTo = "as2@velderen.example";
+				sender.MDNOptions = "";
+				sender.EDIData = new EDIData(Encoding.ASCII.GetBytes(Invoice), "application/edi-x12");
+
+				sender.Post();
+
+				Assert.Null(host.LastError);
+				Assert.Equal(Invoice, host.LastPayload);
+				Assert.Contains("processed", sender.MDNReceipt.MDN);
+				Assert.Contains("multipart/report", sender.MDNReceipt.Headers);
+				Assert.DoesNotContain("multipart/signed", sender.MDNReceipt.Headers);
+			}
+		}
+
+		[Fact]
+		public void ReceiverRefusesATamperedMessage()
+		{
+			using (As2Certificates certificates = new As2Certificates())
+			using (As2Host host = new As2Host(() =>
+			{
+				As2receiver receiver = new As2receiver();
+				receiver.Certificate = certificates.Private("receiver");
+				receiver.SignerCert = certificates.Public("sender");
+				return receiver;
+			}))
+			{
+				host.Tamper = body => Encoding.ASCII.GetBytes(Encoding.ASCII.GetString(body).Replace("INV1", "INV9"));
+				As2sender sender = new As2sender();
+				sender.AS2From = "VelderenSender";
+				sender.AS2To = "VelderenReceiver";
+				sender.URL = host.Url;
+				sender.SigningCert = certificates.Private("sender");
+				sender.ReceiptSignerCert = certificates.Public("receiver");
+				sender.MDNTo = "as2@velderen.example";
+				sender.EDIData = new EDIData(Encoding.ASCII.GetBytes(Invoice), "application/edi-x12");
+
+				IPWorksEDIAs2senderException refused = Assert.Throws<IPWorksEDIAs2senderException>(() => sender.Post());
+
+				Assert.IsType<IPWorksEDIAs2receiverException>(host.LastError);
+				Assert.Contains("integrity", host.LastError.Message);
+				Assert.Contains("processed/Error: integrity-check-failed", sender.MDNReceipt.MDN);
+				Assert.Contains("integrity", refused.Message);
+			}
+		}
+
+		[Fact]
+		public void ProfileManagerSavesAndLoadsAPartnerProfile()
+		{
+			string dataDir = Path.Combine(Path.GetTempPath(), "ibe200-profiles-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dataDir);
+			try
+			{
+				As2profilemgr manager = new As2profilemgr();
+				manager.DataDir = dataDir;
+				manager.Organization = "Partner One";
+				manager.URL = "http://127.0.0.1:8080/as2";
+				manager.Email = "as2@partner.example";
+				manager.RequestMDN = true;
+				manager.OptionSign = true;
+				manager.SaveProfile("Partner One");
+
+				As2profilemgr reader = new As2profilemgr();
+				reader.DataDir = dataDir;
+				reader.LoadProfile("Partner One");
+
+				Assert.Equal("Partner One", reader.Organization);
+				Assert.Equal("http://127.0.0.1:8080/as2", reader.URL);
+				Assert.Equal("as2@partner.example", reader.Email);
+				Assert.True(reader.RequestMDN);
+				Assert.True(reader.OptionSign);
+				Assert.False(reader.OptionEncrypt);
+			}
+			finally
+			{
+				Directory.Delete(dataDir, true);
+			}
+		}
+	}
+}
