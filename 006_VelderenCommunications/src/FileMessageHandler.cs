@@ -102,11 +102,22 @@ namespace Velderen.Communications
                 else
                     return;
             }
-            // Released also when the file can't be read yet (still being written), so that its
-            // next event tries again.
+            // A file still being written can't be read yet; Linux reports no event when its writer
+            // closes it, so the read is tried again for up to 5 s. The file is released either way.
             try
             {
-                OnFileChanged(args.FileName);
+                for (int attempt = 0; ; attempt++)
+                {
+                    try
+                    {
+                        OnFileChanged(args.FileName);
+                        break;
+                    }
+                    catch (Exception ex) when ((ex is IOException || ex is SerializationException) && attempt < 50 && File.Exists(args.FileName))
+                    {
+                        Thread.Sleep(100);
+                    }
+                }
             }
             finally
             {
