@@ -8,7 +8,7 @@ using Core;
 namespace Ibe200.Database
 {
 	/// <summary>Date and time text: the current time in a format, or a stored time.</summary>
-	internal class DateStamper
+	internal partial class DateStamper
 	{
 		private readonly DateTime time;
 

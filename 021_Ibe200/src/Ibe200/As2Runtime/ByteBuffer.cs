@@ -7,7 +7,7 @@ namespace Ibe200.Database
 	/// Growable byte buffer (append, search, cut). Text goes in and out in its encoding, ISO-8859-1
 	/// unless set, so every byte keeps its value.
 	/// </summary>
-	internal class ByteBuffer
+	internal partial class ByteBuffer
 	{
 		private byte[] data;
 		private int length;
@@ -194,7 +194,7 @@ namespace Ibe200.Database
 			return -1;
 		}
 
-		public static bool StartsWith(byte[] prefix, byte[] data)
+		public static bool StartsWith(byte[] data, byte[] prefix)
 		{
 			return Matches(data, 0, prefix);
 		}

@@ -13,7 +13,7 @@ namespace Ibe200.Database
 	/// first certificate (one with a private key first); otherwise a certificate whose subject is,
 	/// or whose CN is, the filter.
 	/// </summary>
-	internal class CertificateHandle
+	internal partial class CertificateHandle
 	{
 		private readonly int storeType;
 		private readonly byte[] store;

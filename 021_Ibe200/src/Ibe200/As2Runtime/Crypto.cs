@@ -192,7 +192,7 @@ namespace Ibe200.Database
 	/// The primitives the S/MIME layer uses, over System.Security.Cryptography: digests, block
 	/// ciphers, RSA key transport (PKCS#1 v1.5 or OAEP with SHA-1) and RSA signatures.
 	/// </summary>
-	internal static class CipherFactory
+	internal static partial class CipherFactory
 	{
 		private static readonly RandomNumberGenerator random = RandomNumberGenerator.Create();
 
@@ -502,7 +502,7 @@ namespace Ibe200.Database
 	/// Names and comparisons for certificates: distinguished names as text, OID names, serial
 	/// numbers, private keys of certificate handles and chain checks.
 	/// </summary>
-	internal static class KeyIdentifierHelper
+	internal static partial class KeyIdentifierHelper
 	{
 		private static readonly Hashtable attributeNames = new Hashtable();
 		private static readonly Hashtable oidNames = new Hashtable();

@@ -10,7 +10,7 @@ namespace Ibe200.Database
 	/// Header blocks as lists of KeyValueText: parsing (with folded lines), lookup and writing. An
 	/// instance parses one block and gives the fields by index.
 	/// </summary>
-	internal class HeaderEncoder2
+	internal partial class HeaderEncoder2
 	{
 		private string text = "";
 		private ObjectList fields = new ObjectList();
@@ -174,7 +174,7 @@ namespace Ibe200.Database
 	}
 
 	/// <summary>Small text helpers for header values.</summary>
-	internal static partial class StringUtilities
+	internal partial class StringUtilities
 	{
 		/// <summary>Drops one pair of surrounding double quotes.</summary>
 		public static string TrimQuotes(string value)
@@ -235,7 +235,7 @@ namespace Ibe200.Database
 	/// Content-Disposition ...) and its content, held in memory, in a file or read from a stream.
 	/// Transfer encodings: 0 7bit, 1 quoted-printable, 2 base64, 3 8bit, 4 binary, -1 none written.
 	/// </summary>
-	internal class ContentTypeParser
+	internal partial class ContentTypeParser
 	{
 		public const int Encoding7Bit = 0;
 		public const int EncodingQuotedPrintable = 1;
@@ -250,7 +250,7 @@ namespace Ibe200.Database
 		private string contentId = "";
 		private string disposition = "";
 		private string description = "";
-		private string fileName = "";
+		protected internal string fileName = "";
 		private string name = "";
 		private string charset = "";
 		private string transferEncodingName = "";
@@ -549,7 +549,7 @@ namespace Ibe200.Database
 			return fileName;
 		}
 
-		public void SetFileName(string value)
+		public virtual void SetFileName(string value)
 		{
 			fileName = value ?? "";
 		}
@@ -559,9 +559,11 @@ namespace Ibe200.Database
 			return name;
 		}
 
+		/// <summary>The parameters of the Content-Type header ("boundary=...; start=..."), as MimeAttachment reads them.</summary>
 		public string GetNote()
 		{
-			return description;
+			int semicolon = contentTypeHeader.IndexOf(';');
+			return semicolon < 0 ? "" : contentTypeHeader.Substring(semicolon + 1).Trim();
 		}
 
 		public string GetCharset()
@@ -636,7 +638,7 @@ namespace Ibe200.Database
 			}
 		}
 
-		public string ResolveFilePath()
+		public virtual string ResolveFilePath()
 		{
 			return dataFile.Length > 0 ? dataFile : fileName;
 		}

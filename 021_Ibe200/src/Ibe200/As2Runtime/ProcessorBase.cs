@@ -5,7 +5,7 @@ namespace Ibe200.Database
 	/// handed on to the security classes, the choice of the built-in security code, and the byte
 	/// constants the MIME and S/MIME code share.
 	/// </summary>
-	internal class ProcessorBase : As2Component
+	internal partial class ProcessorBase : As2Component
 	{
 		public static readonly byte[] EmptyBytes = ReferenceBase.EmptyBytes;
 		/// <summary>CR LF.</summary>

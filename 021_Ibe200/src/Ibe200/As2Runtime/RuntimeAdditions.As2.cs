@@ -56,7 +56,7 @@ namespace Ibe200.Database
 		}
 	}
 
-	static partial class StringUtilities
+	partial class StringUtilities
 	{
 		/// <summary>A header value with its RFC 2047 encoded words ("=?charset?B|Q?text?=") decoded.</summary>
 		public static string DecodeHeaderValue(string value)

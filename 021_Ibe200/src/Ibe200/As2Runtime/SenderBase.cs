@@ -40,7 +40,7 @@ namespace Ibe200.Database
 	/// chunked), and the response headers and body kept for the sender. Transfer events go to the
 	/// virtual On* members; SSL events to the owner when it takes them (IBaseEvents).
 	/// </summary>
-	internal class SenderBase : As2Component
+	internal partial class SenderBase : As2Component
 	{
 		protected internal const string DefaultHttpVersion = "1.1";
 		protected internal const int DirectionRequest = 0;
@@ -643,6 +643,7 @@ namespace Ibe200.Database
 					if (eq > 0)
 					{
 						cookies.Add(new KeyValueText(pair.Substring(0, eq).Trim(), pair.Substring(eq + 1).Trim()));
+						OnSetCookie(pair.Substring(0, eq).Trim(), pair.Substring(eq + 1).Trim(), HeaderEncoder2.GetParameter(cookie, "expires"), HeaderEncoder2.GetParameter(cookie, "domain"), HeaderEncoder2.GetParameter(cookie, "path"), cookie.IndexOf("secure", StringComparison.OrdinalIgnoreCase) >= 0);
 					}
 				}
 			}

@@ -9,7 +9,7 @@ namespace Ibe200.Database
 	/// Encoder component: decoded data in, encoded data out (action 2) or back (action 1). Formats:
 	/// 1 base64, 2 quoted-printable, 3 URL (percent) encoding, 4 hex.
 	/// </summary>
-	internal class Base64Encoder : As2Component
+	internal partial class Base64Encoder : As2Component
 	{
 		public const int ActionDecode = 1;
 		public const int ActionEncode = 2;

@@ -66,8 +66,8 @@ namespace Ibe200.Database
 			{
 				return;
 			}
-			InputStream = new MemoryReadStream(GetResponseBody());
-			SetTextData(GetResponseHeaders());
+			InputStream = new MemoryReadStream(GetTransferredData());
+			SetTextData(GetTransferredHeaders());
 			ReadSoapResponse();
 			if (ReceiveState == 1)
 			{
@@ -101,8 +101,8 @@ namespace Ibe200.Database
 			{
 				return;
 			}
-			InputStream = new MemoryReadStream(GetResponseBody());
-			SetTextData(GetResponseHeaders());
+			InputStream = new MemoryReadStream(GetTransferredData());
+			SetTextData(GetTransferredHeaders());
 			ProcessResponse();
 		}
 
@@ -137,8 +137,8 @@ namespace Ibe200.Database
 			{
 				return;
 			}
-			InputStream = new MemoryReadStream(GetResponseBody());
-			SetTextData(GetResponseHeaders());
+			InputStream = new MemoryReadStream(GetTransferredData());
+			SetTextData(GetTransferredHeaders());
 			ReadSoapResponse();
 			if (ReceiveState == 1)
 			{
@@ -161,7 +161,7 @@ namespace Ibe200.Database
 				builder.WriteContentType(headerBuffer);
 				SetOtherHeaders(headerBuffer.GetText());
 
-				messageHeaders = BuildRequestHeaders("POST");
+				messageHeaders = BuildRequestHeaderText("POST");
 				builder.ParseMimeContentType(messageHeaders);
 				StreamHelper stream = null;
 				if (UseDirectStream())
@@ -180,11 +180,11 @@ namespace Ibe200.Database
 
 				if (!IsPostToFile())
 				{
-					PostStream(stream);
+					SetPostDataStream(stream);
 				}
 				else
 				{
-					Hl7Utilities.WriteBytesToFile(BuildRequestHeaderBytes("POST"), includeHeaders, stream, GetRequestTrailer(), postToFile);
+					Hl7Utilities.WriteBytesToFile(BuildRequestHeaders("POST"), includeHeaders, stream, GetPostData(), postToFile);
 				}
 
 				if (ReplyMode == 1)
@@ -193,15 +193,15 @@ namespace Ibe200.Database
 				}
 				if (!IsPostToFile())
 				{
-					CompleteRequest(GetUrl());
+					Post(GetUrl());
 				}
 			}
 			catch (System.Exception ex)
 			{
-				String error = "Unable to post request: " + EngineException.Describe(ex);
+				String error = "Unable to post request: " + EngineException.GetMessage(ex);
 				LogMessage(0, error);
-				LogMessage(0, GetResponseHeaders());
-				LogMessage(0, StringUtil.ToDisplayString(GetResponseBody()));
+				LogMessage(0, GetTransferredHeaders());
+				LogMessage(0, StringUtil.GetString(GetTransferredData()));
 				throw new EngineException(1212, error);
 			}
 			finally
@@ -215,43 +215,43 @@ namespace Ibe200.Database
 
 
 
-		protected internal override string ProcessOption(ConfigItem option)
+		protected internal override string ApplyProperty(ConfigItem option)
 		{
-			if (option.NameEquals("AuthScheme"))
+			if (option.Is("AuthScheme"))
 			{
-				if (option.IsGet())
+				if (option.IsQuery())
 				{
 					return GetAuthScheme()+"";
 				}
-				SetAuthScheme(option.IntValue());
+				SetAuthScheme(option.GetInt());
 			}
-			else if (option.NameEquals("User"))
+			else if (option.Is("User"))
 			{
-				if (option.IsGet())
+				if (option.IsQuery())
 				{
 					return GetUser()+"";
 				}
-				SetUser(option.StringValue());
+				SetUser(option.GetValue());
 			}
-			else if (option.NameEquals("Password"))
+			else if (option.Is("Password"))
 			{
-				if (option.IsGet())
+				if (option.IsQuery())
 				{
 					return GetPassword()+"";
 				}
-				SetPassword(option.StringValue());
+				SetPassword(option.GetValue());
 			}
-			else if (option.NameEquals("PostToFile"))
+			else if (option.Is("PostToFile"))
 			{
-				if (option.IsGet())
+				if (option.IsQuery())
 				{
 					return postToFile;
 				}
-				postToFile = option.StringValue();
+				postToFile = option.GetValue();
 			}
-			else if (option.NameEquals("IncludeHeaders"))
+			else if (option.Is("IncludeHeaders"))
 			{
-				if (option.IsGet())
+				if (option.IsQuery())
 				{
 					if (!includeHeaders)
 					{
@@ -259,28 +259,28 @@ namespace Ibe200.Database
 					}
 					return "True";
 				}
-				includeHeaders = option.BoolValue();
+				includeHeaders = option.GetBool();
 			}
-			else if (option.NameEquals("MessageHeaders") && option.IsGet())
+			else if (option.Is("MessageHeaders") && option.IsQuery())
 			{
 				return messageHeaders;
 			}
-			else if (option.NameEquals(MessageOptionName))
+			else if (option.Is(MessageOptionName))
 			{
-				if (option.IsGet())
+				if (option.IsQuery())
 				{
 					return message;
 				}
-				message = option.StringValue();
+				message = option.GetValue();
 			}
-			else if (option.NameEquals("ResponseFile"))
+			else if (option.Is("ResponseFile"))
 			{
-				if (option.IsGet())
+				if (option.IsQuery())
 				{
 					return responseFile;
 				}
 				StreamHelper stream = null;
-				responseFile = option.StringValue();
+				responseFile = option.GetValue();
 				try
 				{
 					stream = new FileInputStream(responseFile);
@@ -322,7 +322,7 @@ namespace Ibe200.Database
 			}
 			else
 			{
-				return base.ProcessOption(option);
+				return base.ApplyProperty(option);
 			}
 			return "";
 		}

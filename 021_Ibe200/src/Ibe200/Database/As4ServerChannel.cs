@@ -50,7 +50,7 @@ namespace Ibe200.Database
 				}
 				catch (System.IO.IOException ex)
 				{
-					throw new EngineException(751, EngineException.Describe(ex));
+					throw new EngineException(751, EngineException.GetMessage(ex));
 				}
 			}
 
@@ -74,15 +74,15 @@ namespace Ibe200.Database
 				LogMessage(1, "IP: " + request.RemoteAddress);
 				try
 				{
-					InputStream = StreamHelper.FromStream(request.Body);
+					InputStream = StreamHelper.Wrap(request.Body);
 				}
 				catch (System.Exception ex)
 				{
-					throw new EngineException(ex, 703, EngineException.Describe(ex));
+					throw new EngineException(ex, 703, EngineException.GetMessage(ex));
 				}
 			}
 
-			if (TextData.Count() <= 0)
+			if (TextData.Size() <= 0)
 			{
 				if (ownsInputStream)
 				{
@@ -128,7 +128,7 @@ namespace Ibe200.Database
 					}
 					catch (System.Exception ex)
 					{
-						throw new EngineException(ex, 703, EngineException.Describe(ex));
+						throw new EngineException(ex, 703, EngineException.GetMessage(ex));
 					}
 				}
 			}
@@ -163,7 +163,7 @@ namespace Ibe200.Database
 			finally
 			{
 				ReceiveState = 4;
-				Transport.Release();
+				Transport.SetSuppressed(false);
 			}
 		}
 
@@ -189,71 +189,71 @@ namespace Ibe200.Database
 			TextData = headers;
 		}
 
-		protected internal override String ProcessOption(ConfigItem option)
+		protected internal override String ApplyProperty(ConfigItem option)
 		{
-			if (option.NameEquals("UsePrintWriter"))
+			if (option.Is("UsePrintWriter"))
 			{
-				if (option.IsGet())
+				if (option.IsQuery())
 				{
 					return usePrintWriter + "";
 				}
-				usePrintWriter = option.BoolValue();
+				usePrintWriter = option.GetBool();
 			}
-			else if (option.NameEquals("responseToFile"))
+			else if (option.Is("responseToFile"))
 			{
-				if (option.IsGet())
+				if (option.IsQuery())
 				{
 					return responseToFile+"";
 				}
-				responseToFile = option.StringValue();
+				responseToFile = option.GetValue();
 			}
-			else if (option.NameEquals("responseToString"))
+			else if (option.Is("responseToString"))
 			{
-				if (option.IsGet())
+				if (option.IsQuery())
 				{
 					return responseToString+"";
 				}
-				responseToString = option.BoolValue();
+				responseToString = option.GetBool();
 				if (responseToString)
 				{
 					SetContentTransferEncoding(2);
 				}
 			}
-			else if (option.NameEquals("responseHeaders"))
+			else if (option.Is("responseHeaders"))
 			{
-				if (option.IsGet())
+				if (option.IsQuery())
 				{
 					return responseHeaders+"";
 				}
-				responseHeaders = option.StringValue();
+				responseHeaders = option.GetValue();
 			}
-			else if (option.NameEquals("responseBody"))
+			else if (option.Is("responseBody"))
 			{
-				if (option.IsGet())
+				if (option.IsQuery())
 				{
 					return responseBody+"";
 				}
-				responseBody = option.StringValue();
+				responseBody = option.GetValue();
 			}
-			else if (option.NameEquals("RequestFile"))
+			else if (option.Is("RequestFile"))
 			{
-				if (option.IsGet())
+				if (option.IsQuery())
 				{
 					return requestFile+"";
 				}
-				requestFile = option.StringValue();
+				requestFile = option.GetValue();
 			}
-			else if (option.NameEquals("updateOriginalSoapMessage"))
+			else if (option.Is("updateOriginalSoapMessage"))
 			{
-				if (option.IsGet())
+				if (option.IsQuery())
 				{
 					return updateOriginalSoapMessage+"";
 				}
-				updateOriginalSoapMessage = option.BoolValue();
+				updateOriginalSoapMessage = option.GetBool();
 			}
 			else
 			{
-				return base.ProcessOption(option);
+				return base.ApplyProperty(option);
 			}
 			return "";
 		}
@@ -266,9 +266,9 @@ namespace Ibe200.Database
 			bool hasPayload = false;
 			if (PartInfos != null)
 			{
-				for (int i = 0; i < PartInfos.Count(); i++)
+				for (int i = 0; i < PartInfos.Size(); i++)
 				{
-					if (((MimeAttachment2)PartInfos.GetItem(i)).IsDirty())
+					if (((MimeAttachment2)PartInfos.Get(i)).IsDirty())
 					{
 						hasPayload = true;
 						break;
@@ -312,7 +312,7 @@ namespace Ibe200.Database
 			}
 			catch (System.Exception ex)
 			{
-				String error = "Could not send response: " + EngineException.Describe(ex);
+				String error = "Could not send response: " + EngineException.GetMessage(ex);
 				LogMessage(0, error);
 				throw new EngineException(1206, error);
 			}
@@ -408,7 +408,7 @@ namespace Ibe200.Database
 			}
 			finally
 			{
-				Transport.Release();
+				Transport.SetSuppressed(false);
 			}
 		}
 
@@ -436,7 +436,7 @@ namespace Ibe200.Database
 				try
 				{
 					body.CopyTo(bytes);
-					responseBody = StringUtil.DecodeBytes(bytes.ToArray());
+					responseBody = StringUtil.GetString(bytes.ToArray());
 				}
 				catch (System.Exception ex)
 				{
@@ -461,14 +461,14 @@ namespace Ibe200.Database
 			try
 			{
 				HeaderEncoder2 parser = new HeaderEncoder2();
-				parser.Parse(headers);
+				parser.SetText(headers); parser.Parse();
 				parser.Unfold();
-				for (int i = 0; i < parser.Count(); i++)
+				for (int i = 0; i < parser.GetCount(); i++)
 				{
 					response.AddHeader(parser.GetName(i), parser.GetValue(i));
 				}
 				response.AddHeader("Content-Length", body.Length() + "");
-				Stream input = StreamHelper.ToSystemStream(body.OpenReadStream());
+				Stream input = StreamHelper.ToStream(body.OpenReadStream());
 
 				byte[] buffer = new byte[4096];
 				try
@@ -482,11 +482,11 @@ namespace Ibe200.Database
 						}
 						if (GetContentTransferEncoding() == 2)
 						{
-							response.Write(StringUtil.DecodeRange(buffer, 0, read));
+							response.WriteText(StringUtil.GetString(buffer, 0, read));
 						}
 						else
 						{
-							response.OutputStream.Write(buffer, 0, read);
+							response.Body.Write(buffer, 0, read);
 						}
 					}
 				}
@@ -505,9 +505,9 @@ namespace Ibe200.Database
 					{
 						response.Close();
 					}
-					else if (environment.Completion != null)
+					else if (environment.Flusher != null)
 					{
-						environment.Completion.Complete();
+						environment.Flusher.Flush();
 					}
 				}
 				catch (System.Exception ex)
@@ -517,14 +517,14 @@ namespace Ibe200.Database
 			}
 			catch (System.Exception ex)
 			{
-				LogMessage(0, EngineException.Describe(ex));
+				LogMessage(0, EngineException.GetMessage(ex));
 				if (ex is EngineException)
 				{
 					failure = (EngineException)ex;
 				}
 				else
 				{
-					String msg = "Cannot send response: " + EngineException.Describe(ex);
+					String msg = "Cannot send response: " + EngineException.GetMessage(ex);
 					failure = new EngineException(ex, 771, msg);
 				}
 			}
@@ -570,7 +570,7 @@ namespace Ibe200.Database
 				if (!UseStatusCodeOnly)
 				{
 					response.AddHeader("Content-Length", okText.Length.ToString());
-					response.Write(okText);
+					response.WriteText(okText);
 				}
 				else
 				{
@@ -583,9 +583,9 @@ namespace Ibe200.Database
 					{
 						response.Close();
 					}
-					else if (environment.Completion != null)
+					else if (environment.Flusher != null)
 					{
-						environment.Completion.Complete();
+						environment.Flusher.Flush();
 					}
 				}
 				catch (Exception ex)
@@ -596,7 +596,7 @@ namespace Ibe200.Database
 			}
 			catch (Exception ex)
 			{
-				throw new EngineException(771, EngineException.Describe(ex));
+				throw new EngineException(771, EngineException.GetMessage(ex));
 			}
 		}
 

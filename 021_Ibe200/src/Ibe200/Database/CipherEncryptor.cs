@@ -10,7 +10,7 @@ namespace Ibe200.Database
 		private XmlNodeTransformBase _target;
 		private SymmetricSessionKeyPacket _desCipher;
 		private ReservedPacket _aesCipher;
-		private DefaultCipher _defaultCipher;
+		private FixedModeStream _defaultCipher;
 		private ByteBuffer2 _pending = new ByteBuffer2();
 		private TextBuffer _logBuffer = new TextBuffer();
 		private TextBuffer _result = new TextBuffer();
@@ -21,59 +21,59 @@ namespace Ibe200.Database
 		{
 			TextBuffer iv = new TextBuffer();
 			_target = target;
-			AlgorithmUri._ogD(algorithm);
+			AlgorithmUri.SetValue(algorithm);
 			GenerateIv(algorithm, iv);
-			_result._nyB();
-			_logBuffer._nyB();
+			_result.Clear();
+			_logBuffer.Clear();
 			if (target != null)
 			{
-				_T7E(target._ItA());
+				SetStreamState(target.GetStreamState());
 			}
-			_V5B("Starting to encrypt data.");
-			_V5B(_X5("Algorithm: {0}.", algorithm));
+			LogDetail("Starting to encrypt data.");
+			LogDetail(Format("Algorithm: {0}.", algorithm));
 			if (IsAesAlgorithm())
 			{
 				_aesCipher = new ReservedPacket(null, new object());
 				int keySize = 128;
 				// Key size defaults to 128 bits and is raised when the algorithm URI names a
 				// larger AES variant.
-				if (_Am(AlgorithmUri._Aac(), _n9e))
+				if (EqualsIgnoreCase(AlgorithmUri.GetValue(), Aes192CbcUri))
 				{
 					keySize = 192;
 				}
-				if (_Am(AlgorithmUri._Aac(), _MGe))
+				if (EqualsIgnoreCase(AlgorithmUri.GetValue(), Aes256CbcUri))
 				{
 					keySize = 256;
 				}
-				_aesCipher._UCC(keySize);
-				_aesCipher._d4d(key._itc());
-				_aesCipher._BYC(iv._J3E());
+				_aesCipher.SetKeySize(keySize);
+				_aesCipher.SetKey(key.ToArray());
+				_aesCipher.SetIv(iv.GetBytes());
 				if (IsGcmAlgorithm())
 				{
-					_aesCipher._b3c(true);
-					_aesCipher._wqd(128);
-					_aesCipher._0CC(6);
+					_aesCipher.SetAuthenticated(true);
+					_aesCipher.SetTagLength(128);
+					_aesCipher.SetCipherMode(6);
 				}
 			}
-			else if (SignatureAlgorithmBase._hmE(AlgorithmUri._Aac(), _tu))
+			else if (SignatureAlgorithmBase.EqualsIgnoreCase(AlgorithmUri.GetValue(), DesCbcUri))
 			{
 				_desCipher = new SymmetricSessionKeyPacket(null, new object());
-				_desCipher._d4d(key._itc());
-				_desCipher._BYC(iv._J3E());
+				_desCipher.SetKey(key.ToArray());
+				_desCipher.SetIv(iv.GetBytes());
 			}
 			else
 			{
-				_defaultCipher = new DefaultCipher(null, new object());
-				_defaultCipher._d4d(key._itc());
-				_defaultCipher._BYC(iv._J3E());
+				_defaultCipher = new FixedModeStream(null, new object());
+				_defaultCipher.SetKey(key.ToArray());
+				_defaultCipher.SetIv(iv.GetBytes());
 			}
 			// The IV is queued ahead of the ciphertext, so it forms the first bytes of the base64
 			// output.
-			_pending._B3d(iv._J3E(), iv._MYd());
+			_pending.Append(iv.GetBytes(), iv.GetLength());
 		}
 		public void EncryptText(string text)
 		{
-			ProcessBlock(StringUtil._D3E(text), false);
+			ProcessBlock(StringUtil.GetBytes(text), false);
 		}
 		public void EncryptBytes(byte[] data)
 		{
@@ -85,96 +85,96 @@ namespace Ibe200.Database
 			{
 				if (writeIv)
 				{
-					output._Pxd(_aesCipher._zFb());
+					output.Write(_aesCipher.GetIv());
 				}
-				_aesCipher._nPe(input);
-				_aesCipher._Gac(output);
-				_aesCipher._1QC();
+				_aesCipher.SetInputStream(input);
+				_aesCipher.SetOutputStream(output);
+				_aesCipher.EncryptStream();
 				return;
 			}
-			if (SignatureAlgorithmBase._hmE(AlgorithmUri._Aac(), _tu))
+			if (SignatureAlgorithmBase.EqualsIgnoreCase(AlgorithmUri.GetValue(), DesCbcUri))
 			{
 				if (writeIv)
 				{
-					output._Pxd(_desCipher._zFb());
+					output.Write(_desCipher.GetIv());
 				}
-				_desCipher._nPe(input);
-				_desCipher._Gac(output);
-				_desCipher._1QC();
+				_desCipher.SetInputStream(input);
+				_desCipher.SetOutputStream(output);
+				_desCipher.EncryptStream();
 				return;
 			}
 			if (writeIv)
 			{
-				output._Pxd(_defaultCipher._zFb());
+				output.Write(_defaultCipher.GetIv());
 			}
-			_defaultCipher._nPe(input);
-			_defaultCipher._Gac(output);
-			_defaultCipher._1QC();
+			_defaultCipher.SetInputStream(input);
+			_defaultCipher.SetOutputStream(output);
+			_defaultCipher.EncryptStream();
 		}
 		public void Finish()
 		{
-			ProcessBlock(ProcessorBase._RGA, true);
-			_V5B("Encrypting finished.");
-			_1FA(_X5("Encrypt result: {0}", _logBuffer._Aac()));
-			_logBuffer._nyB();
+			ProcessBlock(ProcessorBase.EmptyBytes, true);
+			LogDetail("Encrypting finished.");
+			LogDebug(Format("Encrypt result: {0}", _logBuffer.GetValue()));
+			_logBuffer.Clear();
 		}
 		public string GetResult()
 		{
-			global::Base64Encoder encoder = new global::Base64Encoder(null, _Pd);
-			encoder._XL(1);
-			encoder._qXC(_result._J3E());
-			encoder._xQB();
-			encoder._owB();
-			_result._RGc(encoder._6Ye());
-			return _result._Aac();
+			Base64Encoder encoder = new Base64Encoder(null, syncRoot);
+			encoder.SetFormat(1);
+			encoder.SetDecodedData(_result.GetBytes());
+			encoder.Encode();
+			encoder.Flush(true);
+			_result.SetBytes(encoder.GetEncodedData());
+			return _result.GetValue();
 		}
 		private void ProcessBlock(byte[] data, bool final)
 		{
 			byte[] encrypted = null;
 			if (IsAesAlgorithm())
 			{
-				encrypted = _aesCipher._fUe(data, final);
+				encrypted = _aesCipher.Encrypt(data, final);
 			}
-			else if (SignatureAlgorithmBase._hmE(AlgorithmUri._Aac(), _tu))
+			else if (SignatureAlgorithmBase.EqualsIgnoreCase(AlgorithmUri.GetValue(), DesCbcUri))
 			{
-				encrypted = _desCipher._fUe(data, final);
+				encrypted = _desCipher.Encrypt(data, final);
 			}
 			else
 			{
-				encrypted = _defaultCipher._fUe(data, final);
+				encrypted = _defaultCipher.Encrypt(data, final);
 			}
 			if (encrypted.Length != 0)
 			{
-				_pending._X0E(encrypted);
+				_pending.Append(encrypted);
 				// Only whole 3-byte groups are encoded mid-stream so no base64 padding appears
 				// inside the text; for 10 pending bytes, 9 are encoded and 1 is kept.
-				int length = _pending._Xwd() / 3 * 3;
+				int length = _pending.GetLength() / 3 * 3;
 				TextBuffer encoded = new TextBuffer();
 				ByteBuffer2 chunk = new ByteBuffer2();
 				if (final)
 				{
 					// On the final block every remaining byte is flushed, padding included.
-					length = _pending._Xwd();
+					length = _pending.GetLength();
 				}
-				chunk._B3d(_pending._itc(), length);
-				encoded._ogD(StringUtil._YEf(StringUtil._TH(chunk._itc(), false)));
-				_sDE(_pending, length);
-				LogOutput(encoded._Aac());
+				chunk.Append(_pending.ToArray(), length);
+				encoded.SetValue(StringUtil.GetString(StringUtil.Base64Encode(chunk.ToArray(), false)));
+				RemoveLeading(_pending, length);
+				LogOutput(encoded.GetValue());
 				// With a target the text goes straight into the XML stream; otherwise it collects
 				// in _result for GetResult.
 				if (_target != null)
 				{
-					_target.WriteText(0, encoded._Aac());
+					_target.WriteText(0, encoded.GetValue());
 					return;
 				}
-				_result._ENd(encoded._Aac());
+				_result.Append(encoded.GetValue());
 			}
 		}
 		private void LogOutput(string text)
 		{
-			if (_ItA() != null && _ItA().GetLogLevel() == 3)
+			if (GetStreamState() != null && GetStreamState().GetLogLevel() == 3)
 			{
-				_logBuffer._ENd(text);
+				_logBuffer.Append(text);
 			}
 		}
 		private void GenerateIv(string algorithm, TextBuffer iv)
@@ -186,7 +186,7 @@ namespace Ibe200.Database
 			}
 			// IV size is in bits: 128 for AES, 64 for the 64-bit block ciphers, 96 for GCM, then
 			// divided by 8 into bytes.
-			if (SignatureAlgorithmBase._hmE(algorithm, _tu) || SignatureAlgorithmBase._hmE(algorithm, _4Ad))
+			if (SignatureAlgorithmBase.EqualsIgnoreCase(algorithm, DesCbcUri) || SignatureAlgorithmBase.EqualsIgnoreCase(algorithm, TripleDesCbcUri))
 			{
 				size = 64;
 			}
@@ -195,8 +195,8 @@ namespace Ibe200.Database
 				size = 96;
 			}
 			size /= 8;
-			iv._nyB();
-			Base64Encoder._1eD(iv, size);
+			iv.Clear();
+			Base64Encoder.FillRandom(iv, size);
 		}
 	}
 }

@@ -6,7 +6,7 @@ using System.Text;
 using Core;
 
 namespace Ibe200.Database {
-  internal abstract class EbmsEdiComponent : SenderBase, IFileEvents, ISignatureVerifier {
+  internal abstract partial class EbmsEdiComponent : SenderBase, IFileEvents, ISignatureVerifier {
   private const int SeverityWarning=0; 
   private const int SeverityFailure=1; 
   public const int TransportHttp = 0;
@@ -120,7 +120,7 @@ namespace Ibe200.Database {
   private bool closeStreamAfterProcessing = true;
   private string logOptions = "all";
   private int logLevel = 1;
-  private byte[] dataBytes = ProcessorBase._RGA;
+  private byte[] dataBytes = ProcessorBase.EmptyBytes;
   protected internal ObjectList TextData = new ObjectList();
   protected internal bool BufferRequest = true;
   protected internal string TempPath = "";
@@ -144,8 +144,8 @@ namespace Ibe200.Database {
     Transport = new LogFileTarget(this);
     SoapMessage = new WsSecurityMessageBuilder(this, context);
     SoapMessage.SetDebugLog(Transport);
-    _PQB(_kq);
-    _ugb("IPWorks EDI " + name + " Component - www.nsoftware.com");
+    SetHttpVersion(DefaultHttpVersion);
+    SetUserAgent("IPWorks EDI " + name + " Component - www.nsoftware.com");
     Profile = 0;
     ebPrefix = DefaultEbPrefix;
     soapPrefix = "soapenv";
@@ -209,23 +209,23 @@ namespace Ibe200.Database {
   }
 
   public int GetWsseHeaderPayloadNodesCount() {
-    return wsseHeaderPayloadNodes._zNE();
+    return wsseHeaderPayloadNodes.Size();
   }
 
   public void SetWsseHeaderPayloadNodesCount(int value) {
-    wsseHeaderPayloadNodes._bS(value);
+    wsseHeaderPayloadNodes.SetSize(value);
   }
 
   public string GetWsseHeaderPayloadNode(int index) {
-    if (index >= 0 && index < wsseHeaderPayloadNodes._zNE()) {
-      return (string)wsseHeaderPayloadNodes._ikd(index);
+    if (index >= 0 && index < wsseHeaderPayloadNodes.Size()) {
+      return (string)wsseHeaderPayloadNodes.Get(index);
     }
     return "";
   }
 
   public void SetWsseHeaderPayloadNode(int index, string value) {
-    if (index >= 0 && index < wsseHeaderPayloadNodes._zNE()) {
-      wsseHeaderPayloadNodes._tNb(value, index);
+    if (index >= 0 && index < wsseHeaderPayloadNodes.Size()) {
+      wsseHeaderPayloadNodes.SetAt(value, index);
     }
   }
 
@@ -372,12 +372,12 @@ namespace Ibe200.Database {
     OriginalSoapMessage = value;
     // Setting the original message also extracts its UserMessage MessageId. Receipt validation
     // needs that id.
-    ElementTree tree = new ElementTree(null, _eRe());
-    tree._eBA(true);
-    tree._H5e(OriginalSoapMessage);
-    if (tree._dMC("/Envelope/Header/Messaging/UserMessage/MessageInfo/MessageId")) {
-      tree._2qd("/Envelope/Header/Messaging/UserMessage/MessageInfo/MessageId");
-      SetOriginalMessageId(tree._qtA());
+    ElementTree tree = new ElementTree(null, GetSyncRoot());
+    tree.SetIgnorePrefixes(true);
+    tree.SetInputData(OriginalSoapMessage);
+    if (tree.Exists("/Envelope/Header/Messaging/UserMessage/MessageInfo/MessageId")) {
+      tree.SetXPath("/Envelope/Header/Messaging/UserMessage/MessageInfo/MessageId");
+      SetOriginalMessageId(tree.GetXText());
     }
   }
 
@@ -613,7 +613,7 @@ namespace Ibe200.Database {
   }
 
   public void SetDataRange(byte[] data, int offset, int length) {
-    SetData(StringUtil._UGD(data, offset, length));
+    SetData(StringUtil.CopyRange(data, offset, length));
   }
 
   /// <summary>
@@ -621,18 +621,18 @@ namespace Ibe200.Database {
   /// </summary>
   public void SetData(byte[] data) {
     InputStream = null;
-    data = data != null ? data : ProcessorBase._RGA;
+    data = data != null ? data : ProcessorBase.EmptyBytes;
     if (data.Length != 0) {
       InputStream = new MemoryReadStream(data);
     }
   }
 
   public string GetTextData() {
-    return HeaderEncoder2._UuE(TextData);
+    return HeaderEncoder2.BuildHeaders(TextData);
   }
 
   public void SetTextData(string value) {
-    HeaderEncoder2._tkE(TextData, value);
+    HeaderEncoder2.ParseHeaders(TextData, value);
   }
 
   public int GetMessageFlags() {
@@ -678,19 +678,19 @@ namespace Ibe200.Database {
   public void SetKeyEncryptionAlgorithm(string value) {
     // Short names are turned into XML Encryption algorithm URIs. Any other value, such as a full
     // URI, is stored unchanged.
-    if (StringUtil._YKe(value, "RSA-v1.5")) {
+    if (StringUtil.EqualsIgnoreCase(value, "RSA-v1.5")) {
       value = "http://www.w3.org/2001/04/xmlenc#rsa-1_5";
     }
-    else if (StringUtil._YKe(value, "RSA-OAEP")) {
+    else if (StringUtil.EqualsIgnoreCase(value, "RSA-OAEP")) {
       value = "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p";
     }
-    else if (StringUtil._YKe(value, "RSA-OAEP-XMLENC11")) {
+    else if (StringUtil.EqualsIgnoreCase(value, "RSA-OAEP-XMLENC11")) {
       value = "http://www.w3.org/2009/xmlenc11#rsa-oaep";
     }
     keyEncryptionAlgorithm = value;
   }
 
-  public override void ResetComponent() {
+  public override void Reset() {
     ResetState();
   }
 
@@ -710,39 +710,39 @@ namespace Ibe200.Database {
   }
 
   protected internal void ValidateReceipt(IdentifierPair receipt) {
-    if (StringUtil._DRA(receipt.GetCode())) {
+    if (StringUtil.IsNullOrEmpty(receipt.GetCode())) {
       return;
     }
-    if (StringUtil._DRA(receipt.GetQualifier())) {
+    if (StringUtil.IsNullOrEmpty(receipt.GetQualifier())) {
       AddProcessingError(1214);
       throw new EngineException(1214, "RefToMessageId of the receipt is empty.");
     }
-    if (StringUtil._DRA(OriginalMessageId) || StringUtil._DRA(OriginalSoapMessage)) {
+    if (StringUtil.IsNullOrEmpty(OriginalMessageId) || StringUtil.IsNullOrEmpty(OriginalSoapMessage)) {
       // The original is recovered from the "<RefToMessageId>.msg" file that SaveReceiptInfo wrote
       // when the message was sent. It is used only when one of the two original values is not
       // already set.
-      if (!StringUtil._DRA(asyncReceiptInfoDir)) {
+      if (!StringUtil.IsNullOrEmpty(asyncReceiptInfoDir)) {
         string receiptRef = receipt.GetQualifier();
-        if (!StringUtil._DRA(receiptRef)) {
+        if (!StringUtil.IsNullOrEmpty(receiptRef)) {
           OriginalSoapMessage = LoadOriginalMessage(receiptRef);
-          if (StringUtil._DRA(OriginalSoapMessage)) {
+          if (StringUtil.IsNullOrEmpty(OriginalSoapMessage)) {
             LogMessage(0, "Original message was not found in the AsyncReceiptInfoDir: " + GetAsyncReceiptInfoDir());
             AddProcessingError(1214);
             throw new EngineException(1214, "Original message was not found in the AsyncReceiptInfoDir.");
           }
           ElementTree storedTree = new ElementTree(null, new object());
-          storedTree._eBA(true);
-          storedTree._H5e(OriginalSoapMessage);
+          storedTree.SetIgnorePrefixes(true);
+          storedTree.SetInputData(OriginalSoapMessage);
           string userMessagePath = "/Envelope/Header/Messaging/UserMessage";
-          if (storedTree._dMC(userMessagePath)) {
-            XmlNode userMessageNode = storedTree._8wd(userMessagePath);
+          if (storedTree.Exists(userMessagePath)) {
+            XmlNode userMessageNode = storedTree.SelectNode(userMessagePath);
             OriginalMessageId = XmlSecurityUtil.GetUniqueElementText(userMessageNode, "MessageId", EbmsNamespaceUri);
           }
         }
       }
       // This is checked again because the directory may be unset or the stored file may lack a
       // UserMessage MessageId.
-      if (StringUtil._DRA(OriginalMessageId) || StringUtil._DRA(OriginalSoapMessage)) {
+      if (StringUtil.IsNullOrEmpty(OriginalMessageId) || StringUtil.IsNullOrEmpty(OriginalSoapMessage)) {
         AddProcessingError(1214);
         throw new EngineException(1214, "OriginalSOAPMessage is empty.");
       }
@@ -754,33 +754,33 @@ namespace Ibe200.Database {
       AddProcessingError(1214);
       throw new EngineException(1214, "The message Id in the receipt does not match the original message Id.");
     }
-    ElementTree receiptTree = new ElementTree(this, _Pd);
-    receiptTree._eBA(true);
-    receiptTree._H5e(receipt.GetCode());
-    ElementTree originalTree = new ElementTree(this, _Pd);
-    originalTree._eBA(true);
-    originalTree._H5e(OriginalSoapMessage);
+    ElementTree receiptTree = new ElementTree(this, syncRoot);
+    receiptTree.SetIgnorePrefixes(true);
+    receiptTree.SetInputData(receipt.GetCode());
+    ElementTree originalTree = new ElementTree(this, syncRoot);
+    originalTree.SetIgnorePrefixes(true);
+    originalTree.SetInputData(OriginalSoapMessage);
     // A NonRepudiationInformation receipt is checked reference by reference against the original
     // signature. Every Reference in the original SignedInfo must appear in the receipt with the
     // same URI and an identical DigestValue text. Receipt parts that match no original reference
     // are ignored.
-    if (receiptTree._dMC("/Receipt/NonRepudiationInformation")) {
-      XmlNode nrInformation = receiptTree._8wd("/Receipt/NonRepudiationInformation");
-      XmlNode signedInfo = originalTree._8wd("/Envelope/Header/Security/Signature/SignedInfo");
+    if (receiptTree.Exists("/Receipt/NonRepudiationInformation")) {
+      XmlNode nrInformation = receiptTree.SelectNode("/Receipt/NonRepudiationInformation");
+      XmlNode signedInfo = originalTree.SelectNode("/Envelope/Header/Security/Signature/SignedInfo");
       // A signed receipt can only be checked against a signed original, because the digests come
       // from the original's SignedInfo.
       if (signedInfo == null) {
         AddProcessingError(1214);
         throw new EngineException(1214, "The original message was not signed, but the receipt is signed.");
       }
-      for (int i = 0; i < signedInfo._k6b(); i++) {
-        XmlNode reference = signedInfo._u1b(i);
-        if (reference._Adb("Reference")) {
+      for (int i = 0; i < signedInfo.GetChildCount(); i++) {
+        XmlNode reference = signedInfo.GetChild(i);
+        if (reference.IsNamed("Reference")) {
           string uri = GetAttributeValue(reference, "URI", true);
           bool found = false;
-          for (int j = 0; j < nrInformation._k6b(); j++) {
-            XmlNode partInformation = nrInformation._u1b(j);
-            if (partInformation._Adb("MessagePartNRInformation")) {
+          for (int j = 0; j < nrInformation.GetChildCount(); j++) {
+            XmlNode partInformation = nrInformation.GetChild(j);
+            if (partInformation.IsNamed("MessagePartNRInformation")) {
               XmlNode partReference = GetChildElement(partInformation, "Reference", true);
               string partUri = GetAttributeValue(partReference, "URI", true);
               if (uri.Equals(partUri)) {
@@ -807,10 +807,10 @@ namespace Ibe200.Database {
       // if all of them differ: raw text, raw text with the original's line breaks turned into
       // "\n", exclusive-c14n of the whole envelope, basic exclusive-c14n, and finally structural
       // XML equivalence.
-      XmlNode userMessage = GetChildElement(originalTree._8wd("/Envelope/Header/Messaging"), "UserMessage", true);
+      XmlNode userMessage = GetChildElement(originalTree.SelectNode("/Envelope/Header/Messaging"), "UserMessage", true);
       string receiptXml = XmlSecurityUtil.TransformXmlEnvelope(receipt.GetCode(), "/Receipt/UserMessage", "http://www.w3.org/2001/10/xml-exc-c14n#", "");
-      string originalXml = originalTree._WLD(userMessage._29B, userMessage._pTD);
-      if (!receiptXml.Equals(originalXml) && !receiptXml.Equals(originalXml.Replace(_yNb, "\n"))) {
+      string originalXml = originalTree.GetSourceText(userMessage.StartOffset, userMessage.EndOffset);
+      if (!receiptXml.Equals(originalXml) && !receiptXml.Equals(originalXml.Replace(CrLf, "\n"))) {
         string canonicalOriginal = XmlSecurityUtil.TransformXmlEnvelope(OriginalSoapMessage, "/Envelope/Header/Messaging/UserMessage", "http://www.w3.org/2001/10/xml-exc-c14n#", "");
         if (!receiptXml.Equals(canonicalOriginal)) {
           receiptXml = XmlSecurityUtil.TransformXmlBasic(receipt.GetCode(), "/Receipt/UserMessage", "http://www.w3.org/2001/10/xml-exc-c14n#", "", false, false);
@@ -827,324 +827,324 @@ namespace Ibe200.Database {
     DeleteAsyncReceiptInfo(OriginalMessageId);
   }
 
-  protected internal override string ProcessOption(ConfigItem option) {
-    if (option._Kxc("BufferRequest")) {
-      if (option._ahB()) {
+  protected internal override string ApplyProperty(ConfigItem option) {
+    if (option.Is("BufferRequest")) {
+      if (option.IsQuery()) {
         return BufferRequest.ToString() ?? "";
       }
-      BufferRequest = option._wBB();
+      BufferRequest = option.GetBool();
     }
-    else if (option._Kxc("UseStatusCodeOnly")) {
-      if (option._ahB()) {
+    else if (option.Is("UseStatusCodeOnly")) {
+      if (option.IsQuery()) {
         return UseStatusCodeOnly.ToString() ?? "";
       }
-      UseStatusCodeOnly = option._wBB();
+      UseStatusCodeOnly = option.GetBool();
     }
-    else if (option._Kxc("WarnOnReceiptFailure")) {
-      if (option._ahB()) {
+    else if (option.Is("WarnOnReceiptFailure")) {
+      if (option.IsQuery()) {
         return WarnOnReceiptFailure.ToString() ?? "";
       }
-      WarnOnReceiptFailure = option._wBB();
+      WarnOnReceiptFailure = option.GetBool();
     }
-    else if (option._Kxc("TempPath")) {
-      if (option._ahB()) {
+    else if (option.Is("TempPath")) {
+      if (option.IsQuery()) {
         return TempPath ?? "";
       }
-      TempPath = option._nGB();
+      TempPath = option.GetValue();
     }
-    else if (option._Kxc("LogOptions")) {
-      if (option._ahB()) {
+    else if (option.Is("LogOptions")) {
+      if (option.IsQuery()) {
         return GetLogOptions();
       }
-      SetLogOptions(option._nGB().ToLower(System.Globalization.CultureInfo.InvariantCulture));
+      SetLogOptions(option.GetValue().ToLower(System.Globalization.CultureInfo.InvariantCulture));
     }
-    else if (option._Kxc("PullMessageId")) {
-      if (option._ahB()) {
+    else if (option.Is("PullMessageId")) {
+      if (option.IsQuery()) {
         return GetPullMessageId();
       }
     }
-    else if (option._Kxc("CompressXmlPayloads")) {
-      if (option._ahB()) {
+    else if (option.Is("CompressXmlPayloads")) {
+      if (option.IsQuery()) {
         return GetCompressXmlPayloads().ToString() ?? "";
       }
-      SetCompressXmlPayloads(option._wBB());
+      SetCompressXmlPayloads(option.GetBool());
     }
-    else if (option._Kxc("DetectDuplicates")) {
-      if (option._ahB()) {
+    else if (option.Is("DetectDuplicates")) {
+      if (option.IsQuery()) {
         return detectDuplicates.ToString() ?? "";
       }
-      detectDuplicates = option._wBB();
+      detectDuplicates = option.GetBool();
     }
-    else if (option._Kxc("CloseStreamAfterProcessing")) {
-      if (option._ahB()) {
+    else if (option.Is("CloseStreamAfterProcessing")) {
+      if (option.IsQuery()) {
         return closeStreamAfterProcessing.ToString() ?? "";
       }
-      closeStreamAfterProcessing = option._wBB();
+      closeStreamAfterProcessing = option.GetBool();
     }
-    else if (option._Kxc("IdRight")) {
-      if (option._ahB()) {
+    else if (option.Is("IdRight")) {
+      if (option.IsQuery()) {
         return idRight ?? "";
       }
-      idRight = option._nGB();
+      idRight = option.GetValue();
     }
-    else if (option._Kxc("LogLevel")) {
-      if (option._ahB()) {
+    else if (option.Is("LogLevel")) {
+      if (option.IsQuery()) {
         return string.Concat((object)logLevel) ?? "";
       }
-      SetLogLevel(option._6iD());
+      SetLogLevel(option.GetInt());
     }
-    else if (option._Kxc("RequireEncryption")) {
-      if (option._ahB()) {
+    else if (option.Is("RequireEncryption")) {
+      if (option.IsQuery()) {
         return requireEncryption.ToString() ?? "";
       }
-      SetRequireEncryption(option._wBB());
+      SetRequireEncryption(option.GetBool());
     }
-    else if (option._Kxc("RequireSignature")) {
-      if (option._ahB()) {
+    else if (option.Is("RequireSignature")) {
+      if (option.IsQuery()) {
         return requireSignature.ToString() ?? "";
       }
-      SetRequireSignature(option._wBB());
+      SetRequireSignature(option.GetBool());
     }
-    else if (option._Kxc("UseNonce")) {
-      if (option._ahB()) {
+    else if (option.Is("UseNonce")) {
+      if (option.IsQuery()) {
         return useNonce.ToString() ?? "";
       }
-      SetUseNonce(option._wBB());
+      SetUseNonce(option.GetBool());
     }
-    else if (option._Kxc("FilenameProperty")) {
-      if (option._ahB()) {
+    else if (option.Is("FilenameProperty")) {
+      if (option.IsQuery()) {
         return filenameProperty ?? "";
       }
-      filenameProperty = option._eb();
+      filenameProperty = option.GetValue();
     }
-    else if (option._Kxc("MessageType")) {
-      if (option._ahB()) {
+    else if (option.Is("MessageType")) {
+      if (option.IsQuery()) {
         return string.Concat((object)messageFlags) ?? "";
       }
     }
-    else if (option._Kxc("AttachXMLFiles")) {
-      if (option._ahB()) {
+    else if (option.Is("AttachXMLFiles")) {
+      if (option.IsQuery()) {
         return GetAttachXmlFiles().ToString() ?? "";
       }
-      SetAttachXmlFiles(option._wBB());
+      SetAttachXmlFiles(option.GetBool());
     }
-    else if (option._Kxc("AllowWarnings")) {
-      if (option._ahB()) {
+    else if (option.Is("AllowWarnings")) {
+      if (option.IsQuery()) {
         return GetAllowWarnings().ToString() ?? "";
       }
-      SetAllowWarnings(option._wBB());
+      SetAllowWarnings(option.GetBool());
     }
-    else if (option._Kxc("FromIdCount")) {
-      if (option._ahB()) {
+    else if (option.Is("FromIdCount")) {
+      if (option.IsQuery()) {
         return string.Concat((object)GetFromParty().GetPartyIdCount()) ?? "";
       }
-      GetFromParty().RemovePartyId(option._6iD());
+      GetFromParty().RemovePartyId(option.GetInt());
     }
-    else if (option._Kxc("FromId")) {
-      int index = option._rAb();
-      if (option._ahB()) {
+    else if (option.Is("FromId")) {
+      int index = option.GetIndex();
+      if (option.IsQuery()) {
         return GetFromParty().GetPartyIdAt(index) ?? "";
       }
-      GetFromParty().SetPartyIdAt(index, option._nGB());
+      GetFromParty().SetPartyIdAt(index, option.GetValue());
     }
-    else if (option._Kxc("FromIdType")) {
-      int index = option._rAb();
-      if (option._ahB()) {
+    else if (option.Is("FromIdType")) {
+      int index = option.GetIndex();
+      if (option.IsQuery()) {
         return GetFromParty().GetPartyTypeAt(index) ?? "";
       }
-      GetFromParty().SetPartyTypeAt(index, option._nGB());
+      GetFromParty().SetPartyTypeAt(index, option.GetValue());
     }
-    else if (option._Kxc("ToIdCount")) {
-      if (option._ahB()) {
+    else if (option.Is("ToIdCount")) {
+      if (option.IsQuery()) {
         return string.Concat((object)GetToParty().GetPartyIdCount()) ?? "";
       }
-      GetToParty().RemovePartyId(option._6iD());
+      GetToParty().RemovePartyId(option.GetInt());
     }
-    else if (option._Kxc("ToId")) {
-      int index = option._rAb();
-      if (option._ahB()) {
+    else if (option.Is("ToId")) {
+      int index = option.GetIndex();
+      if (option.IsQuery()) {
         return GetToParty().GetPartyIdAt(index) ?? "";
       }
-      GetToParty().SetPartyIdAt(index, option._nGB());
+      GetToParty().SetPartyIdAt(index, option.GetValue());
     }
-    else if (option._Kxc("ToIdType")) {
-      int index = option._rAb();
-      if (option._ahB()) {
+    else if (option.Is("ToIdType")) {
+      int index = option.GetIndex();
+      if (option.IsQuery()) {
         return GetToParty().GetPartyTypeAt(index) ?? "";
       }
-      GetToParty().SetPartyTypeAt(index, option._nGB());
+      GetToParty().SetPartyTypeAt(index, option.GetValue());
     }
-    else if (option._Kxc("agreementRefPMode")) {
-      if (option._ahB()) {
+    else if (option.Is("agreementRefPMode")) {
+      if (option.IsQuery()) {
         return GetAgreementRefPmode() ?? "";
       }
-      SetAgreementRefPmode(option._nGB());
+      SetAgreementRefPmode(option.GetValue());
     }
-    else if (option._Kxc("agreementRefType")) {
-      if (option._ahB()) {
+    else if (option.Is("agreementRefType")) {
+      if (option.IsQuery()) {
         return GetAgreementRefType() ?? "";
       }
-      SetAgreementRefType(option._nGB());
+      SetAgreementRefType(option.GetValue());
     }
-    else if (option._Kxc("RSAHashAlgorithm") || option._Kxc("OAEPRSAHashAlgorithm")) {
-      if (option._ahB()) {
+    else if (option.Is("RSAHashAlgorithm") || option.Is("OAEPRSAHashAlgorithm")) {
+      if (option.IsQuery()) {
         return GetRsaHashAlgorithm() ?? "";
       }
-      SetRsaHashAlgorithm(option._nGB());
+      SetRsaHashAlgorithm(option.GetValue());
     }
-    else if (option._Kxc("MGF1HashAlgorithm") || option._Kxc("OAEPMGF1HashAlgorithm")) {
-      if (option._ahB()) {
+    else if (option.Is("MGF1HashAlgorithm") || option.Is("OAEPMGF1HashAlgorithm")) {
+      if (option.IsQuery()) {
         return GetMgf1HashAlgorithm() ?? "";
       }
-      SetMgf1HashAlgorithm(option._nGB());
+      SetMgf1HashAlgorithm(option.GetValue());
     }
-    else if (option._Kxc("OAEPParams")) {
-      if (option._ahB()) {
+    else if (option.Is("OAEPParams")) {
+      if (option.IsQuery()) {
         return GetOaepParams() ?? "";
       }
-      SetOaepParams(option._nGB());
+      SetOaepParams(option.GetValue());
     }
-    else if (option._Kxc("SigningSecurityTokenFormat")) {
-      if (option._ahB()) {
+    else if (option.Is("SigningSecurityTokenFormat")) {
+      if (option.IsQuery()) {
         return string.Concat((object)GetSigningTokenFormat()) ?? "";
       }
-      SetSigningTokenFormat(option._6iD());
+      SetSigningTokenFormat(option.GetInt());
     }
-    else if (option._Kxc("EncryptionSecurityTokenFormat")) {
-      if (option._ahB()) {
+    else if (option.Is("EncryptionSecurityTokenFormat")) {
+      if (option.IsQuery()) {
         return string.Concat((object)GetEncryptionTokenFormat()) ?? "";
       }
-      SetEncryptionTokenFormat(option._6iD());
+      SetEncryptionTokenFormat(option.GetInt());
     }
-    else if (option._Kxc("BuildInclusiveNamespaces")) {
-      if (option._ahB()) {
+    else if (option.Is("BuildInclusiveNamespaces")) {
+      if (option.IsQuery()) {
         return GetBuildInclusiveNamespaces().ToString() ?? "";
       }
-      SetBuildInclusiveNamespaces(option._wBB());
+      SetBuildInclusiveNamespaces(option.GetBool());
     }
-    else if (option._Kxc("TransformReceipt")) {
-      if (option._ahB()) {
+    else if (option.Is("TransformReceipt")) {
+      if (option.IsQuery()) {
         return GetTransformReceipt().ToString() ?? "";
       }
-      SetTransformReceipt(option._wBB());
+      SetTransformReceipt(option.GetBool());
     }
-    else if (option._Kxc("EBPrefix")) {
-      if (option._ahB()) {
+    else if (option.Is("EBPrefix")) {
+      if (option.IsQuery()) {
         return GetEbPrefix() ?? "";
       }
-      SetEbPrefix(option._nGB());
+      SetEbPrefix(option.GetValue());
     }
-    else if (option._Kxc("SOAPPrefix")) {
-      if (option._ahB()) {
+    else if (option.Is("SOAPPrefix")) {
+      if (option.IsQuery()) {
         return GetSoapPrefix() ?? "";
       }
-      SetSoapPrefix(option._nGB());
+      SetSoapPrefix(option.GetValue());
     }
-    else if (option._Kxc("normalizeIssuerSubject")) {
-      if (option._ahB()) {
+    else if (option.Is("normalizeIssuerSubject")) {
+      if (option.IsQuery()) {
         return GetNormalizeIssuerSubject().ToString() ?? "";
       }
-      SetNormalizeIssuerSubject(option._wBB());
+      SetNormalizeIssuerSubject(option.GetBool());
     }
-    else if (option._Kxc("EDIDataPartId")) {
-      int index = option._rAb();
-      MimeAttachment2 part = (MimeAttachment2)PartInfos._ikd(index);
+    else if (option.Is("EDIDataPartId")) {
+      int index = option.GetIndex();
+      MimeAttachment2 part = (MimeAttachment2)PartInfos.Get(index);
       if (part != null) {
-        if (option._ahB()) {
+        if (option.IsQuery()) {
           return part.GetContentId();
         }
-        part.SetContentId(option._eb());
+        part.SetContentId(option.GetValue());
       }
     }
-    else if (option._Kxc("ForceSigningCert")) {
-      if (option._ahB()) {
+    else if (option.Is("ForceSigningCert")) {
+      if (option.IsQuery()) {
         return GetForceSigningCert().ToString() ?? "";
       }
-      SetForceSigningCert(option._wBB());
+      SetForceSigningCert(option.GetBool());
     }
-    else if (option._Kxc("ReferenceHashAlgorithm")) {
-      if (option._ahB()) {
+    else if (option.Is("ReferenceHashAlgorithm")) {
+      if (option.IsQuery()) {
         return GetReferenceHashAlgorithm() ?? "";
       }
-      SetReferenceHashAlgorithm(option._nGB());
+      SetReferenceHashAlgorithm(option.GetValue());
     }
-    else if (option._Kxc("KeyEncryptionAlgorithm")) {
-      if (option._ahB()) {
+    else if (option.Is("KeyEncryptionAlgorithm")) {
+      if (option.IsQuery()) {
         return GetKeyEncryptionAlgorithm() ?? "";
       }
-      SetKeyEncryptionAlgorithm(option._nGB());
+      SetKeyEncryptionAlgorithm(option.GetValue());
     }
-    else if (option._Kxc("QuoteFilename")) {
-      if (option._ahB()) {
+    else if (option.Is("QuoteFilename")) {
+      if (option.IsQuery()) {
         return GetQuoteFilename().ToString() ?? "";
       }
-      SetQuoteFilename(option._wBB());
+      SetQuoteFilename(option.GetBool());
     }
-    else if (option._Kxc("WsseHeaderPayloadNodesCount")) {
-      if (option._ahB()) {
+    else if (option.Is("WsseHeaderPayloadNodesCount")) {
+      if (option.IsQuery()) {
         return string.Concat((object)GetWsseHeaderPayloadNodesCount()) ?? "";
       }
-      SetWsseHeaderPayloadNodesCount(option._6iD());
+      SetWsseHeaderPayloadNodesCount(option.GetInt());
     }
-    else if (option._Kxc("WsseHeaderPayloadNode")) {
-      int index = option._rAb();
-      if (option._ahB()) {
+    else if (option.Is("WsseHeaderPayloadNode")) {
+      int index = option.GetIndex();
+      if (option.IsQuery()) {
         return GetWsseHeaderPayloadNode(index) ?? "";
       }
-      SetWsseHeaderPayloadNode(index, option._nGB());
+      SetWsseHeaderPayloadNode(index, option.GetValue());
     }
-    else if (option._Kxc("PullRefToMessageId")) {
-      if (option._ahB()) {
+    else if (option.Is("PullRefToMessageId")) {
+      if (option.IsQuery()) {
         return GetPullRefToMessageId() ?? "";
       }
-      SetPullRefToMessageId(option._nGB());
+      SetPullRefToMessageId(option.GetValue());
     }
-    else if (option._Kxc("PullConversationId")) {
-      if (option._ahB()) {
+    else if (option.Is("PullConversationId")) {
+      if (option.IsQuery()) {
         return GetPullConversationId() ?? "";
       }
-      SetPullConversationId(option._nGB());
+      SetPullConversationId(option.GetValue());
     }
-    else if (option._Kxc("PullAgreementRef")) {
-      if (option._ahB()) {
+    else if (option.Is("PullAgreementRef")) {
+      if (option.IsQuery()) {
         return GetPullAgreementRef() ?? "";
       }
-      SetPullAgreementRef(option._nGB());
+      SetPullAgreementRef(option.GetValue());
     }
-    else if (option._Kxc("PullService")) {
-      if (option._ahB()) {
+    else if (option.Is("PullService")) {
+      if (option.IsQuery()) {
         return GetPullService() ?? "";
       }
-      SetPullService(option._nGB());
+      SetPullService(option.GetValue());
     }
-    else if (option._Kxc("PullServiceType")) {
-      if (option._ahB()) {
+    else if (option.Is("PullServiceType")) {
+      if (option.IsQuery()) {
         return GetPullServiceType() ?? "";
       }
-      SetPullServiceType(option._nGB());
+      SetPullServiceType(option.GetValue());
     }
-    else if (option._Kxc("PullAction")) {
-      if (option._ahB()) {
+    else if (option.Is("PullAction")) {
+      if (option.IsQuery()) {
         return GetPullAction() ?? "";
       }
-      SetPullAction(option._nGB());
+      SetPullAction(option.GetValue());
     }
-    else if (option._Kxc("ContentTransferEncoding")) {
-      if (option._ahB()) {
+    else if (option.Is("ContentTransferEncoding")) {
+      if (option.IsQuery()) {
         return string.Concat((object)GetContentTransferEncoding()) ?? "";
       }
-      SetContentTransferEncoding(option._6iD());
+      SetContentTransferEncoding(option.GetInt());
     }
-    else if (option._Kxc("SignerCACert")) {
-      if (option._ahB()) {
+    else if (option.Is("SignerCACert")) {
+      if (option.IsQuery()) {
         return "";
       }
-      string certificate = option._eb();
+      string certificate = option.GetValue();
       // A "+" prefix appends a CA certificate. Any other value replaces the whole list with that
       // certificate.
       if (certificate.StartsWith("+", StringComparison.Ordinal))
       {
-        signerCaCertificates.Add((object)StringUtil._3VA(certificate, 1));
+        signerCaCertificates.Add((object)StringUtil.Substring(certificate, 1));
       }
       else
       {
@@ -1152,42 +1152,42 @@ namespace Ibe200.Database {
         signerCaCertificates.Add((object)certificate);
       }
     }
-    else if (option._Kxc("VerifySignerCertChain")) {
-      if (option._ahB()) {
+    else if (option.Is("VerifySignerCertChain")) {
+      if (option.IsQuery()) {
         return verifySignerCertChain.ToString() ?? "";
       }
-      verifySignerCertChain = option._wBB();
+      verifySignerCertChain = option.GetBool();
     }
-    else if (option._Kxc("TTL")) {
-      if (option._ahB()) {
+    else if (option.Is("TTL")) {
+      if (option.IsQuery()) {
         return string.Concat((object)timestampTtl) ?? "";
       }
-      timestampTtl = option._6iD();
+      timestampTtl = option.GetInt();
     }
-    else if (option._Kxc("signTTL")) {
-      if (option._ahB()) {
+    else if (option.Is("signTTL")) {
+      if (option.IsQuery()) {
         return signTimestamp.ToString() ?? "";
       }
-      signTimestamp = option._wBB();
+      signTimestamp = option.GetBool();
     }
-    else if (option._Kxc("DebugSymmetricKey"))
+    else if (option.Is("DebugSymmetricKey"))
     {
-      debugOptions.Add((object)("DebugSymmetricKey=" + option._nGB()));
+      debugOptions.Add((object)("DebugSymmetricKey=" + option.GetValue()));
     }
-    else if (option._Kxc("EnableSendingSoap")) {
-      if (option._ahB()) {
+    else if (option.Is("EnableSendingSoap")) {
+      if (option.IsQuery()) {
         return enableSendingSoap.ToString() ?? "";
       }
-      enableSendingSoap = option._wBB();
+      enableSendingSoap = option.GetBool();
     }
-    else if (option._Kxc("FireEDILogInEvent") || option._Kxc("WriteLogFilesToEvent")) {
-      if (option._ahB()) {
+    else if (option.Is("FireEDILogInEvent") || option.Is("WriteLogFilesToEvent")) {
+      if (option.IsQuery()) {
         return writeLogToEvent.ToString() ?? "";
       }
-      writeLogToEvent = option._wBB();
+      writeLogToEvent = option.GetBool();
     }
     else {
-      return base.ProcessOption(option);
+      return base.ApplyProperty(option);
     }
     return "";
   }
@@ -1201,8 +1201,8 @@ namespace Ibe200.Database {
   protected internal virtual void ProcessPayloadParts() {
     // Payloads are copied out only when this parse actually found a UserMessage. Signal-only
     // messages skip the loop, but still go through duplicate tracking below.
-    for (int i = 0; userMessageReceived && i < PartInfos._zNE(); i++) {
-      MimeAttachment2 part = (MimeAttachment2)PartInfos._ikd(i);
+    for (int i = 0; userMessageReceived && i < PartInfos.Size(); i++) {
+      MimeAttachment2 part = (MimeAttachment2)PartInfos.Get(i);
       // Copying content into the part marks it dirty. The earlier flag is restored afterwards so
       // received parts are not treated as outgoing payloads by BuildUserMessage.
       bool wasDirty = part.IsDirty();
@@ -1211,10 +1211,10 @@ namespace Ibe200.Database {
       try {
         // Target choice: a caller-supplied alternate stream wins, then a file in TempDataDir, then
         // memory. Only streams opened here are closed in the finally block.
-        if (output == null && !StringUtil._DRA(GetTempDataDir()))
+        if (output == null && !StringUtil.IsNullOrEmpty(GetTempDataDir()))
         {
           FilePath directory = new FilePath(tempDataDir);
-          directory._NmE();
+          directory.MakeDirectories();
           string path = As2ReceiverControl.ResolveFilePath(tempDataDir, part.GetFileName(), "edi.data");
           part.SetContentTypeHeaderOnly(path);
           output = new FileOutputStream(path);
@@ -1231,24 +1231,24 @@ namespace Ibe200.Database {
         // An empty href or a "#" fragment means the payload is the SOAP body itself. A "cid:" href
         // points at a MIME attachment, with the 4-character prefix stripped before lookup. Any
         // other form is rejected.
-        if (StringUtil._DRA(contentId) || contentId.StartsWith("#", StringComparison.Ordinal)) {
+        if (StringUtil.IsNullOrEmpty(contentId) || contentId.StartsWith("#", StringComparison.Ordinal)) {
           byte[] body = SoapMessage.GetBodyBytes();
-          output._Pxd(body);
+          output.Write(body);
         }
         else if (contentId.StartsWith("cid:", StringComparison.Ordinal)) {
-          TempBackedBuffer buffer = SoapMessage.FindPartById(StringUtil._3VA(contentId, 4)).GetContentBuffer();
+          TempBackedBuffer buffer = SoapMessage.FindPartById(StringUtil.Substring(contentId, 4)).GetContentBuffer();
           buffer.Rewind();
           StreamHelper input = buffer.OpenReadStream();
-          if (!StringUtil._DRA(part.GetContentBase())) {
+          if (!StringUtil.IsNullOrEmpty(part.GetContentBase())) {
             // Only gzip is accepted as CompressionType, and a compressed part must also declare
             // its MimeType property (stored in ContentLocation by ParseUserMessage).
-            if (StringUtil._YKe(part.GetContentBase(), "application/gzip")) {
-              if (StringUtil._DRA(part.GetContentLocation())) {
+            if (StringUtil.EqualsIgnoreCase(part.GetContentBase(), "application/gzip")) {
+              if (StringUtil.IsNullOrEmpty(part.GetContentLocation())) {
                 throw new EngineException(1245, "MIME type of the payload is required.");
               }
               try {
                 GzipStream gzip = new GzipStream(input);
-                gzip._6b("");
+                gzip.SetFileName("");
                 input = gzip;
               }
               catch (System.Exception) {
@@ -1263,12 +1263,12 @@ namespace Ibe200.Database {
           while (true) {
             int read = 0;
             try {
-              read = input._SKE(chunk);
+              read = input.Read(chunk);
             }
             catch (EngineException readError) {
               // Read errors with codes 101 and 102 from the decompressing stream are reported as
               // bad gzip (code 1220). Other read errors propagate unchanged.
-              if (readError._55A() == 102 || readError._55A() == 101) {
+              if (readError.GetCode() == 102 || readError.GetCode() == 101) {
                 ThrowBadGzip();
               }
               else {
@@ -1278,28 +1278,28 @@ namespace Ibe200.Database {
             if (read <= 0) {
               break;
             }
-            output._qZd(chunk, 0, read);
+            output.Write(chunk, 0, read);
           }
         }
         else {
           throw new EngineException(1204, "Invalid part href: " + contentId);
         }
         if (inMemory) {
-          part.SetBytes(((MemoryOutputStream)output)._FsB());
+          part.SetBytes(((MemoryOutputStream)output).ToArray());
         }
         part.SetDirty(wasDirty);
       }
       catch (System.IO.IOException writeError) {
-        LogMessage(0, "Error writing to stream: " + EngineException._jNc(writeError));
-        throw new EngineException(774, "Error writing to stream: " + EngineException._jNc(writeError));
+        LogMessage(0, "Error writing to stream: " + EngineException.GetMessage(writeError));
+        throw new EngineException(774, "Error writing to stream: " + EngineException.GetMessage(writeError));
       }
       finally {
         if (ownsOutput && output != null) {
           try {
-            output._lH();
+            output.Close();
           }
           catch (System.IO.IOException closeError) {
-            LogMessage(0, "Error closing stream: " + EngineException._jNc(closeError));
+            LogMessage(0, "Error closing stream: " + EngineException.GetMessage(closeError));
           }
         }
       }
@@ -1307,13 +1307,13 @@ namespace Ibe200.Database {
     // After a successful parse the id files are created, so a later ParseRequest for the same id
     // finds them and logs a duplicate. A creation failure (result other than 0) is only logged.
     if (detectDuplicates) {
-      if (!StringUtil._DRA(MessageId) && CheckDuplicateFile(true, "messageId", SoapMessage.GetRootSoapText()) != 0) {
+      if (!StringUtil.IsNullOrEmpty(MessageId) && CheckDuplicateFile(true, "messageId", SoapMessage.GetRootSoapText()) != 0) {
         LogMessage(0, "Creation of message id file failed for: " + MessageId);
       }
-      if (!StringUtil._DRA(PullMessageId) && CheckDuplicateFile(true, "pullMessageId", SoapMessage.GetRootSoapText()) != 0) {
+      if (!StringUtil.IsNullOrEmpty(PullMessageId) && CheckDuplicateFile(true, "pullMessageId", SoapMessage.GetRootSoapText()) != 0) {
         LogMessage(0, "Creation of message id file failed for: " + PullMessageId);
       }
-      if (!StringUtil._DRA(ReceiptMessageId) && CheckDuplicateFile(true, "receiptMessageId", SoapMessage.GetRootSoapText()) != 0) {
+      if (!StringUtil.IsNullOrEmpty(ReceiptMessageId) && CheckDuplicateFile(true, "receiptMessageId", SoapMessage.GetRootSoapText()) != 0) {
         LogMessage(0, "Creation of message id file failed for: " + ReceiptMessageId);
       }
     }
@@ -1328,12 +1328,12 @@ namespace Ibe200.Database {
         string soapText = SoapMessage.GetRootSoapText();
         TextBuffer securityPaths = new TextBuffer();
         SoapMessage.CopySecurityHeaderXpaths(securityPaths);
-        CreateReceiptWithSecurity(MessageId, soapText, securityPaths._Aac());
+        CreateReceiptWithSecurity(MessageId, soapText, securityPaths.GetValue());
       }
     }
 
-    for (int i = 0; i < Errors._zNE(); i++) {
-      LogMessage(0, Errors._ikd(i).ToString());
+    for (int i = 0; i < Errors.Size(); i++) {
+      LogMessage(0, Errors.Get(i).ToString());
     }
   }
 
@@ -1349,38 +1349,38 @@ namespace Ibe200.Database {
   }
 
   protected internal void ThrowOnReceiveErrors(string refToMessageId) {
-    if (Errors != null && Errors._zNE() > 0) {
+    if (Errors != null && Errors.Size() > 0) {
       string message = "";
-      for (int i = 0; i < Errors._zNE(); i++) {
-        ErrorInfo error = (ErrorInfo)Errors._ikd(i);
+      for (int i = 0; i < Errors.Size(); i++) {
+        ErrorInfo error = (ErrorInfo)Errors.Get(i);
         string text = error.ToString();
         ReportError(1213, text);
         LogMessage(0, "Receive error: " + text);
         // An error counts toward the thrown message when no reference id is given, when the error
         // refers to that id, or when it is the only error. Every error is still reported and
         // logged whether or not it counts.
-        if (StringUtil._DRA(refToMessageId) || refToMessageId.Equals(error.GetDetail()) || Errors._zNE() == 1) {
+        if (StringUtil.IsNullOrEmpty(refToMessageId) || refToMessageId.Equals(error.GetDetail()) || Errors.Size() == 1) {
           // With AllowWarnings set, warning-severity errors are reported but do not cause the
           // exception.
           if (!allowWarnings || error.GetSeverity() != SeverityWarning) {
-            if (!StringUtil._DRA(message)) {
-              message += _yNb;
+            if (!StringUtil.IsNullOrEmpty(message)) {
+              message += CrLf;
             }
             message += text;
           }
         }
       }
-      if (!StringUtil._DRA(message)) {
+      if (!StringUtil.IsNullOrEmpty(message)) {
         throw new EngineException(1213, message);
       }
     }
   }
 
-  protected internal override void ResetState() {
-    base.ResetState();
+  protected internal virtual void ResetState() {
+    base.Reset();
     ReceiveState = 0;
     InputStream = null;
-    dataBytes = ProcessorBase._RGA;
+    dataBytes = ProcessorBase.EmptyBytes;
     MessageId = "";
     UserMessageId = "";
     messageIdAssigned = false;
@@ -1459,21 +1459,21 @@ namespace Ibe200.Database {
   /// added as a signed header at the end.
   /// </summary>
   protected internal WsSecurityMessageBuilder BuildSoapRequest(string userRefToMessageId, string receiptRefToMessageId, string receiptXml, bool includePullRequest, bool includeUserMessage) {
-    SoapXmlWriter writer = new SoapXmlWriter(this, _Pd);
-    writer._ThA("");
-    writer._eNE("");
-    writer._QBE(ebPrefix + ":Messaging", EbmsNamespaceUri);
+    SoapXmlWriter writer = new SoapXmlWriter(this, syncRoot);
+    writer.SetIndent("");
+    writer.SetNewLine("");
+    writer.StartElement(ebPrefix + ":Messaging", EbmsNamespaceUri);
     string messagingId = XmlSecurityUtil.GenerateIdentifier();
-    writer._5bE("wsu:Id", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd", messagingId);
-    if (StringUtil._DRA(soapPrefix)) {
+    writer.WriteAttribute("wsu:Id", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd", messagingId);
+    if (StringUtil.IsNullOrEmpty(soapPrefix)) {
       SetSoapPrefix("soapenv");
     }
     // The mustUnderstand attribute and the builder always use SOAP 1.2, whatever the configured
     // prefix.
     int soapVersion = 2;
     string soapNamespace = "http://www.w3.org/2003/05/soap-envelope";
-    writer._5bE(soapPrefix + ":mustUnderstand", soapNamespace, "true");
-    WsSecurityMessageBuilder builder = new WsSecurityMessageBuilder(this, _Pd);
+    writer.WriteAttribute(soapPrefix + ":mustUnderstand", soapNamespace, "true");
+    WsSecurityMessageBuilder builder = new WsSecurityMessageBuilder(this, syncRoot);
     builder.SetInclusiveNamespacesPrefixes(ebPrefix);
     builder.SetSecurityActor("ebms");
     builder.SetDebugLog(Transport);
@@ -1500,10 +1500,10 @@ namespace Ibe200.Database {
     builder.SetBuildInclusiveNamespaces(GetBuildInclusiveNamespaces());
     builder.SetNormalizeIssuerSubject(GetNormalizeIssuerSubject());
     builder.SetSignerFallbackEnabled(GetForceSigningCert());
-    if (extraCertificates != null && extraCertificates._zNE() > 0) {
+    if (extraCertificates != null && extraCertificates.Size() > 0) {
       builder.SetEncryptionCertificates(extraCertificates);
     }
-    builder.SetIncludeUsernameToken(!StringUtil._DRA(GetCertificateThumbprint()));
+    builder.SetIncludeUsernameToken(!StringUtil.IsNullOrEmpty(GetCertificateThumbprint()));
     builder.SetUsernameValue(GetCertificateThumbprint());
     builder.SetUsernamePassword(GetCertificateSubject());
     builder.SetPasswordType(GetReferenceIdMode());
@@ -1521,14 +1521,14 @@ namespace Ibe200.Database {
         BuildUserMessage(writer, builder, userRefToMessageId);
       }
       catch (System.Exception ex) {
-        string message = "Could not build user message: " + EngineException._jNc(ex);
+        string message = "Could not build user message: " + EngineException.GetMessage(ex);
         LogMessage(0, message);
         throw new EngineException(1206, message);
       }
     }
     // A receipt signal gets its own fresh MessageId and timestamp. The UserMessage id is not
     // reused.
-    if (!StringUtil._DRA(receiptXml)) {
+    if (!StringUtil.IsNullOrEmpty(receiptXml)) {
       ReceiptMessageId = GenerateMessageId();
       ReceiptTimestamp = GenerateTimestamp();
       WriteSignalMessage(writer, receiptXml, ReceiptMessageId, ReceiptTimestamp, receiptRefToMessageId, false);
@@ -1538,71 +1538,71 @@ namespace Ibe200.Database {
       // own SignalMessage. Only non-empty pull fields are written, and the type attribute of
       // Service only when a service is present.
       SoapXmlWriter pullWriter = new SoapXmlWriter(null, new object());
-      pullWriter._eNE("");
-      pullWriter._ThA("");
+      pullWriter.SetNewLine("");
+      pullWriter.SetIndent("");
       MemoryOutputStream pullOutput = new MemoryOutputStream();
-      pullWriter._nzB(pullOutput);
-      pullWriter._QBE(ebPrefix + ":PullRequest", EbmsNamespaceUri);
-      if (!StringUtil._DRA(Mpc)) {
-        pullWriter._5bE("mpc", "", Mpc);
+      pullWriter.SetOutputStream(pullOutput);
+      pullWriter.StartElement(ebPrefix + ":PullRequest", EbmsNamespaceUri);
+      if (!StringUtil.IsNullOrEmpty(Mpc)) {
+        pullWriter.WriteAttribute("mpc", "", Mpc);
       }
-      if (!StringUtil._DRA(PullRefToMessageId)) {
-        pullWriter._QBE(ebPrefix + ":RefToMessageId", EbmsNamespaceUri);
-        pullWriter._jhe(PullRefToMessageId);
-        pullWriter._CqD();
+      if (!StringUtil.IsNullOrEmpty(PullRefToMessageId)) {
+        pullWriter.StartElement(ebPrefix + ":RefToMessageId", EbmsNamespaceUri);
+        pullWriter.WriteText(PullRefToMessageId);
+        pullWriter.EndElement();
       }
-      if (!StringUtil._DRA(PullConversationId)) {
-        pullWriter._QBE(ebPrefix + ":ConversationId", EbmsNamespaceUri);
-        pullWriter._jhe(PullConversationId);
-        pullWriter._CqD();
+      if (!StringUtil.IsNullOrEmpty(PullConversationId)) {
+        pullWriter.StartElement(ebPrefix + ":ConversationId", EbmsNamespaceUri);
+        pullWriter.WriteText(PullConversationId);
+        pullWriter.EndElement();
       }
-      if (!StringUtil._DRA(PullAgreementRef)) {
-        pullWriter._QBE(ebPrefix + ":AgreementRef", EbmsNamespaceUri);
-        pullWriter._jhe(PullAgreementRef);
-        pullWriter._CqD();
+      if (!StringUtil.IsNullOrEmpty(PullAgreementRef)) {
+        pullWriter.StartElement(ebPrefix + ":AgreementRef", EbmsNamespaceUri);
+        pullWriter.WriteText(PullAgreementRef);
+        pullWriter.EndElement();
       }
-      if (!StringUtil._DRA(PullService)) {
-        pullWriter._QBE(ebPrefix + ":Service", EbmsNamespaceUri);
-        if (!StringUtil._DRA(PullServiceType)) {
-          pullWriter._5bE("type", "", PullServiceType);
+      if (!StringUtil.IsNullOrEmpty(PullService)) {
+        pullWriter.StartElement(ebPrefix + ":Service", EbmsNamespaceUri);
+        if (!StringUtil.IsNullOrEmpty(PullServiceType)) {
+          pullWriter.WriteAttribute("type", "", PullServiceType);
         }
-        pullWriter._jhe(PullService);
-        pullWriter._CqD();
+        pullWriter.WriteText(PullService);
+        pullWriter.EndElement();
       }
-      if (!StringUtil._DRA(PullAction)) {
-        pullWriter._QBE(ebPrefix + ":Action", EbmsNamespaceUri);
-        pullWriter._jhe(PullAction);
-        pullWriter._CqD();
+      if (!StringUtil.IsNullOrEmpty(PullAction)) {
+        pullWriter.StartElement(ebPrefix + ":Action", EbmsNamespaceUri);
+        pullWriter.WriteText(PullAction);
+        pullWriter.EndElement();
       }
-      pullWriter._CqD();
-      pullWriter._UWC();
-      pullWriter._Bie();
+      pullWriter.EndElement();
+      pullWriter.Flush();
+      pullWriter.Close();
       PullMessageId = GenerateMessageId();
       PullTimestamp = GenerateTimestamp();
-      string pullXml = StringUtil._X1e(pullOutput._FsB());
+      string pullXml = StringUtil.GetString(pullOutput.ToArray());
       WriteSignalMessage(writer, pullXml, PullMessageId, PullTimestamp, "", false);
     }
     // Errors that were already written or that came from parsing are disabled, so they are dropped
     // here and never echoed back to the peer.
     RemoveNonReportableErrors();
-    if (Errors._zNE() > 0) {
+    if (Errors.Size() > 0) {
       ErrorMessageId = GenerateMessageId();
       ErrorTimestamp = GenerateTimestamp();
       // The error signal's RefToMessageId is set only when every error names the same non-empty
       // message. One blank or differing detail clears it. For example, details "A","A" give "A",
       // while "A","B" give an empty value.
-      string errorRef = ((ErrorInfo)Errors._ikd(0)).GetDetail();
-      for (int i = 1; i < Errors._zNE(); i++) {
-        string detail = ((ErrorInfo)Errors._ikd(i)).GetDetail();
-        if (StringUtil._DRA(detail) || !detail.Equals(errorRef)) {
+      string errorRef = ((ErrorInfo)Errors.Get(0)).GetDetail();
+      for (int i = 1; i < Errors.Size(); i++) {
+        string detail = ((ErrorInfo)Errors.Get(i)).GetDetail();
+        if (StringUtil.IsNullOrEmpty(detail) || !detail.Equals(errorRef)) {
           errorRef = "";
           break;
         }
       }
       WriteSignalMessage(writer, "", ErrorMessageId, ErrorTimestamp, errorRef, true);
     }
-    writer._Bie();
-    string header = StringUtil._TIe(writer._qL());
+    writer.Close();
+    string header = StringUtil.GetString(writer.ToArray());
     builder.AddExtraHeader(header);
     // The Messaging header is registered by its wsu:Id so the builder covers it with the
     // signature.
@@ -1616,10 +1616,10 @@ namespace Ibe200.Database {
     SoapMessage.SetSecurityActor("ebms");
     SoapMessage.SetDebugFilter(GetLogOptions());
     SoapMessage.SetDebugLevel(GetLogLevel());
-    if (debugOptions._zNE() > 0) {
-      for (int i = 0; i < debugOptions._zNE(); i++) {
-        string option = debugOptions._dCD(i).ToString();
-        SoapMessage._s5E(option);
+    if (debugOptions.Size() > 0) {
+      for (int i = 0; i < debugOptions.Size(); i++) {
+        string option = debugOptions.Get(i).ToString();
+        SoapMessage.Config(option);
       }
     }
     SoapMessage.ParseMimeContentType(GetTextData());
@@ -1631,7 +1631,7 @@ namespace Ibe200.Database {
     catch (System.Exception ex) {
       if (ownsInputStream && InputStream != null) {
         try {
-          InputStream._lH();
+          InputStream.Close();
         }
         catch (System.Exception) {
         }
@@ -1646,12 +1646,12 @@ namespace Ibe200.Database {
         invalid = false;
       }
       else if (ReplyMode == TransportSmtp) {
-        invalid = SoapMessage.GetRootSoapText().Length > 0 && !StringUtil._YKe(SoapMessage.GetRootSoapText(), "200 OK");
+        invalid = SoapMessage.GetRootSoapText().Length > 0 && !StringUtil.EqualsIgnoreCase(SoapMessage.GetRootSoapText(), "200 OK");
       }
       if (invalid) {
-        LogMessage(0, "Invalid eb message (Unexpected data). " + EngineException._jNc(ex));
+        LogMessage(0, "Invalid eb message (Unexpected data). " + EngineException.GetMessage(ex));
         AddProcessingError(1201);
-        throw new EngineException(1201, "Invalid eb message (Unexpected data). " + EngineException._jNc(ex));
+        throw new EngineException(1201, "Invalid eb message (Unexpected data). " + EngineException.GetMessage(ex));
       }
     }
     // A 1201 error from the header parse is deferred. The state still advances so ParseRequest can
@@ -1662,13 +1662,13 @@ namespace Ibe200.Database {
       ReceiveState = ChunkModeSmall;
     }
     catch (EngineException error) {
-      if (error._55A() == 1201) {
+      if (error.GetCode() == 1201) {
         ReceiveState = ChunkModeSmall;
         PendingError = error;
       }
       else {
-        if (error._55A() == 1246 || error._55A() == 1247) {
-          throw new EngineException(1201, error._WZD());
+        if (error.GetCode() == 1246 || error.GetCode() == 1247) {
+          throw new EngineException(1201, error.GetDescription());
         }
         throw error;
       }
@@ -1682,40 +1682,40 @@ namespace Ibe200.Database {
       // Receive results from an earlier message are cleared only when a header is present. A
       // response with no extra header keeps the previous values.
       ResetReceiveState();
-      ElementTree tree = new ElementTree(this, _Pd);
-      tree._eBA(true);
+      ElementTree tree = new ElementTree(this, syncRoot);
+      tree.SetIgnorePrefixes(true);
       // The extra headers are wrapped in a synthetic root so that /Header/Messaging can be
       // addressed. If Messaging is not among them, the full envelope is searched instead.
-      tree._H5e("<Header>" + headerXml + "</Header>");
-      if (!tree._dMC("/Header/Messaging")) {
-        tree._8yc();
-        tree._H5e(SoapMessage.GetRootSoapText());
-        if (tree._dMC("/Envelope/Header/Messaging")) {
-          tree._2qd("/Envelope/Header/Messaging");
+      tree.SetInputData("<Header>" + headerXml + "</Header>");
+      if (!tree.Exists("/Header/Messaging")) {
+        tree.Reset();
+        tree.SetInputData(SoapMessage.GetRootSoapText());
+        if (tree.Exists("/Envelope/Header/Messaging")) {
+          tree.SetXPath("/Envelope/Header/Messaging");
         }
         else {
           throw new EngineException(1201, "There is no ebXML Messaging element.");
         }
       }
       else {
-        tree._2qd("/Header/Messaging");
+        tree.SetXPath("/Header/Messaging");
       }
       // The prefix actually used by the peer is adopted for replies, falling back to the default
       // "eb3" when the element has none.
-      ebPrefix = tree._o4c();
-      if (StringUtil._DRA(ebPrefix)) {
+      ebPrefix = tree.GetPrefix();
+      if (StringUtil.IsNullOrEmpty(ebPrefix)) {
         ebPrefix = DefaultEbPrefix;
       }
-      ObjectList children = tree._Jac();
+      ObjectList children = tree.GetChildren();
       // Signal indices are 1-based and count only SignalMessage siblings, which matches the XPath
       // positional predicate used in BuildReceiptSignal.
       int signalIndex = 0;
-      for (int i = 0; i < children._zNE(); i++) {
-        XmlNode child = (XmlNode)children._ikd(i);
-        if (child._Adb("UserMessage")) {
+      for (int i = 0; i < children.Size(); i++) {
+        XmlNode child = (XmlNode)children.Get(i);
+        if (child.IsNamed("UserMessage")) {
           ParseUserMessage(tree, child);
         }
-        else if (child._Adb("SignalMessage")) {
+        else if (child.IsNamed("SignalMessage")) {
           signalIndex++;
           ParseSignalMessage(tree, child, signalIndex);
         }
@@ -1731,7 +1731,7 @@ namespace Ibe200.Database {
       return;
     }
     if (detectDuplicates) {
-      if (StringUtil._DRA(GetLogDirectory())) {
+      if (StringUtil.IsNullOrEmpty(GetLogDirectory())) {
         string message = "LogDirectory must be set if DetectDuplicates is enabled.";
         LogMessage(0, message);
         AddProcessingError(1218);
@@ -1739,15 +1739,15 @@ namespace Ibe200.Database {
       }
       // Duplicates are detected here but only logged. Processing continues, and no error signal is
       // added.
-      if (!StringUtil._DRA(MessageId) && CheckDuplicateFile(false, "messageId", SoapMessage.GetRootSoapText()) == 1) {
+      if (!StringUtil.IsNullOrEmpty(MessageId) && CheckDuplicateFile(false, "messageId", SoapMessage.GetRootSoapText()) == 1) {
         string duplicateMessage = "Duplicate message detected with Id: " + MessageId;
         LogMessage(0, duplicateMessage);
       }
-      if (!StringUtil._DRA(PullMessageId) && CheckDuplicateFile(false, "pullMessageId", SoapMessage.GetRootSoapText()) == 1) {
+      if (!StringUtil.IsNullOrEmpty(PullMessageId) && CheckDuplicateFile(false, "pullMessageId", SoapMessage.GetRootSoapText()) == 1) {
         string duplicatePull = "Duplicate message detected with Id: " + PullMessageId;
         LogMessage(0, duplicatePull);
       }
-      if (!StringUtil._DRA(ReceiptMessageId) && CheckDuplicateFile(false, "receiptMessageId", SoapMessage.GetRootSoapText()) == 1) {
+      if (!StringUtil.IsNullOrEmpty(ReceiptMessageId) && CheckDuplicateFile(false, "receiptMessageId", SoapMessage.GetRootSoapText()) == 1) {
         string duplicateReceipt = "Duplicate message detected with Id: " + ReceiptMessageId;
         LogMessage(0, duplicateReceipt);
       }
@@ -1773,13 +1773,13 @@ namespace Ibe200.Database {
       }
     }
     catch (EngineException error) {
-      AddProcessingError(error._55A());
+      AddProcessingError(error.GetCode());
       throw error;
     }
     finally {
       if (ownsInputStream && InputStream != null) {
         try {
-          InputStream._lH();
+          InputStream.Close();
         }
         catch (System.Exception) {
         }
@@ -1815,7 +1815,7 @@ namespace Ibe200.Database {
       ProcessPayloadParts();
     }
     catch (EngineException error) {
-      AddProcessingError(error._55A());
+      AddProcessingError(error.GetCode());
       throw error;
     }
     LogMessage(1, "Finished parsing eb message.");
@@ -1846,11 +1846,11 @@ namespace Ibe200.Database {
     userMessageReceived = true;
     LogMessage(2, "Found UserMessage element.");
     messageFlags |= MessageFlagUserMessage;
-    if (!StringUtil._DRA(Mpc)) {
+    if (!StringUtil.IsNullOrEmpty(Mpc)) {
       string mpc = GetAttributeValue(userMessage, "mpc", true);
       // A differing MPC in the response is logged, and the received value replaces the configured
       // one.
-      if (!StringUtil._YKe(Mpc, mpc)) {
+      if (!StringUtil.EqualsIgnoreCase(Mpc, mpc)) {
         string message = "The MPC in the response does not match the MPC in the request: expected: " + Mpc + ", but was: " + mpc;
         LogMessage(0, message);
         SetMpc(mpc);
@@ -1859,9 +1859,9 @@ namespace Ibe200.Database {
     XmlNode partyInfo = null;
     XmlNode messageInfo = null;
     XmlNode collaborationInfo = null;
-    for (int i = 0; i < userMessage._k6b(); i++) {
-      XmlNode child = userMessage._u1b(i);
-      if (child._Adb("MessageInfo")) {
+    for (int i = 0; i < userMessage.GetChildCount(); i++) {
+      XmlNode child = userMessage.GetChild(i);
+      if (child.IsNamed("MessageInfo")) {
         LogMessage(2, "Found MessageInfo element.");
         if (messageInfo != null) {
           string message = "Invalid eb message (MessageInfo element can only occur once).";
@@ -1878,11 +1878,11 @@ namespace Ibe200.Database {
         Timestamp = GetElementText(child, "Timestamp", true);
         RefToMessageId = GetElementText(child, "RefToMessageId", false);
         LogMessage(2, "\tMessageId: " + MessageId + ", Timestamp: " + Timestamp);
-        if (!StringUtil._DRA(RefToMessageId)) {
+        if (!StringUtil.IsNullOrEmpty(RefToMessageId)) {
           LogMessage(2, "\tRefToMessageId: " + RefToMessageId);
         }
       }
-      else if (child._Adb("PartyInfo")) {
+      else if (child.IsNamed("PartyInfo")) {
         LogMessage(2, "Found PartyInfo element.");
         if (partyInfo != null) {
           string message = "Invalid eb message (PartyInfo element can only occur once).";
@@ -1893,9 +1893,9 @@ namespace Ibe200.Database {
         partyInfo = child;
         XmlNode from = null;
         XmlNode to = null;
-        for (int j = 0; j < partyInfo._k6b(); j++) {
-          XmlNode party = partyInfo._u1b(j);
-          if (party._Adb("From")) {
+        for (int j = 0; j < partyInfo.GetChildCount(); j++) {
+          XmlNode party = partyInfo.GetChild(j);
+          if (party.IsNamed("From")) {
             if (from != null) {
               string message = "Invalid eb message (From element can only occur once).";
               LogMessage(0, message);
@@ -1907,15 +1907,15 @@ namespace Ibe200.Database {
             from = party;
             LogMessage(2, "Found From element in PartyInfo.");
             FromParty.SetRole(GetElementText(from, "Role", true));
-            for (int k = 0; k < from._k6b(); k++) {
-              XmlNode partyId = from._u1b(k);
-              if (partyId._Adb("PartyId")) {
-                FromParty.AddPartyId(partyId._eQC(), GetAttributeValue(partyId, "type", false));
+            for (int k = 0; k < from.GetChildCount(); k++) {
+              XmlNode partyId = from.GetChild(k);
+              if (partyId.IsNamed("PartyId")) {
+                FromParty.AddPartyId(partyId.GetText(), GetAttributeValue(partyId, "type", false));
               }
             }
             LogMessage(2, "\tPartyId: " + FromParty.GetPrimaryPartyId() + ", Role: " + FromParty.GetRole() + ", @type: " + FromParty.GetPrimaryPartyType());
           }
-          else if (party._Adb("To")) {
+          else if (party.IsNamed("To")) {
             if (to != null) {
               string message = "Invalid eb message (To element can only occur once).";
               LogMessage(0, message);
@@ -1925,16 +1925,16 @@ namespace Ibe200.Database {
             to = party;
             LogMessage(2, "Found To element in PartyInfo.");
             ToParty.SetRole(GetElementText(to, "Role", true));
-            for (int k = 0; k < to._k6b(); k++) {
-              XmlNode partyId = to._u1b(k);
-              if (partyId._Adb("PartyId")) {
-                ToParty.AddPartyId(partyId._eQC(), GetAttributeValue(partyId, "type", false));
+            for (int k = 0; k < to.GetChildCount(); k++) {
+              XmlNode partyId = to.GetChild(k);
+              if (partyId.IsNamed("PartyId")) {
+                ToParty.AddPartyId(partyId.GetText(), GetAttributeValue(partyId, "type", false));
               }
             }
             LogMessage(2, "\tPartyId: " + ToParty.GetPrimaryPartyId() + ", Role: " + ToParty.GetRole() + ", @type: " + ToParty.GetPrimaryPartyType());
           }
           else {
-            string message = "Invalid eb message (unexpected element: " + party._GnA() + ").";
+            string message = "Invalid eb message (unexpected element: " + party.GetName() + ").";
             LogMessage(0, message);
             AddProcessingError(1201);
             throw new EngineException(1201, message);
@@ -1954,7 +1954,7 @@ namespace Ibe200.Database {
         }
         UpdateLogForFromParty();
       }
-      else if (child._Adb("CollaborationInfo")) {
+      else if (child.IsNamed("CollaborationInfo")) {
         LogMessage(2, "Found CollaborationInfo element.");
         if (collaborationInfo != null) {
           string message = "Invalid eb message (CollaborationInfo element can only occur once).";
@@ -1966,14 +1966,14 @@ namespace Ibe200.Database {
         XmlNode agreementRef = GetChildElement(collaborationInfo, "AgreementRef", false);
         if (agreementRef != null) {
           LogMessage(2, "Found AgreementRef element.");
-          AgreementRef = agreementRef._eQC();
+          AgreementRef = agreementRef.GetText();
           AgreementRefType = GetAttributeValue(agreementRef, "type", false);
           AgreementRefPmode = GetAttributeValue(agreementRef, "pmode", false);
           LogMessage(2, "\tAgreementRef: " + AgreementRef + ", @type: " + AgreementRefType + ", @pmode: " + AgreementRefPmode);
         }
         XmlNode service = GetChildElement(child, "Service", true);
         LogMessage(2, "Found Service element.");
-        ServiceName = service._eQC();
+        ServiceName = service.GetText();
         ServiceType = GetAttributeValue(service, "type", false);
         LogMessage(2, "\tService: " + ServiceName + ", @type: " + ServiceType);
         Action = GetElementText(child, "Action", true);
@@ -1983,23 +1983,23 @@ namespace Ibe200.Database {
         LogMessage(2, "Found ConversationId element.");
         LogMessage(2, "\tConversationId: " + ConversationId);
       }
-      else if (child._Adb("MessageProperties")) {
+      else if (child.IsNamed("MessageProperties")) {
         LogMessage(2, "Found MessageProperties element.");
-        for (int j = 0; j < child._k6b(); j++) {
-          XmlNode property = child._u1b(j);
-          if (property._Adb("Property")) {
+        for (int j = 0; j < child.GetChildCount(); j++) {
+          XmlNode property = child.GetChild(j);
+          if (property.IsNamed("Property")) {
             LogMessage(2, "Found Property element.");
-            NamedProperty namedProperty = new NamedProperty(GetAttributeValue(property, "name", true), property._eQC(), GetAttributeValue(property, "type", false));
+            NamedProperty namedProperty = new NamedProperty(GetAttributeValue(property, "name", true), property.GetText(), GetAttributeValue(property, "type", false));
             MessageProperties.Add((object)namedProperty);
             LogMessage(2, "\tName: " + namedProperty.GetName() + ", Value: " + namedProperty.GetValue() + ", @type: " + namedProperty.GetPrefix());
           }
         }
       }
-      else if (child._Adb("PayloadInfo")) {
+      else if (child.IsNamed("PayloadInfo")) {
         LogMessage(2, "Found PayloadInfo element.");
-        for (int j = 0; j < child._k6b(); j++) {
-          XmlNode partInfo = child._u1b(j);
-          if (partInfo._Adb("PartInfo")) {
+        for (int j = 0; j < child.GetChildCount(); j++) {
+          XmlNode partInfo = child.GetChild(j);
+          if (partInfo.IsNamed("PartInfo")) {
             LogMessage(2, "Found PartInfo element.");
             MimeAttachment2 part = new MimeAttachment2();
             string href = GetAttributeValue(partInfo, "href", false);
@@ -2010,12 +2010,12 @@ namespace Ibe200.Database {
             XmlNode partProperties = GetChildElement(partInfo, "PartProperties", false);
             if (partProperties != null) {
               LogMessage(2, "Found PartProperties element.");
-              for (int k = 0; k < partProperties._k6b(); k++) {
-                XmlNode property = partProperties._u1b(k);
-                if (property._Adb("Property")) {
+              for (int k = 0; k < partProperties.GetChildCount(); k++) {
+                XmlNode property = partProperties.GetChild(k);
+                if (property.IsNamed("Property")) {
                   LogMessage(2, "Found Property element.");
                   string name = GetAttributeValue(property, "name", true);
-                  string value = property._eQC();
+                  string value = property.GetText();
                   LogMessage(2, "\tName: " + name + ", Value: " + value);
                   // MimeType is stored both as the media type and in ContentLocation, which the
                   // gzip check in ProcessPayloadParts relies on. The property whose name matches
@@ -2042,7 +2042,7 @@ namespace Ibe200.Database {
               }
             }
             MimeAttachment mimePart = null;
-            if (StringUtil._DRA(href) || href.StartsWith("#", StringComparison.Ordinal)) {
+            if (StringUtil.IsNullOrEmpty(href) || href.StartsWith("#", StringComparison.Ordinal)) {
               mimePart = SoapMessage.GetCurrentBodyPart();
             }
             else if (part.GetContentId().StartsWith("cid:", StringComparison.Ordinal)) {
@@ -2054,8 +2054,8 @@ namespace Ibe200.Database {
               if (!hasMimeType) {
                 TextBuffer contentType = new TextBuffer();
                 mimePart.CopyContentTypeTo(contentType);
-                if (contentType._MYd() > 0) {
-                  part.SetMediaType(contentType._Aac());
+                if (contentType.GetLength() > 0) {
+                  part.SetMediaType(contentType.GetValue());
                 }
               }
               if (!hasFileName) {
@@ -2065,13 +2065,13 @@ namespace Ibe200.Database {
                 mimePart.CopyFileNameTo(fileName);
                 // The attachment name is preferred. The MIME file name is used only when there is
                 // no attachment name.
-                if (attachmentName._MYd() <= 0) {
+                if (attachmentName.GetLength() <= 0) {
                   attachmentName = fileName;
                 }
-                if (attachmentName._MYd() > 0) {
-                  part.SetFileName(attachmentName._Aac());
-                  part.SetContentName(fileName._Aac());
-                  part.SetContentTypeHeaderOnly(fileName._Aac());
+                if (attachmentName.GetLength() > 0) {
+                  part.SetFileName(attachmentName.GetValue());
+                  part.SetContentName(fileName.GetValue());
+                  part.SetContentTypeHeaderOnly(fileName.GetValue());
                 }
               }
             }
@@ -2081,7 +2081,7 @@ namespace Ibe200.Database {
         }
       }
       else {
-        LogMessage(2, "Unknown element " + child._GnA());
+        LogMessage(2, "Unknown element " + child.GetName());
       }
     }
     if (partyInfo == null) {
@@ -2106,23 +2106,23 @@ namespace Ibe200.Database {
 
   private void ParsePullRequest(ElementTree tree, XmlNode pullRequest) {
     Mpc = XmlSecurityUtil.GetAttributeValue(pullRequest, "mpc");
-    for (int i = 0; i < pullRequest._k6b(); i++) {
-      XmlNode child = pullRequest._u1b(i);
-      if (child._Adb("RefToMessageId")) {
-        PullRefToMessageId = child._eQC();
+    for (int i = 0; i < pullRequest.GetChildCount(); i++) {
+      XmlNode child = pullRequest.GetChild(i);
+      if (child.IsNamed("RefToMessageId")) {
+        PullRefToMessageId = child.GetText();
       }
-      else if (child._Adb("ConversationId")) {
-        PullConversationId = child._eQC();
+      else if (child.IsNamed("ConversationId")) {
+        PullConversationId = child.GetText();
       }
-      else if (child._Adb("AgreementRef")) {
-        PullAgreementRef = child._eQC();
+      else if (child.IsNamed("AgreementRef")) {
+        PullAgreementRef = child.GetText();
       }
-      else if (child._Adb("Service")) {
-        PullService = child._eQC();
+      else if (child.IsNamed("Service")) {
+        PullService = child.GetText();
         PullServiceType = XmlSecurityUtil.GetAttributeValue(child, "type");
       }
-      else if (child._Adb("Action")) {
-        PullAction = child._eQC();
+      else if (child.IsNamed("Action")) {
+        PullAction = child.GetText();
       }
     }
   }
@@ -2138,7 +2138,7 @@ namespace Ibe200.Database {
       SignalResponse.SetCode(XmlSecurityUtil.TransformXmlEnvelope(SoapMessage.GetRootSoapText(), "/Envelope/Header/Messaging/SignalMessage[" + signalIndex + "]/Receipt[" + receiptIndex + "]", "http://www.w3.org/2001/10/xml-exc-c14n#", ""));
     }
     else {
-      SignalResponse.SetCode(tree._WLD(receipt._29B, receipt._pTD));
+      SignalResponse.SetCode(tree.GetSourceText(receipt.StartOffset, receipt.EndOffset));
     }
     return SignalResponse;
   }
@@ -2230,179 +2230,179 @@ namespace Ibe200.Database {
   }
 
   private void WriteError(SoapXmlWriter writer, ErrorInfo error) {
-    writer._QBE(ebPrefix + ":Error", EbmsNamespaceUri);
-    writer._5bE("errorCode", "", error.GetErrorCode());
-    writer._5bE("severity", "", SeverityName(error.GetSeverity()));
-    if (!StringUtil._DRA(error.GetProtocol())) {
-      writer._5bE("origin", "", error.GetProtocol());
+    writer.StartElement(ebPrefix + ":Error", EbmsNamespaceUri);
+    writer.WriteAttribute("errorCode", "", error.GetErrorCode());
+    writer.WriteAttribute("severity", "", SeverityName(error.GetSeverity()));
+    if (!StringUtil.IsNullOrEmpty(error.GetProtocol())) {
+      writer.WriteAttribute("origin", "", error.GetProtocol());
     }
-    if (!StringUtil._DRA(error.GetCategory())) {
-      writer._5bE("category", "", error.GetCategory());
+    if (!StringUtil.IsNullOrEmpty(error.GetCategory())) {
+      writer.WriteAttribute("category", "", error.GetCategory());
     }
-    if (!StringUtil._DRA(error.GetDetail())) {
-      writer._5bE("refToMessageInError", "", error.GetDetail());
+    if (!StringUtil.IsNullOrEmpty(error.GetDetail())) {
+      writer.WriteAttribute("refToMessageInError", "", error.GetDetail());
     }
-    if (!StringUtil._DRA(error.GetShortDescription())) {
-      writer._5bE("shortDescription", "", error.GetShortDescription());
+    if (!StringUtil.IsNullOrEmpty(error.GetShortDescription())) {
+      writer.WriteAttribute("shortDescription", "", error.GetShortDescription());
     }
-    if (!StringUtil._DRA(error.GetDescription10())) {
-      writer._npE(ebPrefix + ":Description", EbmsNamespaceUri, error.GetDescription10());
+    if (!StringUtil.IsNullOrEmpty(error.GetDescription10())) {
+      writer.WriteElement(ebPrefix + ":Description", EbmsNamespaceUri, error.GetDescription10());
     }
-    if (!StringUtil._DRA(error.GetOrigin())) {
-      writer._npE(ebPrefix + ":ErrorDetail", EbmsNamespaceUri, error.GetOrigin());
+    if (!StringUtil.IsNullOrEmpty(error.GetOrigin())) {
+      writer.WriteElement(ebPrefix + ":ErrorDetail", EbmsNamespaceUri, error.GetOrigin());
     }
     // Each error is disabled once written, so RemoveNonReportableErrors drops it before the next
     // signal is built.
     error.SetEnabled(false);
-    writer._CqD();
+    writer.EndElement();
   }
 
   private void WriteSignalMessage(SoapXmlWriter writer, string content, string messageId, string timestamp, string refToMessageId, bool includeErrors) {
     // Nothing is written when there is no content and no errors. Note that the pending errors
     // count here even for a receipt or pull signal, whose content is what gets written in that
     // case.
-    if (StringUtil._DRA(content) && Errors._zNE() == 0) {
+    if (StringUtil.IsNullOrEmpty(content) && Errors.Size() == 0) {
       return;
     }
-    writer._QBE(ebPrefix + ":SignalMessage", EbmsNamespaceUri);
-    writer._QBE(ebPrefix + ":MessageInfo", EbmsNamespaceUri);
-    writer._npE(ebPrefix + ":Timestamp", EbmsNamespaceUri, timestamp);
-    writer._npE(ebPrefix + ":MessageId", EbmsNamespaceUri, messageId);
-    if (!StringUtil._DRA(refToMessageId)) {
-      writer._npE(ebPrefix + ":RefToMessageId", EbmsNamespaceUri, refToMessageId);
+    writer.StartElement(ebPrefix + ":SignalMessage", EbmsNamespaceUri);
+    writer.StartElement(ebPrefix + ":MessageInfo", EbmsNamespaceUri);
+    writer.WriteElement(ebPrefix + ":Timestamp", EbmsNamespaceUri, timestamp);
+    writer.WriteElement(ebPrefix + ":MessageId", EbmsNamespaceUri, messageId);
+    if (!StringUtil.IsNullOrEmpty(refToMessageId)) {
+      writer.WriteElement(ebPrefix + ":RefToMessageId", EbmsNamespaceUri, refToMessageId);
     }
-    writer._CqD();
+    writer.EndElement();
     if (includeErrors) {
-      for (int i = 0; i < Errors._zNE(); i++) {
-        WriteError(writer, (ErrorInfo)Errors._ikd(i));
+      for (int i = 0; i < Errors.Size(); i++) {
+        WriteError(writer, (ErrorInfo)Errors.Get(i));
       }
     }
     else {
-      writer._9ad(content);
+      writer.WriteRaw(content);
     }
-    writer._CqD();
+    writer.EndElement();
   }
 
   private void BuildUserMessage(SoapXmlWriter writer, WsSecurityMessageBuilder builder, string refToMessageId) {
     LogMessage(1, "Started building user message.");
     // Without any payload parts no UserMessage element is written at all. The header then carries
     // only signals.
-    if (PartInfos == null || PartInfos._zNE() <= 0) {
+    if (PartInfos == null || PartInfos.Size() <= 0) {
       return;
     }
-    if (FromParty == null || FromParty.GetPartyIdCount() == 0 || StringUtil._DRA(FromParty.GetRole())) {
+    if (FromParty == null || FromParty.GetPartyIdCount() == 0 || StringUtil.IsNullOrEmpty(FromParty.GetRole())) {
       throw new EngineException(1210, "Id and Role of AS4From are required.");
     }
-    if (ToParty == null || ToParty.GetPartyIdCount() == 0 || StringUtil._DRA(ToParty.GetRole())) {
+    if (ToParty == null || ToParty.GetPartyIdCount() == 0 || StringUtil.IsNullOrEmpty(ToParty.GetRole())) {
       throw new EngineException(1210, "Id and Role of AS4To are required.");
     }
-    if (StringUtil._DRA(ServiceName)) {
+    if (StringUtil.IsNullOrEmpty(ServiceName)) {
       throw new EngineException(1210, "Service is required.");
     }
-    if (StringUtil._DRA(Action)) {
+    if (StringUtil.IsNullOrEmpty(Action)) {
       throw new EngineException(1210, "ServiceAction is required.");
     }
-    writer._QBE(ebPrefix + ":UserMessage", EbmsNamespaceUri);
-    if (!StringUtil._DRA(Mpc)) {
-      writer._5bE("mpc", "", Mpc);
+    writer.StartElement(ebPrefix + ":UserMessage", EbmsNamespaceUri);
+    if (!StringUtil.IsNullOrEmpty(Mpc)) {
+      writer.WriteAttribute("mpc", "", Mpc);
     }
     // A MessageId set through SetMessageId is kept. Any other value is replaced with a newly
     // generated id.
-    if (StringUtil._DRA(MessageId) || !messageIdAssigned) {
+    if (StringUtil.IsNullOrEmpty(MessageId) || !messageIdAssigned) {
       string newMessageId = GenerateMessageId();
       UpdateMessageId(newMessageId);
     }
     LogMessage(2, "Building UserMessage at id: " + MessageId);
     LogMessage(2, "Building MessageInfo element.");
-    writer._QBE(ebPrefix + ":MessageInfo", EbmsNamespaceUri);
-    writer._npE(ebPrefix + ":Timestamp", EbmsNamespaceUri, GenerateTimestamp());
-    writer._npE(ebPrefix + ":MessageId", EbmsNamespaceUri, MessageId);
+    writer.StartElement(ebPrefix + ":MessageInfo", EbmsNamespaceUri);
+    writer.WriteElement(ebPrefix + ":Timestamp", EbmsNamespaceUri, GenerateTimestamp());
+    writer.WriteElement(ebPrefix + ":MessageId", EbmsNamespaceUri, MessageId);
     // Profile ChunkModeSmall never writes RefToMessageId and always writes an empty
     // ConversationId. Other profiles fall back to the MessageId when no ConversationId is set.
-    if (Profile != ChunkModeSmall && !StringUtil._DRA(refToMessageId)) {
-      writer._npE(ebPrefix + ":RefToMessageId", EbmsNamespaceUri, refToMessageId);
+    if (Profile != ChunkModeSmall && !StringUtil.IsNullOrEmpty(refToMessageId)) {
+      writer.WriteElement(ebPrefix + ":RefToMessageId", EbmsNamespaceUri, refToMessageId);
     }
     LogMessage(2, "Building UserMessage with RefToMessageId: " + refToMessageId);
-    writer._CqD();
+    writer.EndElement();
     LogMessage(2, "Building PartyInfo element.");
-    writer._QBE(ebPrefix + ":PartyInfo", EbmsNamespaceUri);
-    writer._QBE(ebPrefix + ":From", EbmsNamespaceUri);
+    writer.StartElement(ebPrefix + ":PartyInfo", EbmsNamespaceUri);
+    writer.StartElement(ebPrefix + ":From", EbmsNamespaceUri);
     for (int i = 0; i < FromParty.GetPartyIdCount(); i++) {
-      writer._QBE(ebPrefix + ":PartyId", EbmsNamespaceUri);
-      if (!StringUtil._DRA(FromParty.GetPartyTypeAt(i))) {
-        writer._5bE("type", "", FromParty.GetPartyTypeAt(i));
+      writer.StartElement(ebPrefix + ":PartyId", EbmsNamespaceUri);
+      if (!StringUtil.IsNullOrEmpty(FromParty.GetPartyTypeAt(i))) {
+        writer.WriteAttribute("type", "", FromParty.GetPartyTypeAt(i));
       }
-      writer._jhe(FromParty.GetPartyIdAt(i));
-      writer._CqD();
+      writer.WriteText(FromParty.GetPartyIdAt(i));
+      writer.EndElement();
     }
-    writer._npE(ebPrefix + ":Role", EbmsNamespaceUri, FromParty.GetRole());
-    writer._CqD();
-    writer._QBE(ebPrefix + ":To", EbmsNamespaceUri);
+    writer.WriteElement(ebPrefix + ":Role", EbmsNamespaceUri, FromParty.GetRole());
+    writer.EndElement();
+    writer.StartElement(ebPrefix + ":To", EbmsNamespaceUri);
     for (int i = 0; i < ToParty.GetPartyIdCount(); i++) {
-      writer._QBE(ebPrefix + ":PartyId", EbmsNamespaceUri);
-      if (!StringUtil._DRA(ToParty.GetPartyTypeAt(i))) {
-        writer._5bE("type", "", ToParty.GetPartyTypeAt(i));
+      writer.StartElement(ebPrefix + ":PartyId", EbmsNamespaceUri);
+      if (!StringUtil.IsNullOrEmpty(ToParty.GetPartyTypeAt(i))) {
+        writer.WriteAttribute("type", "", ToParty.GetPartyTypeAt(i));
       }
-      writer._jhe(ToParty.GetPartyIdAt(i));
-      writer._CqD();
+      writer.WriteText(ToParty.GetPartyIdAt(i));
+      writer.EndElement();
     }
-    writer._npE(ebPrefix + ":Role", EbmsNamespaceUri, ToParty.GetRole());
-    writer._CqD();
-    writer._CqD();
+    writer.WriteElement(ebPrefix + ":Role", EbmsNamespaceUri, ToParty.GetRole());
+    writer.EndElement();
+    writer.EndElement();
     UpdateLogForFromParty();
     LogMessage(2, "Building CollaborationInfo element.");
-    writer._QBE(ebPrefix + ":CollaborationInfo", EbmsNamespaceUri);
-    if (!StringUtil._DRA(AgreementRef)) {
-      writer._QBE(ebPrefix + ":AgreementRef", EbmsNamespaceUri);
-      if (!StringUtil._DRA(AgreementRefType)) {
-        writer._5bE("type", "", AgreementRefType);
+    writer.StartElement(ebPrefix + ":CollaborationInfo", EbmsNamespaceUri);
+    if (!StringUtil.IsNullOrEmpty(AgreementRef)) {
+      writer.StartElement(ebPrefix + ":AgreementRef", EbmsNamespaceUri);
+      if (!StringUtil.IsNullOrEmpty(AgreementRefType)) {
+        writer.WriteAttribute("type", "", AgreementRefType);
       }
-      if (!StringUtil._DRA(AgreementRefPmode)) {
-        writer._5bE("pmode", "", AgreementRefPmode);
+      if (!StringUtil.IsNullOrEmpty(AgreementRefPmode)) {
+        writer.WriteAttribute("pmode", "", AgreementRefPmode);
       }
-      writer._jhe(AgreementRef);
-      writer._CqD();
+      writer.WriteText(AgreementRef);
+      writer.EndElement();
     }
-    writer._QBE(ebPrefix + ":Service", EbmsNamespaceUri);
-    if (!StringUtil._DRA(ServiceType)) {
-      writer._5bE("type", "", ServiceType);
+    writer.StartElement(ebPrefix + ":Service", EbmsNamespaceUri);
+    if (!StringUtil.IsNullOrEmpty(ServiceType)) {
+      writer.WriteAttribute("type", "", ServiceType);
     }
-    writer._jhe(ServiceName);
-    writer._CqD();
-    writer._npE(ebPrefix + ":Action", EbmsNamespaceUri, Action);
+    writer.WriteText(ServiceName);
+    writer.EndElement();
+    writer.WriteElement(ebPrefix + ":Action", EbmsNamespaceUri, Action);
     if (Profile == ChunkModeSmall) {
-      writer._npE(ebPrefix + ":ConversationId", EbmsNamespaceUri, "");
+      writer.WriteElement(ebPrefix + ":ConversationId", EbmsNamespaceUri, "");
     }
     else {
-      writer._npE(ebPrefix + ":ConversationId", EbmsNamespaceUri, StringUtil._DRA(ConversationId) ? MessageId : ConversationId);
+      writer.WriteElement(ebPrefix + ":ConversationId", EbmsNamespaceUri, StringUtil.IsNullOrEmpty(ConversationId) ? MessageId : ConversationId);
     }
-    writer._CqD();
-    if (MessageProperties != null && MessageProperties._zNE() > 0) {
+    writer.EndElement();
+    if (MessageProperties != null && MessageProperties.Size() > 0) {
       LogMessage(2, "Building MessageProperties element.");
-      writer._QBE(ebPrefix + ":MessageProperties", EbmsNamespaceUri);
-      for (int i = 0; i < MessageProperties._zNE(); i++) {
-        NamedProperty property = (NamedProperty)MessageProperties._ikd(i);
-        writer._QBE(ebPrefix + ":Property", EbmsNamespaceUri);
-        writer._5bE("name", "", property.GetName());
-        if (!StringUtil._DRA(property.GetPrefix())) {
-          writer._5bE("type", "", property.GetPrefix());
+      writer.StartElement(ebPrefix + ":MessageProperties", EbmsNamespaceUri);
+      for (int i = 0; i < MessageProperties.Size(); i++) {
+        NamedProperty property = (NamedProperty)MessageProperties.Get(i);
+        writer.StartElement(ebPrefix + ":Property", EbmsNamespaceUri);
+        writer.WriteAttribute("name", "", property.GetName());
+        if (!StringUtil.IsNullOrEmpty(property.GetPrefix())) {
+          writer.WriteAttribute("type", "", property.GetPrefix());
         }
-        writer._jhe(property.GetValue());
-        writer._CqD();
+        writer.WriteText(property.GetValue());
+        writer.EndElement();
       }
-      writer._CqD();
+      writer.EndElement();
     }
     LogMessage(2, "Building PayloadInfo element.");
-    writer._QBE(ebPrefix + ":PayloadInfo", EbmsNamespaceUri);
+    writer.StartElement(ebPrefix + ":PayloadInfo", EbmsNamespaceUri);
     MimeAttachment2 bodyPart = null;
     // Only the first dirty XML part without a content id may travel as the SOAP body, and only
     // when neither AttachXMLFiles nor profile ChunkModeSmall forces attachments. All other parts
     // without an id get a generated "cid:" reference.
     bool attachAll = attachXmlFiles || Profile == ChunkModeSmall;
-    for (int i = 0; i < PartInfos._zNE(); i++) {
-      MimeAttachment2 part = (MimeAttachment2)PartInfos._ikd(i);
+    for (int i = 0; i < PartInfos.Size(); i++) {
+      MimeAttachment2 part = (MimeAttachment2)PartInfos.Get(i);
       if (part.IsDirty()) {
-        if (StringUtil._DRA(part.GetContentId())) {
+        if (StringUtil.IsNullOrEmpty(part.GetContentId())) {
           if (!attachAll && bodyPart == null && MimeAttachment.IsXmlType(part.GetMediaType())) {
             part.SetContentId("");
             bodyPart = part;
@@ -2411,11 +2411,11 @@ namespace Ibe200.Database {
             part.SetContentId(GenerateContentId());
           }
         }
-        writer._QBE(ebPrefix + ":PartInfo", EbmsNamespaceUri);
-        if (!StringUtil._DRA(part.GetContentId())) {
-          writer._5bE("href", "", "cid:" + part.GetContentId());
+        writer.StartElement(ebPrefix + ":PartInfo", EbmsNamespaceUri);
+        if (!StringUtil.IsNullOrEmpty(part.GetContentId())) {
+          writer.WriteAttribute("href", "", "cid:" + part.GetContentId());
         }
-        writer._QBE(ebPrefix + ":PartProperties", EbmsNamespaceUri);
+        writer.StartElement(ebPrefix + ":PartProperties", EbmsNamespaceUri);
         ObjectList properties = new ObjectList();
         // Compression mode 1 gzips every payload, except XML payloads when CompressXmlPayloads is
         // off. The part is marked pending and later streamed through the compressor.
@@ -2426,41 +2426,41 @@ namespace Ibe200.Database {
             part.SetContentBase("application/gzip");
           }
         }
-        if (!StringUtil._DRA(part.GetMediaType())) {
+        if (!StringUtil.IsNullOrEmpty(part.GetMediaType())) {
           properties.Add((object)new NamedProperty("MimeType", part.GetMediaType()));
         }
         if (part.GetSegmentCount() > 0) {
-          properties._qGC(part.GetSegments());
+          properties.AddAll(part.GetSegments());
         }
-        for (int j = 0; j < properties._zNE(); j++) {
-          NamedProperty property = (NamedProperty)properties._ikd(j);
-          writer._QBE(ebPrefix + ":Property", EbmsNamespaceUri);
-          writer._5bE("name", "", property.GetName());
-          writer._jhe(property.GetValue());
-          writer._CqD();
+        for (int j = 0; j < properties.Size(); j++) {
+          NamedProperty property = (NamedProperty)properties.Get(j);
+          writer.StartElement(ebPrefix + ":Property", EbmsNamespaceUri);
+          writer.WriteAttribute("name", "", property.GetName());
+          writer.WriteText(property.GetValue());
+          writer.EndElement();
         }
-        if (!StringUtil._DRA(filenameProperty)) {
-          writer._QBE(ebPrefix + ":Property", EbmsNamespaceUri);
-          writer._5bE("name", "", filenameProperty);
-          writer._jhe(part.GetFileName());
-          writer._CqD();
+        if (!StringUtil.IsNullOrEmpty(filenameProperty)) {
+          writer.StartElement(ebPrefix + ":Property", EbmsNamespaceUri);
+          writer.WriteAttribute("name", "", filenameProperty);
+          writer.WriteText(part.GetFileName());
+          writer.EndElement();
         }
-        writer._CqD();
-        writer._CqD();
+        writer.EndElement();
+        writer.EndElement();
       }
     }
-    writer._CqD();
-    writer._CqD();
+    writer.EndElement();
+    writer.EndElement();
     LogMessage(2, "UserMessage XML is ready. Starting to build SOAP message");
-    for (int i = 0; i < PartInfos._zNE(); i++) {
-      MimeAttachment2 part = (MimeAttachment2)PartInfos._ikd(i);
+    for (int i = 0; i < PartInfos.Size(); i++) {
+      MimeAttachment2 part = (MimeAttachment2)PartInfos.Get(i);
       if (part.IsDirty()) {
         MimeAttachment attachment = null;
         StreamHelper input = null;
         bool ownsInput = false;
         // A non-empty ContentTypeHeader is used as a file path. Pending parts open it for
         // compression, and the others are attached from the file directly.
-        if (!StringUtil._DRA(part.GetContentTypeHeader())) {
+        if (!StringUtil.IsNullOrEmpty(part.GetContentTypeHeader())) {
           if (part.IsPending()) {
             attachment = new MimeAttachment();
             attachment.Initialize(TempPath);
@@ -2479,7 +2479,7 @@ namespace Ibe200.Database {
             attachment.Initialize(TempPath);
             attachment.SetTransferEncoding(GetContentTransferEncoding());
             string contentId = part.GetContentId();
-            if (StringUtil._DRA(contentId)) {
+            if (StringUtil.IsNullOrEmpty(contentId)) {
               contentId = XmlSecurityUtil.GenerateIdentifier();
             }
             attachment.SetContentId(contentId);
@@ -2505,16 +2505,16 @@ namespace Ibe200.Database {
         attachment.SetAutoClose(closeStreamAfterProcessing);
         attachment.SetContentId(part.GetContentId());
         attachment.SetContentType(part.GetMediaType());
-        attachment.SetVerified((extraCertificates._zNE() > 0));
+        attachment.SetVerified((extraCertificates.Size() > 0));
         // The body part is serialised into the SOAP body bytes instead of being added as a MIME
         // part.
         if ((object)part == (object)bodyPart) {
           ByteBuffer buffer = new ByteBuffer();
           attachment.WriteTo(buffer);
-          builder.SetBodyBytes(buffer._B6C());
+          builder.SetBodyBytes(buffer.ToArray());
           if ((ownsInput || closeStreamAfterProcessing) && input != null) {
             try {
-              input._lH();
+              input.Close();
             }
             catch (System.IO.IOException) {
               LogMessage(0, "Error closing file stream.");
@@ -2535,12 +2535,12 @@ namespace Ibe200.Database {
             try {
               byte[] chunk = new byte[4096];
               while (true) {
-                int read = input._SKE(chunk);
+                int read = input.Read(chunk);
                 if (read <= 0) {
-                  compressor._lH();
+                  compressor.Close();
                   break;
                 }
-                compressor._qZd(chunk, 0, read);
+                compressor.Write(chunk, 0, read);
               }
             }
             catch (System.IO.IOException) {
@@ -2550,7 +2550,7 @@ namespace Ibe200.Database {
             finally {
               if (ownsInput && input != null) {
                 try {
-                  input._lH();
+                  input.Close();
                 }
                 catch (System.IO.IOException) {
                   LogMessage(0, "Error closing file stream.");
@@ -2579,58 +2579,58 @@ namespace Ibe200.Database {
   private void BuildReceipt(string refToMessageId, string originalMessage, string securityPath) {
     ReceiptMessage = new IdentifierPair();
     ReceiptMessage.SetQualifier(refToMessageId);
-    SoapXmlWriter writer = new SoapXmlWriter(this, _Pd);
-    writer._ThA("");
-    writer._eNE("");
-    writer._QBE(ebPrefix + ":Receipt", EbmsNamespaceUri);
-    ElementTree tree = new ElementTree(this, _Pd);
-    tree._eBA(true);
-    tree._H5e(originalMessage);
+    SoapXmlWriter writer = new SoapXmlWriter(this, syncRoot);
+    writer.SetIndent("");
+    writer.SetNewLine("");
+    writer.StartElement(ebPrefix + ":Receipt", EbmsNamespaceUri);
+    ElementTree tree = new ElementTree(this, syncRoot);
+    tree.SetIgnorePrefixes(true);
+    tree.SetInputData(originalMessage);
     // With no explicit security path, the envelope's own Security header is used if present. A
     // signed original gets a NonRepudiationInformation receipt with one entry per Reference. An
     // unsigned original gets a copy of its UserMessage.
-    if (StringUtil._DRA(securityPath) && tree._dMC("/Envelope/Header/Security")) {
+    if (StringUtil.IsNullOrEmpty(securityPath) && tree.Exists("/Envelope/Header/Security")) {
       securityPath = "/Envelope/Header/Security";
     }
     string referencePath = securityPath + "/Signature/SignedInfo/Reference";
-    if (!StringUtil._DRA(securityPath) && tree._dMC(referencePath)) {
-      XmlNode reference = tree._8wd(referencePath);
-      writer._QBE("ebbp:NonRepudiationInformation", BusinessProcessSignalsNamespaceUri);
-      XmlNode signedInfo = reference._hmB();
+    if (!StringUtil.IsNullOrEmpty(securityPath) && tree.Exists(referencePath)) {
+      XmlNode reference = tree.SelectNode(referencePath);
+      writer.StartElement("ebbp:NonRepudiationInformation", BusinessProcessSignalsNamespaceUri);
+      XmlNode signedInfo = reference.GetParent();
       int referenceIndex = 0;
-      for (int i = 0; i < signedInfo._k6b(); i++) {
-        reference = signedInfo._u1b(i);
-        if (reference._Adb("Reference")) {
+      for (int i = 0; i < signedInfo.GetChildCount(); i++) {
+        reference = signedInfo.GetChild(i);
+        if (reference.IsNamed("Reference")) {
           // XPath positions are 1-based, so the counter is increased before it is used in
           // "Reference[n]".
           referenceIndex++;
-          writer._QBE("ebbp:MessagePartNRInformation", BusinessProcessSignalsNamespaceUri);
+          writer.StartElement("ebbp:MessagePartNRInformation", BusinessProcessSignalsNamespaceUri);
           if (GetTransformReceipt()) {
-            writer._9ad(XmlSecurityUtil.TransformXmlBasic(originalMessage, referencePath + "[" + referenceIndex + "]", "http://www.w3.org/2001/10/xml-exc-c14n#", "", true, false));
+            writer.WriteRaw(XmlSecurityUtil.TransformXmlBasic(originalMessage, referencePath + "[" + referenceIndex + "]", "http://www.w3.org/2001/10/xml-exc-c14n#", "", true, false));
           }
           else {
-            writer._9ad(tree._WLD(reference._29B, reference._pTD));
+            writer.WriteRaw(tree.GetSourceText(reference.StartOffset, reference.EndOffset));
           }
-          writer._CqD();
+          writer.EndElement();
         }
       }
-      writer._CqD();
+      writer.EndElement();
     }
     else {
-      XmlNode userMessage = tree._8wd("/Envelope/Header/Messaging/UserMessage");
+      XmlNode userMessage = tree.SelectNode("/Envelope/Header/Messaging/UserMessage");
       if (userMessage == null) {
         LogMessage(0, "Unknown orginal message.");
         throw new EngineException(1205, "Unknown original message.");
       }
       if (GetTransformReceipt()) {
-        writer._9ad(XmlSecurityUtil.TransformXmlEnvelope(originalMessage, userMessage._YJc(), "http://www.w3.org/2001/10/xml-exc-c14n#", ""));
+        writer.WriteRaw(XmlSecurityUtil.TransformXmlEnvelope(originalMessage, userMessage.GetPath(), "http://www.w3.org/2001/10/xml-exc-c14n#", ""));
       }
       else {
-        writer._9ad(tree._WLD(userMessage._29B, userMessage._pTD));
+        writer.WriteRaw(tree.GetSourceText(userMessage.StartOffset, userMessage.EndOffset));
       }
     }
-    writer._Bie();
-    ReceiptMessage.SetCode(StringUtil._TIe(writer._qL()));
+    writer.Close();
+    ReceiptMessage.SetCode(StringUtil.GetString(writer.ToArray()));
   }
 
   /// <summary>
@@ -2643,33 +2643,33 @@ namespace Ibe200.Database {
       // One trailing separator is removed so the platform separator is not doubled. For example,
       // "logs/" becomes "logs" plus the separator.
       if (directory.EndsWith("\\", StringComparison.Ordinal) || directory.EndsWith("/", StringComparison.Ordinal)) {
-        directory = StringUtil._hyB(directory, 0, directory.Length - 1);
+        directory = StringUtil.Substring(directory, 0, directory.Length - 1);
       }
       TextBuilder path = new TextBuilder();
-      path._hOb(directory + FilePath._zTe);
+      path.Append(directory + FilePath.Separator);
       if (TryAddTransactionId(path, idType)) {
-        FilePath file = new FilePath(path._ISB());
-        if (file._UpC()) {
+        FilePath file = new FilePath(path.ToText());
+        if (file.Exists()) {
           return 1;
         }
-        if (create && file._ZXC()) {
+        if (create && file.CreateNewFile()) {
           StreamHelper stream = null;
           try {
             // The file's own name is written as its content, and only when the content text is
             // non-empty. Otherwise the file is just created empty.
             if (content != null && content.Length > 0) {
               stream = new FileOutputStream(file);
-              stream._Pxd(StringUtil._XFA(file._1d()));
-              stream._Uzd();
-              stream._lH();
+              stream.Write(StringUtil.GetBytes(file.GetAbsolutePath()));
+              stream.Flush();
+              stream.Close();
               stream = null;
             }
           }
           catch (System.Exception) {
             if (stream != null) {
-              stream._lH();
+              stream.Close();
             }
-            file._Ntb();
+            file.Delete();
             return 2;
           }
           return 0;
@@ -2677,7 +2677,7 @@ namespace Ibe200.Database {
       }
     }
     catch (System.Exception ex) {
-      LogMessage(2, EngineException._jNc(ex));
+      LogMessage(2, EngineException.GetMessage(ex));
     }
     return 2;
   }
@@ -2720,23 +2720,23 @@ namespace Ibe200.Database {
     // elsewhere.
     if (!oldLogPath.Equals(GetCurrentLogPath())) {
       FilePath newLog = new FilePath(GetCurrentLogPath());
-      string newBaseName = newLog._1d();
+      string newBaseName = newLog.GetAbsolutePath();
       FilePath oldDir = new FilePath(oldDirectory);
-      FilePath[] files = oldDir._gcd();
+      FilePath[] files = oldDir.ListFiles();
       for (int i = 0; i < files.Length; i++) {
-        string fileName = files[i]._1d();
+        string fileName = files[i].GetAbsolutePath();
         // The extension starts at the first dot, so "a.b.log" keeps ".b.log".
-        string extension = StringUtil._3VA(fileName, fileName.IndexOf('.'));
+        string extension = StringUtil.Substring(fileName, fileName.IndexOf('.'));
         FilePath target = new FilePath(GetLogDirectory(), newBaseName + extension);
-        if (!target._1d().Equals(fileName)) {
-          if (target._UpC()) {
-            target._Ntb();
+        if (!target.GetAbsolutePath().Equals(fileName)) {
+          if (target.Exists()) {
+            target.Delete();
           }
-          HashtableHelper._d8b(files[i], target);
+          HashtableHelper.MoveFile(files[i], target);
         }
       }
       if (!GetLogDirectory().Equals(oldDirectory)) {
-        oldDir._Ntb();
+        oldDir.Delete();
       }
     }
   }
@@ -2760,44 +2760,44 @@ namespace Ibe200.Database {
     bool isPullRequest = false;
     int receiptIndex = 0;
     IdentifierPair receipt = null;
-    for (int i = 0; i < signal._k6b(); i++) {
-      XmlNode child = signal._u1b(i);
-      if (child._Adb("MessageInfo")) {
+    for (int i = 0; i < signal.GetChildCount(); i++) {
+      XmlNode child = signal.GetChild(i);
+      if (child.IsNamed("MessageInfo")) {
         LogMessage(2, "Found MessageInfo element.");
         messageId = GetElementText(child, "MessageId", true);
         timestamp = GetElementText(child, "Timestamp", true);
         refToMessageId = GetElementText(child, "RefToMessageId", false);
         LogMessage(2, "\tMessageId: " + messageId + ", Timestamp: " + timestamp);
-        if (!StringUtil._DRA(refToMessageId)) {
+        if (!StringUtil.IsNullOrEmpty(refToMessageId)) {
           LogMessage(2, "\tRefToMessageId: " + refToMessageId);
         }
       }
-      else if (child._Adb("Error")) {
+      else if (child.IsNamed("Error")) {
         messageFlags |= MessageFlagError;
         isError = true;
         LogMessage(2, "Found Error element.");
         ErrorInfo error = ParseError(child);
         error.SetDetail(refToMessageId);
         string errorRef = GetAttributeValue(child, "refToMessageInError", false);
-        if (!StringUtil._DRA(errorRef)) {
+        if (!StringUtil.IsNullOrEmpty(errorRef)) {
           error.SetDetail(errorRef);
         }
         Errors.Add((object)error);
         error.SetEnabled(false);
         LogMessage(2, "\t@errorCode: " + error.GetErrorCode() + ", @severity: " + SeverityName(error.GetSeverity()) + ", Description: " + error.GetDescription10());
       }
-      else if (child._Adb("PullRequest")) {
+      else if (child.IsNamed("PullRequest")) {
         messageFlags |= MessageFlagPullRequest;
         isPullRequest = true;
         ParsePullRequest(tree, child);
       }
-      else if (child._Adb("Receipt")) {
+      else if (child.IsNamed("Receipt")) {
         receiptIndex++;
         messageFlags |= MessageFlagReceipt;
         receipt = BuildReceiptSignal(tree, child, signalIndex, receiptIndex);
       }
       else {
-        LogMessage(2, "Unknown element " + child._GnA());
+        LogMessage(2, "Unknown element " + child.GetName());
       }
     }
     // Precedence is error, then pull request, then receipt. A signal containing an error records
@@ -2837,12 +2837,12 @@ namespace Ibe200.Database {
   }
 
   private void WriteAsyncReceiptInfo(string fileName, string content) {
-    if (StringUtil._DRA(asyncReceiptInfoDir)) {
+    if (StringUtil.IsNullOrEmpty(asyncReceiptInfoDir)) {
       return;
     }
     FilePath directory = new FilePath(asyncReceiptInfoDir);
-    if (!directory._hWd()) {
-      directory._NmE();
+    if (!directory.IsDirectory()) {
+      directory.MakeDirectories();
     }
     // The name comes from a MessageId that may have been supplied by the peer, so it is confined
     // to the configured directory before anything is written.
@@ -2850,13 +2850,13 @@ namespace Ibe200.Database {
       LogMessage(0, "Error saving data to AsyncReceiptInfoDir.");
       throw new EngineException(1215, "Error saving data to AsyncReceiptInfoDir.");
     }
-    FilePath file = new FilePath(directory._9CE(), fileName);
+    FilePath file = new FilePath(directory.GetAbsolutePath(), fileName);
     FileOutputStream stream = null;
     try {
       stream = new FileOutputStream(file, false);
-      stream._Pxd(StringUtil._XFA(content));
-      stream._Uzd();
-      stream._lH();
+      stream.Write(StringUtil.GetBytes(content));
+      stream.Flush();
+      stream.Close();
       return;
     }
     catch (System.IO.FileNotFoundException) {
@@ -2870,7 +2870,7 @@ namespace Ibe200.Database {
     finally {
       if (stream != null) {
         try {
-          stream._lH();
+          stream.Close();
         }
         catch (System.IO.IOException) {
         }
@@ -2879,18 +2879,18 @@ namespace Ibe200.Database {
   }
 
   private string ReadAsyncReceiptInfo(string fileName) {
-    if (StringUtil._DRA(asyncReceiptInfoDir)) {
+    if (StringUtil.IsNullOrEmpty(asyncReceiptInfoDir)) {
       return "";
     }
     FilePath directory = new FilePath(asyncReceiptInfoDir);
-    if (!directory._hWd()) {
+    if (!directory.IsDirectory()) {
       return "";
     }
     if (!IsWithinAsyncReceiptInfoDir(fileName)) {
       return "";
     }
-    FilePath file = new FilePath(directory._9CE(), fileName);
-    if (!file._70()) {
+    FilePath file = new FilePath(directory.GetAbsolutePath(), fileName);
+    if (!file.Exists()) {
       return "";
     }
     FileInputStream stream = null;
@@ -2899,14 +2899,14 @@ namespace Ibe200.Database {
       byte[] chunk = new byte[4096];
       TextBuffer text = new TextBuffer();
       // Reading stops when no more bytes are available or a read returns nothing.
-      while (stream._dZe() > 0) {
-        int read = stream._SKE(chunk);
+      while (stream.Available() > 0) {
+        int read = stream.Read(chunk);
         if (read <= 0) {
           break;
         }
-        text._D1C(chunk, read);
+        text.AppendBytes(chunk, read);
       }
-      return text._Aac();
+      return text.GetValue();
     }
     catch (System.IO.FileNotFoundException) {
       LogMessage(0, "Error reading data from AsyncReceiptInfoDir (File not found).");
@@ -2919,7 +2919,7 @@ namespace Ibe200.Database {
     finally {
       if (stream != null) {
         try {
-          stream._lH();
+          stream.Close();
         }
         catch (System.IO.IOException) {
         }
@@ -2953,41 +2953,41 @@ namespace Ibe200.Database {
 
   private void DeleteAsyncReceiptInfo(string messageId) {
     string fileName = messageId + ".msg";
-    if (StringUtil._DRA(asyncReceiptInfoDir)) {
+    if (StringUtil.IsNullOrEmpty(asyncReceiptInfoDir)) {
       return;
     }
     FilePath directory = new FilePath(asyncReceiptInfoDir);
-    if (!directory._hWd()) {
+    if (!directory.IsDirectory()) {
       return;
     }
     if (!IsWithinAsyncReceiptInfoDir(fileName)) {
       return;
     }
-    FilePath file = new FilePath(directory._9CE(), fileName);
-    if (!file._70()) {
+    FilePath file = new FilePath(directory.GetAbsolutePath(), fileName);
+    if (!file.Exists()) {
       return;
     }
-    file._Ntb();
+    file.Delete();
   }
 
   protected internal void RemoveNonReportableErrors() {
     // The loop runs backwards so removing an entry does not shift the elements still to be
     // visited.
-    for (int i = Errors._zNE() - 1; i >= 0; i--) {
-      if (!((ErrorInfo)Errors._ikd(i)).IsEnabled()) {
-        Errors.Remove(Errors._ikd(i));
+    for (int i = Errors.Size() - 1; i >= 0; i--) {
+      if (!((ErrorInfo)Errors.Get(i)).IsEnabled()) {
+        Errors.Remove(Errors.Get(i));
       }
     }
   }
 
   protected internal void SaveReceiptInfo(string soapMessage) {
-    if (!StringUtil._DRA(GetAsyncReceiptInfoDir())) {
+    if (!StringUtil.IsNullOrEmpty(GetAsyncReceiptInfoDir())) {
       ElementTree tree = new ElementTree(null, new object());
-      tree._eBA(true);
-      tree._H5e(soapMessage);
+      tree.SetIgnorePrefixes(true);
+      tree.SetInputData(soapMessage);
       string userMessagePath = "/Envelope/Header/Messaging/UserMessage";
-      if (tree._dMC(userMessagePath)) {
-        string messageId = XmlSecurityUtil.GetUniqueElementText(tree._8wd(userMessagePath), "MessageId", EbmsNamespaceUri);
+      if (tree.Exists(userMessagePath)) {
+        string messageId = XmlSecurityUtil.GetUniqueElementText(tree.SelectNode(userMessagePath), "MessageId", EbmsNamespaceUri);
         WriteAsyncReceiptInfo(messageId + ".msg", soapMessage);
       }
     }
@@ -2998,7 +2998,7 @@ namespace Ibe200.Database {
     // is at or below the configured one.
     if (level <= GetLogLevel()) {
       if (Transport != null && SoapMessage.IsDebugDirectionEnabled("log")) {
-        Transport.WriteString(".log", "[" + GetLogLevelName(level) + "]" + message + _yNb);
+        Transport.WriteString(".log", "[" + GetLogLevelName(level) + "]" + message + CrLf);
       }
       WriteLogLine(GetLogLevelName(level), "[" + componentName + "]" + message);
     }
@@ -3009,11 +3009,11 @@ namespace Ibe200.Database {
     if (element == null) {
       return "";
     }
-    return element._eQC();
+    return element.GetText();
   }
 
   protected internal XmlNode GetChildElement(XmlNode parent, string name, bool required) {
-    XmlNode element = parent._NCe(name);
+    XmlNode element = parent.SelectChild(name);
     // A missing required element or attribute raises 1201, which AddProcessingError maps to
     // EBMS:0009 InvalidHeader.
     if (element == null & required) {
@@ -3024,9 +3024,9 @@ namespace Ibe200.Database {
 
   protected internal string GetAttributeValue(XmlNode node, string name, bool required) {
     AtomLink attribute = null;
-    for (int i = 0; i < node._35e._zNE(); i++) {
-      if (((AtomLink)node._35e._dCD(i))._vTC(name)) {
-        attribute = (AtomLink)node._35e._dCD(i);
+    for (int i = 0; i < node.Attributes.Size(); i++) {
+      if (((AtomLink)node.Attributes.Get(i)).IsNamed(name)) {
+        attribute = (AtomLink)node.Attributes.Get(i);
         break;
       }
     }
@@ -3036,7 +3036,7 @@ namespace Ibe200.Database {
     if (attribute == null) {
       return "";
     }
-    return attribute._2bc();
+    return attribute.GetValue();
   }
 
   public static string GetLogLevelName(int level) {
@@ -3077,11 +3077,11 @@ namespace Ibe200.Database {
 
   protected internal static string ReadLine(StreamHelper stream) {
     StringBuilder line = new StringBuilder();
-    for (int c = stream._J9(); c >= 0; c = stream._J9()) {
+    for (int c = stream.ReadByte(); c >= 0; c = stream.ReadByte()) {
       // A carriage return ends the line, and the following character is also consumed, assumed to
       // be a line feed.
       if (c == '\r') {
-        stream._J9();
+        stream.ReadByte();
         break;
       }
       if (c == '\n') {
@@ -3097,7 +3097,7 @@ namespace Ibe200.Database {
 
   public void RaiseLog(string level, byte[] data) {
     if (writeLogToEvent) {
-      WriteLogLine(level, StringUtil._bIc(data));
+      WriteLogLine(level, StringUtil.ToHexString(data));
     }
   }
 
@@ -3144,29 +3144,29 @@ namespace Ibe200.Database {
   public virtual bool TryAddTransactionId(TextBuilder path, string idType) {
     // The first AS4From party id is used with ":" replaced by "_", so it is usable as a path
     // segment. A random identifier is used when there is no party id.
-    if (StringUtil._YKe(idType, "AS4From")) {
+    if (StringUtil.EqualsIgnoreCase(idType, "AS4From")) {
       if (FromParty.GetPartyIdCount() > 0) {
         string partyId = FromParty.GetPartyIdAt(0);
         partyId = partyId.Replace(":", "_");
-        path._hOb(partyId);
+        path.Append(partyId);
       }
       else {
-        path._hOb(XmlSecurityUtil.GenerateIdentifier());
+        path.Append(XmlSecurityUtil.GenerateIdentifier());
       }
       return true;
     }
     string id = null;
-    if (StringUtil._YKe(idType, "MessageId")) {
-      if (StringUtil._DRA(MessageId)) {
+    if (StringUtil.EqualsIgnoreCase(idType, "MessageId")) {
+      if (StringUtil.IsNullOrEmpty(MessageId)) {
         MessageId = GenerateMessageId();
       }
       id = MessageId;
     }
-    if (StringUtil._YKe(idType, "receiptMessageId")) {
+    if (StringUtil.EqualsIgnoreCase(idType, "receiptMessageId")) {
       id = ReceiptMessageId;
     }
 
-    if (!StringUtil._DRA(id)) {
+    if (!StringUtil.IsNullOrEmpty(id)) {
       int start = 0;
       // One leading "<" and one trailing ">" are removed. For example, "<id@host>" becomes
       // "id@host", which is then encoded and wrapped in braces.
@@ -3177,8 +3177,8 @@ namespace Ibe200.Database {
       if (id[end - 1] == '>') {
         end--;
       }
-      id = StringUtil._hyB(id, start, end);
-      path._hOb("{" + ProfileManager.EncodePartnerDirectory(id) + "}");
+      id = StringUtil.Substring(id, start, end);
+      path.Append("{" + ProfileManager.EncodePartnerDirectory(id) + "}");
       return true;
     }
     return false;

@@ -1110,7 +1110,7 @@ namespace Ibe200.Database
 		}
 	}
 
-#if EDI_TRANSPORT
+#if EDI_TRANSPORT || EDI_RNIF
 	internal class DeliveryHeaderDocument : RnifDocument
 	{
 		private TextBuffer domainFreeText = new TextBuffer();
@@ -1153,7 +1153,7 @@ namespace Ibe200.Database
 			}
 			finally
 			{
-				base.ResetModified();
+				base.Reset();
 			}
 		}
 		/// <summary>

@@ -8,7 +8,7 @@ using System.Runtime.Versioning;
 using System.Runtime.CompilerServices;
 
 namespace Ibe200.Database {
-#if EDI_TRANSPORT
+#if EDI_TRANSPORT || EDI_AS4
 /// <summary>
 /// Streams a multipart body one byte at a time. Each part is preceded by "--", the boundary and a
 /// CRLF, and followed by a CRLF. After the last part the boundary is written again and closed with
@@ -158,7 +158,7 @@ internal class MessageStreamSource : Stream {
 }
 #endif
 
-#if EDI_TRANSPORT
+#if EDI_TRANSPORT || EDI_AS4
 /// <summary>
 /// Every byte goes to the output first and then to the log sink under the channel name. The header
 /// block is logged in the constructor, ahead of any body bytes.
@@ -181,12 +181,12 @@ internal class LoggingOutputStream : Stream {
         _output.WriteByte (value);
         byte[] data = new byte [1];
         data[0] = (byte)(value & 255);
-        _logSink.Log (_channel, data, 0, 1);
+        _logSink.LogData (_channel, data, 0, 1);
         }
 
     public override void Write (byte[] buffer, int offset, int count) {
         _output.Write (buffer, offset, count);
-        _logSink.Log (_channel, buffer, offset, count);
+        _logSink.LogData (_channel, buffer, offset, count);
         }
 
 	public override bool CanRead => false;
@@ -215,7 +215,7 @@ internal class LoggingOutputStream : Stream {
                     headers += "\r\n\r\n";
                 }
             byte[] data = StringUtil.GetBytes (headers);
-            _logSink.Log (_channel, data, 0, data.Length);
+            _logSink.LogData (_channel, data, 0, data.Length);
             }
         }
 }
@@ -371,7 +371,7 @@ internal class EdiWriterEngine : EdiWriter {
     }
 }
 
-#if EDI_TRANSPORT
+#if EDI_TRANSPORT || EDI_RNIF
 /// <summary>
 /// Headers and whole body of one HTTP request, either read by Load or set with SetHeaders and
 /// SetBodyBytes.

@@ -29,7 +29,7 @@ internal class RnifPreamble : RnifDocument {
 			DateTimeStamp("");
 		} catch (EngineException) {
 		} finally {
-			base.EndUpdate();
+			base.Reset();
 		}
 	}
 

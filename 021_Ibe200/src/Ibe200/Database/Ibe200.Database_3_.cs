@@ -53,7 +53,7 @@ internal class HeaderCollection {
 	/// </summary>
 	public override String ToString() {
 		Core.TextBuilder output = new Core.TextBuilder();
-		IEnumerator keys = HashtableHelper.GetKeyEnumerator(headers);
+		IEnumerator keys = HashtableHelper.Keys(headers);
 		while (keys.MoveNext()) {
 			String name = (String) keys.Current;
 			Core.ObjectList values = GetValues(name);

@@ -45,14 +45,14 @@ internal class MimeAttachment3 : ContentTypeParser {
 		ContentType(type);
 		Description(text);
 		TransferEncoding(encoding);
-		SetEncodingMode(2);
+		SetEncoding(2);
 		SetDisposition("attachment");
 		// The file name is set a second time after the other settings. Its role is not shown.
 		SetFileName(fileName);
 	}
 
 	public void SetData(byte[] content) {
-		SetContent(content);
+		SetBody(content);
 	}
 
 	public void Write(byte[] buffer, int offset, int count) {
@@ -99,7 +99,7 @@ internal class MimeAttachment3 : ContentTypeParser {
 				FilePath target = new FilePath(Path.Combine(directory,
 				new FilePath(fileName).GetName()));
 				HashtableHelper.CopyFile(source, target);
-				fileName = target.GetFullPath();
+				fileName = target.GetAbsolutePath();
 			}
 		}
 		return base.ResolveFilePath();
@@ -138,11 +138,11 @@ internal class MimeAttachment3 : ContentTypeParser {
 	}
 
 	public void EncodedStream(StreamHelper stream) {
-		SetEncodedStream(stream);
+		SetOutputStream(stream);
 	}
 
 	public StreamHelper EncodedStream() {
-		return GetEncodedStream();
+		return GetOutputStream();
 	}
 }
 }

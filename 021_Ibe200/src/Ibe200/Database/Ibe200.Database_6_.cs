@@ -38,7 +38,7 @@ internal abstract class RnifDocument : ElementTree {
 	}
 
 	public byte[] GetContentBytes() {
-		return StringUtil.ToUtf8Bytes(GetContent());
+		return StringUtil.GetBytes(GetContent());
 	}
 
 	internal int RnifVersion() {
@@ -60,13 +60,13 @@ internal abstract class RnifDocument : ElementTree {
 
 	public void LoadContent(String text, bool endUpdate) {
 		lock (Context) {
-			ResetTree();
-			SetBuildMode(true);
+			ResetParser();
+			SetBuildTree(true);
 			content = text;
-			ParseXml(text);
+			Parse(text);
 			ParseContent();
 			if (endUpdate) {
-				base.EndUpdate();
+				base.Reset();
 			}
 			// Just-parsed content is already current, so the next GetContent returns the loaded
 			// text unchanged.
@@ -83,8 +83,8 @@ internal abstract class RnifDocument : ElementTree {
 	internal bool ReadFieldIfPresent(String path, bool required) {
 		bool result;
 		lock (Context) {
-			if (HasPath(path)) {
-				SelectPath(path);
+			if (Exists(path)) {
+				SelectXPath(path);
 				result = true;
 			} else {
 				if (!required) {
@@ -102,7 +102,7 @@ internal abstract class RnifDocument : ElementTree {
 
 	internal void ReadField(TextBuffer target, String path, bool required) {
 		// A missing optional field reads as empty text.
-		target.SetText(ReadFieldIfPresent(path, required) ? CurrentValue() : "");
+		target.SetValue(ReadFieldIfPresent(path, required) ? GetXText() : "");
 	}
 
 	internal void ReadFieldWithCheck(TextBuffer target, String path, String checkPath, bool required) {
@@ -112,7 +112,7 @@ internal abstract class RnifDocument : ElementTree {
 	}
 
 	internal void ReadFieldToList(Core.ObjectList target, String path, bool required) {
-		target.Add(ReadFieldIfPresent(path, required) ? CurrentValue() : "");
+		target.Add(ReadFieldIfPresent(path, required) ? GetXText() : "");
 	}
 
 	internal void ReadCheckedFieldToList(Core.ObjectList target, String path, String checkPath, bool required) {
@@ -154,22 +154,22 @@ internal abstract class RnifDocument : ElementTree {
 	}
 
 	internal bool ParseBoolean(TextBuffer value) {
-		if (value.Length() == 0) {
+		if (value.GetLength() == 0) {
 			return false;
 		}
 		// Only the exact text "Yes" is true; empty text and any other value are false.
-		return value.Matches("Yes");
+		return value.EqualsText("Yes");
 	}
 
 	internal int ParseInt(TextBuffer value) {
-		if (value.Length() == 0) {
+		if (value.GetLength() == 0) {
 			return 0;
 		}
 		return value.ToInt();
 	}
 
 	internal void SetText(TextBuffer target, String value) {
-		target.SetText(value);
+		target.SetValue(value);
 		dirty = true;
 	}
 

@@ -51,13 +51,13 @@ namespace Ibe200.Database
 		public MimeAttachment()
 		{
 			this.SetSignatureMode(0);
-			this.securityMode.SetText(ContentOnlyTransform);
-			this.digestAlgorithm.SetText("sha256");
+			this.securityMode.SetValue(ContentOnlyTransform);
+			this.digestAlgorithm.SetValue("sha256");
 		}
 
 		public MimeAttachment(string prefix) : this()
 		{
-			this.prefix.SetText(prefix);
+			this.prefix.SetValue(prefix);
 		}
 
 		public MimeAttachment(string prefix, string contentType) : this(prefix)
@@ -67,7 +67,7 @@ namespace Ibe200.Database
 
 		public MimeAttachment(string prefix, string contentType, string suffix) : this(prefix, contentType)
 		{
-			this.suffix.SetText(suffix);
+			this.suffix.SetValue(suffix);
 		}
 
 		/// <summary>
@@ -81,8 +81,8 @@ namespace Ibe200.Database
 				return;
 			}
 			this.initialized = true;
-			this.tempDirectory.SetText(directory);
-			if (this.prefix.Length() > 0)
+			this.tempDirectory.SetValue(directory);
+			if (this.prefix.GetLength() > 0)
 			{
 				this.contentBuffer = new TempBackedBuffer(this.prefix.ToString());
 				this.contentBuffer.SetDirectory(this.tempDirectory.GetText());
@@ -115,7 +115,7 @@ namespace Ibe200.Database
 
 		public void SetDescription(string value)
 		{
-			this.description.SetText(value);
+			this.description.SetValue(value);
 		}
 
 		public void CopyDispositionTo(TextBuffer target)
@@ -130,7 +130,7 @@ namespace Ibe200.Database
 
 		public void SetDisposition(string value)
 		{
-			this.disposition.SetText(value);
+			this.disposition.SetValue(value);
 		}
 
 		public void CopyLocationTo(TextBuffer target)
@@ -145,7 +145,7 @@ namespace Ibe200.Database
 
 		public void SetLocation(string value)
 		{
-			this.location.SetText(value);
+			this.location.SetValue(value);
 		}
 
 		public void CopyContentIdTo(TextBuffer target)
@@ -160,7 +160,7 @@ namespace Ibe200.Database
 
 		public void SetContentId(string value)
 		{
-			this.contentId.SetText(value);
+			this.contentId.SetValue(value);
 		}
 
 		public void CopyContentTypeTo(TextBuffer target)
@@ -179,13 +179,13 @@ namespace Ibe200.Database
 		/// </summary>
 		public void SetContentType(string value)
 		{
-			this.contentType.SetText(value);
+			this.contentType.SetValue(value);
 			this.encodedHeaders.Clear();
 		}
 
 		public void SetPrefix(string value)
 		{
-			this.prefix.SetText(value);
+			this.prefix.SetValue(value);
 		}
 
 		public string GetPrefix()
@@ -242,7 +242,7 @@ namespace Ibe200.Database
 
 		public void SetSuffix(string value)
 		{
-			this.suffix.SetText(value);
+			this.suffix.SetValue(value);
 		}
 
 		public string GetSuffix()
@@ -287,24 +287,24 @@ namespace Ibe200.Database
 		{
 			TextBuffer descriptionText = new TextBuffer();
 			this.CopyDescriptionTo(descriptionText);
-			descriptionText.SetText(HeaderEncoder2.EncodeHeader(descriptionText.GetText()));
-			if (descriptionText.Length() > 0)
+			descriptionText.SetValue(HeaderEncoder2.EncodeHeader(descriptionText.GetText()));
+			if (descriptionText.GetLength() > 0)
 			{
 				target.Append("Content-Description: ");
 				target.AppendBytes(descriptionText.GetBytes());
-				target.AppendBytes(ReferenceBase.Crlf);
+				target.AppendBytes(ReferenceBase.NewLine);
 			}
 			TextBuffer dispositionText = new TextBuffer();
 			this.CopyDispositionTo(dispositionText);
-			if (dispositionText.Length() > 0)
+			if (dispositionText.GetLength() > 0)
 			{
 				target.Append("Content-Disposition: ");
 				target.AppendBytes(dispositionText.GetBytes());
-				target.AppendBytes(ReferenceBase.Crlf);
+				target.AppendBytes(ReferenceBase.NewLine);
 			}
 			TextBuffer idText = new TextBuffer();
 			this.CopyContentIdTo(idText);
-			if (idText.Length() > 0)
+			if (idText.GetLength() > 0)
 			{
 				if (!idText.StartsWith("<") && !idText.EndsWith(">"))
 				{
@@ -316,24 +316,24 @@ namespace Ibe200.Database
 				}
 				target.Append("Content-ID: ");
 				target.AppendBytes(idText.GetBytes());
-				target.AppendBytes(ReferenceBase.Crlf);
+				target.AppendBytes(ReferenceBase.NewLine);
 			}
 			TextBuffer locationText = new TextBuffer();
 			this.CopyLocationTo(locationText);
-			if (locationText.Length() > 0)
+			if (locationText.GetLength() > 0)
 			{
-				locationText.SetText(HeaderEncoder2.EncodeHeader(locationText.GetText()));
+				locationText.SetValue(HeaderEncoder2.EncodeHeader(locationText.GetText()));
 				target.Append("Content-Location: ");
 				target.AppendBytes(locationText.GetBytes());
-				target.AppendBytes(ReferenceBase.Crlf);
+				target.AppendBytes(ReferenceBase.NewLine);
 			}
 			TextBuffer typeText = new TextBuffer();
 			this.CopyContentTypeTo(typeText);
-			if (typeText.Length() > 0)
+			if (typeText.GetLength() > 0)
 			{
 				target.Append("Content-Type: ");
 				target.AppendBytes(typeText.GetBytes());
-				target.AppendBytes(ReferenceBase.Crlf);
+				target.AppendBytes(ReferenceBase.NewLine);
 			}
 		}
 
@@ -349,12 +349,12 @@ namespace Ibe200.Database
 
 		public void SetDigestAlgorithm(string value)
 		{
-			this.digestAlgorithm.SetText(value);
+			this.digestAlgorithm.SetValue(value);
 		}
 
 		public void SetSignatureTransform(string value)
 		{
-			this.signatureTransform.SetText(value);
+			this.signatureTransform.SetValue(value);
 		}
 
 		public string GetSignatureTransform()
@@ -367,11 +367,11 @@ namespace Ibe200.Database
 		/// </summary>
 		public int GetSignatureIndex()
 		{
-			if (this.signatureTransform.IsEqual(MimeAttachment.ContentSignatureTransform))
+			if (this.signatureTransform.EqualsText(MimeAttachment.ContentSignatureTransform))
 			{
 				return 0;
 			}
-			if (this.signatureTransform.IsEqual(MimeAttachment.CompleteSignatureTransform))
+			if (this.signatureTransform.EqualsText(MimeAttachment.CompleteSignatureTransform))
 			{
 				return 1;
 			}
@@ -387,17 +387,17 @@ namespace Ibe200.Database
 			{
 				case 0:
 				{
-					this.signatureTransform.SetText(MimeAttachment.ContentSignatureTransform);
+					this.signatureTransform.SetValue(MimeAttachment.ContentSignatureTransform);
 					break;
 				}
 				case 1:
 				{
-					this.signatureTransform.SetText(MimeAttachment.CompleteSignatureTransform);
+					this.signatureTransform.SetValue(MimeAttachment.CompleteSignatureTransform);
 					break;
 				}
 				default:
 				{
-					this.signatureTransform.SetText(MimeAttachment.ContentSignatureTransform);
+					this.signatureTransform.SetValue(MimeAttachment.ContentSignatureTransform);
 					break;
 				}
 			}
@@ -405,7 +405,7 @@ namespace Ibe200.Database
 
 		public void SetSecurityMode(string value)
 		{
-			this.securityMode.SetText(value);
+			this.securityMode.SetValue(value);
 		}
 
 		/// <summary>
@@ -434,7 +434,7 @@ namespace Ibe200.Database
 			}
 			else
 			{
-				this.contentType.IsEqual("text/plain");
+				this.contentType.EqualsText("text/plain");
 			}
 			return item;
 		}
@@ -466,16 +466,16 @@ namespace Ibe200.Database
 				{
 					hashAlgorithm1 = CipherFactory.CreateHash(this.digestAlgorithm.GetText());
 				}
-				if (this.signatureTransform.IsEqual(MimeAttachment.CompleteSignatureTransform))
+				if (this.signatureTransform.EqualsText(MimeAttachment.CompleteSignatureTransform))
 				{
 					TextBuffer headers = new TextBuffer();
 					this.WriteHeaders(headers);
 					hashAlgorithm.ComputeHash(headers.GetBytes());
-					hashAlgorithm.ComputeHash(ProcessorBase.LineBreak);
+					hashAlgorithm.ComputeHash(ProcessorBase.NewLineBytes);
 					if (hashAlgorithm1 != null)
 					{
 						hashAlgorithm1.ComputeHash(headers.GetBytes());
-						hashAlgorithm1.ComputeHash(ProcessorBase.LineBreak);
+						hashAlgorithm1.ComputeHash(ProcessorBase.NewLineBytes);
 					}
 				}
 			}
@@ -509,25 +509,25 @@ namespace Ibe200.Database
 		/// </summary>
 		public void LoadFrom(ContentTypeParser part)
 		{
-			this.contentType.SetText(part.GetContentType());
-			this.contentId.SetText(part.GetContentId());
-			this.disposition.SetText(part.GetDisposition());
-			for (int i = 0; i < part.GetHeaders().Count(); i++)
+			this.contentType.SetValue(part.GetContentType());
+			this.contentId.SetValue(part.GetContentId());
+			this.disposition.SetValue(part.GetDisposition());
+			for (int i = 0; i < part.GetHeaderFields().Size(); i++)
 			{
-				KeyValueText header = (KeyValueText)part.GetHeaders().ItemAt(i);
+				KeyValueText header = (KeyValueText)part.GetHeaderFields().Get(i);
 				if (header.GetKey().Equals("Content-Location"))
 				{
-					this.location.SetText(header.GetValue());
+					this.location.SetValue(header.GetValue());
 				}
 				else if (header.GetKey().Equals("Content-Description"))
 				{
-					this.description.SetText(header.GetValue());
+					this.description.SetValue(header.GetValue());
 				}
 			}
-			this.note.SetText(part.GetNote());
+			this.note.SetValue(part.GetNote());
 			this.transferEncoding = part.GetTransferEncoding();
-			this.attachmentName.SetText(part.GetName());
-			this.fileName.SetText(part.GetFileName());
+			this.attachmentName.SetValue(part.GetName());
+			this.fileName.SetValue(part.GetFileName());
 		}
 
 		public void CopyNoteTo(TextBuffer target)
@@ -677,10 +677,10 @@ namespace Ibe200.Database
 		/// </summary>
 		private void BuildDisposition()
 		{
-			if (this.attachmentName.Length() > 0 || this.fileName.Length() > 0)
+			if (this.attachmentName.GetLength() > 0 || this.fileName.GetLength() > 0)
 			{
-				this.disposition.SetText("attachment");
-				if (this.attachmentName.Length() > 0)
+				this.disposition.SetValue("attachment");
+				if (this.attachmentName.GetLength() > 0)
 				{
 					if (this.quoteNames)
 					{
@@ -691,7 +691,7 @@ namespace Ibe200.Database
 						this.disposition.Append(string.Concat("; name=", this.attachmentName.GetText()));
 					}
 				}
-				if (this.fileName.Length() > 0)
+				if (this.fileName.GetLength() > 0)
 				{
 					if (this.quoteNames)
 					{
@@ -710,7 +710,7 @@ namespace Ibe200.Database
 		/// </summary>
 		private void EnsureEncodedHeaders()
 		{
-			if (this.encodedHeaders.Length() == 0)
+			if (this.encodedHeaders.GetLength() == 0)
 			{
 				this.BuildDisposition();
 				this.WriteHeaders(this.encodedHeaders);
@@ -723,8 +723,8 @@ namespace Ibe200.Database
 				{
 					this.encodedHeaders.AppendBytes(StringUtil.GetBytes("binary"));
 				}
-				this.encodedHeaders.AppendBytes(ReferenceBase.Crlf);
-				this.encodedHeaders.AppendBytes(ReferenceBase.Crlf);
+				this.encodedHeaders.AppendBytes(ReferenceBase.NewLine);
+				this.encodedHeaders.AppendBytes(ReferenceBase.NewLine);
 			}
 		}
 
@@ -778,7 +778,7 @@ namespace Ibe200.Database
 		public int ReadEncodedByte()
 		{
 			this.EnsureEncodedHeaders();
-			if (this.readPosition >= 0 && this.readPosition < this.encodedHeaders.Length())
+			if (this.readPosition >= 0 && this.readPosition < this.encodedHeaders.GetLength())
 			{
 				byte item = this.encodedHeaders.GetBytes()[(int)this.readPosition];
 				this.readPosition++;
@@ -786,7 +786,7 @@ namespace Ibe200.Database
 			}
 			// This branch runs only on the first byte after the headers, so the encoded body is
 			// rewound and opened once and then read sequentially by later calls.
-			if (this.readPosition == this.encodedHeaders.Length())
+			if (this.readPosition == this.encodedHeaders.GetLength())
 			{
 				TempBackedBuffer encoded = this.GetEncodedBuffer(true);
 				encoded.Rewind();
@@ -828,7 +828,7 @@ namespace Ibe200.Database
 			// In the complete mode the ciphertext carries a MIME header block. It is parsed
 			// leniently, its headers are applied to this attachment, and its body is decoded into
 			// a fresh buffer that becomes the content.
-			if (this.securityMode.IsEqual(MimeAttachment.CompleteTransform))
+			if (this.securityMode.EqualsText(MimeAttachment.CompleteTransform))
 			{
 				result.Rewind();
 				try
@@ -836,7 +836,7 @@ namespace Ibe200.Database
 					MimeReader reader = new MimeReader(result.OpenReadStream(), ReferenceBase.DefaultCharset);
 					reader.SetStrictParsing(false);
 					reader.SetCharset(ReferenceBase.DefaultCharset);
-					byte[] headers = reader.ReadHeaderBlock();
+					byte[] headers = reader.ReadToDelimiter();
 					StringUtilities parsed = new StringUtilities(false);
 					if (headers == null || !XmlSecurityUtil.ApplyReferenceEncryption(this, headers, parsed))
 					{
@@ -990,7 +990,7 @@ namespace Ibe200.Database
 
 		public void SetAttachmentName(string value)
 		{
-			this.attachmentName.SetText(value);
+			this.attachmentName.SetValue(value);
 		}
 
 		public void CopyFileNameTo(TextBuffer target)
@@ -1005,7 +1005,7 @@ namespace Ibe200.Database
 
 		public void SetFileName(string value)
 		{
-			this.fileName.SetText(value);
+			this.fileName.SetValue(value);
 		}
 
 		public static bool IsXmlType(string type)

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 namespace Ibe200.Database{
-  internal class RnifMessage : As2Component {
+  internal partial class RnifMessage : As2Component {
     private const int EncryptionNone = 0;
     private const int EncryptionPayload = 1;
     private const int EncryptionPayloadContainer = 2;
@@ -139,11 +139,11 @@ namespace Ibe200.Database{
     }
 
     public bool IsPreambleValid() {
-      return _preamble.IncludeXmlDeclaration;
+      return _preamble.IncludeXmlDeclaration();
     }
 
     public void SetDigestEnabled(bool value) {
-      _preamble.IncludeXmlDeclaration = value;
+      _preamble.IncludeXmlDeclaration(value);
       _serviceHeader.SetWriteXmlDeclaration(value);
       _deliveryHeader.SetWriteXmlDeclaration(value);
     }
@@ -160,9 +160,9 @@ namespace Ibe200.Database{
     public void SetRnifVersion(int value) {
       _rnifVersion = value;
       ValidateRnifVersion();
-      _preamble.RnifVersion = value;
-      _serviceHeader.RnifVersion = value;
-      _deliveryHeader.RnifVersion = value;
+      _preamble.RnifVersion(value);
+      _serviceHeader.RnifVersion(value);
+      _deliveryHeader.RnifVersion(value);
     }
 
     public bool GetEncryptionExpected() {
@@ -186,11 +186,11 @@ namespace Ibe200.Database{
     }
 
     public CertificateHandle GetSignatureCertificate() {
-      if (_secureMail.GetEncryptionCertificates().GetCount() == 0) {
+      if (_secureMail.GetEncryptionCertificates().Size() == 0) {
         return null;
       }
 
-      return (CertificateHandle)_secureMail.GetEncryptionCertificates().GetItem(0);
+      return (CertificateHandle)_secureMail.GetEncryptionCertificates().Get(0);
     }
 
     public CertificateHandle GetSigningCertificate() {
@@ -226,11 +226,11 @@ namespace Ibe200.Database{
     }
 
     public string GetPreambleProcessCode() {
-      return _preamble.AuthorityCode;
+      return _preamble.AuthorityCode();
     }
 
     public string GetPreambleInstance() {
-      return _preamble.VersionIdentifier;
+      return _preamble.VersionIdentifier();
     }
 
     public string GetDeliveryId() {
@@ -243,7 +243,7 @@ namespace Ibe200.Database{
       }
 
       if (GetValidatedRnifVersion() == 0) {
-        return _preamble.DateTimeStamp;
+        return _preamble.DateTimeStamp();
       }
 
       return "";
@@ -411,7 +411,7 @@ namespace Ibe200.Database{
       }
 
       if (GetValidatedRnifVersion() == 0) {
-        return _preamble.UsageCode;
+        return _preamble.UsageCode();
       }
 
       return -1;
@@ -515,11 +515,11 @@ namespace Ibe200.Database{
     }
 
     public void SetPreambleProcessCode(string value) {
-      _preamble.AuthorityCode = value;
+      _preamble.AuthorityCode(value);
     }
 
     public void SetPreambleVersion(string value) {
-      _preamble.VersionIdentifier = value;
+      _preamble.VersionIdentifier(value);
     }
 
     public void SetDeliveryIdentifier(string value) {
@@ -573,7 +573,7 @@ namespace Ibe200.Database{
 
     public void SetSenderId(string value) {
       _deliveryHeader.SetMessageDateTime(value);
-      _preamble.DateTimeStamp = value;
+      _preamble.DateTimeStamp(value);
     }
 
     public void SetDeliveryProcessCode(string value) {
@@ -703,7 +703,7 @@ namespace Ibe200.Database{
 
     public void SetDocumentVersion(int value) {
       _serviceHeader.SetDocumentVersion(value);
-      _preamble.UsageCode = value;
+      _preamble.UsageCode(value);
     }
 
     public void SetServiceToken(string value) {
@@ -790,7 +790,7 @@ namespace Ibe200.Database{
     /// "preamble.BribeNexRNIF.34567.cid".
     /// </summary>
     private string CreateContentId(string prefix) {
-      string suffix = StringUtil.FromInt((int)(Core.ArrayCopyHelper.CurrentTicks() % 100000));
+      string suffix = StringUtil.FromInt((int)(Core.ArrayCopyHelper.CurrentTimeMillis() % 100000));
       if (_useAngleBrackets) {
         return "<" + prefix + ".BribeNexRNIF." + suffix + ".cid>";
       } else {
@@ -813,7 +813,7 @@ namespace Ibe200.Database{
     /// is then optionally signed and wrapped in the HTTP-level MIME.
     /// </summary>
     private void BuildRnif20Message() {
-      RequestContextBase message = new RequestContextBase(null, Context);
+      RequestContextBase message = new RequestContextBase(null, syncRoot);
 
       string serviceHeaderId = CreateContentId(ServiceHeaderPrefix);
       string serviceContentId = CreateContentId(ServiceContentPrefix);
@@ -824,13 +824,13 @@ namespace Ibe200.Database{
       // IDs are assigned here, before any part is built, so the Content-ID set below in the
       // attachment loop always has a value. The ID is stored in TransferEncoding and read back
       // from there.
-      for (int i = 0; i < attachments.GetCount(); i++) {
-        MimeAttachment3 attachment = (MimeAttachment3)attachments.GetItem(i);
-        string contentId = attachment.TransferEncoding;
+      for (int i = 0; i < attachments.Size(); i++) {
+        MimeAttachment3 attachment = (MimeAttachment3)attachments.Get(i);
+        string contentId = attachment.TransferEncoding();
 
         if (StringUtil.IsNullOrEmpty(contentId)) {
           contentId = CreateContentId(ServiceAttachmentPrefix);
-          attachment.TransferEncoding = contentId;
+          attachment.TransferEncoding(contentId);
         }
       }
 
@@ -844,7 +844,7 @@ namespace Ibe200.Database{
       ContentTypeParser serviceHeaderPart = new ContentTypeParser(ServiceHeaderHeaders + serviceHeaderId, 3, _serviceHeader.GetContentBytes());
 
       // Service Content.
-      ContentTypeParser serviceContentPart = new ContentTypeParser(ServiceContentHeaders + serviceContentId, 3, StringUtil.ToUtf8Bytes(_serviceContent));
+      ContentTypeParser serviceContentPart = new ContentTypeParser(ServiceContentHeaders + serviceContentId, 3, StringUtil.GetBytes(_serviceContent));
 
       // Add to main MIME container.
       message.GetParts().Add(preamblePart);
@@ -859,7 +859,7 @@ namespace Ibe200.Database{
 
       if (_encryptionType != EncryptionNone) {
         // Create service content container.
-        container = new RequestContextBase(null, Context);
+        container = new RequestContextBase(null, syncRoot);
       }
 
       // Put service header and service content together.
@@ -877,15 +877,15 @@ namespace Ibe200.Database{
       container.GetParts().Add(serviceContentPart);
 
       // Move service attachment parts into service content.
-      for (int i = 0; i < attachments.GetCount(); i++) {
-        MimeAttachment3 attachment = (MimeAttachment3)attachments.GetItem(i);
+      for (int i = 0; i < attachments.Size(); i++) {
+        MimeAttachment3 attachment = (MimeAttachment3)attachments.Get(i);
 
         // Enclose the Content-Id in <> only if explicitly requested.
         if (_useAngleBrackets) {
-          attachment.SetContentId("<" + attachment.TransferEncoding + ">");
+          attachment.SetContentId("<" + attachment.TransferEncoding() + ">");
         }
         else {
-          attachment.SetContentId(attachment.TransferEncoding);
+          attachment.SetContentId(attachment.TransferEncoding());
         }
 
         // An attachment with no bytes but with a resolvable file path is loaded from disk before
@@ -972,7 +972,7 @@ namespace Ibe200.Database{
 
       // Only one HTTP-level part is accepted: either the signed entity or the business message
       // itself.
-      if (_httpMime.GetParts().GetCount() > 1) {
+      if (_httpMime.GetParts().Size() > 1) {
         throw new EngineException(3005, "Too many parts in MIME entity.");
       }
 
@@ -984,23 +984,23 @@ namespace Ibe200.Database{
           throw new EngineException(3005, "Unable to parse response: Invalid MIME content type header.");
         }
 
-        _secureMail.ParseInputContentHeaders(_httpMime.GetPart(0).GetHeaderText());
+        _secureMail.ParseInputContentHeaders(_httpMime.GetPart(0).GetHeaders());
 
-        Core.MemoryReadStream input = new Core.MemoryReadStream(_httpMime.GetPart(0).GetData());
+        Core.MemoryReadStream input = new Core.MemoryReadStream(_httpMime.GetPart(0).GetBody());
         Core.MemoryOutputStream output = new Core.MemoryOutputStream();
 
         _secureMail.SetInputStream(input);
         _secureMail.SetOutputStream(output);
 
         // Re-initialize the HTTP container.
-        _httpMime.SetHeaderText(_httpMime.GetPart(0).GetHeaderText());
-        _httpMime.SetBody(_httpMime.GetPart(0).GetData());
+        _httpMime.SetHeaderText(_httpMime.GetPart(0).GetHeaders());
+        _httpMime.SetBody(_httpMime.GetPart(0).GetBody());
         _httpMime.Parse();
       }
 
       // Replace the contents of the business message with that of our HTTP container.
-      _businessMessage.SetHeaderText(_httpMime.GetPart(0).GetHeaderText());
-      _businessMessage.SetBody(_httpMime.GetPart(0).GetData());
+      _businessMessage.SetHeaderText(_httpMime.GetPart(0).GetHeaders());
+      _businessMessage.SetBody(_httpMime.GetPart(0).GetBody());
       _businessMessage.Parse();
 
       contentTypeHeader = _businessMessage.GetContentTypeHeader();
@@ -1012,8 +1012,8 @@ namespace Ibe200.Database{
 
         // The preamble and delivery header are loaded only when validating. They are taken from
         // parts 0 and 1 by position.
-        _preamble.LoadContent(StringUtil.ToUtf8String(_businessMessage.GetPart(0).GetData()), false);
-        _deliveryHeader.LoadContent(StringUtil.ToUtf8String(_businessMessage.GetPart(1).GetData()), false);
+        _preamble.LoadContent(StringUtil.GetString(_businessMessage.GetPart(0).GetBody()), false);
+        _deliveryHeader.LoadContent(StringUtil.GetString(_businessMessage.GetPart(1).GetBody()), false);
       }
     }
 
@@ -1048,7 +1048,7 @@ namespace Ibe200.Database{
           throw new EngineException(1240, "Encryption was expected, and an unencrypted message was received.");
         }
 
-        _serviceHeaderXml = StringUtil.ToUtf8String(_currentMessage.GetPart(partIndex++).GetData());
+        _serviceHeaderXml = StringUtil.GetString(_currentMessage.GetPart(partIndex++).GetBody());
 
         contentType = _currentMessage.GetPart(partIndex).GetContentType();
 
@@ -1056,9 +1056,9 @@ namespace Ibe200.Database{
       }
 
       if (StringUtil.StartsWithIgnoreCase(contentType, "application/pkcs7-mime")) {
-        _secureMail.ParseInputContentHeaders(_businessMessage.GetPart(partIndex).GetHeaderText());
+        _secureMail.ParseInputContentHeaders(_businessMessage.GetPart(partIndex).GetHeaders());
 
-        Core.MemoryReadStream input = new Core.MemoryReadStream(_businessMessage.GetPart(partIndex).GetData());
+        Core.MemoryReadStream input = new Core.MemoryReadStream(_businessMessage.GetPart(partIndex).GetBody());
         Core.MemoryOutputStream output = new Core.MemoryOutputStream();
 
         _secureMail.SetInputStream(input);
@@ -1066,8 +1066,8 @@ namespace Ibe200.Database{
 
         _secureMail.VerifySignatureCore(true, false, _encryptionExpected, false);
 
-        _currentMessage = new MimeMessage(Context);
-        _currentMessage.SetHeaders(_secureMail.GetOutputContentHeaders());
+        _currentMessage = new MimeMessage(syncRoot);
+        _currentMessage.SetHeaders(_secureMail.GetOutputHeadersText());
         _currentMessage.SetBody(output.ToArray());
         _currentMessage.Parse();
 
@@ -1076,7 +1076,7 @@ namespace Ibe200.Database{
         // If the service header was already read outside the encrypted container, the container
         // starts directly with the service content.
         if (!serviceHeaderRead) {
-          _serviceHeaderXml = StringUtil.ToUtf8String(_currentMessage.GetPart(partIndex++).GetData());
+          _serviceHeaderXml = StringUtil.GetString(_currentMessage.GetPart(partIndex++).GetBody());
 
           contentType = _currentMessage.GetPart(partIndex).GetContentType();
         } else {
@@ -1095,7 +1095,7 @@ namespace Ibe200.Database{
 
       // The part after the service header is the service content. Every part after it is handed
       // over as an attachment, starting at partIndex.
-      SetMessageId(StringUtil.ToUtf8String(_currentMessage.GetPart(partIndex++).GetData()));
+      SetMessageId(StringUtil.GetString(_currentMessage.GetPart(partIndex++).GetBody()));
 
       try {
         _serviceHeader.SetAttachmentSource(_currentMessage, partIndex, Path.Combine(_inputFolder, _outputFolder));
@@ -1137,17 +1137,17 @@ namespace Ibe200.Database{
         throw new EngineException(3005, "Cannot find mime header: Invalid MIME.");
       }
 
-      RequestContextBase mime = new RequestContextBase(null, Context);
+      RequestContextBase mime = new RequestContextBase(null, syncRoot);
 
       mime.SetHeaderText(StringUtil.Substring(mimeText, 0, headerEnd));
-      mime.SetBody(StringUtil.ToBytes(StringUtil.Substring(mimeText, headerEnd + 4), TextEncoding.GetDefault()));
+      mime.SetBody(StringUtil.GetBytes(StringUtil.Substring(mimeText, headerEnd + 4), TextEncoding.GetDefault()));
       mime.Parse();
 
       // Parts are read by position: preamble first, then service header, then service content.
       // This mirrors the order BuildRnif11Message writes them.
-      _preamble.LoadContent(TextEncoding.GetString(mime.GetPart(0).GetData()), false);
-      _serviceHeader.LoadContent(TextEncoding.GetString(mime.GetPart(1).GetData()), false);
-      SetMessageId(TextEncoding.GetString(mime.GetPart(2).GetData()));
+      _preamble.LoadContent(TextEncoding.GetString(mime.GetPart(0).GetBody()), false);
+      _serviceHeader.LoadContent(TextEncoding.GetString(mime.GetPart(1).GetBody()), false);
+      SetMessageId(TextEncoding.GetString(mime.GetPart(2).GetBody()));
 
       // The signature length word sits directly after the content, at offset contentLength + 8, so
       // four more bytes must exist even when the message is unsigned and carries a zero length.
@@ -1173,10 +1173,10 @@ namespace Ibe200.Database{
 
     private void BuildRnif11Message() {
       ByteBuffer buffer = new ByteBuffer();
-      RequestContextBase message = new RequestContextBase(null, Context);
+      RequestContextBase message = new RequestContextBase(null, syncRoot);
       ContentTypeParser preamblePart = new ContentTypeParser(Rnif11PreambleHeaders, 3, _preamble.GetContentBytes());
       ContentTypeParser serviceHeaderPart = new ContentTypeParser(Rnif11ServiceHeaderHeaders, 3, _serviceHeader.GetContentBytes());
-      ContentTypeParser serviceContentPart = new ContentTypeParser(Rnif11ServiceContentHeaders, 3, StringUtil.ToUtf8Bytes(_serviceContent));
+      ContentTypeParser serviceContentPart = new ContentTypeParser(Rnif11ServiceContentHeaders, 3, StringUtil.GetBytes(_serviceContent));
 
       message.GetParts().Add(preamblePart);
       message.GetParts().Add(serviceHeaderPart);
@@ -1227,14 +1227,14 @@ namespace Ibe200.Database{
     }
 
     protected internal override string ApplyProperty(ConfigItem item) {
-      if (item.NameEquals("PrependMessageWithCRLF")) {
+      if (item.Is("PrependMessageWithCRLF")) {
         if (item.IsQuery()) {
           // The query form returns the flag's string. The set form stores the value and falls
           // through to return an empty string.
           return _prependCrLf.ToString() ?? "";
         }
 
-        _prependCrLf = item.GetBoolValue();
+        _prependCrLf = item.GetBool();
       }
       else {
         return base.ApplyProperty(item); // Default implementation.
@@ -1324,9 +1324,9 @@ namespace Ibe200.Database{
       SetRecipientCertificate(null);
       ReplaceCertificates(null);
 
-      _preamble.Reset();
-      _deliveryHeader.Reset();
-      _serviceHeader.Reset();
+      _preamble.ResetFields();
+      _deliveryHeader.InitializeDefaults();
+      _serviceHeader.ResetFields();
       _serviceHeader.GetAttachments().Clear();
 
       _serviceHeaderXml = "";
@@ -1338,7 +1338,7 @@ namespace Ibe200.Database{
       base(null, context){
     }
 
-    protected internal override ContentTypeParser CreatePart() {
+    protected internal override ContentTypeParser CreateContext() {
       return new MimeAttachment3(false, this);
     }
   }

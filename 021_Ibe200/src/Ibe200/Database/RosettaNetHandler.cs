@@ -63,8 +63,8 @@ namespace Ibe200.Database
         private string responseToFile = "";
 
         /// <summary>
-        /// Taken from the ambient environment when the object is built. SetHttpContext can replace
-        /// it, but the HttpMessage keeps the environment it was given in the constructor.
+        /// Taken from the ambient environment when the object is built. SetHttpContext replaces it,
+        /// for the HttpMessage as well.
         /// </summary>
         private HttpWrappers.HttpEnvironment httpEnvironment = HttpWrappers.HttpEnvironment.Current;
 
@@ -99,7 +99,7 @@ namespace Ibe200.Database
         public RosettaNetHandler(object e, object o) : base(o)
         {
             httpMessage = new HttpMessage();
-            httpMessage.SetEnvironment(httpEnvironment);
+            httpMessage.SetContext(httpEnvironment);
             message = new RnifMessage(o);
             if (e is IErrorEvents)
             {
@@ -641,12 +641,12 @@ namespace Ibe200.Database
         public void SetPayload(byte[] e)
 
         {
-            httpMessage.SetBody(e);
+            httpMessage.SetBodyBytes(e);
         }
 
         public byte[] GetPayload()
         {
-            return httpMessage.GetBody();
+            return httpMessage.GetBodyBytes();
         }
 
         public void SetHttpEnvelope(Core.ObjectList e)
@@ -656,7 +656,7 @@ namespace Ibe200.Database
 
         public Core.ObjectList GetHttpEnvelope()
         {
-            return httpMessage.GetHeaders();
+            return httpMessage.ExportHeaders();
         }
 
         /// <summary>
@@ -672,7 +672,7 @@ namespace Ibe200.Database
 
         public string GetEnvelopeText()
         {
-            return HeaderEncoder2.FormatHeaders(GetHttpEnvelope());
+            return HeaderEncoder2.BuildHeaders(GetHttpEnvelope());
         }
 
         /// <summary>
@@ -684,6 +684,7 @@ namespace Ibe200.Database
             if (e != null && e is Microsoft.AspNetCore.Http.HttpContext)
             {
                 httpEnvironment = new HttpWrappers.HttpEnvironment((Microsoft.AspNetCore.Http.HttpContext)e);
+                httpMessage.SetContext(httpEnvironment);
             }
         }
 
@@ -698,7 +699,7 @@ namespace Ibe200.Database
         {
             if (e.Is("AttachmentOutputPath"))
             {
-                if (e.IsGet())
+                if (e.IsQuery())
                 {
                     return message.GetOutputFolder();
                 }
@@ -708,7 +709,7 @@ namespace Ibe200.Database
             {
                 // The hex or text form of the digest comes from StringUtil. It is empty before
                 // LoadRequestDocument has run.
-                if (e.Is("MessageDigest") && e.IsGet())
+                if (e.Is("MessageDigest") && e.IsQuery())
                 {
                     return StringUtil.BytesToString(messageDigest);
                 }
@@ -716,7 +717,7 @@ namespace Ibe200.Database
                 {
                     if (e.Is("SignatureAlgorithm"))
                     {
-                        if (e.IsGet())
+                        if (e.IsQuery())
                         {
                             return GetSignatureAlgorithm();
                         }
@@ -729,58 +730,58 @@ namespace Ibe200.Database
                     {
                         if (e.Is("NormalizeCRLF"))
                         {
-                            if (e.IsGet())
+                            if (e.IsQuery())
                             {
                                 return normalizeCrlf.ToString() ?? "";
                             }
-                            normalizeCrlf = e.GetBoolValue();
+                            normalizeCrlf = e.GetBool();
                         }
                         else
                         {
                             if (e.Is("ContentIdWithBrackets"))
                             {
-                                if (e.IsGet())
+                                if (e.IsQuery())
                                 {
                                     return message.GetUseAngleBrackets().ToString() ?? "";
                                 }
-                                message.SetUseAngleBrackets(e.GetBoolValue());
+                                message.SetUseAngleBrackets(e.GetBool());
                             }
                             else
                             {
                                 if (e.Is("IncludePrologueAndDTD"))
                                 {
-                                    if (e.IsGet())
+                                    if (e.IsQuery())
                                     {
                                         // The get reads the preamble check while the set writes
                                         // the digest flag, so a value written here is not
                                         // necessarily what is read back.
                                         return message.IsPreambleValid().ToString() ?? "";
                                     }
-                                    message.SetDigestEnabled(e.GetBoolValue());
+                                    message.SetDigestEnabled(e.GetBool());
                                 }
                                 else
                                 {
                                     if (e.Is("TransferredHeaders"))
                                     {
-                                        if (e.IsGet())
+                                        if (e.IsQuery())
                                         {
-                                            return httpMessage.GetParsedHeaders().ToString();
+                                            return httpMessage.GetHeaderCollection().ToString();
                                         }
                                     }
                                     else
                                     {
                                         if (e.Is("TransferredData"))
                                         {
-                                            if (e.IsGet())
+                                            if (e.IsQuery())
                                             {
-                                                return StringUtil.BytesToString(httpMessage.GetBody());
+                                                return StringUtil.BytesToString(httpMessage.GetBodyBytes());
                                             }
                                         }
                                         else
                                         {
                                             if (e.Is("HTTPStatusCode"))
                                             {
-                                                if (e.IsGet())
+                                                if (e.IsQuery())
                                                 {
                                                     return "" + httpStatusCode;
                                                 }
@@ -790,7 +791,7 @@ namespace Ibe200.Database
                                             {
                                                 if (e.Is("GlobalProcessCode"))
                                                 {
-                                                    if (e.IsGet())
+                                                    if (e.IsQuery())
                                                     {
                                                         return message.GetServiceSalt();
                                                     }
@@ -800,7 +801,7 @@ namespace Ibe200.Database
                                                 {
                                                     if (e.Is("FromPartnerClassificationCode"))
                                                     {
-                                                        if (e.IsGet())
+                                                        if (e.IsQuery())
                                                         {
                                                             return message.GetServiceTrace();
                                                         }
@@ -810,7 +811,7 @@ namespace Ibe200.Database
                                                     {
                                                         if (e.Is("ToPartnerClassificationCode"))
                                                         {
-                                                            if (e.IsGet())
+                                                            if (e.IsQuery())
                                                             {
                                                                 return message.GetServiceMessageId();
                                                             }
@@ -820,7 +821,7 @@ namespace Ibe200.Database
                                                         {
                                                             if (e.Is("TransactionCode"))
                                                             {
-                                                                if (e.IsGet())
+                                                                if (e.IsQuery())
                                                                 {
                                                                     return message.GetServiceTimestamp();
                                                                 }
@@ -830,7 +831,7 @@ namespace Ibe200.Database
                                                             {
                                                                 if (e.Is("TransactionId"))
                                                                 {
-                                                                    if (e.IsGet())
+                                                                    if (e.IsQuery())
                                                                     {
                                                                         return message.GetServiceVersion();
                                                                     }
@@ -840,7 +841,7 @@ namespace Ibe200.Database
                                                                 {
                                                                     if (e.Is("ExpectedVersion"))
                                                                     {
-                                                                        if (e.IsGet())
+                                                                        if (e.IsQuery())
                                                                         {
                                                                             return "" + expectedVersion;
                                                                         }
@@ -850,37 +851,37 @@ namespace Ibe200.Database
                                                                     {
                                                                         if (e.Is("AllowDifferentContentType"))
                                                                         {
-                                                                            if (e.IsGet())
+                                                                            if (e.IsQuery())
                                                                             {
                                                                                 return message.IsStrictMime().ToString() ?? "";
                                                                             }
-                                                                            message.SetStrictMime(e.GetBoolValue());
+                                                                            message.SetStrictMime(e.GetBool());
                                                                         }
                                                                         else
                                                                         {
                                                                             if (e.Is("RequireEncryption"))
                                                                             {
-                                                                                if (e.IsGet())
+                                                                                if (e.IsQuery())
                                                                                 {
                                                                                     return message.GetEncryptionExpected().ToString() ?? "";
                                                                                 }
-                                                                                message.SetEncryptionExpected(e.GetBoolValue());
+                                                                                message.SetEncryptionExpected(e.GetBool());
                                                                             }
                                                                             else
                                                                             {
                                                                                 if (e.Is("RequireSignature"))
                                                                                 {
-                                                                                    if (e.IsGet())
+                                                                                    if (e.IsQuery())
                                                                                     {
                                                                                         return message.GetSignatureExpected().ToString() ?? "";
                                                                                     }
-                                                                                    message.SetSignatureExpected(e.GetBoolValue());
+                                                                                    message.SetSignatureExpected(e.GetBool());
                                                                                 }
                                                                                 else
                                                                                 {
                                                                                     if (e.Is("responseToFile"))
                                                                                     {
-                                                                                        if (e.IsGet())
+                                                                                        if (e.IsQuery())
                                                                                         {
                                                                                             return responseToFile ?? "";
                                                                                         }
@@ -892,7 +893,7 @@ namespace Ibe200.Database
                                                                                     {
                                                                                         if (e.Is("ParsedServiceHeader"))
                                                                                         {
-                                                                                            if (e.IsGet())
+                                                                                            if (e.IsQuery())
                                                                                             {
                                                                                                 return message.GetPayloadContentType() ?? "";
                                                                                             }
@@ -902,12 +903,12 @@ namespace Ibe200.Database
                                                                                         }
                                                                                         else
                                                                                         {
-                                                                                            if (e.Is("AttachmentFilename") && e.IsGet())
+                                                                                            if (e.Is("AttachmentFilename") && e.IsQuery())
                                                                                             {
                                                                                                 // Looks up the attachment by the property index. A
                                                                                                 // null item returns "", while a bad cast or a bad
                                                                                                 // index depends on GetItem and on the item's type.
-                                                                                                MimeAttachment3 attachment = (MimeAttachment3)message.GetAttachments().GetItem(e.GetIndex());
+                                                                                                MimeAttachment3 attachment = (MimeAttachment3)message.GetAttachments().Get(e.GetIndex());
                                                                                                 if (attachment != null)
                                                                                                 {
                                                                                                     return attachment.GetBaseFilePath();
@@ -961,7 +962,7 @@ namespace Ibe200.Database
             }
             catch (IOException ex)
             {
-                throw new EngineException(751, EngineException.FormatMessage(ex));
+                throw new EngineException(751, EngineException.GetMessage(ex));
             }
         }
 
@@ -972,13 +973,13 @@ namespace Ibe200.Database
         /// </summary>
         public void ParseRequestHeaders()
         {
-            if (!httpMessage.IsRequestRead())
+            if (!httpMessage.HasBody())
             {
                 throw new EngineException(3001, "Must read HTTP request first.");
             }
             message.ResetMessage();
-            message.SetInputFolder(httpMessage.GetInputPath());
-            HeaderCollection headers = httpMessage.GetParsedHeaders();
+            message.SetInputFolder(httpMessage.GetContentType());
+            HeaderCollection headers = httpMessage.GetHeaderCollection();
             // Detection order: a non-empty x-RN-Version header is tried first. If there is none, a
             // Content-Type containing "application/x-rosettanet-agent" (matched without regard to
             // case) means 1.1. If neither is present, the method throws.
@@ -1074,8 +1075,8 @@ namespace Ibe200.Database
             }
             // The message parses the headers as text together with the raw body. Both must be set
             // before ParseResponse(true) is called.
-            message.SetHttpBodyText(httpMessage.GetParsedHeaders().ToString());
-            message.SetRawPayload(httpMessage.GetBody());
+            message.SetHttpBodyText(httpMessage.GetHeaderCollection().ToString());
+            message.SetRawPayload(httpMessage.GetBodyBytes());
             message.ParseResponse(true);
         }
 
@@ -1086,7 +1087,7 @@ namespace Ibe200.Database
         /// </summary>
         public void LoadRequestDocument()
         {
-            if (!httpMessage.IsRequestRead())
+            if (!httpMessage.HasBody())
             {
                 throw new EngineException(3001, "Must read HTTP request first.");
             }
@@ -1100,13 +1101,13 @@ namespace Ibe200.Database
         /// </summary>
         public void ReadRequest()
         {
-            httpMessage.ReadRequest(normalizeCrlf);
+            httpMessage.Load(normalizeCrlf);
             ParseRequestHeaders();
         }
 
         public string GetHeader(string e)
         {
-            return httpMessage.GetParsedHeaders().GetFirstValue(e);
+            return httpMessage.GetHeaderCollection().GetFirstValue(e);
         }
 
         /// <summary>
@@ -1128,7 +1129,7 @@ namespace Ibe200.Database
         {
             if (rnifVersion == 0)
             {
-                throw new EngineException(ErrorNotSupported, "This method is unavailable for version 1.1.");
+                throw new EngineException(ErrorNotImplemented, "This method is unavailable for version 1.1.");
             }
             // Must run before either delivery path, because both read the header text and payload
             // that BuildMessage produces.
@@ -1163,7 +1164,7 @@ namespace Ibe200.Database
                     }
                     body = message.GetRawPayload();
                     response.AddHeader("Content-Length", "" + body.Length);
-                    response.Write(body);
+                    response.WriteBytes(body);
                     // The body is flushed before closing or completing the response, so it has
                     // been written before the response ends.
                     response.Flush();
@@ -1173,7 +1174,7 @@ namespace Ibe200.Database
                     }
                     else
                     {
-                        environment.Context.Complete();
+                        environment.Flusher.Flush();
                     }
                 }
             }
@@ -1181,7 +1182,7 @@ namespace Ibe200.Database
 
         public void Abort()
         {
-            throw new EngineException(ErrorNotSupported, "Not yet implemented.");
+            throw new EngineException(ErrorNotImplemented, "Not yet implemented.");
         }
 
         /// <summary>

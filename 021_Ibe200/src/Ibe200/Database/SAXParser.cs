@@ -40,11 +40,11 @@ namespace Ibe200.Database{
 	}
 }
 namespace Ibe200.Database{
-#if EDI_TRANSPORT
+#if EDI_TRANSPORT || EDI_AS4
 	internal class MimeAttachment2 : CloneableBase {
 		private string charset;
 		private string contentId;
-		private byte[] bytes = ReferenceBase._3dD;
+		private byte[] bytes = ReferenceBase.EmptyBytes;
 		private string mediaType = "application/edi-x12";
 		private string contentTypeHeader = "";
 		private string fileName = "rfc1767.edi";
@@ -153,7 +153,7 @@ namespace Ibe200.Database{
 		public void SetContentTypeHeader(string value) {
 			SetDirty(true);
 			contentTypeHeader = value;
-			SetFileName(new Core.FilePath(value)._1d());
+			SetFileName(new Core.FilePath(value).GetAbsolutePath());
 		}
 
 		public void SetContentTypeHeaderOnly(string value) {
@@ -335,7 +335,7 @@ namespace Ibe200.Database{
 #endif
 }
 namespace Ibe200.Database{
-#if EDI_TRANSPORT
+#if EDI_TRANSPORT || EDI_AS4
 	internal class ErrorInfo : CloneableBase {
 		private string errorCode = "";
 		private string description = "";
@@ -435,7 +435,7 @@ namespace Ibe200.Database{
 		/// <summary>
 		/// The short description and the description are included only when non-empty.
 		/// </summary>
-		public override string FormatError() {
+		public override string ToString() {
 			return string.Concat(new string[]{"errorCode: ", GetErrorCode(), ", severity: ", EbmsEdiComponent.SeverityName(GetSeverity()), StringUtil.IsNullOrEmpty(GetShortDescription()) ? "" : string.Concat(", ShortDescription: ", GetShortDescription()), StringUtil.IsNullOrEmpty(GetDescription10()) ? "" : string.Concat(", Description: ", GetDescription10())});
 		}
 	}

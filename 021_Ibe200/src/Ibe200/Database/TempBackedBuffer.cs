@@ -20,8 +20,8 @@ namespace Ibe200.Database
 		/// </summary>
 		public TempBackedBuffer(string e, string o)
 		{
-			directory.Set(e);
-			fileName.Set(o);
+			directory.SetValue(e);
+			fileName.SetValue(o);
 			OpenBackingFile();
 		}
 		/// <summary>
@@ -88,7 +88,7 @@ namespace Ibe200.Database
 					backingFile.Close();
 					if (isTempFile)
 					{
-						new FilePath(tempPath.ToText()).Delete();
+						new FilePath(tempPath.GetValue()).Delete();
 					}
 				}
 				catch (IOException)
@@ -100,7 +100,7 @@ namespace Ibe200.Database
 		{
 			if (inMemory)
 			{
-				return memory.Count() == 0;
+				return memory.Length() == 0;
 			}
 			if (backingFile == null)
 			{
@@ -165,11 +165,11 @@ namespace Ibe200.Database
 			int result = -1;
 			if (inMemory)
 			{
-				if (position < memory.Count())
+				if (position < memory.Length())
 				{
 					// Masks to 0..255 so the byte is never confused with the -1 end-of-data
 					// result.
-					result = (255 & memory.ByteAt((int)position));
+					result = (255 & memory.GetByte((int)position));
 					position += 1L;
 				}
 			}
@@ -185,7 +185,7 @@ namespace Ibe200.Database
 		{
 			if (inMemory)
 			{
-				return memory.Count();
+				return memory.Length();
 			}
 			long result;
 			if (backingFile != null)
@@ -205,7 +205,7 @@ namespace Ibe200.Database
 		}
 		private void OpenBackingFile()
 		{
-			if (directory.Length() == 0)
+			if (directory.GetLength() == 0)
 			{
 				inMemory = true;
 				return;
@@ -213,20 +213,20 @@ namespace Ibe200.Database
 			inMemory = false;
 			isTempFile = true;
 			// With no name given, a generated identifier serves as the file-name prefix.
-			if (fileName.Length() == 0)
+			if (fileName.GetLength() == 0)
 			{
-				fileName.Set(XmlSecurityUtil.GenerateIdentifier());
-				tempPath.Set(fileName.ToString());
+				fileName.SetValue(XmlSecurityUtil.GenerateIdentifier());
+				tempPath.SetValue(fileName.ToString());
 			}
-			FilePath filePath = FilePath.CreateTemp(fileName.ToString(), "as4temp", new FilePath(directory.ToString()));
+			FilePath filePath = FilePath.CreateTempFile(fileName.ToString(), "as4temp", new FilePath(directory.ToString()));
 			backingFile = new ByteArraySource(filePath, "rw");
 			// The full path of the created file replaces the earlier value, so Discard deletes the
 			// real file.
-			tempPath.Set(filePath.GetPath());
+			tempPath.SetValue(filePath.GetPath());
 		}
 		public void SetDirectory(string e)
 		{
-			directory.Set(e);
+			directory.SetValue(e);
 		}
 		public StreamHelper OpenWriteStream()
 		{

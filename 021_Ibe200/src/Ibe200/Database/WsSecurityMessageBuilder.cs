@@ -99,7 +99,7 @@ namespace Ibe200.Database
 		private int _currentAction = 0;
 
 		private int _debugLevel = 1;
-		private byte[] _pendingHeaders = ProcessorBase._RGA;
+		private byte[] _pendingHeaders = ProcessorBase.EmptyBytes;
 		private ByteBuffer _rootSoap = new ByteBuffer();
 		private string _rootEncoding = "UTF-8";
 		private Core.ObjectList _parts = new Core.ObjectList();
@@ -159,8 +159,8 @@ namespace Ibe200.Database
 			}
 			_tree = new ElementTree(owner, context);
 			_writer = new SoapXmlWriter(owner, context);
-			_writer._ThA("");
-			_writer._eNE("");
+			_writer.SetIndent("");
+			_writer.SetNewLine("");
 		}
 
 		public void SetSoapSendingEnabled(bool enabled)
@@ -196,7 +196,7 @@ namespace Ibe200.Database
 		public void SetSignerCaCertificates(Core.ObjectList certificates)
 		{
 			_signerCaCertificates.Clear();
-			_signerCaCertificates._qGC(certificates);
+			_signerCaCertificates.AddAll(certificates);
 		}
 
 		public int GetTransferChunkSize()
@@ -211,28 +211,28 @@ namespace Ibe200.Database
 
 		public int GetSignedHeaderCount()
 		{
-			return _signedHeaderPaths._zNE();
+			return _signedHeaderPaths.Size();
 		}
 
 		public void SetSignedHeaderCount(int count)
 		{
-			_signedHeaderPaths._bS(count);
+			_signedHeaderPaths.SetSize(count);
 		}
 
 		public string GetSignedHeaderPath(int index)
 		{
-			if ((index >= 0) && (index < _signedHeaderPaths._zNE()))
+			if ((index >= 0) && (index < _signedHeaderPaths.Size()))
 			{
-				return (string)_signedHeaderPaths._ikd(index);
+				return (string)_signedHeaderPaths.Get(index);
 			}
 			return "";
 		}
 
 		public void SetSignedHeaderPath(int index, string value)
 		{
-			if ((index >= 0) && (index < _signedHeaderPaths._zNE()))
+			if ((index >= 0) && (index < _signedHeaderPaths.Size()))
 			{
-				_signedHeaderPaths._tNb(value, index);
+				_signedHeaderPaths.SetAt(value, index);
 			}
 		}
 
@@ -319,7 +319,7 @@ namespace Ibe200.Database
 				return;
 			}
 			string normalized = algorithm.ToUpper(CultureInfo.InvariantCulture);
-			normalized = StringUtil._ypE(normalized);
+			normalized = StringUtil.Normalize(normalized);
 			if (normalized.Equals(Aes128CbcName) || normalized.Equals("AES") || normalized.Equals("2.16.840.1.101.3.4.1.2"))
 			{
 				normalized = "http://www.w3.org/2001/04/xmlenc#aes128-cbc";
@@ -422,12 +422,12 @@ namespace Ibe200.Database
 
 		public  int ReadUnsupportedValue()
 		{
-			throw new EngineException(_2kE, "Not implemented.");
+			throw new EngineException(ErrorNotImplemented, "Not implemented.");
 		}
 
 		public  void WriteUnsupportedValue(int value)
 		{
-			throw new EngineException(_2kE, "Not implemented.");
+			throw new EngineException(ErrorNotImplemented, "Not implemented.");
 		}
 
 		public  string GetReservedText()
@@ -450,7 +450,7 @@ namespace Ibe200.Database
 
 		public  string GetContentTypeHeader()
 		{
-			if (_contentTypeHeader._MYd() == 0)
+			if (_contentTypeHeader.GetLength() == 0)
 			{
 				WriteContentType(_contentTypeHeader);
 			}
@@ -459,7 +459,7 @@ namespace Ibe200.Database
 
 		public  void SetContentTypeHeader(string header)
 		{
-			_contentTypeHeader._ogD(header);
+			_contentTypeHeader.SetValue(header);
 		}
 
 		public bool IsSignerFallbackEnabled()
@@ -479,8 +479,8 @@ namespace Ibe200.Database
 
 		public  void SetKeyEncryptionAlgorithm(string algorithm)
 		{
-			if (!StringUtil._YKe(algorithm, "http://www.w3.org/2001/04/xmlenc#rsa-1_5") && !StringUtil._YKe(algorithm, "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p") 
-				&& !StringUtil._YKe(algorithm,"http://www.w3.org/2009/xmlenc11#rsa-oaep"))
+			if (!StringUtil.EqualsIgnoreCase(algorithm, "http://www.w3.org/2001/04/xmlenc#rsa-1_5") && !StringUtil.EqualsIgnoreCase(algorithm, "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p") 
+				&& !StringUtil.EqualsIgnoreCase(algorithm,"http://www.w3.org/2009/xmlenc11#rsa-oaep"))
 			{
 				Fail(1235, "Invalid KeyEncryptionAlgorithm: " + algorithm);
 			}
@@ -552,28 +552,28 @@ namespace Ibe200.Database
 			RunAction(6);
 		}
 
-		protected internal override string AccessSetting(ConfigItem setting)
+		protected internal override string ApplyProperty(ConfigItem setting)
 		{
-			if (setting._Kxc("SOAPPrefix"))
+			if (setting.Is("SOAPPrefix"))
 			{
-				if (setting._ahB())
+				if (setting.IsQuery())
 				{
 					return GetSoapPrefix() ?? "";
 				}
-				SetSoapPrefix(setting._nGB());
+				SetSoapPrefix(setting.GetValue());
 			}
 			else
 			{
-				if (setting._Kxc("SignerCACert"))
+				if (setting.Is("SignerCACert"))
 				{
-					if (setting._ahB())
+					if (setting.IsQuery())
 					{
 						return "";
 					}
-					string value = setting._eb();
+					string value = setting.GetValue();
 					if (value.StartsWith("+", StringComparison.Ordinal))
 					{
-						_signerCaCertificates.Add(StringUtil._3VA(value, 1));
+						_signerCaCertificates.Add(StringUtil.Substring(value, 1));
 					}
 					else
 					{
@@ -583,200 +583,200 @@ namespace Ibe200.Database
 				}
 				else
 				{
-					if (setting._Kxc("DebugSymmetricKey"))
+					if (setting.Is("DebugSymmetricKey"))
 					{
-						if (setting._ahB())
+						if (setting.IsQuery())
 						{
 							return "";
 						}
-						string entry = setting._eb();
+						string entry = setting.GetValue();
 						int separator = entry.IndexOf("|", StringComparison.Ordinal);
-						string keyId = StringUtil._hyB(entry, 0, separator);
-						string keyValue = StringUtil._3VA(entry, separator+1);
+						string keyId = StringUtil.Substring(entry, 0, separator);
+						string keyValue = StringUtil.Substring(entry, separator+1);
 						_debugKeyIds.Add(keyId);
 						_debugKeys.Add(keyValue);
 					}
 					else
 					{
-						if (setting._Kxc("TransformSoapHeaderPayload"))
+						if (setting.Is("TransformSoapHeaderPayload"))
 						{
-							if (setting._ahB())
+							if (setting.IsQuery())
 							{
 								return _transformHeaderPayload.ToString() ?? "";
 							}
-							_transformHeaderPayload = setting._wBB();
+							_transformHeaderPayload = setting.GetBool();
 						}
 						else
 						{
-							if (setting._Kxc("TransformSoapBodyPayload"))
+							if (setting.Is("TransformSoapBodyPayload"))
 							{
-								if (setting._ahB())
+								if (setting.IsQuery())
 								{
 									return _transformBodyPayload.ToString() ?? "";
 								}
-								_transformBodyPayload = setting._wBB();
+								_transformBodyPayload = setting.GetBool();
 							}
 							else
 							{
-								if (setting._Kxc("SignSoapHeaderPayload"))
+								if (setting.Is("SignSoapHeaderPayload"))
 								{
-									if (setting._ahB())
+									if (setting.IsQuery())
 									{
 										return _signHeaderPayload.ToString() ?? "";
 									}
-									_signHeaderPayload = setting._wBB();
+									_signHeaderPayload = setting.GetBool();
 								}
 								else
 								{
-									if (setting._Kxc("EncryptSoapBodyPayload"))
+									if (setting.Is("EncryptSoapBodyPayload"))
 									{
-										if (setting._ahB())
+										if (setting.IsQuery())
 										{
 											return _encryptBodyPayload.ToString() ?? "";
 										}
-										_encryptBodyPayload = setting._wBB();
+										_encryptBodyPayload = setting.GetBool();
 									}
 									else
 									{
-										if (setting._Kxc("NormalizeIssuerSubject"))
+										if (setting.Is("NormalizeIssuerSubject"))
 										{
-											if (setting._ahB())
+											if (setting.IsQuery())
 											{
 												return IsNormalizeIssuerSubject().ToString() ?? "";
 											}
-											SetNormalizeIssuerSubject(setting._wBB());
+											SetNormalizeIssuerSubject(setting.GetBool());
 										}
 										else
 										{
-											if (setting._Kxc("RootSoapContent"))
+											if (setting.Is("RootSoapContent"))
 											{
-												if (setting._ahB())
+												if (setting.IsQuery())
 												{
 													return GetRootSoapText() ?? "";
 												}
 											}
 											else
 											{
-												if (setting._Kxc("rootSoapEncoding"))
+												if (setting.Is("rootSoapEncoding"))
 												{
-													if (setting._ahB())
+													if (setting.IsQuery())
 													{
 														return _rootEncoding ?? "";
 													}
 												}
 												else
 												{
-													if (setting._Kxc("requiredElement"))
+													if (setting.Is("requiredElement"))
 													{
-														if (setting._ahB())
+														if (setting.IsQuery())
 														{
 															return _requiredElement ?? "";
 														}
-														_requiredElement = setting._nGB();
+														_requiredElement = setting.GetValue();
 													}
 													else
 													{
-														if (setting._Kxc("SigningSecurityTokenFormat"))
+														if (setting.Is("SigningSecurityTokenFormat"))
 														{
-															if (setting._ahB())
+															if (setting.IsQuery())
 															{
 																return string.Concat(GetSigningTokenFormat()) ?? "";
 															}
-															SetSigningTokenFormat(setting._6iD());
+															SetSigningTokenFormat(setting.GetInt());
 														}
 														else
 														{
-															if (setting._Kxc("EncryptionSecurityTokenFormat"))
+															if (setting.Is("EncryptionSecurityTokenFormat"))
 															{
-																if (setting._ahB())
+																if (setting.IsQuery())
 																{
 																	return string.Concat(GetEncryptionTokenFormat()) ?? "";
 																}
-																SetEncryptionTokenFormat(setting._6iD());
+																SetEncryptionTokenFormat(setting.GetInt());
 															}
 															else
 															{
-																if (setting._Kxc("SoapVer"))
+																if (setting.Is("SoapVer"))
 																{
-																	if (setting._ahB())
+																	if (setting.IsQuery())
 																	{
 																		return string.Concat(GetSoapVersion()) ?? "";
 																	}
-																	SetSoapVersion(setting._6iD());
+																	SetSoapVersion(setting.GetInt());
 																}
 																else
 																{
-																	if (setting._Kxc("UsePasswordNonce"))
+																	if (setting.Is("UsePasswordNonce"))
 																	{
-																		if (setting._ahB())
+																		if (setting.IsQuery())
 																		{
 																			return IsNonceEnabled().ToString() ?? "";
 																		}
-																		SetNonceEnabled(setting._wBB());
+																		SetNonceEnabled(setting.GetBool());
 																	}
 																	else
 																	{
-																		if (setting._Kxc("SigningSoapBodyPayloadChildId"))
+																		if (setting.Is("SigningSoapBodyPayloadChildId"))
 																		{
-																			if (setting._ahB())
+																			if (setting.IsQuery())
 																			{
 																				return _bodyPayloadChildId ?? "";
 																			}
-																			_bodyPayloadChildId = setting._nGB();
+																			_bodyPayloadChildId = setting.GetValue();
 																		}
 																		else
 																		{
-																			if (setting._Kxc("signTTL"))
+																			if (setting.Is("signTTL"))
 																			{
-																				if (setting._ahB())
+																				if (setting.IsQuery())
 																				{
 																					return _signTimestamp.ToString() ?? "";
 																				}
-																				_signTimestamp = setting._wBB();
+																				_signTimestamp = setting.GetBool();
 																			}
 																			else
 																			{
-																				if (setting._Kxc("buildInclusiveNamespaces"))
+																				if (setting.Is("buildInclusiveNamespaces"))
 																				{
-																					if (setting._ahB())
+																					if (setting.IsQuery())
 																					{
 																						return _buildInclusiveNamespaces.ToString() ?? "";
 																					}
-																					_buildInclusiveNamespaces = setting._wBB();
+																					_buildInclusiveNamespaces = setting.GetBool();
 																				}
 																				else
 																				{
-																					if (setting._Kxc("ExcludeBodyIdForUnsignedMsg"))
+																					if (setting.Is("ExcludeBodyIdForUnsignedMsg"))
 																					{
-																						if (setting._ahB())
+																						if (setting.IsQuery())
 																						{
 																							return _excludeBodyIdForUnsigned.ToString() ?? "";
 																						}
-																						_excludeBodyIdForUnsigned = setting._wBB();
+																						_excludeBodyIdForUnsigned = setting.GetBool();
 																					}
 																					else
 																					{
-																						if (setting._Kxc("EnableSendingSoap"))
+																						if (setting.Is("EnableSendingSoap"))
 																						{
-																							if (setting._ahB())
+																							if (setting.IsQuery())
 																							{
 																								return _soapSendingEnabled.ToString() ?? "";
 																							}
-																							_soapSendingEnabled = setting._wBB();
+																							_soapSendingEnabled = setting.GetBool();
 																						}
 																						else
 																						{
-																							if (setting._Kxc("SkipHeadingEmptyLines"))
+																							if (setting.Is("SkipHeadingEmptyLines"))
 																							{
-																								if (setting._ahB())
+																								if (setting.IsQuery())
 																								{
 																									return _skipHeadingEmptyLines.ToString() ?? "";
 																								}
-																								_skipHeadingEmptyLines = setting._wBB();
+																								_skipHeadingEmptyLines = setting.GetBool();
 																							}
 																							else
 																							{
-																								return base.AccessSetting(setting);
+																								return base.ApplyProperty(setting);
 																							}
 																						}
 																					}
@@ -889,7 +889,7 @@ namespace Ibe200.Database
 			{
 				if (error != null)
 				{
-					OnError(error._55A(), error._WZD());
+					OnError(error.GetCode(), error.GetDescription());
 				}
 				if (_currentAction != 0 && _currentAction != 1)
 				{
@@ -910,7 +910,7 @@ namespace Ibe200.Database
 
 		public  string GetMimeBoundary()
 		{
-			return _boundary._Aac();
+			return _boundary.GetValue();
 		}
 
 		public  string GetDebugFilter()
@@ -926,9 +926,9 @@ namespace Ibe200.Database
 		public  void ResetState()
 		{
 			_currentAction = 0;
-			for (int i = 0; i < _parts._zNE();i++)
+			for (int i = 0; i < _parts.Size();i++)
 			{
-				((MimeAttachment)_parts._ikd(i)).Close();
+				((MimeAttachment)_parts.Get(i)).Close();
 			}
 			_parts.Clear();
 			if (_bodyPart != null)
@@ -936,30 +936,30 @@ namespace Ibe200.Database
 				_bodyPart.Close();
 				_bodyPart = null;
 			}
-			_pendingHeaders = ProcessorBase._RGA;
-			_rootSoap._oBf();
+			_pendingHeaders = ProcessorBase.EmptyBytes;
+			_rootSoap.Clear();
 			_rootEncoding = DefaultEncoding;
 			_sourceStream = null;
 			_mimeReader = null;
 			_destinationStream = null;
-			_contentType._nyB();
-			_startId._nyB();
-			_boundary._nyB();
-			_headerPayload._oBf();
-			_signedHeaderId._nyB();
+			_contentType.Clear();
+			_startId.Clear();
+			_boundary.Clear();
+			_headerPayload.Clear();
+			_signedHeaderId.Clear();
 			_encryptHeaderPayload = false;
 			_signHeaderPayload = true;
-			_bodyPayload._oBf();
+			_bodyPayload.Clear();
 			_encryptBodyPayload = true;
-			_securityPath._nyB();
-			_usernameTokenPath._nyB();
+			_securityPath.Clear();
+			_usernameTokenPath.Clear();
 			_encryptedKeyIds.Clear();
 			_encryptedKeyPaths.Clear();
 			_decryptedKeys.Clear();
 			_tokenIds.Clear();
 			_tokenValueTypes.Clear();
 			_tokenValues.Clear();
-			_tree._8yc();
+			_tree.Reset();
 			_debugLevel = 1;
 			_debugFilter = LogAllFilter;
 			_contentDecrypted = false;
@@ -971,7 +971,7 @@ namespace Ibe200.Database
 			_nonceEnabled = true;
 			_wssePrefix = "wsse";
 			_wsuPrefix = "wsu";
-			_contentTypeHeader._nyB();
+			_contentTypeHeader.Clear();
 			_signingTokenFormat = 0;
 			_encryptionTokenFormat = 0;
 			SetSoapPrefix(DefaultSoapPrefix);
@@ -987,7 +987,7 @@ namespace Ibe200.Database
 
 		public string GetRootSoapText()
 		{
-			return _rootSoap._PFe();
+			return _rootSoap.ToText();
 		}
 
 		public Core.ObjectList GetParts()
@@ -1002,20 +1002,20 @@ namespace Ibe200.Database
 
 		private bool ApplyPartHeaders(MimeAttachment part)
 		{
-			return XmlSecurityUtil.ApplyReferenceEncryption(part, _pendingHeaders, _qpE);
+			return XmlSecurityUtil.ApplyReferenceEncryption(part, _pendingHeaders, HeaderDecoder);
 		}
 
 		public void ParseMimeContentType(string contentType)
 		{
-			_contentType._ogD(contentType);
-			_pendingHeaders = _contentType._J3E();
+			_contentType.SetValue(contentType);
+			_pendingHeaders = _contentType.GetBytes();
 			MimeAttachment part = null;
 			try
 			{
 				try
 				{
 					part = new MimeAttachment();
-					part.Initialize(_mimeRootId._Aac());
+					part.Initialize(_mimeRootId.GetValue());
 				}
 				catch (IOException ex)
 				{
@@ -1024,24 +1024,24 @@ namespace Ibe200.Database
 				ApplyPartHeaders(part);
 				TextBuffer note = new TextBuffer();
 				part.CopyNoteTo(note);
-				Core.ObjectList facts = Fact.ParseFacts(note._Aac());
-				for (int i = 0; i < facts._zNE(); i++)
+				Core.ObjectList facts = Fact.ParseFacts(note.GetValue());
+				for (int i = 0; i < facts.Size(); i++)
 				{
-					Fact fact = (Fact) facts._dCD(i);
+					Fact fact = (Fact) facts.Get(i);
 					if (fact.KeyMatches("start"))
 					{
-						_startId._ogD(HeaderEncoder2._EFD(fact.GetValue()));
-						if (_startId._k0B("<") && _startId._wN(">"))
+						_startId.SetValue(StringUtilities.TrimQuotes(fact.GetValue()));
+						if (_startId.StartsWith("<") && _startId.EndsWith(">"))
 						{
-							_startId._xHA(1);
-							_startId._mgB(_startId._MYd() - 1);
+							_startId.RemoveFirst(1);
+							_startId.SetLength(_startId.GetLength() - 1);
 						}
 					}
 					else
 					{
 						if (fact.KeyMatches("boundary"))
 						{
-							_boundary._ogD(fact.GetValue());
+							_boundary.SetValue(fact.GetValue());
 						}
 					}
 				}
@@ -1060,46 +1060,46 @@ namespace Ibe200.Database
 			Core.StreamHelper input = _sourceStream;
 			if (IsDebugDirectionEnabled(IncomingDirection))
 			{
-				input = new SmimeLogStream(input, _debugLog, InputFileExtension, _contentType._Aac());
+				input = new SmimeLogStream(input, _debugLog, InputFileExtension, _contentType.GetValue());
 			}
-			_mimeReader = new MimeReader(input, ProcessorBase._E2b);
+			_mimeReader = new MimeReader(input, ProcessorBase.HeaderSeparator);
 			MimeReader reader = _mimeReader;
 			if (_pendingHeaders.Length == 0)
 			{
 				ByteBuffer headers = new ByteBuffer();
-				headers._eDA(reader._Djc());
+				headers.Append(reader.ReadToDelimiter());
 				if (_skipHeadingEmptyLines)
 				{
-					while (headers._n3c(ProcessorBase._tM))
+					while (headers.StartsWith(ProcessorBase.NewLineBytes))
 					{
-						headers._eOb(0, 2);
+						headers.Remove(0, 2);
 					}
 				}
-				headers._NO(ProcessorBase._tM);
-				_pendingHeaders = headers._B6C();
+				headers.Append(ProcessorBase.NewLineBytes);
+				_pendingHeaders = headers.ToArray();
 			}
-			_rootSoap._dzD(_rootEncoding);
+			_rootSoap.SetEncoding(_rootEncoding);
 			if (_pendingHeaders[0] == 60)
 			{
-				_rootSoap._eDA(_pendingHeaders);
+				_rootSoap.Append(_pendingHeaders);
 			}
 			else
 			{
-				if (_boundary._MYd() == 0)
+				if (_boundary.GetLength() == 0)
 				{
-					reader._lYC(false);
-					reader._2SE(ProcessorBase._RGA);
+					reader.SetDelimited(false);
+					reader.SetDelimiter(ProcessorBase.EmptyBytes);
 					byte[] buffer = new byte[1024];
 					while (true)
 					{
 						try
 						{
-							int count = reader._SKE(buffer);
+							int count = reader.Read(buffer);
 							if (count <= 0)
 							{
 								break;
 							}
-							_rootSoap._kJb(buffer, 0, count);
+							_rootSoap.Append(buffer, 0, count);
 						}
 						catch (IOException ex)
 						{
@@ -1107,14 +1107,14 @@ namespace Ibe200.Database
 						}
 					}
 					LogInfo("Read Only one part:");
-					LogInfo(_rootSoap._PFe());
+					LogInfo(_rootSoap.ToText());
 				}
 				else
 				{
-					reader._lYC(true);
-					reader._2SE(StringUtil._D3E("--" + _boundary._Aac()));
-					reader._OYD(_qpE);
-					_bodyPart = FindPartById(_startId._Aac());
+					reader.SetDelimited(true);
+					reader.SetDelimiter(StringUtil.GetBytes("--" + _boundary.GetValue()));
+					reader.SkipPreamble(HeaderDecoder);
+					_bodyPart = FindPartById(_startId.GetValue());
 					if (_bodyPart == null)
 					{
 						Fail(1225, "Cannot find body part.");
@@ -1143,36 +1143,36 @@ namespace Ibe200.Database
 			LoadRootSoap();
 			if (IsDebugDirectionEnabled(IncomingMessageFilter))
 			{
-				_debugLog.WriteBytes(InboundEncryptedExtension, _rootSoap._B6C());
+				_debugLog.WriteBytes(InboundEncryptedExtension, _rootSoap.ToArray());
 			}
 		}
 
 		private void LoadRootSoap()
         {
-			_tree._8yc();
-			_tree._eBA(true);
+			_tree.Reset();
+			_tree.SetIgnorePrefixes(true);
 			try
 			{
 				if (_debugLevel >= 2)
 				{
-					LogDebug("Loading root soap:" + _rootSoap._PFe());
+					LogDebug("Loading root soap:" + _rootSoap.ToText());
 				}
-				_tree._H5e(_rootSoap._PFe());
+				_tree.SetInputData(_rootSoap.ToText());
 			}
 			catch (Exception ex)
 			{
 				FailWith(1226, ex);
 			}
-			_tree._2qd("/Envelope");
-			SetSoapPrefix(_tree._o4c());
-			if (!StringUtil._DRA(_soapPrefix))
+			_tree.SetXPath("/Envelope");
+			SetSoapPrefix(_tree.GetPrefix());
+			if (!StringUtil.IsNullOrEmpty(_soapPrefix))
 			{
-				for (int i = 0; i < _tree._iZd()._zNE(); i++)
+				for (int i = 0; i < _tree.GetNamespaces().Size(); i++)
 				{
-					NamespaceDecl declaration = (NamespaceDecl)_tree._iZd()._ikd(i);
-					if (declaration._Wo().Equals(_soapPrefix))
+					NamespaceDecl declaration = (NamespaceDecl)_tree.GetNamespaces().Get(i);
+					if (declaration.GetPrefix().Equals(_soapPrefix))
 					{
-						if (declaration._hjd().Equals(SoapEnvelopeNamespace))
+						if (declaration.GetNamespaceUri().Equals(SoapEnvelopeNamespace))
 						{
 							_soapVersion = 1;
 							break;
@@ -1182,78 +1182,78 @@ namespace Ibe200.Database
 					}
 				}
 			}
-			if (_tree._dMC("/Envelope/Header"))
+			if (_tree.Exists("/Envelope/Header"))
 			{
-				_tree._2qd("/Envelope/Header");
+				_tree.SetXPath("/Envelope/Header");
 				string actorAttribute = (_soapVersion == 1) ? "actor" : "role";
-				_securityPath._nyB();
-				_usernameTokenPath._nyB();
+				_securityPath.Clear();
+				_usernameTokenPath.Clear();
 				if (_securityActor.Length > 0)
 				{
 					string actorPath = "/Envelope/Header/Security[@" + actorAttribute + "=\"" + _securityActor + "\"]";
-					if (_tree._dMC(actorPath + "/UsernameToken"))
+					if (_tree.Exists(actorPath + "/UsernameToken"))
 					{
-						_usernameTokenPath._ogD(actorPath);
+						_usernameTokenPath.SetValue(actorPath);
 					}
 				}
-				if (_usernameTokenPath._MYd() <= 0)
+				if (_usernameTokenPath.GetLength() <= 0)
 				{
 					string tokenPath = "/Envelope/Header/Security/UsernameToken";
-					if (_tree._dMC(tokenPath))
+					if (_tree.Exists(tokenPath))
 					{
-						_usernameTokenPath._ogD(_tree._8wd(tokenPath)._hmB()._YJc());
+						_usernameTokenPath.SetValue(_tree.SelectNode(tokenPath).GetParent().GetPath());
 					}
 				}
 				bool hasSecurity = false;
-				if (_signerHeaderXpath._MYd() > 0)
+				if (_signerHeaderXpath.GetLength() > 0)
 				{
-					string signerPath = "/Envelope/Header/Security[@" + actorAttribute + "=\"" + _signerHeaderXpath._Aac() + "\"]";
-					if (_tree._dMC(signerPath))
+					string signerPath = "/Envelope/Header/Security[@" + actorAttribute + "=\"" + _signerHeaderXpath.GetValue() + "\"]";
+					if (_tree.Exists(signerPath))
 					{
-						_securityPath._ogD(signerPath);
+						_securityPath.SetValue(signerPath);
 					}
 				}
 				else
 				{
 					string path = "/Envelope/Header";
-					_tree._2qd(path);
-					Core.ObjectList children = _tree._Jac();
+					_tree.SetXPath(path);
+					Core.ObjectList children = _tree.GetChildren();
 					int securityCount = 0;
 					bool found = false;
-					for (int i = 0; i < children._zNE(); i++)
+					for (int i = 0; i < children.Size(); i++)
 					{
-						XmlNode child = (XmlNode) children._ikd(i);
-						if (child._Adb("Security"))
+						XmlNode child = (XmlNode) children.Get(i);
+						if (child.IsNamed("Security"))
 						{
 							hasSecurity = true;
 							securityCount++;
-							if (!found && child._NCe("UsernameToken") == null)
+							if (!found && child.SelectChild("UsernameToken") == null)
 							{
 								string actor = null;
-								for (int j = 0; j < child._35e._zNE(); j++)
+								for (int j = 0; j < child.Attributes.Size(); j++)
 								{
-									AtomLink attribute = (AtomLink) child._35e._ikd(j);
-									if (attribute._vTC(actorAttribute))
+									AtomLink attribute = (AtomLink) child.Attributes.Get(j);
+									if (attribute.IsNamed(actorAttribute))
 									{
-										actor = attribute._2bc();
-										_signerHeaderXpath._ogD(actor);
+										actor = attribute.GetValue();
+										_signerHeaderXpath.SetValue(actor);
 										break;
 									}
 								}
-								if (StringUtil._DRA(actor))
+								if (StringUtil.IsNullOrEmpty(actor))
 								{
 									found = true;
 									path = path + "/Security[" + securityCount + "]";
-									_securityPath._ogD(path);
+									_securityPath.SetValue(path);
 								}
 								else
 								{
-									if (_usernameTokenPath._MYd() <= 0)
+									if (_usernameTokenPath.GetLength() <= 0)
 									{
-										path = "/Envelope/Header/Security[@" + actorAttribute + "=\"" + _signerHeaderXpath._Aac() + "\"]";
-										if (_tree._dMC(path))
+										path = "/Envelope/Header/Security[@" + actorAttribute + "=\"" + _signerHeaderXpath.GetValue() + "\"]";
+										if (_tree.Exists(path))
 										{
-											_securityPath._ogD(path);
+											_securityPath.SetValue(path);
 										}
 									}
 								}
@@ -1263,60 +1263,60 @@ namespace Ibe200.Database
 						{
 							if (_transformHeaderPayload)
 							{
-								string transformed = XmlSecurityUtil.TransformXmlSigned(_rootSoap._PFe(), _tree._jRb(), ExclusiveC14nNamespace, "", true);
+								string transformed = XmlSecurityUtil.TransformXmlSigned(_rootSoap.ToText(), _tree.GetXPath(), ExclusiveC14nNamespace, "", true);
 								ElementTree headerTree = new ElementTree(null, new object());
-								headerTree._eBA(true);
-								headerTree._H5e(transformed);
-								headerTree._2qd("/Header/");
-								AddExtraHeader(headerTree._aqb());
+								headerTree.SetIgnorePrefixes(true);
+								headerTree.SetInputData(transformed);
+								headerTree.SetXPath("/Header/");
+								AddExtraHeader(headerTree.GetInnerXml());
 							}
 							else
 							{
-								AddExtraHeader(_tree._WLD(child._29B, child._pTD));
+								AddExtraHeader(_tree.GetSourceText(child.StartOffset, child.EndOffset));
 							}
-							_signedHeaderId._ogD(XmlSecurityUtil.GetQualifiedAttributeValue(child, "Id", WssUtilityNamespace));
+							_signedHeaderId.SetValue(XmlSecurityUtil.GetQualifiedAttributeValue(child, "Id", WssUtilityNamespace));
 						}
-						if (found && _headerPayload._Afe() > 0)
+						if (found && _headerPayload.Length() > 0)
 						{
 							break;
 						}
 					}
 				}
-				if (hasSecurity && _usernameTokenPath._MYd() <= 0 && _securityPath._MYd() <= 0)
+				if (hasSecurity && _usernameTokenPath.GetLength() <= 0 && _securityPath.GetLength() <= 0)
 				{
 					Fail(1201, "Cannot find valid Securty node or UsernameToken.");
 				}
 			}
-			if (_tree._dMC("/Envelope/Body"))
+			if (_tree.Exists("/Envelope/Body"))
 			{
-				_tree._2qd("/Envelope/Body");
+				_tree.SetXPath("/Envelope/Body");
 				if (_transformBodyPayload)
 				{
-					string transformed = XmlSecurityUtil.TransformXmlSigned(_rootSoap._PFe(), _tree._jRb(), ExclusiveC14nNamespace, "", true);
+					string transformed = XmlSecurityUtil.TransformXmlSigned(_rootSoap.ToText(), _tree.GetXPath(), ExclusiveC14nNamespace, "", true);
 					ElementTree bodyTree = new ElementTree(null, new object());
-					bodyTree._eBA(true);
-					bodyTree._H5e(transformed);
-					bodyTree._2qd("/Body/");
-					SetBodyXml(bodyTree._aqb());
+					bodyTree.SetIgnorePrefixes(true);
+					bodyTree.SetInputData(transformed);
+					bodyTree.SetXPath("/Body/");
+					SetBodyXml(bodyTree.GetInnerXml());
 				}
 				else
 				{
-					SetBodyXml(_tree._aqb());
+					SetBodyXml(_tree.GetInnerXml());
 				}
 			}
 		}
 
 		public static bool DecodePartContent(MimeAttachment part, MimeReader reader, TextBuffer boundary)
 		{
-			reader._lYC(false);
-			reader._2SE(ProcessorBase._E2b);
-			reader._lYC(true);
-			reader._2SE(StringUtil._D3E("--" + boundary._Aac()));
+			reader.SetDelimited(false);
+			reader.SetDelimiter(ProcessorBase.HeaderSeparator);
+			reader.SetDelimited(true);
+			reader.SetDelimiter(StringUtil.GetBytes("--" + boundary.GetValue()));
 			byte[] buffer = new byte[4096];
 			byte[] pendingLineEnd = null;
 			while (true)
 			{
-				int count = reader._SKE(buffer);
+				int count = reader.Read(buffer);
 				if (count <= 0)
 				{
 					break;
@@ -1328,17 +1328,17 @@ namespace Ibe200.Database
 				}
 				if (count > 1 && buffer[count - 2] == 13 && buffer[count - 1] == 10)
 				{
-					pendingLineEnd = ProcessorBase._tM;
+					pendingLineEnd = ProcessorBase.NewLineBytes;
 					count -= 2;
 				}
 				else
 				{
 					if (count == buffer.Length && buffer[count - 1] == 13)
 					{
-						int next = reader._J9();
+						int next = reader.ReadByte();
 						if (next == 10)
 						{
-							pendingLineEnd = ProcessorBase._tM;
+							pendingLineEnd = ProcessorBase.NewLineBytes;
 							count--;
 						}
 						else
@@ -1346,7 +1346,7 @@ namespace Ibe200.Database
 							if (next >= 0)
 							{
 								byte[] extended = new byte[count + 1];
-								Core.ArrayCopyHelper._0de(buffer, 0, extended, 0, count);
+								Core.ArrayCopyHelper.Copy(buffer, 0, extended, 0, count);
 								extended[count] = (byte)(next & 255);
 								part.WriteEncoded(extended, 0, count + 1);
 								continue;
@@ -1379,33 +1379,33 @@ namespace Ibe200.Database
 		private bool ReadNextPartHeaders()
 		{
 			MimeReader reader = _mimeReader;
-			reader._lYC(false);
-			reader._2SE(ProcessorBase._E2b);
-			byte[] line = reader._Djc();
+			reader.SetDelimited(false);
+			reader.SetDelimiter(ProcessorBase.HeaderSeparator);
+			byte[] line = reader.ReadToDelimiter();
 			if (line.Length == 0 && AllowMissingSeparator())
 			{
-				line = reader._Djc();
-				if (line.Length != 0 && !ByteBuffer._4Cf(line, StringUtil._D3E("--")) && !ByteBuffer._4Cf(line, ProcessorBase._tM))
+				line = reader.ReadToDelimiter();
+				if (line.Length != 0 && !ByteBuffer.StartsWith(line, StringUtil.GetBytes("--")) && !ByteBuffer.StartsWith(line, ProcessorBase.NewLineBytes))
 				{
-					ByteBuffer prefixed = new ByteBuffer(ProcessorBase._tM);
-					prefixed._NO(line);
-					line = prefixed._B6C();
+					ByteBuffer prefixed = new ByteBuffer(ProcessorBase.NewLineBytes);
+					prefixed.Append(line);
+					line = prefixed.ToArray();
 				}
 			}
-			if (ByteBuffer._4Cf(line, StringUtil._D3E("--")))
+			if (ByteBuffer.StartsWith(line, StringUtil.GetBytes("--")))
 			{
 				return false;
 			}
-			if (ByteBuffer._4Cf(line, ProcessorBase._tM))
+			if (ByteBuffer.StartsWith(line, ProcessorBase.NewLineBytes))
 			{
 				ByteBuffer headers = new ByteBuffer();
-				headers._Omd(line, 2, line.Length-2);
-				headers._NO(ProcessorBase._tM);
-				_pendingHeaders = headers._B6C();
+				headers.Append(line, 2, line.Length-2);
+				headers.Append(ProcessorBase.NewLineBytes);
+				_pendingHeaders = headers.ToArray();
 			}
 			else
 			{
-				_pendingHeaders = ProcessorBase._RGA;
+				_pendingHeaders = ProcessorBase.EmptyBytes;
 			}
 			return _pendingHeaders.Length > 0;
 		}
@@ -1433,11 +1433,11 @@ namespace Ibe200.Database
 			{
 				FailWith(1227, ex);
 			}
-			XmlNode envelope = _tree._8wd("/Envelope");
+			XmlNode envelope = _tree.SelectNode("/Envelope");
 			Core.ObjectList references = XmlSecurityUtil.FindElementsByName(signature, "Reference", XmlDsigNamespace);
-			for (int i = 0; i < references._zNE(); i++)
+			for (int i = 0; i < references.Size(); i++)
 			{
-				XmlNode reference = (XmlNode) references._ikd(i);
+				XmlNode reference = (XmlNode) references.Get(i);
 				string uri = XmlSecurityUtil.GetAttributeValue(reference, "URI");
 				LogDebug("Verify ref uri=" + uri);
 				string digestMethod = XmlSecurityUtil.GetUniqueAttributeValue(reference, "DigestMethod", XmlDsigNamespace, "Algorithm");
@@ -1449,14 +1449,14 @@ namespace Ibe200.Database
 				TextBuffer rawDigest = new TextBuffer();
 				if (uri.StartsWith("#", StringComparison.Ordinal))
 				{
-					string referenceId = StringUtil._3VA(uri, 1);
-					actualDigest = ComputeReferenceDigest(_rootSoap._PFe(), referenceId, transform, referencePrefixList, digestMethod, envelope._7pe(), envelope._Wx());
+					string referenceId = StringUtil.Substring(uri, 1);
+					actualDigest = ComputeReferenceDigest(_rootSoap.ToText(), referenceId, transform, referencePrefixList, digestMethod, envelope.GetPrefix(), envelope.GetNamespaceUri());
 				}
 				else
 				{
 					if (uri.StartsWith("cid:", StringComparison.Ordinal))
 					{
-						string contentId = StringUtil._3VA(uri, 4);
+						string contentId = StringUtil.Substring(uri, 4);
 						part = FindPartById(contentId);
 						if (part == null)
 						{
@@ -1464,7 +1464,7 @@ namespace Ibe200.Database
 						}
 						else
 						{
-							string digestName = StringUtil._3VA(digestMethod, digestMethod.IndexOf('#')+1);
+							string digestName = StringUtil.Substring(digestMethod, digestMethod.IndexOf('#')+1);
 							part.SetDigestAlgorithm(digestName);
 							part.SetSignatureTransform(transform);
 							TextBuffer digest = new TextBuffer();
@@ -1476,7 +1476,7 @@ namespace Ibe200.Database
 							{
 								FailWith(1224, ex);
 							}
-							actualDigest = StringUtil._maf(digest._J3E());
+							actualDigest = StringUtil.ToHexString(digest.GetBytes());
 						}
 					}
 					else
@@ -1487,10 +1487,10 @@ namespace Ibe200.Database
 				LogDebug("Verify ref DigestValue=" + expectedDigest);
 				LogDebug("Verify ref ActualDigest=" + actualDigest);
 				bool matches = expectedDigest.Equals(actualDigest);
-				if(!matches && rawDigest._MYd() > 0)
+				if(!matches && rawDigest.GetLength() > 0)
                 {
 					LogError("ExcC14n digest match failed. Checking digest with no canonicalization.");
-					matches = expectedDigest.Equals(StringUtil._maf(rawDigest._J3E()));
+					matches = expectedDigest.Equals(StringUtil.ToHexString(rawDigest.GetBytes()));
 				}
 				if (!matches)
 				{
@@ -1500,7 +1500,7 @@ namespace Ibe200.Database
 						LogError("Attachment transform:" + part.GetSignatureTransform());
 						TextBuffer headers = new TextBuffer();
 						part.WriteHeaders(headers);
-						LogError("Attachment transformed headers:" + headers._Aac());
+						LogError("Attachment transformed headers:" + headers.GetValue());
 						LogError("Attachment transformed content:");
 						try
 						{
@@ -1509,7 +1509,7 @@ namespace Ibe200.Database
 						}
 						catch (IOException ex)
 						{
-							LogError("Not able to read transformed content." + EngineException._jNc(ex));
+							LogError("Not able to read transformed content." + EngineException.GetMessage(ex));
 						}
 					}
 					Fail(1229, "Digest verification failed for: " + uri + ", Expected: " + expectedDigest + ", but was: " + actualDigest);
@@ -1520,17 +1520,17 @@ namespace Ibe200.Database
 		private void ValidateSignerChain()
 		{
 			Core.ObjectList caCertificates = new Core.ObjectList();
-			for (int i = 0; i < _signerCaCertificates._zNE(); i++)
+			for (int i = 0; i < _signerCaCertificates.Size(); i++)
 			{
-				string caCertificate = (string) _signerCaCertificates._ikd(i);
+				string caCertificate = (string) _signerCaCertificates.Get(i);
 				CertificateHandle certificate = new CertificateHandle(7, caCertificate, "", "*");
 				caCertificates.Add(certificate);
 			}
-			if (_requireTrustedChain || caCertificates._zNE() > 0)
+			if (_requireTrustedChain || caCertificates.Size() > 0)
 			{
 				CertChainValidator validator = new CertChainValidator();
-				validator._CL(caCertificates);
-				int result = validator._dRA(GetSigningCertificate());
+				validator.SetCaCertificates(caCertificates);
+				int result = validator.Validate(GetSigningCertificate());
 				if (result != 0)
 				{
 					throw new EngineException(result, "The signature value is ok, but the signer cert chain is not trusted. Code: " + result);
@@ -1549,11 +1549,11 @@ namespace Ibe200.Database
 			if (keyInfo != null)
 			{
 				keyId = XmlSecurityUtil.GetUniqueAttributeValue(keyInfo, "Reference", WssSecurityNamespace2004, "URI");
-				if (StringUtil._DRA(keyId))
+				if (StringUtil.IsNullOrEmpty(keyId))
 				{
 					keyId = XmlSecurityUtil.GetUniqueAttributeValue(keyInfo, "Reference", WssSecurityNamespace2011, "URI");
 				}
-				if (StringUtil._DRA(keyId))
+				if (StringUtil.IsNullOrEmpty(keyId))
 				{
 					Fail(1230, "Could not find key id for: " + dataId);
 				}
@@ -1561,39 +1561,39 @@ namespace Ibe200.Database
 				{
 					Fail(1230, "Invalid key reference id: " + keyId);
 				}
-				keyId = StringUtil._3VA(keyId, 1);
+				keyId = StringUtil.Substring(keyId, 1);
 			}
 			ByteBuffer2 key = new ByteBuffer2();
 			int keyIndex = -1;
-			for (int i = 0; i < _encryptedKeyIds._zNE(); i++)
+			for (int i = 0; i < _encryptedKeyIds.Size(); i++)
 			{
-				if (StringUtil._DRA(keyId) || _encryptedKeyIds._ikd(i).Equals(keyId))
+				if (StringUtil.IsNullOrEmpty(keyId) || _encryptedKeyIds.Get(i).Equals(keyId))
 				{
-					if (_encryptedKeyIds._ikd(i).Equals(keyId))
+					if (_encryptedKeyIds.Get(i).Equals(keyId))
 					{
 						keyIndex = i;
 					}
-					key = (ByteBuffer2)_decryptedKeys._ikd(i);
+					key = (ByteBuffer2)_decryptedKeys.Get(i);
 					if (key == null)
 					{
 						LogDebug("Decrypting Key: " + keyId);
-						XmlNode encryptedKey = _tree._8wd(_encryptedKeyPaths._ikd(i).ToString());
+						XmlNode encryptedKey = _tree.SelectNode(_encryptedKeyPaths.Get(i).ToString());
 						XmlNode method = XmlSecurityUtil.FindFirstElement(encryptedKey, "EncryptionMethod", XmlEncNamespace);
 						string keyAlgorithm = XmlSecurityUtil.GetAttributeValue(method, "Algorithm");
 						LogDebug("Algorithm: " + keyAlgorithm);
 						string oaepText = XmlSecurityUtil.GetUniqueElementText(method, "OAEPparams", XmlEncNamespace);
 						TextBuffer oaepParams = new TextBuffer();
-						if (!StringUtil._DRA(oaepText))
+						if (!StringUtil.IsNullOrEmpty(oaepText))
 						{
 							LogDebug("OAEPparaams: "+oaepText);
-							oaepParams._ogD(oaepText);
-							oaepParams._fFf();
-							oaepParams._0TB();
+							oaepParams.SetValue(oaepText);
+							oaepParams.Trim();
+							oaepParams.DecodeBase64();
 						}
 						string mgf = XmlSecurityUtil.GetUniqueAttributeValue(method, "MGF", XmlEnc11Namespace, "Algorithm");
 						if (keyAlgorithm.Equals("http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p") || keyAlgorithm.Equals("http://www.w3.org/2009/xmlenc11#rsa-oaep"))
 						{
-							if (StringUtil._DRA(mgf))
+							if (StringUtil.IsNullOrEmpty(mgf))
                             {
 								mgf = "http://www.w3.org/2009/xmlenc11#mgf1sha1";
 							}
@@ -1606,7 +1606,7 @@ namespace Ibe200.Database
 						NotifyRecipientKey(i, algorithm);
 						if (GetDecryptionCertificate() == null)
 						{
-							if (_debugLevel >= 2 && _debugKeys._zNE() > 0)
+							if (_debugLevel >= 2 && _debugKeys.Size() > 0)
 							{
 								LogDebug("It seems that we are debugging, Certificate is null, but we have debug symmetric key, let's continue.");
 							}
@@ -1619,65 +1619,65 @@ namespace Ibe200.Database
 						try
 						{
 							LogDebug("doDecryptKey now");
-							if (GetDecryptionCertificate() == null && _debugLevel >= 2 && _debugKeys._zNE() > 0)
+							if (GetDecryptionCertificate() == null && _debugLevel >= 2 && _debugKeys.Size() > 0)
 							{
 								LogDebug("It seems that we are debugging, Certificate is null, try use debug symmetric key");
-								if (_debugKeys._zNE() == 1)
+								if (_debugKeys.Size() == 1)
 								{
-									LogDebug("There is only one debug symmetric key, just use it: " + _debugKeys._dCD(0));
-									if(_debugKeyIds._zNE() == 1)
+									LogDebug("There is only one debug symmetric key, just use it: " + _debugKeys.Get(0));
+									if(_debugKeyIds.Size() == 1)
                                     {
-										LogDebug("There is only one debug symmetric key, its key id is: "+_debugKeyIds._dCD(0));
+										LogDebug("There is only one debug symmetric key, its key id is: "+_debugKeyIds.Get(0));
 									}
-									key._cqe(StringUtil._oR(_debugKeys._dCD(0).ToString()));
+									key.SetBytes(StringUtil.HexToBytes(_debugKeys.Get(0).ToString()));
 								}
 								else
 								{
 									LogDebug("Try to find debug symmetric key, by key id: " + keyId);
-									for (int j = 0; j < _debugKeyIds._zNE(); j++)
+									for (int j = 0; j < _debugKeyIds.Size(); j++)
 									{
-										if(StringUtil._YKe(_debugKeyIds._dCD(j).ToString(), keyId))
+										if(StringUtil.EqualsIgnoreCase(_debugKeyIds.Get(j).ToString(), keyId))
                                         {
-											string debugKey = _debugKeys._dCD(j).ToString();
+											string debugKey = _debugKeys.Get(j).ToString();
 											LogDebug("OK, found debug symmetric key: " + debugKey);
-											key._cqe(StringUtil._oR(debugKey));
+											key.SetBytes(StringUtil.HexToBytes(debugKey));
 											break;
 										}
 									}
 								}
 							}
-							if (key._Xwd() == 0)
+							if (key.GetLength() == 0)
 							{
-								XmlSecurityUtil.WrapSymmetricKey(cipherValue, digestMethod, GetDecryptionCertificate(), mgf, oaepParams._Aac(), key);
+								XmlSecurityUtil.WrapSymmetricKey(cipherValue, digestMethod, GetDecryptionCertificate(), mgf, oaepParams.GetValue(), key);
 							}
 							if (_debugLevel >= 2)
 							{
-								LogDebug("decrypted symmetric key:" + StringUtil._bIc(key._itc()));
-							    LogDebug("DebugSymmetricKey=" + keyId + "|" + StringUtil._bIc(key._itc()));
+								LogDebug("decrypted symmetric key:" + StringUtil.ToHexString(key.ToArray()));
+							    LogDebug("DebugSymmetricKey=" + keyId + "|" + StringUtil.ToHexString(key.ToArray()));
 							}
-							_decryptedKeys._tNb(key, i);
+							_decryptedKeys.SetAt(key, i);
 						}
 						catch (EngineException ex)
 						{
 							string requiredIssuer = XmlSecurityUtil.GetUniqueElementText(encryptedKey, "X509IssuerName", XmlDsigNamespace);
 							string requiredSerial = XmlSecurityUtil.GetUniqueElementText(encryptedKey, "X509SerialNumber", XmlDsigNamespace);
 							string message = "Cannot decrypt key. This may indicate the incorrect certificate is specified.";
-							if (!StringUtil._DRA(requiredIssuer))
+							if (!StringUtil.IsNullOrEmpty(requiredIssuer))
 							{
 								CertificateHandle certificate = GetDecryptionCertificate();
-								if (!requiredIssuer.Equals(certificate._FlD()))
+								if (!requiredIssuer.Equals(certificate.GetIssuer()))
 								{
 									message = message + " The required certificate's issuer is: '" + requiredIssuer + "' but the specified certificate's issuer is '"
-										+ certificate._FlD() + "'.";
+										+ certificate.GetIssuer() + "'.";
 								}
-								if (!requiredSerial.Equals(certificate._L7e()))
+								if (!requiredSerial.Equals(certificate.GetSerialNumber()))
 								{
-									string serialHex = certificate._L7e();
+									string serialHex = certificate.GetSerialNumber();
 									string serialDecimal = TradingPartnerCertificate.HexToDecimalString(serialHex);
 										message = message + " The required certificate's serial number is: '" + requiredSerial + "' but the specified certificate's serial number is '" + serialDecimal + "' (Hex:'" + serialHex + "').";
 								}
 							}
-							message = message + " Inner Exception: " + ex._WZD();
+							message = message + " Inner Exception: " + ex.GetDescription();
 							Fail(1238, message);
 						}
 					}
@@ -1689,10 +1689,10 @@ namespace Ibe200.Database
 			}
 			if (keyIndex < 0)
 			{
-				if (StringUtil._DRA(keyId) && _decryptedKeys._zNE() > 0)
+				if (StringUtil.IsNullOrEmpty(keyId) && _decryptedKeys.Size() > 0)
 				{
 					keyIndex = 0;
-					key = (ByteBuffer2)_decryptedKeys._ikd(0);
+					key = (ByteBuffer2)_decryptedKeys.Get(0);
 				}
 				else
 				{
@@ -1702,7 +1702,7 @@ namespace Ibe200.Database
 			XmlNode cipherData = XmlSecurityUtil.FindFirstElement(encryptedData, "CipherData", XmlEncNamespace);
 			XmlNode cipherReference = XmlSecurityUtil.FindFirstElement(cipherData, "CipherReference", XmlEncNamespace);
 			string cipherText = XmlSecurityUtil.GetUniqueElementText(cipherData, "CipherValue", XmlEncNamespace);
-			if (cipherReference == null && StringUtil._DRA(cipherText))
+			if (cipherReference == null && StringUtil.IsNullOrEmpty(cipherText))
 			{
 				Fail(1231, "No CipherReference or CipherValue node found in: " + dataId);
 			}
@@ -1713,8 +1713,8 @@ namespace Ibe200.Database
 				{
 					Fail(1232, "Only cid references are supported.");
 				}
-				string contentId = StringUtil._3VA(referenceUri, 4);
-				if (StringUtil._DRA(contentId))
+				string contentId = StringUtil.Substring(referenceUri, 4);
+				if (StringUtil.IsNullOrEmpty(contentId))
 				{
 					Fail(1226, "Bad format, the cid is empty.");
 				}
@@ -1734,30 +1734,30 @@ namespace Ibe200.Database
 				{
 					FailWith(1236, ex);
 				}
-				if (!StringUtil._DRA(mimeType))
+				if (!StringUtil.IsNullOrEmpty(mimeType))
 				{
 					part.SetContentType(mimeType);
 				}
 			}
 			else
 			{
-				return StringUtil._cHe(XmlSecurityUtil.EncryptSymmetric(cipherText, algorithm, key), _rootEncoding);
+				return StringUtil.GetString(XmlSecurityUtil.EncryptSymmetric(cipherText, algorithm, key), _rootEncoding);
 			}
 			return "";
 		}
 
 		private void VerifyUsernameToken()
 		{
-			if (_usernameTokenPath._MYd() <= 0)
+			if (_usernameTokenPath.GetLength() <= 0)
 			{
 				return;
 			}
 			string securityNamespace = WssSecurityNamespace2004;
-			XmlNode token = XmlSecurityUtil.FindFirstElement(_tree._8wd(_usernameTokenPath._Aac()), "UsernameToken", securityNamespace);
+			XmlNode token = XmlSecurityUtil.FindFirstElement(_tree.SelectNode(_usernameTokenPath.GetValue()), "UsernameToken", securityNamespace);
 			if (token == null)
 			{
 				securityNamespace = WssSecurityNamespace2011;
-				token = XmlSecurityUtil.FindFirstElement(_tree._8wd(_usernameTokenPath._Aac()), "UsernameToken", securityNamespace);
+				token = XmlSecurityUtil.FindFirstElement(_tree.SelectNode(_usernameTokenPath.GetValue()), "UsernameToken", securityNamespace);
 			}
 			if (token == null)
 			{
@@ -1770,16 +1770,16 @@ namespace Ibe200.Database
 				Fail(1201, "Password node not found.");
 			}
 			XmlNode nonceNode = XmlSecurityUtil.FindFirstElement(token, "Nonce", securityNamespace);
-			byte[] nonce = ProcessorBase._RGA;
+			byte[] nonce = ProcessorBase.EmptyBytes;
 			if (nonceNode != null)
 			{
 				string nonceText = XmlSecurityUtil.GetUniqueElementText(token, "Nonce", securityNamespace);
-				if (!StringUtil._DRA(nonceText))
+				if (!StringUtil.IsNullOrEmpty(nonceText))
 				{
 					string encodingType = XmlSecurityUtil.GetAttributeValue(nonceNode, "EncodingType");
-					if (StringUtil._YKe(encodingType, Base64BinaryEncodingType))
+					if (StringUtil.EqualsIgnoreCase(encodingType, Base64BinaryEncodingType))
 					{
-						nonce = StringUtil._HJD(nonceText);
+						nonce = StringUtil.DecodeBase64(nonceText);
 					}
 					else
 					{
@@ -1793,7 +1793,7 @@ namespace Ibe200.Database
 			bool[] accepted = new bool[1];
 			NotifyUsernameToken(username, passwords, passwordType, accepted);
 			string failure = "UsernameToken not accepted.";
-			if (StringUtil._YKe(passwordType, PasswordDigestType))
+			if (StringUtil.EqualsIgnoreCase(passwordType, PasswordDigestType))
 			{
 				string created = XmlSecurityUtil.GetUniqueElementText(token, "Created", WssUtilityNamespace);
 				TextBuffer digest = new TextBuffer();
@@ -1805,7 +1805,7 @@ namespace Ibe200.Database
 				{
 					Fail(1237, "Cannot calculate password digest.");
 				}
-				accepted[0] = digest._mZC(password);
+				accepted[0] = digest.EqualsText(password);
 				failure = "Password digest does not match, probably the password is incorrect.";
 			}
 			if (!accepted[0])
@@ -1816,7 +1816,7 @@ namespace Ibe200.Database
 
 		private string DecryptUnder(string path)
 		{
-			if (!_tree._dMC(path))
+			if (!_tree.Exists(path))
 			{
 				return "";
 			}
@@ -1825,50 +1825,50 @@ namespace Ibe200.Database
 			do
 			{
 				retry = false;
-				_tree._2qd(path);
-				for (int i = 0; i < _tree._kHD(); i++)
+				_tree.SetXPath(path);
+				for (int i = 0; i < _tree.GetChildCount(); i++)
 				{
-					XmlNode child = (XmlNode) _tree._Jac()._ikd(i);
-					if (child._Adb("EncryptedData"))
+					XmlNode child = (XmlNode) _tree.GetChildren().Get(i);
+					if (child.IsNamed("EncryptedData"))
 					{
 						if (_debugLevel >= 2)
 						{
-							LogDebug("Found:" + child._YJc());
+							LogDebug("Found:" + child.GetPath());
 						}
-						int start = child._29B;
-						int end = child._pTD;
+						int start = child.StartOffset;
+						int end = child.EndOffset;
 						if (_debugLevel >= 2)
 						{
-							LogDebug("Before decrypt:" + child._YJc() + ":" + _tree._WLD(start, end));
+							LogDebug("Before decrypt:" + child.GetPath() + ":" + _tree.GetSourceText(start, end));
 						}
 						string plain = DecryptEncryptedData(child);
 						if (_debugLevel >= 2)
 						{
-							LogDebug("After decrypt:" + child._YJc() + ":" + plain);
+							LogDebug("After decrypt:" + child.GetPath() + ":" + plain);
 						}
-						string soap = _rootSoap._PFe();
-						soap = soap.Replace(_tree._WLD(start, end), plain);
-						_rootSoap._rrB(soap);
+						string soap = _rootSoap.ToText();
+						soap = soap.Replace(_tree.GetSourceText(start, end), plain);
+						_rootSoap.SetText(soap);
 						_contentDecrypted = true;
 						LoadRootSoap();
 						retry = true;
 						decrypted = true;
 						break;
 					}
-					if (!StringUtil._DRA(DecryptUnder(child._YJc())))
+					if (!StringUtil.IsNullOrEmpty(DecryptUnder(child.GetPath())))
 					{
 						_contentDecrypted = true;
 						retry = true;
 						decrypted = true;
 						break;
 					}
-					_tree._2qd(path);
+					_tree.SetXPath(path);
 				}
 			} while (retry);
 			if (decrypted)
 			{
-				_tree._2qd(path);
-				return _tree._K2();
+				_tree.SetXPath(path);
+				return _tree.GetOuterXml();
 			}
 			return "";
 		}
@@ -1877,15 +1877,15 @@ namespace Ibe200.Database
 		{
 			while (true)
 			{
-				if (!_tree._dMC(path))
+				if (!_tree.Exists(path))
 				{
 					break;
 				}
-				XmlNode encryptedData = _tree._8wd(path);
-				LogDebug("Decrypt " + encryptedData._YJc());
+				XmlNode encryptedData = _tree.SelectNode(path);
+				LogDebug("Decrypt " + encryptedData.GetPath());
 				string plain = DecryptEncryptedData(encryptedData);
-				string soap = _rootSoap._PFe().Replace(_tree._WLD(encryptedData._29B, encryptedData._pTD), plain);
-				_rootSoap._rrB(soap);
+				string soap = _rootSoap.ToText().Replace(_tree.GetSourceText(encryptedData.StartOffset, encryptedData.EndOffset), plain);
+				_rootSoap.SetText(soap);
 				_contentDecrypted = true;
 				LoadRootSoap();
 			}
@@ -1893,57 +1893,57 @@ namespace Ibe200.Database
 
         public void ProcessSecurityHeader()
 		{
-			if (_usernameTokenPath._MYd() > 0)
+			if (_usernameTokenPath.GetLength() > 0)
 			{
 				VerifyUsernameToken();
 			}
-			if (_securityPath._MYd() <= 0)
+			if (_securityPath.GetLength() <= 0)
 			{
 				return;
 			}
 			_tokenIds.Clear();
 			_tokenValueTypes.Clear();
 			_tokenValues.Clear();
-			Core.ObjectList tokens = XmlSecurityUtil.FindElementsByName(_tree._8wd(_securityPath._Aac()), "BinarySecurityToken", WssSecurityNamespace2004);
-			for (int i = 0; i < tokens._zNE(); i++)
+			Core.ObjectList tokens = XmlSecurityUtil.FindElementsByName(_tree.SelectNode(_securityPath.GetValue()), "BinarySecurityToken", WssSecurityNamespace2004);
+			for (int i = 0; i < tokens.Size(); i++)
 			{
-				XmlNode token = (XmlNode) tokens._ikd(i);
+				XmlNode token = (XmlNode) tokens.Get(i);
 				_tokenIds.Add(XmlSecurityUtil.GetQualifiedAttributeValue(token, "Id", WssUtilityNamespace));
 				_tokenValueTypes.Add(XmlSecurityUtil.GetAttributeValue(token, "ValueType"));
-				_tokenValues.Add(token._eQC());
+				_tokenValues.Add(token.GetText());
 			}
 			_encryptedKeyIds.Clear();
 			_decryptedKeys.Clear();
 			_encryptedKeyPaths.Clear();
-			Core.ObjectList encryptedKeys = XmlSecurityUtil.FindElementsByName(_tree._8wd(_securityPath._Aac()), "EncryptedKey", XmlEncNamespace);
-			for (int i = 0; i < encryptedKeys._zNE(); i++)
+			Core.ObjectList encryptedKeys = XmlSecurityUtil.FindElementsByName(_tree.SelectNode(_securityPath.GetValue()), "EncryptedKey", XmlEncNamespace);
+			for (int i = 0; i < encryptedKeys.Size(); i++)
 			{
-				XmlNode encryptedKey = (XmlNode) encryptedKeys._ikd(i);
-				string keyPath = _securityPath._Aac() + "/EncryptedKey[" + (i + 1) + "]";
+				XmlNode encryptedKey = (XmlNode) encryptedKeys.Get(i);
+				string keyPath = _securityPath.GetValue() + "/EncryptedKey[" + (i + 1) + "]";
 				_encryptedKeyPaths.Add(keyPath);
 				_encryptedKeyIds.Add(XmlSecurityUtil.GetAttributeValue(encryptedKey, "Id"));
 				_decryptedKeys.Add(null);
 			}
-			if (!StringUtil._DRA(_requiredElement))
+			if (!StringUtil.IsNullOrEmpty(_requiredElement))
 			{
-				if (!_tree._dMC(_requiredElement))
+				if (!_tree.Exists(_requiredElement))
 				{
 					LogDebug("The " + _requiredElement + "is not found, let's try decrypt it");
 					string trimmed = _requiredElement;
 					int slash = trimmed.LastIndexOf("/", StringComparison.Ordinal);
-					for (; slash == trimmed.Length - 1; trimmed = StringUtil._hyB(trimmed, 0, slash), slash = trimmed.LastIndexOf("/", StringComparison.Ordinal))
+					for (; slash == trimmed.Length - 1; trimmed = StringUtil.Substring(trimmed, 0, slash), slash = trimmed.LastIndexOf("/", StringComparison.Ordinal))
 					{
 						
 					}
 					string parentPath = "";
 					if (slash >= 0)
 					{
-						parentPath = StringUtil._hyB(trimmed, 0, slash);
+						parentPath = StringUtil.Substring(trimmed, 0, slash);
 					}
-					if (!StringUtil._DRA(parentPath))
+					if (!StringUtil.IsNullOrEmpty(parentPath))
 					{
 						DecryptAll(parentPath + "/EncryptedData");
-						if (!_tree._dMC(_requiredElement))
+						if (!_tree.Exists(_requiredElement))
 						{
 							LogDebug("Cannot decrypt for " + _requiredElement + " node");
 							throw new EngineException(1201, "There is no " + _requiredElement + " element.");
@@ -1958,27 +1958,27 @@ namespace Ibe200.Database
 			}
 			DecryptAll("/Envelope/EncryptedData");
 			DecryptAll("/Envelope/Body/EncryptedData");
-			DecryptAll(_securityPath._Aac() + "/EncryptedData");
+			DecryptAll(_securityPath.GetValue() + "/EncryptedData");
 			if (_debugLevel >= 2 && _debugLog != null)
 			{
-				_debugLog.WriteBytes(DecryptedFileExtension, _rootSoap._B6C());
+				_debugLog.WriteBytes(DecryptedFileExtension, _rootSoap.ToArray());
 			}
-			_tree._2qd(_securityPath._Aac());
+			_tree.SetXPath(_securityPath.GetValue());
 			_signedHeaderPaths.Clear();
 			int signatureCount = 0;
-			for (int i = 0; i < _tree._kHD(); i++)
+			for (int i = 0; i < _tree.GetChildCount(); i++)
 			{
-				XmlNode child = (XmlNode) _tree._Jac()._ikd(i);
-				if (child._Adb("Signature"))
+				XmlNode child = (XmlNode) _tree.GetChildren().Get(i);
+				if (child.IsNamed("Signature"))
 				{
 					signatureCount++;
-					string signaturePath = _securityPath._Aac() + "/Signature[" + signatureCount + "]";
+					string signaturePath = _securityPath.GetValue() + "/Signature[" + signatureCount + "]";
 					VerifySignature(child, signaturePath);
 					_hasSignatures = true;
 				}
-				else if(!child._Adb("BinarySecurityToken") && !child._Adb("EncryptedKey") && !child._Adb("EncryptedData"))
+				else if(!child.IsNamed("BinarySecurityToken") && !child.IsNamed("EncryptedKey") && !child.IsNamed("EncryptedData"))
 				{
-					_signedHeaderPaths.Add(_tree._WLD(child._29B, child._pTD));
+					_signedHeaderPaths.Add(_tree.GetSourceText(child.StartOffset, child.EndOffset));
 				}
 			}
 		}
@@ -1990,9 +1990,9 @@ namespace Ibe200.Database
 				return _bodyPart;
 			}
 			int index;
-			for (index = 0; index < _parts._zNE(); index++)
+			for (index = 0; index < _parts.Size(); index++)
 			{
-				MimeAttachment part = (MimeAttachment) _parts._ikd(index);
+				MimeAttachment part = (MimeAttachment) _parts.Get(index);
 				if (part.MatchesContentId(id))
 				{
 					return part;
@@ -2016,7 +2016,7 @@ namespace Ibe200.Database
 				try
 				{
 					next = new MimeAttachment();
-					next.Initialize(_mimeRootId._Aac());
+					next.Initialize(_mimeRootId.GetValue());
 				}
 				catch (IOException ex)
 				{
@@ -2034,7 +2034,7 @@ namespace Ibe200.Database
 				{
 					FailWith(1224, ex);
 				}
-				if (_bodyPart != null || !next.MatchesContentId(_startId._Aac()))
+				if (_bodyPart != null || !next.MatchesContentId(_startId.GetValue()))
 				{
 					_parts.Add(next);
 				}
@@ -2048,26 +2048,26 @@ namespace Ibe200.Database
 
         public string GetExtraHeaderXml()
 		{
-			return _headerPayload._PFe();
+			return _headerPayload.ToText();
 		}
 
         public void AddExtraHeader(string header)
 		{
-			_headerPayload._dzD(_rootEncoding);
-			_headerPayload._rrB(header);
-			if (!StringUtil._DRA(header))
+			_headerPayload.SetEncoding(_rootEncoding);
+			_headerPayload.SetText(header);
+			if (!StringUtil.IsNullOrEmpty(header))
 			{
 				ElementTree headerTree = new ElementTree(null, new object());
-				headerTree._eBA(true);
-				headerTree._H5e(header);
-				string headerId = XmlSecurityUtil.GetAttributeValue(headerTree._8wd("/"), "Id");
-				if (StringUtil._DRA(headerId))
+				headerTree.SetIgnorePrefixes(true);
+				headerTree.SetInputData(header);
+				string headerId = XmlSecurityUtil.GetAttributeValue(headerTree.SelectNode("/"), "Id");
+				if (StringUtil.IsNullOrEmpty(headerId))
 				{
-					headerId = XmlSecurityUtil.GetAttributeValue(headerTree._8wd("/"), "ID");
+					headerId = XmlSecurityUtil.GetAttributeValue(headerTree.SelectNode("/"), "ID");
 				}
-				if (StringUtil._DRA(headerId))
+				if (StringUtil.IsNullOrEmpty(headerId))
 				{
-					headerId = XmlSecurityUtil.GetAttributeValue(headerTree._8wd("/"), "id");
+					headerId = XmlSecurityUtil.GetAttributeValue(headerTree.SelectNode("/"), "id");
 				}
 				AddSignedHeaderId(headerId);
 			}
@@ -2075,58 +2075,58 @@ namespace Ibe200.Database
 
 		public string GetBodyXml()
 		{
-			return _bodyPayload._PFe();
+			return _bodyPayload.ToText();
 		}
 
         public byte[] GetBodyBytes()
 		{
-			return _bodyPayload._B6C();
+			return _bodyPayload.ToArray();
 		}
 
         public void SetBodyXml(string body)
 		{
-			_bodyPayload._dzD(_rootEncoding);
-			_bodyPayload._rrB(body);
+			_bodyPayload.SetEncoding(_rootEncoding);
+			_bodyPayload.SetText(body);
 		}
 
         public void SetBodyBytes(byte[] body)
 		{
-			_bodyPayload._dzD(_rootEncoding);
-			_bodyPayload._eDA(body);
+			_bodyPayload.SetEncoding(_rootEncoding);
+			_bodyPayload.Append(body);
 		}
 
         public void AppendSecurityHeader(TextBuffer output)
 		{
-			if (_securityPath._MYd() > 0)
+			if (_securityPath.GetLength() > 0)
 			{
-				_tree._2qd(_securityPath._Aac());
-				output._ogD(_tree._K2());
+				_tree.SetXPath(_securityPath.GetValue());
+				output.SetValue(_tree.GetOuterXml());
 			}
 		}
 
         public void CopySecurityHeaderXpaths(TextBuffer output)
 		{
-			output._Arc(_securityPath);
+			output.CopyFrom(_securityPath);
 		}
 
         public string GetMimeRootId()
 		{
-			return _mimeRootId._Aac();
+			return _mimeRootId.GetValue();
 		}
 
         public void SetMimeRootId(string id)
 		{
-			_mimeRootId._ogD(id);
+			_mimeRootId.SetValue(id);
 		}
 
         public void CopySignerHeaderXpaths(TextBuffer output)
 		{
-			output._Arc(_signerHeaderXpath);
+			output.CopyFrom(_signerHeaderXpath);
 		}
 
         public void AddSignerHeaderXpath(string xpath)
 		{
-			_signerHeaderXpath._ogD(xpath);
+			_signerHeaderXpath.SetValue(xpath);
 		}
 
         public Core.StreamHelper GetDestinationStream()
@@ -2136,12 +2136,12 @@ namespace Ibe200.Database
 
         public string GetSignedHeaderId()
 		{
-			return _signedHeaderId._Aac();
+			return _signedHeaderId.GetValue();
 		}
 
         public void AddSignedHeaderId(string id)
 		{
-			_signedHeaderId._ogD(id);
+			_signedHeaderId.SetValue(id);
 		}
 
         public string GetSoapPrefix()
@@ -2173,8 +2173,8 @@ namespace Ibe200.Database
 			}
 			TextBuffer uri = new TextBuffer();
 			SignatureAlgorithmBase algorithm = new SignatureAlgorithmBase((object) null,new object());
-			algorithm._gAf(digest, uri);
-			_referenceDigestUri = uri._Aac();
+			algorithm.GetDigestUri(digest, uri);
+			_referenceDigestUri = uri.GetValue();
 		}
 
         public  string GetReferenceDigestUri()
@@ -2247,8 +2247,8 @@ namespace Ibe200.Database
 			}
 			TextBuffer uri = new TextBuffer();
 			SignatureAlgorithmBase signatureAlgorithm = new SignatureAlgorithmBase((object) null,new object());
-			signatureAlgorithm._1Bd(algorithm, uri);
-			_signatureAlgorithmUri = uri._Aac();
+			signatureAlgorithm.GetSignatureMethodUri(algorithm, uri);
+			_signatureAlgorithmUri = uri.GetValue();
 		}
 
         public  CertificateHandle GetFallbackCertificate()
@@ -2276,7 +2276,7 @@ namespace Ibe200.Database
 			LogDebug("RefDigest, transform=" + transform);
 			LogDebug("RefDigest, pref=" + prefixList);
 			string transformed = XmlSecurityUtil.TransformXmlEnvelope(soap, "@Id=" + referenceId, transform, prefixList);
-			if (StringUtil._DRA(transformed))
+			if (StringUtil.IsNullOrEmpty(transformed))
 			{
 				transformed = XmlSecurityUtil.TransformXmlEnvelope(soap, "@id=" + referenceId, transform, prefixList);
 			}
@@ -2284,7 +2284,7 @@ namespace Ibe200.Database
 			string hash = null;
 			try
 			{
-				hash = XmlSecurityUtil.ComputeHashHex(StringUtil._7fD(transformed, _rootEncoding), StringUtil._3VA(digestUri, digestUri.IndexOf('#')+1));
+				hash = XmlSecurityUtil.ComputeHashHex(StringUtil.GetBytes(transformed, _rootEncoding), StringUtil.Substring(digestUri, digestUri.IndexOf('#')+1));
 			}
 			catch (CryptoException ex)
 			{
@@ -2301,9 +2301,9 @@ namespace Ibe200.Database
 			string transformed = null;
 			LogDebug("TransformSignature, path2Signature=" + signaturePath);
 			LogDebug("TransformSignature, signMethod=" + signMethod);
-			transformed = XmlSecurityUtil.TransformXmlEnvelope(_rootSoap._PFe(), signaturePath + "/SignedInfo", transform, prefixList);
+			transformed = XmlSecurityUtil.TransformXmlEnvelope(_rootSoap.ToText(), signaturePath + "/SignedInfo", transform, prefixList);
 			LogDebug("TransformSignature, tranformedSig=" + transformed);
-			if (StringUtil._DRA(signMethod))
+			if (StringUtil.IsNullOrEmpty(signMethod))
 			{
 				return transformed;
 			}
@@ -2321,55 +2321,55 @@ namespace Ibe200.Database
 		private static void ComputePasswordDigest(byte[] nonce, string created, string password, TextBuffer output)
 		{
 			TextBuffer input = new TextBuffer();
-			input._81E(nonce);
-			input._81E(StringUtil._XFA(created));
-			input._81E(StringUtil._XFA(password));
-			output._ogD(XmlSecurityUtil.ComputeHashHex(input._J3E(), "SHA1"));
+			input.AppendBytes(nonce);
+			input.AppendBytes(StringUtil.GetBytes(created));
+			input.AppendBytes(StringUtil.GetBytes(password));
+			output.SetValue(XmlSecurityUtil.ComputeHashHex(input.GetBytes(), "SHA1"));
 		}
 
 		private void WriteUsernameToken(TextBuffer output)
 		{
-			output._ENd(XmlSecurityUtil.FillTemplate3("<{0}:UsernameToken {1}:Id=\"{2}\">", _wssePrefix, _wsuPrefix, XmlSecurityUtil.GenerateIdentifier()));
-			if (!StringUtil._DRA(GetUsernameValue()))
+			output.Append(XmlSecurityUtil.FillTemplate3("<{0}:UsernameToken {1}:Id=\"{2}\">", _wssePrefix, _wsuPrefix, XmlSecurityUtil.GenerateIdentifier()));
+			if (!StringUtil.IsNullOrEmpty(GetUsernameValue()))
 			{
-				output._ENd(XmlSecurityUtil.FillTemplate2("<{0}:Username>{1}</{0}:Username>", _wssePrefix, GetUsernameValue()));
+				output.Append(XmlSecurityUtil.FillTemplate2("<{0}:Username>{1}</{0}:Username>", _wssePrefix, GetUsernameValue()));
 			}
 			string password = GetUsernamePassword();
 			string passwordType = PasswordTextType;
 			if (_passwordType == 0)
 			{
 				passwordType = PasswordDigestType;
-				byte[] nonce = ProcessorBase._RGA;
+				byte[] nonce = ProcessorBase.EmptyBytes;
 				if (_nonceEnabled)
 				{
-					nonce = CipherFactory._vL(16);
-					string encodedNonce = StringUtil._maf(nonce);
+					nonce = CipherFactory.RandomBytes(16);
+					string encodedNonce = StringUtil.ToHexString(nonce);
 					string encodingType = Base64BinaryEncodingType;
-					output._ENd(XmlSecurityUtil.FillTemplate3("<{0}:Nonce EncodingType=\"{1}\">{2}</{0}:Nonce>", _wssePrefix, encodingType, encodedNonce));
+					output.Append(XmlSecurityUtil.FillTemplate3("<{0}:Nonce EncodingType=\"{1}\">{2}</{0}:Nonce>", _wssePrefix, encodingType, encodedNonce));
 				}
 				string created = XmlSecurityUtil.GetCurrentUtcTimestamp();
-				output._ENd(XmlSecurityUtil.FillTemplate2("<{0}:Created>{1}</{0}:Created>", _wsuPrefix, created));
+				output.Append(XmlSecurityUtil.FillTemplate2("<{0}:Created>{1}</{0}:Created>", _wsuPrefix, created));
 				try
 				{
 					TextBuffer digest = new TextBuffer();
 					ComputePasswordDigest(nonce, created, password, digest);
-					password = digest._Aac();
+					password = digest.GetValue();
 				}
 				catch (CryptoException ex)
 				{
 					FailWith(1237, ex);
 				}
 			}
-			output._ENd(XmlSecurityUtil.FillTemplate3("<{0}:Password Type=\"{1}\">{2}</{0}:Password>", _wssePrefix, passwordType, password));
-			output._ENd(XmlSecurityUtil.FillTemplate1("</{0}:UsernameToken>", _wssePrefix));
+			output.Append(XmlSecurityUtil.FillTemplate3("<{0}:Password Type=\"{1}\">{2}</{0}:Password>", _wssePrefix, passwordType, password));
+			output.Append(XmlSecurityUtil.FillTemplate1("</{0}:UsernameToken>", _wssePrefix));
 		}
 
 		private void BuildEnvelope(string securityHeader, string encryptedHeader, string encryptedBody, string headerId, string bodyId)
 		{
-			TempBackedBuffer buffer = new TempBackedBuffer(_mimeRootId._Aac(), "");
-			_writer._nzB(buffer.OpenWriteStream());
-			_writer._CZc("1.0", true, false);
-			if (StringUtil._DRA(_soapPrefix))
+			TempBackedBuffer buffer = new TempBackedBuffer(_mimeRootId.GetValue(), "");
+			_writer.SetOutputStream(buffer.OpenWriteStream());
+			_writer.WriteProlog("1.0", true, false);
+			if (StringUtil.IsNullOrEmpty(_soapPrefix))
 			{
 				SetSoapPrefix(DefaultSoapPrefix);
 			}
@@ -2379,7 +2379,7 @@ namespace Ibe200.Database
 				mustUnderstand = "1";
 			}
 			string usernameSecurityOpen;
-			if (!StringUtil._DRA(_securityActor))
+			if (!StringUtil.IsNullOrEmpty(_securityActor))
 			{
 				usernameSecurityOpen = XmlSecurityUtil.FillTemplate6("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\" {2}:role=\"" + _securityActor + "\">", WssSecurityNamespace2004, WssUtilityNamespace, _soapPrefix, _wssePrefix, _wsuPrefix, mustUnderstand);
 			}
@@ -2390,42 +2390,42 @@ namespace Ibe200.Database
 			string securityOpen = XmlSecurityUtil.FillTemplate6("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\">", WssSecurityNamespace2004, WssUtilityNamespace, _soapPrefix, _wssePrefix, _wsuPrefix, mustUnderstand);
 			string securityClose = "</" + _wssePrefix + ":Security>";
 			string envelopeNamespace = (_soapVersion == 2) ? Soap12EnvelopeNamespace : SoapEnvelopeNamespace;
-			_writer._QBE(_soapPrefix + ":Envelope", envelopeNamespace);
-			_writer._5bE("xmlns:xsd", "", XmlSchemaNamespace);
-			_writer._5bE("xmlns:xsi", "", XmlSchemaInstanceNamespace);
-			_writer._5bE("xmlns:ds", "", XmlDsigNamespace);
-			_writer._5bE("xmlns:xenc", "", XmlEncNamespace);
-			_writer._QBE(_soapPrefix + ":Header", envelopeNamespace);
-			if (StringUtil._DRA(headerId))
+			_writer.StartElement(_soapPrefix + ":Envelope", envelopeNamespace);
+			_writer.WriteAttribute("xmlns:xsd", "", XmlSchemaNamespace);
+			_writer.WriteAttribute("xmlns:xsi", "", XmlSchemaInstanceNamespace);
+			_writer.WriteAttribute("xmlns:ds", "", XmlDsigNamespace);
+			_writer.WriteAttribute("xmlns:xenc", "", XmlEncNamespace);
+			_writer.StartElement(_soapPrefix + ":Header", envelopeNamespace);
+			if (StringUtil.IsNullOrEmpty(headerId))
 			{
 				headerId = XmlSecurityUtil.GenerateIdentifier();
 			}
-			_writer._5bE(_wsuPrefix + ":Id", WssUtilityNamespace, headerId);
-			if (!StringUtil._DRA(securityHeader))
+			_writer.WriteAttribute(_wsuPrefix + ":Id", WssUtilityNamespace, headerId);
+			if (!StringUtil.IsNullOrEmpty(securityHeader))
 			{
-				_writer._9ad(securityHeader);
+				_writer.WriteRaw(securityHeader);
 			}
-			if (!StringUtil._DRA(encryptedHeader))
+			if (!StringUtil.IsNullOrEmpty(encryptedHeader))
 			{
-				_writer._9ad(encryptedHeader);
+				_writer.WriteRaw(encryptedHeader);
 			}
 			else
 			{
-				if (_headerPayload._Afe() > 0)
+				if (_headerPayload.Length() > 0)
 				{
-					_writer._9ad(XmlSecurityUtil.TryTransformString(_headerPayload._PFe(), "/", true));
+					_writer.WriteRaw(XmlSecurityUtil.TryTransformString(_headerPayload.ToText(), "/", true));
 				}
 			}
-			_writer._CqD();
-			_writer._QBE(_soapPrefix + ":Body", envelopeNamespace);
+			_writer.EndElement();
+			_writer.StartElement(_soapPrefix + ":Body", envelopeNamespace);
 			bool generatedBodyId = false;
-			if (StringUtil._DRA(bodyId))
+			if (StringUtil.IsNullOrEmpty(bodyId))
 			{
 				bodyId = XmlSecurityUtil.GenerateIdentifier();
 				generatedBodyId = true;
 			}
 			CertificateHandle signer = GetSignerCertificate();
-			bool hasBodyChildId = !StringUtil._DRA(_bodyPayloadChildId);
+			bool hasBodyChildId = !StringUtil.IsNullOrEmpty(_bodyPayloadChildId);
 			bool writeBodyId = true;
 			if (_excludeBodyIdForUnsigned)
 			{
@@ -2436,64 +2436,64 @@ namespace Ibe200.Database
 			}
 			if (writeBodyId)
 			{
-				_writer._5bE(_wsuPrefix + ":Id", WssUtilityNamespace, bodyId);
+				_writer.WriteAttribute(_wsuPrefix + ":Id", WssUtilityNamespace, bodyId);
 			}
-			if (!StringUtil._DRA(encryptedBody))
+			if (!StringUtil.IsNullOrEmpty(encryptedBody))
 			{
-				_writer._9ad(encryptedBody);
+				_writer.WriteRaw(encryptedBody);
 			}
 			else
 			{
-				if (_bodyPayload._Afe() > 0)
+				if (_bodyPayload.Length() > 0)
 				{
-					_writer._9ad(XmlSecurityUtil.TryTransformString(_bodyPayload._PFe(), "/", true));
+					_writer.WriteRaw(XmlSecurityUtil.TryTransformString(_bodyPayload.ToText(), "/", true));
 				}
 			}
-			_writer._CqD();
-			_writer._CqD();
-			_writer._Bie();
-			_rootSoap._oBf();
-			_rootSoap._dzD(_rootEncoding);
+			_writer.EndElement();
+			_writer.EndElement();
+			_writer.Close();
+			_rootSoap.Clear();
+			_rootSoap.SetEncoding(_rootEncoding);
 			buffer.CopyTo(_rootSoap);
 			buffer.Discard();
 			if (!generatedBodyId)
 			{
-				_tree._8yc();
-				_tree._eBA(true);
-				_tree._tN(_rootSoap._PFe());
+				_tree.Reset();
+				_tree.SetIgnorePrefixes(true);
+				_tree.SetInputData(_rootSoap.ToText());
 				LogDebug("WSSE Header:");
 				LogDebug(securityHeader);
 				string signaturePath = "/Envelope/Header/Security/Signature";
-				if (_tree._dMC(signaturePath))
+				if (_tree.Exists(signaturePath))
 				{
-					string prefixes = (StringUtil._DRA(_inclusiveNamespacesPrefixes) ? "" : _inclusiveNamespacesPrefixes + " ") + _soapPrefix + " xsd xsi";
+					string prefixes = (StringUtil.IsNullOrEmpty(_inclusiveNamespacesPrefixes) ? "" : _inclusiveNamespacesPrefixes + " ") + _soapPrefix + " xsd xsi";
 					if (!_buildInclusiveNamespaces)
 					{
 						prefixes = "";
 					}
 					string signatureValue = TransformSignature(ExclusiveC14nNamespace, prefixes, signaturePath, _signatureAlgorithmUri, signer);
-					XmlNode valueNode = _tree._8wd(signaturePath + "/SignatureValue");
+					XmlNode valueNode = _tree.SelectNode(signaturePath + "/SignatureValue");
 					ByteBuffer signedSoap = new ByteBuffer();
-					signedSoap._dzD(_rootEncoding);
-					signedSoap._rrB(_tree._WLD(0, valueNode._9aC));
-					signedSoap._6SE(signatureValue);
-					signedSoap._6SE(_tree._WLD(valueNode._xLB, _rootSoap._PFe().Length));
+					signedSoap.SetEncoding(_rootEncoding);
+					signedSoap.SetText(_tree.GetSourceText(0, valueNode.ContentStart));
+					signedSoap.AppendText(signatureValue);
+					signedSoap.AppendText(_tree.GetSourceText(valueNode.ContentEnd, _rootSoap.ToText().Length));
 					_rootSoap = signedSoap;
-					_tree._8yc();
-					_tree._eBA(true);
-					_tree._tN(_rootSoap._PFe());
+					_tree.Reset();
+					_tree.SetIgnorePrefixes(true);
+					_tree.SetInputData(_rootSoap.ToText());
 				}
 				LogInfo("Root Soap:");
-				LogInfo(_rootSoap._PFe());
+				LogInfo(_rootSoap.ToText());
 				if (IsDebugDirectionEnabled(OutgoingMessageFilter))
 				{
-					_debugLog.WriteBytes(OutboundEncryptedExtension, _rootSoap._B6C());
+					_debugLog.WriteBytes(OutboundEncryptedExtension, _rootSoap.ToArray());
 				}
 			}
 			else
 			{
 				LogDebug("Raw soap content:");
-				LogDebug(_rootSoap._PFe());
+				LogDebug(_rootSoap.ToText());
 				_tokenIds.Clear();
 				_tokenValueTypes.Clear();
 				_tokenValues.Clear();
@@ -2510,7 +2510,7 @@ namespace Ibe200.Database
 				if (signer != null)
 				{
 					string c14n = ExclusiveC14nNamespace;
-					if (!StringUtil._DRA(timestamp) && _signTimestamp)
+					if (!StringUtil.IsNullOrEmpty(timestamp) && _signTimestamp)
 					{
 						string timestampPrefixes = "xsd xsi";
 						if (!_buildInclusiveNamespaces)
@@ -2519,12 +2519,12 @@ namespace Ibe200.Database
 						}
 						string timestampRefId = timestampId;
 						string headerWithTimestamp = securityOpen + timestamp + securityClose;
-						string soapWithTimestamp = XmlSecurityUtil.ReplaceNodeText(_rootSoap._4oB(), "/Envelope/Header", headerWithTimestamp);
+						string soapWithTimestamp = XmlSecurityUtil.ReplaceNodeText(_rootSoap.ToText(), "/Envelope/Header", headerWithTimestamp);
 						string timestampDigest = ComputeReferenceDigest(soapWithTimestamp, timestampRefId, c14n, timestampPrefixes, _referenceDigestUri, _soapPrefix, envelopeNamespace);
 						string timestampReference = XmlSecurityUtil.BuildSignatureReference("#" + timestampRefId, c14n, timestampPrefixes, _referenceDigestUri, timestampDigest);
 						references.Add(timestampReference);
 					}
-					if (_signHeaderPayload && _headerPayload._Afe() > 0)
+					if (_signHeaderPayload && _headerPayload.Length() > 0)
 					{
 						string headerPrefixes = "xsd xsi";
 						if (!_buildInclusiveNamespaces)
@@ -2532,11 +2532,11 @@ namespace Ibe200.Database
 							headerPrefixes = "";
 						}
 						string headerRefId = GetSignedHeaderId();
-						string headerDigest = ComputeReferenceDigest(_rootSoap._PFe(), headerRefId, c14n, headerPrefixes, _referenceDigestUri, _soapPrefix, envelopeNamespace);
+						string headerDigest = ComputeReferenceDigest(_rootSoap.ToText(), headerRefId, c14n, headerPrefixes, _referenceDigestUri, _soapPrefix, envelopeNamespace);
 						string headerReference = XmlSecurityUtil.BuildSignatureReference("#" + headerRefId, c14n, headerPrefixes, _referenceDigestUri, headerDigest);
 						references.Add(headerReference);
 					}
-					string bodyPrefixes = (StringUtil._DRA(_inclusiveNamespacesPrefixes) ? "" : (_inclusiveNamespacesPrefixes + " ")) + "xsd xsi";
+					string bodyPrefixes = (StringUtil.IsNullOrEmpty(_inclusiveNamespacesPrefixes) ? "" : (_inclusiveNamespacesPrefixes + " ")) + "xsd xsi";
 					if (!_buildInclusiveNamespaces)
 					{
 						bodyPrefixes = "";
@@ -2546,47 +2546,47 @@ namespace Ibe200.Database
 					{
 						bodyRefId = bodyId;
 					}
-					string bodyDigest = ComputeReferenceDigest(_rootSoap._PFe(), bodyRefId, c14n, bodyPrefixes, _referenceDigestUri, _soapPrefix, envelopeNamespace);
+					string bodyDigest = ComputeReferenceDigest(_rootSoap.ToText(), bodyRefId, c14n, bodyPrefixes, _referenceDigestUri, _soapPrefix, envelopeNamespace);
 					string bodyReference = XmlSecurityUtil.BuildSignatureReference("#" + bodyRefId, c14n, bodyPrefixes, _referenceDigestUri, bodyDigest);
 					references.Add(bodyReference);
-					for (int i = 0; i < _parts._zNE(); i++)
+					for (int i = 0; i < _parts.Size(); i++)
 					{
-						MimeAttachment part = (MimeAttachment) _parts._ikd(i);
+						MimeAttachment part = (MimeAttachment) _parts.Get(i);
 						if (part.IsStrict())
 						{
 							TextBuffer contentId = new TextBuffer();
 							part.CopyContentIdTo(contentId);
-							part.SetDigestAlgorithm(StringUtil._3VA(_referenceDigestUri, _referenceDigestUri.IndexOf("#", StringComparison.Ordinal)+1));
+							part.SetDigestAlgorithm(StringUtil.Substring(_referenceDigestUri, _referenceDigestUri.IndexOf("#", StringComparison.Ordinal)+1));
 							TextBuffer partDigest = new TextBuffer();
 							try
 							{
-								part.Initialize(_mimeRootId._Aac());
+								part.Initialize(_mimeRootId.GetValue());
 								part.ComputeDigests(partDigest, true, null);
 							}
 							catch (IOException ex)
 							{
 								FailWith(1224, ex);
 							}
-							string partReference = XmlSecurityUtil.BuildSignatureReference("cid:" + contentId._Aac(), part.GetSignatureTransform(),
-							                        "", _referenceDigestUri, StringUtil._maf(partDigest._J3E()));
+							string partReference = XmlSecurityUtil.BuildSignatureReference("cid:" + contentId.GetValue(), part.GetSignatureTransform(),
+							                        "", _referenceDigestUri, StringUtil.ToHexString(partDigest.GetBytes()));
 							references.Add(partReference);
 							part.SetRequiresEncoding(true);
 						}
 					}
-					for (int i = 0; i < _signedHeaderPaths._zNE(); i++)
+					for (int i = 0; i < _signedHeaderPaths.Size(); i++)
 					{
-						string headerXml = (string) _signedHeaderPaths._ikd(i);
-						if (!StringUtil._DRA(headerXml))
+						string headerXml = (string) _signedHeaderPaths.Get(i);
+						if (!StringUtil.IsNullOrEmpty(headerXml))
 						{
-							ElementTree headerTree = new ElementTree(null, _Pd);
-							headerTree._eBA(true);
-							headerTree._H5e(headerXml);
-							string elementId = XmlSecurityUtil.GetAttributeValue(headerTree._8wd("/"), "Id");
-							if (StringUtil._DRA(elementId))
+							ElementTree headerTree = new ElementTree(null, syncRoot);
+							headerTree.SetIgnorePrefixes(true);
+							headerTree.SetInputData(headerXml);
+							string elementId = XmlSecurityUtil.GetAttributeValue(headerTree.SelectNode("/"), "Id");
+							if (StringUtil.IsNullOrEmpty(elementId))
 							{
 								elementId = XmlSecurityUtil.GenerateIdentifier();
 								headerXml = XmlSecurityUtil.AddNamespaceAttribute(headerXml, "/", "Id", WssUtilityNamespace, "wsu", elementId);
-								_signedHeaderPaths._tNb(headerXml, i);
+								_signedHeaderPaths.SetAt(headerXml, i);
 							}
 							string elementPrefixes = "xsd xsi";
 							if (!_buildInclusiveNamespaces)
@@ -2601,12 +2601,12 @@ namespace Ibe200.Database
 				}
 				else
 				{
-					for (int i = 0; i < _parts._zNE(); i++)
+					for (int i = 0; i < _parts.Size(); i++)
 					{
-						((MimeAttachment) _parts._ikd(i)).SetRequiresEncoding(false);
+						((MimeAttachment) _parts.Get(i)).SetRequiresEncoding(false);
 					}
 				}
-				if (references._zNE() > 0)
+				if (references.Size() > 0)
 				{
 					string keyInfoId = XmlSecurityUtil.GenerateIdentifier();
 					string tokenReferenceId = "STR-" + XmlSecurityUtil.GenerateIdentifier();
@@ -2615,17 +2615,17 @@ namespace Ibe200.Database
 					{
 						tokenId = XmlSecurityUtil.GenerateIdentifier();
 						AddBinaryToken(tokenId, X509Cert3ValueType, signer);
-						signingTokenIndex = _tokenIds._zNE()-1;
+						signingTokenIndex = _tokenIds.Size()-1;
 					}
 					else if (GetSigningTokenFormat() == 3)
 					{
 						tokenId = XmlSecurityUtil.GenerateIdentifier();
 						AddBinaryToken(tokenId, X509PkiPathValueType, signer);
-						signingTokenIndex = _tokenIds._zNE()-1;
+						signingTokenIndex = _tokenIds.Size()-1;
 					}
 					string signingKeyInfo = XmlSecurityUtil.BuildKeyInfo(GetSigningTokenFormat(), keyInfoId, tokenReferenceId, _wssePrefix, _wsuPrefix, signer, "#" + tokenId, _normalizeIssuerSubject);
 					string signatureId = XmlSecurityUtil.GenerateIdentifier();
-					string signaturePrefixes = (StringUtil._DRA(_inclusiveNamespacesPrefixes) ? "" : (_inclusiveNamespacesPrefixes + " ")) + _soapPrefix + " xsd xsi";
+					string signaturePrefixes = (StringUtil.IsNullOrEmpty(_inclusiveNamespacesPrefixes) ? "" : (_inclusiveNamespacesPrefixes + " ")) + _soapPrefix + " xsd xsi";
 					if (!_buildInclusiveNamespaces)
 					{
 						signaturePrefixes = "";
@@ -2637,7 +2637,7 @@ namespace Ibe200.Database
 				Core.ObjectList encryptionTokenIndexes = new Core.ObjectList();
 				string encryptedHeaderXml = null;
 				string encryptedBodyXml = null;
-				if (_encryptionCertificates != null && _encryptionCertificates._zNE() > 0)
+				if (_encryptionCertificates != null && _encryptionCertificates.Size() > 0)
 				{
 					bool encrypted = false;
 					ByteBuffer2 symmetricKey = new ByteBuffer2();
@@ -2646,26 +2646,26 @@ namespace Ibe200.Database
 						XmlSecurityUtil.GenerateSymmetricKey(_encryptionAlgorithm, symmetricKey);
 						if (_debugLevel >= 2)
 						{
-							LogDebug("Generated symmetric key:" + StringUtil._bIc(symmetricKey._itc()));
+							LogDebug("Generated symmetric key:" + StringUtil.ToHexString(symmetricKey.ToArray()));
 						}
 					}
 					catch (System.Exception ex)
 					{
 						FailWith(1235, ex);
 					}
-					if (IsSignatureRequired() && _headerPayload._Afe() > 0)
+					if (IsSignatureRequired() && _headerPayload.Length() > 0)
 					{
-						encryptedHeaderXml = XmlSecurityUtil.DecryptSymmetric(StringUtil._7fD(XmlSecurityUtil.TryTransformString(_headerPayload._PFe(), "/", true), _rootEncoding), _encryptionAlgorithm, symmetricKey);
+						encryptedHeaderXml = XmlSecurityUtil.DecryptSymmetric(StringUtil.GetBytes(XmlSecurityUtil.TryTransformString(_headerPayload.ToText(), "/", true), _rootEncoding), _encryptionAlgorithm, symmetricKey);
 						encrypted = true;
 					}
-					if (IsEncryptSoapBody() && _bodyPayload._Afe() > 0)
+					if (IsEncryptSoapBody() && _bodyPayload.Length() > 0)
 					{
-						encryptedBodyXml = XmlSecurityUtil.DecryptSymmetric(StringUtil._7fD(XmlSecurityUtil.TryTransformString(_bodyPayload._PFe(), "/", true), _rootEncoding), _encryptionAlgorithm, symmetricKey);
+						encryptedBodyXml = XmlSecurityUtil.DecryptSymmetric(StringUtil.GetBytes(XmlSecurityUtil.TryTransformString(_bodyPayload.ToText(), "/", true), _rootEncoding), _encryptionAlgorithm, symmetricKey);
 						encrypted = true;
 					}
-					for (int i = 0; i < _parts._zNE(); i++)
+					for (int i = 0; i < _parts.Size(); i++)
 					{
-						MimeAttachment part = (MimeAttachment) _parts._ikd(i);
+						MimeAttachment part = (MimeAttachment) _parts.Get(i);
 						if (part.IsVerified2())
 						{
 							try
@@ -2683,21 +2683,21 @@ namespace Ibe200.Database
 					{
 						string encryptedKeyId = XmlSecurityUtil.GenerateIdentifier();
 						Core.ObjectList dataReferences = new Core.ObjectList();
-						if (!StringUtil._DRA(encryptedHeaderXml))
+						if (!StringUtil.IsNullOrEmpty(encryptedHeaderXml))
 						{
 							string headerDataId = XmlSecurityUtil.GenerateIdentifier();
 							encryptedHeaderXml = XmlSecurityUtil.BuildEncryptedDataElement(headerDataId, _encryptionAlgorithm, "#" + encryptedKeyId, encryptedHeaderXml, _wssePrefix);
 							dataReferences.Add("#" + headerDataId);
 						}
-						if (!StringUtil._DRA(encryptedBodyXml))
+						if (!StringUtil.IsNullOrEmpty(encryptedBodyXml))
 						{
 							string bodyDataId = XmlSecurityUtil.GenerateIdentifier();
 							encryptedBodyXml = XmlSecurityUtil.BuildEncryptedDataElement(bodyDataId, _encryptionAlgorithm, "#" + encryptedKeyId, encryptedBodyXml, _wssePrefix);
 							dataReferences.Add("#" + bodyDataId);
 						}
-						for (int i = 0; i < _parts._zNE(); i++)
+						for (int i = 0; i < _parts.Size(); i++)
 						{
-							MimeAttachment part = (MimeAttachment) _parts._ikd(i);
+							MimeAttachment part = (MimeAttachment) _parts.Get(i);
 							if (part.IsVerified2())
 							{
 								TextBuffer contentId = new TextBuffer();
@@ -2705,117 +2705,117 @@ namespace Ibe200.Database
 								string partDataId = XmlSecurityUtil.GenerateIdentifier();
 								TextBuffer partContentType = new TextBuffer();
 								part.CopyContentTypeTo(partContentType);
-								string partData = XmlSecurityUtil.BuildMimeEncryptedData(partDataId, _encryptionAlgorithm, "#" + encryptedKeyId, partContentType._Aac(), "cid:" + contentId._Aac(), "http://docs.oasis-open.org/wss/oasis-wss-SwAProfile-1.1#Attachment-Ciphertext-Transform", _wssePrefix);
+								string partData = XmlSecurityUtil.BuildMimeEncryptedData(partDataId, _encryptionAlgorithm, "#" + encryptedKeyId, partContentType.GetValue(), "cid:" + contentId.GetValue(), "http://docs.oasis-open.org/wss/oasis-wss-SwAProfile-1.1#Attachment-Ciphertext-Transform", _wssePrefix);
 								part.SetContentType("application/octet-stream");
 								encryptedParts.Add(partData);
 								dataReferences.Add("#" + partDataId);
 							}
 						}
-						CertificateHandle recipient = (CertificateHandle)_encryptionCertificates._ikd(0);
+						CertificateHandle recipient = (CertificateHandle)_encryptionCertificates.Get(0);
 						TextBuffer digestUri = new TextBuffer();
-						new CipherEncryptor()._gAf(_digestAlgorithmName, digestUri);
-						if (digestUri._MYd() == 0)
+						new CipherEncryptor().GetDigestUri(_digestAlgorithmName, digestUri);
+						if (digestUri.GetLength() == 0)
 						{
-							digestUri._ogD("http://www.w3.org/2000/09/xmldsig#sha1");
+							digestUri.SetValue("http://www.w3.org/2000/09/xmldsig#sha1");
 						}
-						string encryptedKeyValue = XmlSecurityUtil.EncryptKeyToBase64(symmetricKey, _keyEncryptionAlgorithm, digestUri._Aac(), _signatureDigestName, recipient, _oaepParams);
+						string encryptedKeyValue = XmlSecurityUtil.EncryptKeyToBase64(symmetricKey, _keyEncryptionAlgorithm, digestUri.GetValue(), _signatureDigestName, recipient, _oaepParams);
 						string keyReferenceId = "STR-" + XmlSecurityUtil.GenerateIdentifier();
 						string keyTokenId = "";
 						if (GetEncryptionTokenFormat() == 1)
 						{
 							keyTokenId = XmlSecurityUtil.GenerateIdentifier();
 							AddBinaryToken(keyTokenId, X509Cert3ValueType, recipient);
-							encryptionTokenIndexes.Add(_tokenIds._zNE() - 1);
+							encryptionTokenIndexes.Add(_tokenIds.Size() - 1);
 						}
 						else if (GetEncryptionTokenFormat() == 3)
 						{
 							keyTokenId = XmlSecurityUtil.GenerateIdentifier();
 							AddBinaryToken(keyTokenId, X509PkiPathValueType, recipient);
-							encryptionTokenIndexes.Add(_tokenIds._zNE() - 1);
+							encryptionTokenIndexes.Add(_tokenIds.Size() - 1);
 						}
 						string recipientKeyInfoId = XmlSecurityUtil.GenerateIdentifier();
 						string recipientKeyInfo = XmlSecurityUtil.BuildKeyInfo(GetEncryptionTokenFormat(), recipientKeyInfoId, keyReferenceId, _wssePrefix, _wsuPrefix, recipient, "#" + keyTokenId, _normalizeIssuerSubject);
-						string encryptedKey = XmlSecurityUtil.BuildEncryptedKey(encryptedKeyId, _keyEncryptionAlgorithm, digestUri._Aac(), _signatureDigestName, encryptedKeyValue, dataReferences, _oaepParams, recipientKeyInfo);
+						string encryptedKey = XmlSecurityUtil.BuildEncryptedKey(encryptedKeyId, _keyEncryptionAlgorithm, digestUri.GetValue(), _signatureDigestName, encryptedKeyValue, dataReferences, _oaepParams, recipientKeyInfo);
 						encryptedKeys.Add(encryptedKey);
 					}
 				}
 				TextBuffer usernameSection = new TextBuffer();
-				if (IncludeUsernameToken() || !StringUtil._DRA(GetUsernameValue()))
+				if (IncludeUsernameToken() || !StringUtil.IsNullOrEmpty(GetUsernameValue()))
 				{
-					if (StringUtil._DRA(GetUsernamePassword()))
+					if (StringUtil.IsNullOrEmpty(GetUsernamePassword()))
 					{
 						Fail(1241, "Password is empty.");
 					}
 					TextBuffer usernameToken = new TextBuffer();
 					WriteUsernameToken(usernameToken);
-					if (usernameToken._MYd() > 0)
+					if (usernameToken.GetLength() > 0)
 					{
-						usernameSection._ENd(usernameSecurityOpen);
-						usernameSection._ENd(usernameToken._Aac());
-						usernameSection._ENd(securityClose);
+						usernameSection.Append(usernameSecurityOpen);
+						usernameSection.Append(usernameToken.GetValue());
+						usernameSection.Append(securityClose);
 					}
 				}
 				TextBuffer security = new TextBuffer();
 				bool hasSecurityContent = false;
-				security._ENd(securityOpen);
-				if (!StringUtil._DRA(timestamp))
+				security.Append(securityOpen);
+				if (!StringUtil.IsNullOrEmpty(timestamp))
 				{
-					security._ENd(timestamp);
+					security.Append(timestamp);
 				}
-				for (int i = 0; i < _signedHeaderPaths._zNE(); i++)
+				for (int i = 0; i < _signedHeaderPaths.Size(); i++)
 				{
-					string extraHeader = (string) _signedHeaderPaths._ikd(i);
-					if (!StringUtil._DRA(extraHeader))
+					string extraHeader = (string) _signedHeaderPaths.Get(i);
+					if (!StringUtil.IsNullOrEmpty(extraHeader))
 					{
-						security._ENd(extraHeader);
+						security.Append(extraHeader);
 					}
 				}
-				if (encryptedKeys._zNE() > 0)
+				if (encryptedKeys.Size() > 0)
 				{
-					for (int i = 0; i < encryptedKeys._zNE(); i++)
+					for (int i = 0; i < encryptedKeys.Size(); i++)
 					{
-						if (encryptionTokenIndexes._zNE() > 0)
+						if (encryptionTokenIndexes.Size() > 0)
 						{
 							int tokenIndex = 0;
-							if (i < encryptionTokenIndexes._zNE())
+							if (i < encryptionTokenIndexes.Size())
 							{
-								tokenIndex = (int)encryptionTokenIndexes._ikd(i);
+								tokenIndex = (int)encryptionTokenIndexes.Get(i);
 							}
-							if (tokenIndex >= 0 && tokenIndex < _tokenIds._zNE())
+							if (tokenIndex >= 0 && tokenIndex < _tokenIds.Size())
 							{
-								security._ENd(XmlSecurityUtil.BuildBinarySecurityToken((string) _tokenIds._ikd(tokenIndex),
-								                   _wssePrefix, _wsuPrefix, Base64BinaryEncodingType, (string) _tokenValueTypes._ikd(tokenIndex),
-								                   (string) _tokenValues._ikd(tokenIndex)));
+								security.Append(XmlSecurityUtil.BuildBinarySecurityToken((string) _tokenIds.Get(tokenIndex),
+								                   _wssePrefix, _wsuPrefix, Base64BinaryEncodingType, (string) _tokenValueTypes.Get(tokenIndex),
+								                   (string) _tokenValues.Get(tokenIndex)));
 							}
 						}
-						security._ENd(encryptedKeys._ikd(i).ToString());
+						security.Append(encryptedKeys.Get(i).ToString());
 						hasSecurityContent = true;
 					}
 				}
-				if (encryptedParts._zNE() > 0)
+				if (encryptedParts.Size() > 0)
 				{
-					for (int i = 0; i < encryptedParts._zNE(); i++)
+					for (int i = 0; i < encryptedParts.Size(); i++)
 					{
-						security._ENd(encryptedParts._ikd(i).ToString());
+						security.Append(encryptedParts.Get(i).ToString());
 						hasSecurityContent = true;
 					}
 				}
-				if (!StringUtil._DRA(signatureXml))
+				if (!StringUtil.IsNullOrEmpty(signatureXml))
 				{
-					if (signingTokenIndex >= 0 && signingTokenIndex < _tokenIds._zNE())
+					if (signingTokenIndex >= 0 && signingTokenIndex < _tokenIds.Size())
 					{
-						security._ENd(XmlSecurityUtil.BuildBinarySecurityToken((string) _tokenIds._ikd(signingTokenIndex), _wssePrefix, _wsuPrefix, Base64BinaryEncodingType,
-						                   (string) _tokenValueTypes._ikd(signingTokenIndex), (string) _tokenValues._ikd(signingTokenIndex)));
+						security.Append(XmlSecurityUtil.BuildBinarySecurityToken((string) _tokenIds.Get(signingTokenIndex), _wssePrefix, _wsuPrefix, Base64BinaryEncodingType,
+						                   (string) _tokenValueTypes.Get(signingTokenIndex), (string) _tokenValues.Get(signingTokenIndex)));
 					}
-					security._ENd(signatureXml);
+					security.Append(signatureXml);
 					hasSecurityContent = true;
 				}
-				security._ENd(securityClose);
+				security.Append(securityClose);
 				if (!hasSecurityContent)
 				{
-					security._nyB();
+					security.Clear();
 				}
-				security._ENd(usernameSection._Aac());
+				security.Append(usernameSection.GetValue());
 				BuildEnvelope(security.ToString(), encryptedHeaderXml, encryptedBodyXml, headerId, bodyId);
 			}
 		}
@@ -2823,93 +2823,93 @@ namespace Ibe200.Database
 		{
 			_tokenIds.Add(tokenId);
 			_tokenValueTypes.Add(valueType);
-			byte[] encoded = certificate._uUA();
+			byte[] encoded = certificate.GetEncoded();
 			if (valueType.Equals(X509PkiPathValueType))
 			{
-				encoded = KeyIdentifierHelper._KLb(certificate);
+				encoded = KeyIdentifierHelper.GetEncoded(certificate);
 			}
-			_tokenValues.Add(StringUtil._YEf(StringUtil._TH(encoded, false)));
+			_tokenValues.Add(StringUtil.GetString(StringUtil.Base64Encode(encoded, false)));
 		}
 
         public void WriteContentType(TextBuffer output)
 		{
 			if (IsMultipart())
 			{
-				_startId._ogD(XmlSecurityUtil.GenerateIdentifier());
-				if (_boundary._MYd() == 0)
+				_startId.SetValue(XmlSecurityUtil.GenerateIdentifier());
+				if (_boundary.GetLength() == 0)
 				{
-					_boundary._ogD("NSMIMEBoundary_" + XmlSecurityUtil.GenerateIdentifier());
+					_boundary.SetValue("NSMIMEBoundary_" + XmlSecurityUtil.GenerateIdentifier());
 				}
-				output._ENd("Content-Type: multipart/related; boundary=\"");
-				output._ENd(_boundary._Aac());
-				output._ENd("\"; type=\"application/soap+xml\"; start=\"<");
-				output._ENd(_startId._Aac());
-				output._ENd(">\"");
-				_contentType._Arc(output);
+				output.Append("Content-Type: multipart/related; boundary=\"");
+				output.Append(_boundary.GetValue());
+				output.Append("\"; type=\"application/soap+xml\"; start=\"<");
+				output.Append(_startId.GetValue());
+				output.Append(">\"");
+				_contentType.CopyFrom(output);
 				return;
 			}
-			output._ogD("Content-Type: application/soap+xml; charset=UTF-8");
+			output.SetValue("Content-Type: application/soap+xml; charset=UTF-8");
 		}
 
         private bool IsMultipart()
 		{
-			return _parts._zNE() > 0 || _soapSendingEnabled == false;
+			return _parts.Size() > 0 || _soapSendingEnabled == false;
 		}
 
         public void WriteMimeMessage()
 		{
 			_bodyPart = new MimeAttachment();
-			_bodyPart.Initialize(_mimeRootId._Aac());
-			_bodyPart.SetContentId("<" + _startId._Aac() + ">");
+			_bodyPart.Initialize(_mimeRootId.GetValue());
+			_bodyPart.SetContentId("<" + _startId.GetValue() + ">");
 			_bodyPart.SetContentType("application/soap+xml; charset=UTF-8");
 			_bodyPart.SetTransferEncoding(GetTransferChunkSize());
 			BuildEnvelope(null, null, null, null, null);
-			_bodyPart.AppendContent(_rootSoap._B6C());
-			string separator = "--" + _boundary._Aac();
+			_bodyPart.AppendContent(_rootSoap.ToArray());
+			string separator = "--" + _boundary.GetValue();
 			Core.StreamHelper output = _destinationStream;
 			if (IsDebugDirectionEnabled(OutgoingDirection))
 			{
-				output = Core.StreamHelper._snb(new LoggingOutputStream(output, _debugLog, OutputFileExtension, _contentType._Aac()));
+				output = Core.StreamHelper.Wrap(new LoggingOutputStream(output, _debugLog, OutputFileExtension, _contentType.GetValue()));
 			}
 			if (!IsMultipart())
 			{
-				output._Pxd(_rootSoap._B6C());
+				output.Write(_rootSoap.ToArray());
 				return;
 			}
-			output._Pxd(StringUtil._D3E(separator));
-			output._Pxd(ProcessorBase._tM);
-			_bodyPart.Initialize(_mimeRootId._Aac());
+			output.Write(StringUtil.GetBytes(separator));
+			output.Write(ProcessorBase.NewLineBytes);
+			_bodyPart.Initialize(_mimeRootId.GetValue());
 			_bodyPart.CopyEncodedTo(output);
-			output._Pxd(ProcessorBase._tM);
-			for (int i = 0; i < _parts._zNE(); i++)
+			output.Write(ProcessorBase.NewLineBytes);
+			for (int i = 0; i < _parts.Size(); i++)
 			{
-				MimeAttachment part = (MimeAttachment) _parts._ikd(i);
-				output._Pxd(StringUtil._D3E(separator));
-				output._Pxd(ProcessorBase._tM);
-				part.Initialize(_mimeRootId._Aac());
+				MimeAttachment part = (MimeAttachment) _parts.Get(i);
+				output.Write(StringUtil.GetBytes(separator));
+				output.Write(ProcessorBase.NewLineBytes);
+				part.Initialize(_mimeRootId.GetValue());
 				part.CopyEncodedTo(output);
-				output._Pxd(ProcessorBase._tM);
+				output.Write(ProcessorBase.NewLineBytes);
 			}
-			output._Pxd(StringUtil._D3E(separator));
-			output._Pxd(StringUtil._D3E("--"));
-			output._Pxd(ProcessorBase._tM);
+			output.Write(StringUtil.GetBytes(separator));
+			output.Write(StringUtil.GetBytes("--"));
+			output.Write(ProcessorBase.NewLineBytes);
 		}
         public Core.StreamHelper CreateOutputStream()
         {
 			_bodyPart = new MimeAttachment();
-			_bodyPart.Initialize(_mimeRootId._Aac());
-			_bodyPart.SetContentId("<" + _startId._Aac() + ">");
+			_bodyPart.Initialize(_mimeRootId.GetValue());
+			_bodyPart.SetContentId("<" + _startId.GetValue() + ">");
 			_bodyPart.SetContentType("application/soap+xml; charset=UTF-8");
 			_bodyPart.SetTransferEncoding(GetTransferChunkSize());
 			BuildEnvelope(null, null, null, null, null);
-			_bodyPart.AppendContent(_rootSoap._B6C());
+			_bodyPart.AppendContent(_rootSoap.ToArray());
 			if (IsDebugDirectionEnabled(OutgoingDirection))
             {
-				return new SmimeLogStream(Core.StreamHelper._snb(new MessageStreamSource(this)), _debugLog, OutputFileExtension, _contentType._Aac());
+				return new SmimeLogStream(Core.StreamHelper.Wrap(new MessageStreamSource(this)), _debugLog, OutputFileExtension, _contentType.GetValue());
 			}
 			else
             {
-				return Core.StreamHelper._snb(new MessageStreamSource(this));
+				return Core.StreamHelper.Wrap(new MessageStreamSource(this));
 			}
         }
 
@@ -3024,7 +3024,7 @@ namespace Ibe200.Database
 			}
 			if (IsDebugDirectionEnabled(LogFilter))
 			{
-				_debugLog.WriteString(LogFileExtension, "[DEBUG]" + message + _yNb);
+				_debugLog.WriteString(LogFileExtension, "[DEBUG]" + message + CrLf);
 			}
 			WriteEventLog("DEBUG", message);
 		}
@@ -3037,7 +3037,7 @@ namespace Ibe200.Database
 			}
 			if (IsDebugDirectionEnabled(LogFilter))
 			{
-				_debugLog.WriteString(LogFileExtension, "[INFO]" + message + _yNb);
+				_debugLog.WriteString(LogFileExtension, "[INFO]" + message + CrLf);
 			}
 			WriteEventLog("INFO", message);
 		}
@@ -3050,7 +3050,7 @@ namespace Ibe200.Database
 			}
 			if (IsDebugDirectionEnabled(LogFilter))
 			{
-				_debugLog.WriteString(LogFileExtension, "[ERROR]" + message + _yNb);
+				_debugLog.WriteString(LogFileExtension, "[ERROR]" + message + CrLf);
 			}
 			WriteEventLog("ERROR", message);
 		}
@@ -3067,16 +3067,16 @@ namespace Ibe200.Database
 				byte[] buffer = new byte[3072];
 				do
 				{
-					if (stream._SKE(buffer) <= 0)
+					if (stream.Read(buffer) <= 0)
 					{
 						break;
 					}
-					content += StringUtil._maf(buffer);
-				} while (stream._dZe() > 0);
+					content += StringUtil.ToHexString(buffer);
+				} while (stream.Available() > 0);
 			}
 			if (IsDebugDirectionEnabled(LogFilter))
 			{
-				_debugLog.WriteString(LogFileExtension, "[ERROR]\r\n" + content + _yNb);
+				_debugLog.WriteString(LogFileExtension, "[ERROR]\r\n" + content + CrLf);
 			}
 			WriteEventLog("ERROR", content);
 		}
@@ -3095,12 +3095,12 @@ namespace Ibe200.Database
 		public virtual void OnError(int code, string message)
 		{
 			TextBuffer text = new TextBuffer();
-			text._ogD("Error[");
-			text._NvB(code);
-			text._ENd("]: ");
-			text._ENd(message);
-			LogInfo(text._Aac());
-			_NNA(code, message);
+			text.SetValue("Error[");
+			text.AppendInt(code);
+			text.Append("]: ");
+			text.Append(message);
+			LogInfo(text.GetValue());
+			ReportError(code, message);
 		}
 
 		private string GetKeyIdentifier(XmlNode keyInfo)
@@ -3117,16 +3117,16 @@ namespace Ibe200.Database
 			}
 			if (identifier != null)
 			{
-				string value = identifier._eQC();
+				string value = identifier.GetText();
 				string encodingType = XmlSecurityUtil.GetAttributeValue(identifier, "EncodingType");
 				if (!encodingType.Equals(Base64BinaryEncodingType))
 				{
 					Fail(1244, "KeyIdentifier encoding type not supported:" + encodingType);
 				}
 				TextBuffer output = new TextBuffer();
-				byte[] decoded = StringUtil._HJD(value);
-				Base64Encoder._ZnC(decoded, decoded.Length, output);
-				return output._Aac();
+				byte[] decoded = StringUtil.DecodeBase64(value);
+				Base64Encoder.EncodeBytes(decoded, decoded.Length, output);
+				return output.GetValue();
 			}
 			return result;
 		}
@@ -3144,51 +3144,51 @@ namespace Ibe200.Database
 			{
 				Fail(1238, "The key reference URI is not supported: " + uri);
 			}
-			if (!StringUtil._DRA(valueType) && !X509Cert3ValueType.Equals(valueType) && !X509PkiPathValueType.Equals(valueType))
+			if (!StringUtil.IsNullOrEmpty(valueType) && !X509Cert3ValueType.Equals(valueType) && !X509PkiPathValueType.Equals(valueType))
 			{
 				Fail(1238, "The key reference type is not supported: " + valueType);
 			}
 			string tokenValue = null;
 			string tokenValueType = "";
-			string tokenId = StringUtil._3VA(uri, 1);
-			for (int i = 0; i < _tokenIds._zNE(); i++)
+			string tokenId = StringUtil.Substring(uri, 1);
+			for (int i = 0; i < _tokenIds.Size(); i++)
 			{
-				if (_tokenIds._ikd(i).Equals(tokenId))
+				if (_tokenIds.Get(i).Equals(tokenId))
 				{
-					tokenValue = (string) _tokenValues._ikd(i);
-					tokenValueType = (string) _tokenValueTypes._ikd(i);
+					tokenValue = (string) _tokenValues.Get(i);
+					tokenValueType = (string) _tokenValueTypes.Get(i);
 					break;
 				}
 			}
-			if (StringUtil._DRA(tokenValue))
+			if (StringUtil.IsNullOrEmpty(tokenValue))
 			{
 				Fail(1238, "Cannot find the binary token for id: " + tokenId);
 			}
-			if (!StringUtil._DRA(tokenValueType) && !X509Cert3ValueType.Equals(tokenValueType) && !X509PkiPathValueType.Equals(tokenValueType))
+			if (!StringUtil.IsNullOrEmpty(tokenValueType) && !X509Cert3ValueType.Equals(tokenValueType) && !X509PkiPathValueType.Equals(tokenValueType))
 			{
 				Fail(1238, "The key reference type is not supported: " + tokenValueType);
 			}
-			if (!StringUtil._DRA(valueType) && !valueType.Equals(tokenValueType))
+			if (!StringUtil.IsNullOrEmpty(valueType) && !valueType.Equals(tokenValueType))
 			{
 				Fail(1238, "The binary token value type is not correct, expected:" + valueType + ", but was: " + tokenValueType);
 			}
-			if (StringUtil._DRA(valueType) && StringUtil._DRA(tokenValueType))
+			if (StringUtil.IsNullOrEmpty(valueType) && StringUtil.IsNullOrEmpty(tokenValueType))
 			{
 				Fail(1238, "The key reference type is not specified.");
 			}
-			byte[] encoded = StringUtil._HJD(tokenValue);
+			byte[] encoded = StringUtil.DecodeBase64(tokenValue);
 			if (X509PkiPathValueType.Equals(valueType))
 			{
-				return new CertificateHandle(7, KeyIdentifierHelper._UKb(encoded), "", "*");
+				return new CertificateHandle(7, KeyIdentifierHelper.ToPem(encoded), "", "*");
 			}
 			return new CertificateHandle(encoded);
 		}
 
 		private void NotifyRecipientKey(int keyIndex, string algorithm)
 		{
-			XmlNode keyInfo = XmlSecurityUtil.FindFirstElement(_tree._8wd((string)_encryptedKeyPaths._ikd(keyIndex)), "KeyInfo", XmlDsigNamespace);
+			XmlNode keyInfo = XmlSecurityUtil.FindFirstElement(_tree.SelectNode((string)_encryptedKeyPaths.Get(keyIndex)), "KeyInfo", XmlDsigNamespace);
 			LogDebug("Recipient Key info:");
-			LogDebug(_tree._WLD(keyInfo._29B, keyInfo._pTD));
+			LogDebug(_tree.GetSourceText(keyInfo.StartOffset, keyInfo.EndOffset));
 			CertificateHandle certificate = ResolveTokenCertificate(keyInfo);
 			if (_events != null)
 			{
@@ -3196,8 +3196,8 @@ namespace Ibe200.Database
 				string serial = XmlSecurityUtil.GetUniqueElementText(keyInfo, "X509SerialNumber", XmlDsigNamespace);
 				if (certificate != null)
 				{
-					issuer = certificate._FlD();
-					serial = certificate._L7e();
+					issuer = certificate.GetIssuer();
+					serial = certificate.GetSerialNumber();
 				}
 				_events.OnEncryptionCredentialNeeded(issuer, serial, GetKeyIdentifier(keyInfo), algorithm);
 			}
@@ -3206,18 +3206,18 @@ namespace Ibe200.Database
 		private void NotifySignerKey(XmlNode keyInfo)
 		{
 			LogDebug("Signer Key info:");
-			LogDebug(_tree._WLD(keyInfo._29B, keyInfo._pTD));
+			LogDebug(_tree.GetSourceText(keyInfo.StartOffset, keyInfo.EndOffset));
 			CertificateHandle certificate = ResolveTokenCertificate(keyInfo);
 			if (_events != null)
 			{
 				string issuer = XmlSecurityUtil.GetUniqueElementText(keyInfo, "X509IssuerName", XmlDsigNamespace);
 				string serial = XmlSecurityUtil.GetUniqueElementText(keyInfo, "X509SerialNumber", XmlDsigNamespace);
-				byte[] encoded = ProcessorBase._RGA;
+				byte[] encoded = ProcessorBase.EmptyBytes;
 				if (certificate != null)
 				{
-					issuer = certificate._FlD();
-					serial = certificate._L7e();
-					encoded = certificate._cjb();
+					issuer = certificate.GetIssuer();
+					serial = certificate.GetSerialNumber();
+					encoded = certificate.GetEncoded();
 				}
 				_events.OnVerificationCredentialNeeded(issuer, serial, GetKeyIdentifier(keyInfo), encoded);
 				if (GetSigningCertificate() == null)

@@ -3,6 +3,7 @@ using System;
 
 namespace Ibe200.Database
 {
+#if EDI_TRANSPORT
   class TransformContext : XmlNodeTransformBase, IStreamState
   {
     public virtual void OnMessage(string message) { }
@@ -367,7 +368,9 @@ namespace Ibe200.Database
       return "";
     }
   }
+#endif
 
+#if EDI_TRANSPORT
   class KeyInfoBuilder : SignatureAlgorithmBase
   {
     public bool HasValidCertificate;
@@ -606,7 +609,9 @@ namespace Ibe200.Database
       }
     }
   }
+#endif
 
+#if EDI_TRANSPORT
   class EncryptedType : SignatureAlgorithmBase, System.ICloneable
   {
     public bool IsKey;
@@ -847,7 +852,9 @@ namespace Ibe200.Database
       return copy;
     }
   }
+#endif
 
+#if EDI_TRANSPORT
   class EncryptedElementFinder : XmlNodeTransformBase
   {
     private bool _inEncryptedData = false;
@@ -970,7 +977,9 @@ namespace Ibe200.Database
       }
     }
   }
+#endif
 
+#if EDI_TRANSPORT
   class TransformBase : TransformContext, IFileBaseSink
   {
     public TransformBase(object owner, object syncRoot) : base(owner, syncRoot)
@@ -1016,6 +1025,7 @@ namespace Ibe200.Database
       return "";
     }
   }
+#endif
 
   class SymmetricAlgorithmBase : SignatureAlgorithmBase
   {
@@ -1026,11 +1036,11 @@ namespace Ibe200.Database
 
     protected internal bool IsAesAlgorithm()
     {
-      return SignatureAlgorithmBase._hmE(AlgorithmUri._Aac(), _gfe) || SignatureAlgorithmBase._hmE(AlgorithmUri._Aac(), _n9e) || SignatureAlgorithmBase._hmE(AlgorithmUri._Aac(), _MGe) || IsGcmAlgorithm();
+      return SignatureAlgorithmBase.EqualsIgnoreCase(AlgorithmUri.GetValue(), Aes128CbcUri) || SignatureAlgorithmBase.EqualsIgnoreCase(AlgorithmUri.GetValue(), Aes192CbcUri) || SignatureAlgorithmBase.EqualsIgnoreCase(AlgorithmUri.GetValue(), Aes256CbcUri) || IsGcmAlgorithm();
     }
     protected internal bool IsGcmAlgorithm()
     {
-      return SignatureAlgorithmBase._hmE(AlgorithmUri._Aac(), _ceD) || SignatureAlgorithmBase._hmE(AlgorithmUri._Aac(), _YF) || SignatureAlgorithmBase._hmE(AlgorithmUri._Aac(), _HyB);
+      return SignatureAlgorithmBase.EqualsIgnoreCase(AlgorithmUri.GetValue(), Aes128GcmUri) || SignatureAlgorithmBase.EqualsIgnoreCase(AlgorithmUri.GetValue(), Aes192GcmUri) || SignatureAlgorithmBase.EqualsIgnoreCase(AlgorithmUri.GetValue(), Aes256GcmUri);
     }
   }
 
@@ -1041,7 +1051,7 @@ namespace Ibe200.Database
     private XmlNodeTransformBase _sink;
     private SymmetricSessionKeyPacket _sessionKeyPacket;
     private ReservedPacket _aesCipher;
-    private DefaultCipher _defaultCipher;
+    private FixedModeStream _defaultCipher;
     private int _ivLength;
     private int _state;
     private ByteBuffer2 _inputBuffer = new ByteBuffer2();
@@ -1056,16 +1066,16 @@ namespace Ibe200.Database
     {
       int keySize;
       _sink = sink;
-      _output._oBf();
+      _output.Clear();
       if (sink != null)
       {
-        _T7E(sink._ItA());
+        SetStreamState(sink.GetStreamState());
       }
-      AlgorithmUri._ogD(algorithm);
-      _ivBuffer._YsA();
-      _decryptLog._nyB();
-      _V5B("Starting to decrypt data.");
-      _V5B(_X5("Algorithm: {0}.", algorithm));
+      AlgorithmUri.SetValue(algorithm);
+      _ivBuffer.Clear();
+      _decryptLog.Clear();
+      LogDetail("Starting to decrypt data.");
+      LogDetail(Format("Algorithm: {0}.", algorithm));
       // Every new decryption starts by reading the IV, so the state is reset together with the IV
       // buffer and log.
       _state = 0;
@@ -1075,40 +1085,40 @@ namespace Ibe200.Database
         // Key size defaults to 128 bits and is raised when the algorithm URI matches one of the
         // larger AES variants; the second check wins if both match.
         keySize = 128;
-        if (_Am(AlgorithmUri._Aac(), _n9e))
+        if (EqualsIgnoreCase(AlgorithmUri.GetValue(), Aes192CbcUri))
         {
           keySize = 192;
         }
-        if (_Am(AlgorithmUri._Aac(), _MGe))
+        if (EqualsIgnoreCase(AlgorithmUri.GetValue(), Aes256CbcUri))
         {
           keySize = 256;
         }
-        _aesCipher._UCC(keySize);
-        _aesCipher._d4d(key._itc());
+        _aesCipher.SetKeySize(keySize);
+        _aesCipher.SetKey(key.ToArray());
         _ivLength = 16;
         if (IsGcmAlgorithm())
         {
           // GCM uses a 12-byte IV instead of the 16 bytes used for the other AES modes; the return
           // skips nothing else, because the AES branch has no later steps.
           _ivLength = 12;
-          _aesCipher._b3c(true);
-          _aesCipher._wqd(128);
-          _aesCipher._0CC(6);
+          _aesCipher.SetAuthenticated(true);
+          _aesCipher.SetTagLength(128);
+          _aesCipher.SetCipherMode(6);
           return;
         }
       }
       else
       {
-        if (SignatureAlgorithmBase._hmE(AlgorithmUri._Aac(), _tu))
+        if (SignatureAlgorithmBase.EqualsIgnoreCase(AlgorithmUri.GetValue(), DesCbcUri))
         {
           _sessionKeyPacket = new SymmetricSessionKeyPacket(null, new object());
-          _sessionKeyPacket._d4d(key._itc());
+          _sessionKeyPacket.SetKey(key.ToArray());
           // Non-AES ciphers here use an 8-byte IV, matching a 64-bit block size.
           _ivLength = 8;
           return;
         }
-        _defaultCipher = new DefaultCipher(null, new object());
-        _defaultCipher._d4d(key._itc());
+        _defaultCipher = new FixedModeStream(null, new object());
+        _defaultCipher.SetKey(key.ToArray());
         _ivLength = 8;
       }
     }
@@ -1118,11 +1128,11 @@ namespace Ibe200.Database
       // Each call decodes only the data passed in and appends the bytes to the pending input, then
       // decrypts whatever can be decrypted so far; the final block is held until FinishDecryption
       // passes final as true.
-      Base64Encoder decoder = new Base64Encoder(null, _Pd);
-      decoder._qXC(StringUtil._D3E(data));
-      decoder._XL(1);
-      decoder._xQB();
-      _inputBuffer._X0E(decoder._eWe());
+      Base64Encoder decoder = new Base64Encoder(null, syncRoot);
+      decoder.SetEncodedData(StringUtil.GetBytes(data));
+      decoder.SetFormat(1);
+      decoder.Decode();
+      _inputBuffer.Append(decoder.GetDecodedData());
       ProcessInput(false);
     }
 
@@ -1131,30 +1141,30 @@ namespace Ibe200.Database
       // For streams the IV is read in one piece from the front of the input; a short read means
       // the cipher text is truncated and fails before any decryption.
       byte[] iv = new byte[_ivLength];
-      if (input._SKE(iv) != iv.Length)
+      if (input.Read(iv) != iv.Length)
       {
         throw (new EngineException("Cannot read IV"));
       }
       if (IsAesAlgorithm())
       {
-        _aesCipher._BYC(iv);
-        _aesCipher._nPe(input);
-        _aesCipher._Gac(output);
-        _aesCipher._5wd();
+        _aesCipher.SetIv(iv);
+        _aesCipher.SetInputStream(input);
+        _aesCipher.SetOutputStream(output);
+        _aesCipher.DecryptStream();
         return;
       }
-      if (SignatureAlgorithmBase._hmE(AlgorithmUri._Aac(), _tu))
+      if (SignatureAlgorithmBase.EqualsIgnoreCase(AlgorithmUri.GetValue(), DesCbcUri))
       {
-        _sessionKeyPacket._BYC(iv);
-        _sessionKeyPacket._nPe(input);
-        _sessionKeyPacket._Gac(output);
-        _sessionKeyPacket._5wd();
+        _sessionKeyPacket.SetIv(iv);
+        _sessionKeyPacket.SetInputStream(input);
+        _sessionKeyPacket.SetOutputStream(output);
+        _sessionKeyPacket.DecryptStream();
         return;
       }
-      _defaultCipher._BYC(iv);
-      _defaultCipher._nPe(input);
-      _defaultCipher._Gac(output);
-      _defaultCipher._5wd();
+      _defaultCipher.SetIv(iv);
+      _defaultCipher.SetInputStream(input);
+      _defaultCipher.SetOutputStream(output);
+      _defaultCipher.DecryptStream();
     }
 
     public void FinishDecryption()
@@ -1162,18 +1172,18 @@ namespace Ibe200.Database
       // Passing final lets the cipher finish the last block, so this must run once after all
       // Base64 input has been appended, or the tail of the plain text is missing.
       ProcessInput(true);
-      _V5B("Decrypting finished.");
-      _1FA(_X5("Decrypt result: {0}", _decryptLog._Aac()));
+      LogDetail("Decrypting finished.");
+      LogDebug(Format("Decrypt result: {0}", _decryptLog.GetValue()));
     }
 
     public string GetDecryptedText()
     {
-      return _output._PFe();
+      return _output.ToText();
     }
 
     public byte[] GetDecryptedBytes()
     {
-      return _output._B6C();
+      return _output.ToArray();
     }
 
     private void ProcessInput(bool final)
@@ -1183,10 +1193,10 @@ namespace Ibe200.Database
       int state;
       // The whole buffered input is moved into a local chunk and removed from the input buffer, so
       // each byte is processed only once across calls.
-      length = _inputBuffer._Xwd();
+      length = _inputBuffer.GetLength();
       chunk = new ByteBuffer2();
-      chunk._B3d(_inputBuffer._itc(), length);
-      _sDE(_inputBuffer, length);
+      chunk.Append(_inputBuffer.ToArray(), length);
+      RemoveLeading(_inputBuffer, length);
       state = _state;
       int count;
       switch (state)
@@ -1196,28 +1206,28 @@ namespace Ibe200.Database
           // several Base64 chunks, so only the bytes still missing from the IV are taken here;
           // e.g. with a 16-byte IV, 10 bytes already held and a 40-byte chunk, 6 bytes are taken
           // and the other 34 go on to decryption.
-          count = chunk._Xwd() > (_ivLength - _ivBuffer._Xwd()) ? _ivLength - _ivBuffer._Xwd() : chunk._Xwd();
+          count = chunk.GetLength() > (_ivLength - _ivBuffer.GetLength()) ? _ivLength - _ivBuffer.GetLength() : chunk.GetLength();
           if (count > 0)
           {
-            _ivBuffer._xuC(chunk._itc(), count);
-            _sDE(chunk, count);
+            _ivBuffer.Append(chunk.ToArray(), count);
+            RemoveLeading(chunk, count);
           }
           // Until the full IV has been collected nothing can be decrypted, so the call returns and
           // waits for more input; state stays 0.
-          if (_ivBuffer._Xwd() != _ivLength)
+          if (_ivBuffer.GetLength() != _ivLength)
           {
             return;
           }
           // The IV is handed to the cipher before the state switches, so every later chunk goes
           // straight to decryption without being checked for IV bytes.
-          SetIv(_ivBuffer._itc());
+          SetIv(_ivBuffer.ToArray());
           _state = 1;
           // Bytes left in the same chunk after the IV are decrypted at once; without this they
           // would be lost, since the chunk is not kept.
-          DecryptBlock(chunk._itc(), final);
+          DecryptBlock(chunk.ToArray(), final);
           break;
         case 1:
-          DecryptBlock(chunk._itc(), final);
+          DecryptBlock(chunk.ToArray(), final);
           break;
         default:
           return;
@@ -1228,15 +1238,15 @@ namespace Ibe200.Database
     {
       if (IsAesAlgorithm())
       {
-        _aesCipher._BYC(iv);
+        _aesCipher.SetIv(iv);
         return;
       }
-      if (SignatureAlgorithmBase._hmE(AlgorithmUri._Aac(), _tu))
+      if (SignatureAlgorithmBase.EqualsIgnoreCase(AlgorithmUri.GetValue(), DesCbcUri))
       {
-        _sessionKeyPacket._BYC(iv);
+        _sessionKeyPacket.SetIv(iv);
         return;
       }
-      _defaultCipher._BYC(iv);
+      _defaultCipher.SetIv(iv);
     }
 
     private void DecryptBlock(byte[] data, bool final)
@@ -1244,17 +1254,17 @@ namespace Ibe200.Database
       byte[] result = null;
       if (IsAesAlgorithm())
       {
-        result = _aesCipher._oRb(data, final);
+        result = _aesCipher.Decrypt(data, final);
       }
       else
       {
-        if (SignatureAlgorithmBase._hmE(AlgorithmUri._Aac(), _tu))
+        if (SignatureAlgorithmBase.EqualsIgnoreCase(AlgorithmUri.GetValue(), DesCbcUri))
         {
-          result = _sessionKeyPacket._oRb(data, final);
+          result = _sessionKeyPacket.Decrypt(data, final);
         }
         else
         {
-          result = _defaultCipher._oRb(data, final);
+          result = _defaultCipher.Decrypt(data, final);
         }
       }
       // Decryption may return no bytes for a chunk when it holds back data for the final block, so
@@ -1266,10 +1276,10 @@ namespace Ibe200.Database
         // GetDecryptedText and GetDecryptedBytes then return only what was kept without a sink.
         if (_sink != null)
         {
-          _sink._Z1(0, StringUtil._X1e(result));
+          _sink.WriteText(0, StringUtil.GetString(result));
           return;
         }
-        _output._NO(result);
+        _output.Append(result);
       }
     }
 
@@ -1277,9 +1287,9 @@ namespace Ibe200.Database
     {
       // Decrypted plain text is collected for the log only at log level 3, so sensitive data stays
       // out of logs at lower levels.
-      if (_ItA() != null && _ItA().GetLogLevel() == 3)
+      if (GetStreamState() != null && GetStreamState().GetLogLevel() == 3)
       {
-        _decryptLog._ENd(StringUtil._X1e(data));
+        _decryptLog.Append(StringUtil.GetString(data));
       }
     }
   }

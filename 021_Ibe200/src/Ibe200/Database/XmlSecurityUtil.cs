@@ -8,28 +8,28 @@ public  static int BufferSize = 4096 ;
 public  static string ReplaceNodeText( string xml,  string path,  string replacement)
 {
 ElementTree tree = (new  ElementTree(null, new object()))  ;
-tree._eBA( true )  ;
-tree._tN( xml )  ;
-if  (tree._dMC( path )  )
+tree.SetIgnorePrefixes( true )  ;
+tree.SetInputData( xml )  ;
+if  (tree.Exists( path )  )
 {
- XmlNode node = tree._8wd( path )  ;
+ XmlNode node = tree.SelectNode( path )  ;
 // Only the text between the node's _9aC and _xLB offsets is swapped; everything outside that span,
 // markup included, is copied through. If the path does not resolve, the input comes back
 // unchanged.
-return tree._WLD( 0, node._9aC )  + replacement + tree._WLD( node._xLB, xml.Length )  ;
+return tree.GetSourceText( 0, node.ContentStart )  + replacement + tree.GetSourceText( node.ContentEnd, xml.Length )  ;
 }
  return xml ;
 }
 public  static bool XmlStringsEquivalent( string first,  string second)
 {
 ElementTree firstTree = (new  ElementTree(null, new object()))  ;
-firstTree._eBA( true )  ;
-firstTree._H5e( first )  ;
- XmlNode firstRoot = firstTree._8wd( "/" )  ;
+firstTree.SetIgnorePrefixes( true )  ;
+firstTree.SetInputData( first )  ;
+ XmlNode firstRoot = firstTree.SelectNode( "/" )  ;
 ElementTree secondTree = (new  ElementTree(null, new object()))  ;
-secondTree._eBA( true )  ;
-secondTree._H5e( second )  ;
- XmlNode secondRoot = secondTree._8wd( "/" )  ;
+secondTree.SetIgnorePrefixes( true )  ;
+secondTree.SetInputData( second )  ;
+ XmlNode secondRoot = secondTree.SelectNode( "/" )  ;
  return  AreTreesEquivalent( firstRoot, secondRoot ) ;
 }
 /// <summary>
@@ -40,82 +40,82 @@ secondTree._H5e( second )  ;
 /// </summary>
 public  static bool AreTreesEquivalent( XmlNode first,  XmlNode second)
 {
-if  ( ! (first._BXB().Equals( second._BXB() ) ) )
+if  ( ! (first.GetName().Equals( second.GetName() ) ) )
 {
  return false ;
 }
- ObjectList firstNamespaces = (new  ObjectList( first._BMB() ) ) ;
- ObjectList secondNamespaces = (new  ObjectList( second._BMB() ) ) ;
-if  (firstNamespaces._zNE() != secondNamespaces._zNE()  )
+ ObjectList firstNamespaces = (new  ObjectList( first.GetNamespaces() ) ) ;
+ ObjectList secondNamespaces = (new  ObjectList( second.GetNamespaces() ) ) ;
+if  (firstNamespaces.Size() != secondNamespaces.Size()  )
 {
  return false ;
 }
 // Walks backwards so that removing index i does not shift entries not yet visited. A matched entry
 // is removed from both lists, so each declaration pairs at most once. Duplicates must therefore
 // occur the same number of times on both sides.
-for  ( int i = firstNamespaces._zNE()  - 1 ; i >= 0 ; i--)
+for  ( int i = firstNamespaces.Size()  - 1 ; i >= 0 ; i--)
 {
- string  namespaceText = ((( NamespaceDecl )(firstNamespaces._ikd( i ) ) ))._hjd() ;
-for  ( int j = secondNamespaces._zNE()  - 1 ; j >= 0 ; j--)
+ string  namespaceText = ((( NamespaceDecl )(firstNamespaces.Get( i ) ) )).GetNamespaceUri() ;
+for  ( int j = secondNamespaces.Size()  - 1 ; j >= 0 ; j--)
 {
- NamespaceDecl  candidate = ((( NamespaceDecl )(secondNamespaces._ikd( j ) ) )) ;
-if  (StringUtil._YKe( namespaceText, candidate._hjd() )  ) {
-secondNamespaces._3pd( j ) ;
-firstNamespaces._3pd( i ) ;
+ NamespaceDecl  candidate = ((( NamespaceDecl )(secondNamespaces.Get( j ) ) )) ;
+if  (StringUtil.EqualsIgnoreCase( namespaceText, candidate.GetNamespaceUri() )  ) {
+secondNamespaces.RemoveAt( j ) ;
+firstNamespaces.RemoveAt( i ) ;
 break ;
 } }
  }
 // Anything left over on either side means some declaration had no counterpart.
-if  (firstNamespaces._zNE() != 0 || secondNamespaces._zNE() != 0 )
+if  (firstNamespaces.Size() != 0 || secondNamespaces.Size() != 0 )
 {
  return false ;
 }
- ObjectList firstAttributes = (new  ObjectList( first._rIC() ) ) ;
- ObjectList secondAttributes = (new  ObjectList( second._rIC() ) ) ;
-if  (firstAttributes._zNE() != secondAttributes._zNE()  )
+ ObjectList firstAttributes = (new  ObjectList( first.GetAttributes() ) ) ;
+ ObjectList secondAttributes = (new  ObjectList( second.GetAttributes() ) ) ;
+if  (firstAttributes.Size() != secondAttributes.Size()  )
 {
  return false ;
 }
 // Same backward pair-and-remove scheme as the declarations. An attribute matches only if the value
 // from _O3E (compared with _YKe), _bAE and _2bc all agree.
-for  ( int i = firstAttributes._zNE()  - 1 ; i >= 0 ; i--)
+for  ( int i = firstAttributes.Size()  - 1 ; i >= 0 ; i--)
 {
- AtomLink  attribute = ((( AtomLink )(firstAttributes._ikd( i ) ) )) ;
-for  ( int j = secondAttributes._zNE()  - 1 ; j >= 0 ; j--)
+ AtomLink  attribute = ((( AtomLink )(firstAttributes.Get( i ) ) )) ;
+for  ( int j = secondAttributes.Size()  - 1 ; j >= 0 ; j--)
 {
- AtomLink  candidate = ((( AtomLink )(secondAttributes._ikd( j ) ) )) ;
-if  (StringUtil._YKe( attribute._O3E(), candidate._O3E() ) && attribute._bAE().Equals( candidate._bAE() ) && attribute._2bc().Equals( candidate._2bc() )  ) {
-secondAttributes._3pd( j ) ;
-firstAttributes._3pd( i ) ;
+ AtomLink  candidate = ((( AtomLink )(secondAttributes.Get( j ) ) )) ;
+if  (StringUtil.EqualsIgnoreCase( attribute.GetNamespaceUri(), candidate.GetNamespaceUri() ) && attribute.GetName().Equals( candidate.GetName() ) && attribute.GetValue().Equals( candidate.GetValue() )  ) {
+secondAttributes.RemoveAt( j ) ;
+firstAttributes.RemoveAt( i ) ;
 break ;
 } }
  }
-if  (firstAttributes._zNE() != 0 || secondAttributes._zNE() != 0 )
+if  (firstAttributes.Size() != 0 || secondAttributes.Size() != 0 )
 {
  return false ;
 }
-if  ( ! (first._eQC().Equals( second._eQC() ) ) )
+if  ( ! (first.GetText().Equals( second.GetText() ) ) )
 {
  return false ;
 }
-if  (first._k6b() != second._k6b()  )
+if  (first.GetChildCount() != second.GetChildCount()  )
 {
  return false ;
 }
  // Candidates are consumed once matched, so two identical children in the first tree need two
  // identical children in the second.
- ObjectList remainingChildren = (new  ObjectList( second._zXc() ) ) ;
-for  ( int i = 0 ; i < first._k6b() ; i++)
+ ObjectList remainingChildren = (new  ObjectList( second.GetChildren() ) ) ;
+for  ( int i = 0 ; i < first.GetChildCount() ; i++)
 {
-  XmlNode child = first._u1b( i ) ;
+  XmlNode child = first.GetChild( i ) ;
  bool  found = false ;
-for  ( int j = 0 ; j < remainingChildren._zNE() ; j++)
+for  ( int j = 0 ; j < remainingChildren.Size() ; j++)
 {
- XmlNode  candidate = ((( XmlNode )(remainingChildren._ikd( j ) ) )) ;
+ XmlNode  candidate = ((( XmlNode )(remainingChildren.Get( j ) ) )) ;
 if  ( AreTreesEquivalent( child, candidate ) )
 {
 found = true ;
-remainingChildren._3pd( j ) ;
+remainingChildren.RemoveAt( j ) ;
 break ;
 } }
 if  ( !found )
@@ -123,7 +123,7 @@ if  ( !found )
  return false ;
 }
  }
-if  (remainingChildren._zNE() != 0  )
+if  (remainingChildren.Size() != 0  )
 {
  return false ;
 }
@@ -131,9 +131,9 @@ if  (remainingChildren._zNE() != 0  )
 }
 public  static string ComputeHashHex( byte[] data,  string  algorithm)
 {
- HashAlgorithm  hash = ( HashAlgorithm)CipherFactory._DB( algorithm )  ;
+ HashAlgorithm  hash = ( HashAlgorithm)CipherFactory.CreateHash( algorithm )  ;
 hash.ComputeHash( data )  ;
- return  StringUtil._maf( hash.Hash ) ;
+ return  StringUtil.ToHexString( hash.Hash ) ;
 }
 public  static string TransformXmlBasic( string xml,  string target,  string algorithm,  string prefixList,  bool firstFlag,  bool secondFlag)
 {
@@ -143,10 +143,10 @@ public  static string TransformXmlContent( string xml,  string target,  string a
 {
  SignedInfoWriter writer = (new  SignedInfoWriter()) ;
  TextBuffer buffer = (new  TextBuffer()) ;
-writer._ivD( algorithm, buffer )  ;
-writer._Mue( buffer._Aac(), target, firstFlag, secondFlag, prefixList, thirdFlag )  ;
-writer._1Te( xml, true )  ;
- return writer._SBd() ;
+writer.GetCanonicalizationUri( algorithm, buffer )  ;
+writer.Configure( buffer.GetValue(), target, firstFlag, secondFlag, prefixList, thirdFlag )  ;
+writer.Process( xml, true )  ;
+ return writer.GetOutput() ;
 }
 public  static string TransformXmlSigned( string xml,  string target,  string algorithm,  string prefixList,  bool thirdFlag)
 {
@@ -158,22 +158,22 @@ public  static string TransformXmlEnvelope( string xml,  string target,  string 
 }
 public  static void VerifyRsaSignature( string data,  CertificateHandle  certificate,  string signatureMethod,  string signatureValue)
 {
- byte[] dataBytes = StringUtil._XFA( data)  ;
- byte[] signatureBytes = StringUtil._HJD( signatureValue)  ;
+ byte[] dataBytes = StringUtil.GetBytes( data)  ;
+ byte[] signatureBytes = StringUtil.DecodeBase64( signatureValue)  ;
  // The method is taken from the fragment after '#'. For example, "...#rsa-sha256" gives keyType
  // "rsa" and hashName "sha256". Without a '#', IndexOf returns -1 and the whole string is used.
  // The part before the first '-' is the key type, and the rest is the hash name.
- string method = StringUtil._3VA( signatureMethod, signatureMethod.IndexOf( '#'  ) + 1) ;
- string keyType = StringUtil._hyB( method, 0, method.IndexOf( '-'  )) ;
- string hashName = StringUtil._3VA( method, method.IndexOf( '-'  ) + 1) ;
+ string method = StringUtil.Substring( signatureMethod, signatureMethod.IndexOf( '#'  ) + 1) ;
+ string keyType = StringUtil.Substring( method, 0, method.IndexOf( '-'  )) ;
+ string hashName = StringUtil.Substring( method, method.IndexOf( '-'  ) + 1) ;
 if  (keyType.Equals( "rsa") )
 {
  AsymmetricSignatureFormatter processor = CreateRsaProcessor(hashName)  ;
-processor._hXb( certificate)  ;
-processor._i1e(signatureBytes)  ;
-processor._8DB(dataBytes)  ;
+processor.SetPublicCertificate( certificate)  ;
+processor.SetSignature(signatureBytes)  ;
+processor.SetHashValue(dataBytes)  ;
 // A mismatch is reported by exception, not by a return value, so callers never see a false result.
-if  (!processor._3g())
+if  (!processor.Verify())
 {
  throw new  EngineException("Failed to verify signature using SignerCert.")  ;
 } }
@@ -184,17 +184,17 @@ public  static string ComputeRsaSignature( string data,  CertificateHandle  cert
 {
  // Parses the method the same way as VerifyRsaSignature: fragment after '#', key type before the
  // first '-', hash name after it.
- string method = StringUtil._3VA( signatureMethod, signatureMethod.IndexOf( '#'  ) + 1) ;
- string keyType = StringUtil._hyB( method, 0, method.IndexOf( '-'  )) ;
- string hashName = StringUtil._3VA( method, method.IndexOf( '-'  ) + 1) ;
+ string method = StringUtil.Substring( signatureMethod, signatureMethod.IndexOf( '#'  ) + 1) ;
+ string keyType = StringUtil.Substring( method, 0, method.IndexOf( '-'  )) ;
+ string hashName = StringUtil.Substring( method, method.IndexOf( '-'  ) + 1) ;
 if  (keyType.Equals( "rsa") )
 {
  AsymmetricSignatureFormatter processor = CreateRsaProcessor(hashName)  ;
- byte[] dataBytes = StringUtil._XFA( data)  ;
-processor._h7B( certificate)  ;
-processor._8DB(dataBytes)  ;
-processor._WRc()  ;
- return  StringUtil._YEf( StringUtil._TH( processor._g7b(), false ) ) ;
+ byte[] dataBytes = StringUtil.GetBytes( data)  ;
+processor.SetCertificate( certificate)  ;
+processor.SetHashValue(dataBytes)  ;
+processor.Sign()  ;
+ return  StringUtil.GetString( StringUtil.Base64Encode( processor.GetSignature(), false ) ) ;
 }
  throw new  EngineException("Not support signature method:" + signatureMethod) ;
 }
@@ -210,37 +210,37 @@ AsymmetricSignatureFormatter processor = (new  AsymmetricSignatureFormatter(null
 hashName = hashName.ToLower( System.Globalization.CultureInfo.InvariantCulture) ;
 if  (hashName.EndsWith( "sha256", System.StringComparison.Ordinal) )
 {
-processor._i1b(2) ;
+processor.SetHashAlgorithm(2) ;
 }
 else {
 if  (hashName.EndsWith( "sha384", System.StringComparison.Ordinal) )
 {
-processor._i1b(3) ;
+processor.SetHashAlgorithm(3) ;
 }
 else {
 if  (hashName.EndsWith( "sha512", System.StringComparison.Ordinal) )
 {
-processor._i1b(4) ;
+processor.SetHashAlgorithm(4) ;
 }
 else {
 if  (hashName.EndsWith( "sha1", System.StringComparison.Ordinal) )
 {
-processor._i1b(0) ;
+processor.SetHashAlgorithm(0) ;
 }
 else {
 if  (hashName.EndsWith( "sha224", System.StringComparison.Ordinal) )
 {
-processor._i1b(1) ;
+processor.SetHashAlgorithm(1) ;
 }
 else {
 if  (hashName.EndsWith( "md5", System.StringComparison.Ordinal) )
 {
-processor._i1b(7) ;
+processor.SetHashAlgorithm(7) ;
 }
 else {
-if  (StringUtil._DRA(hashName)  )
+if  (StringUtil.IsNullOrEmpty(hashName)  )
 {
-processor._i1b(0) ;
+processor.SetHashAlgorithm(0) ;
 }
 else {
  throw new  EngineException("Unsupported RSA hash algorithm: " + hashName) ;
@@ -250,7 +250,7 @@ else {
 public  static byte[] EncryptSymmetric( string data,  string algorithm,  ByteBuffer2  key)
 {
  SymmetricDecryptor cipher = (new  SymmetricDecryptor())  ;
-algorithm = cipher._Ydf(algorithm)  ;
+algorithm = cipher.GetAlgorithmUri(algorithm)  ;
 cipher.Initialize(null, key, algorithm);
 cipher.AppendBase64Input(data)  ;
 cipher.FinishDecryption()  ;
@@ -259,14 +259,14 @@ cipher.FinishDecryption()  ;
 public  static void EncryptToStream( StreamHelper input,  StreamHelper  output,  string algorithm,  ByteBuffer2  key)
 {
  SymmetricDecryptor cipher = (new  SymmetricDecryptor())  ;
-algorithm = cipher._Ydf( algorithm)  ;
+algorithm = cipher.GetAlgorithmUri( algorithm)  ;
 cipher.Initialize(null, key, algorithm);
 cipher.DecryptStream( input, output)  ;
 }
 public  static string DecryptSymmetric( byte[] data,  string algorithm,  ByteBuffer2  key)
 {
  CipherEncryptor cipher = (new  CipherEncryptor())  ;
-algorithm = cipher._Ydf( algorithm)  ;
+algorithm = cipher.GetAlgorithmUri( algorithm)  ;
 cipher.Initialize(null, key, algorithm);
 cipher.EncryptBytes( data)  ;
 cipher.Finish()  ;
@@ -275,7 +275,7 @@ cipher.Finish()  ;
 public  static void DecryptToStream( StreamHelper input,  StreamHelper  output,  string algorithm,  ByteBuffer2  key)
 {
  CipherEncryptor cipher = (new  CipherEncryptor())  ;
-algorithm = cipher._Ydf( algorithm)  ;
+algorithm = cipher.GetAlgorithmUri( algorithm)  ;
 cipher.Initialize(null, key, algorithm);
 cipher.EncryptStream( input, output, true)  ;
 }
@@ -287,27 +287,27 @@ cipher.EncryptStream( input, output, true)  ;
 public  static void GenerateSymmetricKey( string algorithm,  ByteBuffer2  key)
 {
  int keySize = 0;
-if  (StringUtil._YKe( algorithm, "http://www.w3.org/2001/04/xmlenc#aes256-cbc") || StringUtil._YKe( algorithm, "http://www.w3.org/2009/xmlenc11#aes256-gcm")  )
+if  (StringUtil.EqualsIgnoreCase( algorithm, "http://www.w3.org/2001/04/xmlenc#aes256-cbc") || StringUtil.EqualsIgnoreCase( algorithm, "http://www.w3.org/2009/xmlenc11#aes256-gcm")  )
 {
 keySize = 256;
 }
 else {
-if  (StringUtil._YKe( algorithm, "http://www.w3.org/2001/04/xmlenc#aes128-cbc") || StringUtil._YKe( algorithm, "http://www.w3.org/2009/xmlenc11#aes128-gcm")  )
+if  (StringUtil.EqualsIgnoreCase( algorithm, "http://www.w3.org/2001/04/xmlenc#aes128-cbc") || StringUtil.EqualsIgnoreCase( algorithm, "http://www.w3.org/2009/xmlenc11#aes128-gcm")  )
 {
 keySize = 128;
 }
 else {
-if  (StringUtil._YKe( algorithm, "http://www.w3.org/2001/04/xmlenc#aes192-cbc") || StringUtil._YKe( algorithm, "http://www.w3.org/2009/xmlenc11#aes192-gcm")  )
+if  (StringUtil.EqualsIgnoreCase( algorithm, "http://www.w3.org/2001/04/xmlenc#aes192-cbc") || StringUtil.EqualsIgnoreCase( algorithm, "http://www.w3.org/2009/xmlenc11#aes192-gcm")  )
 {
 keySize = 192;
 }
 else {
-if  (StringUtil._YKe( algorithm, "http://www.w3.org/2001/04/xmlenc#tripledes-cbc")  )
+if  (StringUtil.EqualsIgnoreCase( algorithm, "http://www.w3.org/2001/04/xmlenc#tripledes-cbc")  )
 {
 keySize = 192;
 }
 else {
-if  (StringUtil._YKe( algorithm, "http://www.w3.org/2001/04/xmlenc#des-cbc")  )
+if  (StringUtil.EqualsIgnoreCase( algorithm, "http://www.w3.org/2001/04/xmlenc#des-cbc")  )
 {
 keySize = 64;
 }
@@ -317,9 +317,9 @@ else {
 keySize /= 8;
  TextBuffer buffer = (new  TextBuffer())  ;
 // The key buffer is cleared first, so the result holds only the fresh random bytes from _vL.
-key._YsA()  ;
-buffer._RGc( CipherFactory._vL(keySize) )  ;
-key._B3d( buffer._J3E(), buffer._MYd())  ;
+key.Clear()  ;
+buffer.SetBytes( CipherFactory.RandomBytes(keySize) )  ;
+key.Append( buffer.GetBytes(), buffer.GetLength())  ;
 }
 public  static void WrapSymmetricKey( string encodedKey,  string hashAlgorithm,  CertificateHandle  certificate,  string digestMethod,  string mgfAlgorithm,  ByteBuffer2  output)
 {
@@ -327,38 +327,38 @@ public  static void WrapSymmetricKey( string encodedKey,  string hashAlgorithm, 
  AsymmetricSignatureFormatter processor = CreateRsaProcessor(hashAlgorithm)  ;
 // OAEP-style settings are applied only when a digest method is given. Otherwise the processor
 // keeps its defaults for the chosen hash.
-if  ( ! StringUtil._DRA(digestMethod)  )
+if  ( ! StringUtil.IsNullOrEmpty(digestMethod)  )
 {
-processor._n2d( true )  ;
+processor.SetUseOaep( true )  ;
  TextBuffer buffer = (new  TextBuffer())  ;
-(new  SignedInfoWriter())._NQe(digestMethod, buffer);
-processor._e1E( buffer._Aac() )  ;
-processor._sNc( mgfAlgorithm)  ;
+(new  SignedInfoWriter()).GetDigestName(digestMethod, buffer);
+processor.SetOaepHash( buffer.GetValue() )  ;
+processor.SetMgfHash( mgfAlgorithm)  ;
 }
-keyBytes._gWD( encodedKey)  ;
-keyBytes._Zyd()  ;
-processor._8DB( keyBytes._itc())  ;
-processor._h7B( certificate)  ;
-processor._LRc()  ;
-output._cqe( processor._Pff())  ;
+keyBytes.SetText( encodedKey)  ;
+keyBytes.DecodeBase64()  ;
+processor.SetHashValue( keyBytes.ToArray())  ;
+processor.SetCertificate( certificate)  ;
+processor.Decrypt()  ;
+output.SetBytes( processor.GetOutput())  ;
 }
 public  static string EncryptKeyToBase64( ByteBuffer2 key,  string keyTransport,  string hashAlgorithm,  string digest,  CertificateHandle  certificate,  string mgfAlgorithm)
 {
  AsymmetricSignatureFormatter processor = CreateRsaProcessor(hashAlgorithm)  ;
-processor._CcB( certificate )  ;
+processor.SetPublicCertificate( certificate )  ;
 // Digest and MGF are set only when _Hyb accepts the key transport URI. An empty mgfAlgorithm
 // leaves the processor's MGF default in place.
-if  ( (  SignatureAlgorithmBase._Hyb(keyTransport) )  )
+if  ( (  SignatureAlgorithmBase.IsOaep(keyTransport) )  )
 {
-processor._n2d( true )  ;
-processor._e1E( digest )  ;
-if  (!  StringUtil._DRA(mgfAlgorithm) )
+processor.SetUseOaep( true )  ;
+processor.SetOaepHash( digest )  ;
+if  (!  StringUtil.IsNullOrEmpty(mgfAlgorithm) )
 {
-processor._sNc( mgfAlgorithm )  ;
+processor.SetMgfHash( mgfAlgorithm )  ;
 } }
-processor._8DB( key._itc())  ;
-processor._7sC()  ;
- return  StringUtil._YEf( StringUtil._TH( processor._Pff(), false ) ) ;
+processor.SetHashValue( key.ToArray())  ;
+processor.Encrypt()  ;
+ return  StringUtil.GetString( StringUtil.Base64Encode( processor.GetOutput(), false ) ) ;
 }
 /// <summary>
 /// Iterative depth-first search using an explicit stack, so deep trees do not grow the call stack.
@@ -371,29 +371,29 @@ public  static  ObjectList FindElementsByName( XmlNode root,  string name,  stri
  ObjectList results = (new  ObjectList()) ;
  ObjectList pending = (new  ObjectList()) ;
 pending.Add( root ) ;
-while  (pending._zNE() > 0  )
+while  (pending.Size() > 0  )
 {
-  XmlNode node = (( XmlNode )(pending._ikd( pending._zNE() - 1 ) )) ;
-pending._3pd( pending._zNE() - 1 ) ;
-if  (node._xz().Equals( name) && node._Wx().Equals( namespaceUri) )
+  XmlNode node = (( XmlNode )(pending.Get( pending.Size() - 1 ) )) ;
+pending.RemoveAt( pending.Size() - 1 ) ;
+if  (node.GetLocalName().Equals( name) && node.GetNamespaceUri().Equals( namespaceUri) )
 {
 results.Add( node ) ;
 }
 else {
-for  ( int i = node._k6b() - 1 ; i >= 0 ; i--)
+for  ( int i = node.GetChildCount() - 1 ; i >= 0 ; i--)
 {
-pending.Add( node._u1b( i) ) ;
+pending.Add( node.GetChild( i) ) ;
 } } }
  return results ;
 }
 public  static  XmlNode FindFirstElement( XmlNode root,  string name,  string namespaceUri)
 {
  ObjectList matches = FindElementsByName(root, name, namespaceUri)  ;
-if  (matches._zNE() == 0 )
+if  (matches.Size() == 0 )
 {
  return null ;
 }
- return ((( XmlNode )(matches._ikd( 0 ) ) )) ;
+ return ((( XmlNode )(matches.Get( 0 ) ) )) ;
 }
 /// <summary>
 /// Returns "" when there are zero matches or more than one. An empty result therefore does not tell
@@ -402,21 +402,21 @@ if  (matches._zNE() == 0 )
 public  static string GetUniqueElementText( XmlNode root,  string name,  string namespaceUri)
 {
  ObjectList matches = FindElementsByName(root, name, namespaceUri)  ;
-if  (matches._zNE() == 1 )
+if  (matches.Size() == 1 )
 {
- return ((( XmlNode )(matches._ikd( 0 ) ) ))._eQC() ;
+ return ((( XmlNode )(matches.Get( 0 ) ) )).GetText() ;
 }
  return "" ;
 }
 public  static string GetAttributeValue( XmlNode element,  string name)
 {
- ObjectList attributes = element._35e  ;
-for  ( int i = 0 ; i < attributes._zNE() ; i++)
+ ObjectList attributes = element.Attributes  ;
+for  ( int i = 0 ; i < attributes.Size() ; i++)
 {
- AtomLink attribute = ((( AtomLink )(attributes._ikd( i ) ) )) ;
-if  (attribute._vTC(name)  )
+ AtomLink attribute = ((( AtomLink )(attributes.Get( i ) ) )) ;
+if  (attribute.IsNamed(name)  )
 {
- return attribute._2bc() ;
+ return attribute.GetValue() ;
 } }
  return "" ;
 }
@@ -426,21 +426,21 @@ if  (attribute._vTC(name)  )
 public  static string GetUniqueAttributeValue( XmlNode root,  string name,  string namespaceUri,  string attributeName)
 {
  ObjectList matches = FindElementsByName(root, name, namespaceUri)  ;
-if  (matches._zNE() == 1 )
+if  (matches.Size() == 1 )
 {
- return GetAttributeValue(((( XmlNode )(matches._ikd( 0 ) ) )), attributeName) ;
+ return GetAttributeValue(((( XmlNode )(matches.Get( 0 ) ) )), attributeName) ;
 }
  return "" ;
 }
 public  static string GetQualifiedAttributeValue( XmlNode element,  string namespaceUri,  string localName)
 {
- ObjectList attributes = element._35e  ;
-for  ( int i = 0 ; i < attributes._zNE() ; i++)
+ ObjectList attributes = element.Attributes  ;
+for  ( int i = 0 ; i < attributes.Size() ; i++)
 {
- AtomLink attribute = ((( AtomLink )(attributes._ikd( i ) ) )) ;
-if  (attribute._O3E().Equals( localName) && attribute._bAE().Equals( namespaceUri) )
+ AtomLink attribute = ((( AtomLink )(attributes.Get( i ) ) )) ;
+if  (attribute.GetNamespaceUri().Equals( localName) && attribute.GetName().Equals( namespaceUri) )
 {
- return attribute._2bc() ;
+ return attribute.GetValue() ;
 } }
  return "" ;
 }
@@ -453,26 +453,26 @@ public  static string TryTransformString( string xml,  string path,  bool altern
 try 
 {
  ElementTree tree = (new  ElementTree(null, new object()))  ;
-tree._eBA( true )  ;
-tree._tN( xml )  ;
-tree._2qd(path)  ;
- return alternate ? tree._K2() : tree._aqb();
+tree.SetIgnorePrefixes( true )  ;
+tree.SetInputData( xml )  ;
+tree.SetXPath(path)  ;
+ return alternate ? tree.GetOuterXml() : tree.GetInnerXml();
 } catch (System.Exception) {
  return xml ;
 } }
 public  static string InsertBeforeOrAfterElement( string xml,  string path,  bool outerBounds,  string insertion)
 {
  ElementTree tree = (new  ElementTree(null, new object()))  ;
-tree._eBA( true )  ;
-tree._tN( xml )  ;
- XmlNode node = tree._8wd(path)  ;
+tree.SetIgnorePrefixes( true )  ;
+tree.SetInputData( xml )  ;
+ XmlNode node = tree.SelectNode(path)  ;
 // outerBounds replaces the span from _29B to _pTD. Otherwise the span from _9aC to _xLB is
 // replaced.
 if  (outerBounds)
 {
- return StringUtil._hyB( xml, 0, node._29B) + insertion + StringUtil._3VA( xml, node._pTD);
+ return StringUtil.Substring( xml, 0, node.StartOffset) + insertion + StringUtil.Substring( xml, node.EndOffset);
 }
- return StringUtil._hyB( xml, 0, node._9aC) + insertion + StringUtil._3VA( xml, node._xLB);
+ return StringUtil.Substring( xml, 0, node.ContentStart) + insertion + StringUtil.Substring( xml, node.ContentEnd);
 }
 /// <summary>
 /// If a declaration in scope already binds namespaceUri, its prefix replaces the one passed in, and
@@ -481,72 +481,72 @@ if  (outerBounds)
 public  static string AddNamespaceAttribute( string xml,  string path,  string attributeName,  string namespaceUri,  string prefix,  string value)
 {
  ElementTree tree = (new  ElementTree(null, new object()))  ;
-tree._eBA( true )  ;
-tree._tN( xml )  ;
-tree._2qd(path)  ;
+tree.SetIgnorePrefixes( true )  ;
+tree.SetInputData( xml )  ;
+tree.SetXPath(path)  ;
  bool declared = false;
-for  ( int i = 0 ; i < tree._M2e() ; i++)
+for  ( int i = 0 ; i < tree.GetNamespaceCount() ; i++)
 {
-if  (tree._TND( i)._7TB( namespaceUri) )
+if  (tree.GetNamespace( i).IsNamespace( namespaceUri) )
 {
-prefix = tree._TND( i)._Wo() ;
+prefix = tree.GetNamespace( i).GetPrefix() ;
 declared = true ;
 break ;
 } }
  string attributeText = "";
-if  ( ! declared && !StringUtil._DRA(prefix)  )
+if  ( ! declared && !StringUtil.IsNullOrEmpty(prefix)  )
 {
 attributeText = "xmlns:" + prefix + "=\"" + namespaceUri + "\" ";
 }
-if  ( !StringUtil._DRA(prefix)  )
+if  ( !StringUtil.IsNullOrEmpty(prefix)  )
 {
 attributeText = attributeText + prefix + ":";
 }
 attributeText = attributeText + attributeName + "=\"" + value + "\"";
  // One before the node's _9aC offset is the closing '>' of the start tag. That character is
  // replaced by " attr>", which puts the new attribute last in the tag.
- int position = tree._8wd( path)._9aC  - 1 ;
-return StringUtil._hyB(xml, 0, position) + " " + attributeText + ">" + StringUtil._3VA(xml, position  + 1);
+ int position = tree.SelectNode( path).ContentStart  - 1 ;
+return StringUtil.Substring(xml, 0, position) + " " + attributeText + ">" + StringUtil.Substring(xml, position  + 1);
 }
 public  static string BuildSignatureReference( string uri,  string transform,  string prefixList,  string digestMethod,  string digestValue)
 {
  TextBuilder builder = (new  TextBuilder())  ;
-builder._hOb(FillTemplate1("<ds:Reference URI=\"{0}\">", uri))  ;
-builder._hOb(FillTemplate1("<ds:Transforms><ds:Transform Algorithm=\"{0}\">", transform))  ;
+builder.Append(FillTemplate1("<ds:Reference URI=\"{0}\">", uri))  ;
+builder.Append(FillTemplate1("<ds:Transforms><ds:Transform Algorithm=\"{0}\">", transform))  ;
 // The InclusiveNamespaces child is emitted only for a non-empty prefix list. A null list and an
 // empty list give the same output.
 if  (prefixList != null && prefixList.Length > 0 )
 {
-builder._hOb(FillTemplate2("<ec:InclusiveNamespaces xmlns:ec=\"{1}\" PrefixList=\"{0}\"/>", prefixList, "http://www.w3.org/2001/10/xml-exc-c14n#"))  ;
+builder.Append(FillTemplate2("<ec:InclusiveNamespaces xmlns:ec=\"{1}\" PrefixList=\"{0}\"/>", prefixList, "http://www.w3.org/2001/10/xml-exc-c14n#"))  ;
 }
-builder._hOb( "</ds:Transform></ds:Transforms>")  ;
-builder._hOb(FillTemplate1("<ds:DigestMethod Algorithm=\"{0}\"/>", digestMethod))  ;
-builder._hOb(FillTemplate1("<ds:DigestValue>{0}</ds:DigestValue>", digestValue))  ;
-builder._hOb( "</ds:Reference>")  ;
- return builder._ISB() ;
+builder.Append( "</ds:Transform></ds:Transforms>")  ;
+builder.Append(FillTemplate1("<ds:DigestMethod Algorithm=\"{0}\"/>", digestMethod))  ;
+builder.Append(FillTemplate1("<ds:DigestValue>{0}</ds:DigestValue>", digestValue))  ;
+builder.Append( "</ds:Reference>")  ;
+ return builder.ToText() ;
 }
 public  static string BuildSignatureDocument( string id,  string canonicalization,  string prefixList,  string signatureMethod,  ObjectList  references,  string signatureValue,  string keyInfo)
 {
  TextBuilder builder = (new  TextBuilder())  ;
-builder._hOb(FillTemplate2("<ds:Signature xmlns:ds=\"{1}\" Id=\"{0}\">", id, "http://www.w3.org/2000/09/xmldsig#"))  ;
-builder._hOb(FillTemplate1("<ds:SignedInfo><ds:CanonicalizationMethod Algorithm=\"{0}\">", canonicalization))  ;
+builder.Append(FillTemplate2("<ds:Signature xmlns:ds=\"{1}\" Id=\"{0}\">", id, "http://www.w3.org/2000/09/xmldsig#"))  ;
+builder.Append(FillTemplate1("<ds:SignedInfo><ds:CanonicalizationMethod Algorithm=\"{0}\">", canonicalization))  ;
 if  (prefixList != null && prefixList.Length > 0 )
 {
-builder._hOb(FillTemplate2("<ec:InclusiveNamespaces xmlns:ec=\"{1}\" PrefixList=\"{0}\"/>", prefixList, "http://www.w3.org/2001/10/xml-exc-c14n#"))  ;
+builder.Append(FillTemplate2("<ec:InclusiveNamespaces xmlns:ec=\"{1}\" PrefixList=\"{0}\"/>", prefixList, "http://www.w3.org/2001/10/xml-exc-c14n#"))  ;
 }
-builder._hOb( "</ds:CanonicalizationMethod>")  ;
-builder._hOb(FillTemplate1("<ds:SignatureMethod Algorithm=\"{0}\"/>", signatureMethod))  ;
+builder.Append( "</ds:CanonicalizationMethod>")  ;
+builder.Append(FillTemplate1("<ds:SignatureMethod Algorithm=\"{0}\"/>", signatureMethod))  ;
 // References are inserted as ready-made XML strings in list order, typically from
 // BuildSignatureReference. The signed-info text depends on this order.
-for  ( int i = 0 ; i < references._zNE() ; i++)
+for  ( int i = 0 ; i < references.Size() ; i++)
 {
-builder._hOb( ((( string )(references._ikd( i ) ) )) ) ;
+builder.Append( ((( string )(references.Get( i ) ) )) ) ;
 }
-builder._hOb( "</ds:SignedInfo>")  ;
-builder._hOb(FillTemplate1("<ds:SignatureValue>{0}</ds:SignatureValue>", signatureValue))  ;
-builder._hOb(keyInfo)  ;
-builder._hOb( "</ds:Signature>")  ;
- return builder._ISB() ;
+builder.Append( "</ds:SignedInfo>")  ;
+builder.Append(FillTemplate1("<ds:SignatureValue>{0}</ds:SignatureValue>", signatureValue))  ;
+builder.Append(keyInfo)  ;
+builder.Append( "</ds:Signature>")  ;
+ return builder.ToText() ;
 }
  private  static string BuildSubjectKeyIdentifierKeyInfo( string  keyInfoId,  string  tokenId,  string  securityPrefix,  string  utilityPrefix,  string  keyIdentifier)
 {
@@ -555,19 +555,19 @@ builder._hOb( "</ds:Signature>")  ;
 public  static string BuildEncryptedDataElement( string id,  string algorithm,  string referenceUri,  string cipherValue,  string prefix)
 {
  TextBuilder builder = (new  TextBuilder())  ;
-builder._hOb(FillTemplate3("<xenc:EncryptedData xmlns:xenc=\"http://www.w3.org/2001/04/xmlenc#\" Id=\"{0}\" Type=\"{2}\"><xenc:EncryptionMethod Algorithm=\"{1}\"/>", id, algorithm, "http://www.w3.org/2001/04/xmlenc#Content"))  ;
-builder._hOb(FillTemplate4("<ds:KeyInfo xmlns:ds=\"{3}\"><{1}:SecurityTokenReference xmlns:wsse=\"{2}\"><{1}:Reference URI=\"{0}\"/></{1}:SecurityTokenReference></ds:KeyInfo>",referenceUri, prefix, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", "http://www.w3.org/2000/09/xmldsig#")) ;
-builder._hOb(FillTemplate1("<xenc:CipherData><xenc:CipherValue>{0}</xenc:CipherValue></xenc:CipherData></xenc:EncryptedData>",cipherValue)) ;
- return builder._ISB() ;
+builder.Append(FillTemplate3("<xenc:EncryptedData xmlns:xenc=\"http://www.w3.org/2001/04/xmlenc#\" Id=\"{0}\" Type=\"{2}\"><xenc:EncryptionMethod Algorithm=\"{1}\"/>", id, algorithm, "http://www.w3.org/2001/04/xmlenc#Content"))  ;
+builder.Append(FillTemplate4("<ds:KeyInfo xmlns:ds=\"{3}\"><{1}:SecurityTokenReference xmlns:wsse=\"{2}\"><{1}:Reference URI=\"{0}\"/></{1}:SecurityTokenReference></ds:KeyInfo>",referenceUri, prefix, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", "http://www.w3.org/2000/09/xmldsig#")) ;
+builder.Append(FillTemplate1("<xenc:CipherData><xenc:CipherValue>{0}</xenc:CipherValue></xenc:CipherData></xenc:EncryptedData>",cipherValue)) ;
+ return builder.ToText() ;
 }
 public  static string BuildMimeEncryptedData( string id,  string algorithm,  string referenceUri,  string mimeType,  string cipherReferenceUri,  string transform,  string prefix)
 {
  TextBuilder builder = (new  TextBuilder())  ;
-builder._hOb(FillTemplate4("<xenc:EncryptedData xmlns:xenc=\"{2}\" Id=\"{0}\" MimeType=\"{1}\" Type=\"{3}\">", id, mimeType, "http://www.w3.org/2001/04/xmlenc#", "http://docs.oasis-open.org/wss/oasis-wss-SwAProfile-1.1#Attachment-Content-Only"))  ;
-builder._hOb(FillTemplate1("<xenc:EncryptionMethod Algorithm=\"{0}\"/>",algorithm))  ;
-builder._hOb(FillTemplate4("<ds:KeyInfo xmlns:ds=\"{3}\"><{1}:SecurityTokenReference xmlns:{1}=\"{2}\"><{1}:Reference URI=\"{0}\"/></{1}:SecurityTokenReference></ds:KeyInfo>", referenceUri, prefix, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", "http://www.w3.org/2000/09/xmldsig#")) ;
-builder._hOb(FillTemplate3("  <xenc:CipherData><xenc:CipherReference URI=\"{0}\"><xenc:Transforms><ds:Transform xmlns:ds=\"{2}\" Algorithm=\"{1}\"/></xenc:Transforms></xenc:CipherReference></xenc:CipherData></xenc:EncryptedData>", cipherReferenceUri, transform, "http://www.w3.org/2000/09/xmldsig#")) ;
- return builder._ISB() ;
+builder.Append(FillTemplate4("<xenc:EncryptedData xmlns:xenc=\"{2}\" Id=\"{0}\" MimeType=\"{1}\" Type=\"{3}\">", id, mimeType, "http://www.w3.org/2001/04/xmlenc#", "http://docs.oasis-open.org/wss/oasis-wss-SwAProfile-1.1#Attachment-Content-Only"))  ;
+builder.Append(FillTemplate1("<xenc:EncryptionMethod Algorithm=\"{0}\"/>",algorithm))  ;
+builder.Append(FillTemplate4("<ds:KeyInfo xmlns:ds=\"{3}\"><{1}:SecurityTokenReference xmlns:{1}=\"{2}\"><{1}:Reference URI=\"{0}\"/></{1}:SecurityTokenReference></ds:KeyInfo>", referenceUri, prefix, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", "http://www.w3.org/2000/09/xmldsig#")) ;
+builder.Append(FillTemplate3("  <xenc:CipherData><xenc:CipherReference URI=\"{0}\"><xenc:Transforms><ds:Transform xmlns:ds=\"{2}\" Algorithm=\"{1}\"/></xenc:Transforms></xenc:CipherReference></xenc:CipherData></xenc:EncryptedData>", cipherReferenceUri, transform, "http://www.w3.org/2000/09/xmldsig#")) ;
+ return builder.ToText() ;
 }
  private  static string BuildIssuerSerialKeyInfo( string  keyInfoId,  string  tokenId,  string  securityPrefix,  string  utilityPrefix,  string  issuerName,  string  serialNumber)
 {
@@ -588,7 +588,7 @@ if  (keyFormat == 0 )
 {
  // The certificate serial from _L7e is converted from hex to a decimal string before it is written
  // into X509SerialNumber.
- return  BuildIssuerSerialKeyInfo( keyInfoId, tokenId, securityPrefix, utilityPrefix, alternateIssuer ? certificate._QtE() : certificate._FlD(), TradingPartnerCertificate.HexToDecimalString(certificate._L7e()) );
+ return  BuildIssuerSerialKeyInfo( keyInfoId, tokenId, securityPrefix, utilityPrefix, alternateIssuer ? certificate.GetIssuer() : certificate.GetIssuer(), TradingPartnerCertificate.HexToDecimalString(certificate.GetSerialNumber()) );
 }
 else {
 if  (keyFormat == 1 )
@@ -603,14 +603,14 @@ if  (keyFormat == 3 )
 else {
 if  (keyFormat == 2 )
 {
- byte[] subjectKeyId = certificate._L9D()  ;
+ byte[] subjectKeyId = certificate.GetSubjectKeyId()  ;
 // Format 2 cannot be produced without the extension, so it fails here rather than emitting an
 // empty identifier.
 if  ( subjectKeyId == null || subjectKeyId.Length == 0 )
 {
  throw new  EngineException("The certificate doesn't contain SUBJECT_KEY_IDENTIFIER extension.")  ;
 }
- string keyIdentifier = StringUtil._maf(subjectKeyId)  ;
+ string keyIdentifier = StringUtil.ToHexString(subjectKeyId)  ;
  return BuildSubjectKeyIdentifierKeyInfo(keyInfoId, tokenId, securityPrefix,utilityPrefix,keyIdentifier);
 }
 else {
@@ -631,58 +631,58 @@ public  static string BuildEncryptedKey( string id,  string algorithm,  string d
 {
 // The URI rsa-oaep-mgf1p is switched to the xmlenc11 rsa-oaep URI whenever the digest is SHA-384
 // or SHA-512, or the MGF hash is not SHA1.
-if  ( (  StringUtil._YKe( algorithm, "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p")) )
+if  ( (  StringUtil.EqualsIgnoreCase( algorithm, "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p")) )
 {
-if  ( (  StringUtil._YKe( digestMethod, "http://www.w3.org/2001/04/xmldsig-more#sha384") || ( StringUtil._YKe( digestMethod, "http://www.w3.org/2001/04/xmlenc#sha512")) ))
+if  ( (  StringUtil.EqualsIgnoreCase( digestMethod, "http://www.w3.org/2001/04/xmldsig-more#sha384") || ( StringUtil.EqualsIgnoreCase( digestMethod, "http://www.w3.org/2001/04/xmlenc#sha512")) ))
 {
 algorithm = "http://www.w3.org/2009/xmlenc11#rsa-oaep";
 }
-if  ( !  StringUtil._YKe(mgfHash, "SHA1")  )
+if  ( !  StringUtil.EqualsIgnoreCase(mgfHash, "SHA1")  )
 {
 algorithm = "http://www.w3.org/2009/xmlenc11#rsa-oaep";
 } }
  string mgfElement = ""  ;
  TextBuffer mgfBuffer = (new  TextBuffer())  ;
- SignatureAlgorithmBase._8Kb( mgfHash, mgfBuffer)  ;
+ SignatureAlgorithmBase.GetMgfUri( mgfHash, mgfBuffer)  ;
 // An MGF element is written only if _8Kb produced a URI, that URI is not the mgf1sha1 one, and
 // _Hyb accepts the final algorithm.
-if  (mgfBuffer._MYd() > 0 && ! StringUtil._YKe(mgfBuffer._Aac(), "http://www.w3.org/2009/xmlenc11#mgf1sha1") && SignatureAlgorithmBase._Hyb(algorithm) )
+if  (mgfBuffer.GetLength() > 0 && ! StringUtil.EqualsIgnoreCase(mgfBuffer.GetValue(), "http://www.w3.org/2009/xmlenc11#mgf1sha1") && SignatureAlgorithmBase.IsOaep(algorithm) )
 {
-mgfElement = "<xenc11:MGF xmlns:xenc11=\"http://www.w3.org/2009/xmlenc11#\" Algorithm=\"" + mgfBuffer._Aac() + "\"/>";
+mgfElement = "<xenc11:MGF xmlns:xenc11=\"http://www.w3.org/2009/xmlenc11#\" Algorithm=\"" + mgfBuffer.GetValue() + "\"/>";
 }
  string oaepElement = ""  ;
 // OAEP params are decoded by _Cz and the raw bytes re-encoded with _TAb before being placed in the
 // element. An empty value omits the element.
-if  ( !  StringUtil._DRA(oaepParams) )
+if  ( !  StringUtil.IsNullOrEmpty(oaepParams) )
 {
  TextBuffer decoded = (new  TextBuffer())  ;
  TextBuffer encoded = (new  TextBuffer())  ;
- Base64Encoder._Cz( oaepParams, decoded)  ;
-encoded._TAb( decoded._J3E(), decoded._MYd())  ;
-oaepElement = FillTemplate1("<xenc:OAEPparams>{0}</xenc:OAEPparams>", encoded._Aac());
+ Base64Encoder.DecodeText( oaepParams, decoded)  ;
+encoded.SetBytes( decoded.GetBytes(), decoded.GetLength())  ;
+oaepElement = FillTemplate1("<xenc:OAEPparams>{0}</xenc:OAEPparams>", encoded.GetValue());
 }
  TextBuilder builder = (new  TextBuilder())  ;
-builder._hOb(FillTemplate2("<xenc:EncryptedKey xmlns:xenc=\"{1}\" Id=\"{0}\">", id, "http://www.w3.org/2001/04/xmlenc#"))  ;
-builder._hOb(FillTemplate3("<xenc:EncryptionMethod Algorithm=\"{0}\"><ds:DigestMethod xmlns:ds=\"{2}\" Algorithm=\"{1}\"/>" + mgfElement + oaepElement + "</xenc:EncryptionMethod>", algorithm, digestMethod, "http://www.w3.org/2000/09/xmldsig#"))  ;
-builder._hOb( keyInfo)  ;
-builder._hOb(FillTemplate1("<xenc:CipherData><xenc:CipherValue>{0}</xenc:CipherValue></xenc:CipherData>", cipherValue))  ;
+builder.Append(FillTemplate2("<xenc:EncryptedKey xmlns:xenc=\"{1}\" Id=\"{0}\">", id, "http://www.w3.org/2001/04/xmlenc#"))  ;
+builder.Append(FillTemplate3("<xenc:EncryptionMethod Algorithm=\"{0}\"><ds:DigestMethod xmlns:ds=\"{2}\" Algorithm=\"{1}\"/>" + mgfElement + oaepElement + "</xenc:EncryptionMethod>", algorithm, digestMethod, "http://www.w3.org/2000/09/xmldsig#"))  ;
+builder.Append( keyInfo)  ;
+builder.Append(FillTemplate1("<xenc:CipherData><xenc:CipherValue>{0}</xenc:CipherValue></xenc:CipherData>", cipherValue))  ;
 // An empty reference list omits the ReferenceList element entirely instead of writing an empty
 // one.
-if  (references._zNE() > 0 )
+if  (references.Size() > 0 )
 {
-builder._hOb( "<xenc:ReferenceList>")  ;
-for  ( int i = 0 ; i < references._zNE() ; i++)
+builder.Append( "<xenc:ReferenceList>")  ;
+for  ( int i = 0 ; i < references.Size() ; i++)
 {
-builder._hOb(FillTemplate1("<xenc:DataReference URI=\"{0}\"/>", ((( string )(references._ikd( i ) ) ))))  ;
+builder.Append(FillTemplate1("<xenc:DataReference URI=\"{0}\"/>", ((( string )(references.Get( i ) ) ))))  ;
 }
-builder._hOb( "</xenc:ReferenceList>")  ;
+builder.Append( "</xenc:ReferenceList>")  ;
 }
-builder._hOb("</xenc:EncryptedKey>")  ;
- return builder._ISB() ;
+builder.Append("</xenc:EncryptedKey>")  ;
+ return builder.ToText() ;
 }
 public  static string GenerateIdentifier()
 {
- string identifier = StringUtil._Dgf()  ;
+ string identifier = StringUtil.NewUniqueId()  ;
  return "_" + identifier ;
 }
 public  static string GetCurrentUtcTimestamp()
@@ -695,7 +695,7 @@ public  static string GetCurrentUtcTimestamp()
 /// </summary>
 public  static string FormatUtcTimestamp( int offset)
 {
- return  DateStamper._kyD()._vkD( offset )._LPd( "yyyy-MM-ddTHH:mm:ss.fffZ" ) ;
+ return  DateStamper.UtcNow().AddSeconds( offset ).Format( "yyyy-MM-ddTHH:mm:ss.fffZ" ) ;
 }
 /// <summary>
 /// The FillTemplate helpers substitute placeholders with plain Replace, in index order. Text like
@@ -733,12 +733,12 @@ try
 {
 // Reads until _SKE returns zero or less. Each chunk is at most BufferSize bytes, and only count
 // bytes are copied, so a short final read is handled.
-while  ((count = input._SKE(buffer)) > 0 )
+while  ((count = input.Read(buffer)) > 0 )
 {
-output._kJb( buffer, 0, count)  ;
+output.Append( buffer, 0, count)  ;
 }
 } catch ( System.IO.IOException exception) {
- throw new  EngineException(1224, "An I/O exception has occurred: " +  EngineException._jNc( exception)) ;
+ throw new  EngineException(1224, "An I/O exception has occurred: " +  EngineException.GetMessage( exception)) ;
 }
 }
 /// <summary>
@@ -747,16 +747,16 @@ output._kJb( buffer, 0, count)  ;
 /// </summary>
 public  static bool ApplyReferenceEncryption( MimeAttachment attachment,  byte[] data,  StringUtilities  decoder)
 {
- string headerText = decoder._z5A(data)  ;
+ string headerText = decoder.DecodeHeaderBytes(data)  ;
  ObjectList headers = (new  ObjectList())  ;
- HeaderEncoder2._tkE( headers, headerText)  ;
-for  ( int i = 0 ; i < headers._zNE() ; i++)
+ HeaderEncoder2.ParseHeaders( headers, headerText)  ;
+for  ( int i = 0 ; i < headers.Size() ; i++)
 {
-  KeyValueText header = ((( KeyValueText )(headers._dCD( i ) ) )) ;
-header.SetValue( decoder._YyC( header.GetValue())) ;
+  KeyValueText header = ((( KeyValueText )(headers.Get( i ) ) )) ;
+header.SetValue( decoder.DecodeValue( header.GetValue())) ;
 }
  ContentTypeParser parser = (new  ContentTypeParser())  ;
-parser._dED( headers, true, false)  ;
+parser.LoadHeaders( headers, true, false)  ;
 attachment.LoadFrom( parser)  ;
  return true ;
 }

@@ -5,13 +5,16 @@ using Core;
 
 namespace Ibe200.Database
 {
+#if EDI_TRANSPORT
 	internal class PullStreamAdapter : StreamHelper
 	{
 		public PullStreamAdapter(IStructureSink sink) : base(new PullingInputStream(sink))
 		{
 		}
 	}
+#endif
 
+#if EDI_TRANSPORT
 	internal class PullingInputStream : Stream
 	{
 		private int position;
@@ -155,18 +158,22 @@ namespace Ibe200.Database
 					count = 131072;
 				}
 				PgpHelper.CopyBytes(pending.GetBytes(), 0, buffer, 0, count);
-				pending.RemoveFront(count);
+				pending.Remove(count);
 			}
 		}
 	}
+#endif
 
+#if EDI_TRANSPORT
 	internal class PushStreamAdapter : StreamHelper
 	{
 		public PushStreamAdapter(IStructureSink sink) : base(new PushingOutputStream(sink))
 		{
 		}
 	}
+#endif
 
+#if EDI_TRANSPORT
 	internal class PushingOutputStream : Stream
 	{
 		private IStructureSink sink;
@@ -259,7 +266,9 @@ namespace Ibe200.Database
 			set { }
 		}
 	}
+#endif
 
+#if EDI_TRANSPORT
 	internal class StringToKeySpecifier : CloneableBase
 	{
 		private const int SimpleType = 0;
@@ -315,7 +324,7 @@ namespace Ibe200.Database
 			if (specifierType >= 1)
 			{
 				consumed += 8;
-				salt.Set(StringUtil.SubArray(data, offset, 8), 8);
+				salt.SetBytes(StringUtil.SubArray(data, offset, 8), 8);
 				offset += 8;
 			}
 			if (specifierType == 3)
@@ -382,7 +391,7 @@ namespace Ibe200.Database
 						remaining -= data.GetLength();
 					}
 				}
-				PgpHelper.FinalizeHash(hash, ReferenceBase.Empty, 0);
+				PgpHelper.FinalizeHash(hash, ReferenceBase.EmptyBytes, 0);
 				PgpHelper.AppendHashResult(hash, digest);
 				round++;
 			}
@@ -394,18 +403,18 @@ namespace Ibe200.Database
 		public override string ToString()
 		{
 			description.Clear();
-			description.SetText("Type: ");
+			description.SetValue("Type: ");
 			if (specifierType == 0)
 			{
-				description.AppendText("Simple S2K");
+				description.Append("Simple S2K");
 			}
 			else if (specifierType == 1)
 			{
-				description.AppendText("Salted S2K");
+				description.Append("Salted S2K");
 			}
 			else if (specifierType == 3)
 			{
-				description.AppendText("Iterated and Salted S2K");
+				description.Append("Iterated and Salted S2K");
 			}
 			else
 			{
@@ -413,19 +422,19 @@ namespace Ibe200.Database
 			}
 			if (specifierType >= 0)
 			{
-				description.AppendText(", Hash: ");
-				description.AppendText(PgpHelper.GetHashAlgorithmName(hashAlgorithmCode));
+				description.Append(", Hash: ");
+				description.Append(PgpHelper.GetHashAlgorithmName(hashAlgorithmCode));
 			}
 			if (specifierType >= 1)
 			{
-				description.AppendText(", Salt: ");
+				description.Append(", Salt: ");
 				PgpHelper.AppendKeyId(salt.GetBytes(), salt.GetLength(), description);
 			}
 			if (specifierType == 3)
 			{
-				description.AppendText(", Count: ");
+				description.Append(", Count: ");
 				description.AppendInt(encodedCount);
-				description.AppendText(", real is: ");
+				description.Append(", real is: ");
 				// Shows the decoded byte count next to the raw count byte, using the same formula
 				// as DeriveKey.
 				description.AppendInt((16 + (encodedCount & 0xF)) << ((encodedCount >> 4) + 6));
@@ -433,6 +442,7 @@ namespace Ibe200.Database
 			return description.GetText();
 		}
 	}
+#endif
 
 	internal class ReservedPacket : ModeStreamBase
 	{
@@ -441,6 +451,7 @@ namespace Ibe200.Database
 		}
 	}
 
+#if EDI_TRANSPORT
 	internal class EncryptedSessionKeyPacket : ModeStreamBase
 	{
 		public EncryptedSessionKeyPacket(object owner, object context) : base(owner, context, 1)
@@ -448,14 +459,18 @@ namespace Ibe200.Database
 			SetFlags(448);
 		}
 	}
+#endif
 
+#if EDI_TRANSPORT
 	internal class SignaturePacket2 : ModeStreamBase
 	{
 		public SignaturePacket2(object owner, object context) : base(owner, context, 2)
 		{
 		}
 	}
+#endif
 
+#if EDI_TRANSPORT
 	internal class LiteralDataPacket : ModeStreamBase
 	{
 		private TextBuffer content = new TextBuffer();
@@ -517,6 +532,7 @@ namespace Ibe200.Database
 			return base.GetPacketBytes();
 		}
 	}
+#endif
 
 	internal class SymmetricSessionKeyPacket : ModeStreamBase
 	{
@@ -525,6 +541,7 @@ namespace Ibe200.Database
 		}
 	}
 
+#if EDI_TRANSPORT
 	internal class DsaSigningEngine : ProcessorBase
 	{
 		private DsaAlgorithmAdapter dsa;
@@ -1163,7 +1180,9 @@ namespace Ibe200.Database
 			}
 		}
 	}
+#endif
 
+#if EDI_TRANSPORT
 	internal class DsaAlgorithmAdapter
 	{
 		private AsymmetricAlgorithm algorithm;
@@ -1242,7 +1261,9 @@ namespace Ibe200.Database
 			return ((IDsaProvider)(object)algorithm).VerifyHash(hash, hashName, signature);
 		}
 	}
+#endif
 
+#if EDI_TRANSPORT
 	internal class DsaKeyMaterial : CloneableBase
 	{
 		private int keyFormat;
@@ -1656,4 +1677,5 @@ namespace Ibe200.Database
 			}
 		}
 	}
+#endif
 }

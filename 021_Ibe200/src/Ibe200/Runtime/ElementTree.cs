@@ -393,6 +393,7 @@ namespace Ibe200.Database
 				}
 				XmlNode closed = open.Pop();
 				closed.EndOffset = markupEnd;
+				closed.ContentEnd = markupStart;
 				current = closed;
 				HandleEndElement(closed.NamespaceUri, closed.GetLocalName(), name, false);
 				namespaces.Pop();
@@ -470,6 +471,7 @@ namespace Ibe200.Database
 			scope.TryGetValue(prefix, out namespaceUri);
 			XmlNode parent = OpenElement();
 			XmlNode node = new XmlNode(null, prefix, localName, namespaceUri ?? "", name, attributes, null, markupStart, markupEnd);
+			node.ContentStart = node.ContentEnd = markupEnd;
 			if (buildTree)
 			{
 				parent.AddChild(node);

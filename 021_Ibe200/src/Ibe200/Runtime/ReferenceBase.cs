@@ -3,7 +3,7 @@ namespace Ibe200.Database
 	/// <summary>
 	/// Root of the engine's value classes, with the byte constants they share.
 	/// </summary>
-	internal abstract class ReferenceBase
+	internal abstract partial class ReferenceBase
 	{
 		public static readonly byte[] EmptyBytes = new byte[0];
 		/// <summary>CR LF.</summary>

@@ -7,7 +7,7 @@ namespace Ibe200.Database
 	/// <summary>
 	/// One attribute of an XmlNode: name, prefix, namespace and value.
 	/// </summary>
-	internal class AtomLink
+	internal partial class AtomLink
 	{
 		private readonly string name;
 		private readonly string prefix;
@@ -43,7 +43,7 @@ namespace Ibe200.Database
 	/// An element of the tree that ElementTree builds, or that the schema code builds itself:
 	/// name, attributes (AtomLink), child elements, text, and its offsets in the parsed input.
 	/// </summary>
-	internal class XmlNode
+	internal partial class XmlNode
 	{
 		private XmlNode parent;
 		private XmlNode nextSibling;
@@ -222,6 +222,10 @@ namespace Ibe200.Database
 		/// </summary>
 		internal XmlNode FindChild(string step)
 		{
+			if (step == "..")
+			{
+				return parent;
+			}
 			string stepName = step;
 			string predicate = null;
 			int open = step.IndexOf('[');

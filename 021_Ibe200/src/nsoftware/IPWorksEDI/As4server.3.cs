@@ -11,7 +11,7 @@ namespace nsoftware.IPWorksEDI {
 			try {
 				// Clears the per-message state held by the engine so the instance can take the
 				// next request.
-				this.obj.ResetComponent();
+				this.obj.Reset();
 			} catch (Ibe200.Database.EngineException ex) {
 				throw new IPWorksEDIAs4serverException(ex);
 			}

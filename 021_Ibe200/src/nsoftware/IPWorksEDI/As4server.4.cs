@@ -62,8 +62,8 @@ namespace nsoftware.IPWorksEDI {
 					if (SendAckResponseCompleted != null) {
 						As4serverAsyncCompletedEventArgs e = new As4serverAsyncCompletedEventArgs();
 						if (ex != null) {
-							e._ErrorCode = ex.GetErrorCode();
-							e._Description = ex.GetMessage();
+							e._ErrorCode = ex.GetCode();
+							e._Description = ex.GetDescription();
 						}
 						SendAckResponseCompleted(this, e);
 					}

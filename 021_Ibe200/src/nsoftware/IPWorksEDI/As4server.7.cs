@@ -51,8 +51,8 @@ namespace nsoftware.IPWorksEDI {
 					if (VerifyReceiptCompleted != null) {
 						As4serverAsyncCompletedEventArgs e = new As4serverAsyncCompletedEventArgs();
 						if (ex != null) {
-							e._ErrorCode = ex.GetErrorCode();
-							e._Description = ex.GetMessage();
+							e._ErrorCode = ex.GetCode();
+							e._Description = ex.GetDescription();
 						}
 						VerifyReceiptCompleted(this, e);
 					}

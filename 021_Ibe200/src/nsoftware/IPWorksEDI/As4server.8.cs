@@ -183,7 +183,7 @@ namespace nsoftware.IPWorksEDI {
 			// which would recurse into the same handler.
 			try { OnError(this, e); }catch (Exception _ex) {
 				Ibe200.Database.EngineException _re = new Ibe200.Database.EngineException(_ex, -1, "An unhandled error occurred in the Error event handler: " + _ex.Message);
-				this.obj.ReportError(_re);
+				this.obj.SetEventError(_re);
 			}
 		}
 
@@ -203,7 +203,7 @@ namespace nsoftware.IPWorksEDI {
 			try { OnLog(this, e); }catch (Exception _ex) {
 				Ibe200.Database.EngineException _re = new Ibe200.Database.EngineException(_ex, -1, "An unhandled error occurred in the Log event handler: " + _ex.Message);
 				ReportEventError(_re);
-				this.obj.ReportError(_re);
+				this.obj.SetEventError(_re);
 			}
 		}
 
@@ -223,7 +223,7 @@ namespace nsoftware.IPWorksEDI {
 			try { OnRecipientInfo(this, e); }catch (Exception _ex) {
 				Ibe200.Database.EngineException _re = new Ibe200.Database.EngineException(_ex, -1, "An unhandled error occurred in the RecipientInfo event handler: " + _ex.Message);
 				ReportEventError(_re);
-				this.obj.ReportError(_re);
+				this.obj.SetEventError(_re);
 			}
 		}
 
@@ -243,7 +243,7 @@ namespace nsoftware.IPWorksEDI {
 			try { OnSignerCertInfo(this, e); }catch (Exception _ex) {
 				Ibe200.Database.EngineException _re = new Ibe200.Database.EngineException(_ex, -1, "An unhandled error occurred in the SignerCertInfo event handler: " + _ex.Message);
 				ReportEventError(_re);
-				this.obj.ReportError(_re);
+				this.obj.SetEventError(_re);
 			}
 		}
 
@@ -263,7 +263,7 @@ namespace nsoftware.IPWorksEDI {
 			try { OnTokenAuthentication(this, e); }catch (Exception _ex) {
 				Ibe200.Database.EngineException _re = new Ibe200.Database.EngineException(_ex, -1, "An unhandled error occurred in the TokenAuthentication event handler: " + _ex.Message);
 				ReportEventError(_re);
-				this.obj.ReportError(_re);
+				this.obj.SetEventError(_re);
 			}
 			// Copied back even if the handler threw, so values the handler set before failing
 			// still take effect.
@@ -277,8 +277,8 @@ namespace nsoftware.IPWorksEDI {
 		private void ReportEventError(Ibe200.Database.EngineException ce) {
 			if (OnError == null) return;
 			As4serverErrorEventArgs er = new As4serverErrorEventArgs();
-			er._ErrorCode = ce.GetErrorCode();
-			er._Description = ce.GetMessage();
+			er._ErrorCode = ce.GetCode();
+			er._Description = ce.GetDescription();
 			OnError(this, er);
 		}
 

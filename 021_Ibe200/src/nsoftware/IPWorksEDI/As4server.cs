@@ -95,8 +95,8 @@ namespace nsoftware.IPWorksEDI {
 						As4serverAsyncCompletedEventArgs e = new As4serverAsyncCompletedEventArgs();
 						// When nothing failed, ErrorCode stays 0 and Description stays null.
 						if (ex != null) {
-							e._ErrorCode = ex.GetErrorCode();
-							e._Description = ex.GetMessage();
+							e._ErrorCode = ex.GetCode();
+							e._Description = ex.GetDescription();
 						}
 						ParseRequestCompleted(this, e);
 					}

@@ -143,7 +143,7 @@ namespace nsoftware.IPWorksEDI {
 				if (rtk != null && rtk.Length > 0) return rtk;
 				try {
 					int sc = 0;
-				    rtk = LicenseManager.GetLicenseKey(90, typeof(Rnifreceiver), ref sc);
+				    rtk = LicenseManager.GetRuntimeLicense(90, typeof(Rnifreceiver), ref sc);
 				} catch (System.Exception) {}
 				if (rtk != null) return rtk;
 				return "";
@@ -184,7 +184,7 @@ namespace nsoftware.IPWorksEDI {
 					OnError(this, e);
 				} catch (System.Exception ex) {
 					EngineException ex2 = new EngineException(ex, -1, "An unhandled error occurred in the Error event handler: " + ex.Message);
-					obj.ReportError(ex2);
+					obj.SetEventError(ex2);
 				}
 			}
 		}
@@ -1091,7 +1091,7 @@ namespace nsoftware.IPWorksEDI {
 			}
 			set {
 				try {
-					obj.SetPayload(TextConverter.GetBytes(value, obj.GetCharset()));
+					obj.SetPayload(TextConverter.StringToBytes(value, obj.GetCharset()));
 				} catch(EngineException e) {
 					throw new IPWorksEDIRnifreceiverException(e);
 				}
@@ -1722,7 +1722,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				obj.ReadRequestStream(StreamHelper.FromStream(inputStream));
+				obj.ReadRequestStream(StreamHelper.Wrap(inputStream));
 			} catch(EngineException e) {
 				throw new IPWorksEDIRnifreceiverException(e);
 			}
@@ -1743,7 +1743,7 @@ namespace nsoftware.IPWorksEDI {
 			return Task.Run(() => {
 				EngineException error = null;
 				try {
-					obj.ReadRequestStream(StreamHelper.FromStream(inputStream));
+					obj.ReadRequestStream(StreamHelper.Wrap(inputStream));
 				} catch(EngineException ex) {
 					error = ex;
 				} finally {

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using nsoftware.IPWorksEDI;
 namespace nsoftware.SynoVel{
 
 	public class As4client : Component, Ibe200.Database.ISecureEvents , Ibe200.Database.IBaseEvents {
@@ -1100,7 +1101,7 @@ namespace nsoftware.SynoVel{
 		public Certificate SSLAcceptServerCert {
 			get {
 				try {
-					Ibe200.Database.CertificateHandle ret = obj.GetAcceptServerCert();
+					Ibe200.Database.CertificateHandle ret = obj.GetSslAcceptServerCert();
 					return (ret == null) ? null : new Certificate(ret);
 				}
 				catch (Ibe200.Database.EngineException e) {
@@ -1108,7 +1109,7 @@ namespace nsoftware.SynoVel{
 				}			}
 			set {
 				try {
-					obj.SetAcceptServerCert((value == null) ? null : value.Unwrap());
+					obj.SetSslAcceptServerCert((value == null) ? null : value.Unwrap());
 				}
 				catch (Ibe200.Database.EngineException e) {
 					throw new SynoVelAs4clientException(e);
@@ -1144,7 +1145,7 @@ namespace nsoftware.SynoVel{
 		public Certificate SSLServerCert {
 			get {
 				try {
-					Ibe200.Database.CertificateHandle ret = obj.GetServerCert();
+					Ibe200.Database.CertificateHandle ret = obj.GetSslServerCert();
 					return (ret == null) ? null : new Certificate(ret);
 				}
 				catch (Ibe200.Database.EngineException e) {
@@ -1386,7 +1387,7 @@ namespace nsoftware.SynoVel{
 			});
 		}
 		/// <summary>
-		/// Passes through to obj.ResetComponent after the license guard.
+		/// Passes through to obj.Reset after the license guard.
 		/// </summary>
 		public void Reset() {
 			if (!rtk_pass) {
@@ -1394,7 +1395,7 @@ namespace nsoftware.SynoVel{
 				rtk_pass = true;
 			}
 			try {
-				obj.ResetComponent();
+				obj.Reset();
 			}
 			catch (Ibe200.Database.EngineException e) {
 				throw new SynoVelAs4clientException(e);

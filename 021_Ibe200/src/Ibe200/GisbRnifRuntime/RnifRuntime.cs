@@ -1,0 +1,230 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using Core;
+
+namespace Ibe200.Database
+{
+	partial class ElementTree
+	{
+		/// <summary>The lock object the documents of one message share.</summary>
+		protected internal object Context
+		{
+			get { return syncRoot; }
+		}
+
+		protected internal const string NewLine = "\r\n";
+
+		protected internal static int LengthOf(string text)
+		{
+			return text == null ? 0 : text.Length;
+		}
+	}
+
+	partial class TextBuffer
+	{
+		public bool MatchesIgnoreCase(string value)
+		{
+			return string.Equals(GetValue(), value, StringComparison.OrdinalIgnoreCase);
+		}
+
+		public int ToInt()
+		{
+			return int.Parse(GetValue().Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture);
+		}
+	}
+
+	static partial class StringUtil
+	{
+		public static bool StartsWithIgnoreCase(string text, string prefix)
+		{
+			return text != null && text.StartsWith(prefix, StringComparison.OrdinalIgnoreCase);
+		}
+
+		/// <summary>The 4-byte big-endian integer at offset.</summary>
+		public static int ReadInt32(byte[] data, int offset)
+		{
+			return (data[offset] << 24) | (data[offset + 1] << 16) | (data[offset + 2] << 8) | data[offset + 3];
+		}
+
+		public static byte[] GetBytes(string text, Encoding encoding)
+		{
+			return encoding.GetBytes(text);
+		}
+
+		public static string FromInt(int value)
+		{
+			return value.ToString(CultureInfo.InvariantCulture);
+		}
+	}
+
+	partial class ByteBuffer
+	{
+		/// <summary>Appends the low size bytes of value, most significant first.</summary>
+		public void WriteInt(int value, int size)
+		{
+			for (int shift = (size - 1) * 8; shift >= 0; shift -= 8)
+			{
+				Append((byte)(value >> shift));
+			}
+		}
+
+		public void WriteString(string text)
+		{
+			Append(encoding.GetBytes(text ?? ""));
+		}
+
+		public void WriteBytes(byte[] bytes)
+		{
+			Append(bytes);
+		}
+	}
+
+	static partial class HashtableHelper
+	{
+		/// <summary>Copies a file (replacing the target).</summary>
+		public static void CopyFile(FilePath source, FilePath target)
+		{
+			File.Copy(source.GetPath(), target.GetPath(), true);
+		}
+	}
+
+	/// <summary>
+	/// The text encoding of the RNIF 1.1 object and of the MIME parts read as text: ISO-8859-1 unless
+	/// set, so every byte keeps its value.
+	/// </summary>
+	internal class TextEncoding
+	{
+		private static Encoding current = Encoding.GetEncoding("ISO-8859-1");
+
+		public static Encoding GetDefault()
+		{
+			return current;
+		}
+
+		public static string GetString(byte[] data)
+		{
+			return current.GetString(data);
+		}
+
+		public static string GetString(byte[] data, int offset, int count)
+		{
+			return current.GetString(data, offset, count);
+		}
+
+		public void SetEncoding(Encoding value)
+		{
+			current = value ?? Encoding.GetEncoding("ISO-8859-1");
+		}
+	}
+
+	partial class RnifMessage
+	{
+		private readonly TextEncoding mimeSettings = new TextEncoding();
+
+		/// <summary>The encoding settings the message is read with.</summary>
+		public TextEncoding GetMimeSettings()
+		{
+			return mimeSettings;
+		}
+	}
+
+	/// <summary>Reads a stream with every bare LF (one without a CR before it) made CR LF.</summary>
+	internal class CrLfStream : StreamHelper
+	{
+		private readonly StreamHelper source;
+		private int last = -1;
+		private bool pendingLf;
+
+		public CrLfStream(StreamHelper source)
+		{
+			this.source = source;
+		}
+
+		public override int ReadByte()
+		{
+			if (pendingLf)
+			{
+				pendingLf = false;
+				last = '\n';
+				return '\n';
+			}
+			int b = source.ReadByte();
+			if (b == '\n' && last != '\r')
+			{
+				pendingLf = true;
+				last = '\r';
+				return '\r';
+			}
+			last = b;
+			return b;
+		}
+
+		public override int Read(byte[] buffer, int offset, int count)
+		{
+			int n = 0;
+			while (n < count)
+			{
+				int b = ReadByte();
+				if (b < 0)
+				{
+					break;
+				}
+				buffer[offset + n++] = (byte)b;
+			}
+			return n == 0 && count > 0 ? -1 : n;
+		}
+
+		public override void Close()
+		{
+			source.Close();
+		}
+	}
+
+	partial class ContentTypeParser
+	{
+		/// <summary>True when the content comes from a stream rather than memory.</summary>
+		protected internal bool IsStreamed
+		{
+			get { return contentStream != null; }
+		}
+
+		public void AppendContent(byte[] data, int offset, int count)
+		{
+			byte[] joined = new byte[body.Length + count];
+			Array.Copy(body, joined, body.Length);
+			Array.Copy(data, offset, joined, body.Length, count);
+			SetBody(joined);
+		}
+
+		/// <summary>Makes the disposition name the file (keeping attachment or inline).</summary>
+		public void SetDispositionFileName(string name)
+		{
+			string kind = HeaderEncoder2.GetMainValue(disposition);
+			if (kind.Length == 0)
+			{
+				kind = "attachment";
+			}
+			disposition = string.IsNullOrEmpty(name) ? kind : kind + "; filename=\"" + Path.GetFileName(name) + "\"";
+		}
+
+		/// <summary>Writes the content to a new temporary file and returns its path.</summary>
+		protected internal string WriteTempFile()
+		{
+			string path = Path.GetTempFileName();
+			File.WriteAllBytes(path, GetBody());
+			return path;
+		}
+
+		/// <summary>Takes the content from a file.</summary>
+		public void LoadFile(string path, bool keepName)
+		{
+			SetBody(File.ReadAllBytes(path));
+			if (keepName)
+			{
+				SetDataFile(path);
+			}
+		}
+	}
+}

@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using nsoftware.IPWorksEDI;
+using nsoftware.SynoVel;
+using Xunit;
+
+namespace Ibe200.Tests
+{
+	/// <summary>
+	/// An AS4 partner on 127.0.0.1: an HttpListener that hands each request's headers and body to an
+	/// As4server, lets it parse the message (which makes the receipt), and answers with the
+	/// response the server writes (responseToString).
+	/// </summary>
+	public sealed class As4Host : IDisposable
+	{
+		private readonly HttpListener listener = new HttpListener();
+		private readonly Thread thread;
+		public readonly string Url;
+		public Exception LastError;
+		public string LastPayload;
+		public string LastFrom;
+
+		public As4Host()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			Url = "http://127.0.0.1:" + port + "/as4/";
+			listener.Prefixes.Add(Url);
+			listener.Start();
+			thread = new Thread(Serve) { IsBackground = true };
+			thread.Start();
+		}
+
+		private void Serve()
+		{
+			while (listener.IsListening)
+			{
+				HttpListenerContext context;
+				try
+				{
+					context = listener.GetContext();
+				}
+				catch (Exception)
+				{
+					return;
+				}
+				try
+				{
+					Handle(context);
+				}
+				catch (Exception ex)
+				{
+					LastError = ex;
+					context.Response.StatusCode = 500;
+					byte[] text = Encoding.UTF8.GetBytes(ex.Message);
+					context.Response.OutputStream.Write(text, 0, text.Length);
+				}
+				context.Response.Close();
+			}
+		}
+
+		private void Handle(HttpListenerContext context)
+		{
+			StringBuilder headers = new StringBuilder();
+			foreach (string name in context.Request.Headers.AllKeys)
+			{
+				headers.Append(name).Append(": ").Append(context.Request.Headers[name]).Append("\r\n");
+			}
+			MemoryStream body = new MemoryStream();
+			context.Request.InputStream.CopyTo(body);
+			As4server server = new As4server();
+			server.RequestHeadersString = headers.ToString();
+			server.RequestB = body.ToArray();
+			server.Config("responseToString=true");
+			server.ParseRequest();
+			LastPayload = Encoding.UTF8.GetString(server.EDIData[0].Data);
+			LastFrom = server.AS4From.Id;
+			server.SendResponse();
+			foreach (string line in server.Config("responseHeaders").Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				int colon = line.IndexOf(':');
+				context.Response.AddHeader(line.Substring(0, colon).Trim(), line.Substring(colon + 1).Trim());
+			}
+			byte[] response = Encoding.UTF8.GetBytes(server.Config("responseBody"));
+			context.Response.ContentLength64 = response.Length;
+			context.Response.OutputStream.Write(response, 0, response.Length);
+		}
+
+		public void Dispose()
+		{
+			listener.Close();
+		}
+	}
+
+	public class As4Tests
+	{
+		private const string Payload = "ISA*00*          *00*          *ZZ*SENDER         *ZZ*RECEIVER       *240101*1200*U*00401*000000001*0*T*>~";
+
+		private static As4client NewClient(As4Host host)
+		{
+			As4client client = new As4client();
+			client.URL = host.Url;
+			client.AS4From = new EBPartyInfo("org:velderen:sender", "http://docs.oasis-open.org/ebxml-msg/ebms/v3.0/ns/core/200704/initiator");
+			client.AS4To = new EBPartyInfo("org:velderen:receiver", "http://docs.oasis-open.org/ebxml-msg/ebms/v3.0/ns/core/200704/responder");
+			client.AgreementRef = "http://velderen.example/agreement";
+			client.EDIData.Add(new EBData(Encoding.UTF8.GetBytes(Payload), "application/edi-x12"));
+			return client;
+		}
+
+		[Fact]
+		public void ClientSendsToServerAndGetsReceipt()
+		{
+			using (As4Host host = new As4Host())
+			{
+				As4client client = NewClient(host);
+				client.SendFiles();
+				Assert.Null(host.LastError);
+				Assert.Equal(Payload, host.LastPayload);
+				Assert.Equal("org:velderen:sender", host.LastFrom);
+				Assert.Equal(client.MessageId, client.Receipt.RefToMessageId);
+				Assert.Contains("Receipt", client.Receipt.Content);
+			}
+		}
+	}
+}
