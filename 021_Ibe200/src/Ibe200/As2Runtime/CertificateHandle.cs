@@ -250,7 +250,7 @@ namespace Ibe200.Database
 		{
 			if (certificate != null)
 			{
-				foreach (X509Extension extension in certificate.Extensions)
+				foreach (System.Security.Cryptography.X509Certificates.X509Extension extension in certificate.Extensions)
 				{
 					X509SubjectKeyIdentifierExtension ski = extension as X509SubjectKeyIdentifierExtension;
 					if (ski != null)

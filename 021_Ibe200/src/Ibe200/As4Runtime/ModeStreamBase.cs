@@ -88,7 +88,7 @@ namespace Ibe200.Database
 			output = stream;
 		}
 
-		private IBlockCipher CreateEngine()
+		private Org.BouncyCastle.Crypto.IBlockCipher CreateEngine()
 		{
 			switch (algorithm)
 			{
@@ -116,7 +116,7 @@ namespace Ibe200.Database
 			{
 				throw new EngineException(ErrorCodeUnsupported, "The cipher has no key or initialization vector.");
 			}
-			IBlockCipher engine = CreateEngine();
+			Org.BouncyCastle.Crypto.IBlockCipher engine = CreateEngine();
 			if (authenticated || cipherMode == ModeGcm)
 			{
 				cipher = new BufferedAeadBlockCipher(new GcmBlockCipher(engine));

@@ -13,9 +13,9 @@ internal class ByteArrayMap {
   /// key matches.
   /// </summary>
   private static byte[] Lookup(byte[] key, ObjectList keys, ObjectList values){
-    for (int index = 0; index < keys.GetCount(); index += 1) {
-      if (ByteBuffer.AreEqual(key, (byte[])keys.ItemAt(index))) {
-        return (byte[])values.ItemAt(index);
+    for (int index = 0; index < keys.Size(); index += 1) {
+      if (StringUtil.BytesEqual(key, (byte[])keys.Get(index))) {
+        return (byte[])values.Get(index);
       }
     }
     return null;

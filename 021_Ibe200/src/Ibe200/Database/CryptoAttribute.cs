@@ -17,7 +17,7 @@ namespace Ibe200.Database
 
         public CryptoAttribute() : base()
         {
-            _Def = 48;
+            Tag = 48;
         }
 
         public override void Encode(Asn1Writer writer)
@@ -25,33 +25,33 @@ namespace Ibe200.Database
             Asn1Writer content = new Asn1Writer();
             AttributeType.Encode(content);
             AttributeValues.Encode(content);
-            content._sJd(_Def);
-            writer._7cD(content._JwB());
+            content.WrapInTag(Tag);
+            writer.Write(content.ToArray());
         }
 
         protected internal override int DecodeContent(byte[] data, int offset)
         {
             // The OID must be read first, because it decides how the tagged value is parsed.
             offset = AttributeType.ReadFrom(data, offset);
-            if (!AttributeType._BOc) { return offset; }
+            if (!AttributeType.IsDecoded) { return offset; }
 
             // The value type depends on the type identifier
-            if (AttributeType._19A.Equals("1.3.6.1.4.1.311.20.2.3"))     // msUPN
+            if (AttributeType.Value.Equals("1.3.6.1.4.1.311.20.2.3"))     // msUPN
             {
                 offset = AttributeValues.ReadTagged(data, offset, new Asn1Utf8String());
-                if (!AttributeValues._BOc) { return offset; }
+                if (!AttributeValues.IsDecoded) { return offset; }
             }
-            else if (AttributeType._19A.Equals("1.3.6.1.4.1.311.25.1"))  // ntdsReplication
+            else if (AttributeType.Value.Equals("1.3.6.1.4.1.311.25.1"))  // ntdsReplication
             {
                 // This OID's value is kept as raw octets.
                 offset = AttributeValues.ReadTagged(data, offset, new Asn1OctetString());
-                if (!AttributeValues._BOc) { return offset; }
+                if (!AttributeValues.IsDecoded) { return offset; }
             }
             else
             {
-                new EngineException(224, "Unrecognized Content-Type object identifier " + AttributeType._19A);
+                new EngineException(224, "Unrecognized Content-Type object identifier " + AttributeType.Value);
             }
-            offset = _RfE(data, offset);
+            offset = ReadEnd(data, offset);
             return offset;
         }
     }

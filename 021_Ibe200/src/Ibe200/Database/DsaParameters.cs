@@ -13,7 +13,7 @@ namespace Ibe200.Database
 
         public DsaParameters() : base()
         {
-            _Def = 48;
+            Tag = 48;
         }
 
         public override void Encode(Asn1Writer writer)
@@ -24,23 +24,23 @@ namespace Ibe200.Database
             SubPrime.Encode(content);
             Generator.Encode(content);
 
-            content._sJd(_Def);
-            writer._7cD(content._JwB());
+            content.WrapInTag(Tag);
+            writer.Write(content.ToArray());
         }
 
         protected internal override int DecodeContent(byte[] data, int offset)
         {
             // All three are required. The first failure stops the decode.
             offset = Prime.ReadFrom(data, offset);
-            if (!Prime._BOc) { return offset; }
+            if (!Prime.IsDecoded) { return offset; }
 
             offset = SubPrime.ReadFrom(data, offset);
-            if (!SubPrime._BOc) { return offset; }
+            if (!SubPrime.IsDecoded) { return offset; }
 
             offset = Generator.ReadFrom(data, offset);
-            if (!Generator._BOc) { return offset; }
+            if (!Generator.IsDecoded) { return offset; }
 
-            offset = _RfE(data, offset);
+            offset = ReadEnd(data, offset);
             return offset;
         }
     }

@@ -11,7 +11,7 @@ namespace Ibe200.Database
 
         public DsaSignature2() : base()
         {
-            _Def = 48;
+            Tag = 48;
         }
 
         public override void Encode(Asn1Writer writer)
@@ -21,19 +21,19 @@ namespace Ibe200.Database
             R.Encode(content);
             S.Encode(content);
 
-            content._sJd(_Def);
-            writer._7cD(content._JwB());
+            content.WrapInTag(Tag);
+            writer.Write(content.ToArray());
         }
         protected internal override int DecodeContent(byte[] data, int offset)
         {
             // Both values are required, in order.
             offset = R.ReadFrom(data, offset);
-            if (!R._BOc) { return offset; }
+            if (!R.IsDecoded) { return offset; }
 
             offset = S.ReadFrom(data, offset);
-            if (!S._BOc) { return offset; }
+            if (!S.IsDecoded) { return offset; }
 
-            offset = _RfE(data, offset);
+            offset = ReadEnd(data, offset);
             return offset;
         }
     }

@@ -13,7 +13,7 @@ namespace Ibe200.Database
 
         public EncryptedPrivateKeyInfo() : base()
         {
-            _Def = 48;
+            Tag = 48;
         }
         public override void Encode(Asn1Writer writer)
         {
@@ -21,22 +21,22 @@ namespace Ibe200.Database
             Algorithm.Encode(content);
             Header.Encode(content);
             EncryptedData.Encode(content);
-            content._sJd(_Def);
-            writer._7cD(content._JwB());
+            content.WrapInTag(Tag);
+            writer.Write(content.ToArray());
         }
         protected internal override int DecodeContent(byte[] data, int offset)
         {
             // Each part must decode before the next is read. A failure returns the offset reached.
             offset = Algorithm.ReadFrom(data, offset);
-            if (!Algorithm._BOc) { return offset; }
+            if (!Algorithm.IsDecoded) { return offset; }
 
             offset = Header.ReadFrom(data, offset);
-            if (!Header._BOc) { return offset; }
+            if (!Header.IsDecoded) { return offset; }
 
             offset = EncryptedData.ReadFrom(data, offset);
-            if (!EncryptedData._BOc) { return offset; }
+            if (!EncryptedData.IsDecoded) { return offset; }
 
-            offset = _RfE(data, offset);
+            offset = ReadEnd(data, offset);
             return offset;
         }
     }

@@ -10,22 +10,22 @@ namespace Ibe200.Database
         /// </summary>
         public ExtendedKeyUsage() : base()
         {
-            _Def = 48;
+            Tag = 48;
         }
         public override void Encode(Asn1Writer writer)
         {
             Asn1Writer content = new Asn1Writer();
-            for (int i = 0; i < Children._zNE(); i++)
+            for (int i = 0; i < Children.Size(); i++)
             {
                 // Only OIDs may be listed. Anything else aborts with code 222.
-                if (!(Children._ikd(i) is Asn1Identifier))
+                if (!(Children.Get(i) is Asn1Identifier))
                 {
                     throw new EngineException(222, "Type validation error in ExtKeyUsage.");
                 }
-                ((Asn1Identifier)Children._ikd(i)).Encode(content);
+                ((Asn1Identifier)Children.Get(i)).Encode(content);
             }
-            content._sJd(_Def);
-            writer._7cD(content._JwB());
+            content.WrapInTag(Tag);
+            writer.Write(content.ToArray());
         }
         protected internal override Asn1Element CreateChild()
         {

@@ -14,27 +14,27 @@ namespace Ibe200.Database
         {
             // The default 0xA0 yields variant 0, which Encode rejects. A caller must set the tag
             // before encoding.
-            _Def = 160;
+            base.Tag = 160;
         }
         public override void Encode(Asn1Writer writer)
         {
             Asn1Writer content = new Asn1Writer();
 
-            content._sJd(_Def);
+            content.WrapInTag(base.Tag);
 
-            Tag = _Def & 0x0F;
-            int tag = _Def & 0x0F;
+            Tag = base.Tag & 0x0F;
+            int tag = base.Tag & 0x0F;
             // Only variants 1, 2 and 6 (text) and 7 (IPv4) can be written. Every other tag throws.
             switch (tag)
             {
                 case 1:
                 case 2:
                 case 6:
-                    content._z7B(StringUtil._D3E(Value));
+                    content.WriteRaw(StringUtil.GetBytes(Value));
                     break;
 
                 case 7:
-                    string[] parts = StringUtil._Dre(Value, ".");
+                    string[] parts = StringUtil.Split(Value, ".");
                     // Only dotted four-part IPv4 is accepted. int.Parse throws on non-numeric
                     // parts.
                     if (parts.Length != 4) { throw new EngineException(Value + " not supported"); }
@@ -45,15 +45,15 @@ namespace Ibe200.Database
                     address[1] = (byte)(int.Parse(parts[1]) & 0xFF);
                     address[2] = (byte)(int.Parse(parts[2]) & 0xFF);
                     address[3] = (byte)(int.Parse(parts[3]) & 0xFF);
-                    content._z7B(address);
+                    content.WriteRaw(address);
                     break;
 
                 case 0:
                 case 8:
                 default:
-                    throw new EngineException("SubjectAltName:" + _Def + " not supported.");
+                    throw new EngineException("SubjectAltName:" + base.Tag + " not supported.");
             }
-            writer._7cD(content._JwB());
+            writer.Write(content.ToArray());
         }
         public override int ReadFrom(byte[] data, int offset)
         {
@@ -62,7 +62,7 @@ namespace Ibe200.Database
             Asn1Element element = null;
 
             // This is the next tag
-            int tag = _xTD(data, offset) & 0x0F;
+            int tag = PeekTag(data, offset) & 0x0F;
             Tag = tag;
             switch (tag)
             {
@@ -86,38 +86,38 @@ namespace Ibe200.Database
                     element = new Asn1OctetString();
                     break;
             }
-            // Keeps the context class, so 0x87 read becomes _Def 0x87 and 0xA0 becomes 0x80.
-            _Def = tag | 0x80;
-            element._TZE(_xTD(data, offset));
+            // Keeps the context class, so 0x87 read becomes base.Tag 0x87 and 0xA0 becomes 0x80.
+            base.Tag = tag | 0x80;
+            element.SetTag(PeekTag(data, offset));
             offset = element.ReadFrom(data, offset);
             // On failure, the start offset is returned so the caller sees no progress.
-            if (!element._BOc) { return start; }
+            if (!element.IsDecoded) { return start; }
 
             // Convert the value to a string
-            if (tag == 0 && ((CryptoAttribute)element).AttributeType._19A.Equals("1.3.6.1.4.1.311.20.2.3"))
+            if (tag == 0 && ((CryptoAttribute)element).AttributeType.Value.Equals("1.3.6.1.4.1.311.20.2.3"))
             {
                 // User principal name
-                byte[] bytes = ((CryptoAttribute)element).AttributeValues.InnerValue._62;
+                byte[] bytes = ((CryptoAttribute)element).AttributeValues.InnerValue.Content;
                 // The name ends at the first zero byte, or at the array end if there is none.
                 int i = 0;
                 for (i = 0; (i < bytes.Length) && (bytes[i] != 0); i++)
                 {
                 }
-                Value = StringUtil._XFB(bytes, 0, i);
+                Value = StringUtil.GetStringRange(bytes, 0, i);
             }
             else if (tag == 7)
             {
                 // An IP address must be exactly 4 octets. Other lengths fail with code 446.
-                if (element._62.Length != 4) { throw new EngineException(446,"Error decoding."); }
-                Value = (element._62[0] & 0xFF) + "." + (element._62[1] & 0xFF) + "." + (element._62[2] & 0xFF) + "." + (element._62[3] & 0xFF);
+                if (element.Content.Length != 4) { throw new EngineException(446,"Error decoding."); }
+                Value = (element.Content[0] & 0xFF) + "." + (element.Content[1] & 0xFF) + "." + (element.Content[2] & 0xFF) + "." + (element.Content[3] & 0xFF);
             }
             else
             {
-                Value = StringUtil._X1e(element._62);
+                Value = StringUtil.GetString(element.Content);
             }
-            _uAC = element._uAC;
-            _nHD = element._nHD;
-            offset = _RfE(data, offset);
+            HeaderLength = element.HeaderLength;
+            ContentLength = element.ContentLength;
+            offset = ReadEnd(data, offset);
             return offset;
         }
     }

@@ -7,23 +7,23 @@ namespace Ibe200.Database
     {
         public GeneralNames() : base()
         {
-            _Def = 48;
+            Tag = 48;
         }
         public override void Encode(Asn1Writer writer)
         {
             Asn1Writer content = new Asn1Writer();
-            for (int i = 0; i < Children._zNE(); i++)
+            for (int i = 0; i < Children.Size(); i++)
             {
                 // Any non-GeneralName child aborts with code 222. The message text is shared with
                 // the extensions list.
-                if (!(Children._ikd(i) is GeneralName))
+                if (!(Children.Get(i) is GeneralName))
                 {
                     throw new EngineException(222, "Type validation error in Extensions.");
                 }
-                ((GeneralName)Children._ikd(i)).Encode(content);
+                ((GeneralName)Children.Get(i)).Encode(content);
             }
-            content._sJd(_Def);
-            writer._7cD(content._JwB());
+            content.WrapInTag(Tag);
+            writer.Write(content.ToArray());
         }
         protected internal override Asn1Element CreateChild()
         {

@@ -11,40 +11,40 @@ namespace Ibe200.Database
         static MimePart()
         {
             _contentTypes = new System.Collections.Hashtable();
-            HashtableHelper._nhe(_contentTypes, "avi", "video/avi");
-            HashtableHelper._nhe(_contentTypes, "bmp", "image/bmp");
-            HashtableHelper._nhe(_contentTypes, "com", "application/octet-stream");
-            HashtableHelper._nhe(_contentTypes, "css", "text/css");
-            HashtableHelper._nhe(_contentTypes, "doc", "application/msword");
-            HashtableHelper._nhe(_contentTypes, "exe", "application/octet-stream");
-            HashtableHelper._nhe(_contentTypes, "gif", "image/gif");
-            HashtableHelper._nhe(_contentTypes, "htm", "text/html");
-            HashtableHelper._nhe(_contentTypes, "html", "text/html");
-            HashtableHelper._nhe(_contentTypes, "jpg", "image/jpeg");
-            HashtableHelper._nhe(_contentTypes, "jpeg", "image/jpeg");
-            HashtableHelper._nhe(_contentTypes, "mid", "audio/midi");
-            HashtableHelper._nhe(_contentTypes, "midi", "audio/midi");
-            HashtableHelper._nhe(_contentTypes, "mjpg", "video/x-motion-jpeg");
-            HashtableHelper._nhe(_contentTypes, "mov", "video/quicktime");
-            HashtableHelper._nhe(_contentTypes, "mp2", "audio/mpeg");
-            HashtableHelper._nhe(_contentTypes, "mp3", "audio/mpeg");
-            HashtableHelper._nhe(_contentTypes, "mpeg", "video/mpeg");
-            HashtableHelper._nhe(_contentTypes, "mpg", "video/mpeg");
-            HashtableHelper._nhe(_contentTypes, "pdf", "application/pdf");
-            HashtableHelper._nhe(_contentTypes, "png", "image/png");
-            HashtableHelper._nhe(_contentTypes, "ppt", "application/mspowerpoint");
-            HashtableHelper._nhe(_contentTypes, "sgm", "text/sgml");
-            HashtableHelper._nhe(_contentTypes, "sgml", "text/sgml");
-            HashtableHelper._nhe(_contentTypes, "swf", "application/x-shockwave-flash");
-            HashtableHelper._nhe(_contentTypes, "tar", "application/x-tar");
-            HashtableHelper._nhe(_contentTypes, "tif", "image/tiff");
-            HashtableHelper._nhe(_contentTypes, "tiff", "image/tiff");
-            HashtableHelper._nhe(_contentTypes, "txt", "text/plain");
-            HashtableHelper._nhe(_contentTypes, "wav", "audio/wav");
-            HashtableHelper._nhe(_contentTypes, "wma", "audio/x-ms-wma");
-            HashtableHelper._nhe(_contentTypes, "wmv", "video/x-ms-wmv");
-            HashtableHelper._nhe(_contentTypes, "xml", "text/xml");
-            HashtableHelper._nhe(_contentTypes, "zip", "application/x-compressed");
+            HashtableHelper.Put(_contentTypes, "avi", "video/avi");
+            HashtableHelper.Put(_contentTypes, "bmp", "image/bmp");
+            HashtableHelper.Put(_contentTypes, "com", "application/octet-stream");
+            HashtableHelper.Put(_contentTypes, "css", "text/css");
+            HashtableHelper.Put(_contentTypes, "doc", "application/msword");
+            HashtableHelper.Put(_contentTypes, "exe", "application/octet-stream");
+            HashtableHelper.Put(_contentTypes, "gif", "image/gif");
+            HashtableHelper.Put(_contentTypes, "htm", "text/html");
+            HashtableHelper.Put(_contentTypes, "html", "text/html");
+            HashtableHelper.Put(_contentTypes, "jpg", "image/jpeg");
+            HashtableHelper.Put(_contentTypes, "jpeg", "image/jpeg");
+            HashtableHelper.Put(_contentTypes, "mid", "audio/midi");
+            HashtableHelper.Put(_contentTypes, "midi", "audio/midi");
+            HashtableHelper.Put(_contentTypes, "mjpg", "video/x-motion-jpeg");
+            HashtableHelper.Put(_contentTypes, "mov", "video/quicktime");
+            HashtableHelper.Put(_contentTypes, "mp2", "audio/mpeg");
+            HashtableHelper.Put(_contentTypes, "mp3", "audio/mpeg");
+            HashtableHelper.Put(_contentTypes, "mpeg", "video/mpeg");
+            HashtableHelper.Put(_contentTypes, "mpg", "video/mpeg");
+            HashtableHelper.Put(_contentTypes, "pdf", "application/pdf");
+            HashtableHelper.Put(_contentTypes, "png", "image/png");
+            HashtableHelper.Put(_contentTypes, "ppt", "application/mspowerpoint");
+            HashtableHelper.Put(_contentTypes, "sgm", "text/sgml");
+            HashtableHelper.Put(_contentTypes, "sgml", "text/sgml");
+            HashtableHelper.Put(_contentTypes, "swf", "application/x-shockwave-flash");
+            HashtableHelper.Put(_contentTypes, "tar", "application/x-tar");
+            HashtableHelper.Put(_contentTypes, "tif", "image/tiff");
+            HashtableHelper.Put(_contentTypes, "tiff", "image/tiff");
+            HashtableHelper.Put(_contentTypes, "txt", "text/plain");
+            HashtableHelper.Put(_contentTypes, "wav", "audio/wav");
+            HashtableHelper.Put(_contentTypes, "wma", "audio/x-ms-wma");
+            HashtableHelper.Put(_contentTypes, "wmv", "video/x-ms-wmv");
+            HashtableHelper.Put(_contentTypes, "xml", "text/xml");
+            HashtableHelper.Put(_contentTypes, "zip", "application/x-compressed");
         }
 
         public MimePart()
@@ -67,8 +67,8 @@ namespace Ibe200.Database
             _filePath = filePath;
             // When both fileName and filePath are empty, the name stays empty and the content type
             // later resolves to application/octet-stream.
-            _fileName = StringUtil._DRA(fileName) ? GetFileNameFromPath(_filePath) : fileName;
-            _contentType = StringUtil._DRA(contentType) ? GetContentTypeFromExtension(_fileName) : contentType;
+            _fileName = StringUtil.IsNullOrEmpty(fileName) ? GetFileNameFromPath(_filePath) : fileName;
+            _contentType = StringUtil.IsNullOrEmpty(contentType) ? GetContentTypeFromExtension(_fileName) : contentType;
             // The part type follows the content type: "text/xml" gives "Alternative", anything
             // else gives "Source".
             _partType = GetPartTypeForContentType(_contentType);
@@ -82,7 +82,7 @@ namespace Ibe200.Database
         {
             _content = content;
             _fileName = fileName;
-            _contentType = StringUtil._DRA(contentType) ? GetContentTypeFromExtension(_fileName) : contentType;
+            _contentType = StringUtil.IsNullOrEmpty(contentType) ? GetContentTypeFromExtension(_fileName) : contentType;
             _partType = GetPartTypeForContentType(_contentType);
         }
 
@@ -145,12 +145,12 @@ namespace Ibe200.Database
         {
             // A null argument is replaced by the shared ReferenceBase._3dD value, so GetContent
             // does not hand back null after this setter runs.
-            _content = content == null ? ReferenceBase._3dD : content;
+            _content = content == null ? ReferenceBase.EmptyBytes : content;
         }
 
         public void SetContentSegment(byte[] buffer, int offset, int length)
         {
-            _content = StringUtil._UGD(buffer, offset, length);
+            _content = StringUtil.CopyRange(buffer, offset, length);
         }
 
         public Core.StreamHelper GetPrimaryBody()
@@ -183,9 +183,9 @@ namespace Ibe200.Database
 
         private string GetFileNameFromPath(string path)
         {
-            if (!StringUtil._DRA(path))
+            if (!StringUtil.IsNullOrEmpty(path))
             {
-                return new Core.FilePath(path)._1d();
+                return new Core.FilePath(path).GetAbsolutePath();
             }
             return path;
         }
@@ -197,18 +197,18 @@ namespace Ibe200.Database
         /// </summary>
         private string GetContentTypeFromExtension(string fileName)
         {
-            if (!StringUtil._DRA(fileName))
+            if (!StringUtil.IsNullOrEmpty(fileName))
             {
                 fileName = Hl7Utilities.ToLowerInvariant(fileName);
                 int dotIndex = fileName.LastIndexOf('.');
                 if (dotIndex >= 0)
                 {
-                    string extension = StringUtil._3VA(fileName, dotIndex + 1);
+                    string extension = StringUtil.Substring(fileName, dotIndex + 1);
                     // The table is read twice. The first read only checks that the extension is
                     // present, because a missing key returns null.
-                    if (HashtableHelper._trD(_contentTypes, extension) != null)
+                    if (HashtableHelper.Get(_contentTypes, extension) != null)
                     {
-                        return (string)HashtableHelper._trD(_contentTypes, extension);
+                        return (string)HashtableHelper.Get(_contentTypes, extension);
                     }
                 }
             }
@@ -217,7 +217,7 @@ namespace Ibe200.Database
 
         private string GetPartTypeForContentType(string contentType)
         {
-            if (StringUtil._YKe(contentType, "text/xml"))
+            if (StringUtil.EqualsIgnoreCase(contentType, "text/xml"))
             {
                 return "Alternative";
             }
@@ -233,7 +233,7 @@ namespace Ibe200.Database
         private string _contentType = "text/xml";
         private string _contentId = "";
         private string _partType = "Alternative";
-    private byte[] _content = ReferenceBase._3dD;
+    private byte[] _content = ReferenceBase.EmptyBytes;
     private Core.StreamHelper _primaryBody = null;
     private Core.StreamHelper _alternativeBody = null;
         private string _description = "";

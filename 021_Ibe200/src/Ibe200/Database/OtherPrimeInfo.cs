@@ -11,7 +11,7 @@ namespace Ibe200.Database
 
         public OtherPrimeInfo() : base()
         {
-            _Def = 48;
+            Tag = 48;
         }
         public override void Encode(Asn1Writer writer)
         {
@@ -19,23 +19,23 @@ namespace Ibe200.Database
             Prime.Encode(content);
             Exponent.Encode(content);
             Coefficient.Encode(content);
-            content._sJd(_Def);
-            writer._7cD(content._JwB());
+            content.WrapInTag(Tag);
+            writer.Write(content.ToArray());
         }
         protected internal override int DecodeContent(byte[] data, int offset)
         {
             // All three integers are required in this order. A failure stops at the offset
             // reached.
             offset = Prime.ReadFrom(data, offset);
-            if (!Prime._BOc) { return offset; }
+            if (!Prime.IsDecoded) { return offset; }
 
             offset = Exponent.ReadFrom(data, offset);
-            if (!Exponent._BOc) { return offset; }
+            if (!Exponent.IsDecoded) { return offset; }
 
             offset = Coefficient.ReadFrom(data, offset);
-            if (!Coefficient._BOc) { return offset; }
+            if (!Coefficient.IsDecoded) { return offset; }
 
-            offset = _RfE(data, offset);
+            offset = ReadEnd(data, offset);
             return offset;
         }
     }

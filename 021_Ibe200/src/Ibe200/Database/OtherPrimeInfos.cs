@@ -7,24 +7,24 @@ namespace Ibe200.Database
     {
         public OtherPrimeInfos() : base()
         {
-            _Def = 48; // SEQUENCE                 
+            Tag = 48; // SEQUENCE                 
         }
 
         public override void Encode(Asn1Writer writer)
         {
             Asn1Writer content = new Asn1Writer();
-            for (int i = 0; i < Children._zNE(); i++)
+            for (int i = 0; i < Children.Size(); i++)
             {
                 // A child of another type aborts with code 222.
-                if (!(Children._ikd(i) is OtherPrimeInfo))
+                if (!(Children.Get(i) is OtherPrimeInfo))
                 {
                     throw new EngineException(222, "Type validation error in OtherPrimeInfos.");
                 }
-                ((OtherPrimeInfo)Children._ikd(i)).Encode(content);
+                ((OtherPrimeInfo)Children.Get(i)).Encode(content);
             }
 
-            content._sJd(_Def);
-            writer._7cD(content._JwB());
+            content.WrapInTag(Tag);
+            writer.Write(content.ToArray());
         }
 
         protected internal override Asn1Element CreateChild()

@@ -7,22 +7,22 @@ namespace Ibe200.Database
     {
         public PrivateKeyAttributes() : base()
         {
-            _Def = 48;
+            Tag = 48;
         }
         public override void Encode(Asn1Writer writer)
         {
             Asn1Writer content = new Asn1Writer();
-            for (int i = 0; i < Children._zNE(); i++)
+            for (int i = 0; i < Children.Size(); i++)
             {
                 // A non-Attribute child aborts the whole encode with code 222.
-                if (!(Children._ikd(i) is Attribute))
+                if (!(Children.Get(i) is Attribute))
                 {
                     throw new EngineException(222, "Type validation error in PrivateKeyAttributes.");
                 }
-                ((Attribute)Children._ikd(i)).Encode(content);
+                ((Attribute)Children.Get(i)).Encode(content);
             }
-            content._sJd(_Def);
-            writer._7cD(content._JwB());
+            content.WrapInTag(Tag);
+            writer.Write(content.ToArray());
         }
         protected internal override Asn1Element CreateChild()
         {

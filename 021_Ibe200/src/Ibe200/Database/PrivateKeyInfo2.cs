@@ -32,10 +32,10 @@ namespace Ibe200.Database
 
         public PrivateKeyInfo2() : base()
         {
-            _Def = 48;
+            Tag = 48;
             // Attributes stay absent unless decoding finds the [0] tag or a caller enables them.
-            Attributes._fuD(false);
-            Attributes._Def = 160;
+            Attributes.SetPresent(false);
+            Attributes.Tag = 160;
         }
 
         public override void Encode(Asn1Writer writer)
@@ -45,36 +45,36 @@ namespace Ibe200.Database
             Algorithm.Encode(content);
             PrivateKey.Encode(content);
 
-            if (Attributes._G9())
+            if (Attributes.IsPresent())
             {
                 // [0]
-                Attributes._TZE(160);
+                Attributes.SetTag(160);
                 Attributes.Encode(content);
             }
             // Written last, after the attributes, matching where they were found.
-            if (TrailingData != null) { content._z7B(TrailingData); }
+            if (TrailingData != null) { content.WriteRaw(TrailingData); }
 
-            content._sJd(_Def);
-            writer._7cD(content._JwB());
+            content.WrapInTag(Tag);
+            writer.Write(content.ToArray());
         }
 
         protected internal override int DecodeContent(byte[] data, int offset)
         {
             // Content end, fixed before any field advances the offset.
-            int end = offset + _nHD;
+            int end = offset + ContentLength;
             offset = Version.ReadFrom(data, offset);
-            if (!Version._BOc) { return offset; }
+            if (!Version.IsDecoded) { return offset; }
 
             offset = Algorithm.ReadFrom(data, offset);
-            if (!Algorithm._BOc) { return offset; }
+            if (!Algorithm.IsDecoded) { return offset; }
 
             offset = PrivateKey.ReadFrom(data, offset);
-            if (!PrivateKey._BOc) { return offset; }
+            if (!PrivateKey.IsDecoded) { return offset; }
 
             // If the key octets end the content, the attributes are not probed.
             if (offset == end)
             {
-                offset = _RfE(data, offset);
+                offset = ReadEnd(data, offset);
                 return offset;
             }
 
@@ -84,7 +84,7 @@ namespace Ibe200.Database
                 if (offset >= data.Length) { return offset; }
                 CheckAttributes(data, offset);
             }
-            if (Attributes._G9())
+            if (Attributes.IsPresent())
             {
                 offset = Attributes.ReadFrom(data, offset);
             }
@@ -93,11 +93,11 @@ namespace Ibe200.Database
             if ((offset < end) && (end <= data.Length))
             {
                 // Get the undecodable remainder
-                TrailingData = StringUtil._UGD(data, offset, end - offset);
+                TrailingData = StringUtil.CopyRange(data, offset, end - offset);
                 offset = end;
             }
 
-            offset = _RfE(data, offset);
+            offset = ReadEnd(data, offset);
             return offset;
         }
 
@@ -105,9 +105,9 @@ namespace Ibe200.Database
         {
             // 0xA0 marks the attributes. Any other tag leaves them absent and falls into trailing
             // data.
-            if (_xTD(data, offset) == 160)
+            if (PeekTag(data, offset) == 160)
             {
-                Attributes._fuD(true);
+                Attributes.SetPresent(true);
             }
             attributesChecked = true;
 

@@ -35,7 +35,7 @@ namespace Ibe200.Database
 
         public RsaPrivateKey() : base()
         {
-            _Def = 48;
+            Tag = 48;
         }
 
         public override void Encode(Asn1Writer writer)
@@ -53,45 +53,45 @@ namespace Ibe200.Database
             Exponent1.Encode(content);
             Exponent2.Encode(content);
             Coefficient.Encode(content);
-            if (OtherPrimes._G9())
+            if (OtherPrimes.IsPresent())
             {
-                OtherPrimes._TZE(160);
+                OtherPrimes.SetTag(160);
                 OtherPrimes.Encode(content);
             }
 
-            content._sJd(_Def);
-            writer._7cD(content._JwB());
+            content.WrapInTag(Tag);
+            writer.Write(content.ToArray());
         }
 
         protected internal override int DecodeContent(byte[] data, int offset)
         {
             // Each field stops the decode on failure and returns the offset reached so far.
             offset = Version.ReadFrom(data, offset);
-            if (!Version._BOc) { return offset; }
+            if (!Version.IsDecoded) { return offset; }
 
             offset = Modulus.ReadFrom(data, offset);
-            if (!Modulus._BOc) { return offset; }
+            if (!Modulus.IsDecoded) { return offset; }
 
             offset = PublicExponent.ReadFrom(data, offset);
-            if (!PublicExponent._BOc) { return offset; }
+            if (!PublicExponent.IsDecoded) { return offset; }
 
             offset = PrivateExponent.ReadFrom(data, offset);
-            if (!PrivateExponent._BOc) { return offset; }
+            if (!PrivateExponent.IsDecoded) { return offset; }
 
             offset = Prime1.ReadFrom(data, offset);
-            if (!Prime1._BOc) { return offset; }
+            if (!Prime1.IsDecoded) { return offset; }
 
             offset = Prime2.ReadFrom(data, offset);
-            if (!Prime2._BOc) { return offset; }
+            if (!Prime2.IsDecoded) { return offset; }
 
             offset = Exponent1.ReadFrom(data, offset);
-            if (!Exponent1._BOc) { return offset; }
+            if (!Exponent1.IsDecoded) { return offset; }
 
             offset = Exponent2.ReadFrom(data, offset);
-            if (!Exponent2._BOc) { return offset; }
+            if (!Exponent2.IsDecoded) { return offset; }
 
             offset = Coefficient.ReadFrom(data, offset);
-            if (!Coefficient._BOc) { return offset; }
+            if (!Coefficient.IsDecoded) { return offset; }
 
             // The optional otherPrimeInfos is present
             // only if the next tag is a SEQUENCE
@@ -99,24 +99,24 @@ namespace Ibe200.Database
             {
                 // At the end of the buffer there are no other primes, so the element is closed
                 // normally.
-                if (offset >= data.Length) { return _RfE(data, offset); }
+                if (offset >= data.Length) { return ReadEnd(data, offset); }
                 CheckOtherPrimes(data, offset);
             }
 
-            if (OtherPrimes._G9())
+            if (OtherPrimes.IsPresent())
             {
                 offset = OtherPrimes.ReadFrom(data, offset);
             }
-            offset = _RfE(data, offset);
+            offset = ReadEnd(data, offset);
             return offset;
         }
 
         private void CheckOtherPrimes(byte[] data, int offset)
         {
             // Only a SEQUENCE tag (0x30) marks the other-primes list present.
-            if (_xTD(data, offset) == 48)
+            if (PeekTag(data, offset) == 48)
             {
-                OtherPrimes._fuD(true);
+                OtherPrimes.SetPresent(true);
             }
             // Set so that the probe runs once per instance.
             otherPrimesChecked = true;

@@ -11,7 +11,7 @@ namespace Ibe200.Database
 
         public RsaPublicKey() : base()
         {
-            _Def = 48;
+            Tag = 48;
         }
         public override void Encode(Asn1Writer writer)
         {
@@ -20,20 +20,20 @@ namespace Ibe200.Database
             Modulus.Encode(content);
             PublicExponent.Encode(content);
 
-            content._sJd(_Def);
-            writer._7cD(content._JwB());
+            content.WrapInTag(Tag);
+            writer.Write(content.ToArray());
         }
 
         protected internal override int DecodeContent(byte[] data, int offset)
         {
             // Both fields are required. A failure returns the offset reached so far.
             offset = Modulus.ReadFrom(data, offset);
-            if (!Modulus._BOc) { return offset; }
+            if (!Modulus.IsDecoded) { return offset; }
 
             offset = PublicExponent.ReadFrom(data, offset);
-            if (!PublicExponent._BOc) { return offset; }
+            if (!PublicExponent.IsDecoded) { return offset; }
 
-            offset = _RfE(data, offset);
+            offset = ReadEnd(data, offset);
             return offset;
         }
     }

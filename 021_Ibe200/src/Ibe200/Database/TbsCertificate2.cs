@@ -17,9 +17,9 @@ namespace Ibe200.Database
 
         public TbsCertificate2() : base()
         {
-            _Def = 48;
+            Tag = 48;
             // The set is tagged as context [0] constructed (0xA0) instead of SET.
-            Extensions._Def = 160;
+            Extensions.Tag = 160;
         }
 
         public override void Encode(Asn1Writer writer)
@@ -33,26 +33,26 @@ namespace Ibe200.Database
             // Always written, unlike the optional attributes in PrivateKeyInfo2.
             Extensions.Encode(content);
 
-            content._sJd(_Def);
-            writer._7cD(content._JwB());
+            content.WrapInTag(Tag);
+            writer.Write(content.ToArray());
 
         }
         protected internal override int DecodeContent(byte[] data, int offset)
         {
             offset = Version.ReadFrom(data, offset);
-            if (!Version._BOc) { return offset; }
+            if (!Version.IsDecoded) { return offset; }
 
             offset = AlgorithmId.ReadFrom(data, offset);
-            if (!AlgorithmId._BOc) { return offset; }
+            if (!AlgorithmId.IsDecoded) { return offset; }
 
             offset = Issuer.ReadFrom(data, offset);
-            if (!Issuer._BOc) { return offset; }
+            if (!Issuer.IsDecoded) { return offset; }
 
             // Required here. If it is absent, the decode fails at this point.
             offset = Extensions.ReadFrom(data, offset);
-            if (!Extensions._BOc) { return offset; }
+            if (!Extensions.IsDecoded) { return offset; }
 
-            offset = _RfE(data, offset);
+            offset = ReadEnd(data, offset);
             return offset;
         }
     }

@@ -29,12 +29,12 @@ namespace Ibe200.Database
 
 		public int GetCertificateCount()
 		{
-			return this.certificates.GetCount();
+			return this.certificates.Size();
 		}
 
 		public CertificateHandle GetCertificate(int index)
 		{
-			return (CertificateHandle)this.certificates.GetItem(index);
+			return (CertificateHandle)this.certificates.Get(index);
 		}
 
 		public void AddCertificate(CertificateHandle certificate)

@@ -55,12 +55,12 @@ namespace Ibe200.Database
 
 		public int GetServiceCount()
 		{
-			return this.services.GetCount();
+			return this.services.Size();
 		}
 
 		public TrustService GetService(int index)
 		{
-			return (TrustService)this.services.GetItem(index);
+			return (TrustService)this.services.Get(index);
 		}
 
 		public void AddService(TrustService service)

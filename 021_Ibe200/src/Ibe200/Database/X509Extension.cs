@@ -20,9 +20,9 @@ namespace Ibe200.Database
 
         public X509Extension() : base()
         {
-            _Def = 48;
+            Tag = 48;
             // The critical element expects tag 1 (BOOLEAN) when it is read back.
-            Critical._TZE(1);
+            Critical.SetTag(1);
         }
         public override void Encode(Asn1Writer writer)
         {
@@ -31,22 +31,22 @@ namespace Ibe200.Database
 
             // Written only when CheckCritical or a caller flagged it present. An absent flag means
             // FALSE, so leaving it out keeps the DER default.
-            if (Critical._G9())
+            if (Critical.IsPresent())
             {
                 Critical.Encode(content);
             }
 
             // OCTET STRING
             ExtensionValue.Encode(content);
-            content._sJd(_Def);
-            writer._7cD(content._JwB());
+            content.WrapInTag(Tag);
+            writer.Write(content.ToArray());
         }
 
         protected internal override int DecodeContent(byte[] data, int offset)
         {
             // Extension fields must be read in order: OID, optional BOOLEAN, OCTET STRING.
             offset = ExtensionId.ReadFrom(data, offset);
-            if (!ExtensionId._BOc) { return offset; }
+            if (!ExtensionId.IsDecoded) { return offset; }
             // The optional, default FALSE BOOLEAN is present
             // only if the next tag is a BOOLEAN
             if (!criticalChecked)
@@ -57,15 +57,15 @@ namespace Ibe200.Database
                 CheckCritical(data, offset);
             }
 
-            if (Critical._G9())
+            if (Critical.IsPresent())
             {
                 offset = Critical.ReadFrom(data, offset);
             }
             // OCTET STRING
             offset = ExtensionValue.ReadFrom(data, offset);
-            if (!ExtensionValue._BOc) { return offset; }
+            if (!ExtensionValue.IsDecoded) { return offset; }
             // Every field decode path ends in this call, with the offset after the last field.
-            offset = _RfE(data, offset);
+            offset = ReadEnd(data, offset);
             return offset;
         }
 
@@ -73,13 +73,13 @@ namespace Ibe200.Database
         {
             // Only a BOOLEAN tag (1) at this position marks the flag present. Any other tag means
             // the value follows directly.
-            if (_xTD(data, offset) == 1)
+            if (PeekTag(data, offset) == 1)
             {
-                Critical._fuD(true);
+                Critical.SetPresent(true);
             }
             else
             {
-                Critical._fuD(false);
+                Critical.SetPresent(false);
             }
             // Set so that a repeated decode on the same instance does not probe again.
             criticalChecked = true;

@@ -7,23 +7,23 @@ namespace Ibe200.Database
     {
         public X509ExtensionCollection() : base()
         {
-            _Def = 48;
+            Tag = 48;
         }
         public override void Encode(Asn1Writer writer)
         {
             Asn1Writer content = new Asn1Writer();
-            for (int i = 0; i < Children._zNE(); i++)
+            for (int i = 0; i < Children.Size(); i++)
             {
                 // Any child of another type aborts the whole encode with code 222, so nothing
                 // partial is written.
-                if (!(Children._ikd(i) is X509Extension))
+                if (!(Children.Get(i) is X509Extension))
                 {
                     throw new EngineException(222, "Type validation error in Extensions.");
                 }
-                ((X509Extension)Children._ikd(i)).Encode(content);
+                ((X509Extension)Children.Get(i)).Encode(content);
             }
-            content._sJd(_Def);
-            writer._7cD(content._JwB());
+            content.WrapInTag(Tag);
+            writer.Write(content.ToArray());
         }
         protected internal override Asn1Element CreateChild()
         {

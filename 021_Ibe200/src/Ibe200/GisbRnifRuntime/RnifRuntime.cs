@@ -130,57 +130,6 @@ namespace Ibe200.Database
 		}
 	}
 
-	/// <summary>Reads a stream with every bare LF (one without a CR before it) made CR LF.</summary>
-	internal class CrLfStream : StreamHelper
-	{
-		private readonly StreamHelper source;
-		private int last = -1;
-		private bool pendingLf;
-
-		public CrLfStream(StreamHelper source)
-		{
-			this.source = source;
-		}
-
-		public override int ReadByte()
-		{
-			if (pendingLf)
-			{
-				pendingLf = false;
-				last = '\n';
-				return '\n';
-			}
-			int b = source.ReadByte();
-			if (b == '\n' && last != '\r')
-			{
-				pendingLf = true;
-				last = '\r';
-				return '\r';
-			}
-			last = b;
-			return b;
-		}
-
-		public override int Read(byte[] buffer, int offset, int count)
-		{
-			int n = 0;
-			while (n < count)
-			{
-				int b = ReadByte();
-				if (b < 0)
-				{
-					break;
-				}
-				buffer[offset + n++] = (byte)b;
-			}
-			return n == 0 && count > 0 ? -1 : n;
-		}
-
-		public override void Close()
-		{
-			source.Close();
-		}
-	}
 
 	partial class ContentTypeParser
 	{

@@ -610,7 +610,7 @@ namespace nsoftware.IPWorksEDI{
 		/// the result depends on the Charset set on this instance before the event is raised.
 		/// </summary>
 		public string Data { 
-			get{ return TextConverter.ConvertToString(DataB, Charset); }
+			get{ return TextConverter.BytesToString(DataB, Charset); }
 		}
 	
 		// Contains the unique identifying number corresponding to a command. 
@@ -669,7 +669,7 @@ namespace nsoftware.IPWorksEDI{
 		/// repeated reads repeat the conversion.
 		/// </summary>
 		public string CertEncoded { 
-			get{ return TextConverter.ConvertToString(CertEncodedB, Charset); }
+			get{ return TextConverter.BytesToString(CertEncodedB, Charset); }
 		}
 	
 		// The subject of the certificate used for client authentication.
@@ -933,7 +933,7 @@ namespace nsoftware.IPWorksEDI{
 		/// string may not round-trip back to the same bytes.
 		/// </summary>
 		public string Text { 
-			get{ return TextConverter.ConvertToString(TextB, Charset); }
+			get{ return TextConverter.BytesToString(TextB, Charset); }
 		}
 	}
 	
