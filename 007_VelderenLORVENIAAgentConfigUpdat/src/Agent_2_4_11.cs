@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Xml.Linq;
 using Velderen.LORVENIA.CommonConfigUpdater;
 
@@ -81,10 +80,8 @@ namespace Velderen.LORVENIA.AgentConfigUpdater
             }
 
             // These keys are created with an empty value; a value already set is kept.
-            if (!appSettings2.Elements("add").Any(x => (string)x.Attribute("key") == "ListenerTempFolder"))
-                Helper.CreateOrUpdateKeyValueSection(appSettings2, "ListenerTempFolder", "");
-            if (!appSettings2.Elements("add").Any(x => (string)x.Attribute("key") == "DeleteOldFilesAction_Override_OlderThan_InDays"))
-                Helper.CreateOrUpdateKeyValueSection(appSettings2, "DeleteOldFilesAction_Override_OlderThan_InDays", "");
+            Helper.CreateIfNotExistsKeyValueSection(appSettings2, "ListenerTempFolder", "");
+            Helper.CreateIfNotExistsKeyValueSection(appSettings2, "DeleteOldFilesAction_Override_OlderThan_InDays", "");
 
             return xDoc;
         }

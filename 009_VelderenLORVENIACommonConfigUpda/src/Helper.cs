@@ -63,6 +63,21 @@ namespace Velderen.LORVENIA.CommonConfigUpdater
                 nodeKeyValue.SetAttributeValue("value", value);
             }
         }
+
+        /// <summary>
+        /// Unlike CreateOrUpdateKeyValueSection, an existing value is never changed.
+        /// </summary>
+        public static void CreateIfNotExistsKeyValueSection(XElement parentNode, string key, string value)
+        {
+            XElement nodeKeyValue = parentNode.Elements("add").Where(x => x.Attribute("key").Value == key).FirstOrDefault();
+            if (nodeKeyValue == null)
+            {
+                XElement newNode = new XElement("add");
+                newNode.SetAttributeValue("key", key);
+                newNode.SetAttributeValue("value", value);
+                parentNode.Add(newNode);
+            }
+        }
         #endregion --------------------------------------------------------------------------------------------------------
 
         #region -	Applicatio section ------------------------------------------------------------------------------------

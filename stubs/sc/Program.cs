@@ -1,11 +1,10 @@
 // Stand-in for the Windows service control manager and its command-line tool sc.exe, which can't be
 // had off Windows. It keeps the installed services in an XML state file (SC_STATE_FILE, default
 // sc-services.xml beside sc.exe) and answers the sub-commands that the agent manager and the
-// configuration updaters run: create, config, description, failure, delete, start, stop, query, qc,
-// qfailure, qdescription and getdisplayname. Output lines end in CRLF and errors use sc's
-// "[SC] <Call> FAILED <code>:" shape with the Win32 error code as exit code (off Windows a caller
-// sees only its low 8 bits, e.g. 1060 as 36). start and stop only change the recorded state; no
-// process is launched.
+// configuration updaters run: create, config, description, failure, delete, qfailure, qdescription
+// and getdisplayname. Output lines end in CRLF and errors use sc's "[SC] <Call> FAILED <code>:" shape
+// with the Win32 error code as exit code (off Windows a caller sees only its low 8 bits, e.g. 1060
+// as 36).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,32 +18,18 @@ namespace ScStandIn
     static class Program
     {
         const int ErrorInvalidParameter = 87;
-        const int ErrorServiceAlreadyRunning = 1056;
-        const int ErrorServiceDisabled = 1058;
         const int ErrorServiceDoesNotExist = 1060;
-        const int ErrorServiceNotActive = 1062;
         const int ErrorServiceExists = 1073;
 
         static readonly Dictionary<int, string> Messages = new Dictionary<int, string>()
         {
             { ErrorInvalidParameter, "The parameter is incorrect." },
-            { ErrorServiceAlreadyRunning, "An instance of the service is already running." },
-            { ErrorServiceDisabled, "The service cannot be started, either because it is disabled or because it has no enabled devices associated with it." },
             { ErrorServiceDoesNotExist, "The specified service does not exist as an installed service." },
-            { ErrorServiceNotActive, "The service has not been started." },
             { ErrorServiceExists, "The specified service already exists." }
         };
 
-        // sc's start= words and the START_TYPE numbers/names that qc prints.
-        static readonly string[][] StartTypes =
-        {
-            new[] { "boot", "0", "BOOT_START" },
-            new[] { "system", "1", "SYSTEM_START" },
-            new[] { "auto", "2", "AUTO_START" },
-            new[] { "delayed-auto", "2", "AUTO_START  (DELAYED)" },
-            new[] { "demand", "3", "DEMAND_START" },
-            new[] { "disabled", "4", "DISABLED" }
-        };
+        // sc's start= words.
+        static readonly string[] StartTypes = { "boot", "system", "auto", "delayed-auto", "demand", "disabled" };
 
         // sc's actions= words and the names that qfailure prints.
         static readonly Dictionary<string, string> ActionNames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
@@ -105,30 +90,23 @@ namespace ScStandIn
 
         static int Run(XElement services, string[] args)
         {
-            string command = args.Length > 0 ? args[0].ToLowerInvariant() : string.Empty;
-            if (command == "query" && args.Length == 1)
-                return QueryAll(services);
             if (args.Length < 2)
                 return Usage();
 
+            string command = args[0].ToLowerInvariant();
             string name = args[1];
             XElement service = services.Elements("Service").FirstOrDefault(s => string.Equals((string)s.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase));
             Dictionary<string, string> options;
             if (!TryReadOptions(args, out options))
                 return Usage();
 
-            if (command == "create")
-                return Create(services, service, name, options);
             switch (command)
             {
+                case "create": return Create(services, service, name, options);
                 case "config": return Config(service, options);
                 case "description": return Description(service, args);
                 case "failure": return Failure(service, options);
                 case "delete": return Delete(service);
-                case "start": return Start(service);
-                case "stop": return Stop(service);
-                case "query": return Query(service);
-                case "qc": return QueryConfig(service);
                 case "qfailure": return QueryFailure(service);
                 case "qdescription": return QueryDescription(service);
                 case "getdisplayname": return GetDisplayName(service);
@@ -165,8 +143,7 @@ namespace ScStandIn
                 new XAttribute("Name", name),
                 new XAttribute("DisplayName", name),
                 new XAttribute("StartType", "demand"),
-                new XAttribute("StartName", "LocalSystem"),
-                new XAttribute("State", "STOPPED"));
+                new XAttribute("StartName", "LocalSystem"));
             if (!ApplyConfig(service, options))
                 return Fail("CreateService", ErrorInvalidParameter);
             services.Add(service);
@@ -198,7 +175,7 @@ namespace ScStandIn
                     case "password": break;
                     case "start":
                         string startType = option.Value.ToLowerInvariant();
-                        if (!StartTypes.Any(t => t[0] == startType))
+                        if (!StartTypes.Contains(startType))
                             return false;
                         service.SetAttributeValue("StartType", startType);
                         break;
@@ -236,8 +213,6 @@ namespace ScStandIn
                             return Fail("ChangeServiceConfig2", ErrorInvalidParameter);
                         failure.SetAttributeValue("Reset", number);
                         break;
-                    case "reboot": failure.SetAttributeValue("RebootMessage", option.Value); break;
-                    case "command": failure.SetAttributeValue("Command", option.Value); break;
                     case "actions":
                         string[] parts = option.Value.Split('/');
                         var actions = new List<XElement>();
@@ -269,85 +244,6 @@ namespace ScStandIn
             return Success("DeleteService");
         }
 
-        static int Start(XElement service)
-        {
-            if (service == null)
-                return Fail("OpenService", ErrorServiceDoesNotExist);
-            if ((string)service.Attribute("State") == "RUNNING")
-                return Fail("StartService", ErrorServiceAlreadyRunning);
-            if ((string)service.Attribute("StartType") == "disabled")
-                return Fail("StartService", ErrorServiceDisabled);
-            service.SetAttributeValue("State", "RUNNING");
-            WriteStatus(service);
-            return 0;
-        }
-
-        static int Stop(XElement service)
-        {
-            if (service == null)
-                return Fail("OpenService", ErrorServiceDoesNotExist);
-            if ((string)service.Attribute("State") != "RUNNING")
-                return Fail("ControlService", ErrorServiceNotActive);
-            service.SetAttributeValue("State", "STOPPED");
-            WriteStatus(service);
-            return 0;
-        }
-
-        static int Query(XElement service)
-        {
-            if (service == null)
-                return Fail("EnumQueryServicesStatus:OpenService", ErrorServiceDoesNotExist);
-            WriteStatus(service);
-            return 0;
-        }
-
-        /// <summary>
-        /// Without a name, sc query lists the running services.
-        /// </summary>
-        static int QueryAll(XElement services)
-        {
-            foreach (XElement service in services.Elements("Service").Where(s => (string)s.Attribute("State") == "RUNNING"))
-            {
-                WriteStatus(service);
-                Line("DISPLAY_NAME: " + (string)service.Attribute("DisplayName"), 0);
-            }
-            return 0;
-        }
-
-        static void WriteStatus(XElement service)
-        {
-            bool running = (string)service.Attribute("State") == "RUNNING";
-            Line("");
-            Line("SERVICE_NAME: " + (string)service.Attribute("Name"));
-            Line("TYPE               : 10  WIN32_OWN_PROCESS", 8);
-            Line("STATE              : " + (running ? "4  RUNNING" : "1  STOPPED"), 8);
-            Line(running ? "(STOPPABLE, NOT_PAUSABLE, ACCEPTS_SHUTDOWN)" : "(NOT_STOPPABLE, NOT_PAUSABLE, IGNORES_SHUTDOWN)", 32);
-            Line("WIN32_EXIT_CODE    : 0  (0x0)", 8);
-            Line("SERVICE_EXIT_CODE  : 0  (0x0)", 8);
-            Line("CHECKPOINT         : 0x0", 8);
-            Line("WAIT_HINT          : 0x0", 8);
-        }
-
-        static int QueryConfig(XElement service)
-        {
-            if (service == null)
-                return Fail("OpenService", ErrorServiceDoesNotExist);
-            string[] startType = StartTypes.First(t => t[0] == (string)service.Attribute("StartType"));
-            Line("[SC] QueryServiceConfig SUCCESS");
-            Line("");
-            Line("SERVICE_NAME: " + (string)service.Attribute("Name"));
-            Line("TYPE               : 10  WIN32_OWN_PROCESS", 8);
-            Line("START_TYPE         : " + startType[1] + "   " + startType[2], 8);
-            Line("ERROR_CONTROL      : 1   NORMAL", 8);
-            Line("BINARY_PATH_NAME   : " + (string)service.Attribute("BinaryPath"), 8);
-            Line("LOAD_ORDER_GROUP   : ", 8);
-            Line("TAG                : 0", 8);
-            Line("DISPLAY_NAME       : " + (string)service.Attribute("DisplayName"), 8);
-            Line("DEPENDENCIES       : ", 8);
-            Line("SERVICE_START_NAME : " + (string)service.Attribute("StartName"), 8);
-            return 0;
-        }
-
         static int QueryFailure(XElement service)
         {
             if (service == null)
@@ -357,8 +253,8 @@ namespace ScStandIn
             Line("");
             Line("SERVICE_NAME: " + (string)service.Attribute("Name"));
             Line("RESET_PERIOD (in seconds)    : " + (failure == null ? "0" : (string)failure.Attribute("Reset")), 8);
-            Line("REBOOT_MESSAGE               : " + (string)failure?.Attribute("RebootMessage"), 8);
-            Line("COMMAND_LINE                 : " + (string)failure?.Attribute("Command"), 8);
+            Line("REBOOT_MESSAGE               : ", 8);
+            Line("COMMAND_LINE                 : ", 8);
             bool first = true;
             foreach (XElement action in failure?.Elements("Action") ?? Enumerable.Empty<XElement>())
             {

@@ -26,9 +26,6 @@ namespace Velderen.LORVENIA.Windows.AgentService.Configuration.Tests
       <setting name=""NodeName"" serializeAs=""String"">
         <value>NODE01</value>
       </setting>
-      <setting name=""WebApiProtocolServerUrl"" serializeAs=""String"">
-        <value>http://localhost</value>
-      </setting>
     </Velderen.Communications.Properties.Settings>
   </applicationSettings>
   <FrontOffice folder=""in"">

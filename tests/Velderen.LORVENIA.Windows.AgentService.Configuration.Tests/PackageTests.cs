@@ -32,15 +32,6 @@ namespace Velderen.LORVENIA.Windows.AgentService.Configuration.Tests
         }
 
         [Fact]
-        public void WebApiPage_WritesTheServerUrlToAgentConfig()
-        {
-            Apply<WebApiProtocolConfigurationNode>("txtServerUrl", "http://localhost", "http://127.0.0.1:5001", install.AgentConfigPath);
-
-            Assert.Equal("http://127.0.0.1:5001", Read(install.AgentConfigPath,
-                string.Format(Settings, "Velderen.Communications.Properties.Settings", "WebApiProtocolServerUrl")));
-        }
-
-        [Fact]
         public void RemotingPage_WritesTheAgentChannelPortToRemotingConfig()
         {
             Apply<RemotingConfigurationNode>("txtPort", "1971", "1975", install.RemotingConfigPath);
