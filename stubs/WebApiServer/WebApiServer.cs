@@ -21,6 +21,7 @@ using System.Threading;
 using System.Web;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
+using Velderen.Common.Helpers;
 using Velderen.Communications.DirectoryWS;
 
 namespace Velderen.Stubs.WebApiServer
@@ -299,8 +300,7 @@ namespace Velderen.Stubs.WebApiServer
                     file.Content = null;
                     file.Node = node;
                     file.Guid = System.Guid.NewGuid().ToString();
-                    using (SHA256 sha = SHA256.Create())
-                        file.Sha256 = string.Concat(sha.ComputeHash(content).Select(b => b.ToString("x2")));
+                    file.Sha256 = HashHelper.SHA256CheckSum(content);
                     file.LocalPath = Path.Combine(System.IO.Directory.CreateDirectory(Path.Combine(_store, "rest")).FullName, file.Guid + ".dat");
                     File.WriteAllBytes(file.LocalPath, content);
                     _restFiles.Add(file);
@@ -350,10 +350,8 @@ namespace Velderen.Stubs.WebApiServer
             byte[] content = parts["Body"].ReadAsByteArrayAsync().Result;
 
             string hash = field("FileHash");
-            if (!string.IsNullOrEmpty(hash))
-                using (SHA256 sha = SHA256.Create())
-                    if (!string.Equals(hash, string.Concat(sha.ComputeHash(content).Select(b => b.ToString("x2"))), StringComparison.OrdinalIgnoreCase))
-                        return Error(400, "file hash mismatch", out status);
+            if (!string.IsNullOrEmpty(hash) && !string.Equals(hash, HashHelper.SHA256CheckSum(content), StringComparison.OrdinalIgnoreCase))
+                return Error(400, "file hash mismatch", out status);
 
             DtoNode recipient = _directory.GetNode(field("Recipient.NodeName"));
             DtoNode sender = _directory.GetNode(field("Sender"));

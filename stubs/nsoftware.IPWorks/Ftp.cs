@@ -21,11 +21,8 @@ namespace nsoftware.IPWorks
 
     public class FtpDirListEventArgs : EventArgs
     {
-        public string DirEntry { get; set; }
         public string FileName { get; set; }
         public bool IsDir { get; set; }
-        public long FileSize { get; set; }
-        public string FileTime { get; set; }
     }
 
     public class FtpSSLServerAuthenticationEventArgs : EventArgs
@@ -119,11 +116,11 @@ namespace nsoftware.IPWorks
             Run(() => _client.SetWorkingDirectory(path));
         }
 
-        public void ListDirectory() { List(false); }
+        public void ListDirectory() { List(); }
 
-        public void ListDirectoryLong() { List(true); }
+        public void ListDirectoryLong() { List(); }
 
-        private void List(bool longFormat)
+        private void List()
         {
             string mask = string.IsNullOrEmpty(RemoteFile) ? "*" : RemoteFile;
             string dir = Path.GetDirectoryName(mask.Replace('\\', '/'))?.Replace('\\', '/');
@@ -134,14 +131,7 @@ namespace nsoftware.IPWorks
             {
                 if (_applyMaskLocally && !re.IsMatch(item.Name)) continue;
                 if (OnDirList != null)
-                    OnDirList(this, new FtpDirListEventArgs
-                    {
-                        DirEntry = longFormat ? item.Input : item.Name,
-                        FileName = item.Name,
-                        IsDir = item.Type == FtpObjectType.Directory,
-                        FileSize = item.Size,
-                        FileTime = item.Modified.ToString("s")
-                    });
+                    OnDirList(this, new FtpDirListEventArgs { FileName = item.Name, IsDir = item.Type == FtpObjectType.Directory });
             }
         }
 

@@ -19,10 +19,8 @@ namespace nsoftware.IPWorksSFTP
 
     public class SftpDirListEventArgs : EventArgs
     {
-        public string DirEntry { get; set; }
         public string FileName { get; set; }
         public bool IsDir { get; set; }
-        public long FileSize { get; set; }
     }
 
     /// <summary>
@@ -33,7 +31,6 @@ namespace nsoftware.IPWorksSFTP
     {
         public bool Accept { get; set; }
         public string Fingerprint { get; set; }
-        public string KeyAlgorithm { get; set; }
     }
 
     public class SftpSSHStatusEventArgs : EventArgs
@@ -75,8 +72,7 @@ namespace nsoftware.IPWorksSFTP
                 SftpSSHServerAuthenticationEventArgs args = new SftpSSHServerAuthenticationEventArgs
                 {
                     Accept = true,
-                    Fingerprint = string.Join(":", e.FingerPrint.Select(b => b.ToString("x2"))),
-                    KeyAlgorithm = e.HostKeyName
+                    Fingerprint = string.Join(":", e.FingerPrint.Select(b => b.ToString("x2")))
                 };
                 if (OnSSHServerAuthentication != null) OnSSHServerAuthentication(this, args);
                 e.CanTrust = args.Accept;
@@ -114,7 +110,7 @@ namespace nsoftware.IPWorksSFTP
             {
                 if (entry.Name == "." || entry.Name == ".." || !re.IsMatch(entry.Name)) continue;
                 if (OnDirList != null)
-                    OnDirList(this, new SftpDirListEventArgs { DirEntry = entry.FullName, FileName = entry.Name, IsDir = entry.IsDirectory, FileSize = entry.Length });
+                    OnDirList(this, new SftpDirListEventArgs { FileName = entry.Name, IsDir = entry.IsDirectory });
             }
         }
 

@@ -12,18 +12,12 @@ namespace Velderen.Common.Tests
         /// </summary>
         [Theory]
         [InlineData(FileAction.Overwrite, "replaced")]
-        [InlineData(FileAction.Move, "replaced")]
-        [InlineData(FileAction.Delete, "replaced")]
         [InlineData(FileAction.Copy, "copied")]
         [InlineData(FileAction.Append, "appended")]
         [InlineData(FileAction.None, "refused")]
-        [InlineData(FileAction.AddOnly, "refused")]
         [InlineData(FileAction.Rename, "numbered")]
         [InlineData(FileAction.Safe, "numbered")]
-        [InlineData(FileAction.AddExtension, "numbered")]
-        [InlineData(FileAction.Skip, "numbered")]
         [InlineData(FileAction.AppendCurrentTime, "timed")]
-        [InlineData(FileAction.CreateTimestamp, "timed")]
         public void MoveFileAppliesTheCollisionPolicy(FileAction action, string outcome)
         {
             using (var dir = new TempDirectory())

@@ -239,7 +239,7 @@ namespace Velderen.Common.FileSystem
                 return destFileName;
             string timedFileName = Path.Combine(Path.GetDirectoryName(destFileName), Path.GetFileNameWithoutExtension(destFileName)
                 + "_" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + Path.GetExtension(destFileName));
-            return File.Exists(timedFileName) ? ComputeFileNameForRename(timedFileName) : timedFileName;
+            return ComputeFileNameForRename(timedFileName);
         }
 
         private static string WildcardToRegex(string pattern)

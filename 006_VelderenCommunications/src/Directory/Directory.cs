@@ -18,7 +18,6 @@ namespace Velderen.Communications.Directory
         public const string SectionName = "Directory";
 
         private static DirectoryProvider _provider = null;
-        private static DirectoryProviderCollection _providers = null;
         private static object _lock = new object();
 
         public static DirectoryProvider Provider
@@ -86,25 +85,17 @@ namespace Velderen.Communications.Directory
                 {
                     if (_provider == null)
                     {
-                        _providers = new DirectoryProviderCollection();
                         ProviderSection section = ConfigurationManager.GetSection(SectionName) as ProviderSection;
                         if (section == null)
                         {
                             WSDirectoryProvider ws = new WSDirectoryProvider();
                             ws.Initialize(null, new NameValueCollection());
-                            _providers.Add(ws);
                             _provider = ws;
                             return;
                         }
-                        // Created here and not through System.Web's ProvidersHelper, which on Mono
-                        // puts the web configuration system in place of the program's.
-                        foreach (ProviderSettings settings in section.Providers)
-                        {
-                            DirectoryProvider provider = (DirectoryProvider)Activator.CreateInstance(Type.GetType(settings.Type, true));
-                            provider.Initialize(settings.Name, new NameValueCollection(settings.Parameters));
-                            _providers.Add(provider);
-                        }
-                        _provider = _providers[section.DefaultProvider];
+                        DirectoryProviderCollection providers = new DirectoryProviderCollection();
+                        providers.Instantiate(section.Providers);
+                        _provider = providers[section.DefaultProvider];
                         if (_provider == null)
                             throw new ProviderException("Unable to load default DirectoryProvider");
                     }

@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Specialized;
 using System.Configuration;
 using System.Configuration.Provider;
 
@@ -14,7 +12,6 @@ namespace Velderen.TaskScheduler.Providers
 		public const string SectionName = "TaskService";
 
 		private static TaskServiceProvider provider;
-		private static TaskServiceProviderCollection providers;
 		private static object syncObject = new object();
 
 		public static TaskServiceProvider Provider
@@ -23,15 +20,6 @@ namespace Velderen.TaskScheduler.Providers
 			{
 				LoadProviders();
 				return provider;
-			}
-		}
-
-		public static TaskServiceProviderCollection Providers
-		{
-			get
-			{
-				LoadProviders();
-				return providers;
 			}
 		}
 
@@ -47,15 +35,8 @@ namespace Velderen.TaskScheduler.Providers
 						if (section == null)
 							throw new ProviderException("Missing " + SectionName + " configuration section");
 
-						TaskServiceProviderCollection loaded = new TaskServiceProviderCollection();
-						foreach (ProviderSettings settings in section.Providers)
-						{
-							TaskServiceProvider instance = (TaskServiceProvider)Activator.CreateInstance(Type.GetType(settings.Type, true));
-							instance.Initialize(settings.Name, new NameValueCollection(settings.Parameters));
-							loaded.Add(instance);
-						}
-
-						providers = loaded;
+						TaskServiceProviderCollection providers = new TaskServiceProviderCollection();
+						providers.Instantiate(section.Providers);
 						provider = providers[section.DefaultProvider];
 
 						if (provider == null)

@@ -2,6 +2,7 @@
 // only the members the repo calls.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Microsoft.Practices.EnterpriseLibrary.Caching
 {
@@ -87,16 +88,9 @@ namespace Microsoft.Practices.EnterpriseLibrary.Caching
             {
                 if (!items.TryGetValue(key, out item))
                     return false;
-                foreach (ICacheItemExpiration expiration in item.Expirations)
-                {
-                    if (expiration.HasExpired())
-                    {
-                        items.Remove(key);
-                        break;
-                    }
-                }
-                if (items.ContainsKey(key))
+                if (!item.Expirations.Any(expiration => expiration.HasExpired()))
                     return true;
+                items.Remove(key);
             }
             if (item.RefreshAction != null)
                 item.RefreshAction.Refresh(key, item.Value);
