@@ -2,9 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Ibe200.Database;
 using nsoftware.IPWorksEDI;
 using Xunit;
@@ -74,72 +72,23 @@ namespace Ibe200.Tests
 	/// An AS2 partner on 127.0.0.1: an HttpListener that hands each request's headers and body to an
 	/// As2receiver, lets it parse the message and make the receipt, and answers with that receipt.
 	/// </summary>
-	public sealed class As2Host : IDisposable
+	public sealed class As2Host : LoopbackHost
 	{
-		private readonly HttpListener listener = new HttpListener();
-		private readonly Thread thread;
 		private readonly Func<As2receiver> createReceiver;
-		public readonly string Url;
 		/// <summary>Changes the request body on its way to the receiver (a tampered message).</summary>
 		public Func<byte[], byte[]> Tamper = body => body;
-		public Exception LastError;
 		public string LastPayload;
 
-		public As2Host(Func<As2receiver> createReceiver)
+		public As2Host(Func<As2receiver> createReceiver) : base("/as2/")
 		{
 			this.createReceiver = createReceiver;
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			Url = "http://127.0.0.1:" + port + "/as2/";
-			listener.Prefixes.Add(Url);
-			listener.Start();
-			thread = new Thread(Serve) { IsBackground = true };
-			thread.Start();
 		}
 
-		private void Serve()
+		protected override void Handle(HttpListenerContext context)
 		{
-			while (listener.IsListening)
-			{
-				HttpListenerContext context;
-				try
-				{
-					context = listener.GetContext();
-				}
-				catch (Exception)
-				{
-					return;
-				}
-				try
-				{
-					Handle(context);
-				}
-				catch (Exception ex)
-				{
-					LastError = ex;
-					context.Response.StatusCode = 500;
-					byte[] text = Encoding.UTF8.GetBytes(ex.Message);
-					context.Response.OutputStream.Write(text, 0, text.Length);
-				}
-				context.Response.Close();
-			}
-		}
-
-		private void Handle(HttpListenerContext context)
-		{
-			StringBuilder headers = new StringBuilder();
-			foreach (string name in context.Request.Headers.AllKeys)
-			{
-				headers.Append(name).Append(": ").Append(context.Request.Headers[name]).Append("\r\n");
-			}
-			MemoryStream body = new MemoryStream();
-			context.Request.InputStream.CopyTo(body);
-
 			As2receiver receiver = createReceiver();
-			receiver.RequestHeadersString = headers.ToString();
-			receiver.RequestB = Tamper(body.ToArray());
+			receiver.RequestHeadersString = HeaderText(context.Request);
+			receiver.RequestB = Tamper(Body(context.Request));
 			try
 			{
 				receiver.ParseRequest();
@@ -171,12 +120,6 @@ namespace Ibe200.Tests
 			byte[] content = receipt.ContentB;
 			context.Response.ContentLength64 = content.Length;
 			context.Response.OutputStream.Write(content, 0, content.Length);
-		}
-
-		public void Dispose()
-		{
-			listener.Stop();
-			listener.Close();
 		}
 	}
 

@@ -1,9 +1,6 @@
 using System;
-using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using nsoftware.IPWorksEDI;
 using nsoftware.SynoVel;
 using Xunit;
@@ -15,68 +12,20 @@ namespace Ibe200.Tests
 	/// As4server, lets it parse the message (which makes the receipt), and answers with the
 	/// response the server writes (responseToString).
 	/// </summary>
-	public sealed class As4Host : IDisposable
+	public sealed class As4Host : LoopbackHost
 	{
-		private readonly HttpListener listener = new HttpListener();
-		private readonly Thread thread;
-		public readonly string Url;
-		public Exception LastError;
 		public string LastPayload;
 		public string LastFrom;
 
-		public As4Host()
+		public As4Host() : base("/as4/")
 		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			Url = "http://127.0.0.1:" + port + "/as4/";
-			listener.Prefixes.Add(Url);
-			listener.Start();
-			thread = new Thread(Serve) { IsBackground = true };
-			thread.Start();
 		}
 
-		private void Serve()
+		protected override void Handle(HttpListenerContext context)
 		{
-			while (listener.IsListening)
-			{
-				HttpListenerContext context;
-				try
-				{
-					context = listener.GetContext();
-				}
-				catch (Exception)
-				{
-					return;
-				}
-				try
-				{
-					Handle(context);
-				}
-				catch (Exception ex)
-				{
-					LastError = ex;
-					context.Response.StatusCode = 500;
-					byte[] text = Encoding.UTF8.GetBytes(ex.Message);
-					context.Response.OutputStream.Write(text, 0, text.Length);
-				}
-				context.Response.Close();
-			}
-		}
-
-		private void Handle(HttpListenerContext context)
-		{
-			StringBuilder headers = new StringBuilder();
-			foreach (string name in context.Request.Headers.AllKeys)
-			{
-				headers.Append(name).Append(": ").Append(context.Request.Headers[name]).Append("\r\n");
-			}
-			MemoryStream body = new MemoryStream();
-			context.Request.InputStream.CopyTo(body);
 			As4server server = new As4server();
-			server.RequestHeadersString = headers.ToString();
-			server.RequestB = body.ToArray();
+			server.RequestHeadersString = HeaderText(context.Request);
+			server.RequestB = Body(context.Request);
 			server.Config("responseToString=true");
 			server.ParseRequest();
 			LastPayload = Encoding.UTF8.GetString(server.EDIData[0].Data);
@@ -90,11 +39,6 @@ namespace Ibe200.Tests
 			byte[] response = Encoding.UTF8.GetBytes(server.Config("responseBody"));
 			context.Response.ContentLength64 = response.Length;
 			context.Response.OutputStream.Write(response, 0, response.Length);
-		}
-
-		public void Dispose()
-		{
-			listener.Close();
 		}
 	}
 

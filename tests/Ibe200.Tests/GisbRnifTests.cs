@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Microsoft.AspNetCore.Http;
 using nsoftware.IPWorksEDI;
 using Xunit;
@@ -15,84 +13,44 @@ namespace Ibe200.Tests
 	/// HttpContext (DefaultHttpContext), hands it to a receiver component and sends back what the
 	/// receiver wrote to the context's response.
 	/// </summary>
-	public sealed class ReceiverHost : IDisposable
+	public sealed class ReceiverHost : LoopbackHost
 	{
-		private readonly HttpListener listener = new HttpListener();
-		private readonly Thread thread;
 		private readonly Action<HttpContext> handle;
-		public readonly string Url;
-		public Exception LastError;
 
-		public ReceiverHost(Action<HttpContext> handle)
+		public ReceiverHost(Action<HttpContext> handle) : base("/edi/")
 		{
 			this.handle = handle;
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			Url = "http://127.0.0.1:" + port + "/edi/";
-			listener.Prefixes.Add(Url);
-			listener.Start();
-			thread = new Thread(Serve) { IsBackground = true };
-			thread.Start();
 		}
 
-		private void Serve()
+		protected override void Handle(HttpListenerContext context)
 		{
-			while (listener.IsListening)
+			DefaultHttpContext web = new DefaultHttpContext();
+			foreach (string name in context.Request.Headers.AllKeys)
 			{
-				HttpListenerContext context;
-				try
-				{
-					context = listener.GetContext();
-				}
-				catch (Exception)
-				{
-					return;
-				}
-				DefaultHttpContext web = new DefaultHttpContext();
-				foreach (string name in context.Request.Headers.AllKeys)
-				{
-					web.Request.Headers[name] = context.Request.Headers[name];
-				}
-				MemoryStream body = new MemoryStream();
-				context.Request.InputStream.CopyTo(body);
-				body.Position = 0;
-				web.Request.Method = context.Request.HttpMethod;
-				web.Request.Body = body;
-				MemoryStream answer = new MemoryStream();
-				web.Response.Body = answer;
-				try
-				{
-					handle(web);
-					context.Response.StatusCode = web.Response.StatusCode;
-					foreach (var header in web.Response.Headers)
-					{
-						if (header.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
-						{
-							context.Response.ContentType = header.Value;
-						}
-						else if (!header.Key.Equals("Content-Length", StringComparison.OrdinalIgnoreCase))
-						{
-							context.Response.Headers.Add(header.Key, header.Value);
-						}
-					}
-					context.Response.ContentLength64 = answer.Length;
-					answer.WriteTo(context.Response.OutputStream);
-				}
-				catch (Exception ex)
-				{
-					LastError = ex;
-					context.Response.StatusCode = 500;
-				}
-				context.Response.Close();
+				web.Request.Headers[name] = context.Request.Headers[name];
 			}
-		}
-
-		public void Dispose()
-		{
-			listener.Stop();
-			listener.Close();
+			MemoryStream body = new MemoryStream();
+			context.Request.InputStream.CopyTo(body);
+			body.Position = 0;
+			web.Request.Method = context.Request.HttpMethod;
+			web.Request.Body = body;
+			MemoryStream answer = new MemoryStream();
+			web.Response.Body = answer;
+			handle(web);
+			context.Response.StatusCode = web.Response.StatusCode;
+			foreach (var header in web.Response.Headers)
+			{
+				if (header.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
+				{
+					context.Response.ContentType = header.Value;
+				}
+				else if (!header.Key.Equals("Content-Length", StringComparison.OrdinalIgnoreCase))
+				{
+					context.Response.Headers.Add(header.Key, header.Value);
+				}
+			}
+			context.Response.ContentLength64 = answer.Length;
+			answer.WriteTo(context.Response.OutputStream);
 		}
 	}
 

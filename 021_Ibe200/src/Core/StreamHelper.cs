@@ -74,9 +74,15 @@ namespace Core
 			return Read(buffer, 0, buffer.Length);
 		}
 
+		/// <summary>The next byte, or -1 at the end; a subclass without a stream reads it through Read.</summary>
 		public virtual int ReadByte()
 		{
-			return stream.ReadByte();
+			if (stream != null)
+			{
+				return stream.ReadByte();
+			}
+			byte[] one = new byte[1];
+			return Read(one, 0, 1) <= 0 ? -1 : one[0];
 		}
 
 		/// <summary>

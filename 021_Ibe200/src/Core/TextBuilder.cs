@@ -21,12 +21,6 @@ namespace Core
 			return this;
 		}
 
-		public TextBuilder Append(object value)
-		{
-			text.Append(value);
-			return this;
-		}
-
 		public string ToText()
 		{
 			return text.ToString();

@@ -5,6 +5,13 @@ namespace Ibe200.Database
 		/// <summary>Size of the buffers data is read and written in.</summary>
 		protected internal const int DefaultBufferSize = 65536;
 
+		/// <summary>The error an event handler left behind (SetEventError), for an engine that raises it itself.</summary>
+		protected internal EngineException PendingError
+		{
+			get { return eventError; }
+			set { eventError = value; }
+		}
+
 		/// <summary>Raises the error an event handler left behind, if any.</summary>
 		public void DoEvents()
 		{

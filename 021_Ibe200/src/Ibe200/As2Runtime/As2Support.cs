@@ -21,11 +21,6 @@ namespace Ibe200.Database
 			this.time = time;
 		}
 
-		/// <summary>A time given as milliseconds since 1970-01-01 UTC, shown in local time.</summary>
-		public DateStamper(long millisecondsSinceEpoch) : this(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(millisecondsSinceEpoch).ToLocalTime())
-		{
-		}
-
 		/// <summary>The current local time in a .NET format ("yyyyMMddHHmmss", "ddd, d MMM yyyy HH:mm:ss zzz").</summary>
 		public static string FormatNow(string format)
 		{
@@ -75,11 +70,6 @@ namespace Ibe200.Database
 				capture.WriteByte(b);
 			}
 			return b;
-		}
-
-		public override int Read(byte[] buffer)
-		{
-			return Read(buffer, 0, buffer.Length);
 		}
 
 		public override int Read(byte[] buffer, int offset, int count)

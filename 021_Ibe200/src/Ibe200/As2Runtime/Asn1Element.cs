@@ -294,13 +294,6 @@ namespace Ibe200.Database
 	/// <summary>Element whose tag is set by its owner ([n] fields of a sequence); content kept as bytes.</summary>
 	internal class ImplicitTag : Asn1Element
 	{
-		public ImplicitTag()
-		{
-		}
-
-		public ImplicitTag(int tag) : base(tag)
-		{
-		}
 	}
 
 	/// <summary>Base of elements that are one of several types; the subclass picks the type on reading.</summary>
@@ -383,12 +376,6 @@ namespace Ibe200.Database
 		public Asn1OctetContent()
 		{
 			Tag = 2;
-		}
-
-		public Asn1OctetContent(byte[] content)
-		{
-			Tag = 2;
-			Content = content;
 		}
 	}
 }

@@ -24,10 +24,6 @@ namespace Ibe200.Database
 		{
 		}
 
-		public Asn1Writer(int capacity)
-		{
-		}
-
 		public Asn1Writer(byte[] encoded)
 		{
 			input = encoded;

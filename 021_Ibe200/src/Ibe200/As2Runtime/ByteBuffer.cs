@@ -31,11 +31,6 @@ namespace Ibe200.Database
 			Append(bytes, offset, count);
 		}
 
-		public ByteBuffer(string text) : this(16)
-		{
-			Append(encoding.GetBytes(text ?? ""));
-		}
-
 		public void SetEncoding(string name)
 		{
 			encoding = Encoding.GetEncoding(name);
@@ -69,6 +64,7 @@ namespace Ibe200.Database
 			return this;
 		}
 
+		public void Append(byte[] bytes, int count) { Append(bytes, 0, count); }
 		public ByteBuffer AppendByte(int value) { return Append((byte)value); }
 		public void WriteByte(int value) { Append((byte)value); }
 		public void AppendRange(byte[] bytes, int start, int end) { Append(bytes, start, end - start); }
@@ -78,6 +74,19 @@ namespace Ibe200.Database
 		public int GetLength() { return length; }
 		public byte GetByte(int index) { return data[index]; }
 		public void Clear() { length = 0; }
+
+		/// <summary>Replaces the content; null empties it.</summary>
+		public void SetBytes(byte[] bytes)
+		{
+			Clear();
+			Append(bytes);
+		}
+
+		/// <summary>The content read as base64 text is replaced by the bytes it stands for.</summary>
+		public void DecodeBase64()
+		{
+			SetBytes(StringUtil.DecodeBase64(ToArray()));
+		}
 
 		public byte[] ToArray()
 		{
@@ -203,5 +212,10 @@ namespace Ibe200.Database
 		{
 			return data.Length >= suffix.Length && Matches(data, data.Length - suffix.Length, suffix);
 		}
+	}
+
+	/// <summary>The name the MLLP and XML-encryption code uses for a ByteBuffer (received blocks, acknowledgement frames, keys).</summary>
+	internal class ByteBuffer2 : ByteBuffer
+	{
 	}
 }

@@ -12,14 +12,7 @@ namespace Core
 		/// <summary>A new empty file in directory (the system temp folder when empty).</summary>
 		public static FilePath CreateTempFile(string directory)
 		{
-			if (string.IsNullOrEmpty(directory))
-			{
-				return new FilePath(Path.GetTempFileName());
-			}
-			Directory.CreateDirectory(directory);
-			string name = Path.Combine(directory, Guid.NewGuid().ToString("N") + ".tmp");
-			File.WriteAllBytes(name, new byte[0]);
-			return new FilePath(name);
+			return CreateTempFile("", "tmp", new FilePath(directory));
 		}
 
 		public string GetAbsolutePath()
@@ -159,6 +152,19 @@ namespace Core
 		public static Stream Adapt(StreamHelper helper)
 		{
 			return ToStream(helper);
+		}
+
+		/// <summary>Everything left to read from input.</summary>
+		public static byte[] ReadAll(StreamHelper input)
+		{
+			MemoryStream all = new MemoryStream();
+			byte[] buffer = new byte[65536];
+			int n;
+			while ((n = input.Read(buffer, 0, buffer.Length)) > 0)
+			{
+				all.Write(buffer, 0, n);
+			}
+			return all.ToArray();
 		}
 
 		public virtual void WriteRange(byte[] buffer, int offset, int count)

@@ -80,14 +80,9 @@ namespace Ibe200.Database
 	/// <summary>Random bytes for keys and initialization vectors.</summary>
 	internal class RandomSource
 	{
-		private static readonly RandomNumberGenerator generator = RandomNumberGenerator.Create();
-
 		public void GetBytes(byte[] data)
 		{
-			lock (generator)
-			{
-				generator.GetBytes(data);
-			}
+			CipherFactory.FillRandom(data);
 		}
 	}
 

@@ -58,21 +58,21 @@ namespace Ibe200.Database
 			return current == null ? null : current.GetText();
 		}
 
+		/// <summary>The selected node, or the document when none is selected.</summary>
+		private XmlNode Selected()
+		{
+			return current ?? document;
+		}
+
 		/// <summary>Child elements of the selected node.</summary>
 		public ObjectList GetChildren()
 		{
-			ObjectList children = new ObjectList();
-			XmlNode node = current ?? document;
-			for (XmlNode child = node.GetFirstChild(); child != null; child = child.GetNextSibling())
-			{
-				children.Add(child);
-			}
-			return children;
+			return Selected().GetChildren();
 		}
 
 		public int GetChildCount()
 		{
-			return (current ?? document).GetChildCount();
+			return Selected().GetChildCount();
 		}
 
 		/// <summary>Sets target to the text of the node at path; leaves it as it is when there is none.</summary>

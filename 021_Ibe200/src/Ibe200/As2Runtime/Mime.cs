@@ -428,16 +428,9 @@ namespace Ibe200.Database
 		{
 			if (contentStream != null)
 			{
-				MemoryStream all = new MemoryStream();
-				byte[] buffer = new byte[65536];
-				int n;
-				while ((n = contentStream.Read(buffer, 0, buffer.Length)) > 0)
-				{
-					all.Write(buffer, 0, n);
-				}
+				body = StreamHelper.ReadAll(contentStream);
 				contentStream.Close();
 				contentStream = null;
-				body = all.ToArray();
 			}
 			else if (body.Length == 0 && dataFile.Length > 0 && File.Exists(dataFile))
 			{
@@ -457,6 +450,14 @@ namespace Ibe200.Database
 			contentStream = null;
 		}
 
+		/// <summary>Writes the content to a new temporary file and returns its path.</summary>
+		protected internal string WriteTempFile()
+		{
+			string path = Path.GetTempFileName();
+			File.WriteAllBytes(path, GetBody());
+			return path;
+		}
+
 		public void SetBodyRange(byte[] data, int offset, int count)
 		{
 			SetBody(StringUtil.CopyRange(data, offset, count));
@@ -466,17 +467,7 @@ namespace Ibe200.Database
 		public byte[] GetEncodedBody()
 		{
 			byte[] data = GetBody();
-			if (encoding == EncodingBase64)
-			{
-				string text = Convert.ToBase64String(data);
-				StringBuilder lines = new StringBuilder();
-				for (int i = 0; i < text.Length; i += 76)
-				{
-					lines.Append(text, i, Math.Min(76, text.Length - i)).Append("\r\n");
-				}
-				return Encoding.ASCII.GetBytes(lines.ToString());
-			}
-			return data;
+			return encoding == EncodingBase64 ? StringUtil.Base64Lines(data) : data;
 		}
 
 		/// <summary>Undoes the transfer encoding of content read from a message.</summary>
@@ -532,11 +523,6 @@ namespace Ibe200.Database
 		public void SetDisposition(string value)
 		{
 			disposition = value ?? "";
-		}
-
-		public string GetContentDescription()
-		{
-			return description;
 		}
 
 		public void SetContentDescription(string value)
@@ -981,9 +967,7 @@ namespace Ibe200.Database
 		{
 			if (storeParts)
 			{
-				string file = Path.GetTempFileName();
-				File.WriteAllBytes(file, part.GetBody());
-				part.SetDataFile(file);
+				part.SetDataFile(part.WriteTempFile());
 			}
 			parts.Add(part);
 		}

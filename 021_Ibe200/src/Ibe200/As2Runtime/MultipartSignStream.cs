@@ -69,17 +69,6 @@ namespace Ibe200.Database
 			smimeCapabilities = value ?? "";
 		}
 
-		public override int ReadByte()
-		{
-			byte[] one = new byte[1];
-			return Read(one, 0, 1) <= 0 ? -1 : one[0];
-		}
-
-		public override int Read(byte[] destination)
-		{
-			return Read(destination, 0, destination.Length);
-		}
-
 		public override int Read(byte[] destination, int offset, int count)
 		{
 			int total = 0;
@@ -131,13 +120,7 @@ namespace Ibe200.Database
 				}
 				else
 				{
-					string encoded = Convert.ToBase64String(signature);
-					StringBuilder lines = new StringBuilder();
-					for (int i = 0; i < encoded.Length; i += 76)
-					{
-						lines.Append(encoded, i, Math.Min(76, encoded.Length - i)).Append("\r\n");
-					}
-					part.Append(Encoding.ASCII.GetBytes(lines.ToString()));
+					part.Append(StringUtil.Base64Lines(signature));
 				}
 				part.Append(Encoding.ASCII.GetBytes((binarySignature ? "\r\n" : "") + "--" + boundary + "--\r\n"));
 				buffer = part.ToArray();

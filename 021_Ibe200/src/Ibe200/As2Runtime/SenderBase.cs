@@ -84,9 +84,6 @@ namespace Ibe200.Database
 		/// <summary>Separate slot for the accepted server certificate (SSLAcceptServerCertType 1).</summary>
 		protected internal CertificateHandle explicitServerCert;
 
-		/// <summary>An error an event handler left during the transfer; it wins over others.</summary>
-		protected internal EngineException PendingError;
-
 		/// <summary>The thread running the current transfer.</summary>
 		protected internal Thread TransferThread;
 
@@ -103,7 +100,6 @@ namespace Ibe200.Database
 		public string GetUrl() { return url; }
 		public void SetUrl(string value) { url = value ?? ""; }
 		public void SetOtherHeaders(string value) { otherHeaders = value ?? ""; }
-		public string GetOtherHeaders() { return otherHeaders; }
 		public void SetHttpVersion(string value) { httpVersion = string.IsNullOrEmpty(value) ? DefaultHttpVersion : value; }
 		public string GetUserAgent() { return userAgent; }
 		public void SetUserAgent(string value) { userAgent = value ?? ""; }
@@ -127,7 +123,6 @@ namespace Ibe200.Database
 		public void SetInBufferSize(int value) { bufferSize = value > 0 ? value : DefaultBufferSize; }
 		public void SetStartByte(long value) { startByte = value; }
 		public bool GetUseChunkedEncoding() { return useChunkedEncoding; }
-		public void SetUseChunkedEncoding(bool value) { useChunkedEncoding = value; }
 		public bool GetExpectContinue() { return expectContinue; }
 		public void SetExpectContinue(bool value) { expectContinue = value; }
 		public void SetAcceptAnyServerCert(bool value) { acceptAnyServerCert = value; }
@@ -148,7 +143,6 @@ namespace Ibe200.Database
 		public ObjectList GetCookies() { return cookies; }
 		public string GetTransferredHeaders() { return transferredHeaders; }
 		public byte[] GetTransferredData() { return transferredData; }
-		public int GetStatusCode() { return statusCode; }
 		public byte[] GetCrLfBytes() { return ProcessorBase.NewLineBytes; }
 
 		/// <summary>Fetches the certificate of an https server (it is then GetSslServerCert).</summary>
@@ -474,7 +468,7 @@ namespace Ibe200.Database
 					}
 					else if (body == null)
 					{
-						body = ReadAll(postDataStream);
+						body = StreamHelper.ReadAll(postDataStream);
 					}
 					if (!chunked && head.IndexOf("\r\nContent-Length:", StringComparison.OrdinalIgnoreCase) < 0)
 					{
@@ -564,18 +558,6 @@ namespace Ibe200.Database
 			{
 				throw new EngineException(302, "Interrupted.");
 			}
-		}
-
-		private static byte[] ReadAll(StreamHelper input)
-		{
-			MemoryStream all = new MemoryStream();
-			byte[] buffer = new byte[65536];
-			int n;
-			while ((n = input.Read(buffer, 0, buffer.Length)) > 0)
-			{
-				all.Write(buffer, 0, n);
-			}
-			return all.ToArray();
 		}
 
 		private static string ReadLine(Stream stream)

@@ -99,23 +99,11 @@ namespace Ibe200.Database
 			}
 		}
 
-		private static byte[] ReadAll(StreamHelper stream)
-		{
-			MemoryStream all = new MemoryStream();
-			byte[] buffer = new byte[65536];
-			int n;
-			while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
-			{
-				all.Write(buffer, 0, n);
-			}
-			return all.ToArray();
-		}
-
 		public void Encode()
 		{
 			if (input != null)
 			{
-				decodedData = ReadAll(input);
+				decodedData = StreamHelper.ReadAll(input);
 			}
 			switch (format)
 			{
@@ -144,7 +132,7 @@ namespace Ibe200.Database
 		{
 			if (input != null)
 			{
-				encodedData = ReadAll(input);
+				encodedData = StreamHelper.ReadAll(input);
 			}
 			switch (format)
 			{
@@ -260,17 +248,6 @@ namespace Ibe200.Database
 			this.input = input;
 		}
 
-		public override int ReadByte()
-		{
-			byte[] one = new byte[1];
-			return Read(one, 0, 1) <= 0 ? -1 : one[0];
-		}
-
-		public override int Read(byte[] destination)
-		{
-			return Read(destination, 0, destination.Length);
-		}
-
 		public override int Read(byte[] destination, int offset, int count)
 		{
 			int total = 0;
@@ -313,12 +290,7 @@ namespace Ibe200.Database
 				position = 0;
 				return false;
 			}
-			StringBuilder text = new StringBuilder();
-			for (int i = 0; i < filled; i += 57)
-			{
-				text.Append(Convert.ToBase64String(raw, i, Math.Min(57, filled - i))).Append("\r\n");
-			}
-			buffer = Encoding.ASCII.GetBytes(text.ToString());
+			buffer = StringUtil.Base64Lines(StringUtil.SubArray(raw, 0, filled));
 			position = 0;
 			return true;
 		}
@@ -357,12 +329,8 @@ namespace Ibe200.Database
 			MemoryStream plain = new MemoryStream();
 			byte[] headerBytes = StringUtil.GetBytes(headers);
 			plain.Write(headerBytes, 0, headerBytes.Length);
-			byte[] chunk = new byte[65536];
-			int n;
-			while ((n = input.Read(chunk, 0, chunk.Length)) > 0)
-			{
-				plain.Write(chunk, 0, n);
-			}
+			byte[] content = StreamHelper.ReadAll(input);
+			plain.Write(content, 0, content.Length);
 			MemoryStream compressed = new MemoryStream();
 			ICSharpCode.SharpZipLib.Zip.Compression.Streams.DeflaterOutputStream deflater = new ICSharpCode.SharpZipLib.Zip.Compression.Streams.DeflaterOutputStream(compressed, new ICSharpCode.SharpZipLib.Zip.Compression.Deflater());
 			deflater.IsStreamOwner = false;
@@ -381,17 +349,6 @@ namespace Ibe200.Database
 			contentInfo.Content.InnerValue = compressedData;
 			buffer = contentInfo.GetEncoded();
 			position = 0;
-		}
-
-		public override int ReadByte()
-		{
-			byte[] one = new byte[1];
-			return Read(one, 0, 1) <= 0 ? -1 : one[0];
-		}
-
-		public override int Read(byte[] destination)
-		{
-			return Read(destination, 0, destination.Length);
 		}
 
 		public override int Read(byte[] destination, int offset, int count)
@@ -511,11 +468,6 @@ namespace Ibe200.Database
 				logger.WriteBytes(extension, new byte[] { (byte)b });
 			}
 			return b;
-		}
-
-		public override int Read(byte[] destination)
-		{
-			return Read(destination, 0, destination.Length);
 		}
 
 		public override int Read(byte[] destination, int offset, int count)
@@ -651,11 +603,6 @@ namespace Ibe200.Database
 			{
 				logStream.Write(buffer, offset, count);
 			}
-		}
-
-		public override void Write(byte[] buffer)
-		{
-			Write(buffer, 0, buffer.Length);
 		}
 
 		public override void WriteByte(int value)

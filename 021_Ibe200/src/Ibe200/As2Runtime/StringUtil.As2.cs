@@ -98,6 +98,13 @@ namespace Ibe200.Database
 
 		public static byte[] EncodeBase64(byte[] data) { return Base64Encode(data, false); }
 
+		/// <summary>Base64 of data as a MIME body: lines of 76 characters, each ending in CRLF (nothing for no data).</summary>
+		public static byte[] Base64Lines(byte[] data)
+		{
+			string text = Convert.ToBase64String(data, Base64FormattingOptions.InsertLineBreaks);
+			return Encoding.ASCII.GetBytes(text.Length == 0 ? "" : text + "\r\n");
+		}
+
 		/// <summary>Decodes base64 text given as bytes; white space is skipped.</summary>
 		public static byte[] DecodeBase64(byte[] data)
 		{

@@ -49,11 +49,6 @@ namespace Ibe200.Database
 			Append(value.ToString(CultureInfo.InvariantCulture));
 		}
 
-		public char CharAt(int index)
-		{
-			return GetValue()[index];
-		}
-
 		public void Trim()
 		{
 			SetValue(GetValue().Trim());
@@ -62,7 +57,7 @@ namespace Ibe200.Database
 		/// <summary>The content read as base64 is replaced by the bytes it stands for.</summary>
 		public void DecodeBase64()
 		{
-			SetBytes(Convert.FromBase64String(GetValue().Trim()));
+			SetBytes(StringUtil.DecodeBase64(GetValue()));
 		}
 
 		public bool StartsWith(string value)
@@ -115,32 +110,6 @@ namespace Ibe200.Database
 		}
 	}
 
-	partial class ByteBuffer2
-	{
-		public void Append(byte[] bytes, int count)
-		{
-			data.Write(bytes, 0, count);
-		}
-
-		public void SetText(string text)
-		{
-			SetBytes(StringUtil.GetBytes(text));
-		}
-
-		/// <summary>The content read as base64 text is replaced by the bytes it stands for.</summary>
-		public void DecodeBase64()
-		{
-			SetBytes(StringUtil.DecodeBase64(ToArray()));
-		}
-
-		/// <summary>Drops the first count bytes.</summary>
-		public void RemoveFirst(int count)
-		{
-			byte[] all = ToArray();
-			SetBytes(StringUtil.CopyRange(all, count, all.Length - count));
-		}
-	}
-
 	partial class Base64Encoder
 	{
 		/// <summary>Sets target to count random bytes (keys and initialization vectors).</summary>
@@ -151,7 +120,7 @@ namespace Ibe200.Database
 
 		public static void DecodeText(string text, TextBuffer target)
 		{
-			target.SetBytes(Convert.FromBase64String((text ?? "").Trim()));
+			target.SetBytes(StringUtil.DecodeBase64(text));
 		}
 
 		public static void EncodeBytes(byte[] data, int count, TextBuffer target)
@@ -359,21 +328,6 @@ namespace Core
 	{
 		public ObjectList(ObjectList items) : base(items)
 		{
-		}
-	}
-
-	public partial class StreamHelper
-	{
-		public static byte[] ReadAll(StreamHelper input)
-		{
-			MemoryStream all = new MemoryStream();
-			byte[] buffer = new byte[65536];
-			int n;
-			while ((n = input.Read(buffer, 0, buffer.Length)) > 0)
-			{
-				all.Write(buffer, 0, n);
-			}
-			return all.ToArray();
 		}
 	}
 }

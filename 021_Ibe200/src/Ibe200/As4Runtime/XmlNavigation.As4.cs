@@ -56,11 +56,6 @@ namespace Ibe200.Database
 			return prefix;
 		}
 
-		public string GetNamespaceUri()
-		{
-			return namespaceUri;
-		}
-
 		/// <summary>The name matches as written or without its prefix.</summary>
 		public bool IsNamed(string other)
 		{
@@ -137,11 +132,6 @@ namespace Ibe200.Database
 
 	partial class ElementTree
 	{
-		private XmlNode Selected()
-		{
-			return current ?? document;
-		}
-
 		/// <summary>The text of the selected element without its start and end tags (the whole text for the document).</summary>
 		public string GetInnerXml()
 		{

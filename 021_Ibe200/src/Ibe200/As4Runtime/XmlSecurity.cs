@@ -76,9 +76,9 @@ namespace Ibe200.Database
 		}
 
 		/// <summary>Drops the first count bytes of buffer.</summary>
-		protected internal static void RemoveLeading(ByteBuffer2 buffer, int count)
+		protected internal static void RemoveLeading(ByteBuffer buffer, int count)
 		{
-			buffer.RemoveFirst(count);
+			buffer.Remove(0, count);
 		}
 
 		private static string HashKey(string name)

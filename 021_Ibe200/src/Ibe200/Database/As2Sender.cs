@@ -4163,10 +4163,11 @@ namespace Ibe200.Database
 					try { tempFile.Delete(); tempFile = null; }
 					catch (Exception) { }
 				}
-				// _ZmE takes precedence over any error caught here.
+				// An event handler's error (PendingError) takes precedence over any error caught here.
 				if (PendingError != null)
 				{
 					error = PendingError;
+					PendingError = null;
 				}
 				if (error != null)
 				{

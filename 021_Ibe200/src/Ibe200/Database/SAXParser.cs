@@ -679,7 +679,7 @@ namespace Ibe200.Database{
 		}
 
 		public Core.StreamHelper GetContentStream() {
-			return GetContentStream();
+			return base.GetContentStream();
 		}
 
 		public Core.StreamHelper GetAlternateStream() {
@@ -695,7 +695,7 @@ namespace Ibe200.Database{
 		}
 
 		public void SetContentStream(Core.StreamHelper stream) {
-			SetContentStream(stream);
+			base.SetContentStream(stream);
 		}
 
 		public void SetAlternateStream(Core.StreamHelper stream) {

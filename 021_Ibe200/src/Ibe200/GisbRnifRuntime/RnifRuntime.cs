@@ -64,15 +64,12 @@ namespace Ibe200.Database
 		/// <summary>Appends the low size bytes of value, most significant first.</summary>
 		public void WriteInt(int value, int size)
 		{
-			for (int shift = (size - 1) * 8; shift >= 0; shift -= 8)
-			{
-				Append((byte)(value >> shift));
-			}
+			AppendValue(value, size);
 		}
 
 		public void WriteString(string text)
 		{
-			Append(encoding.GetBytes(text ?? ""));
+			AppendText(text);
 		}
 
 		public void WriteBytes(byte[] bytes)
@@ -156,14 +153,6 @@ namespace Ibe200.Database
 				kind = "attachment";
 			}
 			disposition = string.IsNullOrEmpty(name) ? kind : kind + "; filename=\"" + Path.GetFileName(name) + "\"";
-		}
-
-		/// <summary>Writes the content to a new temporary file and returns its path.</summary>
-		protected internal string WriteTempFile()
-		{
-			string path = Path.GetTempFileName();
-			File.WriteAllBytes(path, GetBody());
-			return path;
 		}
 
 		/// <summary>Takes the content from a file.</summary>

@@ -127,15 +127,7 @@ namespace Ibe200.Database
 		/// <summary>An attribute of the current node, or "" when it has none of that name.</summary>
 		public string GetAttribute(string name)
 		{
-			for (int i = 0; i < Attributes.Size(); i++)
-			{
-				AtomLink attribute = (AtomLink)Attributes.Get(i);
-				if (attribute.IsNamed(name))
-				{
-					return attribute.GetValue();
-				}
-			}
-			return "";
+			return current != null ? current.GetAttribute(name) : "";
 		}
 
 		/// <summary>
@@ -395,7 +387,7 @@ namespace Ibe200.Database
 				closed.EndOffset = markupEnd;
 				closed.ContentEnd = markupStart;
 				current = closed;
-				HandleEndElement(closed.NamespaceUri, closed.GetLocalName(), name, false);
+				HandleEndElement(closed.GetNamespaceUri(), closed.GetLocalName(), name, false);
 				namespaces.Pop();
 				current = OpenElement();
 				return;
@@ -477,11 +469,11 @@ namespace Ibe200.Database
 				parent.AddChild(node);
 			}
 			current = node;
-			HandleStartElement(node.NamespaceUri, localName, name, isEmpty);
+			HandleStartElement(node.GetNamespaceUri(), localName, name, isEmpty);
 			if (isEmpty)
 			{
 				current = node;
-				HandleEndElement(node.NamespaceUri, localName, name, true);
+				HandleEndElement(node.GetNamespaceUri(), localName, name, true);
 				current = OpenElement();
 			}
 			else

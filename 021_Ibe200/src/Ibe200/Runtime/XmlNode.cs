@@ -97,9 +97,9 @@ namespace Ibe200.Database
 			return name;
 		}
 
-		internal string NamespaceUri
+		public string GetNamespaceUri()
 		{
-			get { return namespaceUri; }
+			return namespaceUri;
 		}
 
 		public string GetLocalName()

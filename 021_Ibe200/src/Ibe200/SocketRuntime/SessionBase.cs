@@ -32,7 +32,6 @@ namespace Ibe200.Database
 		private int localPort;
 		private bool sslAuthenticateClients;
 		private bool sslEnabled;
-		private X509Certificate2 certificate;
 
 		public SessionBase(object owner, object context) : base(context)
 		{
@@ -113,13 +112,6 @@ namespace Ibe200.Database
 			sslEnabled = value;
 		}
 
-		/// <summary>The certificate the server shows to TLS clients.</summary>
-		protected internal X509Certificate2 Certificate
-		{
-			get { return certificate; }
-			set { certificate = value; }
-		}
-
 		public bool GetListening()
 		{
 			return listener != null;
@@ -142,7 +134,7 @@ namespace Ibe200.Database
 			{
 				return;
 			}
-			if (sslEnabled && certificate == null)
+			if (sslEnabled && (sslCert == null || sslCert.GetX509() == null))
 			{
 				throw new EngineException(ConnectionBase.ErrorSslFailed, "No SSL certificate set for the server.");
 			}
@@ -339,7 +331,7 @@ namespace Ibe200.Database
 				{
 					if (sslEnabled)
 					{
-						connection.LocalCertificate = certificate;
+						connection.SetSSLCert(sslCert);
 						connection.StartServerTls(sslAuthenticateClients, (sender, peer, chain, errors) => ValidateClient(connectionId, peer, errors));
 						ISslEvents events = owner as ISslEvents;
 						if (events != null)

@@ -61,7 +61,6 @@ namespace Ibe200.Database
 		public void SetSSLCert(CertificateHandle value)
 		{
 			sslCert = value;
-			Certificate = value != null ? value.GetX509() : null;
 		}
 	}
 }

@@ -1,45 +1,8 @@
 using System;
 using System.Globalization;
-using System.IO;
 
 namespace Ibe200.Database
 {
-	/// <summary>A growing byte array (received blocks, acknowledgement frames).</summary>
-	partial class ByteBuffer2
-	{
-		private MemoryStream data = new MemoryStream();
-
-		public void Append(byte[] bytes)
-		{
-			data.Write(bytes, 0, bytes.Length);
-		}
-
-		public void Clear()
-		{
-			data.SetLength(0);
-		}
-
-		public int GetLength()
-		{
-			return (int)data.Length;
-		}
-
-		/// <summary>Replaces the content; null empties it.</summary>
-		public void SetBytes(byte[] bytes)
-		{
-			Clear();
-			if (bytes != null)
-			{
-				Append(bytes);
-			}
-		}
-
-		public byte[] ToArray()
-		{
-			return data.ToArray();
-		}
-	}
-
 	partial class ConfigItem
 	{
 		/// <summary>The value as a number: decimal, or hexadecimal after "0x" (as in "0x0B").</summary>

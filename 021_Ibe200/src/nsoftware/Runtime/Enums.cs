@@ -1,7 +1,7 @@
 namespace nsoftware.IPWorksEDI
 {
-	// Public enums of the X12, TRADACOMS, VDA and POP components. Members and values follow the
-	// EDIFACT, HL7 and IMAP enums of the same kind; translator formats use the engine's codes
+	// Public enums of the X12, TRADACOMS and VDA components. Members and values follow the
+	// EDIFACT and HL7 enums of the same kind; translator formats use the engine's codes
 	// (0 XML, 1 JSON, 2 EDIFACT, 3 X12, 4 TRADACOMS, 5 VDA, 6 HL7).
 	public enum X12readerBuildDOMs
 	{
@@ -261,23 +261,5 @@ namespace nsoftware.IPWorksEDI
 		suffixCR = 1,
 		suffixLF = 2,
 		suffixCRLF = 3,
-	}
-	public enum PopAuthMechanisms
-	{
-		amUserPassword = 0,
-		amCRAMMD5 = 1,
-		amNTLM = 2,
-		amAPOP = 3,
-		amSASLPlain = 4,
-		amSASLDigestMD5 = 5,
-		amKerberos = 6,
-		amXOAUTH2 = 7,
-	}
-	public enum PopSSLStartModes
-	{
-		sslAutomatic = 0,
-		sslImplicit = 1,
-		sslExplicit = 2,
-		sslNone = 3,
 	}
 }
