@@ -1,6 +1,6 @@
 // Stand-in for the SMS gateway's SOAP web-reference proxy (NetfunService.smsService): the gateway's
 // WSDL is not in the repo, so this client offers the one call the monitor makes, posting the number
-// and the text as a SOAP request to Url (by default the address in the monitor's settings).
+// and the text as a SOAP request to Url (SMSProvider sets it from the monitor's settings).
 using System.Web.Services;
 using System.Web.Services.Protocols;
 

@@ -3,15 +3,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
-using System.Net;
 using System.Net.Sockets;
-using System.Security;
 using System.Threading;
 using MySqlConnector;
 using Velderen.Communications;
+using Velderen.Communications.Tests;
 using Velderen.LORVENIA.Common;
 using Xunit;
+using static Velderen.LORVENIA.Common.ServerTests.AgentNode;
 
 namespace Velderen.LORVENIA.Common.ServerTests
 {
@@ -22,7 +21,7 @@ namespace Velderen.LORVENIA.Common.ServerTests
     public sealed class DicomDbServer : IDisposable
     {
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "dicomdb-" + Guid.NewGuid().ToString("N"));
-        public readonly int Port = AgentFixture.FreePort();
+        public readonly int Port = LocalServers.FreePort();
         readonly Process server;
 
         public string ConnectionString => "Server=127.0.0.1;Port=" + Port + ";Database=DicomDB;User ID=dicom;Password=dicom";
@@ -131,116 +130,43 @@ namespace Velderen.LORVENIA.Common.ServerTests
     }
 
     /// <summary>
-    /// The agent (023) as built beside these tests, in a folder of its own, with DicomDB on its own MariaDB and
-    /// the task file of these tests; its remoting port is a free one and its directory (where nothing listens)
-    /// another. Tasks are run on it over remoting as another program would.
+    /// The agent (023) as an AgentNode, with DicomDB on its own MariaDB and the task file of these tests; its
+    /// directory (where nothing listens) is on a free port. Tasks are run on it over remoting as another program would.
     /// </summary>
     public sealed class AgentFixture : IDisposable
     {
         public readonly DicomDbServer Db = new DicomDbServer();
-        public readonly string Folder = Path.Combine(Path.GetTempPath(), "datum-agent-" + Guid.NewGuid().ToString("N"));
-        public readonly Node Node;
-        readonly Process agent;
+        readonly string root = Path.Combine(Path.GetTempPath(), "datum-agent-" + Guid.NewGuid().ToString("N"));
+        readonly AgentNode agent;
 
         public AgentFixture()
         {
-            Directory.CreateDirectory(Folder);
-            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
-                File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
-            Node = new Node { Name = "NODE1", IPAddress = "127.0.0.1", Port = FreePort() };
-            Replace("remoting.config", "port=\"1971\"", "port=\"" + Node.Port + "\"");
-            Replace("Agent.exe.config", "127.0.0.1:8085", "127.0.0.1:" + FreePort());
-            Replace("Agent.exe.config", "Port=3306", "Port=" + Db.Port);
-            File.WriteAllText(Path.Combine(Folder, "tasks.xml"), TaskFile(
-                Task("CleanOldTransfers", Action("CleanOldTransfersAction", "OlderThan", "5")),
-                Task("CleanCompletedTransfers", Action("CleanCompletedTransfersAction", "OlderThan", "5")),
-                Task("CleanOldTasks", Action("CleanOldTasksAction", "OlderThan", "5")),
-                Task("CleanOldLogs", Action("CleanOldLogsLittleInformation", "OlderThan", "5")),
-                Task("CompleteTransfers", Action("ExecuteQueryAction", "ProviderName", "MySqlConnector",
-                    "ConnectionString", Db.ConnectionString, "QueryFromFile", "complete-transfers.sql")),
-                Task("ExportLog", Action("CreateCSVQueryAction", "ProviderName", "MySqlConnector", "ConnectionString", Db.ConnectionString,
-                    "Query", "SELECT LogId, Severity, Message FROM Log ORDER BY LogId", "FileName", "log_[date].csv", "Delimiter", ";")),
-                Task("ForceUpdate", Action("ForceUpdateAction")),
-                Task("UpdateAgent", Action("UpdateAgentAction", "Timeout", "1"))));
-
-            agent = Process.Start(new ProcessStartInfo("mono", "--debug Agent.exe --console")
-            {
-                WorkingDirectory = Folder,
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            });
-            var started = new ManualResetEvent(false);
-            agent.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.StartsWith("DATUM Agent started")) started.Set(); };
-            agent.BeginOutputReadLine();
-            agent.BeginErrorReadLine();
-            Assert.True(started.WaitOne(60000), "the agent did not start");
+            agent = new AgentNode(root, "NODE1");
+            agent.Start(LocalServers.FreePort(), null, TaskFile(
+                Task("CleanOldTransfers", null, null, "CleanOldTransfersAction", "OlderThan", "5"),
+                Task("CleanCompletedTransfers", null, null, "CleanCompletedTransfersAction", "OlderThan", "5"),
+                Task("CleanOldTasks", null, null, "CleanOldTasksAction", "OlderThan", "5"),
+                Task("CleanOldLogs", null, null, "CleanOldLogsLittleInformation", "OlderThan", "5"),
+                Task("CompleteTransfers", null, null, "ExecuteQueryAction", "ProviderName", "MySqlConnector",
+                    "ConnectionString", Db.ConnectionString, "QueryFromFile", "complete-transfers.sql"),
+                Task("ExportLog", null, null, "CreateCSVQueryAction", "ProviderName", "MySqlConnector", "ConnectionString", Db.ConnectionString,
+                    "Query", "SELECT LogId, Severity, Message FROM Log ORDER BY LogId", "FileName", "log_[date].csv", "Delimiter", ";"),
+                Task("ForceUpdate", null, null, "ForceUpdateAction"),
+                Task("UpdateAgent", null, null, "UpdateAgentAction", "Timeout", "1")),
+                "Port=3306", "Port=" + Db.Port);
         }
 
-        public IDicomService Proxy => RuntimeService.GetNodeProxy(Node);
+        public IDicomService Proxy => agent.Proxy;
 
-        /// <summary>
-        /// Runs the task on the agent and returns the properties it hands back.
-        /// </summary>
-        public Hashtable Run(string task, Hashtable props = null)
-        {
-            return RuntimeService.RunTaskSynch(Node, task, props ?? new Hashtable(), 60);
-        }
+        public Hashtable Run(string task, Hashtable props = null) => agent.Run(task, props);
 
-        public string In(params string[] parts)
-        {
-            return Path.Combine(new[] { Folder }.Concat(parts).ToArray());
-        }
-
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        void Replace(string file, string text, string by)
-        {
-            string path = Path.Combine(Folder, file);
-            File.WriteAllText(path, File.ReadAllText(path).Replace(text, by));
-        }
-
-        static string TaskFile(params string[] tasks)
-        {
-            return "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<ArrayOfTask>\n" + string.Concat(tasks) + "</ArrayOfTask>";
-        }
-
-        static string Task(string name, string action)
-        {
-            const string ns = " xmlns=\"http://schemas.microsoft.com/windows/2004/02/mit/task\"";
-            return "<Task version=\"1.2\"><RegistrationInfo" + ns + "><Name>" + name + "</Name></RegistrationInfo>"
-                + "<Actions" + ns + ">" + action + "</Actions></Task>\n";
-        }
-
-        /// <summary>
-        /// A ManagedHandler naming the action by its assembly-qualified type, with name/value pairs as its properties.
-        /// </summary>
-        static string Action(string type, params string[] properties)
-        {
-            string values = "";
-            for (int i = 0; i < properties.Length; i += 2)
-                values += "<Value name=\"" + properties[i] + "\">" + SecurityElement.Escape(properties[i + 1]) + "</Value>";
-            return "<ManagedHandler id=\"" + type + "\"><Name>" + type + "</Name>"
-                + "<TypeName>Velderen.LORVENIA.Common.TaskActions." + type + ", Velderen.LORVENIA.Common</TypeName>"
-                + "<Properties>" + values + "</Properties></ManagedHandler>";
-        }
+        public string In(params string[] parts) => agent.In(parts);
 
         public void Dispose()
         {
-            agent.StandardInput.WriteLine();
-            if (!agent.WaitForExit(30000))
-                agent.Kill();
             agent.Dispose();
             Db.Dispose();
-            try { Directory.Delete(Folder, true); } catch (IOException) { }
+            try { Directory.Delete(root, true); } catch (IOException) { }
         }
     }
 

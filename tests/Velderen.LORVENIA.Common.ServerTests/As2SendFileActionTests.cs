@@ -3,7 +3,6 @@ using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Security;
 using System.Text;
 using System.Threading;
 using nsoftware.IPWorksEDI;
@@ -19,9 +18,9 @@ namespace Velderen.LORVENIA.Common.ServerTests
     public sealed class As2Fixture : IDisposable
     {
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "datum-as2-" + Guid.NewGuid().ToString("N"));
-        public readonly int DirectoryPort = AgentFixture.FreePort();
+        public readonly int DirectoryPort = LocalServers.FreePort();
         public readonly AgentNode Node;
-        public readonly string ListenerUrl = "http://127.0.0.1:" + AgentFixture.FreePort() + "/as2/";
+        public readonly string ListenerUrl = "http://127.0.0.1:" + LocalServers.FreePort() + "/as2/";
         public string ReceivedFrom, ReceivedPayload, ReceivedMessageHeader;
         public Exception ReceiveError;
         readonly HttpListener listener = new HttpListener();
@@ -41,12 +40,8 @@ namespace Velderen.LORVENIA.Common.ServerTests
                 + "</Port></Node></Node></Nodes><As2Configuration><ListenerUrl>" + ListenerUrl + "</ListenerUrl><ListenerTo>VelderenAS2</ListenerTo>"
                 + "</As2Configuration></DirectoryData>");
             directory = LocalServers.StartStandIn("DirectoryServer.exe", "--port " + DirectoryPort + " --data \"" + data + "\"", DirectoryPort);
-            const string ns = " xmlns=\"http://schemas.microsoft.com/windows/2004/02/mit/task\"";
             string subscription = "<ArrayOfDicomAddress><DicomAddress><NodeName>PARTNER</NodeName><EndPoint>As2</EndPoint></DicomAddress></ArrayOfDicomAddress>";
-            Node.Start(DirectoryPort, null, "<ArrayOfTask xmlns=\"\"><Task version=\"1.2\"><RegistrationInfo" + ns + "><Name>SendAs2</Name></RegistrationInfo>"
-                + "<Actions" + ns + "><ManagedHandler id=\"As2SendFileAction\"><Name>As2SendFileAction</Name>"
-                + "<TypeName>Velderen.LORVENIA.Common.TaskActions.As2SendFileAction, Velderen.LORVENIA.Common</TypeName>"
-                + "<Subscription>" + SecurityElement.Escape(subscription) + "</Subscription><Properties /></ManagedHandler></Actions></Task></ArrayOfTask>");
+            Node.Start(DirectoryPort, null, AgentNode.TaskFile(AgentNode.Task("SendAs2", null, subscription, "As2SendFileAction")));
         }
 
         void Serve()

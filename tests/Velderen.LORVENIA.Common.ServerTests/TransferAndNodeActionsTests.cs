@@ -9,6 +9,7 @@ using Velderen.Communications;
 using Velderen.Communications.DirectoryWS;
 using Velderen.Communications.Tests;
 using Xunit;
+using static Velderen.LORVENIA.Common.ServerTests.AgentNode;
 
 namespace Velderen.LORVENIA.Common.ServerTests
 {
@@ -17,7 +18,7 @@ namespace Velderen.LORVENIA.Common.ServerTests
     /// </summary>
     public sealed class FtpFixture : IDisposable
     {
-        public static readonly int Port = AgentFixture.FreePort();
+        public static readonly int Port = LocalServers.FreePort();
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "velderen-ftp-" + Guid.NewGuid().ToString("N"), "root");
         readonly FtpServer server = new FtpServer(Port, Root);
 
@@ -33,7 +34,7 @@ namespace Velderen.LORVENIA.Common.ServerTests
     /// </summary>
     public sealed class SshFixture : IDisposable
     {
-        public static readonly int Port = AgentFixture.FreePort();
+        public static readonly int Port = LocalServers.FreePort();
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "velderen-sftp-" + Guid.NewGuid().ToString("N"), "root");
         readonly SshServer server = new SshServer(Port, Root);
 
@@ -52,7 +53,7 @@ namespace Velderen.LORVENIA.Common.ServerTests
     {
         public readonly string Name;
         public readonly Guid Id = Guid.NewGuid();
-        public readonly int Port = AgentFixture.FreePort();
+        public readonly int Port = LocalServers.FreePort();
         public readonly string Folder;
         Process agent;
 
@@ -72,9 +73,10 @@ namespace Velderen.LORVENIA.Common.ServerTests
         }
 
         /// <summary>
-        /// Copies the agent, points its config at this node and the directory, and starts it.
+        /// Copies the agent, points its config at this node and the directory, makes the further changes to its
+        /// config given as text/replacement pairs, and starts it.
         /// </summary>
-        public void Start(int directoryPort, string provider, string tasks)
+        public void Start(int directoryPort, string provider, string tasks, params string[] configReplacements)
         {
             Directory.CreateDirectory(Folder);
             foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
@@ -85,6 +87,8 @@ namespace Velderen.LORVENIA.Common.ServerTests
             if (provider != null)
                 Replace("Agent.exe.config", "<TaskService defaultProvider=\"Xml\">\n    <providers>",
                     "<TaskService defaultProvider=\"DatumTasks\">\n    <providers>\n      " + provider);
+            for (int i = 0; i < configReplacements.Length; i += 2)
+                Replace("Agent.exe.config", configReplacements[i], configReplacements[i + 1]);
             if (tasks != null)
                 File.WriteAllText(In("tasks.xml"), tasks);
 
@@ -109,6 +113,31 @@ namespace Velderen.LORVENIA.Common.ServerTests
         public Hashtable Run(string task, Hashtable props = null)
         {
             return RuntimeService.RunTaskSynch(Node, task, props ?? new Hashtable(), 60);
+        }
+
+        /// <summary>
+        /// A task file holding the tasks.
+        /// </summary>
+        public static string TaskFile(params string[] tasks)
+        {
+            return "<ArrayOfTask xmlns=\"\">" + string.Concat(tasks) + "</ArrayOfTask>";
+        }
+
+        /// <summary>
+        /// A task of one ManagedHandler naming the action by its assembly-qualified type, with name/value pairs as
+        /// its properties, and the flow and subscription when given.
+        /// </summary>
+        public static string Task(string name, string flow, string subscription, string type, params string[] properties)
+        {
+            const string ns = " xmlns=\"http://schemas.microsoft.com/windows/2004/02/mit/task\"";
+            string values = "";
+            for (int i = 0; i < properties.Length; i += 2)
+                values += "<Value name=\"" + properties[i] + "\">" + SecurityElement.Escape(properties[i + 1]) + "</Value>";
+            return "<Task version=\"1.2\"" + (flow == null ? "" : " FlowId=\"" + flow + "\"") + "><RegistrationInfo" + ns + "><Name>" + name
+                + "</Name></RegistrationInfo><Actions" + ns + "><ManagedHandler id=\"" + type + "\"><Name>" + type + "</Name>"
+                + "<TypeName>Velderen.LORVENIA.Common.TaskActions." + type + ", Velderen.LORVENIA.Common</TypeName>"
+                + (subscription == null ? "" : "<Subscription>" + SecurityElement.Escape(subscription) + "</Subscription>")
+                + "<Properties>" + values + "</Properties></ManagedHandler></Actions></Task>";
         }
 
         void Replace(string file, string text, string by)
@@ -138,14 +167,14 @@ namespace Velderen.LORVENIA.Common.ServerTests
     /// </summary>
     public sealed class NodesFixture : IDisposable
     {
-        public static readonly Guid Flow = Guid.NewGuid();
+        public static readonly string Flow = Guid.NewGuid().ToString();
         public const string DefaultUpload = "inbox";
         public const string DefaultTask = "ArchiveInbox";
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "datum-nodes-" + Guid.NewGuid().ToString("N"));
-        public readonly int DirectoryPort = AgentFixture.FreePort();
+        public readonly int DirectoryPort = LocalServers.FreePort();
         public readonly AgentNode Node1, Node2;
         public readonly Guid Node3Id = Guid.NewGuid();
-        readonly int node3Port = AgentFixture.FreePort();
+        readonly int node3Port = LocalServers.FreePort();
         Process directory;
 
         public NodesFixture()
@@ -229,28 +258,6 @@ namespace Velderen.LORVENIA.Common.ServerTests
         static string Subscription(string node)
         {
             return "<ArrayOfDicomAddress><DicomAddress><NodeName>" + node + "</NodeName><EndPoint>DicomMessaging</EndPoint></DicomAddress></ArrayOfDicomAddress>";
-        }
-
-        static string TaskFile(params string[] tasks)
-        {
-            return "<ArrayOfTask xmlns=\"\">" + string.Concat(tasks) + "</ArrayOfTask>";
-        }
-
-        /// <summary>
-        /// A task of one ManagedHandler naming the action by its assembly-qualified type, with name/value pairs as
-        /// its properties, and the flow and subscription when given.
-        /// </summary>
-        static string Task(string name, Guid? flow, string subscription, string type, params string[] properties)
-        {
-            const string ns = " xmlns=\"http://schemas.microsoft.com/windows/2004/02/mit/task\"";
-            string values = "";
-            for (int i = 0; i < properties.Length; i += 2)
-                values += "<Value name=\"" + properties[i] + "\">" + SecurityElement.Escape(properties[i + 1]) + "</Value>";
-            return "<Task version=\"1.2\"" + (flow == null ? "" : " FlowId=\"" + flow + "\"") + "><RegistrationInfo" + ns + "><Name>" + name
-                + "</Name></RegistrationInfo><Actions" + ns + "><ManagedHandler id=\"" + type + "\"><Name>" + type + "</Name>"
-                + "<TypeName>Velderen.LORVENIA.Common.TaskActions." + type + ", Velderen.LORVENIA.Common</TypeName>"
-                + (subscription == null ? "" : "<Subscription>" + SecurityElement.Escape(subscription) + "</Subscription>")
-                + "<Properties>" + values + "</Properties></ManagedHandler></Actions></Task>";
         }
 
         public void Dispose()

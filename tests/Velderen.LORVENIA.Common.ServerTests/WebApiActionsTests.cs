@@ -15,7 +15,9 @@ using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Velderen.Communications;
+using Velderen.Communications.Tests;
 using Xunit;
+using static Velderen.LORVENIA.Common.ServerTests.AgentNode;
 
 namespace Velderen.LORVENIA.Common.ServerTests
 {
@@ -39,8 +41,8 @@ namespace Velderen.LORVENIA.Common.ServerTests
             string agentFolder = Directory.CreateDirectory(Path.Combine(Folder, "agent")).FullName;
             foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
                 File.Copy(file, Path.Combine(agentFolder, Path.GetFileName(file)));
-            Node = new Node { Name = "NODE1", IPAddress = "127.0.0.1", Port = AgentFixture.FreePort() };
-            int directoryPort = AgentFixture.FreePort(), apiPort = AgentFixture.FreePort();
+            Node = new Node { Name = "NODE1", IPAddress = "127.0.0.1", Port = LocalServers.FreePort() };
+            int directoryPort = LocalServers.FreePort(), apiPort = LocalServers.FreePort();
             Api = "http://127.0.0.1:" + apiPort;
             string directory = "http://127.0.0.1:" + directoryPort + "/DirectoryWS/Service.asmx";
 
@@ -66,17 +68,16 @@ namespace Velderen.LORVENIA.Common.ServerTests
             }));
             Directory.CreateDirectory(In("notifications"));
             Directory.CreateDirectory(In("export"));
-            File.WriteAllText(In("tasks.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<ArrayOfTask>\n"
-                + Task("SendViaPattern", FlowId, "SendFilesViaPatternWebapiAction", null, "Folder", In("pattern"), "Filter", "*.txt",
-                    "RecipientPattern", "^([A-Z0-9]+)_", "Endpoint", "webin")
-                + Task("HandleFiles", FlowId, "DicomHandleFileWebapiAction", Subscription("NODE2", "NODE9"), "Folder", In("handle"), "Filter", "*")
-                + Task("AtomicSend", FlowId, "AtomicSendFileWebapiAction", Subscription("NODE2"), "Folder", In("atomic"), "Filter", "*.txt",
-                    "NumFilesAtOnce", "2", "BackupFolder", "sent", "MoveAction", "Move")
-                + Task("RestCall", null, "RestCallAction", null, "Url", Api + "/api/Files/" + NodeKey, "Method", "POST",
-                    "Payload", JsonConvert.SerializeObject(new { Filename = "price-list.csv", Type = "Out_Export", Content = Convert.ToBase64String(Encoding.UTF8.GetBytes("a;1")) }))
-                + Task("RestGetFiles", null, "RestCallActionGetFiles", null, "Url", Api)
-                + Task("CheckVAT", null, "FeDrarimexCheckVATNumberAction", null, "KoFolder", In("ko"))
-                + "</ArrayOfTask>");
+            File.WriteAllText(In("tasks.xml"), TaskFile(
+                Task("SendViaPattern", FlowId, null, "SendFilesViaPatternWebapiAction", "Folder", In("pattern"), "Filter", "*.txt",
+                    "RecipientPattern", "^([A-Z0-9]+)_", "Endpoint", "webin"),
+                Task("HandleFiles", FlowId, Subscription("NODE2", "NODE9"), "DicomHandleFileWebapiAction", "Folder", In("handle"), "Filter", "*"),
+                Task("AtomicSend", FlowId, Subscription("NODE2"), "AtomicSendFileWebapiAction", "Folder", In("atomic"), "Filter", "*.txt",
+                    "NumFilesAtOnce", "2", "BackupFolder", "sent", "MoveAction", "Move"),
+                Task("RestCall", null, null, "RestCallAction", "Url", Api + "/api/Files/" + NodeKey, "Method", "POST",
+                    "Payload", JsonConvert.SerializeObject(new { Filename = "price-list.csv", Type = "Out_Export", Content = Convert.ToBase64String(Encoding.UTF8.GetBytes("a;1")) })),
+                Task("RestGetFiles", null, null, "RestCallActionGetFiles", "Url", Api),
+                Task("CheckVAT", null, null, "FeDrarimexCheckVATNumberAction", "KoFolder", In("ko"))));
 
             Start("mono", "--debug Agent.exe --console", agentFolder, true);
             Assert.True(SpinWait.SpinUntil(() => Output.Contains("DATUM Agent started"), 60000), "the agent did not start:\n" + Output);
@@ -207,20 +208,6 @@ namespace Velderen.LORVENIA.Common.ServerTests
         {
             return "<ArrayOfDicomAddress>" + string.Concat(nodes.Select(n => "<DicomAddress><NodeName>" + n + "</NodeName><EndPoint>webin</EndPoint><Protocol>webapi</Protocol></DicomAddress>"))
                 + "</ArrayOfDicomAddress>";
-        }
-
-        /// <summary>A task (of a data flow, or none) with one ManagedHandler naming the action by its assembly-qualified type.</summary>
-        static string Task(string name, string flowId, string type, string subscription, params string[] properties)
-        {
-            const string ns = " xmlns=\"http://schemas.microsoft.com/windows/2004/02/mit/task\"";
-            string values = "";
-            for (int i = 0; i < properties.Length; i += 2)
-                values += "<Value name=\"" + properties[i] + "\">" + SecurityElement.Escape(properties[i + 1]) + "</Value>";
-            return "<Task version=\"1.2\"" + (flowId == null ? "" : " FlowId=\"" + flowId + "\"") + "><RegistrationInfo" + ns + "><Name>" + name + "</Name></RegistrationInfo><Actions" + ns + ">"
-                + "<ManagedHandler id=\"" + type + "\"><Name>" + type + "</Name><TypeName>Velderen.LORVENIA.Common.TaskActions." + type + ", Velderen.LORVENIA.Common</TypeName>"
-                + "<Properties>" + values + "</Properties>"
-                + (subscription == null ? "" : "<Subscription>" + SecurityElement.Escape(subscription) + "</Subscription>")
-                + "</ManagedHandler></Actions></Task>\n";
         }
 
         void Replace(string file, string text, string by)

@@ -7,8 +7,6 @@ namespace Velderen.Monitor.Model.Rules
     /// read it through the base type.
     /// </summary>
     [XmlInclude(typeof(ScriptRule))]
-    [XmlInclude(typeof(AndRule))]
-    [XmlInclude(typeof(OrRule))]
     public abstract class Rule
     {
         public abstract bool Apply(object obj);

@@ -4,8 +4,8 @@ namespace Velderen.Monitor.Common.Logging.Formatters
 {
     /// <summary>
     /// Writes an event (mail and SMS text) from a template. Besides the tokens of every entry it
-    /// knows {severity}, and for a MonitorEventEntry {id}, {tag}, {eventType}, {entity},
-    /// {source} and {property(name)} (a value of the event data).
+    /// knows, for a MonitorEventEntry, {id}, {tag}, {eventType}, {entity}, {source} and
+    /// {property(name)} (a value of the event data).
     /// </summary>
     public class MonitorEventFormatter : TemplateFormatter
     {
@@ -17,12 +17,6 @@ namespace Velderen.Monitor.Common.Logging.Formatters
         protected override bool TryGetValue(LogEntry log, string name, string argument, out object value)
         {
             value = null;
-            if (name == "severity")
-            {
-                value = log.Severity;
-                return true;
-            }
-
             MonitorEventEntry entry = log as MonitorEventEntry;
             if (entry == null) return false;
             switch (name)

@@ -19,12 +19,7 @@ namespace Velderen.Monitor.Common.Logging.Formatters
         {
             value = null;
             NodeStateEntry state = log as NodeStateEntry;
-            if (state == null)
-            {
-                if (name != "severity") return false;
-                value = log.Severity;
-                return true;
-            }
+            if (state == null) return false;
 
             switch (name)
             {

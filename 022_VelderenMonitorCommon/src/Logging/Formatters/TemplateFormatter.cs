@@ -9,7 +9,7 @@ namespace Velderen.Monitor.Common.Logging.Formatters
     /// <summary>
     /// Fills a text template with values of a log entry. A token is {name} or {name(argument)};
     /// a token the formatter doesn't know is left as it is. An empty template gives empty text.
-    /// Tokens known for every entry: {message}, {title}, {machine}, {timestamp} or
+    /// Tokens known for every entry: {message}, {title}, {severity}, {machine}, {timestamp} or
     /// {timestamp(format)}, {appDomain}, {processName}, {eventid}, {category}, {keyvalue(name)}
     /// (an extended property), {newline}, {tab}.
     /// </summary>
@@ -59,6 +59,7 @@ namespace Velderen.Monitor.Common.Logging.Formatters
             {
                 case "message": value = log.Message; return true;
                 case "title": value = log.Title; return true;
+                case "severity": value = log.Severity; return true;
                 case "machine": value = log.MachineName; return true;
                 case "timestamp":
                     value = string.IsNullOrEmpty(argument) ? log.TimeStamp.ToString() : log.TimeStamp.ToString(argument);
