@@ -259,6 +259,43 @@ namespace Ibe200.Tests
 			Assert.Equal(Padded(Vda511), toVda.OutputData);
 		}
 
+		// Each kind's JSON output reads back into the same EDI, as it does for EDIFACT and X12.
+		[Theory]
+		[InlineData("TRADACOMS")]
+		[InlineData("VDA")]
+		[InlineData("HL7")]
+		public void TranslatorTurnsItsJsonBackIntoTheSameEdi(string kind)
+		{
+			string hl7 = "MSH|^~\\&|SENDAPP|SENDFAC|RECAPP|RECFAC|20200101120000||ADT^A01|MSG00001|P|2.5\rPID|1||123456^^^HOSP^MR||DOE^JOHN\r";
+			if (kind == "TRADACOMS")
+			{
+				Tradacomstranslator toJson = new Tradacomstranslator { InputFormat = TradacomstranslatorInputFormats.tifTRADACOMS, OutputFormat = TradacomstranslatorOutputFormats.tofJSON, InputData = OrdHdr };
+				toJson.Translate();
+				Tradacomstranslator toEdi = new Tradacomstranslator { InputFormat = TradacomstranslatorInputFormats.tifJSON, OutputFormat = TradacomstranslatorOutputFormats.tofTRADACOMS, Suffix = TradacomstranslatorSuffixes.suffixNone, InputData = toJson.OutputData };
+				toEdi.Translate();
+				Assert.Equal(OrdHdr, toEdi.OutputData);
+			}
+			else if (kind == "VDA")
+			{
+				string schema = WriteSchema("ibe200-vda.bin", VdaSchema);
+				Vdatranslator toJson = new Vdatranslator { InputFormat = VdatranslatorInputFormats.vifVDA, OutputFormat = VdatranslatorOutputFormats.vofJSON, InputData = Padded(Vda511) };
+				toJson.LoadSchema(schema);
+				toJson.Translate();
+				Vdatranslator toEdi = new Vdatranslator { InputFormat = VdatranslatorInputFormats.vifJSON, OutputFormat = VdatranslatorOutputFormats.vofVDA, Suffix = VdatranslatorSuffixes.suffixCRLF, InputData = toJson.OutputData };
+				toEdi.LoadSchema(schema);
+				toEdi.Translate();
+				Assert.Equal(Padded(Vda511), toEdi.OutputData);
+			}
+			else
+			{
+				Hl7translator toJson = new Hl7translator { InputFormat = Hl7translatorInputFormats.hifHL7, OutputFormat = Hl7translatorOutputFormats.hofJSON, InputData = hl7 };
+				toJson.Translate();
+				Hl7translator toEdi = new Hl7translator { InputFormat = Hl7translatorInputFormats.hifJSON, OutputFormat = Hl7translatorOutputFormats.hofHL7, Suffix = Hl7translatorSuffixes.suffixNone, InputData = toJson.OutputData };
+				toEdi.Translate();
+				Assert.Equal(hl7, toEdi.OutputData);
+			}
+		}
+
 		[Fact]
 		public void VdaValidatorReportsMissingMandatoryRecord()
 		{

@@ -1473,11 +1473,15 @@ namespace Ibe200.Database
 							}
 							else
 							{
-								// For componentType 2 and 3 to 4 there is no JSON input branch, so
-								// internal 2 input leaves the previous modes unchanged.
 								if (this.inputFormat == 1)
 								{
 									this.SetMode(2);
+									this.writer.SetMode(3);
+								}
+								else if (this.inputFormat == 2)
+								{
+									this.SetMode(6);
+									((EdiWriter2)this.GetStrategy()).CreateNodeByKind(3);
 									this.writer.SetMode(3);
 								}
 							}
@@ -1514,6 +1518,12 @@ namespace Ibe200.Database
 										this.writer.SetMode(4);
 										((EdiDocumentBuilder)(this.GetStrategy())).CreateHandler(4);
 									}
+									else if (this.inputFormat == 2)
+									{
+										this.SetMode(6);
+										((EdiWriter2)this.GetStrategy()).CreateNodeByKind(4);
+										this.writer.SetMode(4);
+									}
 								}
 							}
 							else
@@ -1547,6 +1557,12 @@ namespace Ibe200.Database
 											this.SetMode(2);
 											this.writer.SetMode(5);
 											((EdiDocumentBuilder)(this.GetStrategy())).CreateHandler(5);
+										}
+										else if (this.inputFormat == 2)
+										{
+											this.SetMode(6);
+											((EdiWriter2)this.GetStrategy()).CreateNodeByKind(5);
+											this.writer.SetMode(5);
 										}
 									}
 								}
