@@ -1447,6 +1447,8 @@ public class Hl7translator : Component , IEdiComponent6 , IInterchangeEvents {
     }
 }
 }
+// The same event args stand in nsoftware.IPWorksEDI's Hl7translator*EventArgs.cs files, which are the copy built.
+#if HL7TRANSLATOR_GLOBAL_EVENTARGS
 /// <summary>
 /// Each event-args class exposes a public field together with an underscore-prefixed property over
 /// the same storage. The component fills the property, and handlers may read either one.
@@ -1591,3 +1593,4 @@ public class Hl7translatorAsyncCompletedEventArgs : EventArgs {
   public string Description;
   public string _Description { get { return Description; } set { Description = value; } }
 }
+#endif
