@@ -5,7 +5,9 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading;
+using Newtonsoft.Json.Linq;
 using nsoftware.IPWorksEDI;
+using Velderen.Communications;
 using Velderen.Communications.Tests;
 using Xunit;
 
@@ -40,7 +42,7 @@ namespace Velderen.LORVENIA.Common.ServerTests
                 + "</Port></Node></Node></Nodes><As2Configuration><ListenerUrl>" + ListenerUrl + "</ListenerUrl><ListenerTo>VelderenAS2</ListenerTo>"
                 + "</As2Configuration></DirectoryData>");
             directory = LocalServers.StartStandIn("DirectoryServer.exe", "--port " + DirectoryPort + " --data \"" + data + "\"", DirectoryPort);
-            string subscription = "<ArrayOfDicomAddress><DicomAddress><NodeName>PARTNER</NodeName><EndPoint>As2</EndPoint></DicomAddress></ArrayOfDicomAddress>";
+            string subscription = "<ArrayOfDicomAddress><DicomAddress><NodeName>PARTNER</NodeName><EndPoint>As2</EndPoint><Protocol>as2</Protocol></DicomAddress></ArrayOfDicomAddress>";
             Node.Start(DirectoryPort, null, AgentNode.TaskFile(AgentNode.Task("SendAs2", null, subscription, "As2SendFileAction")));
         }
 
@@ -126,6 +128,8 @@ namespace Velderen.LORVENIA.Common.ServerTests
             Assert.Equal("Velderen.As2.Client", as2.ReceivedFrom);
             Assert.Equal(File.ReadAllText(file), as2.ReceivedPayload);
             Assert.Contains("\"FileName\":\"order.edi\"", as2.ReceivedMessageHeader);
+            Assert.Contains("\"Recipient\":\"PARTNER, As2, as2\"", as2.ReceivedMessageHeader);
+            Assert.Equal("as2", JObject.Parse(as2.ReceivedMessageHeader)["Recipient"].ToObject<DicomAddress>().Protocol);
             Assert.Equal(new[] { file }, (string[])result["FileNames"]);
             Assert.Empty((string[])result["NotProcessedFileNames"]);
         }
