@@ -124,11 +124,11 @@ namespace Velderen.Scripting
             // text is compiled as Python statements.
             if (Uri.IsWellFormedUriString(script, UriKind.RelativeOrAbsolute))
             {
-                Uri resUri = new Uri(script);
+                Uri resUri = new Uri(script, UriKind.RelativeOrAbsolute);
                 string strPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 
-                // Path starts with ./ or ~/ - remove them first
-                string fullPath = Path.Combine(strPath, resUri.LocalPath.Remove(0, 2));
+                // Path starts with ./ or ~/ - remove them first; an absolute path is taken as it is
+                string fullPath = Path.Combine(strPath, resUri.IsAbsoluteUri ? resUri.LocalPath : script.Remove(0, 2));
 
                 if (File.Exists(fullPath))
                 {

@@ -21,5 +21,19 @@ namespace Velderen.Scripting.Tests
 
             Assert.Equal(7, ScriptingManager.Evaluate<int>("x", 3, "x + 4"));
         }
+
+        [Fact]
+        public void RunsAScriptFileGivenBesideTheAssemblyOrByAbsolutePath()
+        {
+            var scope = ScriptingManager.Engine.CreateScope();
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(typeof(ScriptingManager).Assembly.Location), "beside.py"), "near = 1\n");
+            ScriptingManager.ExecuteStringOrFile("./beside.py", scope);
+            Assert.Equal(1, scope.GetVariable<int>("near"));
+
+            string absolute = Path.Combine(Path.GetTempPath(), "absolute.py");
+            File.WriteAllText(absolute, "far = 2\n");
+            ScriptingManager.ExecuteStringOrFile(absolute, scope);
+            Assert.Equal(2, scope.GetVariable<int>("far"));
+        }
     }
 }
