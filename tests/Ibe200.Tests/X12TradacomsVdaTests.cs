@@ -137,6 +137,32 @@ namespace Ibe200.Tests
 			Assert.Contains("BEG", error.Message);
 		}
 
+		// One entry per element fault, at the element's own position (NAD02 is a composite), with the field named.
+		[Fact]
+		public void ValidatorsReportEachElementFaultOnce()
+		{
+			string sef = Path.Combine(Path.GetTempPath(), "ibe200-once.sef");
+			File.WriteAllText(sef, EdifactTests.OrdersSef);
+			Edifactvalidator edifact = new Edifactvalidator();
+			edifact.LoadSchema(sef);
+			edifact.InputData = EdifactTests.Orders.Replace("PO123", new string('P', 36)).Replace("123456", new string('1', 36));
+			edifact.Validate();
+			Assert.Equal(new[] { "BGM2", "NAD2" }, edifact.ValidationErrors.Select(e => e.SegmentTag + e.ElementPosition));
+
+			X12validator x12 = new X12validator();
+			File.WriteAllText(sef, Po850Sef);
+			x12.LoadSchema(sef);
+			x12.InputData = Po850.Replace("PO123", new string('P', 23));
+			x12.Validate();
+			Assert.Equal(new[] { "BEG3" }, x12.ValidationErrors.Select(e => e.SegmentTag + e.ElementPosition));
+
+			Tradacomsvalidator tradacoms = new Tradacomsvalidator();
+			tradacoms.LoadSchema(WriteSchema("ibe200-once.bin", OrdHdrSchema));
+			tradacoms.InputData = OrdHdr.Replace("NEW-ORDERS", "NEW-ORDERS-AND-MORE");
+			tradacoms.Validate();
+			Assert.StartsWith("Value for field TYP02 has length", Assert.Single(tradacoms.ValidationErrors).Message);
+		}
+
 		[Fact]
 		public void TradacomsReaderParsesAnOrderHeader()
 		{

@@ -627,16 +627,7 @@ internal class EdiParser : IStructureEvents
 
     //match found
     SegmentNode definition = cursor.GetCurrentElement();
-    // The index is changed to the next depth only during validation and binding; afterwards the
-    // segment's own index is put back.
-    int savedIndex = group.GetSegmentIndex(); //restored after validation
-    group.SetSegmentIndex(segmentDepth + 1);
-    if (!IsBatch() && GetReportLevel() != 0)
-    {
-      group.ValidateAgainstDefinition(definition, errorReporter);
-    }
     group.BindDefinition(definition);
-    group.SetSegmentIndex(savedIndex);
     cursor.IncrementRepeat();
   }
 
@@ -865,10 +856,6 @@ internal class EdiParser : IStructureEvents
       NotifyDefaultSegment(group); //tag
       if (cursor != null && GetReportLevel() != 0)
       {
-        if (IsBatch() && group.GetDefinition() != null)
-        { //have structure ref
-          group.ValidateAgainstDefinition(group.GetDefinition(), errorReporter);
-        }
         cursor.ValidateCount(errorReporter, group.GetSegmentIndex(), group.GetDefinitionName(), group.GetLineNumber(0), group.GetOffset(0)); //check for unexpected segments
       }
       // When the schema's last child is a segment with no children and this segment carries its

@@ -702,7 +702,7 @@ namespace Ibe200.Database
 			}
 			for (int i = 0; i < GetRepetitionCount(); i++)
 			{
-				GetRepetitionAt(i).CheckElement(group, i + 1, sink);
+				GetRepetitionAt(i).CheckElement(group, position, sink);
 			}
 			if (_schemaNode != null)
 			{

@@ -1587,7 +1587,7 @@ namespace Ibe200.Database{
 				}
 			}
 			for (int i = 0; i < GetChildCount(); i++) {
-				GetChildAt(i).CheckElement(segment, i + 1, sink);
+				GetChildAt(i).CheckElement(segment, position, sink);
 			}
 			// Only the first undefined position is checked. One missing required sub-component is
 			// reported, at most once per composite.
@@ -1603,9 +1603,6 @@ namespace Ibe200.Database{
 			}
 		}
 
-		/// <summary>
-		/// Components are validated with 1-based positions, which is why the loop uses i + 1.
-		/// </summary>
 		public void CheckElement(SegmentGroup segment, int position, IRecordSink sink) {
 			if (HasChildren()) {
 				CheckComposite(segment, position, sink);

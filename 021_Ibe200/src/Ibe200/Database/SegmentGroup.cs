@@ -600,13 +600,13 @@ namespace Ibe200.Database
 
 			if (!IsLengthValid(_el, _elss.GetMinLength(), _elss.GetMaxLength(), _elss.IsOptional()))
 			{
-				string _desc = "Value for field " + _elss.GetId() + " has length (" + _el.Length + ") outside of range [" + _elss.GetMinLength() + "," + _elss.GetMaxLength() + "].";
+				string _desc = "Value for field " + _elss.GetName() + " has length (" + _el.Length + ") outside of range [" + _elss.GetMinLength() + "," + _elss.GetMaxLength() + "].";
 				_out.ReportError(11, _desc, _segval.GetSegmentIndex(), _segval.GetDefinitionName(), "000", "8", _el.Length < _elss.GetMinLength() ? "4" : "5", _ord, _segval.GetLineNumber(_ord), _segval.GetOffset(_ord));
 			}
 
 			if (!_elss.IsValidEnumValue(_el))
 			{
-				string _desc = "Value for field " + _elss.GetId() + " has value (" + _el + ") not included in enumeration.";
+				string _desc = "Value for field " + _elss.GetName() + " has value (" + _el + ") not included in enumeration.";
 				_out.ReportError(12, _desc, _segval.GetSegmentIndex(), _segval.GetDefinitionName(), "000", "8", "7", _ord, _segval.GetLineNumber(_ord), _segval.GetOffset(_ord));
 			}
 
@@ -628,14 +628,14 @@ namespace Ibe200.Database
 							int _dec = _el.IndexOf('.');
 							if (_dec < 0 && !Hl7Utilities.IsAllDigits(StringUtil.Substring(_el, _brk)) || _dec >= 0 && (_elss.GetDataType() == DataTypeDecimal || !Hl7Utilities.IsAllDigits(StringUtil.Substring(_el, _brk, _dec)) || !Hl7Utilities.IsAllDigits(StringUtil.Substring(_el, _dec + 1))))
 							{
-								string _desc = "Value for field " + _elss.GetId() + " is an invalid  decimal numeric.";
+								string _desc = "Value for field " + _elss.GetName() + " is an invalid  decimal numeric.";
 								_out.ReportError(12, _desc, _segval.GetSegmentIndex(), _segval.GetDefinitionName(), "000", "8", "10", _ord, _segval.GetLineNumber(_ord), _segval.GetOffset(_ord));
 							}
 							break;
 						case DataTypeDate:
 							if ((_el.Length != 6 && _el.Length != 8) || !Hl7Utilities.IsValidDate(_el, _el.Length == 6 ? "yyMMdd" : "yyyyMMdd"))
 							{
-								string _desc = "Value for field " + _elss.GetId() + " is an invalid date.";
+								string _desc = "Value for field " + _elss.GetName() + " is an invalid date.";
 								_out.ReportError(12, _desc, _segval.GetSegmentIndex(), _segval.GetDefinitionName(), "000", "8", "8", _ord, _segval.GetLineNumber(_ord), _segval.GetOffset(_ord));
 							}
 							break;
@@ -645,7 +645,7 @@ namespace Ibe200.Database
 							// passes.
 							if ((_el.Length != 4 && _el.Length != 6 && _el.Length != 7 && _el.Length != 8) || !Hl7Utilities.IsAllDigits(_el) || Hl7Utilities.ParseInt(StringUtil.Substring(_el, 0, 2)) > 23 || Hl7Utilities.ParseInt(StringUtil.Substring(_el, 2, 4)) > 59)
 							{
-								string _desc = "Value for field " + _elss.GetId() + " is an invalid time.";
+								string _desc = "Value for field " + _elss.GetName() + " is an invalid time.";
 								_out.ReportError(12, _desc, _segval.GetSegmentIndex(), _segval.GetDefinitionName(), "000", "8", "9", _ord, _segval.GetLineNumber(_ord), _segval.GetOffset(_ord));
 							}
 
