@@ -22,7 +22,7 @@ namespace Ibe200.Tests
 
 		// A compiled schema for the ORDHDR above (a SEF file cannot name the one-character TRADACOMS version).
 		private const string OrdHdrSchema = "<ts name=\"ORDHDR\" docType=\"ORDHDR\" specName=\"TRADACOMS\" version=\"9\">" +
-			"<seg tag=\"MHD\" name=\"MHD\" minOccurs=\"1\" maxOccurs=\"1\"/>" +
+			"<seg tag=\"MHD\" name=\"MHD\" minOccurs=\"1\" maxOccurs=\"1\"><sde name=\"MHD01\" type=\"3\" minOccurs=\"1\" maxOccurs=\"1\" minLen=\"1\" maxLen=\"12\"/><cde name=\"MHD02\" minOccurs=\"1\" maxOccurs=\"1\"><sde name=\"MHD02.1\" type=\"3\" minOccurs=\"1\" maxOccurs=\"1\" minLen=\"1\" maxLen=\"6\"/><sde name=\"MHD02.2\" type=\"3\" minOccurs=\"1\" maxOccurs=\"1\" minLen=\"1\" maxLen=\"1\"/></cde></seg>" +
 			"<seg tag=\"TYP\" name=\"TYP\" minOccurs=\"1\" maxOccurs=\"1\"><sde name=\"TYP01\" type=\"3\" minOccurs=\"1\" maxOccurs=\"1\" minLen=\"4\" maxLen=\"4\"/><sde name=\"TYP02\" type=\"3\" minOccurs=\"0\" maxOccurs=\"1\" minLen=\"1\" maxLen=\"12\"/></seg>" +
 			"<seg tag=\"SDT\" name=\"SDT\" minOccurs=\"1\" maxOccurs=\"1\"><cde name=\"SDT01\" minOccurs=\"1\" maxOccurs=\"1\"><sde name=\"SDT01.1\" type=\"3\" minOccurs=\"0\" maxOccurs=\"1\" minLen=\"13\" maxLen=\"13\"/><sde name=\"SDT01.2\" type=\"3\" minOccurs=\"0\" maxOccurs=\"1\" minLen=\"1\" maxLen=\"17\"/></cde></seg>" +
 			"<seg tag=\"MTR\" name=\"MTR\" minOccurs=\"1\" maxOccurs=\"1\"><sde name=\"MTR01\" type=\"1\" minOccurs=\"1\" maxOccurs=\"1\" minLen=\"1\" maxLen=\"10\"/></seg></ts>";
@@ -145,9 +145,9 @@ namespace Ibe200.Tests
 			File.WriteAllText(sef, EdifactTests.OrdersSef);
 			Edifactvalidator edifact = new Edifactvalidator();
 			edifact.LoadSchema(sef);
-			edifact.InputData = EdifactTests.Orders.Replace("PO123", new string('P', 36)).Replace("123456", new string('1', 36));
+			edifact.InputData = EdifactTests.Orders.Replace("PO123+9", new string('P', 36) + "+9+1").Replace("123456", new string('1', 36));
 			edifact.Validate();
-			Assert.Equal(new[] { "BGM2", "NAD2" }, edifact.ValidationErrors.Select(e => e.SegmentTag + e.ElementPosition));
+			Assert.Equal(new[] { "BGM2", "BGM4", "NAD2" }, edifact.ValidationErrors.Select(e => e.SegmentTag + e.ElementPosition));
 
 			X12validator x12 = new X12validator();
 			File.WriteAllText(sef, Po850Sef);

@@ -494,6 +494,14 @@ namespace Ibe200.Database
 					_out.ReportError(10, _desc, GetSegmentIndex(), GetDefinitionName(), "000", "8", "1", SegmentCount() + 1, GetLineNumber(SegmentCount() + 1), GetOffset(SegmentCount() + 1));
 				}
 			}
+			else
+			{
+				for (int i = _definition.GetElementCount(); i < _len; i++)
+				{
+					string _desc = "Element " + GetSegment(i).GetName() + " is not defined in the schema, but is present.";
+					_out.ReportError(14, _desc, GetSegmentIndex(), GetDefinitionName(), "000", "8", "13", i + 1, GetLineNumber(i + 1), GetOffset(i + 1));
+				}
+			}
 		}
 
 		public void ValidateAgainstDefinition(SegmentNode _sch, IRecordSink _out)
