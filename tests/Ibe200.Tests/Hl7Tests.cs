@@ -36,6 +36,29 @@ namespace Ibe200.Tests
 		}
 
 		[Fact]
+		public void PlainMessagesReadAsTwoTransactionsWithoutEnvelopeWarnings()
+		{
+			string input = Adt + "MSH|^~\\&|SENDAPP|SENDFAC|RECAPP|RECFAC|20200101120500||ADT^A08|MSG00002|P|2.5\rPID|1||654321^^^HOSP^MR||ROE^JANE\r";
+			Hl7reader reader = new Hl7reader();
+			List<string> events = new List<string>();
+			reader.OnStartTransaction += (s, e) => events.Add("TX " + e.ControlNumber);
+			reader.OnSegment += (s, e) => events.Add(e.Tag);
+			reader.OnEndTransaction += (s, e) => events.Add("/TX");
+			reader.OnEndInterchange += (s, e) => events.Add("/IX");
+			reader.OnWarning += (s, e) => events.Add(e.Message);
+			reader.InputData = input;
+			reader.Parse();
+			Assert.Equal(new[] { "TX MSG00001", "EVN", "PID", "PV1", "/TX", "TX MSG00002", "PID", "/TX", "/IX" }, events);
+			reader.XPath = "/IX/TX[2]/PID";
+			Assert.Equal("654321^^^HOSP^MR", reader.XElements[2].Value);
+
+			Hl7validator validator = new Hl7validator();
+			validator.InputData = input;
+			validator.Validate();
+			Assert.Empty(validator.ValidationErrors.Cast<ValidationErrorDetail>());
+		}
+
+		[Fact]
 		public void WriterOutputReadsBack()
 		{
 			Hl7writer writer = new Hl7writer();

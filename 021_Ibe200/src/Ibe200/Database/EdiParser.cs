@@ -887,7 +887,9 @@ internal class EdiParser : IStructureEvents
       }
 
     }
-    if (GetReportLevel() != 0)
+    // A generated HL7 header or trailer holds no elements (IsSpecialRecord is false); it stands
+    // for one the input left out, so it is not checked.
+    if (GetReportLevel() != 0 && (dialect.GetDepth() != FormatHl7 || dialect.IsSpecialRecord(group)))
     {
       group.SetStrict(lastSegmentMarked);
       group.ValidateSegments(errorReporter, shouldReport);
@@ -1169,14 +1171,14 @@ internal class EdiParser : IStructureEvents
     if (dialect.GetDepth() == FormatHl7)
     {
       // An HL7 header inside the stream restarts header collection. The buffer is seeded with the
-      // tag and its terminator and the state goes back to NEW_STREAM.
+      // tag and its field separator and the state goes back to NEW_STREAM.
       if (Hl7Utilities.EqualsNullSafe(tag, "FHS") || Hl7Utilities.EqualsNullSafe(tag, "BHS") || Hl7Utilities.EqualsNullSafe(tag, "MSH"))
       { //header segment - restart with its delimiters
         Delimiters delimiters = dialect.GetWorkBuffer();
         Hl7Utilities.TruncateBuilder(rawBuffer, 0);
         Hl7Utilities.TruncateBuilder(segmentBuffer, 0);
         segmentBuffer.Append(tag);
-        segmentBuffer.Append(delimiters.SegmentTerminator()); //add the tag end
+        segmentBuffer.Append(delimiters.ElementSeparator()); //add the tag end
         state = State_NEW_STREAM; //start a new stream
         return;
       }

@@ -410,8 +410,8 @@ namespace Ibe200.Database {
 		}
 
 		/// <summary>
-		/// Parse state is not reset here, so text can be fed in several calls and the parser keeps
-		/// its partial segment across them. _charactersRead keeps growing across calls.
+		/// Parse state is not reset here, so _charactersRead keeps growing across calls. As in
+		/// ParseFile, Flush then closes what the text left open.
 		/// </summary>
 		protected internal void ParseText(string text) {
 			CheckNotBusy();
@@ -423,6 +423,7 @@ namespace Ibe200.Database {
 					_parser.ParseChar(text[i]);
 					_charactersRead++;
 				}
+				_parser.Flush();
 			} finally {
 				_busy = false;
 			}
