@@ -9,7 +9,7 @@ namespace Ibe200.Tests
 {
 	public class Hl7Tests
 	{
-		private const string Adt = "MSH|^~\\&|SENDAPP|SENDFAC|RECAPP|RECFAC|20200101120000||ADT^A01|MSG00001|P|2.5\rEVN|A01|20200101120000\rPID|1||123456^^^HOSP^MR||DOE^JOHN||19800101|M\rPV1|1|I|WARD^101^1\r";
+		internal const string Adt = "MSH|^~\\&|SENDAPP|SENDFAC|RECAPP|RECFAC|20200101120000||ADT^A01|MSG00001|P|2.5\rEVN|A01|20200101120000\rPID|1||123456^^^HOSP^MR||DOE^JOHN||19800101|M\rPV1|1|I|WARD^101^1\r";
 
 		// A compiled schema (the marker bytes 0x07 0x02, then the schema tree) for the ADT^A01 above.
 		private const string AdtSchema = "<ts name=\"HL7_2.5_ADT_A01\" docType=\"ADT_A01\" specName=\"HL7\" version=\"2.5\">" +

@@ -292,7 +292,6 @@ namespace Ibe200.Tests
 		[InlineData("HL7")]
 		public void TranslatorTurnsItsJsonBackIntoTheSameEdi(string kind)
 		{
-			string hl7 = "MSH|^~\\&|SENDAPP|SENDFAC|RECAPP|RECFAC|20200101120000||ADT^A01|MSG00001|P|2.5\rPID|1||123456^^^HOSP^MR||DOE^JOHN\r";
 			if (kind == "TRADACOMS")
 			{
 				Tradacomstranslator toJson = new Tradacomstranslator { InputFormat = TradacomstranslatorInputFormats.tifTRADACOMS, OutputFormat = TradacomstranslatorOutputFormats.tofJSON, InputData = OrdHdr };
@@ -314,11 +313,11 @@ namespace Ibe200.Tests
 			}
 			else
 			{
-				Hl7translator toJson = new Hl7translator { InputFormat = Hl7translatorInputFormats.hifHL7, OutputFormat = Hl7translatorOutputFormats.hofJSON, InputData = hl7 };
+				Hl7translator toJson = new Hl7translator { InputFormat = Hl7translatorInputFormats.hifHL7, OutputFormat = Hl7translatorOutputFormats.hofJSON, InputData = Hl7Tests.Adt };
 				toJson.Translate();
 				Hl7translator toEdi = new Hl7translator { InputFormat = Hl7translatorInputFormats.hifJSON, OutputFormat = Hl7translatorOutputFormats.hofHL7, Suffix = Hl7translatorSuffixes.suffixNone, InputData = toJson.OutputData };
 				toEdi.Translate();
-				Assert.Equal(hl7, toEdi.OutputData);
+				Assert.Equal(Hl7Tests.Adt, toEdi.OutputData);
 			}
 		}
 

@@ -495,13 +495,7 @@ namespace Ibe200.Database
 				}
 			}
 			else
-			{
-				for (int i = _definition.GetElementCount(); i < _len; i++)
-				{
-					string _desc = "Element " + GetSegment(i).GetName() + " is not defined in the schema, but is present.";
-					_out.ReportError(14, _desc, GetSegmentIndex(), GetDefinitionName(), "000", "8", "13", i + 1, GetLineNumber(i + 1), GetOffset(i + 1));
-				}
-			}
+				ReportUndefinedElements(_definition.GetElementCount(), _out);
 		}
 
 		public void ValidateAgainstDefinition(SegmentNode _sch, IRecordSink _out)
@@ -529,12 +523,17 @@ namespace Ibe200.Database
 			}
 			else if (_sch.GetElementCount() < SegmentCount())
 			{
-				for (int i = _sch.GetElementCount(); i < _len; i++)
-				{
-					RepeatingElement _el = GetSegment(i);
-					string _desc = "Element " + _el.GetName() + " is not defined in the schema, but is present.";
-					_out.ReportError(14, _desc, GetSegmentIndex(), GetDefinitionName(), "000", "8", "13", i + 1, GetLineNumber(i + 1), GetOffset(i + 1));
-				}
+				ReportUndefinedElements(_sch.GetElementCount(), _out);
+			}
+		}
+
+		private void ReportUndefinedElements(int _defined, IRecordSink _out)
+		{
+			for (int i = _defined; i < SegmentCount(); i++)
+			{
+				RepeatingElement _el = GetSegment(i);
+				string _desc = "Element " + _el.GetName() + " is not defined in the schema, but is present.";
+				_out.ReportError(14, _desc, GetSegmentIndex(), GetDefinitionName(), "000", "8", "13", i + 1, GetLineNumber(i + 1), GetOffset(i + 1));
 			}
 		}
 
