@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Velderen.Configuration.Windows;
+using Velderen.Tests;
 using Xunit;
 
 namespace Configurator.Tests
@@ -33,13 +34,7 @@ namespace Configurator.Tests
                 code + "{f154fabf-8ad7-4e96-905c-cb4298315040} " + Path.Combine(root, "service.config")
             });
             Environment.SetEnvironmentVariable("VELDEREN_INSTALLED_COMPONENTS", map);
-            Process xvfb = null;
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")) && Environment.OSVersion.Platform != PlatformID.Win32NT)
-            {
-                xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp -screen 0 1024x768x24")
-                    { UseShellExecute = false, RedirectStandardOutput = true });
-                Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine().Trim());
-            }
+            Process xvfb = XvfbDisplay.StartWhenNoneIsSet();
 
             string[] pages = null;
             Exception error = null;

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using Velderen.Tests;
 
 namespace Velderen.LORVENIA.Windows.AgentService.Configuration.Tests
 {
@@ -77,16 +78,7 @@ namespace Velderen.LORVENIA.Windows.AgentService.Configuration.Tests
             });
             Environment.SetEnvironmentVariable(MapVariable, map);
 
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY"))
-                && Environment.OSVersion.Platform != PlatformID.Win32NT)
-            {
-                xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp -screen 0 1024x768x24")
-                {
-                    UseShellExecute = false,
-                    RedirectStandardOutput = true
-                });
-                Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine().Trim());
-            }
+            xvfb = XvfbDisplay.StartWhenNoneIsSet();
         }
 
         public string AgentConfigPath { get; private set; }
