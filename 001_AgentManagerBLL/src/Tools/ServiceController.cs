@@ -75,7 +75,7 @@ namespace AgentManager.BLL.Tools
         private string GetImagePath()
         {
             string registryPath = @"SYSTEM\CurrentControlSet\Services\" + ServiceName;
-            RegistryKey keyHKLM = Registry.LocalMachine;
+            RegistryKey keyHKLM = MachineName == "." ? Registry.LocalMachine : RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, MachineName);
 
             using (RegistryKey key = keyHKLM.OpenSubKey(registryPath))
             {
@@ -83,7 +83,7 @@ namespace AgentManager.BLL.Tools
                 string value = key.GetValue("ImagePath").ToString();
                 // rimuovo le virgolette iniziali e finali
                 if (value.StartsWith("\""))
-                    value = value.Substring(1, value.Length - 2);
+                    value = value.Substring(1, (value.IndexOf('"', 1) > 0 ? value.IndexOf('"', 1) : value.Length) - 1);
 
                 return ExpandEnvironmentVariables(value);
             }
