@@ -79,6 +79,8 @@ namespace Velderen.Configuration.Windows
                 // A node without a view of its own is replaced by the next node that has one, so
                 // clicking a heading opens its first real page.
                 configurationNode = FindViewableNode(configurationNode);
+                if (configurationNode == null)
+                    return;
 
                 // Reselecting the page already shown returns early and keeps the current view and
                 // subscription.
