@@ -86,7 +86,7 @@ namespace Velderen.Common.Configuration
                 if(filesKeys.ContainsKey(args.FileName))
                 {
                     List<ConfigureHandler> configureHandlers = filesWatchers[filesKeys[args.FileName]];
-                    foreach (ConfigureHandler configureHandler in configureHandlers)
+                    foreach (ConfigureHandler configureHandler in configureHandlers.ToArray())
                     {
                         configureHandler(args.FileName);
                     }
