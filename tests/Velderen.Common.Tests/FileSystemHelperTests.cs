@@ -62,5 +62,16 @@ namespace Velderen.Common.Tests
                 Assert.Equal(outcome == "replaced" || outcome == "copied" || outcome == "appended" || outcome == "refused" ? 1 : 2, outFiles.Length);
             }
         }
+
+        /// <summary>
+        /// Each wildcard of the rename pattern takes the text of the matching one; the rest of the name stays.
+        /// </summary>
+        [Theory]
+        [InlineData("note.txt", "*.txt", "*.bak", "note.bak")]
+        [InlineData("IT01234_00001.xml", "_?????.xml", "_?????.p7m", "IT01234_00001.p7m")]
+        public void ComputeFileNameOnPatternFillsTheWildcards(string fileName, string matchPattern, string replacementPattern, string expected)
+        {
+            Assert.Equal(expected, FileSystemHelper.ComputeFileNameOnPattern(fileName, matchPattern, replacementPattern));
+        }
     }
 }

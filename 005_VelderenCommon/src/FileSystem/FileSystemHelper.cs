@@ -246,7 +246,27 @@ namespace Velderen.Common.FileSystem
         {
             // Only * and ? are converted. Dots and other regex characters pass through, so "."
             // matches any character.
-            return pattern.Replace("*", ".*").Replace("?", ".");
+            return pattern.Replace("*", "(.*)").Replace("?", "(.)");
+        }
+
+        private static string ApplyWildcards(string replacementPattern, Match match)
+        {
+            StringBuilder sb = new StringBuilder();
+            int group = 1;
+            foreach (char c in replacementPattern)
+            {
+                if (c == '*' || c == '?')
+                {
+                    if (group < match.Groups.Count)
+                        sb.Append(match.Groups[group].Value);
+                    group++;
+                }
+                else
+                {
+                    sb.Append(c);
+                }
+            }
+            return sb.ToString();
         }
 
         /// <summary>
@@ -284,15 +304,15 @@ namespace Velderen.Common.FileSystem
             {
                 // Transform pattern to regex
                 string fromRegex = WildcardToRegex(matchPattern);
-                string toRegex = WildcardToRegex(replacementPattern);
-
                 // Check the pattern
-                if (Regex.IsMatch(fileName, fromRegex))
+                Match match = Regex.Match(fileName, fromRegex);
+                if (match.Success)
                 {
-                    string temp = Regex.Replace(fileName, fromRegex, toRegex);
-                    // Dots left in the replaced text are filled from fileName at the same
-                    // positions.
-                    returnFile = ReplaceOnPattern(temp, fileName);
+                    // Each wildcard in the replacement takes the text captured by the
+                    // wildcard at the same position in the match pattern; the text around the
+                    // match is kept.
+                    returnFile = fileName.Substring(0, match.Index) + ApplyWildcards(replacementPattern, match)
+                        + fileName.Substring(match.Index + match.Length);
                 }
             }
             else
