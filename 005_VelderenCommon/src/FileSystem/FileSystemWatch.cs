@@ -104,14 +104,14 @@ namespace Velderen.Common.FileSystem
 			this.notifyFilters = notifyFilters;
 			this.SafeWaitHandle = NativeMethods.FindFirstChangeNotification(path, watchSubdirectories, this.notifyFilters);
 			if (this.SafeWaitHandle.IsInvalid)
-				Marshal.ThrowExceptionForHR(Marshal.GetLastWin32Error());
+				Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
 		}
 
 		public void Next(ChangesHandler handler) 
 		{
 			bool ret = NativeMethods.FindNextChangeNotification(this.SafeWaitHandle);
 			if (!ret)
-				Marshal.ThrowExceptionForHR(Marshal.GetLastWin32Error());
+				Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
 			else if (null != handler)
 				handler(this.notifyFilters);
 		}
@@ -120,9 +120,13 @@ namespace Velderen.Common.FileSystem
 		{
 			if (disposing)
 			{
-				// The notification is closed before the handle, and only when disposing.
+				// The notification is closed only when disposing; the handle is then marked invalid so
+				// Close does not release it a second time.
 				if (!this.SafeWaitHandle.IsInvalid)
+				{
 					NativeMethods.FindCloseChangeNotification(this.SafeWaitHandle);
+					this.SafeWaitHandle.SetHandleAsInvalid();
+				}
 
 				this.SafeWaitHandle.Close();
 			}
