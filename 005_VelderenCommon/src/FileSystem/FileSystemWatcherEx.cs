@@ -354,6 +354,7 @@ namespace Velderen.Common.FileSystem
             InitializeCacheFile();
 
             stopListening = false;
+            endEvent = new System.Threading.ManualResetEvent(false);
             watchThread = new System.Threading.Thread(this.WaitThread);
             // As a background thread it does not keep the process alive. It must still be stopped
             // through StopRaisingEvents so its handles are closed.
@@ -371,7 +372,7 @@ namespace Velderen.Common.FileSystem
             stopListening = true;
             if (endEvent != null)
                 endEvent.Set();
-            if (watchThread != null)
+            if (watchThread != null && watchThread != System.Threading.Thread.CurrentThread)
                 watchThread.Join();
             this.enabled = false;
             this.cacheFile.Clear();
@@ -404,7 +405,6 @@ namespace Velderen.Common.FileSystem
         {
             try
             {
-                endEvent = new System.Threading.ManualResetEvent(false);
                 System.Collections.ArrayList waitHandles = new System.Collections.ArrayList();
 
                 if (System.IO.NotifyFilters.FileName == (this.notifyFilters & System.IO.NotifyFilters.FileName))
@@ -489,7 +489,9 @@ namespace Velderen.Common.FileSystem
                 this.cacheFile.Clear();
                 foreach (System.IO.FileSystemInfo file in files)
                 {
-                    this.cacheFile.Add(file.FullName, new System.IO.FileInfo(file.FullName));
+                    System.IO.FileInfo snapshot = new System.IO.FileInfo(file.FullName);
+                    snapshot.Refresh();
+                    this.cacheFile.Add(file.FullName, snapshot);
                 }
             }
         }
@@ -543,6 +545,8 @@ namespace Velderen.Common.FileSystem
                     foreach (System.IO.FileSystemInfo file in files)
                     {
                         System.IO.FileInfo fileInfo = new System.IO.FileInfo(file.FullName);
+                        if (file is System.IO.DirectoryInfo)
+                            continue;
                         // A name that no FileName scan has added yet raises Error instead of
                         // Created. This happens when Size is watched without FileName.
                         if (!this.cacheFile.ContainsKey(file.FullName))
@@ -618,6 +622,7 @@ namespace Velderen.Common.FileSystem
             System.IO.FileInfo fileInfo = new System.IO.FileInfo(fullFileName);
             System.IO.FileSystemEventArgs e = new System.IO.FileSystemEventArgs(System.IO.WatcherChangeTypes.Changed, fileInfo.DirectoryName, fileInfo.Name);
 
+            fileInfo.Refresh();
             this.cacheFile[fileInfo.FullName]= fileInfo;
             return e;
         }
