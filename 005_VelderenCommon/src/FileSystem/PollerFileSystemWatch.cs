@@ -72,9 +72,15 @@ namespace Velderen.Common.FileSystem
                         }
                     }
 
-                    // Rebuilt from a fresh listing after each pass, so a file that appeared
-                    // between the two listings goes into the cache without an event.
-                    InitializeCache();
+                    // Rebuilt from this same listing after each pass.
+                    lock (this)
+                    {
+                        this.cache.Clear();
+                        foreach (string file in files)
+                        {
+                            this.cache.Add(file, null);
+                        }
+                    }
                 }
                 catch (Exception)
                 {
