@@ -599,16 +599,18 @@ namespace Velderen.Communications.Directory
         }
 
         /// <summary>
-        /// Permanently repoints the shared proxy at directoryUrl, so every later call on this
-        /// instance goes there too.
+        /// Uses a proxy of its own pointed at directoryUrl, so the shared proxy keeps its URL.
         /// </summary>
         public override XmlNode[] GetAllConfigurations(string configKey, string directoryUrl, string nodeName)
         {
-            _ws.Url = directoryUrl; 
+            using (Service ws = new Service())
+            {
+                ws.Url = directoryUrl;
 
-            XmlNode[] doc = _ws.GetAllConfigurations(nodeName, configKey);
-            
-            return doc;
+                XmlNode[] doc = ws.GetAllConfigurations(nodeName, configKey);
+
+                return doc;
+            }
         }
 
         /// <summary>
