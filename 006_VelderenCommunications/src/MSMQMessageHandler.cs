@@ -40,9 +40,18 @@ namespace Velderen.Communications
 
 		private static MessageQueue GetMessageQueue(Binding binding)
 		{
-			string path = String.Format(queueFormat, binding.EndPoint.Node.HostName, binding.Address);
+			string host = binding.EndPoint.Node.HostName;
+			string path = String.Format(queueFormat, host, binding.Address);
+			if (!IsLocalHost(host)) return new System.Messaging.MessageQueue("FormatName:DIRECT=OS:" + path);
 			if (MessageQueue.Exists(path)) return new System.Messaging.MessageQueue(path);
 			else return MessageQueue.Create(path);
+		}
+
+		private static bool IsLocalHost(string host)
+		{
+			return String.IsNullOrEmpty(host) || host == "." ||
+				String.Equals(host, "localhost", StringComparison.OrdinalIgnoreCase) ||
+				String.Equals(host, Environment.MachineName, StringComparison.OrdinalIgnoreCase);
 		}
 
 		public IMessage Receive(Binding binding, int timeout)
