@@ -372,6 +372,7 @@ namespace Velderen.Communications
                         response.EnsureSuccessStatusCode();
                     });
                     task.Wait();
+                    InstrumentationUtils.FireManagementInstrumentation(new CommunicationFinishEvent(evt));
                 }
                 catch (Exception exc)
                 {
@@ -630,7 +631,7 @@ namespace Velderen.Communications
 
         public void Send(string destnode, string endpoint, object message)
         {
-            Binding b = GetBinding(destnode);
+            Binding b = GetBinding(destnode, endpoint);
             DicomMessage<object> dmsg = new DicomMessage<object>(message);
             IMessageHandler mh = MessageHandlerFactory.Create(b);
             SendMessage(b, dmsg, mh);
