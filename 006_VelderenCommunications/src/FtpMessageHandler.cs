@@ -184,6 +184,7 @@ namespace Velderen.Communications
                 }
                 catch (Exception ex)
                 {
+                    try { ftpClient.Close(); } catch { }
                     string errMessage = String.Format("try {0} of {1} - FTP Error: {2}", binding.Retry - retry + 1, binding.Retry, ex);
                     SendExceptionEvent(ex, errMessage);
 
@@ -312,6 +313,9 @@ namespace Velderen.Communications
                                     Logger.WriteInfo("File rename did not succeed. Rename is retried");
                                     System.Threading.Thread.Sleep(5000);
                                     rename_attempt++;
+                                    if (rename_attempt < 4)
+                                        continue;
+                                    throw new ApplicationException("File rename did not succeed: " + remoteName);
                                 }
                             }
                             catch (Exception e)

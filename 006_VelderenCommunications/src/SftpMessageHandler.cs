@@ -103,6 +103,8 @@ namespace Velderen.Communications
 				}
 				catch (Exception e)
 				{
+					try { sftpClient.Close(); } catch { }
+
 					// The attempt number is Retry - retry + 1; with Retry = 3 and retry = 3, 2, 1
 					// this gives tries 1, 2 and 3.
 					string errMessage = string.Format("try {0} of {1} - SFTP Error: {2}", binding.Retry - retry + 1, binding.Retry, e);
@@ -207,7 +209,10 @@ namespace Velderen.Communications
 							Thread.Sleep(binding.Delay * 1000);
 					}
 					else
+					{
+						try { sftpClient.Close(); } catch { }
 						throw;
+					}
 				}
 
 				// Reached only after a successful upload, or after a failed try that is going to
@@ -375,13 +380,15 @@ namespace Velderen.Communications
 							{
 								string[] filenames = sftpClient.GetFileList(remoteName);
 								// When the listing after the rename shows no file, the counter
-								// goes up but the break below still ends the loop, so no second
-								// rename happens.
+								// goes up and the rename is tried again.
 								if(filenames.GetLength(0) == 0)
 								{
 									Velderen.Common.Logging.Logger.WriteInfo("File rename did not succeed. Rename is retried");
 									Thread.Sleep(5000);
 									retry += 1;
+									if (retry < 4)
+										continue;
+									throw new ApplicationException("File rename did not succeed: " + remoteName);
 								}
 							}
 							catch (Exception e)
