@@ -165,7 +165,7 @@ namespace Velderen.Communications
             else ftpClient.LocalPassiveMode = false;
             if (binding.Protocol.ToLower() == "ftpascii") ftpClient.LocalBinaryMode = false;
 
-            int retry = binding.Retry;
+            int retry = Math.Max(binding.Retry, 1);
             while (retry > 0)
             {
                 try

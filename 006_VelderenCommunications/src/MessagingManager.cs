@@ -664,8 +664,8 @@ namespace Velderen.Communications
             if (binding.Compress) MessageCompressor.Compress(message);
 
             // Retry is the total number of attempts, not extra ones. A Retry of zero or less makes
-            // no attempt and returns without error.
-            int n = binding.Retry;
+            // one attempt.
+            int n = Math.Max(binding.Retry, 1);
 
             while (n > 0)
             {

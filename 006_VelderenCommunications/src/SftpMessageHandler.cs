@@ -73,9 +73,8 @@ namespace Velderen.Communications
 			sftpClient = new SFTPClientnsoftware(serverIPAddress, binding.Username, binding.Password, initialDirectory, 
 				serverPort, authMechanism, timeout, binding.CertificatePath, false, false, null);
 
-			// A Retry of zero or less skips the loop entirely, nothing is uploaded, and the method
-			// still returns true.
-			int retry = binding.Retry;
+			// A Retry of zero or less still makes one try.
+			int retry = Math.Max(binding.Retry, 1);
 
 			while (retry > 0)
 			{
@@ -156,7 +155,7 @@ namespace Velderen.Communications
 			sftpClient = new SFTPClientnsoftware(serverIPAddress, binding.Username, binding.Password, initialDirectory, 
 				serverPort, authMechanism, timeout, binding.CertificatePath, false, false, null);
 
-			int retry = binding.Retry;
+			int retry = Math.Max(binding.Retry, 1);
 
 			while (retry > 0)
 			{

@@ -122,7 +122,7 @@ namespace Velderen.Communications
 	        // The API gets the local file name without path or extension; remoteName is never
 	        // used.
 	        string remoteFileName = Path.GetFileNameWithoutExtension(localFilePath);
-			int retry = binding.Retry;
+			int retry = Math.Max(binding.Retry, 1);
 
 			while (retry > 0)
 			{

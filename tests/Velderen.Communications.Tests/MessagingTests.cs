@@ -69,6 +69,22 @@ namespace Velderen.Communications.Tests
         }
 
         [Fact]
+        public void SendFile_OnABindingWithNoRetry_IsStillSent()
+        {
+            string file = Path.Combine(_directory.Server.Folder, "once.txt");
+            File.WriteAllText(file, "sent once");
+            // A folder of its own, so no listener of the other tests takes the message away.
+            string folder = System.IO.Directory.CreateDirectory(Path.Combine(_directory.Server.Folder, "once")).FullName;
+            Binding binding = MessagingManager.GetBinding("NODE1", "inbox", "filesystem");
+            binding.Address = folder;
+            binding.Retry = 0;
+
+            new MessagingManager().SendFile(new DicomAddress("NODE1", "inbox", "filesystem"), file, "once.txt", null, null, null, binding);
+
+            Assert.Single(System.IO.Directory.GetFiles(folder));
+        }
+
+        [Fact]
         public void SendFile_InCompressedChunks_IsPutBackTogether()
         {
             byte[] content = new byte[4500];
