@@ -61,14 +61,14 @@ namespace Velderen.LORVENIA.Common.Utility
         }
 
         /// <summary>
-        /// Root means GetAgentNumber on the parent directory path returns 0.
+        /// Root means GetAgentNumber on the last folder name of the installation path returns 0.
         /// </summary>
         public static bool IsAgentRoot(string installationPath)
         {
             string agentName = System.IO.Path.GetFileName(installationPath);
             string rootPath = System.IO.Path.GetDirectoryName(installationPath);
 
-            return GetAgentNumber(rootPath) == 0;
+            return GetAgentNumber(agentName) == 0;
         }
 
         /// <summary>
