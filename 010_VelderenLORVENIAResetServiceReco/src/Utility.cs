@@ -37,12 +37,13 @@ namespace Velderen.LORVENIA.ResetServiceRecoveryOptions
             // gives 0.
             var restartAfterMinutes = restartAction == null ? 0 : restartAction.DelayMilliseconds / 60000;
 
-            // Indexes 0 to 2 assume at least three actions whenever the list is not empty.
+            // A missing second or third action repeats the last one, as the service manager does
+            // for failures beyond the list.
             return new FailureActionsDto()
             {
                 FirstFailureActionType = failureActions.Actions[0].ActionType,
-                SecondFailureActionType = failureActions.Actions[1].ActionType,
-                ThirdFailureActionType = failureActions.Actions[2].ActionType,
+                SecondFailureActionType = failureActions.Actions[Math.Min(1, failureActions.Actions.Count - 1)].ActionType,
+                ThirdFailureActionType = failureActions.Actions[Math.Min(2, failureActions.Actions.Count - 1)].ActionType,
                 ResetCountAfterDays = failureActions.ResetPeriodSeconds / 86400,
                 RestartAfterMinutes = restartAfterMinutes
             };

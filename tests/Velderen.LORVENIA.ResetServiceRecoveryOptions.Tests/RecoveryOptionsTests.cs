@@ -78,5 +78,16 @@ namespace Velderen.LORVENIA.ResetServiceRecoveryOptions.Tests
             Assert.Equal(2u, fa.RestartAfterMinutes);
             Assert.False(Utility.IsRecoveryOptionToReset("DATUMAgent"));
         }
+
+        [Fact]
+        public void ReadsASingleRecoveryActionAsRepeatedForLaterFailures()
+        {
+            Sc("create DATUMAgent binPath= \"/opt/agent/Agent.exe\" DisplayName= \"DATUM Agent\"");
+            Sc("failure DATUMAgent reset= 86400 actions= Restart/60000");
+            FailureActionsDto fa = Utility.GetServiceRecoveryOptions("DATUMAgent");
+
+            Assert.Equal(ActionType.Restart, fa.SecondFailureActionType);
+            Assert.Equal(ActionType.Restart, fa.ThirdFailureActionType);
+        }
     }
 }
