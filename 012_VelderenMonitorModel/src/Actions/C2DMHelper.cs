@@ -23,14 +23,14 @@ namespace Velderen.Monitor.Model.Actions
         private static string _authToken = null;
 
         /// <summary>
-        /// The token is fetched on first use and cached for the process lifetime. It is never
+        /// The token is fetched on first use, again while empty, and then cached. It is never
         /// refreshed, and the unguarded check can let two threads fetch it at once.
         /// </summary>
         public static string AuthToken
         {
             get
             {
-                if (_authToken == null)
+                if (string.IsNullOrEmpty(_authToken))
                 {
                     _authToken = GetAuthToken();
                 }
@@ -140,7 +140,7 @@ namespace Velderen.Monitor.Model.Actions
 
             // Multiline mode lets ^ and $ match within the "Key=value" lines of the response and
             // pick out the Auth line. If there is no such line, the group is empty and an empty
-            // token is returned and cached.
+            // token is returned.
             Regex rx = new Regex("^Auth=(.*)$", RegexOptions.Multiline);
 
             Match m = rx.Match(response);
