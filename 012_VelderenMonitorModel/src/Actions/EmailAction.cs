@@ -193,7 +193,7 @@ namespace Velderen.Monitor.Model.Actions
                             Logger.WriteWarning(ex.ToString());
                         }
                     }         
-                    else if (m_recipient.StartsWith("sms"))
+                    else if (moniker != null && m_recipient.StartsWith("sms"))
                     {
                         try
                         {
@@ -333,13 +333,10 @@ namespace Velderen.Monitor.Model.Actions
 
                     if (!string.IsNullOrEmpty(m_recipient))
                     {
-                        if (m_recipient.StartsWith("c2dm"))
+                        if (moniker != null && m_recipient.StartsWith("c2dm"))
                         {
                             try
                             {
-                                // The moniker cannot be null here when the address starts with
-                                // "c2dm:". An address starting with "c2dm" but without a colon
-                                // gives a null moniker, and the exception is logged as a warning.
                                 m_recipient = m_recipient.Replace(moniker, string.Empty);
                                 SendMessageUsingC2DM(m_recipient, args);
                             }
@@ -348,7 +345,7 @@ namespace Velderen.Monitor.Model.Actions
                                 Logger.WriteWarning(ex.ToString());
                             }
                         }
-                        else if (m_recipient.StartsWith("sms"))
+                        else if (moniker != null && m_recipient.StartsWith("sms"))
                         {
                             try
                             {
@@ -381,13 +378,13 @@ namespace Velderen.Monitor.Model.Actions
         }
 
         /// <summary>
-        /// Push payload for a state change. The first 5 characters are dropped from the recipient,
-        /// on top of the moniker already removed by the caller.
+        /// Push payload for a state change. A leading "c2dm:" still present is dropped from the
+        /// recipient; the caller normally removes the moniker already.
         /// </summary>
         private static void SendMessageUsingC2DM(string recipient, NodeStateEntry args)
         {
             string auth = C2DMHelper.AuthToken;
-            recipient = recipient.Substring(5, recipient.Length - 5);
+            if (recipient.StartsWith("c2dm:")) recipient = recipient.Substring(5, recipient.Length - 5);
             System.Collections.Specialized.NameValueCollection data = new System.Collections.Specialized.NameValueCollection();
             data.Add("type", args.MainPropertyName);
             data.Add("node", args.MachineName);
