@@ -96,7 +96,7 @@ namespace Velderen.Monitor.Model.Events.Database
                             // Parsed as Int32, so an id beyond Int32 range fails here and falls
                             // back to the database query.
                             lastId = Int32.Parse(doc.SelectSingleNode("LastID").InnerText);
-                            return;
+                            if (lastId != 0) return;
                         }
                     }
                     catch (Exception ex)
