@@ -125,11 +125,11 @@ namespace Velderen.Monitor.Model.Events.Database
                     TablespaceInfo tablespace = new TablespaceInfo();
                     tablespace.Tablespace = reader["Tablespace"].ToString();
                     // The direct decimal casts need the query to return numeric columns; a NULL
-                    // value, such as Free_MB when a tablespace has no free-space row, throws here.
+                    // free value, as when a tablespace has no free-space row, is read as no free space.
                     tablespace.SizeMB = (decimal)reader["Size_MB"];
-                    tablespace.FreeMB = (decimal)reader["Free_MB"];
-                    tablespace.FreePerc = (decimal)reader["Free_Perc"];
-                    tablespace.UsedPerc = (decimal)reader["Used_Perc"];
+                    tablespace.FreeMB = reader["Free_MB"] == DBNull.Value ? 0m : (decimal)reader["Free_MB"];
+                    tablespace.FreePerc = reader["Free_Perc"] == DBNull.Value ? 0m : (decimal)reader["Free_Perc"];
+                    tablespace.UsedPerc = reader["Used_Perc"] == DBNull.Value ? 100m - tablespace.FreePerc : (decimal)reader["Used_Perc"];
                     tablespaces.Add(tablespace);
                 }
                 reader.Close();
