@@ -31,12 +31,19 @@ namespace Velderen.Monitor.Model.Events
             }
             else if (o is IEnumerable)
             {
-                // Strings were handled above, so they are not split into characters. Each element
-                // becomes its own EventData.
+                // Strings were handled above, so they are not split into characters. Null and
+                // simple elements are kept as they are; any other element becomes its own EventData.
                 ArrayList ar = new ArrayList();
                 foreach (object no in ((IEnumerable) o))
                 {
-                    ar.Add(GetEventData(no));
+                    if (no == null || no.GetType().IsPrimitive || no is decimal || no is string || no is DateTime)
+                    {
+                        ar.Add(no);
+                    }
+                    else
+                    {
+                        ar.Add(GetEventData(no));
+                    }
                 }
                 ed.Add(name, ar.ToArray());
             }
@@ -56,7 +63,7 @@ namespace Velderen.Monitor.Model.Events
         {
             Type t = o.GetType();
 
-            foreach (FieldInfo f in t.GetFields())
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.Instance))
             {
                 object po = f.GetValue(o);
                 AppendObject(f.Name, po, ed);
@@ -69,6 +76,10 @@ namespace Velderen.Monitor.Model.Events
 
             foreach (PropertyInfo p in t.GetProperties())
             {
+                if (p.GetIndexParameters().Length > 0)
+                {
+                    continue;
+                }
                 object po = p.GetValue(o, null);
                 AppendObject(p.Name, po, ed);
             }
