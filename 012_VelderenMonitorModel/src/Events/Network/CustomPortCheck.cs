@@ -92,10 +92,9 @@ namespace Velderen.Monitor.Model.Events.Network
                 //monitor client will copy these to its current state.
                 DateTime? createTime;
                 DateTime? downTime;
-                // The out arguments are crossed. The callee's first out, the down time, lands in
-                // createTime, and its second, the extrapolated timeout, lands in downTime. The
-                // payload keys follow that crossing.
-                GetStateData(node, customPortStatus, out createTime, out downTime);
+                // The callee's first out, the down time, lands in downTime, and its second, the
+                // extrapolated timeout, lands in createTime. The payload keys follow that order.
+                GetStateData(node, customPortStatus, out downTime, out createTime);
 
                 logentry.TargetObject = EventHelper.GetEventData(new { Message = logentry.Title, Name = node.Name, CustomPortStatus = customPortStatus, DownTime = downTime, CreateTime = createTime });
 
