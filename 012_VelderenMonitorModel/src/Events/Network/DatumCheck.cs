@@ -152,9 +152,9 @@ namespace Velderen.Monitor.Model.Events.Network
                 //monitor client will copy these to its current state.
                 DateTime? createTime;
                 DateTime? downTime;
-                // Because the out arguments are crossed, createTime holds the down time. That
-                // value is what the critical-time test below uses.
-                GetStateData(node, datumStatus, out createTime, out downTime);
+                // downTime holds the time the node went down. That value is what the
+                // critical-time test below uses.
+                GetStateData(node, datumStatus, out downTime, out createTime);
 
 
                 logentry.TargetObject = EventHelper.GetEventData(new { Message = logentry.Title, Name = node.Name, DatumStatus = datumStatus, DownTime = downTime, CreateTime = createTime });
@@ -163,7 +163,7 @@ namespace Velderen.Monitor.Model.Events.Network
                 //itself and deliver the message. It needs to know not to respond back to the requesting monitor, but to send it to the name stored here.
                 logentry.MachineName = node.Name; 
                 // the time the node went down, null if not known
-                oldDownTime = createTime;
+                oldDownTime = downTime;
             }
 
             //we are on the monitor, so the MachineName is the monitor name.
@@ -182,7 +182,7 @@ namespace Velderen.Monitor.Model.Events.Network
             if (MinMinutesDownCriticalState.HasValue && oldDownTime.HasValue)
             {
                 // raise severity to "Critical" only if the node has been down for at least the configured minutes
-                if (!datumStatus && (DateTime.Now - oldDownTime.Value).Minutes >= MinMinutesDownCriticalState.Value)
+                if (!datumStatus && (DateTime.UtcNow - oldDownTime.Value).TotalMinutes >= MinMinutesDownCriticalState.Value)
                     severity = TraceEventType.Critical;
             }
             // Severity is assigned last so that the escalation above takes effect.
