@@ -147,7 +147,7 @@ namespace Velderen.Monitor.Model.Events.Network
                 //monitor client will copy these to its current state.
                 DateTime? createTime;
                 DateTime? downTime;
-                GetStateData(node, pingReply, out createTime, out downTime);
+                GetStateData(node, pingReply, out downTime, out createTime);
 
                 logentry.TargetObject = EventHelper.GetEventData(new { Message = logentry.Title, Name = node.Name, ICMPStatus = isPingUp, RoundtripTime = (pingReply != null) ? pingReply.RoundtripTime : 0, CreateTime = createTime, DownTime = downTime });
 
