@@ -146,6 +146,7 @@ namespace Velderen.Monitor.Model.Events.Network
                         // no node selected, only go back when no url is set
                         if (String.IsNullOrEmpty(Url))
                             return;
+                        hostName = Url;
                         // Without a node, Url holds only the host part and is combined with Scheme
                         // and Port.
                         baseUri = new Uri(string.Format("{0}://{1}:{2}", Scheme, Url, Port));
@@ -222,6 +223,7 @@ namespace Velderen.Monitor.Model.Events.Network
                             if (IgnoredStatusCodes.Contains(statusCode))
                                 retryValidate++;
                         }
+                        response.Close();
                     }
                 }
                 catch (Exception ex)
@@ -244,7 +246,7 @@ namespace Velderen.Monitor.Model.Events.Network
                 {
                     // responseContent is set only by HTTP attempts, so a text check on an FTP
                     // check meets a null here.
-                    if (!responseContent.Contains(CheckTextPresent))
+                    if (responseContent == null || !responseContent.Contains(CheckTextPresent))
                     {
                         severity = TraceEventType.Error;
                         this.description = "Web site cannot be accessed.";
@@ -252,7 +254,7 @@ namespace Velderen.Monitor.Model.Events.Network
                 }
                 if (!string.IsNullOrEmpty(CheckTextMissing))
                 {
-                    if (responseContent.Contains(CheckTextMissing))
+                    if (responseContent != null && responseContent.Contains(CheckTextMissing))
                     {
                         severity = TraceEventType.Error;
                         this.description = "Web site cannot be accessed.";
