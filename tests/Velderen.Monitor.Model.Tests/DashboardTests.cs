@@ -94,6 +94,31 @@ namespace Velderen.Monitor.Model.Tests
         }
 
         [Fact]
+        public void CounterSourceWithoutConfigurationIsSkippedAndTheOthersStart()
+        {
+            LogCapture log = LogCapture.Instance;
+            MonitorConfig config = new MonitorConfig();
+            config.SourceConfigurations.Add(new PcEventSourceConfiguration { Id = "counter", Interval = 1 });
+            config.SourceConfigurations.Add(new ScriptEventSourceConfiguration
+            {
+                Id = "beside-counter",
+                Interval = 1,
+                Script = "from System.Diagnostics import TraceEventType; EventSource.SendEvent('still running', 'Script', TraceEventType.Information, {'n': 1})",
+                ActionRules = Rules.LogTo("beside-counter")
+            });
+
+            Dashboard.Instance.LoadPackage(config);
+            try
+            {
+                Assert.StartsWith("still running", log.WaitFor("beside-counter", l => true).Item2);
+            }
+            finally
+            {
+                Dashboard.Instance.StopEvents();
+            }
+        }
+
+        [Fact]
         public void WebCheckReportsAnHttpServerUpThenDown()
         {
             LogCapture log = LogCapture.Instance;

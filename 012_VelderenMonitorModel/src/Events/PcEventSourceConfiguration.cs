@@ -123,7 +123,7 @@ namespace Velderen.Monitor.Model.Events
 			try
 			{
 				// The last argument opens the counter read-only.
-				PerformanceCounter pc = new PerformanceCounter(this.SectionConfigure.Category, this.SectionConfigure.Name, true);
+				PerformanceCounter pc = new PerformanceCounter(this.SectionConfigure.Category, this.SectionConfigure.Name, this.SectionConfigure.Instance ?? String.Empty, true);
 				// Instance and machine are set only when given; otherwise the counter keeps its
 				// defaults.
 				if (!string.IsNullOrEmpty(this.SectionConfigure.Instance)) 
@@ -144,7 +144,7 @@ namespace Velderen.Monitor.Model.Events
 			}
 			catch(Exception ex)
 			{
-			    Velderen.Common.Logging.Logger.WriteWarning(String.Format("Cannot configure Performance Counter Event Source {0}.", this.SectionConfigure.Name));
+			    Velderen.Common.Logging.Logger.WriteWarning(String.Format("Cannot configure Performance Counter Event Source {0}.", this.SectionConfigure != null ? this.SectionConfigure.Name : null));
                 Velderen.Common.Logging.Logger.WriteError(ex);
 				pcSource = null;
 			}
