@@ -87,9 +87,11 @@ namespace Velderen.Monitor.Model.Events
         /// </summary>
         private void OnEventArrived(Object sender, EventArrivedEventArgs e)
         {
-            // The mutex is released only at the end of the method, so an exception before then
-            // leaves it held.
+            // The mutex is released in the finally block, so an exception cannot
+            // leave it held.
             mutex.WaitOne();
+            try
+            {
             // for logging.
             MonitorEventEntry eventEntry = new MonitorEventEntry(id);
             // filling WMI noticed property.
@@ -201,7 +203,11 @@ namespace Velderen.Monitor.Model.Events
             }
 
             Dashboard.Instance.OnEventArrived(eventEntry, this);
-            mutex.ReleaseMutex();
+            }
+            finally
+            {
+                mutex.ReleaseMutex();
+            }
         }
 
 		/// <summary>
