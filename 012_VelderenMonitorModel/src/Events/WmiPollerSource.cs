@@ -43,9 +43,8 @@ namespace Velderen.Monitor.Model.Events
 			try 
 			{
 				ManagementObjectCollection objectCollection = objectSearcher.Get ();
-				// A result with more than one object is dropped without an event; zero objects
-				// send nothing either.
-				if (objectCollection.Count > 1)
+				// A result with zero objects sends nothing.
+				if (objectCollection.Count == 0)
 					return;
 				foreach (ManagementObject mObj in objectCollection)
 				{
