@@ -21,9 +21,9 @@ namespace Velderen.TaskScheduler.Enumerations
 			// True when the date is within the last 7 days of its month, e.g. 24-30 April.
 			bool lastDay = (time.AddDays(7).Month != time.Month);
 
-			// Last is tested on its own; it never combines with other weeks in this branch.
-			if (weeksOfMonth == WeeksOfMonth.Last)
-				return lastDay;
+			// Last matches any of the last 7 days, whether alone or combined with other weeks.
+			if ((weeksOfMonth & WeeksOfMonth.Last) == WeeksOfMonth.Last && lastDay)
+				return true;
 
 			// Matches when the week's bit is already set in the flags, so combined flags match any
 			// of their weeks.
