@@ -143,18 +143,24 @@ namespace Velderen.TaskScheduler.Providers
 			}
 
 			XmlSerializer serializer = new XmlSerializer(typeof(List<Task>));
+			string tempFileName = FileName + ".tmp";
 			try 
 			{
-				// StreamWriter truncates the file before serializing, so a failure part-way leaves
-				// the file incomplete and only a logged error.
-				using (StreamWriter writer = new StreamWriter(FileName)) 
+				// Tasks are written to a temporary file first, which then replaces the original, so a
+				// failure part-way leaves the existing file intact and the error is passed on.
+				using (StreamWriter writer = new StreamWriter(tempFileName)) 
 				{
 					serializer.Serialize(writer, tasks);
 				}
+				if (File.Exists(FileName))
+					File.Replace(tempFileName, FileName, null);
+				else
+					File.Move(tempFileName, FileName);
 			}
 			catch (Exception exception) 
 			{
 				Logger.WriteError("Cannot serialize tasks.", exception);
+				throw;
 			}
 		}
 	}

@@ -175,10 +175,17 @@ namespace Velderen.LORVENIA.Common.Providers
                 return;
 
             XmlSerializer xmlsrl = new XmlSerializer(typeof(List<Task>));
-            using (StreamWriter writer = new StreamWriter(localFile))
+            // Written to a temporary file first, which then replaces the local copy, so a failure
+            // part-way keeps the last stored file to fall back on.
+            string tempFile = localFile + ".tmp";
+            using (StreamWriter writer = new StreamWriter(tempFile))
             {
                 xmlsrl.Serialize(writer, result);
             }
+            if (File.Exists(localFile))
+                File.Replace(tempFile, localFile, null);
+            else
+                File.Move(tempFile, localFile);
         }
 
         private List<Task> LoadFromLocalFile()
