@@ -199,13 +199,15 @@ namespace Velderen.TaskScheduler.Schedules
         }
         /// <summary>
         /// The cast sends null through operator==, which ends in a reference check, so there is no
-        /// recursion. Equality then compares hash codes.
+        /// recursion. Equality then compares hash codes, weeks of month and days of week.
         /// </summary>
         public bool Equals(MonthlyDayOfWeekSchedule schedule)
         {
             if (null == (MonthlyDayOfWeekSchedule)schedule)
                 return false;
-            return this.GetHashCode().Equals(schedule.GetHashCode());
+            return this.GetHashCode().Equals(schedule.GetHashCode())
+                && this.WeeksOfMonth == schedule.WeeksOfMonth
+                && this.DaysOfWeek.DaysOfWeek.Equals(schedule.DaysOfWeek.DaysOfWeek);
         }
         public static bool operator ==(MonthlyDayOfWeekSchedule schedule1, MonthlyDayOfWeekSchedule schedule2)
         {

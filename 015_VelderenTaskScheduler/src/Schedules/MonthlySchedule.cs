@@ -34,19 +34,19 @@ namespace Velderen.TaskScheduler.Schedules
         }
 
         /// <summary>
-        /// Works in two steps: first the earliest selected day after now, then the first selected
-        /// month from that date onward. Now's time of day is kept. Returns -1 when either step
+        /// Works in two steps: first the earliest date after now whose day and month are both
+        /// selected, then the first selected month from that date onward. Now's time of day is kept. Returns -1 when either step
         /// finds nothing.
         /// </summary>
         protected internal override long GetNextTimeBySchedule(DateTime now)
         {
             bool found = false;
-            // Starting at 1 means now's own day is never returned. The span is as many days as
-            // now's month has: from 30 Jan it tests 31 Jan through 2 Mar when February has 28
-            // days.
-            for (int day = 1; day <= DateTime.DaysInMonth(now.Year, now.Month); day++)
+            // Starting at 1 means now's own day is never returned. The span is eight years of days,
+            // since a selected 29 February can lie that far ahead.
+            for (int day = 1; day <= 366 * 8; day++)
             {
-                if (DaysOfMonthUtility.IsMatch(now.AddDays(day), DaysOfMonth))
+                if (DaysOfMonthUtility.IsMatch(now.AddDays(day), DaysOfMonth)
+                    && MonthsOfYearUtility.IsMatch(now.AddDays(day), Months.MonthsOfYear))
                 {
                     now = now.AddDays(day);
                     found = true;
@@ -59,8 +59,8 @@ namespace Velderen.TaskScheduler.Schedules
             }
             found = false;
 
-            // i starts at 0, so the found date stays if its month is already selected. Up to 13
-            // months are tried. AddMonths clamps the day, so 31 Mar plus one month gives 30 Apr.
+            // i starts at 0, so the found date stays if its month is already selected, which the
+            // first step has checked; AddMonths, which clamps the day, is then never reached.
             for (int i = 0; i <= 12; i++)
             {
                 if (MonthsOfYearUtility.IsMatch(now.AddMonths(i), Months.MonthsOfYear))
@@ -191,13 +191,15 @@ namespace Velderen.TaskScheduler.Schedules
         }
         /// <summary>
         /// The cast sends null through operator==, which ends in a reference check. Equality then
-        /// compares hash codes.
+        /// compares hash codes, days of month and months of year.
         /// </summary>
         public bool Equals(MonthlySchedule schedule)
         {
             if (null == (MonthlySchedule)schedule)
                 return false;
-            return this.GetHashCode().Equals(schedule.GetHashCode());
+            return this.GetHashCode().Equals(schedule.GetHashCode())
+                && this.DaysOfMonth == schedule.DaysOfMonth
+                && this.Months.MonthsOfYear.Equals(schedule.Months.MonthsOfYear);
         }
         public static bool operator ==(MonthlySchedule schedule1, MonthlySchedule schedule2)
         {
