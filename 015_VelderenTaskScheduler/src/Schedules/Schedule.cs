@@ -21,7 +21,7 @@ namespace Velderen.TaskScheduler.Schedules
 		protected internal abstract long GetNextTimeBySchedule(DateTime now);
 
 		/// <summary>
-		/// Next time of the schedule counted from startBoundary, for a now that does not match.
+		/// Next time of the schedule after now, counted from startBoundary.
 		/// </summary>
 		protected internal abstract long GetNextTimeBySchedule(DateTime startBoundary, DateTime now);
 	}

@@ -29,17 +29,25 @@ namespace Velderen.TaskScheduler.Schedules
             int remainder = (now - startBoundary).Days % 7;
             if (remainder > 0)
                 week++;
-            // The field is 0 until WeeksInterval is assigned, and 0 makes this modulo throw
-            // DivideByZeroException.
+            // The field is 0 until WeeksInterval is assigned; an unset interval means every week.
+            if (!WeeksIntervalSpecified || 0 == WeeksInterval)
+                return true;
             return 0 == week % WeeksInterval;
         }
 
         /// <summary>
-        /// startBoundary is not used. The result depends only on now.
+        /// Returns the first time a whole number of days after now that TimeMatchSchedule accepts.
         /// </summary>
         protected internal override long GetNextTimeBySchedule(DateTime startBoundary, DateTime now)
         {
-            return GetNextTimeBySchedule(now);
+            int weeks = WeeksIntervalSpecified && WeeksInterval > 0 ? WeeksInterval : 1;
+            for (int day = 1; day <= 7 * (weeks + 1); day++)
+            {
+                DateTime next = now.AddDays(day);
+                if (TimeMatchSchedule(startBoundary, next))
+                    return next.Ticks;
+            }
+            return -1;
         }
 
         /// <summary>
@@ -128,7 +136,7 @@ namespace Velderen.TaskScheduler.Schedules
         {
             if (null == (WeeklySchedule)schedule)
                 return false;
-            return this.GetHashCode().Equals(schedule.GetHashCode());
+            return this.weeksInterval == schedule.weeksInterval && this.GetHashCode().Equals(schedule.GetHashCode());
         }
         public static bool operator ==(WeeklySchedule schedule1, WeeklySchedule schedule2)
         {

@@ -46,7 +46,7 @@ namespace Velderen.TaskScheduler.Triggers
 				// Calculate next time considering the schedule
 				if (triggerTime == -1)
 				{
-					triggerTime = Schedule.GetNextTimeBySchedule(atTime);
+					triggerTime = Schedule.GetNextTimeBySchedule(startBoundary, atTime);
 
 					// A schedule date past EndBoundary counts as no next run and becomes -1 in the
 					// catch block below.
