@@ -127,8 +127,8 @@ namespace Velderen.TaskScheduler.Tasks {
                 return this.intervalField;
             }
             set {
-                if ((this.intervalField < System.TimeSpan.FromMinutes(1)) ||
-                    (this.Interval > TimeSpan.FromDays(31)))
+                if ((value < System.TimeSpan.FromMinutes(1)) ||
+                    (value > TimeSpan.FromDays(31)))
                     throw new System.ArgumentOutOfRangeException("value should be between 1 minute and 31 days");
                 this.intervalField = value;
             }
