@@ -47,7 +47,7 @@ namespace Velderen.TaskScheduler.Tasks
             get { return this.duration; }
             set
             {
-                if (duration < TimeSpan.FromMinutes(1))
+                if (value < TimeSpan.FromMinutes(1))
                     throw new ArgumentOutOfRangeException("value cannot be less that 1 minute");
                 this.duration = value;
             }
