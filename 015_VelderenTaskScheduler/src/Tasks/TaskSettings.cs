@@ -170,9 +170,9 @@ namespace Velderen.TaskScheduler.Tasks {
             }
             set {
                 this.allowHardTerminateField = value;
-                // The specified flag follows the value here, so AllowHardTerminate = false leaves
-                // the element out of the XML.
-                this.allowHardTerminateFieldSpecified = value;
+                // Any set marks the value as specified, so an explicit false is written rather
+                // than dropped.
+                this.allowHardTerminateFieldSpecified = true;
             }
         }
         
