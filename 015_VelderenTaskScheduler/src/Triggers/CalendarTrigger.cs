@@ -36,9 +36,9 @@ namespace Velderen.TaskScheduler.Triggers
 				long yesterdayTriggerTime = base.CalcNextTriggerTime(ctime.Ticks, atTime.AddDays(-1));
 				long todayTriggerTime = base.CalcNextTriggerTime(ctime.Ticks, atTime);
 
-				// Yesterday's run is kept only when it exists and comes sooner than today's, which
-				// covers repeats that carry over past midnight into today.
-				if (yesterdayTriggerTime > 0 && yesterdayTriggerTime - ctime.Ticks < todayTriggerTime - ctime.Ticks)
+				// Yesterday's run is kept only when it exists and today has none or it comes sooner
+				// than today's, which covers repeats that carry over past midnight into today.
+				if (yesterdayTriggerTime > 0 && (todayTriggerTime < 0 || yesterdayTriggerTime - ctime.Ticks < todayTriggerTime - ctime.Ticks))
 					triggerTime = yesterdayTriggerTime;
 				else
 					triggerTime = todayTriggerTime;
