@@ -171,6 +171,7 @@ namespace Velderen.LORVENIA.Common
             RestartService();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public IList<EndPoint> GetEndpoints()
         {
             List<EndPoint> endPoints = new List<EndPoint>();
@@ -260,12 +261,15 @@ namespace Velderen.LORVENIA.Common
         private MessagingManager GetCurrentMessageHandler(string endpointName)
         {
             MessagingManager m = null;
-            foreach (MessagingManager mm in messaging)
+            lock (this)
             {
-                if (mm.LocalBinding.EndPoint.Name == endpointName)
+                foreach (MessagingManager mm in messaging)
                 {
-                    m = mm;
-                    break;
+                    if (mm.LocalBinding.EndPoint.Name == endpointName)
+                    {
+                        m = mm;
+                        break;
+                    }
                 }
             }
             return m;
