@@ -74,6 +74,8 @@ namespace Velderen.LORVENIA.Common.ServerTests
                 Task("HandleFiles", FlowId, Subscription("NODE2", "NODE9"), "DicomHandleFileWebapiAction", "Folder", In("handle"), "Filter", "*"),
                 Task("AtomicSend", FlowId, Subscription("NODE2"), "AtomicSendFileWebapiAction", "Folder", In("atomic"), "Filter", "*.txt",
                     "NumFilesAtOnce", "2", "BackupFolder", "sent", "MoveAction", "Move"),
+                Task("AtomicSendPartly", FlowId, Subscription("NODE2", "NODE9"), "AtomicSendFileWebapiAction", "Folder", In("atomic-partly"),
+                    "Filter", "*.txt", "NumFilesAtOnce", "1", "BackupFolder", "sent", "MoveAction", "Move"),
                 Task("RestCall", null, null, "RestCallAction", "Url", Api + "/api/Files/" + NodeKey, "Method", "POST",
                     "Payload", JsonConvert.SerializeObject(new { Filename = "price-list.csv", Type = "Out_Export", Content = Convert.ToBase64String(Encoding.UTF8.GetBytes("a;1")) })),
                 Task("RestGetFiles", null, null, "RestCallActionGetFiles", "Url", Api),
@@ -377,6 +379,19 @@ namespace Velderen.LORVENIA.Common.ServerTests
             Assert.Equal(new[] { "c.txt", "a.txt", "b.txt" }, api.Posted("NODE2").Select(e => (string)e["FileName"]));
             Assert.Empty(Directory.GetFiles(api.In("atomic")));
             Assert.Equal(new[] { "a.txt", "b.txt", "c.txt" }, Directory.GetFiles(api.In("atomic", "sent")).Select(Path.GetFileName).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void AtomicSendFileWebapiActionKeepsAFileThatNotEverySubscribedNodeReceived()
+        {
+            string file = Touch("atomic-partly/d.txt", "d");
+
+            Hashtable result = api.Run("AtomicSendPartly");
+
+            Assert.Equal(new[] { file }, result["NotProcessedFileNames"]);
+            Assert.Single(api.Posted("NODE2"));
+            Assert.True(File.Exists(file));
+            Assert.False(Directory.Exists(api.In("atomic-partly", "sent")));
         }
 
         [Fact]

@@ -232,6 +232,7 @@ namespace Velderen.LORVENIA.Common.TaskActions
                         // A failure on a later address still leaves the file in processedFiles
                         // from earlier addresses, so it can be in both lists.
                         notProcessedFiles.Add(file);
+                        processedFilesInIteration.RemoveAll(f => f == file);
                         Logger.WriteError("Error processing {0} \r\n {1}", file, ex);
                     }
                 }
@@ -358,7 +359,7 @@ namespace Velderen.LORVENIA.Common.TaskActions
 
                     // No BackupFolder means the file is deleted rather than moved, whatever
                     // MoveAction says.
-                    if (targetFolder == null)
+                    if (string.IsNullOrEmpty(targetFolder))
                     {
                         this.MoveFile(file, string.Empty);
                     }
