@@ -121,12 +121,24 @@ namespace Velderen.LORVENIA.Common.TaskActions
                     // is compressed.
                     DateTime fileDateOlderThanDate = DateTime.Now.AddDays(-_daysOlderThan);
 
-                    CompressFolder(_currentDir, _filter, zipStream, folderOffset, fileDateOlderThanDate);
-
-                    // Makes Close also close the underlying FileStream so the archive is complete
-                    // before it is verified.
-                    zipStream.IsStreamOwner = true;
-                    zipStream.Close();
+                    try
+                    {
+                        CompressFolder(_currentDir, _filter, zipStream, folderOffset, fileDateOlderThanDate);
+                    }
+                    finally
+                    {
+                        // Makes Close also close the underlying FileStream so the archive is complete
+                        // before it is verified.
+                        zipStream.IsStreamOwner = true;
+                        try
+                        {
+                            zipStream.Close();
+                        }
+                        finally
+                        {
+                            fsOut.Dispose();
+                        }
+                    }
 
                     if (_verifyZip)
                         VerifyZipFile(fsOut.Name);
