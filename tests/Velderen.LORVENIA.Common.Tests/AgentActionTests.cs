@@ -121,5 +121,35 @@ namespace Velderen.LORVENIA.Common.Tests
             Assert.Contains("ran uptime", output);
             Assert.Contains("ran df -h", output);
         }
+
+        [Fact]
+        public void ExecuteRemoteTelnetActionWaitsTheTimeoutForASlowReply()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var server = new Thread(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                using (var reader = new StreamReader(client.GetStream()))
+                using (var writer = new StreamWriter(client.GetStream()) { AutoFlush = true })
+                {
+                    writer.Write("login: ");
+                    reader.ReadLine();
+                    writer.Write("$ ");
+                    reader.ReadLine();
+                    Thread.Sleep(2000);
+                    writer.Write("report ready\r\n$ ");
+                    reader.ReadLine();
+                }
+            });
+            server.Start();
+
+            Hashtable result = RunOne(Dir, TaskFile1("ExecuteRemoteTelnetAction", "Hostname", "127.0.0.1",
+                "Port", ((IPEndPoint)listener.LocalEndpoint).Port.ToString(), "User", "agent",
+                "Timeout", "10", "Commands", "report"), "T");
+            listener.Stop();
+
+            Assert.Contains("report ready", (string)result["output"]);
+        }
     }
 }

@@ -82,8 +82,8 @@ namespace Velderen.LORVENIA.Common.TaskActions
           string copyoutput= objTelnetConnection.Login(this.User, this.Password,Timeout*1000);
             retval.AppendLine(copyoutput);
 
-            // TimeOutMs is given the raw seconds value without the *1000 used for Login.
-            objTelnetConnection.TimeOutMs = this.Timeout;
+            // TimeOutMs is given the seconds value converted with the same *1000 used for Login.
+            objTelnetConnection.TimeOutMs = this.Timeout * 1000;
 
             System.IO.StringReader reader = new System.IO.StringReader(this.Commands);
 
