@@ -193,6 +193,9 @@ namespace Velderen.LORVENIA.Common.ServerTests
                 Task("FtpGet", null, null, "FTPGetAction", "Hostname", "127.0.0.1", "Port", FtpFixture.Port.ToString(),
                     "Username", LocalServers.User, "Password", LocalServers.Password, "InPath", FtpFixture.Root,
                     "OutPath", Node1.In("ftp"), "FileName", "*.xml", "Sposta", "true", "MovePath", "done/"),
+                Task("FtpGetPlain", null, null, "FTPGetAction", "Hostname", "127.0.0.1", "Port", FtpFixture.Port.ToString(),
+                    "Username", LocalServers.User, "Password", LocalServers.Password, "InPath", FtpFixture.Root,
+                    "OutPath", Node1.In("ftp-plain"), "FileName", "*.csv", "RenameWithOverwrite", "false"),
                 Task("SftpGet", null, null, "SFTPGetAction", "Hostname", "127.0.0.1", "Port", SshFixture.Port.ToString(),
                     "Username", LocalServers.User, "TipoAutenticazione", "Password", "Password", LocalServers.Password,
                     "InPath", SshFixture.Root, "OutPath", Node1.In("sftp"), "FileName", "*.xml", "Sposta", "true", "MovePath", "done"),
@@ -316,6 +319,20 @@ namespace Velderen.LORVENIA.Common.ServerTests
             Assert.Equal(new[] { "order.xml" }, Directory.GetFiles(nodes.Node1.In("ftp")).Select(Path.GetFileName));
             Assert.Equal("order 2", File.ReadAllText(Path.Combine(FtpFixture.Root, "done", "order.xml")));
             Assert.Equal(new[] { "note.txt" }, Directory.GetFiles(FtpFixture.Root).Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void FTPGetActionWithoutOverwriteOrAppendRenamesTheDownloadToItsName()
+        {
+            Files.Write(Path.Combine(FtpFixture.Root, "prices.csv"), "prices");
+            string local = nodes.Node1.In("ftp-plain", "prices.csv");
+            Directory.CreateDirectory(Path.GetDirectoryName(local));
+
+            Hashtable result = nodes.Node1.Run("FtpGetPlain");
+
+            Assert.Equal(new[] { local }, (string[])result["FileNames"]);
+            Assert.Equal(new[] { "prices.csv" }, Directory.GetFiles(nodes.Node1.In("ftp-plain")).Select(Path.GetFileName));
+            Assert.Equal("prices", File.ReadAllText(local));
         }
     }
 

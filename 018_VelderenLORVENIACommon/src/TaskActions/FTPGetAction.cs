@@ -219,6 +219,8 @@ namespace Velderen.LORVENIA.Common.TaskActions
 							{
 								if (RenameWithAppendOnLocalServer)
 									FileSystemHelper.MoveFile(tmpPath, filePath, FileAction.AppendCurrentTime);
+								else
+									File.Move(tmpPath, filePath);
 							}
 							outputFile.Add(filePath);
 							if (Sposta)
