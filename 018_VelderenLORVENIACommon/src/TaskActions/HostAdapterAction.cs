@@ -153,7 +153,8 @@ namespace Velderen.LORVENIA.Common.TaskActions
                 {
                     // Unless filesPresent, only names starting with DataFilePrefix in any case are
                     // taken, so envelope files in Folder are reached through their data file.
-                    if (Path.GetFileName(file).StartsWith(DataFilePrefix, StringComparison.InvariantCultureIgnoreCase) || filesPresent)
+                    if ((Path.GetFileName(file).StartsWith(DataFilePrefix, StringComparison.InvariantCultureIgnoreCase) || filesPresent)
+                        && !processedFiles.Exists(p => string.Equals(p, file, StringComparison.OrdinalIgnoreCase)))
                     {
                         string address;
                         string envelopeFile;
@@ -201,7 +202,7 @@ namespace Velderen.LORVENIA.Common.TaskActions
             envelopeFile = string.Empty;
             dataFile = string.Empty;
             address = string.Empty;
-            if (Path.GetFileName(fileName).StartsWith(DataFilePrefix, StringComparison.InvariantCulture))
+            if (Path.GetFileName(fileName).StartsWith(DataFilePrefix, StringComparison.InvariantCultureIgnoreCase))
             {
                 dataFile = fileName;
                 string newName = ReplaceFirstOccurrence(Path.GetFileName(fileName), DataFilePrefix, EnvelopeFilePrefix);
