@@ -121,6 +121,20 @@ namespace Velderen.LORVENIA.Common.Tests
         }
 
         [Fact]
+        public void RenameWithNodeNameActionNumbersTheCopiesOfSeveralFiles()
+        {
+            string a = Touch("in/a.txt", "first");
+            string b = Touch("in/b.txt", "second");
+
+            Hashtable result = RunOne(Dir, TaskFile1("RenameWithNodeNameAction", "CurrentDir", In("out")), "T",
+                new Hashtable { { "FileNames", new[] { a, b } } });
+
+            Assert.Equal(new[] { In("out", "TESTNODE.000"), In("out", "TESTNODE.001") }, result["FileNames"]);
+            Assert.Equal("first", File.ReadAllText(In("out", "TESTNODE.000")));
+            Assert.Equal("second", File.ReadAllText(In("out", "TESTNODE.001")));
+        }
+
+        [Fact]
         public void RenameFilesViaTagActionRenamesByTheFormatTags()
         {
             Touch("in/a.txt");

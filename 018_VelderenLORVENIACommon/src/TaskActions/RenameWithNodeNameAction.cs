@@ -10,7 +10,7 @@ using Velderen.Common.FileSystem;
 namespace Velderen.LORVENIA.Common.TaskActions
 {
     /// <summary>
-    /// Copies every incoming file to the node name with the extension .000 inside CurrentDir.
+    /// Copies every incoming file to the node name with the extension .000, .001, ... in order, inside CurrentDir.
     /// </summary>
     [ActionType(Id = "RenameWithNodeNameAction", Name = "Rename files with local node name.")]
     public class RenameWithNodeNameAction : IActionHandler
@@ -34,16 +34,15 @@ namespace Velderen.LORVENIA.Common.TaskActions
         public void FireAction(ActionContext context)
         {
             List<string> newFileNames = new List<string>();
-            // Every file gets the same target name, so with several files each copy is written to
-            // the same path and the list repeats that path.
-            string newFileName = Velderen.Communications.Directory.Directory.NodeName + ".000";
+            // Every file gets the node name with its own numbered extension, starting at .000.
+            string newFileName = Velderen.Communications.Directory.Directory.NodeName;
             this.FileNames = (string[])context.Properties["FileNames"];
             this.CurrentDir = (string)context.Properties["CurrentDir"];
 
 			// A null FileNames throws here; nothing guards against it.
 			foreach (string fileName in FileNames)
 			{
-				string targetFileName = Path.Combine(CurrentDir, newFileName);
+				string targetFileName = Path.Combine(CurrentDir, newFileName + "." + newFileNames.Count.ToString("000"));
 				this.RenameFile(fileName, targetFileName);
 				newFileNames.Add(targetFileName);
 			} 
