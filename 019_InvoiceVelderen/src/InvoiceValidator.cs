@@ -162,7 +162,7 @@ namespace InvoiceVelderen
         public List<string> ValidateDateRangeInvoice(DateTime invoceDateReceived)
         {
             errors = new List<string>();
-            if (isPassive || invoiceDateRangeValidator == null) return errors;
+            if (isPassive || invoiceDateRangeValidator == null || !invoice.Body.Any()) return errors;
 
             errors.AddRange(invoiceDateRangeValidator.ValidateDateRangeTipiDocumenti(invoice.Body[0].DatiGenerali.DatiGeneraliDocumento.TipoDocumentoTrim, invoceDateReceived));
             errors.AddRange(invoiceDateRangeValidator.ValidateDateRangeTipiNatura(invoice.Body[0].DatiGenerali.DatiGeneraliDocumento.DatiCassaPrevidenziale,
