@@ -232,6 +232,7 @@ namespace Ibe200.Database {
 						} else {
 							next.state = 20;
 							next.element = new RepeatingElement();
+							next.element.SetName(token);
 						}
 					}
 				}
