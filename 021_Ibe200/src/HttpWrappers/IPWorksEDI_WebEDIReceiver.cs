@@ -3,14 +3,16 @@ using System;
 namespace HttpWrappers
 {
     /// <summary>
-    /// Flush forwards to the request wrapper's FlushBody, so it flushes the request body stream
-    /// rather than the response.
+    /// Flush forwards to the response wrapper's Flush when built from a response, and otherwise
+    /// to the request wrapper's FlushBody.
     /// </summary>
     public class ResponseFlusher
     {
         private HttpRequestData request;
+        private HttpResponse response;
         public ResponseFlusher(HttpRequestData wr) { request = wr; }
-        public void Flush() { request.FlushBody(); }
+        public ResponseFlusher(HttpResponse resp) { response = resp; }
+        public void Flush() { if (response != null) response.Flush(); else request.FlushBody(); }
     }
 }
 namespace HttpWrappers
@@ -346,10 +348,10 @@ namespace HttpWrappers
 					//Just in case a future .Net code removes Microsoft.AspNetCore.Http.Features
 				}
 
-				// The request must exist before the flusher, which keeps a reference to it.
+				// The response must exist before the flusher, which keeps a reference to it.
 				this.request = new HttpRequestData(this.context.Request, allow_sync);
 				this.response = new HttpResponse(this.context.Response, allow_sync);
-				this.flusher = new ResponseFlusher(this.request);
+				this.flusher = new ResponseFlusher(this.response);
 			}
 
 			/// <summary>
