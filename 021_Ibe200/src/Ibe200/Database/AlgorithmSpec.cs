@@ -71,7 +71,12 @@ namespace Ibe200.Database
 		/// Overrides for the Object methods.
 		public override object Clone()
 		{
-			return MemberwiseClone();
+			AlgorithmSpec copy = (AlgorithmSpec)MemberwiseClone();
+			copy.algorithmName = new TextBuffer();
+			copy.algorithmName.SetValue(algorithmName.GetValue());
+			copy.encryptionName = new TextBuffer();
+			copy.encryptionName.SetValue(encryptionName.GetValue());
+			return copy;
 		}
 		/// <summary>
 		/// Two specs are equal only when both names and the level match.
