@@ -303,7 +303,7 @@ namespace Ibe200.Database
                 // raw; that first byte becomes the start of the data buffer so it is not lost.
                 if (((count < 1) || !PgpHelper.IsOneOctetLength((byte)(first[0] & 0xFF))))
                 {
-                    _dataBuffer[_dataLength++] = (byte)(first[0] & 0xFF);
+                    if (count > 0) _dataBuffer[_dataLength++] = (byte)(first[0] & 0xFF);
                     _blockType = BlockRaw;
                     return;
                 }
@@ -723,12 +723,11 @@ namespace Ibe200.Database
                         _blockType = BlockMessage;
                         while (_blockType < BlockCount)
                         {
-                            if (line.StartsWith(GetBlockName(_blockType)))
+                            if (line.StartsWith(GetBlockName(_blockType)) && !(_blockType == BlockMessage && line.StartsWith(GetBlockName(BlockMessagePartX))))
                             {
-                                // The message name is a prefix of the part names, but BlockMessage
-                                // is tried first only as a StartsWith test; part names are longer,
-                                // so a part header still matches BlockMessage first and stops
-                                // here.
+                                // The message name is a prefix of the part names, so BlockMessage
+                                // is skipped when the line starts with the longer part name and
+                                // the part types are tried instead.
                                 if (_blockType != BlockMessagePartX && _blockType != BlockMessagePartY)
                                 {
                                     // found the block type
