@@ -2091,11 +2091,12 @@ namespace Ibe200.Database
 						"FAILURE: " +
 						EngineException.GetMessage(ex));
 				}
-				// Errors that are not engine errors are logged but not rethrown.
+				// Errors that are not engine errors are logged and rethrown as engine errors.
 				if (ex is EngineException)
 				{
 					throw (EngineException)ex;
 				}
+				throw new EngineException(ex);
 			}
 		}
 
@@ -2289,6 +2290,7 @@ namespace Ibe200.Database
 				{
 					throw (EngineException)ex;
 				}
+				throw new EngineException(ex);
 			}
 			// The disposition headers are parsed into the base-class list _Woe. The MIC header
 			// must still be present and hold a comma. The part before the comma is returned.
