@@ -398,13 +398,13 @@ namespace Ibe200.Database {
                 }
                 Engine.SetMaskSensitive(item.GetBoolValue());
             } else if (item.Is("LogOptions")) {
-                base.GetSetProperty(item);
+                return base.GetSetProperty(item);
             } else if (item.Is("LogDebug")) {
-                base.GetSetProperty(item);
+                return base.GetSetProperty(item);
             } else if (item.Is("RequireEncrypt")) {
-                base.GetSetProperty(item);
+                return base.GetSetProperty(item);
             } else if (item.Is("RequireSign")) {
-                base.GetSetProperty(item);
+                return base.GetSetProperty(item);
             } else {
                 return Engine.GetSetProperty(item);
             }
