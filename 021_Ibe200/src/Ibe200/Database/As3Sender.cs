@@ -73,9 +73,9 @@ namespace Ibe200.Database {
                 }
                 engine.SetMaskSensitive(item.GetBoolValue());
             } else if (item.Is("LogOptions")) {
-                base.HandleConfigProperty(item);
+                return base.HandleConfigProperty(item);
             } else if (item.Is("LogDebug")) {
-                base.HandleConfigProperty(item);
+                return base.HandleConfigProperty(item);
             } else {
                 return engine.GetSetProperty(item);
             }
