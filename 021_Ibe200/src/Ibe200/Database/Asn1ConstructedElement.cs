@@ -34,6 +34,10 @@ internal abstract class Asn1ConstructedElement : Asn1Element {
           !(GetChild(count - 1)).IsComplete) {
         child = GetChild(count - 1);
       } else {
+        offset = TrackEndOfContents(0, data, offset);
+        if (IsComplete) {
+          return offset;
+        }
         child = CreateChild();
         Children.Add(child);
       }
