@@ -84,12 +84,15 @@ internal class Asn1Time : Asn1Element {
     }
 
     /// <summary>
-    /// Decoded values are always tagged 23, so a decoded 15-character value makes GetFullYearTime
-    /// throw.
+    /// Decoded values are tagged 24 when the text has 15 characters, otherwise 23.
     /// </summary>
     protected internal override void Decode() {
       TimeText = StringUtil.FromBytes(Content);
-      Tag = UtcTimeTag;
+      if (TimeText.Length == 15) {
+        Tag = 24;
+      } else {
+        Tag = UtcTimeTag;
+      }
     }
   }
 }
