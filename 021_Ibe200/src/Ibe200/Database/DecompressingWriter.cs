@@ -159,9 +159,17 @@ namespace Ibe200.Database
             // clean up the decoders
             if (_pendingLength > 0)
             {
-                // Only this final inflate marks its output as last. If nothing is pending, the
-                // writer is never told that the last block has arrived.
+                // Only this final inflate marks its output as last. If nothing is pending, an
+                // empty block tells the writer that the last block has arrived.
                 Inflate(_pending, 0, _pendingLength, true);
+            }
+            else if (_framed)
+            {
+                _writer.WriteFrame(new byte[0], 0, 0, true);
+            }
+            else
+            {
+                _writer.WriteChunk(new byte[0], 0, 0, true);
             }
 
             // If the structure never finished, the input is treated as cut short, and the inflater
