@@ -298,6 +298,7 @@ public override void ProcessResponse(byte[] data, string host, int port) {
       }
       bestServer = "";
       bestPreference = 65535;
+      bool found = false;
       for (int j = 0; j < answerCount; j++) {
         TextBuilder recordName = new TextBuilder();
         pos = ReadName(data, pos, recordName);
@@ -325,11 +326,16 @@ public override void ProcessResponse(byte[] data, string host, int port) {
             bestServer = recordName.GetText();
           }
           RaiseResult(responseId, queryName.GetText(), recordName.GetText(), preference, ttl, responseCode, "OK", flag);
+          found = true;
         }
         pos += dataLength;
       }
       mailServer = bestServer;
       errorText = "OK";
+      if (!found) {
+        errorText = "No mail servers were found.";
+        RaiseResult(responseId, queryName.GetText(), "", 0, 0, 100, errorText, flag);
+      }
       return;
   }
   ReadName(data, pos, queryName);
