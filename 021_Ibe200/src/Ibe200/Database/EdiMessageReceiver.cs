@@ -746,7 +746,7 @@ namespace Ibe200.Database
         throw new EngineException(651, "Input format field not specified in message.");
       }
 
-      if (inputData.Length == 0)
+      if (inputData == null || inputData.Length == 0)
       {
         requestStatus = "EEDM103: Missing data file";
         throw new EngineException(651, "Input data field not specified in message.");
@@ -1136,9 +1136,9 @@ namespace Ibe200.Database
       ContentTypeParser part1 = new ContentTypeParser();
       part1._LJe("text/html");
       String html = "<HTML><HEAD><TITLE>Acknowledgement Receipt ";
-      // The first status character picks the title: E is an error and W is a warning. The status
-      // must not be empty here, or indexing fails.
-      switch (requestStatus[0])
+      // The first status character picks the title: E is an error and W is a warning. An empty
+      // status uses the default title.
+      switch (requestStatus.Length > 0 ? requestStatus[0] : ' ')
       {
         case 'E':
           html += "Error";
