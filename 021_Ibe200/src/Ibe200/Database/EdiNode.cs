@@ -324,9 +324,9 @@ namespace Ibe200.Database
 						else
 						{
 							fieldName = predicate.Trim();
-							// An empty value is passed rather than null, so "name" alone requires
-							// the element to be empty.
-							fieldValue = "";
+							// No value is passed, so "name" alone only requires the element
+							// to exist.
+							fieldValue = null;
 						}
 						if ( !matchSelf )
 						{
