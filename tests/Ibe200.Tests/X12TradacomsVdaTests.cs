@@ -181,6 +181,19 @@ namespace Ibe200.Tests
 			Assert.Equal("5000000000000:SUPPLIER", reader.XElements[0].Value);
 		}
 
+		// A released terminator ("?'") in the STX header does not end the header.
+		[Fact]
+		public void TradacomsReaderKeepsAReleasedTerminatorInTheHeader()
+		{
+			Tradacomsreader reader = new Tradacomsreader();
+			List<string> segments = new List<string>();
+			reader.OnSegment += (s, e) => segments.Add(e.Tag);
+			reader.InputData = OrdHdr.Replace(":SENDER+", ":O?'NEILL+");
+			reader.Parse();
+
+			Assert.Equal(new[] { "TYP", "SDT" }, segments);
+		}
+
 		[Fact]
 		public void TradacomsTranslatorTurnsTradacomsIntoXmlAndBack()
 		{

@@ -436,7 +436,7 @@ internal class EdiParser : IStructureEvents
         { //look for data separator
           // Only after the delimiters are known is the terminator looked for; until then
           // characters just pile up.
-          if (dialect.GetWorkBuffer().IsSegmentTerminator(c))
+          if (dialect.GetWorkBuffer().IsSegmentTerminator(c) && !(segmentBuffer.Length > 1 && dialect.GetWorkBuffer().IsReleaseChar(segmentBuffer[segmentBuffer.Length - 2])))
           {
             SegmentGroup group = dialect.CreateRecord(position, segmentBuffer.ToString());
             ProcessSegment(group);
@@ -465,7 +465,7 @@ internal class EdiParser : IStructureEvents
       }
       else if (dialect.GetDepth() == FormatEscaped)
       {
-        char previous = (segmentBuffer.Length == 0) ? '\0' : segmentBuffer[segmentBuffer.Length - 1];
+        char previous = (segmentBuffer.Length <= 1) ? '\0' : segmentBuffer[segmentBuffer.Length - 2];
         Delimiters delimiters = dialect.GetWorkBuffer();
         // A terminator ends the segment only when the buffer is not empty and the character before
         // it is not the escape character; for example "A?'" keeps going while "A'" ends.
