@@ -85,6 +85,10 @@ namespace Ibe200.Database
                 case 7:
                     element = new Asn1OctetString();
                     break;
+
+                default:
+                    element = new Asn1OctetString();
+                    break;
             }
             // Keeps the context class, so 0x87 read becomes base.Tag 0x87 and 0xA0 becomes 0x80.
             base.Tag = tag | 0x80;
