@@ -401,7 +401,7 @@ internal class Hl7Utilities
   }
   internal static void SkipWhitespace(TextBuffer buffer)
   {
-    int position = 0;
+    int position = -1;
     // Loops until a pass skips nothing, so mixed runs like " \r\n\t " are all consumed.
     while (position != buffer.GetPosition())
     {
