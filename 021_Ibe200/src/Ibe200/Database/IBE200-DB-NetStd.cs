@@ -347,14 +347,14 @@ namespace Ibe200.Database { internal abstract class RecordCodecBase : CloneableB
             case 4:
                   {
                         // A leading minus is kept in front of the zeros. The padding count is
-                        // based on the original value, which includes the sign, so one extra zero
-                        // makes up for it. For example, "-42" with a minimum length of 5 becomes
+                        // based on the original value, which includes the sign, so the sign
+                        // counts toward the minimum length. For example, "-42" with a minimum length of 5 becomes
                         // "-0042".
                         if (current.StartsWith("-", System.StringComparison.Ordinal))
                         {
                               output.Append('-');
                               current = StringUtil.Substring(current, 1);
-                              AppendRepeated(GetPaddingCount(definition, value) + 1, '0', output);
+                              AppendRepeated(GetPaddingCount(definition, value), '0', output);
                               output.Append(current);
                         }
                         else
