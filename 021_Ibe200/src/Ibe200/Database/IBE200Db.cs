@@ -67,7 +67,7 @@ namespace Ibe200.Database
 			}
 			else
 			{
-				new EdiException(224, "Unrecognized Content-Type object identifier " + BagType.Oid);
+				throw new EdiException(224, "Unrecognized Content-Type object identifier " + BagType.Oid);
 			}
 			// Attributes are optional and come only after the value. They are looked for only
 			// while input remains, and only a SET tag (0x31) counts as attributes.
@@ -232,7 +232,7 @@ namespace Ibe200.Database
 			}
 			else
 			{
-				new EdiException(224, "Unrecognized Content-Type object identifier " + CertBagType.Oid);
+				throw new EdiException(224, "Unrecognized Content-Type object identifier " + CertBagType.Oid);
 			}
 			offset = ReadEnd(data, offset);
 			return offset;
