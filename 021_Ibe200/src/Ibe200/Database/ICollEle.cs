@@ -386,7 +386,7 @@ namespace Ibe200.Database
 
 		public string GetCurrentText()
 		{
-			if (HasComposite())
+			if (HasComposite() && GetRepetitionAt(_componentIndex) != null)
 			{
 				return GetRepetitionAt(_componentIndex).GetValue();
 			}
@@ -460,7 +460,7 @@ namespace Ibe200.Database
 			_repetitions.Add(components);
 			_values.Add("");
 			_repeatCount++;
-			_repeatIndex++;
+			_repeatIndex = _repeatCount - 1;
 		}
 
 		public void AddComponent(EdiElement element)
@@ -714,9 +714,9 @@ namespace Ibe200.Database
 					if (!missing.IsOptional())
 					{
 						string message = "Component " + missing.GetName() + " is required, but it's missing.";
-						// _minOccurs and _maxOccurs fill the line number and offset arguments
+						// The field's line number and offset fill the location arguments
 						// here.
-						ReportComponentError(sink, 13, message, group, "1", position, _minOccurs, _maxOccurs);
+						ReportComponentError(sink, 13, message, group, "1", position, group.GetLineNumber(position), group.GetOffset(position));
 					}
 				}
 			}
