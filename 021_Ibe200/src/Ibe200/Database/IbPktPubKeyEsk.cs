@@ -249,8 +249,10 @@ namespace Ibe200.Database
         {
           ephemeralKey.SetEncodedPoint(GetFirstMpi());
         }
-        // The second field still contains its one-octet length prefix here.
-        ProcessSessionKey(data, false, GetSecondMpi(), privateKey, ephemeralKey, fingerprint, kdfParameters);
+        // The second field still contains its one-octet length prefix here, so it is skipped.
+        TextBuffer wrappedKey = new TextBuffer();
+        wrappedKey.SetBytes(_secondMpi.Slice(1), GetSecondMpiLength() - 1);
+        ProcessSessionKey(data, false, wrappedKey.GetBytes(), privateKey, ephemeralKey, fingerprint, kdfParameters);
       }
       else
       {
@@ -429,8 +431,11 @@ namespace Ibe200.Database
       else if (_algorithm == 18)
       {
         ReadMpiTrimmed(_firstMpi);
-        // The length octet is read first and then re-read into the field by AppendBytes.
-        AppendBytes(_secondMpi, ReadNumber(1));
+        // The length octet is read first and kept as the first byte of the field, followed by the
+        // bytes read by AppendBytes.
+        int wrappedLength = ReadNumber(1);
+        _secondMpi.AppendChar((char)wrappedLength);
+        AppendBytes(_secondMpi, wrappedLength);
       }
 
     }
@@ -931,10 +936,11 @@ namespace Ibe200.Database
       else if (key is EcSecretKey)
       {
         EcSecretKey param = (EcSecretKey)key;
-        // Ed25519 and Curve25519 keys are stored as a prefixed raw key. Their curve id is not set
-        // here.
+        // Ed25519 and Curve25519 keys are stored as a prefixed raw key. Their curve id is set
+        // here as well.
         if (param.IsEd25519() || param.IsCurve25519())
         {
+          SetCurveId(param.CurveId);
           byte[] buf = PgpHelper.AddEdDsaPrefix(param.RawKey);
           SetEcPoint(buf, buf.Length);
           SetAlgorithm(param.IsCurve25519() ? (byte)0x12 : (byte)0x16);
@@ -1010,6 +1016,7 @@ namespace Ibe200.Database
           }
 
           PgpHelper.FinalizeHash(hash, buf.GetBytes(), buf.GetLength());
+          _fingerprint.Clear();
           PgpHelper.AppendHashResult(hash, _fingerprint);
         }
         catch (CryptoException exp)
@@ -1041,9 +1048,9 @@ namespace Ibe200.Database
       CheckVersion(_version);
       WriteNumber(output, _version, 1);
       WriteTimestamp(output, _creationTime);
-      // Only version 3 writes the two-byte expiry field, but parsing reads it for both versions 2
+      // Versions 2 and 3 write the two-byte expiry field, and parsing reads it for both versions 2
       // and 3.
-      if (_version == 3)
+      if (_version == 2 || _version == 3)
       {
         WriteNumber(output, _expireDays, 2);
       }
