@@ -1679,6 +1679,10 @@ namespace Ibe200.Database
                             return 5;
                         }
                         curve = GetCurveId(primaryCurve);
+                        if (curve == 3)
+                        {
+                            curve = 5;
+                        }
                     }
                     else
                     {
