@@ -870,6 +870,7 @@ namespace Ibe200.Database {
 				throw new EngineException(102,"No recipientKey specified.");
 			EcSecretKey key = new EcSecretKey();
 			_recipientKeys.CopyTo(ref key,false);
+			SetCurveId(_recipientKeys.GetBitLength());
 			try {
 				_adapter.ApplyParameters(key);
 			} catch (CryptoException ex) {
