@@ -236,7 +236,13 @@ namespace Ibe200.Database {
                 // Entries with an unparseable permission or modify time are logged with code 202
                 // and skipped. They are dropped before the mask test, so a skip is logged even for
                 // names the mask would exclude.
-                int permission = (int)StringUtil.ParseLong((string)entries.Get(i + 4));
+                int permission;
+                try {
+                    permission = (int)StringUtil.ParseLong((string)entries.Get(i + 4));
+                } catch (Exception) {
+                    logger.Log(202, "The DirEntry \"" + name + "\" has an invalid permission value \"" + (string)entries.Get(i + 4) + "\", ignore it.");
+                    continue;
+                }
                 string facts = (string)entries.Get(i + 5);
                 string permissionText = FormatPermissions(permission);
                 if (permissionText == null) {
@@ -440,7 +446,8 @@ namespace Ibe200.Database {
         public static FilePath FindUniqueName(string fileName, string[] extension, string[] suffix) {
             string baseName = fileName, ext = "";
             int dot = fileName.LastIndexOf(".", StringComparison.Ordinal);
-            if (dot > 0) {
+            int separator = Math.Max(fileName.LastIndexOf('/'), fileName.LastIndexOf('\\'));
+            if (dot > separator + 1) {
                 baseName = StringUtil.Substring(fileName, 0, dot);
                 ext = StringUtil.SubstringFrom(fileName, dot);
             }
