@@ -159,7 +159,7 @@ namespace Ibe200.Database
 			}
 		}
 		/// <summary>
-		/// group is dereferenced for line and offset even though a null check guards only its name.
+		/// A null group reports no segment name, and zero for line and offset.
 		/// </summary>
 		public void ValidateRequired(IRecordSink sink,int position, SegmentGroup group)
 		{
@@ -169,7 +169,9 @@ namespace Ibe200.Database
 				if (!child.AllowsNone() && repeatCount <= 0)
 				{
 					string segment = (group != null) ? group.GetName() : null;
-					child.ReportMissing(sink, position, segment, group.GetLineNumber(0), group.GetOffset(0));
+					int line = (group != null) ? group.GetLineNumber(0) : 0;
+					int offset = (group != null) ? group.GetOffset(0) : 0;
+					child.ReportMissing(sink, position, segment, line, offset);
 				}
 			}
 		}
