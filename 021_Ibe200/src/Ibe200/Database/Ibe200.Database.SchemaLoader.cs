@@ -15,8 +15,8 @@ namespace Ibe200.Database
 		/// </summary>
 		private ObjectList versionKeys = new ObjectList();
 		/// <summary>
-		/// Upper-cased file-name aliases. Only LoadFile adds to this list, so stream loads leave it
-		/// shorter than documents and misaligned with it.
+		/// Upper-cased file-name aliases. Only LoadFile adds to this list, and it pads entries for
+		/// documents from other loads so that it stays index-aligned with documents.
 		/// </summary>
 		private ObjectList fileKeys = new ObjectList();
 		private ObjectList documents = new ObjectList();
@@ -76,6 +76,7 @@ namespace Ibe200.Database
 		/// </summary>
 		public void LoadFile(string path, int format)
 		{
+			int start = documents.Size();
 			try
 			{
 				if (format == 0)
@@ -134,7 +135,15 @@ namespace Ibe200.Database
 					throw new EngineException(1044, "Invalid schema format.");
 				}
 				// Runs only after a successful load, so a failed load adds no alias.
+				while (fileKeys.Size() < start)
+				{
+					fileKeys.Add("");
+				}
 				RegisterAlias(path);
+				while (fileKeys.Size() < documents.Size())
+				{
+					fileKeys.Add(fileKeys.Get(fileKeys.Size() - 1));
+				}
 			}
 			catch (System.IO.IOException ex)
 			{
