@@ -328,7 +328,8 @@ return true;
 }
 path=NormalizePath(path.ToLower(System.Globalization.CultureInfo.InvariantCulture));
 root=NormalizePath(root.ToLower(System.Globalization.CultureInfo.InvariantCulture));
-return!path.StartsWith(root,StringComparison.Ordinal);
+string prefix=root.EndsWith("/",StringComparison.Ordinal)?root:root+"/";
+return!(path.Equals(root)||path.StartsWith(prefix,StringComparison.Ordinal));
 }
 public static bool StartsWithSeparator(string path){
 return path.StartsWith("/",StringComparison.Ordinal)||path.StartsWith("\\",StringComparison.Ordinal);
@@ -865,10 +866,12 @@ byte[] payload=null;
 // BytesDiffer is false when either array is null or empty, or when both are equal. In those cases
 // the data goes out unchanged.
 if(transferMode==1&&BytesDiffer(search,replacement)){
-payload=ReplaceBytes(data,search,replacement,length);
+byte[] slice=new byte[length];
+ArrayCopyHelper.Copy(data,dataOffset,slice,0,length);
+payload=ReplaceBytes(slice,search,replacement,length);
 // After replacement the sent length is the payload's length, not the caller's length.
 length=payload.Length;
-packet.WriteData(payload,dataOffset,length);
+packet.WriteData(payload,0,length);
 }else{
 packet.WriteData(data,dataOffset,length);
 payload=new byte[length];
