@@ -55,9 +55,9 @@ namespace Ibe200.Database {
 		}
 
 		public void SetAlgorithm(int value) {
-			// Algorithm numbers run from 1 to MaxAlgorithm. Reset uses 0 to mean "unset", which
+			// Algorithm numbers run from 1 to MaxAlgorithm - 1. Reset uses 0 to mean "unset", which
 			// this setter refuses.
-			if (value < One || value > MaxAlgorithm) {
+			if (value < One || value >= MaxAlgorithm) {
 				throw new EngineException(202, "Invalid algorithm");
 			}
 			this.algorithm = value;
@@ -123,7 +123,7 @@ namespace Ibe200.Database {
 					this.thumbprintHashAlg._ogD(item._nGB());
 				}
 			} else {
-				base.GetHeaderParameter(item);
+				return base.GetHeaderParameter(item);
 			}
 			return "";
 		}
