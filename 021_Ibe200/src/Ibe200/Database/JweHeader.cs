@@ -130,7 +130,13 @@ namespace Ibe200.Database
         }
         public void WriteEphemeralKey(TextBuffer output)
         {
-            WriteEcPublicJwk(ephemeralKey, output);
+            ElGamalKey publicKey = new ElGamalKey();
+            publicKey.SetBitLength(ephemeralKey.GetBitLength());
+            byte[] x = ephemeralKey.GetGenerator();
+            publicKey.SetGeneratorRange(x, 0, x.Length);
+            byte[] y = ephemeralKey.GetPublicValue();
+            publicKey.SetPublicValueRange(y, 0, y.Length);
+            WriteEcPublicJwk(publicKey, output);
         }
         public ElGamalKey GetEphemeralKey()
         {
