@@ -178,12 +178,12 @@ namespace Ibe200.Database
             // The flag bits select the thumbprint this way: bit 2 writes the SHA-1 thumbprint
             // (x5t) and bit 4 writes the SHA-256 thumbprint (x5t#S256). Both use the first chain
             // entry.
-            if (HasCertificateChainFlag())
+            if (HasCertificateChainFlag() && (IsRsaAlgorithm() || IsEcdsaAlgorithm()))
             {
                 CertificateHandle certificate = new CertificateHandle(7, certificates.GetItem(0), "", "*");
                 SetX5t(certificate.GetThumbprintSha1());
             }
-            if (HasThumbprintFlag())
+            if (HasThumbprintFlag() && (IsRsaAlgorithm() || IsEcdsaAlgorithm()))
             {
                 CertificateHandle certificate = new CertificateHandle(7, certificates.GetItem(0), "", "*");
                 SetX5tS256(certificate.GetThumbprintSha256());
@@ -196,11 +196,14 @@ namespace Ibe200.Database
             }
         }
         /// <summary>
-        /// The shallow copy shares the certificate selector buffer with the source header.
+        /// The copy gets its own certificate selector buffer holding the source header's text.
         /// </summary>
         public override object Clone()
         {
-            return MemberwiseClone();
+            JwsHeader copy = (JwsHeader)MemberwiseClone();
+            copy.certificateSelector = new TextBuffer();
+            copy.certificateSelector.SetText(certificateSelector.GetText());
+            return copy;
         }
         /// <summary>
         /// Matches the names exactly, case included. Any other name returns -1. "none" maps to code
