@@ -137,6 +137,27 @@ namespace Ibe200.Tests
 			Assert.Contains("BEG", error.Message);
 		}
 
+		// An Altova-style schema (a .config map and its .segment file) whose BEG holds an inline composite.
+		[Fact]
+		public void X12ValidatorChecksTheCompositeOfAConfigSchema()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "ibe200-config");
+			Directory.CreateDirectory(dir);
+			File.WriteAllText(Path.Combine(dir, "850.segment"), "<Segments><Segment name=\"ST\"><Data ref=\"F329\" nodeName=\"ST01\"/><Data ref=\"F329\" nodeName=\"ST02\"/></Segment>" +
+				"<Segment name=\"SE\"><Data ref=\"F329\" nodeName=\"SE01\"/><Data ref=\"F329\" nodeName=\"SE02\"/></Segment><Segment name=\"BEG\"><Data ref=\"F353\" nodeName=\"BEG01\"/><Data ref=\"F353\" nodeName=\"BEG02\"/>" +
+				"<Composite nodeName=\"BEG03\"><Data nodeName=\"BEG03-1\" type=\"string\" minLength=\"1\" maxLength=\"22\"/><Data nodeName=\"BEG03-2\" type=\"string\" minLength=\"1\" maxLength=\"5\"/></Composite></Segment>" +
+				"<Data name=\"F353\" type=\"string\" minLength=\"2\" maxLength=\"2\"/><Data name=\"F329\" type=\"string\" minLength=\"1\" maxLength=\"9\"/></Segments>");
+			File.WriteAllText(Path.Combine(dir, "850.config"), "<Config><Meta><Agency>X12</Agency><Release>004010</Release><MessageType>850</MessageType></Meta>" +
+				"<Include href=\"850.segment\"/><Group name=\"Message\"><Segment ref=\"ST\"/><Segment ref=\"BEG\"/><Segment ref=\"SE\"/></Group></Config>");
+			X12validator validator = new X12validator();
+			validator.LoadSchema(Path.Combine(dir, "850.config"));
+			validator.InputData = Po850.Replace("PO1*1*10*EA*9.95**VP*ABC~CTT*1~SE*5", "SE*3").Replace("BEG*00*SA*PO123**20200101", "BEG*00*SA*PO123>TOOLONG");
+			validator.Validate();
+			ValidationErrorDetail error = Assert.Single(validator.ValidationErrors);
+			Assert.Equal("BEG3", error.SegmentTag + error.ElementPosition);
+			Assert.Contains("BEG03-2", error.Message);
+		}
+
 		// One entry per element fault, at the element's own position (NAD02 is a composite), with the field named.
 		[Fact]
 		public void ValidatorsReportEachElementFaultOnce()

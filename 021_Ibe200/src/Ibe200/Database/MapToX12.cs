@@ -1013,7 +1013,7 @@ namespace Ibe200.Database
 	    for(int i=0; i<children.Size(); i++)
 	    {
 		    SchemaNode child = (SchemaNode) children.Get(i);
-		    SchemaNode childDefinition = null;
+		    SchemaNode childDefinition = child;
 		    if(! Hl7Utilities.IsNullOrEmpty(child.GetRef()))
 		    {
 			    childDefinition = context.FindSegmentDefinition(child.GetRef());
@@ -1232,6 +1232,7 @@ namespace Ibe200.Database
 		// Composites would keep a reference to the underlying segment, which could get overwritten.
 		else if( name.Equals("composite") )
 		{
+			_compositeParent = _current;
 			_parent = _current;
 			_current = new SchemaNode();	// Create the element
 			PushState(StateComposite);
@@ -1273,6 +1274,10 @@ namespace Ibe200.Database
 			// top-level definition.
 			_current = _parent;// If the parent was null, the current element will be null 
 			PopState();
+			if( PeekState() == StateComposite )
+			{
+				_parent = _compositeParent;
+			}
 			return;
 		}
 	}
@@ -1311,6 +1316,7 @@ namespace Ibe200.Database
     private ParseContext2 _context;
     private SchemaNode _current;
 	private SchemaNode _parent;
+	private SchemaNode _compositeParent;
 	private Core.ObjectList _states = new Core.ObjectList();
 
     }
