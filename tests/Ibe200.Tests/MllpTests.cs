@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using nsoftware.IPWorksEDI;
@@ -66,6 +69,48 @@ namespace Ibe200.Tests
 				}
 				Assert.Equal(Ack, client.OutputData);
 				client.Disconnect();
+			}
+		}
+
+		// A block cut off by the receive timeout is dropped; the next block still reaches the output file.
+		[Fact]
+		public void BlockAfterAReceiveTimeoutIsWrittenToTheOutputFile()
+		{
+			string file = Path.Combine(Path.GetTempPath(), "ibe200-mllp-" + Guid.NewGuid().ToString("N") + ".hl7");
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			try
+			{
+				Mllpclient client = new Mllpclient();
+				client.Config("ReceiveTimeout=1");
+				client.OutputFilename = file;
+				client.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+				using (TcpClient peer = listener.AcceptTcpClient())
+				{
+					NetworkStream stream = peer.GetStream();
+					byte[] partial = Encoding.ASCII.GetBytes("\x0bMSH|partial");
+					stream.Write(partial, 0, partial.Length);
+					DateTime until = DateTime.Now.AddSeconds(2.5);
+					while (DateTime.Now < until)
+					{
+						client.DoEvents();
+					}
+					byte[] block = Encoding.ASCII.GetBytes("\x0b" + Ack + "\x1c\r");
+					stream.Write(block, 0, block.Length);
+					System.Threading.Tasks.Task<int> commit = stream.ReadAsync(new byte[4], 0, 4);
+					until = DateTime.Now.AddSeconds(5);
+					while (!commit.IsCompleted && DateTime.Now < until)
+					{
+						client.DoEvents();
+					}
+					client.Disconnect();
+				}
+				Assert.Equal(Ack, File.ReadAllText(file));
+			}
+			finally
+			{
+				listener.Stop();
+				File.Delete(file);
 			}
 		}
 

@@ -166,9 +166,9 @@ internal class MllpClient : ConnectionBase
   base.Reset();
   inputStream = null;
   inputFileName = "";
-  // Unlike the field's first value, inputData becomes null here; Send with no stream or file then
-  // reaches inputData.Length.
-  inputData = null;
+  // As with the field's first value, inputData becomes an empty array here; Send with no stream or
+  // file then reaches inputData.Length.
+  inputData = ProcessorBase.EmptyBytes;
   version = 2;
   startBlockChar = DefaultStartBlockChar;
   endBlockChar = DefaultEndBlockChar;
@@ -250,6 +250,14 @@ internal class MllpClient : ConnectionBase
   // dropped by going back to state 0.
   if (GetReceiveDeadline() > 0L && ArrayCopyHelper.CurrentTimeMillis() > GetReceiveDeadline()) {
   OnError(671, "Receive Timeout. Server failed to send full data block; data received as part of the current incoming transfer may be invalid and will be ignored.");
+  if (outputFile != null) {
+  try {
+  outputFile.Close();
+  } catch (System.Exception) {
+  } finally {
+  outputFile = null;
+  }
+  }
   state = 0;
   }
   }

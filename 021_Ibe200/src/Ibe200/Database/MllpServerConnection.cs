@@ -251,6 +251,14 @@ internal class MllpServerConnection : MllpConnectionBase
   receiveDeadline = -1L;
   transferredBytes = -1L;
   state = 0;
+  if (outputFile != null) {
+  try {
+  outputFile.Close();
+  } catch (System.Exception) {
+  } finally {
+  outputFile = null;
+  }
+  }
   }
 
   public override void OnDisconnected(int code, string description) {
