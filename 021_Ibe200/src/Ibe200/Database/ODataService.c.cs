@@ -137,11 +137,13 @@ namespace Ibe200.Database
             }
           } else if (EqualsIgnoreCase("count", node._GnA())) {
             try {
+              _xmlReader.SelectXPath("/feed/count");
               _totalCount = StringUtil._Wle(_xmlReader._qtA());
             } catch (Exception) {
               // A count that cannot be read is taken as 0, not as an error.
               _totalCount = 0;
             }
+            _xmlReader.SelectXPath("/feed");
           }
         }
 
@@ -361,10 +363,10 @@ namespace Ibe200.Database
                     return null;
                 }
 
-                // JSON indexes are taken as zero-based and XML indexes as one-based, for example
+                // JSON and XML indexes are both taken as one-based, for example
                 // entry[1] maps to entries[0].
-                if (isJson && index >= 0 && index < GetEntryCount()) {
-                    return (ResourceItem)_entries._ikd(index);
+                if (isJson && index > 0 && index <= GetEntryCount()) {
+                    return (ResourceItem)_entries._ikd(index - 1);
                 } else if (!isJson && index > 0 && index <= GetEntryCount()) {
                     return (ResourceItem)_entries._ikd(index - 1);
                 }
@@ -441,6 +443,9 @@ namespace Ibe200.Database
 
       if (linkPath != null) {
         int linkPropertiesIndex = linkPath.IndexOf("properties/", StringComparison.Ordinal);
+        if (linkPropertiesIndex < 0) {
+          return "";
+        }
         // Without a properties segment the path is prefixed from the first link's path and
         // resolved again.
         xpath = StringUtil._hyB(linkPath, 0,
