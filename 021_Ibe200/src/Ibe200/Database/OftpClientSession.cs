@@ -2130,8 +2130,9 @@ namespace Ibe200.Database
 			{
 				input.Close();
 				FilePath resultPath = new FilePath(currentFile);
-				HashtableHelper.MoveFile(currentFile, Path.Combine(resultPath.GetParent(), fileName + ".processed"));
-				this.encodedFileName = resultPath.GetPath();
+				string processedPath = Path.Combine(resultPath.GetParent(), fileName + ".processed");
+				HashtableHelper.MoveFile(currentFile, processedPath);
+				this.encodedFileName = processedPath;
 				input = null;
 			}
 			else
@@ -2436,7 +2437,7 @@ namespace Ibe200.Database
 		private void HandleAuthChallenge()
 		{
 			int length = PacketBuffer.MakeWord(this.packet[1], this.packet[2]);
-			byte[] challenge = StringUtil.SubArray(this.packet, 3, 7 + length);
+			byte[] challenge = StringUtil.SubArray(this.packet, 3, length);
 			SecureMailMessage message = new SecureMailMessage(new SmimeLogger(this), new object());
 			try
 			{
