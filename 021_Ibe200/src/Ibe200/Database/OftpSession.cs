@@ -1763,8 +1763,9 @@ namespace Ibe200.Database
 			{
 				input.Close();
 				FilePath result = new FilePath(currentPath);
-				HashtableHelper.MoveFile(currentPath, System.IO.Path.Combine(result.GetParent(), fileName + ".processed"));
-				_encodedFileName = result.GetPath();
+				string processedPath = System.IO.Path.Combine(result.GetParent(), fileName + ".processed");
+				HashtableHelper.MoveFile(currentPath, processedPath);
+				_encodedFileName = processedPath;
 				input = null;
 			}
 			else
@@ -2065,7 +2066,7 @@ namespace Ibe200.Database
 		private void ProcessAuthChallenge()
 		{
 			int length = PacketBuffer.MakeWord(_packet[5], _packet[6]);
-			byte[] encrypted = StringUtil.Slice(_packet, 7, 7 + length);
+			byte[] encrypted = StringUtil.Slice(_packet, 7, length);
 
 			SecureMailMessage message = new SecureMailMessage(new SmimeLogger(this), new object());
 			try
