@@ -362,8 +362,8 @@ namespace Ibe200.Database
 			return StringUtil._YEf(Data);
 		}
 		/// <summary>
-		/// Removes bytes start..end by shifting the tail left; invalid ranges are ignored. Only
-		/// Position shrinks, Length is unchanged.
+		/// Removes bytes start..end by shifting the tail left; invalid ranges are ignored. Position
+		/// and Length both shrink by the removed count.
 		/// </summary>
 		internal PacketBuffer RemoveRange(int start, int end)
 		{
@@ -371,6 +371,7 @@ namespace Ibe200.Database
 			{
 				Core.ArrayCopyHelper._0de(Data, end, Data, start, Position - end);
 				Position -= end - start;
+				Length -= end - start;
 			}
 			return this;
 		}
