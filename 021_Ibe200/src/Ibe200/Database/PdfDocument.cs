@@ -461,14 +461,14 @@ namespace Ibe200.Database
             }
             // Only a stream (object type 7), direct or reached through a reference, is accepted as
             // metadata.
-            PdfObject resolved = metadata.IsIndirect() ? ResolveReference(metadata, log) : metadata;
+            PdfObject resolved = metadata.GetObjectType() == 9 ? ResolveReference(metadata, log) : metadata;
             if (resolved == null || resolved.GetObjectType() != 7)
             {
                 throw new EngineException(3004, "The Metadata Stream is null or type is not stream.");
             }
             // A direct stream is registered as a new indirect object, so the catalog always points
             // to metadata through a reference.
-            _root.SetEntry("Metadata", metadata.IsIndirect() ? metadata : AddIndirectObject(metadata));
+            _root.SetEntry("Metadata", metadata.GetObjectType() == 9 ? metadata : (metadata.IsIndirect() ? PdfObject.CreateReference(metadata.GetObjectNumber(), metadata.GetGenerationNumber()) : AddIndirectObject(metadata)));
         }
 
         public PdfObject GetNames(IMessageSink log)
@@ -1330,8 +1330,8 @@ namespace Ibe200.Database
                         objectNumber = index.GetItem(indexPosition++).GetInt();
                         subsectionEnd = objectNumber + index.GetItem(indexPosition++).GetInt();
                     }
-                    // With a type width of 0 the type is taken as 0 here.
-                    int type = 0;
+                    // With a type width of 0 the type is taken as 1 (in use) here.
+                    int type = 1;
                     if (typeWidth > 0)
                     {
                         type = StringUtil.ReadBigEndianInt(data, dataPosition, typeWidth);
