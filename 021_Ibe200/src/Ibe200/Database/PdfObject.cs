@@ -1150,7 +1150,7 @@ namespace Ibe200.Database
 						 ExpectText(input, "ull");
 						 state = Done;
 					  }
-					  else if (current == '+' || current == '-')
+					  else if (current == '+' || current == '-' || current == '.')
 					  {
 						 input.Seek(input.GetPosition() - 1);
 						 result.objectType = Numeric;
