@@ -824,7 +824,7 @@ namespace Ibe200.Database {
 			TextBuffer passphrase = new TextBuffer();
 			CopyPassphraseTo(passphrase);
 			GetSecretKey().SetExpiration(GetSecretKey(), passphrase._Aac(), seconds);
-			if (!HasPublicKey())
+			if (HasPublicKey())
 			{
 				EnsurePublicKey().SetExpiration(GetSecretKey(), passphrase._Aac(), seconds);
 			}
