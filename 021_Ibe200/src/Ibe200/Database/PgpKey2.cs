@@ -1106,9 +1106,9 @@ namespace Ibe200.Database
 				return;
 			}
 			UserIdPacket2 primaryUserId = null;
-			// The scan starts at 1, so index 0 is never picked as primary when there are two or
-			// more ids. The newest among the rest wins.
-			for (int i = 1; i < _userIds._zNE(); i++)
+			// The scan starts at 0, so every id, index 0 included, is a candidate. The newest
+			// one wins.
+			for (int i = 0; i < _userIds._zNE(); i++)
 			{
 				UserIdPacket2 candidate = (UserIdPacket2)_userIds._ikd(i);
 				if (primaryUserId == null)
