@@ -608,9 +608,12 @@ namespace Ibe200.Database
             {
                 for (int i = 0; i < warnings.GetCount(); i++)
                 {
-                    // The listener is used here without a null check, unlike the Log helpers;
+                    // The listener is used here only when set, like the Log helpers;
                     // parse warnings are reported with code 117 and do not stop the load.
-                    listener.OnWarning(117, warnings.GetAt(i));
+                    if (listener != null)
+                    {
+                        listener.OnWarning(117, warnings.GetAt(i));
+                    }
                 }
             }
 
