@@ -1658,8 +1658,9 @@ namespace Ibe200.Database
                   SignaturePacket pendingSignature = (SignaturePacket)pendingSignatures.GetItem(i);
                   VerifyWithMatchingHash(pendingSignature, state.Buffer, state.Records);
                   LogInfo("Finished verifying message");
-                  pendingSignatures.Clear();
                 }
+
+                pendingSignatures.Clear();
               }
               else if (packet.GetTag() == 2)
               {
@@ -3042,7 +3043,7 @@ namespace Ibe200.Database
         }
 
         ObjectList packets = new ObjectList();
-        if (_detachedSignature)
+        if (sign && _detachedSignature)
         {
           LogInfo("Detached signature selected, encryption and compression will be ignored");
           CreateDetachedSignature(packets);
@@ -3134,7 +3135,7 @@ namespace Ibe200.Database
           ArmoredStream armor = new ArmoredStream();
           CopyHeaders(armor);
           armor.SetWrapLines(_splitHeaders);
-          armor.SetBlockType(_detachedSignature ? 5 : 0);
+          armor.SetBlockType((sign && _detachedSignature) ? 5 : 0);
           armor.LoadPayload(output.GetBytes(), output.Length());
           output.Clear();
           armor.WriteBlock(output);
@@ -3673,6 +3674,7 @@ namespace Ibe200.Database
         };
         int percent = UpdatePercent(0L);
         NotifyProgress(_processedBytes, percent, 1, finished);
+        _inputFinished = finished[0];
         buffer.CopyFrom(_inputMessage);
         _inputMessage.Clear();
       }
