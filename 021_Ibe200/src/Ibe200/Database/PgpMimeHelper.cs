@@ -285,7 +285,7 @@ namespace Ibe200.Database
             }
 
             // For binary data, reads the OpenPGP packet tag from the first byte.
-            if (!PgpHelper.IsOneOctetLength(data[0]))
+            if (data.Length > 0 && !PgpHelper.IsOneOctetLength(data[0]))
             {
                 int tag = PgpHelper.GetPacketTag(data[0]);
                 // OpenPGP tag 2 is a signature packet, and it counts as detached only in a ".sig"
