@@ -247,5 +247,30 @@ namespace Ibe200.Tests
 				Directory.Delete(dataDir, true);
 			}
 		}
+
+		[Fact]
+		public void ProfileManagerUpdatesASavedPartnerProfile()
+		{
+			string dataDir = Path.Combine(Path.GetTempPath(), "ibe200-profiles-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dataDir);
+			try
+			{
+				As2profilemgr manager = new As2profilemgr();
+				manager.DataDir = dataDir;
+				manager.URL = "http://127.0.0.1:8080/as2";
+				manager.SaveProfile("Partner One");
+				manager.URL = "http://127.0.0.1:8081/as2";
+				manager.SaveProfile("Partner One");
+
+				As2profilemgr reader = new As2profilemgr();
+				reader.DataDir = dataDir;
+				reader.LoadProfile("Partner One");
+				Assert.Equal("http://127.0.0.1:8081/as2", reader.URL);
+			}
+			finally
+			{
+				Directory.Delete(dataDir, true);
+			}
+		}
 	}
 }

@@ -127,7 +127,11 @@ namespace Ibe200.Database
                 // A location that is neither an existing file nor an absolute path is tried again
                 // relative to the data directory before being treated as a blob.
                 if (certname.IsFile () == false && certname.IsAbsolute () == false)
+                {
                     certname = new FilePath(this._dataDir + FilePath.SeparatorChar + storelocation);	//this might be a file
+                    if (certname.IsFile ())
+                        storelocation = certname.GetAbsolutePath ();
+                }
 
                 if (storepassword != null)
                 {
@@ -326,7 +330,7 @@ namespace Ibe200.Database
             while(keys.MoveNext()) {
                 string key = (string) keys.Current;
                 string value = (string) HashtableHelper.Get(_properties, key);
-                if(value.Equals(""))
+                if(value == null || value.Equals(""))
                     continue;
                 config.Append("<" + key + ">" + XmlEscape(value) + "</" + key + ">\n");
             }
@@ -448,7 +452,7 @@ namespace Ibe200.Database
             // The partner folder is created first. Its working subfolders are added only when
             // CreateDirectories is on. Any failure here is reported with code 605 before
             // partner.cfg is written.
-            if(!outgoingp.IsFile()) { 
+            if(!outgoingp.IsDirectory()) { 
                 if(!outgoingp.CreateDirectory())  {
                     string val = "Cannot save partner profile: cannot create the partner directory.";
                     throw new EngineException(SavePartnerProfileError, val);
