@@ -42,14 +42,13 @@ namespace Ibe200.Database
 
 		public bool IsSensitive()
 		{
-			// Only the exact class 64 counts as sensitive. A class that combines 64 with other
-			// bits reports false.
-			return GetRevocationClass() == SensitiveClass;
+			// Any class with the 64 bit set counts as sensitive, whatever other bits it carries.
+			return (GetRevocationClass() & SensitiveClass) != 0;
 		}
 
 		public void SetSensitive(bool sensitive)
 		{
-			SetRevocationClass(sensitive ? SensitiveClass : DefaultClass);
+			SetRevocationClass(sensitive ? (DefaultClass | SensitiveClass) : DefaultClass);
 		}
 
 		public int GetKeyAlgorithm()
