@@ -785,9 +785,9 @@ namespace Ibe200.Database{
 
     /// <summary>
     /// The suffix is the current tick count modulo 100000, giving at most 5 digits. Two IDs created
-    /// within the same tick are therefore identical, as can happen for the several parts built in
-    /// one message. For example, with the prefix "preamble", a tick count of 1234567 gives
-    /// "preamble.BribeNexRNIF.34567.cid".
+    /// within the same tick are therefore identical unless their prefixes differ, so each part of
+    /// one message, each attachment included, gets its own prefix. For example, with the prefix
+    /// "preamble", a tick count of 1234567 gives "preamble.BribeNexRNIF.34567.cid".
     /// </summary>
     private string CreateContentId(string prefix) {
       string suffix = StringUtil.FromInt((int)(Core.ArrayCopyHelper.CurrentTimeMillis() % 100000));
@@ -808,8 +808,9 @@ namespace Ibe200.Database{
 
     /// <summary>
     /// Builds an RNIF 2.0 message. The preamble and delivery header always go in the outer message.
-    /// The service header, content and attachments either go in the outer message or, when
-    /// encryption is on, into an inner container that is encrypted as one part. The whole message
+    /// The service content and attachments either go in the outer message or, when encryption is
+    /// on, into an inner container that is encrypted as one part; the service header joins them
+    /// there only when the payload container is encrypted, else it stays outside. The whole message
     /// is then optionally signed and wrapped in the HTTP-level MIME.
     /// </summary>
     private void BuildRnif20Message() {
@@ -829,7 +830,7 @@ namespace Ibe200.Database{
         string contentId = attachment.TransferEncoding();
 
         if (StringUtil.IsNullOrEmpty(contentId)) {
-          contentId = CreateContentId(ServiceAttachmentPrefix);
+          contentId = CreateContentId(ServiceAttachmentPrefix + "-" + StringUtil.FromInt(i));
           attachment.TransferEncoding(contentId);
         }
       }
@@ -871,7 +872,7 @@ namespace Ibe200.Database{
       else {
         startId = serviceContentId;
         containerDescription = PayloadDescription;
-        container.GetParts().Add(serviceHeaderPart);
+        message.GetParts().Add(serviceHeaderPart);
       }
 
       container.GetParts().Add(serviceContentPart);
