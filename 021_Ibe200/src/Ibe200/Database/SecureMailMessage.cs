@@ -1180,7 +1180,7 @@ namespace Ibe200.Database
 			decoder.SetRecipientCertFile(RecipientCertificateFile);
 			decoder.SetCertificates(GetVerificationCertificates());
 			decoder.SetIgnoreSigningTime(verifyCertChain);
-			decoder.ProcessMessage(FormatHeaderList(OutputContentHeaders), activeInput);
+			decoder.ProcessMessage(FormatHeaderList(InputContentHeaders), activeInput);
 			SetOutputHeadersFromText(decoder.GetCurrentHeaders());
 			RecipientCertificate = decoder.GetVerifierCertificate();
 			VerifiedCertificates = decoder.GetSignerCertificates();
