@@ -139,7 +139,8 @@ namespace Ibe200.Database
 							next = tokenizer.PeekToken();
 							if (tokenizer.IsMultiToken(next))
 							{
-								break;
+								token[0] = tokenizer.ReadToken();
+								continue;
 							}
 							tokenizer.ThrowError("Failed to parse CodeSet.");
 							break;
