@@ -773,8 +773,9 @@ internal class SftpSession : SftpSubsystemBase {
         DispatchPendingRequests();
       }
     }
-    catch(EngineException) {
+    catch(EngineException ex) {
       RemoveRequest(request);
+      throw ex;
     }
     return request.Uid;
   }
@@ -981,7 +982,10 @@ internal class SftpSession : SftpSubsystemBase {
           if (!request.LocalPath.StartsWith(ProtocolUtil.NormalizeSeparator(request.IsReadOnly, "\\"), StringComparison.Ordinal)) {
             newPath = ProtocolUtil.CombineRemotePath(request.IsReadOnly, request.Username, request.LocalPath);
           }
-          string oldPath = ProtocolUtil.CombineRemotePath(request.IsReadOnly, request.Username, request.Password);
+          string oldPath = request.Password;
+          if (!request.Password.StartsWith(ProtocolUtil.NormalizeSeparator(request.IsReadOnly, "\\"), StringComparison.Ordinal)) {
+            oldPath = ProtocolUtil.CombineRemotePath(request.IsReadOnly, request.Username, request.Password);
+          }
           SftpPacket renamePacket = ProtocolUtil.CreateRequest(18);
           renamePacket.WriteString(oldPath, GetConnection().GetCharset());
           renamePacket.WriteString(newPath, GetConnection().GetCharset());
@@ -1890,6 +1894,7 @@ internal class SftpSession : SftpSubsystemBase {
             spaceResponse.ReadInt32();
             this.totalSpace = unusedBytesOnDevice > 0L ? unusedBytesOnDevice : unusedBytesAvailableToUser;
             this.availableSpace = bytesOnDevice > 0L ? bytesOnDevice : bytesAvailableToUser;
+            request.LastError = null;
           }
           catch(EngineException spaceError) {
             this.availableSpace = this.totalSpace = 0L;
@@ -2081,7 +2086,8 @@ internal class SftpSession : SftpSubsystemBase {
                   output.Write(data);
                 }
               }
-              catch(System.IO.IOException) {
+              catch(System.IO.IOException writeError) {
+                throw new EngineException(writeError);
               }
             }
             int percent = request.CreateTime != 0L ? (int)((double)request.Uid / (double)request.CreateTime * 100d) : -1;
@@ -2307,7 +2313,8 @@ internal class SftpSession : SftpSubsystemBase {
                 goto case StatusNoConnection;
               }
             }
-            catch(System.IO.IOException) {
+            catch(System.IO.IOException readError) {
+              throw new EngineException(readError);
             }
           }
           request.NextRequestId = StatusNoConnection;
