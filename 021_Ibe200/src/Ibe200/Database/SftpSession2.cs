@@ -3229,9 +3229,10 @@ namespace Ibe200.Database
                   if (singleTransfer)
                     throw failure;
                   NotifyError(failure._55A(), failure._WZD(), item._3eE(), item._U9c());
+                  failure = null;
                 }
                 else if (finished)
-                  NotifyEndTransfer(1, item._3eE(), item._U9c());
+                  NotifyEndTransfer(0, item._3eE(), item._U9c());
               }
             }
             for (int index = 0; index < transfers._zNE();)
@@ -3548,7 +3549,7 @@ namespace Ibe200.Database
                       OnError(1100, "Failed to set remote file times. (" + EngineException._jNc(ex) + ")");
                     }
                   }
-                  NotifyEndTransfer(1, item._3eE(), item._U9c());
+                  NotifyEndTransfer(0, item._3eE(), item._U9c());
                 }
               }
             }
