@@ -1168,12 +1168,14 @@ namespace Ibe200.Database {
 					try {
 						chainStatus = SshKeyConverter.ValidateChain(serverHostKey, new Core.ObjectList(), "", "", 0, "", "", chainInfo, chainMessage);
 					}
-					catch (System.Exception) {
+					catch (System.Exception ex) {
+						chainStatus = uint.MaxValue;
+						chainMessage[0] = SshException.GetErrorMessage(ex);
 					}
 
 					// For X.509 host keys, the chain result replaces every earlier decision. An
-					// exception during validation leaves the status at 0, which counts as
-					// accepted. The chain message goes to the event as the status text.
+					// exception during validation sets a nonzero status, which counts as
+					// rejected. The chain message goes to the event as the status text.
 					accepted[0] = chainStatus == 0;
 					if (!SshStringUtil.IsNullOrEmpty(chainMessage[0])) {
 						chainError = chainMessage[0];
@@ -2168,6 +2170,16 @@ namespace Ibe200.Database {
 			return new SshTimeZoneFormatter("19700101000000+00:00").AddSeconds(((System.Int32)e)).Format("yyyy-MM-dd HH:mm:ss");
 		}
 
+		private static long ReadCertTime(SshPacket e) {
+			byte[] raw = e.ReadRaw(8);
+			ulong value = 0;
+			for (int i = 0; i < 8; i++) {
+				value = (value << 8) | raw[i];
+			}
+
+			return value > (ulong)long.MaxValue ? long.MaxValue : (long)value;
+		}
+
 		/// <summary>
 		/// This parses an OpenSSH RSA host certificate. It returns HostKey, which is the plain
 		/// ssh-rsa blob rebuilt from the certificate's exponent and modulus, along with CAKey and
@@ -2193,8 +2205,8 @@ namespace Ibe200.Database {
 				cert.ReadInt32();
 				cert.ReadString();
 				cert.ReadBytes();
-				long validAfter = cert.ReadUInt32();
-				long validBefore = cert.ReadUInt32();
+				long validAfter = ReadCertTime(cert);
+				long validBefore = ReadCertTime(cert);
 				cert.ReadBytes();
 				cert.ReadBytes();
 				cert.ReadBytes();
