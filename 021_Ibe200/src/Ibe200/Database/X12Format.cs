@@ -151,7 +151,13 @@ if(Hl7Utilities.IsNullOrEmpty(version)) {
 return false;
 }
 // The header can be written only for versions 402 and above. An empty version returns false.
-return Hl7Utilities.ParseInt(version)>=402;
+int number=401;
+try {
+number=Hl7Utilities.ParseInt(version);
+}
+catch(Exception) {
+}
+return number>=402;
 }
 public override SegmentGroup CreateRecord(ParseContext context,string text) {
 if(!text.StartsWith("ISA",System.StringComparison.Ordinal)) {
