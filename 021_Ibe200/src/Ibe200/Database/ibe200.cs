@@ -735,7 +735,7 @@ namespace Ibe200.Database {
 		}
 		/// <summary>
 		/// With useTempFile set, the result is written to a new temp file, which replaces dataFile.
-		/// The previous data file is deleted even if the operation throws.
+		/// The previous data file is deleted only once the operation has completed.
 		/// </summary>
 		public void SignWithSha1ViaTempFile()
 		{
@@ -744,6 +744,7 @@ namespace Ibe200.Database {
 				Core.FilePath tempFile = null;
 				Core.StreamHelper input = null;
 				Core.StreamHelper output = null;
+				bool completed = false;
 				try {
 					tempFile = Core.FilePath.CreateTemp("ipw", "tmp");
 					try {
@@ -756,6 +757,7 @@ namespace Ibe200.Database {
 					this.signer.SetOutputStream(output);
 					this.signer.ParseInputContentHeaders(base.GetText());
 					this.signer.Encrypt();
+					completed = true;
 				} finally {
 					try {
 						if (input != null) {
@@ -766,14 +768,15 @@ namespace Ibe200.Database {
 						}
 					} catch (IOException) {
 					}
-					// The finally block runs after a failure too, so dataFile can end up pointing
-					// at a partly written or empty temp file. If CreateTemp failed, tempFile is
-					// null.
-					if (this.dataFile.Exists()) {
-						this.dataFile.Delete();
+					// The data file is only replaced after the operation completed, so a failure
+					// keeps the current data file.
+					if (completed) {
+						if (this.dataFile.Exists()) {
+							this.dataFile.Delete();
+						}
+						this.dataFile = tempFile;
+						this.SetDataFileName(this.dataFile.GetPath());
 					}
-					this.dataFile = tempFile;
-					this.SetDataFileName(this.dataFile.GetPath());
 				}
 			} else {
 				this.signer.SetInputBytes(this.GetData());
@@ -793,6 +796,7 @@ namespace Ibe200.Database {
 				Core.FilePath tempFile = null;
 				Core.StreamHelper input = null;
 				Core.StreamHelper output = null;
+				bool completed = false;
 				try {
 					tempFile = Core.FilePath.CreateTemp("ipw", "tmp");
 					try {
@@ -805,6 +809,7 @@ namespace Ibe200.Database {
 					this.signer.SetOutputStream(output);
 					this.signer.ParseInputContentHeaders(base.GetText());
 					this.signer.Sign();
+					completed = true;
 				} finally {
 					try {
 						if (input != null) {
@@ -815,11 +820,13 @@ namespace Ibe200.Database {
 						}
 					} catch (IOException) {
 					}
-					if (this.dataFile.Exists()) {
-						this.dataFile.Delete();
+					if (completed) {
+						if (this.dataFile.Exists()) {
+							this.dataFile.Delete();
+						}
+						this.dataFile = tempFile;
+						this.SetDataFileName(this.dataFile.GetPath());
 					}
-					this.dataFile = tempFile;
-					this.SetDataFileName(this.dataFile.GetPath());
 				}
 			} else {
 				this.signer.SetInputBytes(this.GetData());
@@ -839,6 +846,7 @@ namespace Ibe200.Database {
 				Core.FilePath tempFile = null;
 				Core.StreamHelper input = null;
 				Core.StreamHelper output = null;
+				bool completed = false;
 				try {
 					tempFile = Core.FilePath.CreateTemp("ipw", "tmp");
 					try {
@@ -851,6 +859,7 @@ namespace Ibe200.Database {
 					this.signer.SetOutputStream(output);
 					this.signer.ParseInputContentHeaders(base.GetText());
 					this.signer.EncryptAndSign();
+					completed = true;
 				} finally {
 					try {
 						if (input != null) {
@@ -861,11 +870,13 @@ namespace Ibe200.Database {
 						}
 					} catch (IOException) {
 					}
-					if (this.dataFile.Exists()) {
-						this.dataFile.Delete();
+					if (completed) {
+						if (this.dataFile.Exists()) {
+							this.dataFile.Delete();
+						}
+						this.dataFile = tempFile;
+						this.SetDataFileName(this.dataFile.GetPath());
 					}
-					this.dataFile = tempFile;
-					this.SetDataFileName(this.dataFile.GetPath());
 				}
 			} else {
 				this.signer.SetInputBytes(this.GetData());
@@ -877,12 +888,14 @@ namespace Ibe200.Database {
 		}
 		/// <summary>
 		/// Merges the data into one temp file, with the in-memory bytes first followed by the
-		/// current data file's contents. The in-memory data is cleared and the old file is deleted.
-		/// The new file becomes dataFile and is returned.
+		/// current data file's contents. Once the copy is complete, the in-memory data is cleared
+		/// and the old file is deleted; a failed copy keeps both. The new file becomes dataFile and
+		/// is returned.
 		/// </summary>
 		private Core.FilePath CopyDataToTempFile()
 		{
 			Core.FilePath tempFile = null;
+			bool completed = false;
 			byte[] data = this.GetData();
 			this.SetData(ProcessorBase.EmptyBytes);
 			Core.StreamHelper input = null;
@@ -901,6 +914,7 @@ namespace Ibe200.Database {
 				while ((count = input.Read(chunk)) > 0) {
 					output.Write(chunk, 0, count);
 				}
+				completed = true;
 			} catch (IOException ex) {
 				throw new EngineException(ErrorWriteTempFile, "Error writing to temporary file (" + EngineException.GetMessage(ex, true) + ").");
 			} finally {
@@ -913,10 +927,14 @@ namespace Ibe200.Database {
 					}
 				} catch (IOException) {
 				}
-				if (this.dataFile.Exists()) {
-					this.dataFile.Delete();
+				if (completed) {
+					if (this.dataFile.Exists()) {
+						this.dataFile.Delete();
+					}
+					this.dataFile = tempFile;
+				} else {
+					this.SetData(data);
 				}
-				this.dataFile = tempFile;
 			}
 			return this.dataFile;
 		}
