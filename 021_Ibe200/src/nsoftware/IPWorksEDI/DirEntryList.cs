@@ -230,7 +230,7 @@ namespace nsoftware.IPWorksEDI
         public object Clone()
         {
             ObjectList list = new ObjectList();
-            for (int i = 0; i < Count; i++) { list.Add((DirEntry)this[i].Clone()); }
+            for (int i = 0; i < Count; i++) { list.Add(UnwrapHelper((DirEntry)this[i].Clone())); }
             return new DirEntryList(list, this.readOnly);
         }
 
