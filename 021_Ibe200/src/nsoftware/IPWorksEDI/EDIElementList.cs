@@ -237,7 +237,7 @@ namespace nsoftware.IPWorksEDI
         public object Clone()
         {
             ObjectList list = new ObjectList();
-            for (int i = 0; i < Count; i++) { list.Add((EDIElement)this[i].Clone()); }
+            for (int i = 0; i < Count; i++) { list.Add(UnwrapHelper(this[i].Clone())); }
             return new EDIElementList(list, this.readOnly);
         }
 

@@ -235,7 +235,7 @@ namespace nsoftware.IPWorksEDI
         public object Clone()
         {
             ObjectList list = new ObjectList();
-            for (int i = 0; i < Count; i++) { list.Add((ValidationErrorDetail)this[i].Clone()); }
+            for (int i = 0; i < Count; i++) { list.Add(UnwrapHelper(this[i].Clone())); }
             return new ValidationErrorDetailList(list, this.readOnly);
         }
 
