@@ -372,6 +372,7 @@ namespace Velderen.Communications
                         response.EnsureSuccessStatusCode();
                     });
                     task.Wait();
+                    InstrumentationUtils.FireManagementInstrumentation(new CommunicationFinishEvent(evt));
                 }
                 catch (Exception exc)
                 {
@@ -630,7 +631,7 @@ namespace Velderen.Communications
 
         public void Send(string destnode, string endpoint, object message)
         {
-            Binding b = GetBinding(destnode);
+            Binding b = GetBinding(destnode, endpoint);
             DicomMessage<object> dmsg = new DicomMessage<object>(message);
             IMessageHandler mh = MessageHandlerFactory.Create(b);
             SendMessage(b, dmsg, mh);
@@ -663,8 +664,8 @@ namespace Velderen.Communications
             if (binding.Compress) MessageCompressor.Compress(message);
 
             // Retry is the total number of attempts, not extra ones. A Retry of zero or less makes
-            // no attempt and returns without error.
-            int n = binding.Retry;
+            // one attempt.
+            int n = Math.Max(binding.Retry, 1);
 
             while (n > 0)
             {

@@ -36,9 +36,9 @@ namespace Velderen.TaskScheduler.Triggers
 				long yesterdayTriggerTime = base.CalcNextTriggerTime(ctime.Ticks, atTime.AddDays(-1));
 				long todayTriggerTime = base.CalcNextTriggerTime(ctime.Ticks, atTime);
 
-				// Yesterday's run is kept only when it exists and comes sooner than today's, which
-				// covers repeats that carry over past midnight into today.
-				if (yesterdayTriggerTime > 0 && yesterdayTriggerTime - ctime.Ticks < todayTriggerTime - ctime.Ticks)
+				// Yesterday's run is kept only when it exists and today has none or it comes sooner
+				// than today's, which covers repeats that carry over past midnight into today.
+				if (yesterdayTriggerTime > 0 && (todayTriggerTime < 0 || yesterdayTriggerTime - ctime.Ticks < todayTriggerTime - ctime.Ticks))
 					triggerTime = yesterdayTriggerTime;
 				else
 					triggerTime = todayTriggerTime;
@@ -46,7 +46,7 @@ namespace Velderen.TaskScheduler.Triggers
 				// Calculate next time considering the schedule
 				if (triggerTime == -1)
 				{
-					triggerTime = Schedule.GetNextTimeBySchedule(atTime);
+					triggerTime = Schedule.GetNextTimeBySchedule(startBoundary, atTime);
 
 					// A schedule date past EndBoundary counts as no next run and becomes -1 in the
 					// catch block below.
