@@ -159,26 +159,26 @@ namespace AgentManager.BLL.Tools
                 Boolean isExist = false;
                 // SingleOrDefault throws if the key appears more than once, so duplicates make the
                 // update fail and return false.
-                var xx = xNodeList_AppSetting.Cast<XmlNode>().Where(n => n.Attributes["key"].Value == "DeleteOldFilesAction_Override_OlderThan_InDays").SingleOrDefault();
+                var overrideSetting = xNodeList_AppSetting.Cast<XmlNode>().Where(n => n.Attributes["key"].Value == "DeleteOldFilesAction_Override_OlderThan_InDays").SingleOrDefault();
 
-                isExist = (xx != null);
+                isExist = (overrideSetting != null);
 
                 // exist ?
                 if (isExist)
                 {
                     // yes => replace
-                    xx.Attributes["value"].Value = valueOverride;
+                    overrideSetting.Attributes["value"].Value = valueOverride;
                 }
                 else
                 {
                     // no => add
-                    var newXx = xdoc.CreateElement("add");
-                    newXx.SetAttribute("key", "DeleteOldFilesAction_Override_OlderThan_InDays");
-                    newXx.SetAttribute("value", valueOverride);
+                    var newSetting = xdoc.CreateElement("add");
+                    newSetting.SetAttribute("key", "DeleteOldFilesAction_Override_OlderThan_InDays");
+                    newSetting.SetAttribute("value", valueOverride);
                     // Throws if the file has no appSettings section; this surfaces as a false
                     // return.
-                    var appSettingXx = xdoc.SelectSingleNode("/configuration/appSettings");
-                    appSettingXx.AppendChild(newXx);
+                    var appSettings = xdoc.SelectSingleNode("/configuration/appSettings");
+                    appSettings.AppendChild(newSetting);
                 }
 
                 // save doc
@@ -333,13 +333,13 @@ namespace AgentManager.BLL.Tools
                 {
                     int intValue = 0;
 
-                    result.recoveryOption.FirstFailureActionType = (xNode.ChildNodes.Cast<XmlNode>().Where(xx => xx.Name == "FirstFailureActionType").SingleOrDefault()).InnerText;
-                    result.recoveryOption.SecondFailureActionType = (xNode.ChildNodes.Cast<XmlNode>().Where(xx => xx.Name == "SecondFailureActionType").SingleOrDefault()).InnerText;
-                    result.recoveryOption.ThirdFailureActionType = (xNode.ChildNodes.Cast<XmlNode>().Where(xx => xx.Name == "ThirdFailureActionType").SingleOrDefault()).InnerText;
+                    result.recoveryOption.FirstFailureActionType = (xNode.ChildNodes.Cast<XmlNode>().Where(child => child.Name == "FirstFailureActionType").SingleOrDefault()).InnerText;
+                    result.recoveryOption.SecondFailureActionType = (xNode.ChildNodes.Cast<XmlNode>().Where(child => child.Name == "SecondFailureActionType").SingleOrDefault()).InnerText;
+                    result.recoveryOption.ThirdFailureActionType = (xNode.ChildNodes.Cast<XmlNode>().Where(child => child.Name == "ThirdFailureActionType").SingleOrDefault()).InnerText;
                     // Non-numeric day or minute values leave the model's existing value in place.
-                    if (int.TryParse((xNode.ChildNodes.Cast<XmlNode>().Where(xx => xx.Name == "ResetCountAfterDays").SingleOrDefault()).InnerText, out intValue))
+                    if (int.TryParse((xNode.ChildNodes.Cast<XmlNode>().Where(child => child.Name == "ResetCountAfterDays").SingleOrDefault()).InnerText, out intValue))
                         result.recoveryOption.ResetCountAfterDays = intValue;
-                    if (int.TryParse((xNode.ChildNodes.Cast<XmlNode>().Where(xx => xx.Name == "RestartAfterMinutes").SingleOrDefault()).InnerText, out intValue))
+                    if (int.TryParse((xNode.ChildNodes.Cast<XmlNode>().Where(child => child.Name == "RestartAfterMinutes").SingleOrDefault()).InnerText, out intValue))
                         result.recoveryOption.RestartAfterMinutes = intValue;
                 }
             }
@@ -445,14 +445,14 @@ namespace AgentManager.BLL.Tools
         /// </summary>
         static void UpdateNode(XmlNode node, string newValue)
         {
-            XmlNode nn = node.SelectNodes("value")[0];
-            nn.InnerText = newValue;
+            XmlNode valueNode = node.SelectNodes("value")[0];
+            valueNode.InnerText = newValue;
         }
 
         static string GetNodevalue(XmlNode node)
         {
-            XmlNode nn = node.SelectNodes("value")[0];
-            return nn.InnerText;
+            XmlNode valueNode = node.SelectNodes("value")[0];
+            return valueNode.InnerText;
         }
 
         #endregion Private Methods
