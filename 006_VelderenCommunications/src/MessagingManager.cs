@@ -329,30 +329,30 @@ namespace Velderen.Communications
                         form.Add(fileContent, "Body", fileName);
                     }
                 }
-                var stringContent1 = new StringContent(fileName, Encoding.UTF8);
-                form.Add(stringContent1, "FileName");
+                var fileNameContent = new StringContent(fileName, Encoding.UTF8);
+                form.Add(fileNameContent, "FileName");
                 // A null flowInstanceId becomes an empty CorrelatedId field, since ToString on an
                 // empty nullable yields an empty string.
-                var stringContent2 = new StringContent(flowInstanceId.ToString(), Encoding.UTF8);
-                form.Add(stringContent2, "CorrelatedId");
-                var stringContent3 = new StringContent(localNode.Name, Encoding.UTF8);
-                form.Add(stringContent3, "Sender");
-                var stringContent4 = new StringContent(destnode.NodeName, Encoding.UTF8);
-                form.Add(stringContent4, "Recipient.NodeName");
-                var stringContent5 = new StringContent(destnode.EndPoint, Encoding.UTF8);
-                form.Add(stringContent5, "Recipient.EndPoint");
-                var stringContent6 = new StringContent(destnode.Protocol, Encoding.UTF8);
-                form.Add(stringContent6, "Recipient.Protocol");
+                var correlatedIdContent = new StringContent(flowInstanceId.ToString(), Encoding.UTF8);
+                form.Add(correlatedIdContent, "CorrelatedId");
+                var senderContent = new StringContent(localNode.Name, Encoding.UTF8);
+                form.Add(senderContent, "Sender");
+                var recipientNodeNameContent = new StringContent(destnode.NodeName, Encoding.UTF8);
+                form.Add(recipientNodeNameContent, "Recipient.NodeName");
+                var recipientEndPointContent = new StringContent(destnode.EndPoint, Encoding.UTF8);
+                form.Add(recipientEndPointContent, "Recipient.EndPoint");
+                var recipientProtocolContent = new StringContent(destnode.Protocol, Encoding.UTF8);
+                form.Add(recipientProtocolContent, "Recipient.Protocol");
 
-                var stringContent7 = new StringContent(flowId, Encoding.UTF8);
-                form.Add(stringContent7, "FlowId");
+                var flowIdContent = new StringContent(flowId, Encoding.UTF8);
+                form.Add(flowIdContent, "FlowId");
 
-                var stringContent8 = new StringContent(transferId.ToString(), Encoding.UTF8);
-                form.Add(stringContent8, "TransferId");
+                var transferIdContent = new StringContent(transferId.ToString(), Encoding.UTF8);
+                form.Add(transferIdContent, "TransferId");
                 if (!String.IsNullOrEmpty(fileHash))
                 {
-                    var stringContent9 = new StringContent(fileHash.ToString(), Encoding.UTF8);
-                    form.Add(stringContent9, "FileHash");
+                    var fileHashContent = new StringContent(fileHash.ToString(), Encoding.UTF8);
+                    form.Add(fileHashContent, "FileHash");
                 }
                 try
                 {
