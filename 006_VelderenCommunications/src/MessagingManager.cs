@@ -719,8 +719,7 @@ namespace Velderen.Communications
                 nodeName = System.Environment.MachineName;
                 Logger.WriteWarning("NodeName key not found in configuration file. Trying to configure node using machine name ({0})", nodeName);
             }
-            Node return_var = Directory.Directory.GetNode(nodeName);
-            return return_var;
+            return Directory.Directory.GetNode(nodeName);
         }
 
         /// <summary>

@@ -21,11 +21,10 @@ namespace Velderen.LORVENIA.Common.Utility
         /// </summary>
         public static void SaveConfigOnFile(XDocument xDoc, string filePath)
         {
-            string file = filePath;
             XmlWriterSettings ws = new XmlWriterSettings();
             ws.Indent = true;
 
-            using (XmlWriter writer = XmlWriter.Create(file, ws))
+            using (XmlWriter writer = XmlWriter.Create(filePath, ws))
             {
                 xDoc.Save(writer);
             }

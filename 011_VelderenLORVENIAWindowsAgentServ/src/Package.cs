@@ -274,7 +274,7 @@ namespace Velderen.LORVENIA.Windows.AgentService.Configuration
 
         static string RemotingChannelClientProvider()
         {
-            string str = @"
+            return @"
         <channel ref=""http"" useDefaultCredentials=""true"" port=""0"" name=""remoteService"">
           <clientProviders>
             <formatter ref=""binary"" />
@@ -282,18 +282,15 @@ namespace Velderen.LORVENIA.Windows.AgentService.Configuration
           </clientProviders>
         </channel>
 ";
-
-            return str;
         }
 
         static string RemotingClientService()
         {
-            string str = @"
+            return @"
       <client>
         <wellknown url=""http://10.50.0.35:80/TOLCasseOnLine/TOLService.rem"" type=""it.velderen.mow.CasseOnLine.Remote.COLRemoteInterface, it.velderen.mow.CasseOnLine.Remote"" />
       </client>
 ";
-            return str;
         }
 
         /// <summary>

@@ -70,12 +70,11 @@ namespace AgentManager.BLL.Tools
                     isNameNew = true;
             }
 
-            string sourcePath = pathRootAgent;
             // New folders always use the padded form; index 3 gives "Agent03", index 123 gives
             // "Agent123".
             string destPath = string.Format("{0}{1}", pathRootAgent, GetAgentNumeration(indexAgentWithZero));
 
-            DirectoryInfo diSource = new DirectoryInfo(sourcePath);
+            DirectoryInfo diSource = new DirectoryInfo(pathRootAgent);
             DirectoryInfo diTarget = new DirectoryInfo(destPath);
 
             CopyDir.CopyAll(diSource, diTarget);
@@ -134,11 +133,8 @@ namespace AgentManager.BLL.Tools
 
         public static void UpdateFromRootAgent(string pathRootAgent, string pathAgent)
         {
-            string sourcePath = pathRootAgent;
-            string destPath = pathAgent;
-
-            DirectoryInfo diSource = new DirectoryInfo(sourcePath);
-            DirectoryInfo diTarget = new DirectoryInfo(destPath);
+            DirectoryInfo diSource = new DirectoryInfo(pathRootAgent);
+            DirectoryInfo diTarget = new DirectoryInfo(pathAgent);
 
             CopyDir.UpdateAll(diSource, diTarget);
         }
