@@ -101,7 +101,7 @@ namespace Velderen.Communications
             }
 
             // Only the text and stack trace of ex reach the event; IsFatal is not passed on.
-            InstrumentationUtils.FireManagementInstrumentation(((BaseEvent)new CommunicationErrorEvent(commEvent, ex.Message, ex.StackTrace)));
+            InstrumentationUtils.FireManagementInstrumentation(new CommunicationErrorEvent(commEvent, ex.Message, ex.StackTrace));
         }
 
 

@@ -16,7 +16,7 @@ namespace Velderen.Communications
 
         public static void UploadString( string url, string text )
         {
-            UploadSpec thisUpload = new UploadSpec( (String )null, "message.txt" ); 
+            UploadSpec thisUpload = new UploadSpec( null, "message.txt" ); 
             // Unicode is UTF-16 little-endian, two bytes per character, so "hi" becomes 4 bytes.
             thisUpload.Contents = System.Text.Encoding.Unicode.GetBytes( text ); 
 

@@ -351,7 +351,7 @@ namespace Velderen.Communications
                 form.Add(transferIdContent, "TransferId");
                 if (!String.IsNullOrEmpty(fileHash))
                 {
-                    var fileHashContent = new StringContent(fileHash.ToString(), Encoding.UTF8);
+                    var fileHashContent = new StringContent(fileHash, Encoding.UTF8);
                     form.Add(fileHashContent, "FileHash");
                 }
                 try
@@ -410,7 +410,7 @@ namespace Velderen.Communications
 
             // Waits up to 30 seconds (30,000 ms) for the file to open. A null stream means it
             // could not be opened in that time.
-            int timeOutOpenFile = Convert.ToInt32(TimeSpan.FromSeconds(Convert.ToDouble(30)).TotalMilliseconds);
+            int timeOutOpenFile = Convert.ToInt32(TimeSpan.FromSeconds(30).TotalMilliseconds);
 
             using (FileStream fs = FileSystemHelper.TryToOpenFile(filepath, FileAccess.Read, timeOutOpenFile))
             {
