@@ -18,7 +18,7 @@ namespace Velderen.Communications {
                         message.Compressed = true;
                 }
 
-                public static void Deflate(IMessage message)
+                public static void Decompress(IMessage message)
                 {
                         MemoryStream ms = new MemoryStream(message.Body as byte[]);
                         ms.Seek(0, SeekOrigin.Begin);

@@ -146,7 +146,7 @@ namespace Velderen.Communications
         /// </summary>
         private void OnIncomingMessage(object sender, MessageReceivedEventArgs e)
         {
-            if (e.Message.Compressed) MessageCompressor.Deflate(e.Message);
+            if (e.Message.Compressed) MessageCompressor.Decompress(e.Message);
             if (MessageReceived != null) MessageReceived(this, e);
             if (MessageReceivedEvent != null) HandleMessageReceived(_localBinding.EndPoint.Name, e.Message);
         }
@@ -159,7 +159,7 @@ namespace Velderen.Communications
         /// <summary>
         /// Dispatches to the static event shared by every instance. With no subscriber it throws
         /// rather than dropping the message, and compressed messages go through
-        /// MessageCompressor.Deflate before subscribers see them. Errors are logged and rethrown.
+        /// MessageCompressor.Decompress before subscribers see them. Errors are logged and rethrown.
         /// </summary>
         internal static void HandleMessageReceived(string endpointName, IMessage message)
         {
@@ -171,7 +171,7 @@ namespace Velderen.Communications
                 }
                 if (message.Compressed)
                 {
-                    MessageCompressor.Deflate(message);
+                    MessageCompressor.Decompress(message);
                 }
                 MessageReceivedEvent(endpointName, message);
             }
@@ -209,7 +209,7 @@ namespace Velderen.Communications
             IMessage message = _incoming.Receive(binding, timeout);
             if (message.Compressed)
             {
-                MessageCompressor.Deflate(message);
+                MessageCompressor.Decompress(message);
             }
             return message;
         }
