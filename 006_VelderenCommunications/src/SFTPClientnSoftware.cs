@@ -250,22 +250,22 @@ namespace Velderen.Communications
             }
             bool existsLocFile = File.Exists(locFileName);
             this.clientsftp.Overwrite = true;
-            string text;
+            string downloadFileName;
             if (existsLocFile && this.RemoteAddExtension)
             {
-                text = FileSystemHelper.ComputeFileNameForRename(locFileName);
-                this.logMsg = "Existing [" + locFileName + "] File, new file name generated [" + text + "]. " + this.logTask;
+                downloadFileName = FileSystemHelper.ComputeFileNameForRename(locFileName);
+                this.logMsg = "Existing [" + locFileName + "] File, new file name generated [" + downloadFileName + "]. " + this.logTask;
                 Logger.WriteInfo(this.logMsg);
             }
             else if (existsLocFile && this.RemoteAppendToExisting)
             {
-                text = Path.GetRandomFileName();
+                downloadFileName = Path.GetRandomFileName();
             }
             else
             {
-                text = locFileName;
+                downloadFileName = locFileName;
             }
-            this.clientsftp.LocalFile = text;
+            this.clientsftp.LocalFile = downloadFileName;
             try
             {
                 this.clientsftp.Download();
@@ -282,25 +282,25 @@ namespace Velderen.Communications
                 Logger.WriteError(this.logMsg);
                 throw new IOException(ex.Message);
             }
-            this.logMsg = "Download [" + remFileName + "] in [" + text + "]. " + this.logTask;
+            this.logMsg = "Download [" + remFileName + "] in [" + downloadFileName + "]. " + this.logTask;
             Logger.WriteInfo(this.logMsg);
             if (existsLocFile && this.RemoteAppendToExisting)
             {
-                FileSystemHelper.AppendToFile(text, locFileName);
+                FileSystemHelper.AppendToFile(downloadFileName, locFileName);
                 this.logMsg = "Append contents of [" + remFileName + "] to [" + locFileName + "]. " + this.logTask;
                 Logger.WriteInfo(this.logMsg);
-                if (File.Exists(text))
+                if (File.Exists(downloadFileName))
                 {
                     try
                     {
-                        File.Delete(text);
+                        File.Delete(downloadFileName);
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        this.logMsg = "Error deleting temporary file [" + text + "] - Error " + ex2.Message + ". " + this.logTask;
+                        this.logMsg = "Error deleting temporary file [" + downloadFileName + "] - Error " + ex.Message + ". " + this.logTask;
                         Logger.WriteError(this.logMsg);
                     }
-                    this.logMsg = "Deleted temporary file [" + text + "]. " + this.logTask;
+                    this.logMsg = "Deleted temporary file [" + downloadFileName + "]. " + this.logTask;
                     Logger.WriteInfo(this.logMsg);
                 }
             }
