@@ -261,12 +261,12 @@ Would you like to continue or cancel the connection?";
             if (mode)
             {
                 modeString = "Binary";
-                clientftp.ChangeTransferMode(2);
+                clientftp.ChangeTransferMode((int)nsoftware.IPWorks.FtpTransferModes.tmBinary);
             }
             else
             {
                 modeString = "Ascii";
-                clientftp.ChangeTransferMode(1);
+                clientftp.ChangeTransferMode((int)nsoftware.IPWorks.FtpTransferModes.tmASCII);
             }
             ReadReply();
             if (retValue != 200)

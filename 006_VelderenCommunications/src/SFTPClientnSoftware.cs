@@ -198,14 +198,14 @@ namespace Velderen.Communications
             Logger.WriteInfo(this.logMsg);
             this.clientsftp.SSHUser = this.RemoteUser;
             this.clientsftp.Timeout = this.RemoteTimeOut;
-            if (this.RemoteTipoAuth == "Password")
+            if (this.RemoteTipoAuth == AUTHENTICATION_TYPE_PASSWORD)
             {
                 this.clientsftp.SSHAuthMode = SftpSSHAuthModes.amPassword;
                 this.clientsftp.SSHPassword = this.RemotePass;
             }
             else
             {
-                if (this.RemoteTipoAuth == "Certificato")
+                if (this.RemoteTipoAuth == AUTHENTICATION_TYPE_CERTIFICATE)
                 {
                     throw new NotSupportedException("Certificate authentication is not supported.");
                 }

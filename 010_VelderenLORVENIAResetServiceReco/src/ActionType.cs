@@ -1,7 +1,7 @@
 namespace Velderen.LORVENIA.ResetServiceRecoveryOptions
 {
     /// <summary>
-    /// Underlying values 0 to 3 are compared as uint when checking for empty options.
+    /// The service manager's SC_ACTION_TYPE values (SC_ACTION_NONE 0 to SC_ACTION_RUN_COMMAND 3).
     /// </summary>
     public enum ActionType : uint
     {

@@ -165,8 +165,8 @@ namespace Velderen.LORVENIA.ResetServiceRecoveryOptions
         public static bool IsRecoveryOptionsEmpty(FailureActionsDto serviceRecoveryOptions)
         {
             return (serviceRecoveryOptions == null ||
-                ((uint)serviceRecoveryOptions.FirstFailureActionType == 0 &&
-                (uint)serviceRecoveryOptions.SecondFailureActionType == 0 &&
+                (serviceRecoveryOptions.FirstFailureActionType == ActionType.None &&
+                serviceRecoveryOptions.SecondFailureActionType == ActionType.None &&
                 serviceRecoveryOptions.ThirdFailureActionType == ActionType.None));
         }
     }

@@ -92,7 +92,7 @@ namespace Velderen.Common.FileSystem
         /// <exception cref="System.IO.PathTooLongException">The <see cref="Path"></see> property is too long.</exception>
         /// <exception cref="System.Security.SecurityException">The caller does not have the required permission for specified directory.</exception>
         public FileSystemWatcherEx(string path)
-            : this(path, "*.*", System.IO.NotifyFilters.Size | System.IO.NotifyFilters.FileName | System.IO.NotifyFilters.LastWrite)
+            : this(path, "*.*", defaultFilters)
         {
         }
 
@@ -114,7 +114,7 @@ namespace Velderen.Common.FileSystem
         /// <exception cref="System.IO.PathTooLongException">The <see cref="Path"></see> property is too long.</exception>
         /// <exception cref="System.Security.SecurityException">The caller does not have the required permission for specified directory.</exception>
         public FileSystemWatcherEx(string path, string filter)
-            : this(path, filter, System.IO.NotifyFilters.Size | System.IO.NotifyFilters.FileName | System.IO.NotifyFilters.LastWrite)
+            : this(path, filter, defaultFilters)
         {
         }
 
