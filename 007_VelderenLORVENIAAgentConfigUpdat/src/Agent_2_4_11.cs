@@ -40,12 +40,12 @@ namespace Velderen.LORVENIA.AgentConfigUpdater
             // Velderen.Communications.AgentService.exe.Config
             // Section Velderen.Communications.Properties.Settings
             //
-            XElement appSettings = xDoc.Root.Element("applicationSettings");
+            XElement applicationSettings = xDoc.Root.Element("applicationSettings");
 
-            if (appSettings == null)
+            if (applicationSettings == null)
             {
-                appSettings = new XElement("applicationSettings");
-                xDoc.Root.Add(appSettings);
+                applicationSettings = new XElement("applicationSettings");
+                xDoc.Root.Add(applicationSettings);
             }
 
             // Safe to read through the root again, because applicationSettings was ensured just
@@ -55,7 +55,7 @@ namespace Velderen.LORVENIA.AgentConfigUpdater
             if (transferAgentSettings == null)
             {
                 transferAgentSettings = new XElement("Velderen.Communications.Properties.Settings");
-                appSettings.Add(transferAgentSettings);
+                applicationSettings.Add(transferAgentSettings);
             }
 
             //Agent Master II related
@@ -71,17 +71,17 @@ namespace Velderen.LORVENIA.AgentConfigUpdater
             Helper.CreateIfNotExistsNameValueSection(transferAgentSettings, "As2From", "Velderen.As2.Client", "String");
 
             //For support Directory and external applications
-            XElement appSettings2 = xDoc.Root.Element("appSettings");
+            XElement appSettings = xDoc.Root.Element("appSettings");
 
-            if (appSettings2 == null)
+            if (appSettings == null)
             {
-                appSettings2 = new XElement("appSettings");
-                xDoc.Root.Add(appSettings2);
+                appSettings = new XElement("appSettings");
+                xDoc.Root.Add(appSettings);
             }
 
             // These keys are created with an empty value; a value already set is kept.
-            Helper.CreateIfNotExistsKeyValueSection(appSettings2, "ListenerTempFolder", "");
-            Helper.CreateIfNotExistsKeyValueSection(appSettings2, "DeleteOldFilesAction_Override_OlderThan_InDays", "");
+            Helper.CreateIfNotExistsKeyValueSection(appSettings, "ListenerTempFolder", "");
+            Helper.CreateIfNotExistsKeyValueSection(appSettings, "DeleteOldFilesAction_Override_OlderThan_InDays", "");
 
             return xDoc;
         }

@@ -15,12 +15,12 @@ namespace Velderen.LORVENIA.AgentConfigUpdater
             // Velderen.Communications.AgentService.exe.Config
             // Section Velderen.Communications.Properties.Settings
             //
-            XElement appSettings = xDoc.Root.Element("applicationSettings");
+            XElement applicationSettings = xDoc.Root.Element("applicationSettings");
 
-            if (appSettings == null)
+            if (applicationSettings == null)
             {
-                appSettings = new XElement("applicationSettings");
-                xDoc.Root.Add(appSettings);
+                applicationSettings = new XElement("applicationSettings");
+                xDoc.Root.Add(applicationSettings);
             }
 
             // Reads through the root again; applicationSettings is known to exist at this point.
@@ -29,7 +29,7 @@ namespace Velderen.LORVENIA.AgentConfigUpdater
             if (transferAgentSettings == null)
             {
                 transferAgentSettings = new XElement("Velderen.Communications.Properties.Settings");
-                appSettings.Add(transferAgentSettings);
+                applicationSettings.Add(transferAgentSettings);
             }
 
             // Only "N" overwrites existing addresses; any other value, including null, just fills
