@@ -192,28 +192,28 @@ namespace Velderen.LORVENIA.CommonConfigUpdater
         /// </summary>
         public static void CreateServiceAccountNodeIfNotExist(XDocument xDoc)
         {
-            XElement rootElement = xDoc.Root.Elements("ServiceAccount").FirstOrDefault();
+            XElement serviceAccountElement = xDoc.Root.Elements("ServiceAccount").FirstOrDefault();
 
-            if(rootElement == null)
+            if(serviceAccountElement == null)
             {
                 xDoc.Root.Add(new XElement("ServiceAccount"));
                 // No ServiceAccount existed before, so this returns the one just added.
-                rootElement = xDoc.Root.Element("ServiceAccount");
+                serviceAccountElement = xDoc.Root.Element("ServiceAccount");
 
-                rootElement.Add(new XElement("AccountName"));
-                rootElement.Add(new XElement("Password"));
-                rootElement.Add(new XElement("IsPasswordEncrypted"));
+                serviceAccountElement.Add(new XElement("AccountName"));
+                serviceAccountElement.Add(new XElement("Password"));
+                serviceAccountElement.Add(new XElement("IsPasswordEncrypted"));
 
             }
             else
             {
-                XElement accountNameElement = rootElement.Elements("AccountName").FirstOrDefault();
-                XElement passwordNameElement = rootElement.Elements("Password").FirstOrDefault();
-                XElement isPassWordEncryptedNameElement = rootElement.Elements("IsPasswordEncrypted").FirstOrDefault();
+                XElement accountNameElement = serviceAccountElement.Elements("AccountName").FirstOrDefault();
+                XElement passwordNameElement = serviceAccountElement.Elements("Password").FirstOrDefault();
+                XElement isPassWordEncryptedNameElement = serviceAccountElement.Elements("IsPasswordEncrypted").FirstOrDefault();
 
-                if (accountNameElement == null) rootElement.Add(new XElement("AccountName"));
-                if (passwordNameElement == null) rootElement.Add(new XElement("Password"));
-                if (isPassWordEncryptedNameElement == null) rootElement.Add(new XElement("IsPasswordEncrypted"));
+                if (accountNameElement == null) serviceAccountElement.Add(new XElement("AccountName"));
+                if (passwordNameElement == null) serviceAccountElement.Add(new XElement("Password"));
+                if (isPassWordEncryptedNameElement == null) serviceAccountElement.Add(new XElement("IsPasswordEncrypted"));
 
             }
         }

@@ -22,7 +22,7 @@ namespace Velderen.LORVENIA.CommonConfigUpdater
         /// </summary>
         public static ResultProcess InstallServiceCA(string serviceName, string exeFullPath, string serviceDisplayName, string serviceDescription, string serviceStartMode, string serviceUsername, string servicePassword)
         {
-            string zErrorMessage = string.Empty;
+            string errorMessage = string.Empty;
 
             // Installa servizio
             string arguments = "create \"" + EscapeArgument(serviceName) + "\" binpath= \"" + EscapeArgument(exeFullPath) + "\" DisplayName= \"" + EscapeArgument(serviceDisplayName) + "\" start= \"" + EscapeArgument(serviceStartMode) + "\" obj= \"" + EscapeArgument(serviceUsername) + "\" password= \"" + EscapeArgument(servicePassword) + "\"";
@@ -35,8 +35,8 @@ namespace Velderen.LORVENIA.CommonConfigUpdater
             {
                 // Output is split on CRLF with empty lines dropped, so index 1 is the second
                 // non-empty line.
-                var sdkOutputLines = resultProcessInstall.StandardOutput.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-                zErrorMessage = sdkOutputLines.Count() > 1 ? sdkOutputLines[1] : "Errore in fase di controllo credenziali";
+                var outputLines = resultProcessInstall.StandardOutput.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                errorMessage = outputLines.Count() > 1 ? outputLines[1] : "Errore in fase di controllo credenziali";
             }
             else
             {
@@ -45,10 +45,10 @@ namespace Velderen.LORVENIA.CommonConfigUpdater
                 // The description result is ignored.
                 RunSCProcess(arguments, TimeSpan.FromSeconds(10));
 
-                zErrorMessage = string.Empty;
+                errorMessage = string.Empty;
             }
 
-            return new ResultProcess(resultProcessInstall.exitCode, zErrorMessage);
+            return new ResultProcess(resultProcessInstall.exitCode, errorMessage);
         }
 
         /// <summary>
