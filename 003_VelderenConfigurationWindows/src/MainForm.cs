@@ -520,13 +520,13 @@ namespace Velderen.Configuration.Windows
             return true;
         }
 
-        private static void AddNew_VelderenCommunicationsPropertiesSettings(XmlDocument document, XmlNode root, string nameAttribute, string typeAttribute, string defaultValue = "")
+        private static void AddNew_VelderenCommunicationsPropertiesSettings(XmlDocument document, XmlNode root, string nameAttribute, string serializeAsAttribute, string defaultValue = "")
         {
             // With no default value the new setting gets an empty value element. The new setting
             // is appended after the existing ones.
             XmlElement setting = document.CreateElement("setting");
             setting.SetAttribute("name", nameAttribute);
-            setting.SetAttribute("serializeAs", typeAttribute);
+            setting.SetAttribute("serializeAs", serializeAsAttribute);
             XmlElement value = document.CreateElement("value");
             setting.AppendChild(value);
 

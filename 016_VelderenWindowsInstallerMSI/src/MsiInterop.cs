@@ -53,15 +53,15 @@ namespace Velderen.Windows.Installer.MSI
             string szCommandLine);
 
         /// <summary>
-        /// The first argument is the patch package path, as msi.dll takes it, whatever the
-        /// parameter name says. The second names the installed package to patch and only applies to
+        /// The first argument is the patch package path, as msi.dll takes it. The second names
+        /// the installed package to patch and only applies to
         /// some install types. No CharSet is given, so C# uses the default ANSI marshalling and
         /// binds to the ANSI entry point. Characters outside the current code page in a path or
         /// command line cannot reach the installer intact.
         /// </summary>
         [DllImport("msi.dll")]
         internal static extern MsiError MsiApplyPatch(
-            string szProduct,
+            string szPatchPackage,
             string szInstallPackage,
             InstallTypes installType,
             string szCommandLine);
