@@ -42,6 +42,6 @@ namespace Velderen.Communications
         /// <summary>
         /// Waits up to the timeout for fileName to disappear, checking at the given interval.
         /// </summary>
-        void WaitForDeletion(string fileName, int timeout, int spleep);
+        void WaitForDeletion(string fileName, int timeout, int sleep);
     }
 }

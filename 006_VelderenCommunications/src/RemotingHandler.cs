@@ -18,7 +18,7 @@ namespace Velderen.Communications
 	public class RemotingHandler : MarshalByRefObject, IMessageHandler, IDisposable, IDicomMessaging
 	{
 
-        private const int DEFAULT_LITENING_PORT = 1971;
+        private const int DEFAULT_LISTENING_PORT = 1971;
 
         private const string COMMUNICATION_CHANNEL_NAME = "dicommessaging";
 
@@ -193,7 +193,7 @@ namespace Velderen.Communications
 
 				if (chnl == null)
 				{
-					int port = node.Port == 0 ? DEFAULT_LITENING_PORT : node.Port;
+					int port = node.Port == 0 ? DEFAULT_LISTENING_PORT : node.Port;
 					RegisterDefaultCommunicationChannel(port);
 					Logger.WriteInfo("Node: {0} is listening on port: {1}", node.Name, port);
 				}

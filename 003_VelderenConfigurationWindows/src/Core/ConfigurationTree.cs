@@ -74,13 +74,13 @@ namespace Velderen.Configuration.Windows.Core
         /// <summary>
         /// Child nodes are built without a package and resolve it through their parent chain.
         /// </summary>
-        internal void AddChildNode(TreeNode paretnNode, IConfigurationNode node)
+        internal void AddChildNode(TreeNode parentNode, IConfigurationNode node)
         {
             Image image = node.DisplayImage;
             int imageIndex = image != null ? AddImage(image) : 0;
 
             ConfigurationNode confNode = new ConfigurationNode(node, imageIndex);
-            paretnNode.Nodes.Add(confNode);
+            parentNode.Nodes.Add(confNode);
 
             foreach (IConfigurationNode subnode in node.ChildNodes) {
                 AddChildNode(confNode, subnode);

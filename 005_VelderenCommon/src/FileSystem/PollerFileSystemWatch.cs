@@ -9,8 +9,8 @@ namespace Velderen.Common.FileSystem
 {
     public class PollerFileSystemWatch : FileSystemWatch
     {
-        private const int POOLING_INTERVAL_DEFAULT = 50;
-        private const int POOLING_WAIT_ERROR_DEFAULT = 20000;
+        private const int POLLING_INTERVAL_DEFAULT = 50;
+        private const int POLLING_WAIT_ERROR_DEFAULT = 20000;
 
         private WatcherChangeTypes eventFilter;
         private int timeout;
@@ -23,19 +23,19 @@ namespace Velderen.Common.FileSystem
         private Thread watchThread;
         private ManualResetEvent endEvent;
         private bool stopListening;
-        private int poolInterval = POOLING_INTERVAL_DEFAULT;
+        private int pollInterval = POLLING_INTERVAL_DEFAULT;
 
         internal PollerFileSystemWatch(string folder, string filter, bool includeSubdirectories, WatcherChangeTypes eventFilter, bool waitsForUnlockedFile, int timeout)
-            : this(folder, filter, includeSubdirectories, eventFilter, waitsForUnlockedFile, timeout, POOLING_INTERVAL_DEFAULT)
+            : this(folder, filter, includeSubdirectories, eventFilter, waitsForUnlockedFile, timeout, POLLING_INTERVAL_DEFAULT)
         {
         }
 
-        internal PollerFileSystemWatch(string folder, string filter, bool includeSubdirectories, WatcherChangeTypes eventFilter, bool waitsForUnlockedFile, int timeout, int poolInterval)
+        internal PollerFileSystemWatch(string folder, string filter, bool includeSubdirectories, WatcherChangeTypes eventFilter, bool waitsForUnlockedFile, int timeout, int pollInterval)
         {
             this.folder = folder;
             this.filter = filter;
             // Zero falls back to the 50 ms default.
-            this.poolInterval = poolInterval != 0 ? poolInterval : POOLING_INTERVAL_DEFAULT;
+            this.pollInterval = pollInterval != 0 ? pollInterval : POLLING_INTERVAL_DEFAULT;
             this.includeSubdirectories = includeSubdirectories;
             this.cache = new Dictionary<string, FileInfo>();
             this.eventFilter = eventFilter;
@@ -86,10 +86,10 @@ namespace Velderen.Common.FileSystem
                 {
                     // On any error, such as a missing folder, the loop backs off for 20 seconds
                     // and then keeps polling.
-                    Thread.Sleep(POOLING_WAIT_ERROR_DEFAULT);
+                    Thread.Sleep(POLLING_WAIT_ERROR_DEFAULT);
                 }
 
-                Thread.Sleep(this.poolInterval);
+                Thread.Sleep(this.pollInterval);
             } while (this.stopListening == false);
         }
 
