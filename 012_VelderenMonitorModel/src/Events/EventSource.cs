@@ -16,7 +16,7 @@ namespace Velderen.Monitor.Model.Events
         protected string message = String.Empty;
         protected string tag = String.Empty;
         protected bool enabled = true;
-        protected long bd = 0;
+        protected long interval = 0;
         protected System.Diagnostics.TraceEventType severity = System.Diagnostics.TraceEventType.Information;
         /// <summary>
         /// Null until assigned; no empty list is created here.
@@ -79,12 +79,12 @@ namespace Velderen.Monitor.Model.Events
         }
 
         /// <summary>
-        /// Backed by the field bd, which starts at zero.
+        /// Backed by the field interval, which starts at zero.
         /// </summary>
         public Int64 Interval
         {
-            get { return bd; }
-            set { bd = value; }
+            get { return interval; }
+            set { interval = value; }
         }
 
         /// <summary>
