@@ -39,19 +39,19 @@ namespace Velderen.Monitor.Model.Events
             EventLogSource s = null;
             try
             {
-                bool br = false;
+                bool logExists = false;
                 EventLog el = new EventLog(Source);
                 // An empty Machine means the local computer.
                 if (!string.IsNullOrEmpty(Machine))
                 {
-                    br = EventLog.Exists(Source, Machine);
+                    logExists = EventLog.Exists(Source, Machine);
                     el.MachineName = Machine;
                 }
                 else
                 {
-                    br = EventLog.Exists(Source);
+                    logExists = EventLog.Exists(Source);
                 }
-                if (!br)
+                if (!logExists)
                 {
                     throw new ApplicationException(string.Format("Log {0} does not exists on {1}",
                                                                  source,
