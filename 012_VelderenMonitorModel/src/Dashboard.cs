@@ -1482,7 +1482,7 @@ namespace Velderen.Monitor.Model
                         // Windsor container from its serialized configuration, not through the
                         // running instance.
                         StringBuilder xml = new StringBuilder();
-                        XmlSerializer serializer = new XmlSerializer((((evSource as GenericEventSourceConfiguration).Configuration as object).GetType()));
+                        XmlSerializer serializer = new XmlSerializer(((evSource as GenericEventSourceConfiguration).Configuration.GetType()));
                         serializer.Serialize(new StringWriter(xml), (evSource as GenericEventSourceConfiguration).Configuration);
 
                         WindsorContainer container = new WindsorContainer(new XmlInterpreter(new StringResource(xml.ToString())));

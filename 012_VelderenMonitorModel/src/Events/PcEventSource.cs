@@ -61,7 +61,7 @@ namespace Velderen.Monitor.Model.Events
 		/// </summary>
 		public void Sample()
 		{
-			PerformanceCounterData pcData = (PerformanceCounterData)GetPerformanceCounterData(performanceCounter);
+			PerformanceCounterData pcData = GetPerformanceCounterData(performanceCounter);
 			totalSamples++;
 			accumulator += pcData.CurrentValue;
 			if (Interval == 0)
@@ -76,7 +76,7 @@ namespace Velderen.Monitor.Model.Events
 		/// </summary>
 		public void SendEvent()
 		{
-			PerformanceCounterData pcData = (PerformanceCounterData)GetPerformanceCounterData(performanceCounter);
+			PerformanceCounterData pcData = GetPerformanceCounterData(performanceCounter);
 			totalSamples++;
 			accumulator += pcData.CurrentValue;
 
