@@ -422,15 +422,15 @@ namespace Velderen.Monitor.Model.Actions
            string subjectTemplate,
            string messageFormatter)
         {
-            string to = string.Empty;
+            string subject = string.Empty;
             try
             {
                 MonitorStateFormatter m_subjectFormatter = new MonitorStateFormatter(subjectTemplate);
-                to = m_subjectFormatter?.Format(args) ?? string.Empty;
+                subject = m_subjectFormatter?.Format(args) ?? string.Empty;
                 EmailMessage email = new EmailMessage(recipient,
                     sender,
                     subjectLineStarter,
-                    " " + to + " " + subjectLineEnder,
+                    " " + subject + " " + subjectLineEnder,
                     smtpServer,
                     smtpPort,
                     args,
@@ -445,7 +445,7 @@ namespace Velderen.Monitor.Model.Actions
                 Logger.WriteError("Error while sending state notification to {0} through {1}:{2}\r\n{3}", recipient, smtpServer, smtpPort, ex);
                 // Logs the templates and the formatted subject so that a formatting failure can be
                 // traced.
-                Logger.WriteInfo("State subject template: {0}\n State subject text: {1}\n State message template: {2}", subjectTemplate ?? string.Empty, to, messageFormatter ?? string.Empty);
+                Logger.WriteInfo("State subject template: {0}\n State subject text: {1}\n State message template: {2}", subjectTemplate ?? string.Empty, subject, messageFormatter ?? string.Empty);
             }
         }
 
