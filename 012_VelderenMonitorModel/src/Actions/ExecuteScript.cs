@@ -24,13 +24,13 @@ namespace Velderen.Monitor.Model.Actions
         {
             // Scope creation happens outside the try, so an engine failure there propagates
             // instead of returning false.
-            var currentSettings = ScriptingManager.Engine.CreateScope();
+            var scope = ScriptingManager.Engine.CreateScope();
 
-            currentSettings.SetVariable("EventEntry", args);
+            scope.SetVariable("EventEntry", args);
 
             try
             {
-                ScriptingManager.ExecuteStringOrFile(Script, currentSettings);
+                ScriptingManager.ExecuteStringOrFile(Script, scope);
             }
             catch (Exception ex)
             {

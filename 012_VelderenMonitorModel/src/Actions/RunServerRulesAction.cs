@@ -116,11 +116,11 @@ namespace Velderen.Monitor.Model.Actions
                 Dictionary<string, object> options = new Dictionary<string, object>();
                 options["LightweightScopes"] = true;
                 
-                ScriptScope currentSettings = ScriptingManager.Engine.CreateScope();
-                currentSettings.SetVariable("DashboardInstance", Dashboard.Instance);
-                currentSettings.SetVariable("nodeStateEntry", nodeStateEntry);
+                ScriptScope scope = ScriptingManager.Engine.CreateScope();
+                scope.SetVariable("DashboardInstance", Dashboard.Instance);
+                scope.SetVariable("nodeStateEntry", nodeStateEntry);
 
-                ScriptingManager.ExecuteStringOrFile(path, currentSettings);
+                ScriptingManager.ExecuteStringOrFile(path, scope);
 
             }
             catch (Exception ex)
