@@ -113,9 +113,6 @@ namespace Velderen.Monitor.Model.Actions
             try
             {
                 
-                Dictionary<string, object> options = new Dictionary<string, object>();
-                options["LightweightScopes"] = true;
-                
                 ScriptScope scope = ScriptingManager.Engine.CreateScope();
                 scope.SetVariable("DashboardInstance", Dashboard.Instance);
                 scope.SetVariable("nodeStateEntry", nodeStateEntry);

@@ -36,7 +36,6 @@ namespace Velderen.Monitor.Model.Events
 			{
 				Logger.WriteInfo("Generic Event Source Creation");
 
-				string result = "";
 				StringBuilder output = new StringBuilder();
 				// The Castle object is serialized back to XML text so Windsor's XmlInterpreter can
 				// read it as if it came from a file.
