@@ -78,7 +78,7 @@ namespace Velderen.TaskScheduler.Schedules
         /// </summary>
         public bool Equals(DailySchedule schedule)
         {
-            if (null == (DailySchedule)schedule)
+            if (null == schedule)
                 return false;
             return this.GetHashCode().Equals(schedule.GetHashCode());
         }

@@ -203,7 +203,7 @@ namespace Velderen.TaskScheduler.Schedules
         /// </summary>
         public bool Equals(MonthlyDayOfWeekSchedule schedule)
         {
-            if (null == (MonthlyDayOfWeekSchedule)schedule)
+            if (null == schedule)
                 return false;
             return this.GetHashCode().Equals(schedule.GetHashCode())
                 && this.WeeksOfMonth == schedule.WeeksOfMonth

@@ -195,7 +195,7 @@ namespace Velderen.TaskScheduler.Schedules
         /// </summary>
         public bool Equals(MonthlySchedule schedule)
         {
-            if (null == (MonthlySchedule)schedule)
+            if (null == schedule)
                 return false;
             return this.GetHashCode().Equals(schedule.GetHashCode())
                 && this.DaysOfMonth == schedule.DaysOfMonth

@@ -134,7 +134,7 @@ namespace Velderen.TaskScheduler.Schedules
         }
         public bool Equals(WeeklySchedule schedule)
         {
-            if (null == (WeeklySchedule)schedule)
+            if (null == schedule)
                 return false;
             return this.weeksInterval == schedule.weeksInterval && this.GetHashCode().Equals(schedule.GetHashCode());
         }
