@@ -18,7 +18,7 @@ namespace Velderen.TaskScheduler.Enumerations
 			bool result	= ((long) daysOfMonth == (value1 | (long) daysOfMonth)); 
 
 			// last day of the month matching
-			if (((long) daysOfMonth & 0x80000000L) == 0x80000000L)
+			if ((daysOfMonth & DaysOfMonth.Last) == DaysOfMonth.Last)
 				result |= (time.Day == DateTime.DaysInMonth(time.Year, time.Month));
 
 			// Result is true for an explicit day bit or for the last day when the Last bit is set.
