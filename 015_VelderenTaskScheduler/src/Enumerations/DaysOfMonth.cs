@@ -13,9 +13,9 @@ namespace Velderen.TaskScheduler.Enumerations
 		internal static bool IsMatch(DateTime time, DaysOfMonth daysOfMonth)
 		{
 			// The shift is evaluated as int, so day 32 would not occur; day 31 sets bit 30.
-			long value1	= (1 << (time.Day - 1));
+			long dayBit	= (1 << (time.Day - 1));
 			// True when the day's bit is already contained in the flags.
-			bool result	= ((long) daysOfMonth == (value1 | (long) daysOfMonth)); 
+			bool result	= ((long) daysOfMonth == (dayBit | (long) daysOfMonth)); 
 
 			// last day of the month matching
 			if ((daysOfMonth & DaysOfMonth.Last) == DaysOfMonth.Last)

@@ -10,12 +10,12 @@ namespace Velderen.TaskScheduler.Enumerations
 		/// <summary>
 		/// DayOfWeek runs Sunday=0 to Saturday=6, so Sunday maps to bit 0x1 and Saturday to 0x40.
 		/// </summary>
-		internal static bool IsMatch(DayOfWeek value1, DaysOfWeek value2)
+		internal static bool IsMatch(DayOfWeek dayOfWeek, DaysOfWeek daysOfWeek)
 		{
-			int result = 1 << (int) value1;
+			int result = 1 << (int) dayOfWeek;
 			// The flags are truncated to 16 bits; a match needs the day's bit present in them,
 			// e.g. Monday 0x2 against weekday flags.
-			return (result == ((short) result & (short) value2));
+			return (result == ((short) result & (short) daysOfWeek));
 		}
 	}
 }

@@ -17,7 +17,7 @@ namespace Velderen.TaskScheduler.Enumerations
 				week++;
 
 			// Week n maps to bit n-1; for example day 15 gives week 3 and 0x4.
-			short value1 = (short) (1 << (week - 1));
+			short weekBit = (short) (1 << (week - 1));
 			// True when the date is within the last 7 days of its month, e.g. 24-30 April.
 			bool lastDay = (time.AddDays(7).Month != time.Month);
 
@@ -27,7 +27,7 @@ namespace Velderen.TaskScheduler.Enumerations
 
 			// Matches when the week's bit is already set in the flags, so combined flags match any
 			// of their weeks.
-			return ((short) weeksOfMonth == (value1 | (short) weeksOfMonth));
+			return ((short) weeksOfMonth == (weekBit | (short) weeksOfMonth));
 		}
 
 	}
