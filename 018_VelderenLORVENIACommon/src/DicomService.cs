@@ -118,25 +118,25 @@ namespace Velderen.LORVENIA.Common
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.CommandText = "GetFlowInstanceid";
 
-            IDbDataParameter param2 = cmd.CreateParameter();
-            param2.ParameterName = "@flowId";
-            param2.DbType = DbType.Guid;
-            param2.Value = new Guid(flowId);
-            cmd.Parameters.Add(param2);
+            IDbDataParameter flowIdParameter = cmd.CreateParameter();
+            flowIdParameter.ParameterName = "@flowId";
+            flowIdParameter.DbType = DbType.Guid;
+            flowIdParameter.Value = new Guid(flowId);
+            cmd.Parameters.Add(flowIdParameter);
 
-            IDbDataParameter param3 = cmd.CreateParameter();
-            param3.ParameterName = "@flowInstanceId";
-            param3.DbType = DbType.Guid;
-            param3.Value = null;
-            param3.Direction = ParameterDirection.InputOutput;
-            cmd.Parameters.Add(param3);
+            IDbDataParameter flowInstanceIdParameter = cmd.CreateParameter();
+            flowInstanceIdParameter.ParameterName = "@flowInstanceId";
+            flowInstanceIdParameter.DbType = DbType.Guid;
+            flowInstanceIdParameter.Value = null;
+            flowInstanceIdParameter.Direction = ParameterDirection.InputOutput;
+            cmd.Parameters.Add(flowInstanceIdParameter);
 
             try
             {
                 if (connection.State == ConnectionState.Closed) connection.Open();
                 cmd.ExecuteNonQuery();
-                if (param3.Value != null)
-                    return param3.Value as Guid?;
+                if (flowInstanceIdParameter.Value != null)
+                    return flowInstanceIdParameter.Value as Guid?;
                 else
                     return null;
 
