@@ -61,15 +61,15 @@ namespace Velderen.LORVENIA.Common.TaskActions
                     DbCommand cmd = factory.CreateCommand();
                     cmd.Connection = connection;
                     cmd.CommandText = Query;
-                    DbDataReader reader1 = cmd.ExecuteReader();
+                    DbDataReader reader = cmd.ExecuteReader();
 
                     //Header
                     var sbCSV = new StringBuilder();
                     if (useHeader)
                     {
-                        for (int i = 0; i < reader1.FieldCount; i++)
+                        for (int i = 0; i < reader.FieldCount; i++)
                         {
-                            var name = reader1.GetName(i);
+                            var name = reader.GetName(i);
                             if (i > 0) sbCSV.Append(Delimiter);
                             sbCSV.Append(name);
                         }
@@ -77,24 +77,24 @@ namespace Velderen.LORVENIA.Common.TaskActions
                     }
 
                     //Dati
-                    while (reader1.Read())
+                    while (reader.Read())
                     {
-                        for (int i = 0; i < reader1.FieldCount; i++)
+                        for (int i = 0; i < reader.FieldCount; i++)
                         {
                             if (i > 0) sbCSV.Append(Delimiter);
                             // A NULL value leaves an empty field between the delimiters.
-                            if (!reader1.IsDBNull(i))
+                            if (!reader.IsDBNull(i))
                             {
-                                if (reader1.GetFieldType(i) == typeof(string))
+                                if (reader.GetFieldType(i) == typeof(string))
                                 {
-                                    sbCSV.Append(replaceCsvString(reader1.GetString(i)));
+                                    sbCSV.Append(replaceCsvString(reader.GetString(i)));
                                 }
                                 else
                                 {
                                     // Other values go through ToString under the current culture,
                                     // and any comma becomes a dot. For example, 1234,5 becomes
                                     // 1234.5, so the Delimiter should not be a dot.
-                                    sbCSV.Append(replaceCsvNumber(reader1.GetValue(i).ToString()));
+                                    sbCSV.Append(replaceCsvNumber(reader.GetValue(i).ToString()));
                                 }
                             }
                         }

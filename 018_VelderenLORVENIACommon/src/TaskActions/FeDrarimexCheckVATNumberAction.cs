@@ -253,7 +253,7 @@ namespace Velderen.LORVENIA.Common.TaskActions
         /// </summary>
         public async Task<(bool, string)> SendGetAccessTokenAsync(string completeServerUriPath,TokenRequestModel requestTokenData)
         {
-            string message1 = string.Empty;
+            string message = string.Empty;
             bool isOkRequest = true;
             (string, HttpStatusCode) result = default((string, HttpStatusCode));
             try
@@ -262,21 +262,21 @@ namespace Velderen.LORVENIA.Common.TaskActions
                 var content = new StringContent(json, Encoding.UTF8, @"application/json");
                 Uri uri = new Uri(completeServerUriPath);
 
-                message1 = String.Format(@"Send GetAccessToken Request: {0}", uri.ToString());
-                Logger.WriteInfo(message1);
+                message = String.Format(@"Send GetAccessToken Request: {0}", uri.ToString());
+                Logger.WriteInfo(message);
 
                 result = await PostURIAsync(uri, content);
                 // The body is not read on a non-200 response, so Item1 stays empty.
                 if (result.Item2 != HttpStatusCode.OK)
                 {
                     isOkRequest = false;
-                    message1 = String.Format("Response GetAccessToken Token not valid for \"{0}\"", requestTokenData.Username);
-                    Logger.WriteError(message1);
+                    message = String.Format("Response GetAccessToken Token not valid for \"{0}\"", requestTokenData.Username);
+                    Logger.WriteError(message);
                 }
                 else
                 {
-                    message1 = String.Format(@"Response GetAccessToken Request: {0}", result.Item2);
-                    Logger.WriteInfo(message1);
+                    message = String.Format(@"Response GetAccessToken Request: {0}", result.Item2);
+                    Logger.WriteInfo(message);
 
                     TokenResponseModel tokenResponse = JsonConvert.DeserializeObject<TokenResponseModel>(result.Item1);
                     return (isOkRequest, tokenResponse.token);
