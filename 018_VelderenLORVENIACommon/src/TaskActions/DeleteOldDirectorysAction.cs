@@ -39,10 +39,10 @@ namespace Velderen.LORVENIA.Common.TaskActions
                         var info = new DirectoryInfo(dir);
                         // The last write time is used, not the creation time; a folder changes
                         // only when entries directly inside it change.
-                        var creationTime = info.LastWriteTimeUtc;
+                        var lastWriteTime = info.LastWriteTimeUtc;
                         var refDate = DateTime.UtcNow;
                         refDate = refDate.AddDays(-numOfDays);
-                        if ( creationTime < refDate.ToUniversalTime() )
+                        if ( lastWriteTime < refDate.ToUniversalTime() )
                         {
                             Console.Out.WriteLine("Deleting folder: " + info.FullName);
                             // Recursive delete removes everything inside, including newer files in

@@ -40,16 +40,16 @@ namespace Velderen.LORVENIA.Common.TaskActions
                     }
                     SearchOption searchOption = SearchOption.TopDirectoryOnly;
                     // Only the top level is searched, so logs in subfolders are kept.
-                    string[] fileInfo = Directory.GetFiles(folder, searchPattern, searchOption);
-                    foreach (string sFile in fileInfo)
+                    string[] files = Directory.GetFiles(folder, searchPattern, searchOption);
+                    foreach (string sFile in files)
                     {
                         FileInfo fi = new FileInfo(sFile);
                         // Both sides of the comparison are UTC, so local time zone shifts do not
                         // move the cutoff.
-                        DateTime creationTime = fi.LastWriteTimeUtc;
+                        DateTime lastWriteTime = fi.LastWriteTimeUtc;
                         DateTime refDate = DateTime.UtcNow;
                         refDate = refDate.AddDays(-numOfDays);
-                        if (creationTime < refDate.ToUniversalTime())
+                        if (lastWriteTime < refDate.ToUniversalTime())
                         {
                             // A file that is locked throws, which ends the loop; the remaining
                             // files wait for the next run.
