@@ -102,13 +102,13 @@ namespace Velderen.LORVENIA.Common.Helpers
       else
       {
        //... get file content
-       byte[] content = new byte[4096];
+       byte[] buffer = new byte[4096];
        Stream zipStream = zf.GetInputStream (e);
 
        MemoryStream memoryStream = new MemoryStream ();
        // Each entry is read whole into memory, so large archives use memory in proportion to their
        // uncompressed size.
-       StreamUtils.Copy (zipStream, memoryStream, content);
+       StreamUtils.Copy (zipStream, memoryStream, buffer);
        allFilesInError[e.Name] = memoryStream.ToArray ();
       }
      }
