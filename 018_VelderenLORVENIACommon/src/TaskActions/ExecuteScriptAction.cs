@@ -177,14 +177,13 @@ namespace Velderen.LORVENIA.Common.TaskActions
         private object ExecuteScript(ref ActionContext context, string code)
         {
 
-            AppDomainSetup setup = new AppDomainSetup();
             // The Guid suffix keeps the domain name unique across concurrent runs.
             AppDomain domain = AppDomain.CreateDomain("AgentScriptDomain_" + Guid.NewGuid().ToString());
             try
             {
                 var d = new Dictionary<string, object>();
                 d["LightweightScopes"] = true;
-                var engine = (ScriptEngine)IronPython.Hosting.Python.CreateEngine(domain, d);
+                var engine = IronPython.Hosting.Python.CreateEngine(domain, d);
 
                 var runtime = engine.Runtime;
                 var assemblies = AppDomain.CurrentDomain.GetAssemblies();
