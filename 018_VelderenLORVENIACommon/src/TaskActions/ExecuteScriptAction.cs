@@ -181,9 +181,9 @@ namespace Velderen.LORVENIA.Common.TaskActions
             AppDomain domain = AppDomain.CreateDomain("AgentScriptDomain_" + Guid.NewGuid().ToString());
             try
             {
-                var d = new Dictionary<string, object>();
-                d["LightweightScopes"] = true;
-                var engine = IronPython.Hosting.Python.CreateEngine(domain, d);
+                var options = new Dictionary<string, object>();
+                options["LightweightScopes"] = true;
+                var engine = IronPython.Hosting.Python.CreateEngine(domain, options);
 
                 var runtime = engine.Runtime;
                 var assemblies = AppDomain.CurrentDomain.GetAssemblies();
