@@ -74,7 +74,7 @@ namespace Velderen.LORVENIA.Common
         private void InitializeService()
         {
             TimerCallback timerCallback = new TimerCallback(CheckAndDownloadFilesForWebApiProtocol);
-            timerForWebApiProtocol = new Timer(timerCallback, currentNode, -1, -1);
+            timerForWebApiProtocol = new Timer(timerCallback, currentNode, Timeout.Infinite, Timeout.Infinite);
         }
         private void InitializeConfiguration()
         {
@@ -116,7 +116,7 @@ namespace Velderen.LORVENIA.Common
 
             Node currentNode = (Node)stateInfo;
 
-            timerForWebApiProtocol.Change(-1, -1);
+            timerForWebApiProtocol.Change(Timeout.Infinite, Timeout.Infinite);
 
             Logger.WriteInfo("Starting checking files to download from WebApi.");
             try
@@ -496,7 +496,7 @@ namespace Velderen.LORVENIA.Common
         /// </summary>
         public void Stop()
         {
-            timerForWebApiProtocol.Change(-1, -1);
+            timerForWebApiProtocol.Change(Timeout.Infinite, Timeout.Infinite);
         }
         #endregion
         // Log
