@@ -81,14 +81,14 @@ namespace Velderen.Scripting
         /// The script text itself is the cache key, so two identical texts share one compiled
         /// object until the next recycle.
         /// </summary>
-        private static CompiledCode GetScriptSourceFromString(string path)
+        private static CompiledCode GetScriptSourceFromString(string script)
         {
-            if (_scriptsCache.ContainsKey(path))
-                return _scriptsCache[path];
+            if (_scriptsCache.ContainsKey(script))
+                return _scriptsCache[script];
 
-            ScriptSource source = Engine.CreateScriptSourceFromString(path, SourceCodeKind.Statements);
+            ScriptSource source = Engine.CreateScriptSourceFromString(script, SourceCodeKind.Statements);
             CompiledCode compiled = source.Compile();
-            _scriptsCache[path] = compiled;
+            _scriptsCache[script] = compiled;
             return compiled;
         }
 
