@@ -1001,7 +1001,7 @@ namespace Ibe200.Database
         /// With "self", it empties the self profile and writes it back. Any other name removes that
         /// partner's folder.
         /// </summary>
-        public void LoadProfile (string value)
+        public void DeleteProfile (string value)
         {
             _partnerName = "";
             if(_dataDir == null || _dataDir.Length == 0) 

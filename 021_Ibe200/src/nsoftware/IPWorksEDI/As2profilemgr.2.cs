@@ -918,7 +918,7 @@ public class As2profilemgr : System.ComponentModel.Component, Ibe200.Database.IP
     }
 
     try {
-      this.obj.LoadProfile(partnerOrganization);
+      this.obj.DeleteProfile(partnerOrganization);
     }
     catch (EngineException e) {
       throw new IPWorksEDIAs2profilemgrException(e);
@@ -945,7 +945,7 @@ public class As2profilemgr : System.ComponentModel.Component, Ibe200.Database.IP
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        this.obj.LoadProfile(partnerOrganization);
+        this.obj.DeleteProfile(partnerOrganization);
       }
       catch (EngineException e) {
         exception = e;
