@@ -167,7 +167,7 @@ namespace Ibe200.Database
 			}
 		}
 
-		public void ProcessRequest()
+		public void VerifyReceipt()
 		{
 			if (ReceiveState < 2)
 			{

@@ -12,7 +12,7 @@ namespace nsoftware.IPWorksEDI {
 			try {
 				// Receipt verification goes through the engine's general request processing, so
 				// OriginalSOAPMessage and related properties must be set before calling.
-				this.obj.ProcessRequest();
+				this.obj.VerifyReceipt();
 			} catch (Ibe200.Database.EngineException ex) {
 				throw new IPWorksEDIAs4serverException(ex);
 			}
@@ -41,7 +41,7 @@ namespace nsoftware.IPWorksEDI {
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException ex = null;
 				try {
-					this.obj.ProcessRequest();
+					this.obj.VerifyReceipt();
 				} catch (Ibe200.Database.EngineException _ex) {
 					ex = _ex;
 				} finally {
