@@ -159,7 +159,7 @@ namespace Ibe200.Database {
             logLevel = LogLevelInfo;
         }
 
-        public void DisconnectClient (string connectionId) {
+        public void Send (string connectionId) {
             // The cast assumes every connection was made by CreateClient; an unknown id gives null
             // and error 126.
             MllpServerConnection connection = (MllpServerConnection) GetConnection (connectionId);

@@ -1072,7 +1072,7 @@ namespace nsoftware.IPWorksEDI {
         public void Send(string connectionId) {
             if (!rtk_pass) { DoLicenseCheck(); rtk_pass=true; }
             try {
-                this.obj.DisconnectClient(connectionId);
+                this.obj.Send(connectionId);
             }
             catch (EngineException ex) {
                 throw new IPWorksEDIMllpserverException(ex);
@@ -1089,7 +1089,7 @@ namespace nsoftware.IPWorksEDI {
             () => {
                 EngineException exception = null;
                 try {
-                    this.obj.DisconnectClient(connectionId);
+                    this.obj.Send(connectionId);
                 }
                 catch (EngineException ex) {
                     exception = ex;
