@@ -480,7 +480,7 @@ internal class HttpMessage {
             }
         }
 
-    public string GetContentType () {
+    public string GetWorkingDirectory () {
         return _workingDirectory;
         }
 

@@ -978,7 +978,7 @@ namespace Ibe200.Database
                 throw new EngineException(3001, "Must read HTTP request first.");
             }
             message.ResetMessage();
-            message.SetInputFolder(httpMessage.GetContentType());
+            message.SetInputFolder(httpMessage.GetWorkingDirectory());
             HeaderCollection headers = httpMessage.GetHeaderCollection();
             // Detection order: a non-empty x-RN-Version header is tried first. If there is none, a
             // Content-Type containing "application/x-rosettanet-agent" (matched without regard to
