@@ -1060,7 +1060,7 @@ namespace Ibe200.Database
 			SetOutputHeadersFromText(decoder.GetCurrentHeaders());
 			SetContentEncryptionAlgorithm(decoder.GetCipherOid());
 			EncryptionPaddingScheme = decoder.GetCipherParameters();
-			if (decoder.IsDecryptionSuccessful()) {
+			if (decoder.IsUsingFallbackKey()) {
 				throw new EngineException(ErrorCodes.ErrorCode192, "Unable to decrypt message.");
 			}
 		}
@@ -1184,7 +1184,7 @@ namespace Ibe200.Database
 			SetOutputHeadersFromText(decoder.GetCurrentHeaders());
 			RecipientCertificate = decoder.GetVerifierCertificate();
 			VerifiedCertificates = decoder.GetSignerCertificates();
-			if (decoder.IsDecryptionSuccessful()) {
+			if (decoder.IsUsingFallbackKey()) {
 				throw new EngineException(ErrorCodes.ErrorCode192, "Unable to decrypt message.");
 			}
 		}

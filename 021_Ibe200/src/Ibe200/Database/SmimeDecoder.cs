@@ -29,7 +29,7 @@ namespace Ibe200.Database
         bool _requireEncryption;
         bool _requireSignature;
         bool _signed;
-        bool _decryptionSuccessful;
+        bool _usedFallbackKey;
         bool _compressWithoutHeaders;
         bool _strictVerification;
         bool _ignoreSigningTime;
@@ -447,9 +447,9 @@ namespace Ibe200.Database
             _strictDecryption = value;
         }
 
-        public bool IsDecryptionSuccessful()
+        public bool IsUsingFallbackKey()
         {
-            return _decryptionSuccessful;
+            return _usedFallbackKey;
         }
 
         public void SetValidationSink(StreamHelper value)
@@ -511,7 +511,7 @@ namespace Ibe200.Database
                     LogInfo(_logger, 1, "Finished decrypting");
                     _cipherOid = _decryptor.GetContentAlgorithm();
                     _cipherParameters = _decryptor.GetKeyEncryptionAlgorithm();
-                    _decryptionSuccessful = _decryptor.IsUsingFallbackKey();
+                    _usedFallbackKey = _decryptor.IsUsingFallbackKey();
                     _keySizeBits = _decryptor.GetKeySizeBits();
                 }
 
@@ -631,7 +631,7 @@ namespace Ibe200.Database
                     LogInfo(_logger, 1, "Finished decrypting");
                     _cipherOid = _decryptor.GetContentAlgorithm();
                     _cipherParameters = _decryptor.GetKeyEncryptionAlgorithm();
-                    _decryptionSuccessful = _decryptor.IsUsingFallbackKey();
+                    _usedFallbackKey = _decryptor.IsUsingFallbackKey();
                     _keySizeBits = _decryptor.GetKeySizeBits();
                 }
 
