@@ -494,7 +494,7 @@ namespace Ibe200.Database {
 			LoadPrivateKey();
 			// Both keys are required: our private key, loaded just above, and the peer key held in
 			// RecipientKeys.
-			if (_recipientKeys.IsPrivateEmpty())
+			if (_recipientKeys.IsPublicEmpty())
 				throw new EngineException(102,"No recipientKey specified.");
 			_recipientKeys.CopyTo(ref recipient,false);
 			byte[] secret=null;
@@ -560,12 +560,12 @@ namespace Ibe200.Database {
 		}
 		void LoadPrivateKey() {
 			var useCertificate=_keyCertificate!=null;
-			if (!useCertificate && _privateKeys.IsPublicEmpty())
+			if (!useCertificate && _privateKeys.IsPrivateEmpty())
 				throw new EngineException(102,"No Key specified.");
 			EcSecretKey key=new EcSecretKey();
 			// The certificate is used only when no private key was set directly; a directly set
 			// private key wins.
-			if (useCertificate && _privateKeys.IsPrivateEmpty()) {
+			if (useCertificate && _privateKeys.IsPublicEmpty()) {
 				key=ConvertCertificateToKey(_keyCertificate);
 				// The curve id is taken from the key itself so that signing or decryption follows
 				// the loaded key rather than an earlier curve setting.
@@ -582,15 +582,15 @@ namespace Ibe200.Database {
 		}
 		void LoadPublicKey(bool useRecipient) {
 			var useCertificate=_peerCertificate!=null;
-			if (useRecipient && _recipientKeys.IsPrivateEmpty())
+			if (useRecipient && _recipientKeys.IsPublicEmpty())
 				throw new EngineException(102,"No RecipientKey specified.");
-			else if (!useRecipient && !useCertificate && _signingKeys.IsPrivateEmpty())
+			else if (!useRecipient && !useCertificate && _signingKeys.IsPublicEmpty())
 				throw new EngineException(102,"No SignerKey specified.");
 			EcSecretKey key=new EcSecretKey();
 			if (useRecipient) {
 				_recipientKeys.CopyTo(ref key,false);
 				SetCurveId(_recipientKeys.GetBitLength());
-			} else if (useCertificate && _signingKeys.IsPrivateEmpty()) {
+			} else if (useCertificate && _signingKeys.IsPublicEmpty()) {
 				key=ConvertCertificateToKey(_peerCertificate);
 				SetCurveId(key._nuB);
 			} else {
@@ -866,7 +866,7 @@ namespace Ibe200.Database {
 			CheckFipsSupport(false);
 			// The recipient's public key is required. Unlike signing and decryption, encryption
 			// does not fall back to a certificate.
-			if (_recipientKeys.IsPrivateEmpty())
+			if (_recipientKeys.IsPublicEmpty())
 				throw new EngineException(102,"No recipientKey specified.");
 			EcSecretKey key = new EcSecretKey();
 			_recipientKeys.CopyTo(ref key,false);

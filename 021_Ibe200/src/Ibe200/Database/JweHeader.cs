@@ -328,7 +328,7 @@ namespace Ibe200.Database
             }
             // The epk field is only written when this check on the ephemeral key passes. A header
             // whose ephemeral key was never set or read carries no epk entry.
-            if (!ephemeralKey.IsPrivateEmpty())
+            if (!ephemeralKey.IsPublicEmpty())
             {
                 buffer.Clear();
                 WriteEphemeralKey(buffer);
@@ -420,7 +420,7 @@ namespace Ibe200.Database
             writer.WriteProperty("y", encoded.GetText(), 2);
             // d is only written when this check passes. The output holds more than the public
             // coordinates whenever the key carries that value.
-            if (!key.IsPublicEmpty())
+            if (!key.IsPrivateEmpty())
             {
                 byte[] d = key.GetPrime();
                 encoded.Clear();

@@ -1022,7 +1022,7 @@ namespace Ibe200.Database
 			{
 				throw new EngineException(110, "Missing or invalid certificate.");
 			}
-			if (!publicOnly && key.IsPublicEmpty())
+			if (!publicOnly && key.IsPrivateEmpty())
 			{
 				throw new EngineException(110, "Certificate must have private key.");
 			}
@@ -1070,7 +1070,7 @@ namespace Ibe200.Database
 		private static byte[] DecryptEcdh(CertificateHandle certificate, JweParts parts)
 		{
 			ElGamalKey ephemeralKey = parts.Algorithm.GetEphemeralKey();
-			if (ephemeralKey.IsPrivateEmpty())
+			if (ephemeralKey.IsPublicEmpty())
 			{
 				throw new EngineException(115, "Error decrypting: The \"epk\" header parameter is not present.");
 			}

@@ -332,7 +332,7 @@ namespace Ibe200.Database
 			SignHmac(passKey.ToArray(), e);
 		} else if(e.chainLoader.IsEcdsaAlgorithm()) {
 			ElGamalKey priKey = LoadKey(this.certificate, false);
-			if(priKey.IsPublicEmpty()) {
+			if(priKey.IsPrivateEmpty()) {
 				throw new EngineException(JwtConstants.CertificateRequired,"Certificate must be specified.");
 			}
 			SignEcdsa(priKey, e);
@@ -751,7 +751,7 @@ namespace Ibe200.Database
 			throw new EngineException(JwtConstants.CertificateRequired, "Missing or invalid certificate.");
 		} 
 
-		if(!o && retVal.IsPublicEmpty()) {
+		if(!o && retVal.IsPrivateEmpty()) {
 			throw new EngineException(JwtConstants.CertificateRequired,"Certificate must have private key.");
 		}
 		return retVal;
