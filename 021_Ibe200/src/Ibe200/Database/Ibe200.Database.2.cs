@@ -48,7 +48,7 @@ namespace Ibe200.Database
         {
             if (symmetricPreferences.Length() <= 0)
             {
-                symmetricPreferences.LoadBytes(OpenPgpConstants.HashAlgorithmIds, 8);
+                symmetricPreferences.LoadBytes(OpenPgpConstants.SymmetricAlgorithmIds, 8);
             }
             return symmetricPreferences.GetBytes();
         }
@@ -71,7 +71,7 @@ namespace Ibe200.Database
         {
             if (hashPreferences.Length() <= 0)
             {
-                hashPreferences.LoadBytes(OpenPgpConstants.SymmetricAlgorithmIds, 7);
+                hashPreferences.LoadBytes(OpenPgpConstants.HashAlgorithmIds, 7);
             }
             return hashPreferences.GetBytes();
         }
@@ -1401,14 +1401,14 @@ namespace Ibe200.Database
         }
 
         /// <summary>
-        /// An empty name gives the first entry of OpenPgpConstants.SymmetricAlgorithmIds. Other
+        /// An empty name gives the first entry of OpenPgpConstants.HashAlgorithmIds. Other
         /// names are compared in upper case, and anything unknown throws code 126.
         /// </summary>
         public static byte GetHashAlgorithmId(string name)
         {
             if (IsEmptyString(name))
             {
-                return OpenPgpConstants.SymmetricAlgorithmIds[0];
+                return OpenPgpConstants.HashAlgorithmIds[0];
             }
             TextBuffer buffer = new TextBuffer();
             buffer.Set(name);
@@ -1806,14 +1806,14 @@ namespace Ibe200.Database
         }
 
         /// <summary>
-        /// An empty name gives the first entry of OpenPgpConstants.HashAlgorithmIds. Both
+        /// An empty name gives the first entry of OpenPgpConstants.SymmetricAlgorithmIds. Both
         /// "TRIPLEDES"/"3DES" and "CAST5"/"CAST" are accepted as aliases.
         /// </summary>
         public static byte GetSymmetricAlgorithmId(string name)
         {
             if (IsEmptyString(name))
             {
-                return OpenPgpConstants.HashAlgorithmIds[0];
+                return OpenPgpConstants.SymmetricAlgorithmIds[0];
             }
             TextBuffer buffer = new TextBuffer();
             buffer.Set(name);

@@ -1114,7 +1114,7 @@ namespace Ibe200.Database
 					OnUserId(message.GetString());
 				}
 			}
-			if (!PgpHelper.ContainsByte(OpenPgpConstants.SymmetricAlgorithmIds, 7, hashId))
+			if (!PgpHelper.ContainsByte(OpenPgpConstants.HashAlgorithmIds, 7, hashId))
 			{
 				message.SetText("Unsupported hash: ");
 				message.Append(PgpHelper.GetHashAlgorithmName(hashId));

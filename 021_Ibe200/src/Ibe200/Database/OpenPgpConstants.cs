@@ -184,7 +184,7 @@ namespace Ibe200.Database
         /// reads element 0 when it creates one. Reordering or resizing this list changes both
         /// results.
         /// </summary>
-        public static byte[] SymmetricAlgorithmIds = new byte[] { 0x2, 0x8, 0x9, 0xA, 0xB, 0x1, 0x3 };
+        public static byte[] HashAlgorithmIds = new byte[] { 0x2, 0x8, 0x9, 0xA, 0xB, 0x1, 0x3 };
 
         /// <summary>
         /// Public-key algorithm numbers kept as one ordered list.
@@ -195,7 +195,7 @@ namespace Ibe200.Database
         /// UserIdPacket2 appends exactly 8 entries from this list as a fallback, so changing its
         /// length requires changing that caller.
         /// </summary>
-        public static byte[] HashAlgorithmIds = new byte[] { 0x3, 0x2, 0x9, 0x8, 0x7, 0x4, 0xA, 0x1 };
+        public static byte[] SymmetricAlgorithmIds = new byte[] { 0x3, 0x2, 0x9, 0x8, 0x7, 0x4, 0xA, 0x1 };
 
         /// <summary>
         /// UserIdPacket2 appends all 4 entries as a fallback. The trailing 0 is part of the list,

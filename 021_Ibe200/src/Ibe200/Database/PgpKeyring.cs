@@ -415,7 +415,7 @@ namespace Ibe200.Database
                 throw new EngineException(124, "Key must support signing. KeyUsage flag must include 0x02.");
             }
 
-            if (!PgpHelper.ContainsByte(OpenPgpConstants.SymmetricAlgorithmIds, 7, PgpHelper.GetHashAlgorithmId(hashAlgorithm)))
+            if (!PgpHelper.ContainsByte(OpenPgpConstants.HashAlgorithmIds, 7, PgpHelper.GetHashAlgorithmId(hashAlgorithm)))
             {
                 message.SetText("Unsupported hash: ");
                 message.Append(hashAlgorithm);
@@ -423,7 +423,7 @@ namespace Ibe200.Database
                 throw new EngineException(126, message.GetText());
             }
 
-            if (!PgpHelper.ContainsByte(OpenPgpConstants.HashAlgorithmIds, 8, PgpHelper.GetSymmetricAlgorithmId(symmetricAlgorithm)))
+            if (!PgpHelper.ContainsByte(OpenPgpConstants.SymmetricAlgorithmIds, 8, PgpHelper.GetSymmetricAlgorithmId(symmetricAlgorithm)))
             {
                 message.SetText("Unsupported symmetric algorithm: ");
                 message.Append(symmetricAlgorithm);

@@ -1615,14 +1615,14 @@ namespace Ibe200.Database
                       if (verify)
                       {
                         // No signature told which hash to use yet. The data is therefore hashed
-                        // with all seven ids from SymmetricAlgorithmIds, so a signature that
+                        // with all seven ids from HashAlgorithmIds, so a signature that
                         // arrives after the literal can still find its hash.
                         if (state.Records.GetCount() <= 0)
                         {
                           for (int i = 0; i < 7; i++)
                           {
-                            state.Buffer.AppendByte(OpenPgpConstants.SymmetricAlgorithmIds[i]);
-                            System.Security.Cryptography.HashAlgorithm hash = PgpHelper.CreateHashAlgorithm(OpenPgpConstants.SymmetricAlgorithmIds[i]);
+                            state.Buffer.AppendByte(OpenPgpConstants.HashAlgorithmIds[i]);
+                            System.Security.Cryptography.HashAlgorithm hash = PgpHelper.CreateHashAlgorithm(OpenPgpConstants.HashAlgorithmIds[i]);
                             state.Records.Add(hash);
                           }
                         }
@@ -1791,9 +1791,9 @@ namespace Ibe200.Database
           throw new EngineException(130, "The required decryption key was not specified.");
         }
 
-        // The algorithm must be one of the eight ids in HashAlgorithmIds. Otherwise error 125 is
+        // The algorithm must be one of the eight ids in SymmetricAlgorithmIds. Otherwise error 125 is
         // raised before any decryption.
-        if (!PgpHelper.ContainsByte(OpenPgpConstants.HashAlgorithmIds, 8, algorithm))
+        if (!PgpHelper.ContainsByte(OpenPgpConstants.SymmetricAlgorithmIds, 8, algorithm))
         {
           TextBuffer error = new TextBuffer();
           error.SetString("Unsupported symmetric algorithm: ");
@@ -1833,7 +1833,7 @@ namespace Ibe200.Database
       /// <summary>
       /// Verifies a clear-signed block while streaming the text to the output. Hash names come from
       /// the comma-separated hash header, so "SHA256, SHA1" gives two hashes. With no header, all
-      /// seven ids from SymmetricAlgorithmIds are used. hashIds and hashes stay parallel, which
+      /// seven ids from HashAlgorithmIds are used. hashIds and hashes stay parallel, which
       /// VerifyWithMatchingHash depends on.
       /// </summary>
       private void VerifyClearSignedStream(ArmoredStream armor)
@@ -1870,8 +1870,8 @@ namespace Ibe200.Database
         {
           for (int i = 0; i < 7; i++)
           {
-            hashIds.AppendByte(OpenPgpConstants.SymmetricAlgorithmIds[i]);
-            HashAlgorithm item = PgpHelper.CreateHashAlgorithm(OpenPgpConstants.SymmetricAlgorithmIds[i]);
+            hashIds.AppendByte(OpenPgpConstants.HashAlgorithmIds[i]);
+            HashAlgorithm item = PgpHelper.CreateHashAlgorithm(OpenPgpConstants.HashAlgorithmIds[i]);
             hashes.Add(item);
           }
         }
@@ -2590,7 +2590,7 @@ namespace Ibe200.Database
           throw new EngineException(130, "The required decryption key was not specified.");
         }
 
-        if (!PgpHelper.ContainsByte(OpenPgpConstants.HashAlgorithmIds, 8, algorithm))
+        if (!PgpHelper.ContainsByte(OpenPgpConstants.SymmetricAlgorithmIds, 8, algorithm))
         {
           TextBuffer error = new TextBuffer();
           error.SetString("Unsupported symmetric algorithm: ");
@@ -2716,7 +2716,7 @@ namespace Ibe200.Database
           message.Append(GetSigningAlgorithmName());
           LogInfo(message.GetString());
           byte hashId = PgpHelper.GetHashAlgorithmId(GetSigningAlgorithmName());
-          if (!PgpHelper.ContainsByte(OpenPgpConstants.SymmetricAlgorithmIds, 7, hashId))
+          if (!PgpHelper.ContainsByte(OpenPgpConstants.HashAlgorithmIds, 7, hashId))
           {
             TextBuffer error = new TextBuffer();
             error.SetString("Unsupported signing algorithm: ");
@@ -2835,7 +2835,7 @@ namespace Ibe200.Database
         byte algorithm = PgpHelper.GetSymmetricAlgorithmId(GetEncryptionAlgorithmName());
         if (algorithm != 0)
         {
-          if (!PgpHelper.ContainsByte(OpenPgpConstants.HashAlgorithmIds, 8, algorithm))
+          if (!PgpHelper.ContainsByte(OpenPgpConstants.SymmetricAlgorithmIds, 8, algorithm))
           {
             TextBuffer error = new TextBuffer();
             error.SetString("Unsupported symmetric algorithm: ");
@@ -2871,7 +2871,7 @@ namespace Ibe200.Database
       private void ClearSignStream()
       {
         byte hashId = PgpHelper.GetHashAlgorithmId(GetSigningAlgorithmName());
-        if (!PgpHelper.ContainsByte(OpenPgpConstants.SymmetricAlgorithmIds, 7, hashId))
+        if (!PgpHelper.ContainsByte(OpenPgpConstants.HashAlgorithmIds, 7, hashId))
         {
           TextBuffer error = new TextBuffer();
           error.SetString("Unsupported signing algorithm: ");
@@ -3188,7 +3188,7 @@ namespace Ibe200.Database
       private void CreateDetachedSignature(ObjectList output)
       {
         byte hashId = PgpHelper.GetHashAlgorithmId(GetSigningAlgorithmName());
-        if (!PgpHelper.ContainsByte(OpenPgpConstants.SymmetricAlgorithmIds, 7, hashId))
+        if (!PgpHelper.ContainsByte(OpenPgpConstants.HashAlgorithmIds, 7, hashId))
         {
           TextBuffer error = new TextBuffer();
           error.SetString("Unsupported signing algorithm: ");
@@ -3339,7 +3339,7 @@ namespace Ibe200.Database
       private void SignLiteralPacket(LiteralDataPacket2 literal, ObjectList output)
       {
         byte hashId = PgpHelper.GetHashAlgorithmId(GetSigningAlgorithmName());
-        if (!PgpHelper.ContainsByte(OpenPgpConstants.SymmetricAlgorithmIds, 7, hashId))
+        if (!PgpHelper.ContainsByte(OpenPgpConstants.HashAlgorithmIds, 7, hashId))
         {
           TextBuffer error = new TextBuffer();
           error.SetString("Unsupported signing algorithm: ");
@@ -3405,7 +3405,7 @@ namespace Ibe200.Database
         byte algorithm = PgpHelper.GetSymmetricAlgorithmId(GetEncryptionAlgorithmName());
         if (algorithm != 0)
         {
-          if (!PgpHelper.ContainsByte(OpenPgpConstants.HashAlgorithmIds, 8, algorithm))
+          if (!PgpHelper.ContainsByte(OpenPgpConstants.SymmetricAlgorithmIds, 8, algorithm))
           {
             TextBuffer error = new TextBuffer();
             error.SetString("Unsupported symmetric algorithm: ");

@@ -616,14 +616,14 @@ namespace Ibe200.Database
 			{
 				// Each fallback length matches the number of entries this code reads from the
 				// constant table.
-				output._D1C(OpenPgpConstants.HashAlgorithmIds, 8);
+				output._D1C(OpenPgpConstants.SymmetricAlgorithmIds, 8);
 				return;
 			}
 
 			_MgE subpacket = (_MgE)FindSubpacket(11);
 			if (subpacket == null)
 			{
-				output._D1C(OpenPgpConstants.HashAlgorithmIds, 8);
+				output._D1C(OpenPgpConstants.SymmetricAlgorithmIds, 8);
 			}
 			else
 			{
@@ -635,14 +635,14 @@ namespace Ibe200.Database
 		{
 			if (GetVersion() == 3)
 			{
-				output._D1C(OpenPgpConstants.SymmetricAlgorithmIds, 7);
+				output._D1C(OpenPgpConstants.HashAlgorithmIds, 7);
 				return;
 			}
 
 			_Dnb subpacket = (_Dnb)FindSubpacket(21);
 			if (subpacket == null)
 			{
-				output._D1C(OpenPgpConstants.SymmetricAlgorithmIds, 7);
+				output._D1C(OpenPgpConstants.HashAlgorithmIds, 7);
 			}
 			else
 			{

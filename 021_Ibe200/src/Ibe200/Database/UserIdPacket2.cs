@@ -61,7 +61,7 @@ namespace Ibe200.Database
                 this._certification.WritePreferredSymmetricAlgorithms(buffer);
                 return;
             }
-            buffer.Append(OpenPgpConstants.HashAlgorithmIds, 8);
+            buffer.Append(OpenPgpConstants.SymmetricAlgorithmIds, 8);
         }
 
         public void WritePreferredSymmetric(TextBuffer buffer)
@@ -71,7 +71,7 @@ namespace Ibe200.Database
                 this._certification.WritePreferredHashAlgorithms(buffer);
                 return;
             }
-            buffer.Append(OpenPgpConstants.SymmetricAlgorithmIds, 7);
+            buffer.Append(OpenPgpConstants.HashAlgorithmIds, 7);
         }
 
         public void WritePreferredCompression(TextBuffer buffer)
@@ -189,7 +189,7 @@ namespace Ibe200.Database
                 this._certification.SetSignatureType(19);
                 this._certification.AddDefaultSubpackets(19);
                 this._certification.SetKeyFlags(15);
-                this._certification.SetHashAlgorithm(OpenPgpConstants.SymmetricAlgorithmIds[0]);
+                this._certification.SetHashAlgorithm(OpenPgpConstants.HashAlgorithmIds[0]);
                 this._status = 2;
             }
             this._certification.SetKeyExpirationTime(expirationSeconds);
