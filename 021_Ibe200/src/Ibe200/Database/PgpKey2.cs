@@ -221,12 +221,12 @@ namespace Ibe200.Database
 
 		public void WritePrimaryPreferences(TextBuffer output)
 		{
-			((UserIdPacket2)_userIds._ikd(0)).WritePreferredHashes(output);
+			((UserIdPacket2)_userIds._ikd(0)).WritePreferredSymmetric(output);
 		}
 
 		public void WritePrimaryFeatures(TextBuffer output)
 		{
-			((UserIdPacket2)_userIds._ikd(0)).WritePreferredSymmetric(output);
+			((UserIdPacket2)_userIds._ikd(0)).WritePreferredHashes(output);
 		}
 
 		public void WritePrimaryTrust(TextBuffer output)

@@ -54,7 +54,7 @@ namespace Ibe200.Database
             return this._certification.GetKeyExpirationTime();
         }
 
-        public void WritePreferredHashes(TextBuffer buffer)
+        public void WritePreferredSymmetric(TextBuffer buffer)
         {
             if (!PacketCodec.IsEmptyPacket(this._certification))
             {
@@ -64,7 +64,7 @@ namespace Ibe200.Database
             buffer.Append(OpenPgpConstants.SymmetricAlgorithmIds, 8);
         }
 
-        public void WritePreferredSymmetric(TextBuffer buffer)
+        public void WritePreferredHashes(TextBuffer buffer)
         {
             if (!PacketCodec.IsEmptyPacket(this._certification))
             {
