@@ -437,17 +437,17 @@ namespace Ibe200.Database {
 
 		public void WriteSignaturePackets(TextBuffer buffer)
 		{
-			GetKey(preferSecret: true).WritePrimaryPreferences(buffer);
+			GetKey(preferSecret: true).WritePrimaryPreferredSymmetric(buffer);
 		}
 
 		public void WriteSubkeyPackets(TextBuffer buffer)
 		{
-			GetKey(preferSecret: true).WritePrimaryFeatures(buffer);
+			GetKey(preferSecret: true).WritePrimaryPreferredHashes(buffer);
 		}
 
 		public void WriteUserIdPackets(TextBuffer buffer)
 		{
-			GetKey(preferSecret: true).WritePrimaryTrust(buffer);
+			GetKey(preferSecret: true).WritePrimaryPreferredCompression(buffer);
 		}
 
 		public bool HasEncryptionSubkey()

@@ -219,17 +219,17 @@ namespace Ibe200.Database
 			output._gwd(_primaryUserIdText._Aac(), _primaryUserIdText._MYd());
 		}
 
-		public void WritePrimaryPreferences(TextBuffer output)
+		public void WritePrimaryPreferredSymmetric(TextBuffer output)
 		{
 			((UserIdPacket2)_userIds._ikd(0)).WritePreferredSymmetric(output);
 		}
 
-		public void WritePrimaryFeatures(TextBuffer output)
+		public void WritePrimaryPreferredHashes(TextBuffer output)
 		{
 			((UserIdPacket2)_userIds._ikd(0)).WritePreferredHashes(output);
 		}
 
-		public void WritePrimaryTrust(TextBuffer output)
+		public void WritePrimaryPreferredCompression(TextBuffer output)
 		{
 			((UserIdPacket2)_userIds._ikd(0)).WritePreferredCompression(output);
 		}
