@@ -398,19 +398,19 @@ namespace Ibe200.Database
 			else if (option.IsName("KeyPreferredSymmetricAlgorithms") && option.IsGet())
 			{
 				var symmetric = new TextBuffer();
-				GetCurrentKey().WriteSignaturePackets(symmetric);
+				GetCurrentKey().WritePreferredSymmetric(symmetric);
 				return PgpHelper.FormatAlgorithmList(OpListSignatures,symmetric.GetBytes());
 			}
 			else if (option.IsName("KeyPreferredHashAlgorithms") && option.IsGet())
 			{
 				var hash = new TextBuffer();
-				GetCurrentKey().WriteSubkeyPackets(hash);
+				GetCurrentKey().WritePreferredHashes(hash);
 				return PgpHelper.FormatAlgorithmList(21,hash.GetBytes());
 			}
 			else if (option.IsName("KeyPreferredCompressionAlgorithms") && option.IsGet())
 			{
 				var compression = new TextBuffer();
-				GetCurrentKey().WriteUserIdPackets(compression);
+				GetCurrentKey().WritePreferredCompression(compression);
 				return PgpHelper.FormatAlgorithmList(22,compression.GetBytes());
 			}
 			else if (option.IsName("LogLevel"))

@@ -435,17 +435,17 @@ namespace Ibe200.Database {
 			}
 		}
 
-		public void WriteSignaturePackets(TextBuffer buffer)
+		public void WritePreferredSymmetric(TextBuffer buffer)
 		{
 			GetKey(preferSecret: true).WritePrimaryPreferredSymmetric(buffer);
 		}
 
-		public void WriteSubkeyPackets(TextBuffer buffer)
+		public void WritePreferredHashes(TextBuffer buffer)
 		{
 			GetKey(preferSecret: true).WritePrimaryPreferredHashes(buffer);
 		}
 
-		public void WriteUserIdPackets(TextBuffer buffer)
+		public void WritePreferredCompression(TextBuffer buffer)
 		{
 			GetKey(preferSecret: true).WritePrimaryPreferredCompression(buffer);
 		}

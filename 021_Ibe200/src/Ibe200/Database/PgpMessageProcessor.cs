@@ -1280,7 +1280,7 @@ namespace Ibe200.Database
                 if (_autoSelectHash)
                 {
                   message.Clear();
-                  key.WriteSubkeyPackets(message);
+                  key.WritePreferredHashes(message);
                   hashId = ((byte)message.CharAt(0));
                 }
 
@@ -1289,7 +1289,7 @@ namespace Ibe200.Database
                 if (!encrypt && _autoSelectCompression)
                 {
                   message.Clear();
-                  key.WriteUserIdPackets(message);
+                  key.WritePreferredCompression(message);
                   compressionId = ((byte)message.CharAt(0));
                 }
 
@@ -1332,14 +1332,14 @@ namespace Ibe200.Database
               if (_autoSelectEncryption)
               {
                 message.Clear();
-                key.WriteSignaturePackets(message);
+                key.WritePreferredSymmetric(message);
                 symmetricId = ((byte)message.CharAt(0));
               }
 
               if (_autoSelectCompression)
               {
                 message.Clear();
-                key.WriteUserIdPackets(message);
+                key.WritePreferredCompression(message);
                 compressionId = ((byte)message.CharAt(0));
               }
 
