@@ -229,7 +229,7 @@ namespace Ibe200.Database {
 			{
 				return 0;
 			}
-			return GetKey(preferSecret: true).GetVersion();
+			return GetKey(preferSecret: true).GetKeyBits();
 		}
 
 		public int GetValidityDays()

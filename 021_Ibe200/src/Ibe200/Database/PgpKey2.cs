@@ -171,7 +171,7 @@ namespace Ibe200.Database
 			return PgpHelper.GetPublicKeyAlgorithmName(_primaryKey.GetAlgorithm());
 		}
 
-		public int GetVersion()
+		public int GetKeyBits()
 		{
 			return _primaryKey.GetKeyBits();
 		}
