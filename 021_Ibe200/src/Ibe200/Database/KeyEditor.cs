@@ -1104,7 +1104,7 @@ namespace Ibe200.Database
 			byte hashId = PgpHelper.GetHashAlgorithmId(signatureHashAlgorithm.GetString());
 			if (autoSelectHash)
 			{
-				byte selected = PgpHelper.SelectHashAlgorithm(currentKey.GetAlgorithm(), currentKey.GetValidityDays(), hashId);
+				byte selected = PgpHelper.SelectHashAlgorithm(currentKey.GetAlgorithm(), currentKey.GetKeySize(), hashId);
 				if (selected != hashId)
 				{
 					hashId = selected;

@@ -232,7 +232,7 @@ namespace Ibe200.Database {
 			return GetKey(preferSecret: true).GetKeyBits();
 		}
 
-		public int GetValidityDays()
+		public int GetKeySize()
 		{
 			if (IsEmpty())
 			{

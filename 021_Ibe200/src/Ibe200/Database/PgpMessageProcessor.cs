@@ -1302,7 +1302,7 @@ namespace Ibe200.Database
                     hashId = PgpHelper.GetHashAlgorithmId(GetHashAlgorithmName());
                   }
 
-                  hashId = PgpHelper.SelectHashAlgorithm(key.GetAlgorithm(), key.GetValidityDays(), hashId);
+                  hashId = PgpHelper.SelectHashAlgorithm(key.GetAlgorithm(), key.GetKeySize(), hashId);
                 }
               }
             }
