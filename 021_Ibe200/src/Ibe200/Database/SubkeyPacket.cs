@@ -119,7 +119,7 @@ namespace Ibe200.Database
             return PgpHelper.GetCurveName(this._publicKey.GetCurveId());
         }
 
-        public int GetKeyVersion()
+        public int GetAlgorithm()
         {
             return this._publicKey.GetAlgorithm();
         }
