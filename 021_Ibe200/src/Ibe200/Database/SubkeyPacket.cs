@@ -114,7 +114,7 @@ namespace Ibe200.Database
             return this._fingerprintBuffer.GetText();
         }
 
-        public string GetKeyFingerprint()
+        public string GetCurveName()
         {
             return PgpHelper.GetCurveName(this._publicKey.GetCurveId());
         }
