@@ -973,7 +973,7 @@ namespace Ibe200.Database
 					{
 						if (flag2 && subkey.IsExpired())
 						{
-							message._zMb("The subkey %s is expired.", new object[] { subkey.GetEncodedPublicKey() });
+							message._zMb("The subkey %s is expired.", new object[] { subkey.GetKeyId() });
 						}
 						else
 						{
@@ -1190,7 +1190,7 @@ namespace Ibe200.Database
 			{
 				SubkeyPacket subkey = (SubkeyPacket)_subkeys._ikd(i);
 				fingerprint._ogD(subkey.GetEncodedSubkey());
-				shortKeyId._ogD(subkey.GetEncodedPublicKey());
+				shortKeyId._ogD(subkey.GetKeyId());
 				if (fingerprint._wN(keyId) || shortKeyId._wN(keyId))
 				{
 					return i + 1;

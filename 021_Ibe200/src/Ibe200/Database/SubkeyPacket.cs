@@ -91,7 +91,7 @@ namespace Ibe200.Database
             this._bindingSignature.SignKey(secretKey, passphrase, this.GetPublicKey());
         }
 
-        public string GetEncodedPublicKey()
+        public string GetKeyId()
         {
             this._keyIdBuffer.Clear();
             TextBuffer keyId = new TextBuffer();
