@@ -661,7 +661,7 @@ namespace Ibe200.Database {
 				PgpHelper.AppendKeyFlags(subkey.GetBindingSignatureType(), flagsText);
 				PgpHelper.AppendFormattedTime(num, "dd-MMM-yyyy HH:mm:ss", creationText);
 				PgpHelper.AppendExpirationTime(subkey.GetKeyExpirationSeconds(), num, expirationText);
-				_monitor.OnKeyInfo(subkey.GetKeyId(), subkey.GetEncodedSubkey(), PgpHelper.GetPublicKeyAlgorithmName(subkey.GetAlgorithm()), subkey.GetKeyLength(), subkey.GetCurveName(), subkey.GetBindingSignatureType(), flagsText._Aac(), creationText._Aac(), expirationText._Aac(), subkey.HasRevocationSignature());
+				_monitor.OnKeyInfo(subkey.GetKeyId(), subkey.GetFingerprint(), PgpHelper.GetPublicKeyAlgorithmName(subkey.GetAlgorithm()), subkey.GetKeyLength(), subkey.GetCurveName(), subkey.GetBindingSignatureType(), flagsText._Aac(), creationText._Aac(), expirationText._Aac(), subkey.HasRevocationSignature());
 			}
 		}
 

@@ -1189,7 +1189,7 @@ namespace Ibe200.Database
 			for (int i = 0; i < _subkeys._zNE(); i++)
 			{
 				SubkeyPacket subkey = (SubkeyPacket)_subkeys._ikd(i);
-				fingerprint._ogD(subkey.GetEncodedSubkey());
+				fingerprint._ogD(subkey.GetFingerprint());
 				shortKeyId._ogD(subkey.GetKeyId());
 				if (fingerprint._wN(keyId) || shortKeyId._wN(keyId))
 				{

@@ -105,7 +105,7 @@ namespace Ibe200.Database
             this._publicKey.ComputeFingerprint(buffer);
         }
 
-        public string GetEncodedSubkey()
+        public string GetFingerprint()
         {
             this._fingerprintBuffer.Clear();
             TextBuffer fingerprint = new TextBuffer();
