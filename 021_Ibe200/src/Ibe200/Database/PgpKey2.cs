@@ -1070,7 +1070,7 @@ namespace Ibe200.Database
 				backSignature.SetPublicKeyAlgorithm(subkeySecret.GetAlgorithm());
 				backSignature.SetHashAlgorithm(hashAlgorithm);
 				fingerprint._nyB();
-				subkey.WritePublicKey(fingerprint);
+				subkey.WriteFingerprint(fingerprint);
 				backSignature.SetIssuerFingerprint(fingerprint._J3E(), fingerprint._MYd());
 				backSignature.SignCertification(subkeySecret, primarySecretKey, passphrase, subkeySecret);
 				signature.SetEmbeddedSignature(backSignature.GetEncoded(), backSignature.GetEncodedLength());

@@ -100,7 +100,7 @@ namespace Ibe200.Database
             return this._keyIdBuffer.GetText();
         }
 
-        public void WritePublicKey(TextBuffer buffer)
+        public void WriteFingerprint(TextBuffer buffer)
         {
             this._publicKey.ComputeFingerprint(buffer);
         }
