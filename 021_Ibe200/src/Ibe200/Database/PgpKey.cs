@@ -658,10 +658,10 @@ namespace Ibe200.Database {
 				creationText._nyB();
 				expirationText._nyB();
 				flagsText._nyB();
-				PgpHelper.AppendKeyFlags(subkey.GetBindingSignatureType(), flagsText);
+				PgpHelper.AppendKeyFlags(subkey.GetKeyFlags(), flagsText);
 				PgpHelper.AppendFormattedTime(num, "dd-MMM-yyyy HH:mm:ss", creationText);
 				PgpHelper.AppendExpirationTime(subkey.GetKeyExpirationSeconds(), num, expirationText);
-				_monitor.OnKeyInfo(subkey.GetKeyId(), subkey.GetFingerprint(), PgpHelper.GetPublicKeyAlgorithmName(subkey.GetAlgorithm()), subkey.GetKeyLength(), subkey.GetCurveName(), subkey.GetBindingSignatureType(), flagsText._Aac(), creationText._Aac(), expirationText._Aac(), subkey.HasRevocationSignature());
+				_monitor.OnKeyInfo(subkey.GetKeyId(), subkey.GetFingerprint(), PgpHelper.GetPublicKeyAlgorithmName(subkey.GetAlgorithm()), subkey.GetKeyLength(), subkey.GetCurveName(), subkey.GetKeyFlags(), flagsText._Aac(), creationText._Aac(), expirationText._Aac(), subkey.HasRevocationSignature());
 			}
 		}
 

@@ -54,7 +54,7 @@ namespace Ibe200.Database
             return this._bindingSignature.HasKeyFlags();
         }
 
-        public int GetBindingSignatureType()
+        public int GetKeyFlags()
         {
             return this._bindingSignature.GetKeyFlags();
         }
