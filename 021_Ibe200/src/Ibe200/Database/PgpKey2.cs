@@ -969,7 +969,7 @@ namespace Ibe200.Database
 				for (int i = 0; i < _subkeys._zNE(); i++)
 				{
 					SubkeyPacket subkey = (SubkeyPacket)_subkeys._ikd(i);
-					if (!subkey.HasRevocationSignature() && PgpHelper.IsKeyUsageCompatible(subkey.GetAlgorithm(), subkey.HasBindingSignature() ? subkey.GetKeyFlags() : (-1), forEncryption, forSigning))
+					if (!subkey.HasRevocationSignature() && PgpHelper.IsKeyUsageCompatible(subkey.GetAlgorithm(), subkey.HasKeyFlags() ? subkey.GetKeyFlags() : (-1), forEncryption, forSigning))
 					{
 						if (flag2 && subkey.IsExpired())
 						{
@@ -1011,7 +1011,7 @@ namespace Ibe200.Database
 			else if (num > 0)
 			{
 				SubkeyPacket subkey2 = (SubkeyPacket)_subkeys._ikd(num - 1);
-				if (!subkey2.HasRevocationSignature() && PgpHelper.IsKeyUsageCompatible(subkey2.GetAlgorithm(), subkey2.HasBindingSignature() ? subkey2.GetKeyFlags() : (-1), forEncryption, forSigning))
+				if (!subkey2.HasRevocationSignature() && PgpHelper.IsKeyUsageCompatible(subkey2.GetAlgorithm(), subkey2.HasKeyFlags() ? subkey2.GetKeyFlags() : (-1), forEncryption, forSigning))
 				{
 					return subkey2.GetPublicKey();
 				}

@@ -49,7 +49,7 @@ namespace Ibe200.Database
             this._bindingSignature.FillBody(signature.GetEncoded(), signature.GetEncodedLength());
         }
 
-        public bool HasBindingSignature()
+        public bool HasKeyFlags()
         {
             return this._bindingSignature.HasKeyFlags();
         }
