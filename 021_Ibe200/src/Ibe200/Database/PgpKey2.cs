@@ -196,7 +196,7 @@ namespace Ibe200.Database
 		/// </summary>
 		public int ComputeKeyFlags(bool includeSubkeys)
 		{
-			int num = ((UserIdPacket2)_userIds._ikd(0)).GetSignatureType();
+			int num = ((UserIdPacket2)_userIds._ikd(0)).GetKeyFlags();
 			if (includeSubkeys)
 			{
 				for (int i = 0; i < _subkeys._zNE(); i++)
@@ -942,7 +942,7 @@ namespace Ibe200.Database
 					AppendExpirationDetails(message);
 					throw new EngineException(128, message._Aac());
 				}
-				if (PgpHelper.IsKeyUsageCompatible(_primaryKey.GetAlgorithm(), (!primaryUserId.IsPrimary()) ? (-1) : primaryUserId.GetSignatureType(), forEncryption, forSigning))
+				if (PgpHelper.IsKeyUsageCompatible(_primaryKey.GetAlgorithm(), (!primaryUserId.IsPrimary()) ? (-1) : primaryUserId.GetKeyFlags(), forEncryption, forSigning))
 				{
 					if (flag)
 					{

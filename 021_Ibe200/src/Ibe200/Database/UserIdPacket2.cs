@@ -87,7 +87,7 @@ namespace Ibe200.Database
         /// <summary>
         /// Returns 0 rather than failing when no certification is held.
         /// </summary>
-        public int GetSignatureType()
+        public int GetKeyFlags()
         {
             if (PacketCodec.IsEmptyPacket(this._certification))
             {
