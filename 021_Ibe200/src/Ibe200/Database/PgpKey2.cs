@@ -942,7 +942,7 @@ namespace Ibe200.Database
 					AppendExpirationDetails(message);
 					throw new EngineException(128, message._Aac());
 				}
-				if (PgpHelper.IsKeyUsageCompatible(_primaryKey.GetAlgorithm(), (!primaryUserId.IsPrimary()) ? (-1) : primaryUserId.GetKeyFlags(), forEncryption, forSigning))
+				if (PgpHelper.IsKeyUsageCompatible(_primaryKey.GetAlgorithm(), (!primaryUserId.HasKeyFlags()) ? (-1) : primaryUserId.GetKeyFlags(), forEncryption, forSigning))
 				{
 					if (flag)
 					{

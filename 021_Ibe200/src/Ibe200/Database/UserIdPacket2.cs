@@ -105,7 +105,7 @@ namespace Ibe200.Database
             return this._certification.GetFeatures();
         }
 
-        public bool IsPrimary()
+        public bool HasKeyFlags()
         {
             return !PacketCodec.IsEmptyPacket(this._certification) && this._certification.HasKeyFlags();
         }
