@@ -210,7 +210,7 @@ namespace Ibe200.Database
 
 		public int GetPrimaryUserIdFlags()
 		{
-			return ((UserIdPacket2)_userIds._ikd(0)).GetKeyAlgorithm();
+			return ((UserIdPacket2)_userIds._ikd(0)).GetFeatures();
 		}
 
 		public void WritePrimaryUserIdName(TextBuffer output)

@@ -96,7 +96,7 @@ namespace Ibe200.Database
             return this._certification.GetKeyFlags();
         }
 
-        public int GetKeyAlgorithm()
+        public int GetFeatures()
         {
             if (PacketCodec.IsEmptyPacket(this._certification))
             {
