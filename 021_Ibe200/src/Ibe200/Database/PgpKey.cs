@@ -299,7 +299,7 @@ namespace Ibe200.Database {
 			{
 				return 0;
 			}
-			return GetKey(preferSecret: false).GetPrimaryUserIdFlags();
+			return GetKey(preferSecret: false).GetPrimaryUserIdFeatures();
 		}
 
 		public string GetExpirationInfo()

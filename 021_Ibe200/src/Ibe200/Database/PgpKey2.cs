@@ -208,7 +208,7 @@ namespace Ibe200.Database
 			return num;
 		}
 
-		public int GetPrimaryUserIdFlags()
+		public int GetPrimaryUserIdFeatures()
 		{
 			return ((UserIdPacket2)_userIds._ikd(0)).GetFeatures();
 		}
