@@ -293,7 +293,7 @@ namespace Ibe200.Database {
 			return GetKey(preferSecret: true).GetKeyFlags();
 		}
 
-		public int GetPublicSubkeyCount()
+		public int GetFeatures()
 		{
 			if (IsEmpty())
 			{

@@ -1343,10 +1343,10 @@ namespace Ibe200.Database
                 compressionId = ((byte)message.CharAt(0));
               }
 
-              // When old packet types are allowed, a recipient with no public subkeys switches
+              // When old packet types are allowed, a recipient whose key lists no features switches
               // this run to the non-integrity-protected data packet. The switch stays in effect
               // until ResetState sets the flag back to true.
-              if (_allowOldPacketType && key.GetPublicSubkeyCount() == 0)
+              if (_allowOldPacketType && key.GetFeatures() == 0)
               {
                 _useIntegrityProtection = false;
               }
