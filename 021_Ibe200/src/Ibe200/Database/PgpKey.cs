@@ -450,7 +450,7 @@ namespace Ibe200.Database {
 			GetKey(preferSecret: true).WritePrimaryPreferredCompression(buffer);
 		}
 
-		public bool HasEncryptionSubkey()
+		public bool HasRevocationCert()
 		{
 			return GetKey(preferSecret: false).HasRevocationCert();
 		}
