@@ -469,7 +469,7 @@ namespace Ibe200.Database
 			}
 			else if (option.IsName("Revoker") && option.IsGet())
 			{
-				return GetCurrentKey().GetPublicInfo();
+				return GetCurrentKey().GetRevokers();
 			}
 			else if (option.IsName("RevocationCode"))
 			{

@@ -455,14 +455,14 @@ namespace Ibe200.Database {
 			return GetKey(preferSecret: false).HasRevocationCert();
 		}
 
-		public string GetPublicInfo()
+		public string GetRevokers()
 		{
 			TextBuffer buffer = new TextBuffer();
-			WritePublicInfo(buffer);
+			WriteRevokers(buffer);
 			return buffer._Aac();
 		}
 
-		public void WritePublicInfo(TextBuffer buffer)
+		public void WriteRevokers(TextBuffer buffer)
 		{
 			if (!IsEmpty())
 			{
