@@ -477,7 +477,7 @@ namespace Ibe200.Database
 				// so a value that was set is not what a later get returns. RevocationReason
 				// behaves the same way.
 				if (option.IsGet())
-					return ""+GetCurrentKey().GetPublicKeyBits();
+					return ""+GetCurrentKey().GetRevocationCode();
 				revocationCode = option.GetInt();
 			}
 			else if (option.IsName("RevocationReason"))

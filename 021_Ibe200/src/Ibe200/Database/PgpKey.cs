@@ -470,7 +470,7 @@ namespace Ibe200.Database {
 			}
 		}
 
-		public int GetPublicKeyBits()
+		public int GetRevocationCode()
 		{
 			if (IsEmpty())
 			{
