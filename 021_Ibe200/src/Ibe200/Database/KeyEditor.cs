@@ -483,7 +483,7 @@ namespace Ibe200.Database
 			else if (option.IsName("RevocationReason"))
 			{
 				if (option.IsGet())
-					return GetCurrentKey().GetPublicTrust();
+					return GetCurrentKey().GetRevocationReason();
 				revocationReason.SetText(option.GetValue());
 			}
 			else if (option.IsName("UseFipsCompliantAlgorithms"))

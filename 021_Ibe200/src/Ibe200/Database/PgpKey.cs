@@ -479,14 +479,14 @@ namespace Ibe200.Database {
 			return GetKey(preferSecret: false).GetRevocationReason();
 		}
 
-		public string GetPublicTrust()
+		public string GetRevocationReason()
 		{
 			TextBuffer buffer = new TextBuffer();
-			WritePublicTrust(buffer);
+			WriteRevocationReason(buffer);
 			return buffer._Aac();
 		}
 
-		public void WritePublicTrust(TextBuffer buffer)
+		public void WriteRevocationReason(TextBuffer buffer)
 		{
 			if (!IsEmpty())
 			{
