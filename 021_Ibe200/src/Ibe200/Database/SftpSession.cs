@@ -84,8 +84,8 @@ internal class SftpSession : SftpSubsystemBase {
   private string timeZoneName = "";
   private StreamHelper downloadStream;
   private StreamHelper uploadStream;
-  private long totalSpace;
   private long availableSpace;
+  private long totalSpace;
   private ICertificateStore cachedAttributes;
   private ICertificateStore currentAttributes;
   private byte[] directoryHandle;
@@ -320,11 +320,11 @@ internal class SftpSession : SftpSubsystemBase {
   }
 
   public long GetTotalSpace() {
-    return totalSpace;
+    return availableSpace;
   }
 
   public long GetAvailableSpace() {
-    return availableSpace;
+    return totalSpace;
   }
 
   public int GetParallelRequests() {
@@ -1846,13 +1846,13 @@ internal class SftpSession : SftpSubsystemBase {
             statvfsResponse.ReadInt64();
             statvfsResponse.ReadInt64();
             statvfsResponse.ReadInt64();
-            this.totalSpace = freeBlocks * blockSize;
-            this.availableSpace = totalBlocks * blockSize;
+            this.availableSpace = freeBlocks * blockSize;
+            this.totalSpace = totalBlocks * blockSize;
             request.NextRequestId = StateFailed;
             goto case StateFailed;
           }
           catch(EngineException statvfsError) {
-            this.availableSpace = this.totalSpace = 0L;
+            this.totalSpace = this.availableSpace = 0L;
             callbacks.OnProtocolError(statvfsError.GetHashCode(), statvfsError.GetMessage());
             request.LastError = statvfsError;
           }
@@ -1892,12 +1892,12 @@ internal class SftpSession : SftpSubsystemBase {
             bytesAvailableToUser = spaceResponse.ReadInt64();
             unusedBytesAvailableToUser = spaceResponse.ReadInt64();
             spaceResponse.ReadInt32();
-            this.totalSpace = unusedBytesOnDevice > 0L ? unusedBytesOnDevice : unusedBytesAvailableToUser;
-            this.availableSpace = bytesOnDevice > 0L ? bytesOnDevice : bytesAvailableToUser;
+            this.availableSpace = unusedBytesOnDevice > 0L ? unusedBytesOnDevice : unusedBytesAvailableToUser;
+            this.totalSpace = bytesOnDevice > 0L ? bytesOnDevice : bytesAvailableToUser;
             request.LastError = null;
           }
           catch(EngineException spaceError) {
-            this.availableSpace = this.totalSpace = 0L;
+            this.totalSpace = this.availableSpace = 0L;
             request.LastError = spaceError;
           }
           request.RemoveFirstId();
