@@ -319,11 +319,11 @@ internal class SftpSession : SftpSubsystemBase {
     return maxDownloadBytes;
   }
 
-  public long GetTotalSpace() {
+  public long GetAvailableSpace() {
     return availableSpace;
   }
 
-  public long GetAvailableSpace() {
+  public long GetTotalSpace() {
     return totalSpace;
   }
 

@@ -858,8 +858,8 @@ namespace Ibe200.Database
               if (useChannel)
               {
                 sftpSession.GetFileSystemInfo(false);
-                freeSpace = sftpSession.GetTotalSpace();
-                totalSpace = sftpSession.GetAvailableSpace();
+                freeSpace = sftpSession.GetAvailableSpace();
+                totalSpace = sftpSession.GetTotalSpace();
               }
               else
                 PerformAction(16);
