@@ -325,7 +325,7 @@ namespace Ibe200.Database
             }
             System.Collections.Generic.HashSet<string> visited = new System.Collections.Generic.HashSet<string>();
             PdfObject current = value;
-            while (current != null && current.GetObjectType() == 9)
+            while (current != null && current.GetObjectType() == PdfObject.Reference)
             {
                 if (!visited.Add(current.GetRefObjectNumber() + " " + current.GetRefGeneration()))
                 {
@@ -423,7 +423,7 @@ namespace Ibe200.Database
                         PdfObject candidate = (PdfObject)objects.ElementAt(objectIndex);
                         // Type 6 is a dictionary; the Type entry is matched without case, the Name
                         // entry exactly.
-                        if (candidate != null && candidate.GetObjectType() == 6)
+                        if (candidate != null && candidate.GetObjectType() == PdfObject.Dictionary)
                         {
                             PdfObject type = candidate.GetEntry("Type");
                             if (type != null && StringUtil.EqualsIgnoreCase(type.GetTextValue(), "Font"))
@@ -461,14 +461,14 @@ namespace Ibe200.Database
             }
             // Only a stream (object type 7), direct or reached through a reference, is accepted as
             // metadata.
-            PdfObject resolved = metadata.GetObjectType() == 9 ? ResolveReference(metadata, log) : metadata;
-            if (resolved == null || resolved.GetObjectType() != 7)
+            PdfObject resolved = metadata.GetObjectType() == PdfObject.Reference ? ResolveReference(metadata, log) : metadata;
+            if (resolved == null || resolved.GetObjectType() != PdfObject.Stream)
             {
                 throw new EngineException(3004, "The Metadata Stream is null or type is not stream.");
             }
             // A direct stream is registered as a new indirect object, so the catalog always points
             // to metadata through a reference.
-            _root.SetEntry("Metadata", metadata.GetObjectType() == 9 ? metadata : (metadata.IsIndirect() ? PdfObject.CreateReference(metadata.GetObjectNumber(), metadata.GetGenerationNumber()) : AddIndirectObject(metadata)));
+            _root.SetEntry("Metadata", metadata.GetObjectType() == PdfObject.Reference ? metadata : (metadata.IsIndirect() ? PdfObject.CreateReference(metadata.GetObjectNumber(), metadata.GetGenerationNumber()) : AddIndirectObject(metadata)));
         }
 
         public PdfObject GetNames(IMessageSink log)
@@ -691,7 +691,7 @@ namespace Ibe200.Database
                         // different accessors.
                         if (skippedTrailer != null && skippedTrailer.GetObjectType() == trailer.GetObjectType())
                         {
-                            if (trailer.GetObjectType() == 6)
+                            if (trailer.GetObjectType() == PdfObject.Dictionary)
                             {
                                 if (!trailer.HasEntry("ID"))
                                 {
@@ -739,7 +739,7 @@ namespace Ibe200.Database
                             linearizedState = 1;
                             // A skipped first-page trailer without Prev makes GetEntry or
                             // GetStreamEntry return nothing and this line fail.
-                            pendingXrefOffset = (trailer.GetObjectType() == 6) ? trailer.GetEntry("Prev").GetLong() : trailer.GetStreamEntry("Prev").GetLong();
+                            pendingXrefOffset = (trailer.GetObjectType() == PdfObject.Dictionary) ? trailer.GetEntry("Prev").GetLong() : trailer.GetStreamEntry("Prev").GetLong();
                             skippedTrailer = trailer;
                             log.LogTrace("Skip objects to PDF.  But keep free list and trailer.");
                         }
@@ -768,7 +768,7 @@ namespace Ibe200.Database
                         {
                             linearizedState = 3;
                         }
-                        else if (indirectObject.GetObjectType() == 6 && indirectObject.HasEntry("Linearized"))
+                        else if (indirectObject.GetObjectType() == PdfObject.Dictionary && indirectObject.HasEntry("Linearized"))
                         {
                             linearizedState = 2;
                             log.LogDebug("Find Linearization parameter dictionary.");
@@ -1282,7 +1282,7 @@ namespace Ibe200.Database
                 int offsetWidth = 2;
                 int generationWidth = 1;
                 PdfObject widths = xrefStream.GetStreamEntry("W");
-                if (widths != null && widths.GetObjectType() == 5 && widths.GetItemCount() >= 3)
+                if (widths != null && widths.GetObjectType() == PdfObject.Array && widths.GetItemCount() >= 3)
                 {
                     try
                     {
@@ -1305,7 +1305,7 @@ namespace Ibe200.Database
                 PdfObject index = xrefStream.GetStreamEntry("Index");
                 // An Index with an odd number of items is dropped. Without Index, numbering starts
                 // at 0 and runs on without gaps.
-                if (index != null && (index.GetObjectType() != 5 || index.GetItemCount() % 2 != 0))
+                if (index != null && (index.GetObjectType() != PdfObject.Array || index.GetItemCount() % 2 != 0))
                 {
                     index = null;
                     log.LogInfo("Skip incorrect Index array of Stream xref.");
@@ -1421,7 +1421,7 @@ namespace Ibe200.Database
         {
             if (trailer != null)
             {
-                if (trailer.GetObjectType() == 6)
+                if (trailer.GetObjectType() == PdfObject.Dictionary)
                 {
                     if (!trailer.HasEntry("XRefStm"))
                     {
@@ -1431,7 +1431,7 @@ namespace Ibe200.Database
                 }
                 // A stream without a Type entry would make GetStreamEntry return nothing here, so
                 // only streams that declare Type are safe to pass.
-                if (trailer.GetObjectType() == 7 && StringUtil.EqualsIgnoreCase(trailer.GetStreamEntry("Type").GetTextValue(), "XRef"))
+                if (trailer.GetObjectType() == PdfObject.Stream && StringUtil.EqualsIgnoreCase(trailer.GetStreamEntry("Type").GetTextValue(), "XRef"))
                 {
                     return 2;
                 }
@@ -1515,7 +1515,7 @@ namespace Ibe200.Database
                     if (objects.ElementAt(objectIndex) != null)
                     {
                         PdfObject stream = (PdfObject)objects.ElementAt(objectIndex);
-                        if (stream.GetObjectType() == 7 && stream.HasStreamEntry("Length"))
+                        if (stream.GetObjectType() == PdfObject.Stream && stream.HasStreamEntry("Length"))
                         {
                             long length = document.ResolveReference(stream.GetStreamEntry("Length"), log).GetLong();
                             stream.TruncateData(length);
