@@ -10,12 +10,12 @@ internal class Asn1Time : Asn1Element {
     internal string TimeText = "";
 
     public Asn1Time() {
-      Tag = 23;
+      Tag = UtcTimeTag;
       SetConstructed(false);
     }
 
     public Asn1Time(string text) {
-      Tag = 23;
+      Tag = UtcTimeTag;
       TimeText = text;
       SetConstructed(false);
     }
@@ -28,7 +28,7 @@ internal class Asn1Time : Asn1Element {
       TimeText = CreateTimestamp();
       int length = TimeText.Length;
       if (length == 13) {
-        Tag = 23;
+        Tag = UtcTimeTag;
       } else {
         // 15 length.
         Tag = 24;
@@ -59,7 +59,7 @@ internal class Asn1Time : Asn1Element {
     /// </summary>
     public string GetFullYearTime() {
       string result = "";
-      if (Tag == 23 &&
+      if (Tag == UtcTimeTag &&
           TimeText.Length == 13) {
         if (Int32.Parse(StringUtil.Mid(TimeText, 0, 2)) < 50) {
           result = "20" + TimeText;
