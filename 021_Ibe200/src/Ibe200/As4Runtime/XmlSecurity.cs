@@ -567,7 +567,7 @@ namespace Ibe200.Database
 
 		private IAsymmetricBlockCipher Cipher(bool forEncryption, RSA key)
 		{
-			IAsymmetricBlockCipher cipher = useOaep ? (IAsymmetricBlockCipher)new OaepEncoding(new RsaEngine(), Digest(oaepHash), Digest(mgfHash), null) : new Pkcs1Encoding(new RsaEngine());
+			IAsymmetricBlockCipher cipher = useOaep ? new OaepEncoding(new RsaEngine(), Digest(oaepHash), Digest(mgfHash), null) : new Pkcs1Encoding(new RsaEngine());
 			AsymmetricKeyParameter parameter = forEncryption ? DotNetUtilities.GetRsaPublicKey(key.ExportParameters(false)) : DotNetUtilities.GetRsaKeyPair(key.ExportParameters(true)).Private;
 			cipher.Init(forEncryption, parameter);
 			return cipher;

@@ -889,7 +889,7 @@ namespace Ibe200.Database {
     }
     else if (option.Is("LogLevel")) {
       if (option.IsQuery()) {
-        return string.Concat((object)logLevel) ?? "";
+        return string.Concat(logLevel) ?? "";
       }
       SetLogLevel(option.GetInt());
     }
@@ -919,7 +919,7 @@ namespace Ibe200.Database {
     }
     else if (option.Is("MessageType")) {
       if (option.IsQuery()) {
-        return string.Concat((object)messageFlags) ?? "";
+        return string.Concat(messageFlags) ?? "";
       }
     }
     else if (option.Is("AttachXMLFiles")) {
@@ -936,7 +936,7 @@ namespace Ibe200.Database {
     }
     else if (option.Is("FromIdCount")) {
       if (option.IsQuery()) {
-        return string.Concat((object)GetFromParty().GetPartyIdCount()) ?? "";
+        return string.Concat(GetFromParty().GetPartyIdCount()) ?? "";
       }
       GetFromParty().RemovePartyId(option.GetInt());
     }
@@ -956,7 +956,7 @@ namespace Ibe200.Database {
     }
     else if (option.Is("ToIdCount")) {
       if (option.IsQuery()) {
-        return string.Concat((object)GetToParty().GetPartyIdCount()) ?? "";
+        return string.Concat(GetToParty().GetPartyIdCount()) ?? "";
       }
       GetToParty().RemovePartyId(option.GetInt());
     }
@@ -1006,13 +1006,13 @@ namespace Ibe200.Database {
     }
     else if (option.Is("SigningSecurityTokenFormat")) {
       if (option.IsQuery()) {
-        return string.Concat((object)GetSigningTokenFormat()) ?? "";
+        return string.Concat(GetSigningTokenFormat()) ?? "";
       }
       SetSigningTokenFormat(option.GetInt());
     }
     else if (option.Is("EncryptionSecurityTokenFormat")) {
       if (option.IsQuery()) {
-        return string.Concat((object)GetEncryptionTokenFormat()) ?? "";
+        return string.Concat(GetEncryptionTokenFormat()) ?? "";
       }
       SetEncryptionTokenFormat(option.GetInt());
     }
@@ -1082,7 +1082,7 @@ namespace Ibe200.Database {
     }
     else if (option.Is("WsseHeaderPayloadNodesCount")) {
       if (option.IsQuery()) {
-        return string.Concat((object)GetWsseHeaderPayloadNodesCount()) ?? "";
+        return string.Concat(GetWsseHeaderPayloadNodesCount()) ?? "";
       }
       SetWsseHeaderPayloadNodesCount(option.GetInt());
     }
@@ -1131,7 +1131,7 @@ namespace Ibe200.Database {
     }
     else if (option.Is("ContentTransferEncoding")) {
       if (option.IsQuery()) {
-        return string.Concat((object)GetContentTransferEncoding()) ?? "";
+        return string.Concat(GetContentTransferEncoding()) ?? "";
       }
       SetContentTransferEncoding(option.GetInt());
     }
@@ -1144,12 +1144,12 @@ namespace Ibe200.Database {
       // certificate.
       if (certificate.StartsWith("+", StringComparison.Ordinal))
       {
-        signerCaCertificates.Add((object)StringUtil.Substring(certificate, 1));
+        signerCaCertificates.Add(StringUtil.Substring(certificate, 1));
       }
       else
       {
         signerCaCertificates.Clear();
-        signerCaCertificates.Add((object)certificate);
+        signerCaCertificates.Add(certificate);
       }
     }
     else if (option.Is("VerifySignerCertChain")) {
@@ -1160,7 +1160,7 @@ namespace Ibe200.Database {
     }
     else if (option.Is("TTL")) {
       if (option.IsQuery()) {
-        return string.Concat((object)timestampTtl) ?? "";
+        return string.Concat(timestampTtl) ?? "";
       }
       timestampTtl = option.GetInt();
     }
@@ -1172,7 +1172,7 @@ namespace Ibe200.Database {
     }
     else if (option.Is("DebugSymmetricKey"))
     {
-      debugOptions.Add((object)("DebugSymmetricKey=" + option.GetValue()));
+      debugOptions.Add("DebugSymmetricKey=" + option.GetValue());
     }
     else if (option.Is("EnableSendingSoap")) {
       if (option.IsQuery()) {
@@ -1990,7 +1990,7 @@ namespace Ibe200.Database {
           if (property.IsNamed("Property")) {
             LogMessage(2, "Found Property element.");
             NamedProperty namedProperty = new NamedProperty(GetAttributeValue(property, "name", true), property.GetText(), GetAttributeValue(property, "type", false));
-            MessageProperties.Add((object)namedProperty);
+            MessageProperties.Add(namedProperty);
             LogMessage(2, "\tName: " + namedProperty.GetName() + ", Value: " + namedProperty.GetValue() + ", @type: " + namedProperty.GetPrefix());
           }
         }
@@ -2004,7 +2004,7 @@ namespace Ibe200.Database {
             MimeAttachment2 part = new MimeAttachment2();
             string href = GetAttributeValue(partInfo, "href", false);
             part.SetContentId(href);
-            PartInfos.Add((object)part);
+            PartInfos.Add(part);
             bool hasMimeType = false;
             bool hasFileName = false;
             XmlNode partProperties = GetChildElement(partInfo, "PartProperties", false);
@@ -2226,7 +2226,7 @@ namespace Ibe200.Database {
     ErrorInfo error = new ErrorInfo(errorCode, severity, description, shortDescription);
     error.SetDetail(refToMessageInError);
     error.SetCategory(category);
-    Errors.Add((object)error);
+    Errors.Add(error);
   }
 
   private void WriteError(SoapXmlWriter writer, ErrorInfo error) {
@@ -2421,13 +2421,13 @@ namespace Ibe200.Database {
         // off. The part is marked pending and later streamed through the compressor.
         if (GetCompressionMode() == TransportSmtp) {
           if (!MimeAttachment.IsXmlType(part.GetMediaType()) || compressXmlPayloads) {
-            properties.Add((object)new NamedProperty("CompressionType", "application/gzip"));
+            properties.Add(new NamedProperty("CompressionType", "application/gzip"));
             part.SetPending(true);
             part.SetContentBase("application/gzip");
           }
         }
         if (!StringUtil.IsNullOrEmpty(part.GetMediaType())) {
-          properties.Add((object)new NamedProperty("MimeType", part.GetMediaType()));
+          properties.Add(new NamedProperty("MimeType", part.GetMediaType()));
         }
         if (part.GetSegmentCount() > 0) {
           properties.AddAll(part.GetSegments());
@@ -2569,7 +2569,7 @@ namespace Ibe200.Database {
             attachment.SetContentBuffer(compressed);
             attachment.SetContentType(part.GetContentBase());
           }
-          builder.GetParts().Add((object)attachment);
+          builder.GetParts().Add(attachment);
         }
       }
     }
@@ -2782,7 +2782,7 @@ namespace Ibe200.Database {
         if (!StringUtil.IsNullOrEmpty(errorRef)) {
           error.SetDetail(errorRef);
         }
-        Errors.Add((object)error);
+        Errors.Add(error);
         error.SetEnabled(false);
         LogMessage(2, "\t@errorCode: " + error.GetErrorCode() + ", @severity: " + SeverityName(error.GetSeverity()) + ", Description: " + error.GetDescription10());
       }

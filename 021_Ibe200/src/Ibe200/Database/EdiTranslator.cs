@@ -677,8 +677,8 @@ namespace Ibe200.Database
 			string[] target = new string[1];
 			if (this.TrySplitRenamingRule(rule, source, target))
 			{
-				this.renamingSources.Add((object)source[0]);
-				this.renamingTargets.Add((object)target[0]);
+				this.renamingSources.Add(source[0]);
+				this.renamingTargets.Add(target[0]);
 			}
 		}
 
@@ -1936,7 +1936,7 @@ namespace Ibe200.Database
 				string name = EdiDocumentBuilder.GetErrorCode((DocumentNode)schemas.Get(i));
 				string typeName = name + "-Type";
 				sb.Append(indent + "    <xs:element name=\"" + name + "\" type=\"" + typeName + "\"/>\r\n");
-				typeNames.Add((object)typeName);
+				typeNames.Add(typeName);
 			}
 			if (schemas.Size() > 1)
 			{
@@ -2129,14 +2129,14 @@ namespace Ibe200.Database
 				// unbounded choice.
 				if (elementName[0] == null || elementName[0].Length <= 0)
 				{
-					seen.Add((object)i);
+					seen.Add(i);
 				}
 				else
 				{
 					if (seen.IndexOf(elementName[0]) < 0)
 					{
-						elements.Append((object)element);
-						seen.Add((object)elementName[0]);
+						elements.Append(element);
+						seen.Add(elementName[0]);
 					}
 				}
 			}
@@ -2144,7 +2144,7 @@ namespace Ibe200.Database
 			{
 				sb.Append(indent + "      <xs:choice maxOccurs=\"unbounded\">\r\n");
 			}
-			sb.Append((object)elements);
+			sb.Append(elements);
 			if (seen.Count < segment.GetElementCount())
 			{
 				sb.Append(indent + "      </xs:choice>\r\n");
@@ -2190,7 +2190,7 @@ namespace Ibe200.Database
 			}));
 			// Each type name is defined once per schema, so the first element with a given name
 			// fixes its type.
-			if (this.declaredTypes.IndexOf((object)name) < 0)
+			if (this.declaredTypes.IndexOf(name) < 0)
 			{
 				string typeDefinition;
 				if (this.GetExpandQualifierValues() && element.HasEnumValues())
@@ -2201,7 +2201,7 @@ namespace Ibe200.Database
 				{
 					typeDefinition = "  <xs:complexType name=\"" + name + "\">\r\n    <xs:simpleContent>\r\n      <xs:extension base=\"" + this.GetRestrictionType(element) + "\">\r\n        <xs:attribute name=\"desc\" type=\"xs:string\"/>\r\n      </xs:extension>\r\n    </xs:simpleContent>\r\n  </xs:complexType>\r\n";
 				}
-				this.declaredTypes.Add((object)name);
+				this.declaredTypes.Add(name);
 				this.typeDefinitions.Append(typeDefinition);
 			}
 		}
@@ -2230,7 +2230,7 @@ namespace Ibe200.Database
 				this.FormatElementMaxOccurs(composite),
 				"\" />\r\n"
 			}));
-			if (this.declaredTypes.IndexOf((object)name) < 0)
+			if (this.declaredTypes.IndexOf(name) < 0)
 			{
 				StringBuilder children = new StringBuilder();
 				System.Collections.ArrayList seen = new System.Collections.ArrayList();
@@ -2249,14 +2249,14 @@ namespace Ibe200.Database
 					}
 					if (childName[0] == null || childName[0].Length <= 0)
 					{
-						seen.Add((object)i);
+						seen.Add(i);
 					}
 					else
 					{
 						if (seen.IndexOf(childName[0]) < 0)
 						{
-							children.Append((object)child);
-							seen.Add((object)childName[0]);
+							children.Append(child);
+							seen.Add(childName[0]);
 						}
 					}
 				}
@@ -2284,7 +2284,7 @@ namespace Ibe200.Database
 				this.typeDefinitions.Append("desc");
 				this.typeDefinitions.Append("\" type=\"xs:string\"/>\r\n");
 				this.typeDefinitions.Append("  </xs:complexType>\r\n");
-				this.declaredTypes.Add((object)name);
+				this.declaredTypes.Add(name);
 			}
 		}
 
@@ -2303,7 +2303,7 @@ namespace Ibe200.Database
 						return restriction.GetTypeName();
 					}
 				}
-				this.restrictions.Add((object)restriction);
+				this.restrictions.Add(restriction);
 				return restriction.GetTypeName();
 			}
 			return "xs:string";
@@ -2764,7 +2764,7 @@ namespace Ibe200.Database
 		{
 			this.RaiseStartLoop(name);
 			this.BeginLoopOutput(name);
-			this.loopStack.Add((object)name);
+			this.loopStack.Add(name);
 		}
 
 		public void NotifyLoopEnded()

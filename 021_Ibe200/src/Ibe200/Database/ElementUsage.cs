@@ -37,7 +37,7 @@ namespace Ibe200.Database
 		/// </summary>
 		public void SetLeadingCode(char value)
 		{
-			leadingCode = (int) value;
+			leadingCode = value;
 		}
 		
 		public char GetQualifier()

@@ -104,7 +104,7 @@ namespace Ibe200.Database
          }
          catch (System.IO.IOException ex)
          {
-            throw new EngineException((System.Exception) ex);
+            throw new EngineException(ex);
          }
 	   }
 
@@ -124,8 +124,8 @@ namespace Ibe200.Database
 			   for (int i = 0; i < bundle.PrivateKeys.GetChildCount(); i++)
 			   {
 				   PrivateKeyInfo keyInfo = (PrivateKeyInfo) bundle.PrivateKeys.GetChild(i);
-				   byte[] contextValue = (byte[]) keyInfo.ContextPrivateKeyValue.Content;
-				   System.String rawValueHex = StringUtil.ToHexString((byte[]) keyInfo.RawPrivateKeyValue.RawValue.Content).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+				   byte[] contextValue = keyInfo.ContextPrivateKeyValue.Content;
+				   System.String rawValueHex = StringUtil.ToHexString(keyInfo.RawPrivateKeyValue.RawValue.Content).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 				   ObjectList rdnList = keyInfo.RawPrivateKeyValue.RawName.ParsedName.Children;
 				   System.String distinguishedName = "";
 				   for (int j = 0; j < rdnList.Size(); j++)
@@ -139,15 +139,15 @@ namespace Ibe200.Database
 						   // ASN.1 tag 30 is BMPString, which is UTF-16 big-endian.
 						   if (attribute.AttributeValues.Tag == 30) // BMPString
 						   {
-							   attributeValue = StringUtil.GetString((byte[]) attribute.AttributeValues.Content, "UTF-16BE");
+							   attributeValue = StringUtil.GetString(attribute.AttributeValues.Content, "UTF-16BE");
 						   }
 						   else if (attribute.AttributeValues.Tag == 12) // UTF8String
 						   {
-							   attributeValue = StringUtil.GetString((byte[]) attribute.AttributeValues.Content);
+							   attributeValue = StringUtil.GetString(attribute.AttributeValues.Content);
 						   }
 						   else
 						   {
-							   attributeValue = StringUtil.GetString((byte[]) attribute.AttributeValues.Content);
+							   attributeValue = StringUtil.GetString(attribute.AttributeValues.Content);
 						   }
 						   if (HashtableHelper.Get(attributeNames, attributeName) != null)
 						   {

@@ -5,7 +5,7 @@ namespace Ibe200.Database {
 
 		protected internal override ContentTypeParser CreateContext()
 		{
-			return new MessageContent(false, (RequestContextBase)this);
+			return new MessageContent(false, this);
 		}
 	}
 	internal class HttpRequestReader {

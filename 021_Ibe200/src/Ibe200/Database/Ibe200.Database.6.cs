@@ -869,7 +869,7 @@ internal class Delimiters : CloneableBase {
     public void EscapeInto (string text, StringBuilder output) {
         if (text == null) return;
         for (int length = text.Length, i = 0; i < length; i++) {
-            char c = (char)text[i];
+            char c = text[i];
             if (IsAnyDelimiter (c)) {
                 // Characters before the offending delimiter are already in output when error 1099
                 // is thrown.

@@ -86,7 +86,7 @@ namespace Ibe200.Database
 									}
 									chunkPosition = 0;
 									// Bytes of the chunk beyond the prefetched part are read from the inner stream.
-									chunk = new byte[(int) Math.Min(chunkLength, (long) PrefetchSize)];
+									chunk = new byte[(int) Math.Min(chunkLength, PrefetchSize)];
 									int bytes = inner.Read(chunk);
 									if (bytes <= 0)
 									{

@@ -223,7 +223,7 @@ namespace Ibe200.Database
 	}
 	else if( StringUtil.EqualsIgnoreCase(localName, "Value") )
 	{
-		_codes.Add((object) GetAttribute("Code")); // This is the qualifier code
+		_codes.Add(GetAttribute("Code")); // This is the qualifier code
 	}
 		
     }
@@ -319,7 +319,7 @@ namespace Ibe200.Database
 
     public void AddRootNode(SchemaNode node)
     {
-        _rootNodes.Add((object) node);
+        _rootNodes.Add(node);
     }
 
     public SchemaNode GetRootNode(int index)
@@ -487,7 +487,7 @@ namespace Ibe200.Database
 
 	private void PushGroup(SchemaNode group)
 	{
-		 _groupStack.Add( (object) group);
+		 _groupStack.Add(group);
     }
 
     private SchemaNode PeekGroup()
@@ -822,7 +822,7 @@ namespace Ibe200.Database
 		    _children = new Core.ObjectList();
 	    }
 	
-	    _children.Add((object) child);
+	    _children.Add(child);
 	
     }
     
@@ -1144,7 +1144,7 @@ namespace Ibe200.Database
 
 	public void PushState(int state)
 	{
-		 _states.Add( (object) state);
+		 _states.Add(state);
 	    }
 	
 	 public void PopState() 
@@ -1551,7 +1551,7 @@ namespace Ibe200.Database
     public static XmlNode CreateNode(string name, Core.ObjectList attributes, string text)
     {
 		
-	return new XmlNode((XmlNode) null, "", name, "", name, attributes, new Core.ObjectList(), 0, 0){Text = text};
+	return new XmlNode(null, "", name, "", name, attributes, new Core.ObjectList(), 0, 0){Text = text};
 		
     }
 
@@ -1645,7 +1645,7 @@ namespace Ibe200.Database
 		{
 			_children = new Core.ObjectList();
 		}
-		_children.Add((object) child);
+		_children.Add(child);
 		// Adding a child clears the node's own text, so a node holds either text or children.
 		_text="";
 	}

@@ -43,7 +43,7 @@ internal class MdnMessage : CloneableBase
   if (header != null) {
   // Content-Length is rewritten to the decompressed size; for example, a 300-byte gzip body that
   // expands to 1200 bytes gets the value 1200.
-  header.SetValue(string.Concat((object)body.Length)??"");
+  header.SetValue(string.Concat(body.Length)??"");
   }
   headers = HeaderEncoder2.BuildHeaders(headerList);
   }

@@ -148,12 +148,12 @@ internal class MllpClient : ConnectionBase
   nakCharText = item.GetValue();
   } else if (item.Is("ReceiveTimeout")) {
   if (item.IsQuery()) {
-  return string.Concat((object)receiveTimeout)??"";
+  return string.Concat(receiveTimeout)??"";
   }
   receiveTimeout = item.GetIntValue();
   } else if (item.Is("LogLevel")) {
   if (item.IsQuery()) {
-  return string.Concat((object)logLevel)??"";
+  return string.Concat(logLevel)??"";
   }
   logLevel = item.GetIntValue();
   } else {

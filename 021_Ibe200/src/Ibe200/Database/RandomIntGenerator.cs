@@ -20,7 +20,7 @@ namespace Ibe200.Database
 		{
 			byte[] bytes = new byte[8192 / 2048];
 			FillBytes(bytes);
-			return (int)((((bytes[0] << 24 | bytes[1] << 16 | bytes[2] << 8 | bytes[3]) & 268435455) & 2147483647) % bound);
+			return (((bytes[0] << 24 | bytes[1] << 16 | bytes[2] << 8 | bytes[3]) & 268435455) & 2147483647) % bound;
 		}
 	}
 }

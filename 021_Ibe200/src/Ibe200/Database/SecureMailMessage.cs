@@ -1104,7 +1104,7 @@ namespace Ibe200.Database
 		public void VerifyDetachedSignature(byte[] content, byte[] signature)
 		{
 			try {
-				MimeSignatureVerifier verifier = new MimeSignatureVerifier((IBasicEvents) null, (IBlockWriter) null, GetVerificationCertificates(), "");
+				MimeSignatureVerifier verifier = new MimeSignatureVerifier(null, null, GetVerificationCertificates(), "");
 				verifier.SetRequireRsaPss(RequirePss);
 				SignatureRequest result = verifier.VerifyDetached(content, signature);
 				VerifiedCertificates.AddAll(verifier.GetAdditionalCertificates());

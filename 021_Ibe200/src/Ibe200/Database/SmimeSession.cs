@@ -88,7 +88,7 @@ namespace Ibe200.Database
 				// Pads the list with nulls so that index 1 exists. A null certificate is ignored.
 				while (_signers.Size() < 2)
 				{
-					_signers.Add((object) null);
+					_signers.Add(null);
 				}
 				_signers.SetAt(certificate, 1);
 			}
@@ -100,7 +100,7 @@ namespace Ibe200.Database
 			{
 				if (_signers.Size() == 0)
 				{
-					_signers.Add((object) certificate);
+					_signers.Add(certificate);
 				}
 				else
 				{

@@ -2172,7 +2172,7 @@ namespace Ibe200.Database
 				return;
 			}
 			TextBuffer uri = new TextBuffer();
-			SignatureAlgorithmBase algorithm = new SignatureAlgorithmBase((object) null,new object());
+			SignatureAlgorithmBase algorithm = new SignatureAlgorithmBase(null,new object());
 			algorithm.GetDigestUri(digest, uri);
 			_referenceDigestUri = uri.GetValue();
 		}
@@ -2246,7 +2246,7 @@ namespace Ibe200.Database
 				}
 			}
 			TextBuffer uri = new TextBuffer();
-			SignatureAlgorithmBase signatureAlgorithm = new SignatureAlgorithmBase((object) null,new object());
+			SignatureAlgorithmBase signatureAlgorithm = new SignatureAlgorithmBase(null,new object());
 			signatureAlgorithm.GetSignatureMethodUri(algorithm, uri);
 			_signatureAlgorithmUri = uri.GetValue();
 		}

@@ -131,7 +131,7 @@ if  (remainingChildren.Size() != 0  )
 }
 public  static string ComputeHashHex( byte[] data,  string  algorithm)
 {
- HashAlgorithm  hash = ( HashAlgorithm)CipherFactory.CreateHash( algorithm )  ;
+ HashAlgorithm  hash = CipherFactory.CreateHash( algorithm )  ;
 hash.ComputeHash( data )  ;
  return  StringUtil.ToHexString( hash.Hash ) ;
 }
