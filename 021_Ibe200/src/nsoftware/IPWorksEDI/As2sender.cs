@@ -1366,7 +1366,7 @@ namespace nsoftware.IPWorksEDI {
 							e2._ErrorCode = error.GetCode();
 							e2._Description = error.GetDescription();
 						}
-						PostCompleted((object)this, e2);
+						PostCompleted(this, e2);
 					}
 				}
 			});
@@ -1404,7 +1404,7 @@ namespace nsoftware.IPWorksEDI {
 							e2._ErrorCode = error.GetCode();
 							e2._Description = error.GetDescription();
 						}
-						ReadAsyncReceiptCompleted((object)this, e2);
+						ReadAsyncReceiptCompleted(this, e2);
 					}
 				}
 			});
@@ -1451,7 +1451,7 @@ namespace nsoftware.IPWorksEDI {
 							e2._ErrorCode = error.GetCode();
 							e2._Description = error.GetDescription();
 						}
-						RestartCompleted((object)this, e2);
+						RestartCompleted(this, e2);
 					}
 				}
 			});
@@ -1489,7 +1489,7 @@ namespace nsoftware.IPWorksEDI {
 							e2._ErrorCode = error.GetCode();
 							e2._Description = error.GetDescription();
 						}
-						SendCEMRequestCompleted((object)this, e2);
+						SendCEMRequestCompleted(this, e2);
 					}
 				}
 			});
@@ -1527,7 +1527,7 @@ namespace nsoftware.IPWorksEDI {
 							e2._ErrorCode = error.GetCode();
 							e2._Description = error.GetDescription();
 						}
-						SendCEMResponseCompleted((object)this, e2);
+						SendCEMResponseCompleted(this, e2);
 					}
 				}
 			});
@@ -1565,7 +1565,7 @@ namespace nsoftware.IPWorksEDI {
 							e2._ErrorCode = error.GetCode();
 							e2._Description = error.GetDescription();
 						}
-						SetRequestHeaderCompleted((object)this, e2);
+						SetRequestHeaderCompleted(this, e2);
 					}
 				}
 			});
@@ -1603,7 +1603,7 @@ namespace nsoftware.IPWorksEDI {
 							e2._ErrorCode = error.GetCode();
 							e2._Description = error.GetDescription();
 						}
-						SetTPInfoCompleted((object)this, e2);
+						SetTPInfoCompleted(this, e2);
 					}
 				}
 			});
@@ -1641,7 +1641,7 @@ namespace nsoftware.IPWorksEDI {
 							e2._ErrorCode = error.GetCode();
 							e2._Description = error.GetDescription();
 						}
-						VerifyReceiptCompleted((object)this, e2);
+						VerifyReceiptCompleted(this, e2);
 					}
 				}
 			});

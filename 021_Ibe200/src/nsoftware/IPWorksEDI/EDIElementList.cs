@@ -27,7 +27,7 @@ namespace nsoftware.IPWorksEDI
         public void Add(EDIElement value)
         {
             if (readOnly) { throw new NotSupportedException("Operation prohibited: list is read-only."); }
-            m_List.Add((object)UnwrapHelper(value));
+            m_List.Add(UnwrapHelper(value));
         }
         public bool Contains(EDIElement value)
         {
@@ -41,7 +41,7 @@ namespace nsoftware.IPWorksEDI
         public void Insert(int index, EDIElement value)
         {
             if (readOnly) { throw new NotSupportedException("Operation prohibited: list is read-only."); }
-            m_List.Insert(index, (object)UnwrapHelper(value));
+            m_List.Insert(index, UnwrapHelper(value));
         }
         public bool Remove(EDIElement value)
         {
@@ -49,7 +49,7 @@ namespace nsoftware.IPWorksEDI
             // Contains runs before Remove because IList.Remove returns nothing; a value not
             // present gives false and leaves the list unchanged.
             bool removed = m_List.Contains(UnwrapHelper(value));
-            m_List.Remove((object)UnwrapHelper(value));
+            m_List.Remove(UnwrapHelper(value));
             return removed;
         }
         public void CopyTo(EDIElement[] array, int index)

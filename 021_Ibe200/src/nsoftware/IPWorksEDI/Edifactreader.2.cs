@@ -775,7 +775,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 		get {
 			try {
 				// Characters read so far, widened to long for the public API.
-				return (long) obj.GetCharactersRead();
+				return obj.GetCharactersRead();
 			}
 			catch(EngineException __ex) {
 				throw new IPWorksEDIEdifactreaderException(__ex);
@@ -827,7 +827,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 			try {
 				// Counts apply to the segment currently selected by XPath, not to the last segment
 				// raised in an event.
-				return (int) obj.GetSelectedNodeChildCount();
+				return obj.GetSelectedNodeChildCount();
 			}
 			catch(EngineException __ex) {
 				throw new IPWorksEDIEdifactreaderException(__ex);
@@ -920,7 +920,7 @@ EngineException cex = new EngineException(_ex, -1, "An unhandled error occurred 
 	public int XSegmentNumber {
 		get {
 			try {
-				return (int) obj.GetSelectedSegmentIndex();
+				return obj.GetSelectedSegmentIndex();
 			}
 			catch(EngineException __ex) {
 				throw new IPWorksEDIEdifactreaderException(__ex);

@@ -920,7 +920,7 @@ public class Edifacttranslator : System.ComponentModel.Component, IEdiTranslator
           DisplaySchemaInfoCompleted(this, ar);
         }
       }
-      return (string) null;
+      return null;
     });
   }
 
@@ -1010,7 +1010,7 @@ public class Edifacttranslator : System.ComponentModel.Component, IEdiTranslator
           GenerateAckCompleted(this, ar);
         }
       }
-      return (string) null;
+      return null;
     });
   }
 

@@ -27,7 +27,7 @@ namespace nsoftware.IPWorksEDI
         public void Add(ValidationErrorDetail value)
         {
             if (readOnly) { throw new NotSupportedException("Operation prohibited: list is read-only."); }
-            m_List.Add((object)UnwrapHelper(value));
+            m_List.Add(UnwrapHelper(value));
         }
         public bool Contains(ValidationErrorDetail value)
         {
@@ -41,7 +41,7 @@ namespace nsoftware.IPWorksEDI
         public void Insert(int index, ValidationErrorDetail value)
         {
             if (readOnly) { throw new NotSupportedException("Operation prohibited: list is read-only."); }
-            m_List.Insert(index, (object)UnwrapHelper(value));
+            m_List.Insert(index, UnwrapHelper(value));
         }
         public bool Remove(ValidationErrorDetail value)
         {
@@ -49,7 +49,7 @@ namespace nsoftware.IPWorksEDI
             // IList.Remove has no return value, so presence is tested first to report whether
             // anything was removed. Absent values yield false with no change to the list.
             bool removed = m_List.Contains(UnwrapHelper(value));
-            m_List.Remove((object)UnwrapHelper(value));
+            m_List.Remove(UnwrapHelper(value));
             return removed;
         }
         public void CopyTo(ValidationErrorDetail[] array, int index)

@@ -21,14 +21,14 @@ namespace nsoftware.IPWorksEDI {
 	/// Parameterless constructor for designers. No runtime key is given, so the license check is
 	/// deferred to the first licensed call.
 	/// </summary>
-	public Vdawriter() : this((string) "") {
+	public Vdawriter() : this("") {
 	}
 
 	/// <summary>
 	/// The context is only stored here. The rtk path is taken with an empty key, so the license
 	/// check is deferred.
 	/// </summary>
-	public Vdawriter(object context) : this((string) "") {
+	public Vdawriter(object context) : this("") {
 		uiContext = context;
 	}
 
@@ -359,7 +359,7 @@ namespace nsoftware.IPWorksEDI {
 		public byte[] OutputDataB {
 				get {
 					try {
-						return (byte[]) obj.GetOutputBytes();
+						return obj.GetOutputBytes();
 					}
 					catch(Ibe200.Database.EngineException ase) {
 						throw new IPWorksEDIVdawriterException(ase);
@@ -375,7 +375,7 @@ namespace nsoftware.IPWorksEDI {
 				// Changing the charset changes this string but not the bytes.
 				get {
 					try {
-						return (string)(Core.TextConverter.BytesToString((byte[])obj.GetOutputBytes(), obj.GetCharset()));
+						return Core.TextConverter.BytesToString(obj.GetOutputBytes(), obj.GetCharset());
 					}
 					catch(Ibe200.Database.EngineException ase) {
 						throw new IPWorksEDIVdawriterException(ase);
@@ -389,7 +389,7 @@ namespace nsoftware.IPWorksEDI {
 		public string OutputFile {
 				get {
 					try {
-						return (string) obj.GetFileName();
+						return obj.GetFileName();
 					}
 					catch(Ibe200.Database.EngineException ase) {
 						throw new IPWorksEDIVdawriterException(ase);
@@ -479,7 +479,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("CompileSchemaAsync");
+			asyncMethodName = "CompileSchemaAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -529,7 +529,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				return (string) obj.Config(configurationString);
+				return obj.Config(configurationString);
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -560,7 +560,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("CreateFunctionalGroupFooterAsync");
+			asyncMethodName = "CreateFunctionalGroupFooterAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -608,7 +608,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("CreateInterchangeFooterAsync");
+			asyncMethodName = "CreateInterchangeFooterAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -656,7 +656,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("CreateTransactionFooterAsync");
+			asyncMethodName = "CreateTransactionFooterAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -689,7 +689,7 @@ namespace nsoftware.IPWorksEDI {
 				rtk_pass = true;
 			}
 			try {
-				return (string) obj.GetPrintedSchemas();
+				return obj.GetPrintedSchemas();
 			}
 			catch(Ibe200.Database.EngineException ase) {
 				throw new IPWorksEDIVdawriterException(ase);
@@ -708,7 +708,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("DisplaySchemaInfoAsync");
+			asyncMethodName = "DisplaySchemaInfoAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -761,7 +761,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("EndElementAsync");
+			asyncMethodName = "EndElementAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -809,7 +809,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("EndSegmentAsync");
+			asyncMethodName = "EndSegmentAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -857,7 +857,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("FlushAsync");
+			asyncMethodName = "FlushAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -905,7 +905,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("LoadSchemaAsync");
+			asyncMethodName = "LoadSchemaAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -954,7 +954,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("LoadSchemaStreamAsync");
+			asyncMethodName = "LoadSchemaStreamAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -1004,7 +1004,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("RepeatElementAsync");
+			asyncMethodName = "RepeatElementAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -1069,7 +1069,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("SetOutputStreamAsync");
+			asyncMethodName = "SetOutputStreamAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -1117,7 +1117,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("SkipComponentAsync");
+			asyncMethodName = "SkipComponentAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -1165,7 +1165,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("SkipElementAsync");
+			asyncMethodName = "SkipElementAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -1213,7 +1213,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("StartElementAsync");
+			asyncMethodName = "StartElementAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -1258,7 +1258,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("StartFunctionalGroupHeaderAsync");
+			asyncMethodName = "StartFunctionalGroupHeaderAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -1306,7 +1306,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("StartInterchangeHeaderAsync");
+			asyncMethodName = "StartInterchangeHeaderAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -1354,7 +1354,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("StartSegmentAsync");
+			asyncMethodName = "StartSegmentAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -1402,7 +1402,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("StartTransactionHeaderAsync");
+			asyncMethodName = "StartTransactionHeaderAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -1450,7 +1450,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("WriteComponentStringAsync");
+			asyncMethodName = "WriteComponentStringAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -1498,7 +1498,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("WriteElementStringAsync");
+			asyncMethodName = "WriteElementStringAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;
@@ -1546,7 +1546,7 @@ namespace nsoftware.IPWorksEDI {
 			if (asyncMethodName.Length > 0) {
 				throw new InvalidOperationException("The previous call to '" + asyncMethodName + "' has not yet completed."); 
 			}
-			asyncMethodName = (string) ("WriteTransactionAsync");
+			asyncMethodName = "WriteTransactionAsync";
 
 			return System.Threading.Tasks.Task.Run(() => {
 				Ibe200.Database.EngineException exc = null;

@@ -49,9 +49,9 @@ namespace nsoftware.IPWorksEDI {
 			try {
 				syncObj = new object();
 				obj = new WriterCore(this, syncObj);
-				obj.SetFileWriteMode((int) 0);
+				obj.SetFileWriteMode(0);
 				obj.SetFileName("");
-				obj.SetPosition((int) 0);
+				obj.SetPosition(0);
 			}
 			catch (EngineException) {
 			}
@@ -147,8 +147,8 @@ namespace nsoftware.IPWorksEDI {
 				try {
 					this.OnError(this, e);
 				} catch (Exception ex) {
-					EngineException ex2 = new EngineException((Exception)ex, -1, "An unhandled error occurred in the Error event handler: " + ex.Message);
-					obj.SetEventError((EngineException) ex2);
+					EngineException ex2 = new EngineException(ex, -1, "An unhandled error occurred in the Error event handler: " + ex.Message);
+					obj.SetEventError(ex2);
 				}
 			}
 		}
@@ -165,13 +165,13 @@ namespace nsoftware.IPWorksEDI {
 			if (OnOutput != null) {
 				X12writerOutputEventArgs e = new X12writerOutputEventArgs();
 				e.Charset = obj.GetCharset();
-				e._OutputDataB = (byte[]) outputData;
+				e._OutputDataB = outputData;
 				try {
 					this.OnOutput(this, e);
 				} catch (Exception ex) {
-					EngineException ex2 = new EngineException((Exception)ex, -1, "An unhandled error occurred in the Output event handler: " + ex.Message);
+					EngineException ex2 = new EngineException(ex, -1, "An unhandled error occurred in the Output event handler: " + ex.Message);
 					this.ReportEventError(ex2);
-					obj.SetEventError((EngineException) ex2);
+					obj.SetEventError(ex2);
 				}
 			}
 		}
@@ -197,9 +197,9 @@ namespace nsoftware.IPWorksEDI {
 				try {
 					this.OnWarning(this, e);
 				} catch (Exception ex) {
-					EngineException ex2 = new EngineException((Exception)ex, -1, "An unhandled error occurred in the Warning event handler: " + ex.Message);
+					EngineException ex2 = new EngineException(ex, -1, "An unhandled error occurred in the Warning event handler: " + ex.Message);
 					this.ReportEventError(ex2);
-					obj.SetEventError((EngineException) ex2);
+					obj.SetEventError(ex2);
 				}
 			}
 		}

@@ -71,7 +71,7 @@ public Tradacomstranslator (string rtk) {
       // UseSchemaName. They set false, 0 and false, which match those properties' DefaultValue
       // attributes.
       obj.SetOverwriteFiles(false);
-      obj.SetPosition((int)0);
+      obj.SetPosition(0);
       obj.SetUseSchemaId(false);
    } catch (EngineException) {}
 

@@ -433,7 +433,7 @@ namespace nsoftware.SynoVel{
 				As4clientErrorEventArgs errorEventArgs = new As4clientErrorEventArgs();
 				errorEventArgs._ErrorCode = ce.GetCode();
 				errorEventArgs._Description = ce.GetDescription();
-				this.OnError((object) this, errorEventArgs);
+				this.OnError(this, errorEventArgs);
 			}
 		}
 
@@ -1381,7 +1381,7 @@ namespace nsoftware.SynoVel{
 							args._ErrorCode = ex_.GetCode();
 							args._Description = ex_.GetDescription();
 						}
-						this.ReceiveFilesCompleted((object) this, args);
+						this.ReceiveFilesCompleted(this, args);
 					}
 				}
 			});
@@ -1447,7 +1447,7 @@ namespace nsoftware.SynoVel{
 							args._ErrorCode = ex_.GetCode();
 							args._Description = ex_.GetDescription();
 						}
-						this.SendFilesCompleted((object) this, args);
+						this.SendFilesCompleted(this, args);
 					}
 				}
 			});
@@ -1497,7 +1497,7 @@ namespace nsoftware.SynoVel{
 							args._ErrorCode = ex_.GetCode();
 							args._Description = ex_.GetDescription();
 						}
-						this.SendReceiptCompleted((object) this, args);
+						this.SendReceiptCompleted(this, args);
 					}
 				}
 			});
