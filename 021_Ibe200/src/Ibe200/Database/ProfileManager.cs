@@ -1088,8 +1088,7 @@ namespace Ibe200.Database
         }
 
         public string GetProperty(string key) {
-            string value = (string) HashtableHelper.Get(_properties, key);
-            return value;
+            return (string) HashtableHelper.Get(_properties, key);
         }
 
         public void SetProperty(string key, string value) {

@@ -987,8 +987,7 @@ this.obj.ValidatePath("");
 			try{
 				// An engine failure for an unknown or invalid setting surfaces as
 				// IPWorksEDIHl7readerException.
-				String retval = obj.Config(configurationString);
-				return retval;
+				return obj.Config(configurationString);
 			}catch(EngineException __ex){
 			IPWorksEDIHl7readerException ex = new IPWorksEDIHl7readerException(__ex);
         throw ex;}
