@@ -384,7 +384,7 @@ namespace Ibe200.Database
         /// </summary>
         public void SetResponseType(int e)
         {
-            if (e < 0 || e >= 2)
+            if (e < 0 || e >= ResponseTypeLimit)
             {
                 throw new EngineException(3004, "Invalid response type value.");
             }
@@ -983,7 +983,7 @@ namespace Ibe200.Database
             // Detection order: a non-empty x-RN-Version header is tried first. If there is none, a
             // Content-Type containing "application/x-rosettanet-agent" (matched without regard to
             // case) means 1.1. If neither is present, the method throws.
-            if (expectedVersion == 0)
+            if (expectedVersion == VersionAuto)
             {
                 string version = headers.GetFirstValue("x-RN-Version");
                 if (version == null || version.Equals(""))
@@ -1029,13 +1029,13 @@ namespace Ibe200.Database
             {
                 // A configured ExpectedVersion skips header detection entirely. For example,
                 // ExpectedVersion 2 sets rnifVersion to 1 even if the header says V01.01.
-                if (expectedVersion == 1)
+                if (expectedVersion == Version11)
                 {
                     rnifVersion = 0;
                 }
                 else
                 {
-                    if (expectedVersion == 2)
+                    if (expectedVersion == Version20)
                     {
                         rnifVersion = 1;
                     }
@@ -1059,13 +1059,13 @@ namespace Ibe200.Database
                 // Matched exactly, so "SYNC" or "Async" throws error 3004.
                 if (type.Equals("sync"))
                 {
-                    responseType = 0;
+                    responseType = ResponseTypeSync;
                 }
                 else
                 {
                     if (type.Equals("async"))
                     {
-                        responseType = 1;
+                        responseType = ResponseTypeAsync;
                     }
                     else
                     {
