@@ -479,27 +479,27 @@ namespace Ibe200.Database
 
       public void DecryptMessage()
       {
-        Process(5);
+        Process(OperationDecrypt);
       }
 
       public void DecryptAndVerifyMessage()
       {
-        Process(7);
+        Process(OperationDecryptAndVerify);
       }
 
       public void EncryptMessage()
       {
-        Process(2);
+        Process(OperationEncrypt);
       }
 
       public void DecryptPackets()
       {
-        Process(8);
+        Process(OperationDecryptPackets);
       }
 
       public void Reset()
       {
-        Process(1);
+        Process(OperationReset);
       }
 
       public void SetInputStream(StreamHelper stream)
@@ -514,17 +514,17 @@ namespace Ibe200.Database
 
       public void SignMessage()
       {
-        Process(3);
+        Process(OperationSign);
       }
 
       public void EncryptAndSign()
       {
-        Process(4);
+        Process(OperationSignAndEncrypt);
       }
 
       public void VerifyMessage()
       {
-        Process(6);
+        Process(OperationVerify);
       }
 
       public string HandleSetting(ConfigItem item)
@@ -819,7 +819,7 @@ namespace Ibe200.Database
         // A non-zero _operation means another call is still in progress, for example a re-entrant
         // call made from an event handler. That call is rejected with code 129 instead of sharing
         // the streams.
-        if (_operation != 0)
+        if (_operation != OperationNone)
         {
           throw new EngineException(129, PgpHelper.GetErrorDescription(129));
         }
@@ -830,20 +830,20 @@ namespace Ibe200.Database
           _operation = operation;
           // Reset uses no streams. Opening them here would read input or create an output file for
           // nothing.
-          if (_operation != 0 && _operation != 1)
+          if (_operation != OperationNone && _operation != OperationReset)
           {
             PrepareStreams();
           }
 
           switch (_operation)
           {
-            case 0:
-            case 1:
+            case OperationNone:
+            case OperationReset:
               ResetState();
               break;
-            case 2:
-            case 3:
-            case 4:
+            case OperationEncrypt:
+            case OperationSign:
+            case OperationSignAndEncrypt:
               LogInfo("Starting PGP message encoding");
               AutoSelectAlgorithms();
               if (_useMemoryMode)
@@ -857,10 +857,10 @@ namespace Ibe200.Database
 
               LogInfo("Finished PGP message encoding");
               break;
-            case 5:
-            case 6:
-            case 7:
-            case 8:
+            case OperationDecrypt:
+            case OperationVerify:
+            case OperationDecryptAndVerify:
+            case OperationDecryptPackets:
               LogInfo("Starting PGP message decoding");
               if (_recursiveDecryptMode == 2)
               {
@@ -901,14 +901,14 @@ namespace Ibe200.Database
           // The streams are closed only for operations that opened them. This must run before
           // _operation is cleared, because CloseStreams checks _operation to decide whether to
           // extract PGPZip output.
-          if (_operation != 0 && _operation != 1)
+          if (_operation != OperationNone && _operation != OperationReset)
           {
             CloseStreams(error != null);
           }
 
           // Cleared in the finally block so that a failed run does not block every later call with
           // error 129.
-          _operation = 0;
+          _operation = OperationNone;
         }
 
         // Thrown after the finally block so that listeners see the error event and the streams are
@@ -925,7 +925,7 @@ namespace Ibe200.Database
       /// </summary>
       private void ResetState()
       {
-        _operation = 0;
+        _operation = OperationNone;
         _detachedSignature = false;
         _clearSigned = false;
         _hashAlgorithm.SetString("SHA256");
@@ -999,7 +999,7 @@ namespace Ibe200.Database
         // is chosen below.
         if (_pgpZipDir.Length() > 0)
         {
-          if (_operation == 2 || _operation == 3 || _operation == 4)
+          if (_operation == OperationEncrypt || _operation == OperationSign || _operation == OperationSignAndEncrypt)
           {
             if (_inputFile.Length() > 0 && !_overwrite && PgpHelper.IsDirectoryReference(_inputFile.GetString()))
             {
@@ -1197,7 +1197,7 @@ namespace Ibe200.Database
         // complete on disk before it is opened.
         if (_pgpZipDir.Length() > 0)
         {
-          if (_operation == 5 || _operation == 6 || _operation == 7)
+          if (_operation == OperationDecrypt || _operation == OperationVerify || _operation == OperationDecryptAndVerify)
           {
             _zipSink.ResetOutput();
             _zipSink.SetOverwrite(_overwrite);
@@ -1255,8 +1255,8 @@ namespace Ibe200.Database
         _selectedEncryptionAlgorithm.CopyFrom(_encryptionAlgorithm);
         TextBuffer message = new TextBuffer();
         byte compressionId = PgpHelper.GetCompressionAlgorithmId(GetConfiguredCompression());
-        bool sign = _operation == 3 || _operation == 4;
-        bool encrypt = _operation == 2 || _operation == 4;
+        bool sign = _operation == OperationSign || _operation == OperationSignAndEncrypt;
+        bool encrypt = _operation == OperationEncrypt || _operation == OperationSignAndEncrypt;
         // An encryption name with no known symmetric id turns encryption off for selection.
         // EncodeStream and EncodeInMemory apply the same rule.
         if (encrypt && PgpHelper.GetSymmetricAlgorithmId(GetConfiguredEncryption()) == 0)
@@ -1386,7 +1386,7 @@ namespace Ibe200.Database
         _headers.Clear();
         if (_detachedSignatureData != null && _detachedSignatureData.Length() > 0)
         {
-          if (_operation == 6 || _operation == 7)
+          if (_operation == OperationVerify || _operation == OperationDecryptAndVerify)
           {
             detached = true;
             LogInfo("Detached signature specified.");
@@ -1485,7 +1485,7 @@ namespace Ibe200.Database
         {
           CounterState state = new CounterState();
           LogInfo("Starting to read packets");
-          ReadPacketStream(armor, _operation == 8, _operation == 5 || _operation == 7, ((_operation == 6) || (_operation == 7)), state);
+          ReadPacketStream(armor, _operation == OperationDecryptPackets, _operation == OperationDecrypt || _operation == OperationDecryptAndVerify, ((_operation == OperationVerify) || (_operation == OperationDecryptAndVerify)), state);
           LogInfo("Finished reading packets");
         }
       }
@@ -2081,7 +2081,7 @@ namespace Ibe200.Database
         ObjectList packets;
         if (_detachedSignatureData != null && _detachedSignatureData.Length() > 0)
         {
-          if (_operation == 6 || _operation == 7)
+          if (_operation == OperationVerify || _operation == OperationDecryptAndVerify)
           {
             detached = true;
             LogInfo("Detached signature specified, starting to verify detached signature");
@@ -2175,7 +2175,7 @@ namespace Ibe200.Database
         PacketCodec.ReadAllPackets(packets, data.GetBytes(), data.Length());
         LogInfo("Starting to decode packets");
         LogPackets(packets);
-        ProcessPackets(packets, _operation == 8, _operation == 5 || _operation == 7, ((_operation == 6) || (_operation == 7)));
+        ProcessPackets(packets, _operation == OperationDecryptPackets, _operation == OperationDecrypt || _operation == OperationDecryptAndVerify, ((_operation == OperationVerify) || (_operation == OperationDecryptAndVerify)));
         LogInfo("Finished decoding packets");
       }
 
@@ -2642,7 +2642,7 @@ namespace Ibe200.Database
       /// </summary>
       private void EncodeStream()
       {
-        bool sign = _operation == 3 || _operation == 4;
+        bool sign = _operation == OperationSign || _operation == OperationSignAndEncrypt;
         if (sign && _clearSigned)
         {
           LogInfo("Clear signature selected, encryption and compression will be ignored");
@@ -2664,7 +2664,7 @@ namespace Ibe200.Database
         armor.SetBlockType(IsArmored() ? 0 : 99);
         armor.BeginWrite(_outputStream);
         bool compress = PgpHelper.GetCompressionAlgorithmId(GetCompressionName()) != 0;
-        bool encrypt = _operation == 2 || _operation == 4;
+        bool encrypt = _operation == OperationEncrypt || _operation == OperationSignAndEncrypt;
         if (encrypt && PgpHelper.GetSymmetricAlgorithmId(GetConfiguredEncryption()) == 0)
         {
           encrypt = false;
@@ -3034,7 +3034,7 @@ namespace Ibe200.Database
       /// </summary>
       private void EncodeInMemory()
       {
-        bool sign = _operation == 3 || _operation == 4;
+        bool sign = _operation == OperationSign || _operation == OperationSignAndEncrypt;
         if (sign && _clearSigned)
         {
           LogInfo("Clear signature selected, encryption and compression will be ignored");
@@ -3051,7 +3051,7 @@ namespace Ibe200.Database
         else
         {
           bool compress = PgpHelper.GetCompressionAlgorithmId(GetCompressionName()) != 0;
-          bool encrypt = _operation == 2 || _operation == 4;
+          bool encrypt = _operation == OperationEncrypt || _operation == OperationSignAndEncrypt;
           if (encrypt && PgpHelper.GetSymmetricAlgorithmId(GetConfiguredEncryption()) == 0)
           {
             encrypt = false;
@@ -3634,12 +3634,12 @@ namespace Ibe200.Database
       /// </summary>
       private void CheckRequirements(int operation)
       {
-        if ((operation == 5 || operation == 7) && _requireEncryption && !_decrypted)
+        if ((operation == OperationDecrypt || operation == OperationDecryptAndVerify) && _requireEncryption && !_decrypted)
         {
           throw new EngineException(143, "The message is not encrypted.");
         }
 
-        if ((operation == 6 || operation == 7) && _requireSignature && !_signatureVerified)
+        if ((operation == OperationVerify || operation == OperationDecryptAndVerify) && _requireSignature && !_signatureVerified)
         {
           throw new EngineException(142, "The message is not signed.");
         }
