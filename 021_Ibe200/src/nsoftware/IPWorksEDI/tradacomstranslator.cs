@@ -193,9 +193,9 @@ public string About {
           OnEndFunctionalGroup(this, e);
 
         }catch (Exception ex) {
-            EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the EndFunctionalGroup event handler: " + ex.Message);
-            ReportEventError(_cTb);
-            obj.SetEventError(_cTb);
+            EngineException handlerError = new EngineException(ex, -1, "An unhandled error occurred in the EndFunctionalGroup event handler: " + ex.Message);
+            ReportEventError(handlerError);
+            obj.SetEventError(handlerError);
         }
       }
     }
@@ -217,9 +217,9 @@ public string About {
           OnEndInterchange(this, e);
 
         }catch (Exception ex) {
-            EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the EndInterchange event handler: " + ex.Message);
-            ReportEventError(_cTb);
-            obj.SetEventError(_cTb);
+            EngineException handlerError = new EngineException(ex, -1, "An unhandled error occurred in the EndInterchange event handler: " + ex.Message);
+            ReportEventError(handlerError);
+            obj.SetEventError(handlerError);
         }
       }
     }
@@ -238,9 +238,9 @@ public string About {
           OnEndLoop(this, e);
 
         }catch (Exception ex) {
-            EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the EndLoop event handler: " + ex.Message);
-            ReportEventError(_cTb);
-            obj.SetEventError(_cTb);
+            EngineException handlerError = new EngineException(ex, -1, "An unhandled error occurred in the EndLoop event handler: " + ex.Message);
+            ReportEventError(handlerError);
+            obj.SetEventError(handlerError);
         }
       }
     }
@@ -263,9 +263,9 @@ public string About {
           OnEndTransaction(this, e);
 
         }catch (Exception ex) {
-            EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the EndTransaction event handler: " + ex.Message);
-            ReportEventError(_cTb);
-            obj.SetEventError(_cTb);
+            EngineException handlerError = new EngineException(ex, -1, "An unhandled error occurred in the EndTransaction event handler: " + ex.Message);
+            ReportEventError(handlerError);
+            obj.SetEventError(handlerError);
         }
       }
     }
@@ -286,9 +286,9 @@ public string About {
           OnError(this, e);
 
         }catch (Exception ex) {
-            EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the Error event handler: " + ex.Message);
+            EngineException handlerError = new EngineException(ex, -1, "An unhandled error occurred in the Error event handler: " + ex.Message);
             
-            obj.SetEventError(_cTb);
+            obj.SetEventError(handlerError);
         }
       }
     }
@@ -309,9 +309,9 @@ public string About {
           OnResolveSchema(this, e);
 
         }catch (Exception ex) {
-            EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the ResolveSchema event handler: " + ex.Message);
-            ReportEventError(_cTb);
-            obj.SetEventError(_cTb);
+            EngineException handlerError = new EngineException(ex, -1, "An unhandled error occurred in the ResolveSchema event handler: " + ex.Message);
+            ReportEventError(handlerError);
+            obj.SetEventError(handlerError);
         }
       }
     }
@@ -334,9 +334,9 @@ public string About {
           OnSegment(this, e);
 
         }catch (Exception ex) {
-            EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the Segment event handler: " + ex.Message);
-            ReportEventError(_cTb);
-            obj.SetEventError(_cTb);
+            EngineException handlerError = new EngineException(ex, -1, "An unhandled error occurred in the Segment event handler: " + ex.Message);
+            ReportEventError(handlerError);
+            obj.SetEventError(handlerError);
         }
       }
     }
@@ -358,9 +358,9 @@ public string About {
           OnStartFunctionalGroup(this, e);
 
         }catch (Exception ex) {
-            EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the StartFunctionalGroup event handler: " + ex.Message);
-            ReportEventError(_cTb);
-            obj.SetEventError(_cTb);
+            EngineException handlerError = new EngineException(ex, -1, "An unhandled error occurred in the StartFunctionalGroup event handler: " + ex.Message);
+            ReportEventError(handlerError);
+            obj.SetEventError(handlerError);
         }
       }
     }
@@ -382,9 +382,9 @@ public string About {
           OnStartInterchange(this, e);
 
         }catch (Exception ex) {
-            EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the StartInterchange event handler: " + ex.Message);
-            ReportEventError(_cTb);
-            obj.SetEventError(_cTb);
+            EngineException handlerError = new EngineException(ex, -1, "An unhandled error occurred in the StartInterchange event handler: " + ex.Message);
+            ReportEventError(handlerError);
+            obj.SetEventError(handlerError);
         }
       }
     }
@@ -404,9 +404,9 @@ public string About {
           OnStartLoop(this, e);
 
         }catch (Exception ex) {
-            EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the StartLoop event handler: " + ex.Message);
-            ReportEventError(_cTb);
-            obj.SetEventError(_cTb);
+            EngineException handlerError = new EngineException(ex, -1, "An unhandled error occurred in the StartLoop event handler: " + ex.Message);
+            ReportEventError(handlerError);
+            obj.SetEventError(handlerError);
         }
       }
     }
@@ -429,9 +429,9 @@ public string About {
           OnStartTransaction(this, e);
 
         }catch (Exception ex) {
-            EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the StartTransaction event handler: " + ex.Message);
-            ReportEventError(_cTb);
-            obj.SetEventError(_cTb);
+            EngineException handlerError = new EngineException(ex, -1, "An unhandled error occurred in the StartTransaction event handler: " + ex.Message);
+            ReportEventError(handlerError);
+            obj.SetEventError(handlerError);
         }
       }
     }
@@ -458,9 +458,9 @@ public string About {
           OnWarning(this, e);
 
         }catch (Exception ex) {
-            EngineException _cTb = new EngineException(ex, -1, "An unhandled error occurred in the Warning event handler: " + ex.Message);
-            ReportEventError(_cTb);
-            obj.SetEventError(_cTb);
+            EngineException handlerError = new EngineException(ex, -1, "An unhandled error occurred in the Warning event handler: " + ex.Message);
+            ReportEventError(handlerError);
+            obj.SetEventError(handlerError);
         }
       }
     }
