@@ -160,9 +160,9 @@ namespace nsoftware.IPWorksEDI {
 					this.OnEndFunctionalGroup(this, e);
 				}
 				catch (Exception _ex) {
-					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the EndFunctionalGroup event handler: " + _ex.Message);
-					ReportEventError(_ece);
-					obj.SetEventError(_ece);
+					EngineException handlerError = new EngineException(_ex, -1, "An unhandled error occurred in the EndFunctionalGroup event handler: " + _ex.Message);
+					ReportEventError(handlerError);
+					obj.SetEventError(handlerError);
 				}
 			}
 		}
@@ -183,9 +183,9 @@ namespace nsoftware.IPWorksEDI {
 					this.OnEndInterchange(this, e);
 				}
 				catch (Exception _ex) {
-					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the EndInterchange event handler: " + _ex.Message);
-					ReportEventError(_ece);
-					obj.SetEventError(_ece);
+					EngineException handlerError = new EngineException(_ex, -1, "An unhandled error occurred in the EndInterchange event handler: " + _ex.Message);
+					ReportEventError(handlerError);
+					obj.SetEventError(handlerError);
 				}
 			}
 		}
@@ -203,9 +203,9 @@ namespace nsoftware.IPWorksEDI {
 					this.OnEndLoop(this, e);
 				}
 				catch (Exception _ex) {
-					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the EndLoop event handler: " + _ex.Message);
-					ReportEventError(_ece);
-					obj.SetEventError(_ece);
+					EngineException handlerError = new EngineException(_ex, -1, "An unhandled error occurred in the EndLoop event handler: " + _ex.Message);
+					ReportEventError(handlerError);
+					obj.SetEventError(handlerError);
 				}
 			}
 		}
@@ -227,9 +227,9 @@ namespace nsoftware.IPWorksEDI {
 					this.OnEndTransaction(this, e);
 				}
 				catch (Exception _ex) {
-					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the EndTransaction event handler: " + _ex.Message);
-					ReportEventError(_ece);
-					obj.SetEventError(_ece);
+					EngineException handlerError = new EngineException(_ex, -1, "An unhandled error occurred in the EndTransaction event handler: " + _ex.Message);
+					ReportEventError(handlerError);
+					obj.SetEventError(handlerError);
 				}
 			}
 		}
@@ -249,8 +249,8 @@ namespace nsoftware.IPWorksEDI {
 					this.OnError(this, e);
 				}
 				catch (Exception _ex) {
-					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the Error event handler: " + _ex.Message);
-					obj.SetEventError(_ece);
+					EngineException handlerError = new EngineException(_ex, -1, "An unhandled error occurred in the Error event handler: " + _ex.Message);
+					obj.SetEventError(handlerError);
 				}
 			}
 		}
@@ -270,9 +270,9 @@ namespace nsoftware.IPWorksEDI {
 					this.OnResolveSchema(this, e);
 				}
 				catch (Exception _ex) {
-					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the ResolveSchema event handler: " + _ex.Message);
-					ReportEventError(_ece);
-					obj.SetEventError(_ece);
+					EngineException handlerError = new EngineException(_ex, -1, "An unhandled error occurred in the ResolveSchema event handler: " + _ex.Message);
+					ReportEventError(handlerError);
+					obj.SetEventError(handlerError);
 				}
 			}
 		}
@@ -294,9 +294,9 @@ namespace nsoftware.IPWorksEDI {
 					this.OnSegment(this, e);
 				}
 				catch (Exception _ex) {
-					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the Segment event handler: " + _ex.Message);
-					ReportEventError(_ece);
-					obj.SetEventError(_ece);
+					EngineException handlerError = new EngineException(_ex, -1, "An unhandled error occurred in the Segment event handler: " + _ex.Message);
+					ReportEventError(handlerError);
+					obj.SetEventError(handlerError);
 				}
 			}
 		}
@@ -317,9 +317,9 @@ namespace nsoftware.IPWorksEDI {
 					this.OnStartFunctionalGroup(this, e);
 				}
 				catch (Exception _ex) {
-					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the StartFunctionalGroup event handler: " + _ex.Message);
-					ReportEventError(_ece);
-					obj.SetEventError(_ece);
+					EngineException handlerError = new EngineException(_ex, -1, "An unhandled error occurred in the StartFunctionalGroup event handler: " + _ex.Message);
+					ReportEventError(handlerError);
+					obj.SetEventError(handlerError);
 				}
 			}
 		}
@@ -340,9 +340,9 @@ namespace nsoftware.IPWorksEDI {
 					this.OnStartInterchange(this, e);
 				}
 				catch (Exception _ex) {
-					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the StartInterchange event handler: " + _ex.Message);
-					ReportEventError(_ece);
-					obj.SetEventError(_ece);
+					EngineException handlerError = new EngineException(_ex, -1, "An unhandled error occurred in the StartInterchange event handler: " + _ex.Message);
+					ReportEventError(handlerError);
+					obj.SetEventError(handlerError);
 				}
 			}
 		}
@@ -361,9 +361,9 @@ namespace nsoftware.IPWorksEDI {
 					this.OnStartLoop(this, e);
 				}
 				catch (Exception _ex) {
-					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the StartLoop event handler: " + _ex.Message);
-					ReportEventError(_ece);
-					obj.SetEventError(_ece);
+					EngineException handlerError = new EngineException(_ex, -1, "An unhandled error occurred in the StartLoop event handler: " + _ex.Message);
+					ReportEventError(handlerError);
+					obj.SetEventError(handlerError);
 				}
 			}
 		}
@@ -385,9 +385,9 @@ namespace nsoftware.IPWorksEDI {
 					this.OnStartTransaction(this, e);
 				}
 				catch (Exception _ex) {
-					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the StartTransaction event handler: " + _ex.Message);
-					ReportEventError(_ece);
-					obj.SetEventError(_ece);
+					EngineException handlerError = new EngineException(_ex, -1, "An unhandled error occurred in the StartTransaction event handler: " + _ex.Message);
+					ReportEventError(handlerError);
+					obj.SetEventError(handlerError);
 				}
 			}
 		}
@@ -415,9 +415,9 @@ namespace nsoftware.IPWorksEDI {
 					this.OnValidationError(this, e);
 				}
 				catch (Exception _ex) {
-					EngineException _ece = new EngineException(_ex, -1, "An unhandled error occurred in the ValidationError event handler: " + _ex.Message);
-					ReportEventError(_ece);
-					obj.SetEventError(_ece);
+					EngineException handlerError = new EngineException(_ex, -1, "An unhandled error occurred in the ValidationError event handler: " + _ex.Message);
+					ReportEventError(handlerError);
+					obj.SetEventError(handlerError);
 				}
 			}
 		}
