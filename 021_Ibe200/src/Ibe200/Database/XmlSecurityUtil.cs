@@ -13,7 +13,7 @@ tree.SetInputData( xml )  ;
 if  (tree.Exists( path )  )
 {
  XmlNode node = tree.SelectNode( path )  ;
-// Only the text between the node's _9aC and _xLB offsets is swapped; everything outside that span,
+// Only the text between the node's ContentStart and ContentEnd offsets is swapped; everything outside that span,
 // markup included, is copied through. If the path does not resolve, the input comes back
 // unchanged.
 return tree.GetSourceText( 0, node.ContentStart )  + replacement + tree.GetSourceText( node.ContentEnd, xml.Length )  ;
@@ -77,7 +77,7 @@ if  (firstAttributes.Size() != secondAttributes.Size()  )
  return false ;
 }
 // Same backward pair-and-remove scheme as the declarations. An attribute matches only if the value
-// from _O3E (compared with _YKe), _bAE and _2bc all agree.
+// from GetNamespaceUri (compared with EqualsIgnoreCase), GetName and GetValue all agree.
 for  ( int i = firstAttributes.Size()  - 1 ; i >= 0 ; i--)
 {
  AtomLink  attribute = ((( AtomLink )(firstAttributes.Get( i ) ) )) ;
@@ -199,7 +199,7 @@ processor.Sign()  ;
  throw new  EngineException("Not support signature method:" + signatureMethod) ;
 }
  /// <summary>
- /// Maps a hash name to the numeric hash code used by _i1b. Matching is by suffix after invariant
+ /// Maps a hash name to the numeric hash code used by SetHashAlgorithm. Matching is by suffix after invariant
  /// lowercasing, so both bare names and full algorithm URIs are accepted. An empty name falls back
  /// to the same code as "sha1". Any other name throws.
  /// </summary>
@@ -316,7 +316,7 @@ else {
 } } } } }
 keySize /= 8;
  TextBuffer buffer = (new  TextBuffer())  ;
-// The key buffer is cleared first, so the result holds only the fresh random bytes from _vL.
+// The key buffer is cleared first, so the result holds only the fresh random bytes from CipherFactory.RandomBytes.
 key.Clear()  ;
 buffer.SetBytes( CipherFactory.RandomBytes(keySize) )  ;
 key.Append( buffer.GetBytes(), buffer.GetLength())  ;
@@ -346,7 +346,7 @@ public  static string EncryptKeyToBase64( ByteBuffer2 key,  string keyTransport,
 {
  AsymmetricSignatureFormatter processor = CreateRsaProcessor(hashAlgorithm)  ;
 processor.SetPublicCertificate( certificate )  ;
-// Digest and MGF are set only when _Hyb accepts the key transport URI. An empty mgfAlgorithm
+// Digest and MGF are set only when SignatureAlgorithmBase.IsOaep accepts the key transport URI. An empty mgfAlgorithm
 // leaves the processor's MGF default in place.
 if  ( (  SignatureAlgorithmBase.IsOaep(keyTransport) )  )
 {
@@ -466,7 +466,7 @@ public  static string InsertBeforeOrAfterElement( string xml,  string path,  boo
 tree.SetIgnorePrefixes( true )  ;
 tree.SetInputData( xml )  ;
  XmlNode node = tree.SelectNode(path)  ;
-// outerBounds replaces the span from _29B to _pTD. Otherwise the span from _9aC to _xLB is
+// outerBounds replaces the span from StartOffset to EndOffset. Otherwise the span from ContentStart to ContentEnd is
 // replaced.
 if  (outerBounds)
 {
@@ -503,7 +503,7 @@ if  ( !StringUtil.IsNullOrEmpty(prefix)  )
 attributeText = attributeText + prefix + ":";
 }
 attributeText = attributeText + attributeName + "=\"" + value + "\"";
- // One before the node's _9aC offset is the closing '>' of the start tag. That character is
+ // One before the node's ContentStart offset is the closing '>' of the start tag. That character is
  // replaced by " attr>", which puts the new attribute last in the tag.
  int position = tree.SelectNode( path).ContentStart  - 1 ;
 return StringUtil.Substring(xml, 0, position) + " " + attributeText + ">" + StringUtil.Substring(xml, position  + 1);
@@ -586,7 +586,7 @@ public  static string BuildKeyInfo( int keyFormat,  string keyInfoId,  string to
 {
 if  (keyFormat == 0 )
 {
- // The certificate serial from _L7e is converted from hex to a decimal string before it is written
+ // The certificate serial from GetSerialNumber is converted from hex to a decimal string before it is written
  // into X509SerialNumber.
  return  BuildIssuerSerialKeyInfo( keyInfoId, tokenId, securityPrefix, utilityPrefix, alternateIssuer ? certificate.GetIssuer() : certificate.GetIssuer(), TradingPartnerCertificate.HexToDecimalString(certificate.GetSerialNumber()) );
 }
@@ -624,7 +624,7 @@ public  static string BuildBinarySecurityToken( string id,  string securityPrefi
 public  static string BuildTimestamp( int expiresIn,  string prefix,  string id)
 {
  // Created and Expires are formatted from separate calls to the clock, each shifted by its own
- // offset through _vkD.
+ // offset through AddSeconds.
  return FillTemplate4("<{0}:Timestamp {0}:Id=\"{1}\"><{0}:Created>{2}</{0}:Created><{0}:Expires>{3}</{0}:Expires></{0}:Timestamp>", prefix, id, GetCurrentUtcTimestamp(), FormatUtcTimestamp(expiresIn)) ;
 }
 public  static string BuildEncryptedKey( string id,  string algorithm,  string digestMethod,  string mgfHash,  string cipherValue,  ObjectList  references,  string oaepParams,  string keyInfo)
@@ -644,14 +644,14 @@ algorithm = "http://www.w3.org/2009/xmlenc11#rsa-oaep";
  string mgfElement = ""  ;
  TextBuffer mgfBuffer = (new  TextBuffer())  ;
  SignatureAlgorithmBase.GetMgfUri( mgfHash, mgfBuffer)  ;
-// An MGF element is written only if _8Kb produced a URI, that URI is not the mgf1sha1 one, and
-// _Hyb accepts the final algorithm.
+// An MGF element is written only if GetMgfUri produced a URI, that URI is not the mgf1sha1 one, and
+// IsOaep accepts the final algorithm.
 if  (mgfBuffer.GetLength() > 0 && ! StringUtil.EqualsIgnoreCase(mgfBuffer.GetValue(), "http://www.w3.org/2009/xmlenc11#mgf1sha1") && SignatureAlgorithmBase.IsOaep(algorithm) )
 {
 mgfElement = "<xenc11:MGF xmlns:xenc11=\"http://www.w3.org/2009/xmlenc11#\" Algorithm=\"" + mgfBuffer.GetValue() + "\"/>";
 }
  string oaepElement = ""  ;
-// OAEP params are decoded by _Cz and the raw bytes re-encoded with _TAb before being placed in the
+// OAEP params are decoded by Base64Encoder.DecodeText and the raw bytes re-encoded with SetBytes before being placed in the
 // element. An empty value omits the element.
 if  ( !  StringUtil.IsNullOrEmpty(oaepParams) )
 {
@@ -691,7 +691,7 @@ public  static string GetCurrentUtcTimestamp()
 }
 /// <summary>
 /// Output always uses the fixed pattern with milliseconds and a literal 'Z'. offset is handed to
-/// _vkD unchanged.
+/// AddSeconds unchanged.
 /// </summary>
 public  static string FormatUtcTimestamp( int offset)
 {
@@ -731,7 +731,7 @@ public  static void CopyStreamTo( StreamHelper input,  ByteBuffer  output)
  byte[] buffer = new byte[ BufferSize ]  ;
 try 
 {
-// Reads until _SKE returns zero or less. Each chunk is at most BufferSize bytes, and only count
+// Reads until Read returns zero or less. Each chunk is at most BufferSize bytes, and only count
 // bytes are copied, so a short final read is handled.
 while  ((count = input.Read(buffer)) > 0 )
 {
@@ -742,7 +742,7 @@ output.Append( buffer, 0, count)  ;
 }
 }
 /// <summary>
-/// Header text is decoded, split into headers, and each value decoded again by _YyC before parsing.
+/// Header text is decoded, split into headers, and each value decoded again by DecodeValue before parsing.
 /// This method always returns true; failures surface only as exceptions.
 /// </summary>
 public  static bool ApplyReferenceEncryption( MimeAttachment attachment,  byte[] data,  StringUtilities  decoder)
