@@ -444,7 +444,7 @@ namespace Ibe200.Database
 				MicDigest = null;
 				return;
 			}
-			// The tokens are split on _yNb, the same line terminator used elsewhere in this class.
+			// The tokens are split on CrLf, the same line terminator used elsewhere in this class.
 			EdiPathStep tokens = new EdiPathStep(value, CrLf);
 			while (tokens.HasMoreTokens())
 			{
@@ -1060,7 +1060,7 @@ namespace Ibe200.Database
 
 
 		/// <summary>
-		/// Names are matched with StringUtil._YKe, the same comparison used for protected header
+		/// Names are matched with StringUtil.EqualsIgnoreCase, the same comparison used for protected header
 		/// names.
 		/// </summary>
 		public int FindCustomHeaderIndex(string name)
@@ -2292,7 +2292,7 @@ namespace Ibe200.Database
 				}
 				throw new EngineException(ex);
 			}
-			// The disposition headers are parsed into the base-class list _Woe. The MIC header
+			// The disposition headers are parsed into the base-class list ParsedHeaders. The MIC header
 			// must still be present and hold a comma. The part before the comma is returned.
 			HeaderEncoder2.ParseHeaders(ParsedHeaders, ReceivedMdn.GetDispositionMessage());
 			string micHeader = SecureMailMessage.FindHeaderValue(ParsedHeaders, "Received-Content-MIC");
@@ -3206,7 +3206,7 @@ namespace Ibe200.Database
 		}
 
 		/// <summary>
-		/// The file-name form of an id is a SHA-1 digest of its bytes, encoded by StringUtil._Qi
+		/// The file-name form of an id is a SHA-1 digest of its bytes, encoded by StringUtil.Encode
 		/// with format 8.
 		/// </summary>
 		public static string ComputeSha1Id(string value)
@@ -3814,7 +3814,7 @@ namespace Ibe200.Database
 					catch (System.IO.IOException) { }
 					try { if (infoOut != null) { infoOut.Close(); } }
 					catch (System.IO.IOException) { }
-					// The ETag is StringUtil._maf of the AS2-To bytes, then "_" and the MIC in
+					// The ETag is StringUtil.ToHexString of the AS2-To bytes, then "_" and the MIC in
 					// lower-case hex, so the same body to the same partner gives the same key.
 					// Saved files are moved to "<etag>.url", ".headers", ".body" and ".info",
 					// replacing older ones.
@@ -4076,7 +4076,7 @@ namespace Ibe200.Database
 			EngineException error = null;
 			try
 			{
-				// When _zjc() is false, the content is buffered first, which also gives it a known
+				// When GetUseChunkedEncoding() is false, the content is buffered first, which also gives it a known
 				// length.
 				if (GetUseChunkedEncoding())
 				{
