@@ -143,7 +143,7 @@ namespace Ibe200.Database
 
         public void SetContent(byte[] content)
         {
-            // A null argument is replaced by the shared ReferenceBase._3dD value, so GetContent
+            // A null argument is replaced by the shared ReferenceBase.EmptyBytes value, so GetContent
             // does not hand back null after this setter runs.
             _content = content == null ? ReferenceBase.EmptyBytes : content;
         }
