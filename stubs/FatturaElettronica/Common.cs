@@ -1,5 +1,5 @@
 // Stand-in for the FatturaElettronica library's Common namespace (the library is not served): the
-// invoice parts shared by header and body, with the members 019_InvoiceVelderen reads.
+// invoice parts shared by header and body, with the members InvoiceVelderen reads.
 using System;
 using System.Collections.Generic;
 using FatturaElettronica.Core;

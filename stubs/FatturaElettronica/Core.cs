@@ -1,5 +1,5 @@
 // Stand-in for the FatturaElettronica library's Core namespace (the library is not served):
-// the two attributes 019_InvoiceVelderen puts on its own classes, and a reader that fills an
+// the two attributes InvoiceVelderen puts on its own classes, and a reader that fills an
 // object tree from invoice XML by element name (nested objects and lists made up front,
 // unknown elements skipped).
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for the FatturaElettronica library's Ordinaria namespaces (the library is not served):
-// the ordinary invoice (FPA12/FPR12) with the header and body parts 019_InvoiceVelderen reads.
+// the ordinary invoice (FPA12/FPR12) with the header and body parts InvoiceVelderen reads.
 // Parts that 019 also declares in InvoiceVelderen.Common (DatiAnagrafici, Località ...) live only in
 // FatturaElettronica.Common, so no name here clashes with them.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for the MbUnit test framework (not served): the attributes and asserts that the first
-// commit's tests in 015_VelderenTaskScheduler/src/Enumerations use. A runner finds [TestFixture]
+// commit's tests in Velderen.TaskScheduler/src/Enumerations use. A runner finds [TestFixture]
 // classes, calls their [Test] methods, and a failed assert throws AssertionException.
 using System;
 

@@ -22,7 +22,7 @@ namespace Velderen.Monitor.Tests
 
         public string Folder { get; private set; }
 
-        /// <param name="part">The part's folder, e.g. 025_VelderenMonitorServer.</param>
+        /// <param name="part">The part's folder, e.g. Velderen.Monitor.Server.</param>
         /// <param name="exe">The program, e.g. MonitorServer.exe.</param>
         /// <param name="editConfig">Changes to the shipped config file.</param>
         /// <param name="package">The package file (monitor.xml).</param>
@@ -116,7 +116,7 @@ namespace Velderen.Monitor.Tests
         /// </summary>
         public static MonitorProcess Server(int port)
         {
-            return new MonitorProcess("025_VelderenMonitorServer", "MonitorServer.exe",
+            return new MonitorProcess("Velderen.Monitor.Server", "MonitorServer.exe",
                 config => config.SelectSingleNode("//system.runtime.remoting//channel/@port").Value = port.ToString(),
                 @"<MonitorConfig xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""><SourceConfigurations>
   <SourceConfiguration xsi:type=""RemoteEventSourceConfiguration"" Enabled=""true""><Id>.*</Id>

@@ -34,7 +34,7 @@ namespace Velderen.Monitor.Agent.Tests
         /// </summary>
         static MonitorProcess Agent(int serverPort, string package)
         {
-            return new MonitorProcess("024_VelderenMonitorAgent", "Agent.exe", config =>
+            return new MonitorProcess("Velderen.Monitor.Agent", "Agent.exe", config =>
             {
                 config.SelectSingleNode("//system.runtime.remoting//wellknown/@url").Value = "tcp://127.0.0.1:" + serverPort + "/RemoteServer";
                 config.SelectSingleNode("//setting[@name='it_velderen_dicom_DirectoryWS_DirectoryWS']/value").InnerText =
