@@ -73,14 +73,7 @@ namespace Velderen.Common.FileSystem
                     }
 
                     // Rebuilt from this same listing after each pass.
-                    lock (this)
-                    {
-                        this.cache.Clear();
-                        foreach (string file in files)
-                        {
-                            this.cache.Add(file, null);
-                        }
-                    }
+                    InitializeCache(files);
                 }
                 catch (Exception)
                 {
@@ -116,7 +109,7 @@ namespace Velderen.Common.FileSystem
         private void StartRaisingEvents()
         {
             // Seeding the cache first means files already present at start raise no event.
-            InitializeCache();
+            InitializeCache(Directory.GetFiles(this.Folder, this.Filter));
 
             this.stopListening = false;
             this.watchThread = new Thread(WaitThread);
@@ -164,10 +157,9 @@ namespace Velderen.Common.FileSystem
         /// interleave.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        private void InitializeCache()
+        private void InitializeCache(string[] files)
         {
             this.cache.Clear();
-            string[] files = Directory.GetFiles(this.Folder, this.Filter);
 
             foreach (string file in files)
             {
