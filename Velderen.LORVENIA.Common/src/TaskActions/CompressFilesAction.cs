@@ -130,14 +130,7 @@ namespace Velderen.LORVENIA.Common.TaskActions
                         // Makes Close also close the underlying FileStream so the archive is complete
                         // before it is verified.
                         zipStream.IsStreamOwner = true;
-                        try
-                        {
-                            zipStream.Close();
-                        }
-                        finally
-                        {
-                            fsOut.Dispose();
-                        }
+                        zipStream.Close();
                     }
 
                     if (_verifyZip)
