@@ -65,7 +65,6 @@ namespace Velderen.LORVENIA.Common.Utility
         public static bool IsAgentRoot(string installationPath)
         {
             string agentName = System.IO.Path.GetFileName(installationPath);
-            string rootPath = System.IO.Path.GetDirectoryName(installationPath);
 
             return GetAgentNumber(agentName) == 0;
         }
