@@ -82,8 +82,9 @@ namespace AgentManager.BLL.Tools
                 // Throws if the service key or its ImagePath value is missing.
                 string value = key.GetValue("ImagePath").ToString();
                 // rimuovo le virgolette iniziali e finali
+                int closingQuote = value.IndexOf('"', 1);
                 if (value.StartsWith("\""))
-                    value = value.Substring(1, (value.IndexOf('"', 1) > 0 ? value.IndexOf('"', 1) : value.Length) - 1);
+                    value = value.Substring(1, (closingQuote > 0 ? closingQuote : value.Length) - 1);
 
                 return ExpandEnvironmentVariables(value);
             }
