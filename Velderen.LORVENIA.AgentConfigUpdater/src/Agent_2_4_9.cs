@@ -62,7 +62,6 @@ namespace Velderen.LORVENIA.AgentConfigUpdater
             Helper.CreateOrUpdateAssemblyBinding(assemblyBinding, "System.ValueTuple", "cc7b13ffcd2ddd51", "0.0.0.0-4.0.3.0", "4.0.3.0", ns);
             Helper.CreateOrUpdateAssemblyBinding(assemblyBinding, "System.Buffers", "cc7b13ffcd2ddd51", "0.0.0.0-4.0.3.0", "4.0.3.0", ns);
             Helper.CreateOrUpdateAssemblyBinding(assemblyBinding, "System.Security.Cryptography.Pkcs", "b03f5f7f11d50a3a", "0.0.0.0-7.0.0.3", "7.0.0.3", ns);
-            // The version range here is written without spaces around the dash, like the other ranges.
             Helper.CreateOrUpdateAssemblyBinding(assemblyBinding, "System.Net.Http", "b03f5f7f11d50a3a", "0.0.0.0-4.2.0.0", "4.2.0.0", ns);
             Helper.CreateOrUpdateAssemblyBinding(assemblyBinding, "System.Text.Encodings.Web", "cc7b13ffcd2ddd51", "0.0.0.0-4.0.5.0", "4.0.5.0", ns);
 

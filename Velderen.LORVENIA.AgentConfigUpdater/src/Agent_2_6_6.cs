@@ -72,7 +72,6 @@ namespace Velderen.LORVENIA.AgentConfigUpdater
 
             Helper.CreateOrUpdateAssemblyBinding(assemblyBinding, "System.Runtime.CompilerServices.Unsafe", "b03f5f7f11d50a3a", "0.0.0.0-6.0.1.0", "6.0.1.0", ns);
             Helper.CreateOrUpdateAssemblyBinding(assemblyBinding, "System.Text.Json", "cc7b13ffcd2ddd51", "0.0.0.0-4.0.1.2", "4.0.1.2", ns);
-            // The version range here is written without spaces around the dash, like the other ranges.
             Helper.CreateOrUpdateAssemblyBinding(assemblyBinding, "System.Net.Http", "b03f5f7f11d50a3a", "0.0.0.0-4.2.0.0", "4.2.0.0", ns);
 
             return xDoc;
