@@ -544,9 +544,9 @@ namespace Velderen.Common.FileSystem
                     //FileSize
                     foreach (System.IO.FileSystemInfo file in files)
                     {
-                        System.IO.FileInfo fileInfo = new System.IO.FileInfo(file.FullName);
                         if (file is System.IO.DirectoryInfo)
                             continue;
+                        System.IO.FileInfo fileInfo = new System.IO.FileInfo(file.FullName);
                         // A name that no FileName scan has added yet raises Error instead of
                         // Created. This happens when Size is watched without FileName.
                         if (!this.cacheFile.ContainsKey(file.FullName))
