@@ -34,9 +34,8 @@ namespace Velderen.TaskScheduler.Schedules
         }
 
         /// <summary>
-        /// Works in two steps: first the earliest date after now whose day and month are both
-        /// selected, then the first selected month from that date onward. Now's time of day is kept. Returns -1 when either step
-        /// finds nothing.
+        /// The earliest date after now whose day and month are both selected. Now's time of day is
+        /// kept. Returns -1 when there is none.
         /// </summary>
         protected internal override long GetNextTimeBySchedule(DateTime now)
         {
@@ -53,24 +52,6 @@ namespace Velderen.TaskScheduler.Schedules
                     break;
                 }
             }
-            if (!found)
-            {
-                return -1;
-            }
-            found = false;
-
-            // i starts at 0, so the found date stays if its month is already selected, which the
-            // first step has checked; AddMonths, which clamps the day, is then never reached.
-            for (int i = 0; i <= 12; i++)
-            {
-                if (MonthsOfYearUtility.IsMatch(now.AddMonths(i), Months.MonthsOfYear))
-                {
-                    now = now.AddMonths(i);
-                    found = true;
-                    break;
-                }
-            }
-
             return found ? now.Ticks : -1;
         }
 
