@@ -22,14 +22,17 @@ namespace Velderen.Scripting
         {
             get
             {
-                if (_appDomain == null)
+                lock (_lock)
                 {
-                    // This domain is created on first access even when the separate-domain setting
-                    // is off.
-                    _appDomain = AppDomain.CreateDomain("ScriptDomain");
-                }
+                    if (_appDomain == null)
+                    {
+                        // This domain is created on first access even when the separate-domain setting
+                        // is off.
+                        _appDomain = AppDomain.CreateDomain("ScriptDomain");
+                    }
 
-                return _appDomain;
+                    return _appDomain;
+                }
             }
             set
             {
@@ -42,34 +45,37 @@ namespace Velderen.Scripting
         {
             get
             {
-                if (_engine == null)
+                lock (_lock)
                 {
-                    Dictionary<string, object> options = new Dictionary<string, object>();
-                    options["LightweightScopes"] = true;
+                    if (_engine == null)
+                    {
+                        Dictionary<string, object> options = new Dictionary<string, object>();
+                        options["LightweightScopes"] = true;
 
-                    if (Settings.Default.RunScriptInSeparateDomain)
-                    {
-                        _engine = Python.CreateEngine(AppDomain, options);
-                    }
-                    else
-                    {
-                        _engine = Python.CreateEngine(options);
-                    }
-
-                    // make the current domain's assemblies available to the scripts
-                    foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-                    {
-                        // An assembly the runtime refuses to load is skipped, so the engine starts
-                        // with whatever assemblies loaded successfully.
-                        try
+                        if (Settings.Default.RunScriptInSeparateDomain)
                         {
-                            _engine.Runtime.LoadAssembly(asm);
+                            _engine = Python.CreateEngine(AppDomain, options);
                         }
-                        catch { }
-                    }
-                }
+                        else
+                        {
+                            _engine = Python.CreateEngine(options);
+                        }
 
-                return _engine;
+                        // make the current domain's assemblies available to the scripts
+                        foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+                        {
+                            // An assembly the runtime refuses to load is skipped, so the engine starts
+                            // with whatever assemblies loaded successfully.
+                            try
+                            {
+                                _engine.Runtime.LoadAssembly(asm);
+                            }
+                            catch { }
+                        }
+                    }
+
+                    return _engine;
+                }
             }
             set
             {
@@ -83,24 +89,30 @@ namespace Velderen.Scripting
         /// </summary>
         private static CompiledCode GetScriptSourceFromString(string script)
         {
-            if (_scriptsCache.ContainsKey(script))
-                return _scriptsCache[script];
+            lock (_lock)
+            {
+                if (_scriptsCache.ContainsKey(script))
+                    return _scriptsCache[script];
 
-            ScriptSource source = Engine.CreateScriptSourceFromString(script, SourceCodeKind.Statements);
-            CompiledCode compiled = source.Compile();
-            _scriptsCache[script] = compiled;
-            return compiled;
+                ScriptSource source = Engine.CreateScriptSourceFromString(script, SourceCodeKind.Statements);
+                CompiledCode compiled = source.Compile();
+                _scriptsCache[script] = compiled;
+                return compiled;
+            }
         }
 
         private static CompiledCode GetScriptSourceFromFile(string path)
         {
-            if (_scriptsCache.ContainsKey(path))
-                return _scriptsCache[path];
+            lock (_lock)
+            {
+                if (_scriptsCache.ContainsKey(path))
+                    return _scriptsCache[path];
 
-            ScriptSource source = Engine.CreateScriptSourceFromFile(path, Encoding.Default, SourceCodeKind.Statements);
-            CompiledCode compiled = source.Compile();
-            _scriptsCache[path] = compiled;
-            return compiled;
+                ScriptSource source = Engine.CreateScriptSourceFromFile(path, Encoding.Default, SourceCodeKind.Statements);
+                CompiledCode compiled = source.Compile();
+                _scriptsCache[path] = compiled;
+                return compiled;
+            }
         }
 
         /// <summary>
@@ -109,13 +121,16 @@ namespace Velderen.Scripting
         /// </summary>
         private static CompiledCode GetScriptSourceFromExpression(string expr)
         {
-            if (_scriptsCache.ContainsKey(expr))
-                return _scriptsCache[expr];
+            lock (_lock)
+            {
+                if (_scriptsCache.ContainsKey(expr))
+                    return _scriptsCache[expr];
 
-            ScriptSource source = Engine.CreateScriptSourceFromString(expr, SourceCodeKind.Expression);
-            CompiledCode compiled = source.Compile();
-            _scriptsCache[expr] = compiled;
-            return compiled;
+                ScriptSource source = Engine.CreateScriptSourceFromString(expr, SourceCodeKind.Expression);
+                CompiledCode compiled = source.Compile();
+                _scriptsCache[expr] = compiled;
+                return compiled;
+            }
         }
 
         public static void ExecuteStringOrFile(string script, ScriptScope scope)
@@ -177,8 +192,8 @@ namespace Velderen.Scripting
 
             if (Settings.Default.RunScriptInSeparateDomain)
             {
-                // Only the counter and the recycle step are under _lock; the script cache and the
-                // lazy Engine and AppDomain getters are used without it.
+                // The counter and the recycle step are under _lock, as are the script cache and the
+                // lazy Engine and AppDomain getters, so no compile or engine start meets a recycle.
                 lock (_lock)
                 {
                     _runs++;

@@ -1,4 +1,7 @@
 using System.IO;
+using System.Linq;
+using System.Threading;
+using Microsoft.Scripting.Hosting;
 using Xunit;
 
 namespace Velderen.Scripting.Tests
@@ -34,6 +37,29 @@ namespace Velderen.Scripting.Tests
             File.WriteAllText(absolute, "far = 2\n");
             ScriptingManager.ExecuteStringOrFile(absolute, scope);
             Assert.Equal(2, scope.GetVariable<int>("far"));
+        }
+
+        [Fact]
+        public void ThreadsThatStartTheEngineTogetherShareOneEngine()
+        {
+            // The race is run a few times, so that one lucky schedule does not hide a second engine.
+            for (int round = 0; round < 5; round++)
+            {
+                ScriptingManager.Engine = null;
+                var engines = new ScriptEngine[4];
+                var threads = new Thread[engines.Length];
+                var barrier = new Barrier(engines.Length);
+                for (int i = 0; i < threads.Length; i++)
+                {
+                    int n = i;
+                    threads[n] = new Thread(() => { barrier.SignalAndWait(); engines[n] = ScriptingManager.Engine; });
+                    threads[n].Start();
+                }
+                foreach (var thread in threads)
+                    thread.Join();
+
+                Assert.Single(engines.Distinct());
+            }
         }
     }
 }
