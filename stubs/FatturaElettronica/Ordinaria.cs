@@ -122,6 +122,7 @@ namespace FatturaElettronica.Ordinaria.FatturaElettronicaHeader.CessionarioCommi
 
     public class RappresentanteFiscaleCessionarioCommittente : DenominazioneNomeCognome
     {
+        public IdFiscaleIVA IdFiscaleIVA { get; set; }
     }
 }
 

@@ -19,6 +19,7 @@ namespace InvoiceVelderen.Tests
             Assert.Equal("Roma", invoice.Header.CedentePrestatore.Sede.Comune);
             Assert.Equal("Rossi", invoice.Header.Rappresentante.DatiAnagrafici.Anagrafica.Cognome);
             Assert.Equal("RSSMRA80A01H501U", invoice.Header.CessionarioCommittente.DatiAnagrafici.CodiceFiscale);
+            Assert.Equal("05555555555", invoice.Header.CessionarioCommittente.RappresentanteFiscale.IdFiscaleIVA.IdCodice);
             Assert.Equal("CC", invoice.Header.SoggettoEmittente);
 
             Assert.Equal(2, invoice.Body.Count);

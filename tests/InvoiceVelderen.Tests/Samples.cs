@@ -38,6 +38,7 @@ namespace InvoiceVelderen.Tests
         <Anagrafica><Denominazione>Cliente SPA</Denominazione></Anagrafica>
       </DatiAnagrafici>
       <Sede><Indirizzo>Via Milano 2</Indirizzo><CAP>20100</CAP><Comune>Milano</Comune><Nazione>IT</Nazione></Sede>
+      <RappresentanteFiscale><IdFiscaleIVA><IdPaese>IT</IdPaese><IdCodice>05555555555</IdCodice></IdFiscaleIVA><Denominazione>Rappresentante SRL</Denominazione></RappresentanteFiscale>
     </CessionarioCommittente>
     <SoggettoEmittente>CC</SoggettoEmittente>
   </FatturaElettronicaHeader>

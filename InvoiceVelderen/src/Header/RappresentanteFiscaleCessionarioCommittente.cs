@@ -6,13 +6,16 @@ using Serialization = System.Xml.Serialization;
 namespace InvoiceVelderen.Header
 {
     /// <summary>
-    /// Only names are copied; IdFiscaleIVA is not set by this constructor and stays null.
+    /// Names and VAT id of the buyer's fiscal representative.
     /// </summary>
     public class RappresentanteFiscaleCessionarioCommittente : DenominazioneNomeCognome
     {
         public RappresentanteFiscaleCessionarioCommittente() { }
 
-        public RappresentanteFiscaleCessionarioCommittente(FatturaElettronica.Ordinaria.FatturaElettronicaHeader.CessionarioCommittente.RappresentanteFiscaleCessionarioCommittente rappresentanteFiscaleCessionarioCommittente) : base(rappresentanteFiscaleCessionarioCommittente){ }
+        public RappresentanteFiscaleCessionarioCommittente(FatturaElettronica.Ordinaria.FatturaElettronicaHeader.CessionarioCommittente.RappresentanteFiscaleCessionarioCommittente rappresentanteFiscaleCessionarioCommittente) : base(rappresentanteFiscaleCessionarioCommittente)
+        {
+            this.IdFiscaleIVA = new IdFiscaleIVA(rappresentanteFiscaleCessionarioCommittente.IdFiscaleIVA);
+        }
 
         #region data structure
 
