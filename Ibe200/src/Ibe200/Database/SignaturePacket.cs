@@ -682,12 +682,12 @@ namespace Ibe200.Database
 		}
 
 		/// <summary>
-		/// The unhashed list is searched before the hashed one, so a tag present in both resolves
-		/// to the unhashed copy.
+		/// The hashed list is searched before the unhashed one, so a tag present in both resolves
+		/// to the signed copy.
 		/// </summary>
 		private Packet FindSubpacket(int tag)
 		{
-			ObjectList subpackets = UnhashedSubpackets();
+			ObjectList subpackets = HashedSubpackets();
 			for (int i = 0; i < subpackets._zNE(); i++)
 			{
 				Packet subpacket = (Packet)subpackets._ikd(i);
@@ -697,7 +697,7 @@ namespace Ibe200.Database
 				}
 			}
 
-			subpackets = HashedSubpackets();
+			subpackets = UnhashedSubpackets();
 			for (int j = 0; j < subpackets._zNE(); j++)
 			{
 				Packet subpacket = (Packet)subpackets._ikd(j);
