@@ -470,6 +470,8 @@ internal class CmsDecryptStream : IBlockSink
        if (recipient == null && matchedIndex != -1)
        {
          recipient = (PrivateKeyInfo)bundle.PrivateKeys.GetChild(matchedIndex);
+         // a later entry's failed search may have reset certIndex to -1
+         certIndex = certificates.Size() - 1;
 
        }
        
