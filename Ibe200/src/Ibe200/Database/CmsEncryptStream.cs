@@ -384,7 +384,13 @@ namespace Ibe200.Database
         {
             if (_position >= _length)
             {
-                EncryptNextBlock();
+                // A short body read can leave every byte pending and the buffer empty, so the
+                // refill repeats until it yields data or leaves the body.
+                do
+                {
+                    EncryptNextBlock();
+                }
+                while (_length <= 0 && _state == StateBody);
 
                 // An empty buffer after a refill means the done state has been reached, so the
                 // stream reports end of data.
@@ -410,7 +416,11 @@ namespace Ibe200.Database
             {
                 if (_position >= _length)
                 {
-                    EncryptNextBlock();
+                    do
+                    {
+                        EncryptNextBlock();
+                    }
+                    while (_length <= 0 && _state == StateBody);
                 }
 
                 // This loop keeps refilling, so one call can cover the header, several body chunks
