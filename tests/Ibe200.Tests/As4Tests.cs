@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using nsoftware.IPWorksEDI;
 using nsoftware.SynoVel;
@@ -70,6 +71,22 @@ namespace Ibe200.Tests
 				Assert.Equal(client.MessageId, client.Receipt.RefToMessageId);
 				Assert.Contains("Receipt", client.Receipt.Content);
 			}
+		}
+
+		// An attachment referenced with the Attachment-Complete-Signature-Transform is digested with its MIME headers and a line break before the content.
+		[Fact]
+		public void CompleteSignatureTransformDigestCoversHeadersAndContent()
+		{
+			Type partType = typeof(As4server).Assembly.GetType("Ibe200.Database.MimeAttachment");
+			object part = Activator.CreateInstance(partType);
+			partType.GetMethod("SetContentId").Invoke(part, new object[] { "payload@velderen" });
+			partType.GetMethod("SetContentType").Invoke(part, new object[] { "application/edi-x12" });
+			partType.GetMethod("Write").Invoke(part, new object[] { Encoding.UTF8.GetBytes(Payload) });
+			partType.GetMethod("SetSignatureMode").Invoke(part, new object[] { 1 });
+			object digest = Activator.CreateInstance(partType.Assembly.GetType("Ibe200.Database.TextBuffer"));
+			Assert.True((bool)partType.GetMethod("ComputeDigests").Invoke(part, new object[] { digest, false, null }));
+			byte[] expected = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes("Content-ID: <payload@velderen>\r\nContent-Type: application/edi-x12\r\n\r\n" + Payload));
+			Assert.Equal(expected, (byte[])digest.GetType().GetMethod("GetBytes").Invoke(digest, null));
 		}
 	}
 }

@@ -470,12 +470,13 @@ namespace Ibe200.Database
 				{
 					TextBuffer headers = new TextBuffer();
 					this.WriteHeaders(headers);
-					hashAlgorithm.ComputeHash(headers.GetBytes());
-					hashAlgorithm.ComputeHash(ProcessorBase.NewLineBytes);
+					byte[] headerBytes = headers.GetBytes();
+					hashAlgorithm.TransformBlock(headerBytes, 0, headerBytes.Length, null, 0);
+					hashAlgorithm.TransformBlock(ProcessorBase.NewLineBytes, 0, ProcessorBase.NewLineBytes.Length, null, 0);
 					if (hashAlgorithm1 != null)
 					{
-						hashAlgorithm1.ComputeHash(headers.GetBytes());
-						hashAlgorithm1.ComputeHash(ProcessorBase.NewLineBytes);
+						hashAlgorithm1.TransformBlock(headerBytes, 0, headerBytes.Length, null, 0);
+						hashAlgorithm1.TransformBlock(ProcessorBase.NewLineBytes, 0, ProcessorBase.NewLineBytes.Length, null, 0);
 					}
 				}
 			}
@@ -485,10 +486,11 @@ namespace Ibe200.Database
 			}
 			try
 			{
-				hashAlgorithm.ComputeHash(Core.StreamHelper.ReadAll(content));
+				byte[] contentBytes = Core.StreamHelper.ReadAll(content);
+				hashAlgorithm.TransformFinalBlock(contentBytes, 0, contentBytes.Length);
 				if (hashAlgorithm1 != null)
 				{
-					hashAlgorithm1.ComputeHash(canonical.ToArray());
+					hashAlgorithm1.TransformFinalBlock(canonical.ToArray(), 0, canonical.Length());
 				}
 			}
 			catch (Exception)
