@@ -153,7 +153,7 @@ namespace Ibe200.Database
 			return Execute(0,null);
 		}
 
-		public void LoadKeyring(string path)
+		public void SaveKeyring(string path)
 		{
 			object[] args = new object[] {path};
 			Execute(1,args);
