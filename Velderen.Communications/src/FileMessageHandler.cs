@@ -128,7 +128,7 @@ namespace Velderen.Communications
         private void OnFileChanged(string path)
         {
             Logger.Write("File Changed : {0}", path);            
-            BinaryFormatter formatter = new BinaryFormatter();
+            BinaryFormatter formatter = MessageBinder.CreateFormatter();
             using (FileStream file = File.Open(path, FileMode.Open))
             {
                 IMessage message = formatter.Deserialize(file) as IMessage;

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Xunit;
 
@@ -66,6 +68,27 @@ namespace Velderen.Communications.Tests
             Assert.Equal(content, (byte[])received.Body);
             Assert.Equal("report.txt", received.FileName);
             Assert.Equal("NODE1", received.Sender);
+        }
+
+        /// <summary>A folder of the file handler holding one file that is no message.</summary>
+        private string FolderWithAnotherObject(string name)
+        {
+            string folder = System.IO.Directory.CreateDirectory(Path.Combine(_directory.Server.Folder, name)).FullName;
+            using (FileStream file = File.Create(Path.Combine(folder, "version.bin")))
+                new BinaryFormatter().Serialize(file, new Version(1, 2));
+            return folder;
+        }
+
+        [Fact]
+        public void Listen_OnAFileHoldingAnotherObject_RefusesToReadIt()
+        {
+            string folder = FolderWithAnotherObject("other-listen");
+
+            using (MessagingManager listener = new MessagingManager("inbox", "filesystem"))
+            {
+                listener.LocalBinding.Address = folder;
+                Assert.Throws<SerializationException>(() => listener.Listen());
+            }
         }
 
         [Fact]
