@@ -159,7 +159,7 @@ namespace Velderen.Communications
             {
                 try
                 {
-                    BinaryFormatter formatter = new BinaryFormatter();
+                    BinaryFormatter formatter = MessageBinder.CreateFormatter();
                     using (FileStream ch = File.Open(file, FileMode.Open))
                     {
                         result = formatter.Deserialize(ch) as IMessage;

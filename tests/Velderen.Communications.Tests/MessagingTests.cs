@@ -92,6 +92,18 @@ namespace Velderen.Communications.Tests
         }
 
         [Fact]
+        public void Receive_OnAFileHoldingAnotherObject_RefusesToReadIt()
+        {
+            Node node = Velderen.Communications.Directory.Directory.GetNode("NODE1");
+            node.GetDefaultEndPoint().GetDefaultBinding().Address = FolderWithAnotherObject("other-receive");
+
+            using (MessagingManager receiver = new MessagingManager(node, "inbox", "filesystem"))
+            {
+                Assert.Throws<SerializationException>(() => receiver.Receive(1));
+            }
+        }
+
+        [Fact]
         public void SendFile_OnABindingWithNoRetry_IsStillSent()
         {
             string file = Path.Combine(_directory.Server.Folder, "once.txt");
