@@ -23,7 +23,7 @@ namespace Velderen.Communications {
                         MemoryStream ms = new MemoryStream(message.Body as byte[]);
                         ms.Seek(0, SeekOrigin.Begin);
                         DeflateStream ds = new DeflateStream(ms, CompressionMode.Decompress);
-                        IFormatter formatter = new BinaryFormatter();
+                        IFormatter formatter = MessageBinder.CreateFormatter();
                         message.Body = formatter.Deserialize(ds);
                         message.Compressed = false;
                         ms.Close();

@@ -152,5 +152,14 @@ namespace Velderen.Communications.Tests
             }
             Assert.Equal(content, whole);
         }
+
+        [Fact]
+        public void Decompress_OfABodyHoldingAnotherObject_RefusesToReadIt()
+        {
+            DicomMessage<object> message = new DicomMessage<object>(new Version(1, 2));
+            MessageCompressor.Compress(message);
+
+            Assert.Throws<SerializationException>(() => MessageCompressor.Decompress(message));
+        }
     }
 }
