@@ -70,7 +70,7 @@ namespace Velderen.Communications
 				}
 			}
 			else message = mq.Receive();
-			if (message != null) return message.Body as IMessage;
+			if (message != null) return MessageBinder.CreateFormatter().Deserialize(message.BodyStream) as IMessage;
 			else return null;
 		}
 
@@ -97,7 +97,7 @@ namespace Velderen.Communications
 			if (MessageReceived != null)
 			{
 				System.Messaging.Message message = mq.EndReceive(e.AsyncResult);
-				IMessage imessage = message.Body as IMessage;
+				IMessage imessage = MessageBinder.CreateFormatter().Deserialize(message.BodyStream) as IMessage;
 				MessageReceivedEventArgs args = new MessageReceivedEventArgs(imessage);
 				MessageReceived(this, args);
 			}
