@@ -443,7 +443,7 @@ Would you like to continue or cancel the connection?";
 			}
 		    clientftp.MakeDirectory(dirName);
 			ReadReply();
-            if (retValue != 250)
+            if (retValue != 257)
             {
                 logMsg = "Error in MkDir: [" + clientftp.LastReply + "]. " + logTask;
                 Logger.WriteError(logMsg);

@@ -82,5 +82,17 @@ namespace Velderen.Communications.Tests
             Assert.Equal(content, File.ReadAllBytes(local));
             Assert.Equal(content.Concat(content), File.ReadAllBytes(Path.Combine(sub, "done.bin")));
         }
+
+        [Fact]
+        public void FtpClient_MakesADirectory()
+        {
+            FTPClientnsoftware client = new FTPClientnsoftware("127.0.0.1", _directory.Server.FtpFolder, LocalServers.User, LocalServers.Password, _directory.Server.FtpPort, 10000);
+
+            client.Login();
+            client.MkDir("made");
+            client.Close();
+
+            Assert.True(System.IO.Directory.Exists(Path.Combine(_directory.Server.FtpFolder, "made")));
+        }
     }
 }
