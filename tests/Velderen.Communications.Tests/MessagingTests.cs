@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Xunit;
 
@@ -68,6 +70,39 @@ namespace Velderen.Communications.Tests
             Assert.Equal("NODE1", received.Sender);
         }
 
+        /// <summary>A folder of the file handler holding one file that is no message.</summary>
+        private string FolderWithAnotherObject(string name)
+        {
+            string folder = System.IO.Directory.CreateDirectory(Path.Combine(_directory.Server.Folder, name)).FullName;
+            using (FileStream file = File.Create(Path.Combine(folder, "version.bin")))
+                new BinaryFormatter().Serialize(file, new Version(1, 2));
+            return folder;
+        }
+
+        [Fact]
+        public void Listen_OnAFileHoldingAnotherObject_RefusesToReadIt()
+        {
+            string folder = FolderWithAnotherObject("other-listen");
+
+            using (MessagingManager listener = new MessagingManager("inbox", "filesystem"))
+            {
+                listener.LocalBinding.Address = folder;
+                Assert.Throws<SerializationException>(() => listener.Listen());
+            }
+        }
+
+        [Fact]
+        public void Receive_OnAFileHoldingAnotherObject_RefusesToReadIt()
+        {
+            Node node = Velderen.Communications.Directory.Directory.GetNode("NODE1");
+            node.GetDefaultEndPoint().GetDefaultBinding().Address = FolderWithAnotherObject("other-receive");
+
+            using (MessagingManager receiver = new MessagingManager(node, "inbox", "filesystem"))
+            {
+                Assert.Throws<SerializationException>(() => receiver.Receive(1));
+            }
+        }
+
         [Fact]
         public void SendFile_OnABindingWithNoRetry_IsStillSent()
         {
@@ -116,6 +151,15 @@ namespace Velderen.Communications.Tests
                 Array.Copy(body, 0, whole, chunk.ChunkInfo.ChunkOffset, body.Length);
             }
             Assert.Equal(content, whole);
+        }
+
+        [Fact]
+        public void Decompress_OfABodyHoldingAnotherObject_RefusesToReadIt()
+        {
+            DicomMessage<object> message = new DicomMessage<object>(new Version(1, 2));
+            MessageCompressor.Compress(message);
+
+            Assert.Throws<SerializationException>(() => MessageCompressor.Decompress(message));
         }
     }
 }
