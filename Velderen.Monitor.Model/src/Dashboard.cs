@@ -276,10 +276,14 @@ namespace Velderen.Monitor.Model
         void PerformanceTimer_Tick(object source, ElapsedEventArgs e)
         {
             // Every enabled performance-counter source is started again on each one-second tick,
-            // not only when it is first configured.
-            foreach (PcEventSource evSource in PerformanceCounters)
+            // not only when it is first configured. The loop runs under syncObj, which Configure
+            // holds while it rebuilds m_eventSources.
+            lock (syncObj)
             {
-                if (evSource.Enabled) evSource.Start();
+                foreach (PcEventSource evSource in PerformanceCounters)
+                {
+                    if (evSource.Enabled) evSource.Start();
+                }
             }
 
             //poll for all the other sorts of event sources
@@ -288,10 +292,10 @@ namespace Velderen.Monitor.Model
 
         private void PollEventSources()
         {
-            // This lock guards the counters against InitializePollingCounters, which also runs
-            // under syncObj. A timer tick can arrive while a previous tick is still running,
-            // because System.Timers.Timer raises Elapsed on thread-pool threads.
-            lock (_pollingCounters)
+            // This lock guards the counters and the source list against InitializePollingCounters
+            // and Configure, which also run under syncObj. A timer tick can arrive while a previous
+            // tick is still running, because System.Timers.Timer raises Elapsed on thread-pool threads.
+            lock (syncObj)
             {
                 foreach (IEventSource evSource in _pollingCounters.Keys)
                 {
