@@ -384,13 +384,7 @@ namespace Ibe200.Database
         {
             if (_position >= _length)
             {
-                // A short body read can leave every byte pending and the buffer empty, so the
-                // refill repeats until it yields data or leaves the body.
-                do
-                {
-                    EncryptNextBlock();
-                }
-                while (_length <= 0 && _state == StateBody);
+                EncryptNextBlock();
 
                 // An empty buffer after a refill means the done state has been reached, so the
                 // stream reports end of data.
@@ -416,11 +410,7 @@ namespace Ibe200.Database
             {
                 if (_position >= _length)
                 {
-                    do
-                    {
-                        EncryptNextBlock();
-                    }
-                    while (_length <= 0 && _state == StateBody);
+                    EncryptNextBlock();
                 }
 
                 // This loop keeps refilling, so one call can cover the header, several body chunks
@@ -533,6 +523,12 @@ namespace Ibe200.Database
 
                             ArrayCopyHelper.Copy(encrypted, 0, _buffer, headerLength, _length);
                             _length += headerLength;
+                        }
+                        else
+                        {
+                            // Everything read is kept pending, so read again: an empty buffer
+                            // would be taken for the end of the stream.
+                            EncryptNextBlock();
                         }
                     }
                     else
