@@ -38,7 +38,8 @@ namespace Velderen.TaskScheduler.Tests
                 Assert.True(EchoAction.WaitFor(() => EchoAction.Count(EchoAction.Ended, "scheduled") >= 2, 10000));
 
                 service.RunTask("on-demand", null);
-                Assert.True(EchoAction.WaitFor(() => EchoAction.Count(EchoAction.Ended, "on-demand") == 1, 5000));
+                // the run counts as running until its worker reports Completed, a little after the action ends
+                Assert.True(EchoAction.WaitFor(() => EchoAction.Count(EchoAction.Ended, "on-demand") == 1 && service.WorkItemsRunning == 0, 5000));
 
                 Hashtable result = service.RunTaskSynch("on-demand", new Hashtable { { "Caller", "test" } }, 10);
                 Assert.Equal("hello", result["Echo"]);
