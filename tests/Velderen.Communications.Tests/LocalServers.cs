@@ -17,13 +17,31 @@ namespace Velderen.Communications.Tests
         public const string User = "velderenxfer";
         public const string Password = "Xfer-6-pass";
 
+        private static int _lastPort;
+
+        /// <summary>
+        /// A port that is free now, for a server started later. It is taken below the ephemeral range (32768 and up),
+        /// from a block of 40 chosen by the process id, so that neither a bind to port 0, an outgoing connection nor
+        /// another test process calling this takes it in the meantime.
+        /// </summary>
         public static int FreePort()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            return port;
+            int block = 20000 + Process.GetCurrentProcess().Id % 300 * 40;
+            while (true)
+            {
+                int port = block + Interlocked.Increment(ref _lastPort) % 40;
+                TcpListener free = new TcpListener(IPAddress.Loopback, port);
+                try
+                {
+                    free.Start();
+                }
+                catch (SocketException)
+                {
+                    continue;
+                }
+                free.Stop();
+                return port;
+            }
         }
 
         /// <summary>Starts a stand-in program that sits beside the tests (under mono when running on Mono).</summary>
