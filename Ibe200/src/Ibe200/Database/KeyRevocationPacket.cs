@@ -61,7 +61,7 @@ namespace Ibe200.Database
             return this._signature.GetCreationTime();
         }
 
-        public int GetHashAlgorithmNumber()
+        public int GetPublicKeyAlgorithmNumber()
         {
             if (PacketCodec.IsEmptyPacket(this._signature))
             {
@@ -70,7 +70,7 @@ namespace Ibe200.Database
             return this._signature.GetPublicKeyAlgorithm();
         }
 
-        public int GetPublicKeyAlgorithmNumber()
+        public int GetHashAlgorithmNumber()
         {
             if (PacketCodec.IsEmptyPacket(this._signature))
             {

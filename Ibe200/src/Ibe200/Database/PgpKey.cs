@@ -724,7 +724,7 @@ namespace Ibe200.Database {
 				timeText._nyB();
 				PgpHelper.AppendFormattedTime(revocation.GetRevocationCreationTime(), "dd-MMM-yyyy HH:mm:ss", timeText);
 				WriteExpirationInfo(nameText);
-				_monitor.OnKeyDetails(nameText._Aac(), keyIdText._Aac(), nameText._Aac(), PgpHelper.GetPublicKeyAlgorithmName(revocation.GetHashAlgorithmNumber()), fingerprintText._Aac(), PgpHelper.GetHashAlgorithmName(revocation.GetPublicKeyAlgorithmNumber()), timeText._Aac(), revocation.GetSignatureTypeNumber(), revocation.GetRevocationStatus());
+				_monitor.OnKeyDetails(nameText._Aac(), keyIdText._Aac(), nameText._Aac(), PgpHelper.GetPublicKeyAlgorithmName(revocation.GetPublicKeyAlgorithmNumber()), fingerprintText._Aac(), PgpHelper.GetHashAlgorithmName(revocation.GetHashAlgorithmNumber()), timeText._Aac(), revocation.GetSignatureTypeNumber(), revocation.GetRevocationStatus());
 			}
 			Core.ObjectList userIds = key.GetUserIdList();
 			for (int j = 0; j < userIds._zNE(); j++)
