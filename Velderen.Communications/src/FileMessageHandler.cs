@@ -80,7 +80,7 @@ namespace Velderen.Communications
             for (string file = LookForFile(binding.Address); file != null; file = LookForFile(binding.Address))
             {
                 OnFileChanged(file);
-                _processingFiles.Remove(file);
+                lock (this) _processingFiles.Remove(file);
             }
             // enter listen mode waiting for files
             Logger.Write("FileMessageHandler - Starting Listening on folder {0}",binding.Address);                        
@@ -121,7 +121,7 @@ namespace Velderen.Communications
             }
             finally
             {
-                _processingFiles.Remove(args.FileName);
+                lock (this) _processingFiles.Remove(args.FileName);
             }
         }
 
@@ -168,7 +168,7 @@ namespace Velderen.Communications
                 }
                 finally
                 {
-                    _processingFiles.Remove(file);
+                    lock (this) _processingFiles.Remove(file);
                 }
 
             }
