@@ -3177,7 +3177,7 @@ namespace Ibe200.Database
 				Fail(1238, "The key reference type is not specified.");
 			}
 			byte[] encoded = StringUtil.DecodeBase64(tokenValue);
-			if (X509PkiPathValueType.Equals(valueType))
+			if (X509PkiPathValueType.Equals(tokenValueType))
 			{
 				return new CertificateHandle(7, KeyIdentifierHelper.ToPem(encoded), "", "*");
 			}
