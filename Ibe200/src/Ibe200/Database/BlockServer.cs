@@ -133,7 +133,7 @@ namespace Ibe200.Database {
                 logLevel = item.GetIntValue ();
             }
             else {
-                base.ApplyProperty (item);
+                return base.ApplyProperty (item);
             }
             return "";
         }

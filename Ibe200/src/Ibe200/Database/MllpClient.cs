@@ -157,7 +157,7 @@ internal class MllpClient : ConnectionBase
   }
   logLevel = item.GetIntValue();
   } else {
-  base.ApplyProperty(item);
+  return base.ApplyProperty(item);
   }
   return "";
   }
