@@ -21,9 +21,9 @@ namespace Ibe200.Database
         /// </summary>
         void OnPrompt(string name, string instruction, bool[] echo);
         /// <summary>
-        /// Setting cancel ends authentication.
+        /// The handler answers through response; setting cancel ends authentication.
         /// </summary>
-        void OnAuthenticationPrompt(string name, string instruction, string prompt, string response, bool[] cancel);
+        void OnAuthenticationPrompt(string name, string instruction, string prompt, string[] response, bool[] cancel);
         void OnSessionClosed();
         void OnStartTransfer(int direction);
         /// <summary>
