@@ -94,7 +94,7 @@ namespace Velderen.TaskScheduler
 
 				foreach (Task task in tasks.Values)
 				{
-					UpdateNextFiringTime(now, task, false);
+					UpdateNextFiringTime(task.GetNextRunTime(now), task, false);
 				}
 
 				LogNextScheduling();

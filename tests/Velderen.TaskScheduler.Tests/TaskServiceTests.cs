@@ -56,6 +56,28 @@ namespace Velderen.TaskScheduler.Tests
         }
 
         [Fact]
+        public void ARestartRunsEachTaskAtItsTriggersNextTime()
+        {
+            var service = new TaskService();
+            service.Start();
+            try
+            {
+                NewEchoTask(service, "soon", null).AddTrigger(new TimeTrigger { StartBoundary = DateTime.Now.AddSeconds(2) });
+                NewEchoTask(service, "in-an-hour", null).AddTrigger(new TimeTrigger { StartBoundary = DateTime.Now.AddHours(1) });
+                service.InitializeNewTasks();
+                service.Stop();
+                service.Start();
+
+                Assert.True(EchoAction.WaitFor(() => EchoAction.Count(EchoAction.Ended, "soon") == 1, 5000));
+                Assert.False(EchoAction.WaitFor(() => EchoAction.Count(EchoAction.Started, "in-an-hour") > 0, 1000));
+            }
+            finally
+            {
+                service.Stop();
+            }
+        }
+
+        [Fact]
         public void RunTaskSynchWaitsForTheTaskOrTimesOut()
         {
             var service = new TaskService();
