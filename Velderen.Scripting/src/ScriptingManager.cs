@@ -244,9 +244,9 @@ namespace Velderen.Scripting
             scope.SetVariable(varname, ob);
             scope.SetVariable(resultName, initialResult);
 
-            // Because the code is compiled as an expression, the value is read back from
-            // resultName in the scope rather than from a return value.
-            var source = GetScriptSourceFromExpression(code);
+            // The code is compiled as statements so that it can assign resultName; the value is
+            // read back from the scope rather than from a return value.
+            var source = GetScriptSourceFromString(code);
             source.Execute(scope);
 
             T result = scope.GetVariable<T>(resultName);

@@ -26,6 +26,12 @@ namespace Velderen.Scripting.Tests
         }
 
         [Fact]
+        public void ExecuteReturnsTheResultTheCodeAssigns()
+        {
+            Assert.Equal(10, ScriptingManager.Execute<int>("x", "result", 0, 5, "result = x * 2"));
+        }
+
+        [Fact]
         public void RunsAScriptFileGivenBesideTheAssemblyOrByAbsolutePath()
         {
             var scope = ScriptingManager.Engine.CreateScope();
