@@ -117,6 +117,16 @@ namespace Ibe200.Tests
 			Assert.Equal(Po850, toX12.OutputData);
 		}
 
+		// The rules file is closed once read, so it can be written again.
+		[Fact]
+		public void X12TranslatorClosesTheRenamingRulesFile()
+		{
+			string rules = Path.Combine(Path.GetTempPath(), "ibe200-rules.txt");
+			File.WriteAllText(rules, "BEG:BEGIN\r\n");
+			new X12translator().LoadRenamingRules(rules);
+			File.WriteAllText(rules, "BEG:START\r\n");
+		}
+
 		[Fact]
 		public void X12ValidatorReportsMissingMandatorySegment()
 		{

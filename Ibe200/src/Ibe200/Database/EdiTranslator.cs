@@ -704,6 +704,7 @@ namespace Ibe200.Database
 			this.renamingTargets.Clear();
 			int start = 0;
 			int position = 0;
+			Core.FileInputStream file = null;
 			try
 			{
 				byte[] data = new byte[0];
@@ -715,7 +716,7 @@ namespace Ibe200.Database
 				}
 				else
 				{
-					Core.FileInputStream file = new Core.FileInputStream(fileName);
+					file = new Core.FileInputStream(fileName);
 					data = new byte[file.Available()];
 					file.Read(data, 0, data.Length);
 				}
@@ -752,6 +753,20 @@ namespace Ibe200.Database
 			catch (Exception ex)
 			{
 				throw new EngineException(ErrorReadFailed, "Failed to read renaming rules (" + EngineException.GetMessage(ex) + ").");
+			}
+			finally
+			{
+				if (file != null)
+				{
+					try
+					{
+						file.Close();
+						file = null;
+					}
+					catch (System.IO.IOException)
+					{
+					}
+				}
 			}
 		}
 
