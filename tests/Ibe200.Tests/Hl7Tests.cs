@@ -117,6 +117,17 @@ namespace Ibe200.Tests
 			Assert.Equal(Adt, toHl7.OutputData);
 		}
 
+		// A repeated field cannot be written to XML while no RepetitionChar is set; the fields after it
+		// are still written.
+		[Fact]
+		public void TranslatorWritesTheFieldsAfterOneItCannotWrite()
+		{
+			Hl7translator toXml = new Hl7translator { InputFormat = Hl7translatorInputFormats.hifHL7, OutputFormat = Hl7translatorOutputFormats.hofXML };
+			toXml.InputData = Adt.Replace("123456^^^HOSP^MR", "123456^^^HOSP^MR~654321^^^HOSP^MR");
+			toXml.Translate();
+			Assert.Contains("<PID05.2>JOHN</PID05.2>", toXml.OutputData);
+		}
+
 		[Fact]
 		public void ValidatorReportsFieldTooLong()
 		{

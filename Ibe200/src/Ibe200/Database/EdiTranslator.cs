@@ -1810,9 +1810,9 @@ namespace Ibe200.Database
 		{
 			// Errors while writing single elements are swallowed so one bad element does not abort
 			// the segment.
-			try
+			for (int count = group.SegmentCount(), i = 0; i < count; i++)
 			{
-				for (int count = group.SegmentCount(), i = 0; i < count; i++)
+				try
 				{
 					RepeatingElement element = group.GetSegment(i);
 					string name = this.ApplyRenamingRule(element.GetName());
@@ -1821,9 +1821,9 @@ namespace Ibe200.Database
 						this.writer.WriteElementDefinition(element, name);
 					}
 				}
-			}
-			catch (Exception)
-			{
+				catch (Exception)
+				{
+				}
 			}
 		}
 
