@@ -588,6 +588,7 @@ namespace Ibe200.Database {
 				// component object.
 				if (value != null) {
 					writer.WriteProperty(this.ValueElement, value.ToString(), 2);
+					value = null;
 				}
 				writer.EndObject();
 			}
