@@ -33,6 +33,16 @@ namespace Ibe200.Tests
 			OpenSsl("x509 -in " + name + ".pem -outform DER -out " + name + ".cer");
 		}
 
+		/// <summary>Makes the side anew: its RSA certificate is issued by an ECDSA authority.</summary>
+		public void MakeIssuedByEcdsa(string name)
+		{
+			OpenSsl("req -x509 -newkey ec -pkeyopt ec_paramgen_curve:P-256 -nodes -days 2 -subj /CN=ca/O=Velderen -keyout ca.key -out ca.pem");
+			OpenSsl("req -new -key " + name + ".key -subj /CN=" + name + "/O=Velderen -out " + name + ".csr");
+			OpenSsl("x509 -req -in " + name + ".csr -CA ca.pem -CAkey ca.key -set_serial 2 -days 2 -out " + name + ".pem");
+			OpenSsl("pkcs12 -export -in " + name + ".pem -inkey " + name + ".key -out " + name + ".pfx -passout pass:" + Password + " -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
+			OpenSsl("x509 -in " + name + ".pem -outform DER -out " + name + ".cer");
+		}
+
 		private void OpenSsl(string arguments)
 		{
 			ProcessStartInfo start = new ProcessStartInfo("openssl", arguments) { WorkingDirectory = Directory, UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true };
@@ -161,6 +171,38 @@ namespace Ibe200.Tests
 			}
 		}
 	
+		[Fact]
+		public void SignedAndEncryptedPostWithCertificatesOfAnEcdsaAuthorityGetsAVerifiedSignedReceipt()
+		{
+			using (As2Certificates certificates = new As2Certificates())
+			using (As2Host host = new As2Host(() =>
+			{
+				As2receiver receiver = new As2receiver();
+				receiver.Certificate = certificates.Private("receiver");
+				receiver.SignerCert = certificates.Public("sender");
+				return receiver;
+			}))
+			{
+				certificates.MakeIssuedByEcdsa("sender");
+				certificates.MakeIssuedByEcdsa("receiver");
+				As2sender sender = new As2sender();
+				sender.AS2From = "VelderenSender";
+				sender.AS2To = "VelderenReceiver";
+				sender.URL = host.Url;
+				sender.SigningCert = certificates.Private("sender");
+				sender.RecipientCerts.Add(certificates.Public("receiver"));
+				sender.ReceiptSignerCert = certificates.Public("receiver");
+				sender.MDNTo = "as2@velderen.example";
+				sender.EDIData = new EDIData(Encoding.ASCII.GetBytes(Invoice), "application/edi-x12");
+
+				sender.Post();
+
+				Assert.Null(host.LastError);
+				Assert.Equal(Invoice, host.LastPayload);
+				Assert.Contains("processed", sender.MDNReceipt.MDN);
+			}
+		}
+
 		[Fact]
 		public void UnsignedPostGetsAnUnsignedReceipt()
 		{

@@ -143,10 +143,10 @@ namespace Ibe200.Database
             {
                 object keyParams = null;
 
-                // The choice between EC and RSA key parameters is made from the certificate's
-                // signature algorithm name, not from the type of its public key.
+                // The choice between EC and RSA key parameters is made from the type of the
+                // certificate's public key, not from the algorithm its issuer signed it with.
                 if (KeyIdentifierHelper.GetSignatureAlgorithmName(
-                        certs[i].CertSignatureAlgorithm.Algorithm.Value).Contains("ECDSA"))
+                        certs[i].TbsCertificate.SubjectPublicKeyInfo.Algorithm.Algorithm.Value).Contains("ECDSA"))
                 {
                     EcSecretKey ecKey = new EcSecretKey();
 

@@ -1068,7 +1068,7 @@ namespace Ibe200.Database
 				}
 
 				object publicKeyParameters = null;
-				if (KeyIdentifierHelper.GetSignatureAlgorithmName(parsedCertificate.CertSignatureAlgorithm.Algorithm.Id).Contains("ECDSA"))
+				if (KeyIdentifierHelper.GetSignatureAlgorithmName(parsedCertificate.TbsCertificate.SubjectPublicKeyInfo.Algorithm.Algorithm.Id).Contains("ECDSA"))
 				{
 					EcSecretKey ecKey = new EcSecretKey();
 					ecKey.SetCurve(((Asn1Identifier)parsedCertificate.TbsCertificate.SubjectPublicKeyInfo.Algorithm.Parameters).Id);
