@@ -203,6 +203,35 @@ namespace Ibe200.Tests
 			}
 		}
 
+		[Theory]
+		[InlineData("")]
+		public void ReceiverDecryptsAMessageWrappedInCmsMarkers(string trailer)
+		{
+			using (As2Certificates certificates = new As2Certificates())
+			using (As2Host host = new As2Host(() =>
+			{
+				As2receiver receiver = new As2receiver();
+				receiver.Certificate = certificates.Private("receiver");
+				return receiver;
+			}))
+			{
+				host.Tamper = body => Encoding.ASCII.GetBytes("-----BEGIN CMS-----\r\n" + Convert.ToBase64String(body, Base64FormattingOptions.InsertLineBreaks) + "\r\n-----END CMS-----" + trailer);
+				As2sender sender = new As2sender();
+				sender.AS2From = "VelderenSender";
+				sender.AS2To = "VelderenReceiver";
+				sender.URL = host.Url;
+				sender.RecipientCerts.Add(certificates.Public("receiver"));
+				sender.MDNTo = "as2@velderen.example";
+				sender.MDNOptions = "";
+				sender.EDIData = new EDIData(Encoding.ASCII.GetBytes(Invoice), "application/edi-x12");
+
+				sender.Post();
+
+				Assert.Null(host.LastError);
+				Assert.Equal(Invoice, host.LastPayload);
+			}
+		}
+
 		[Fact]
 		public void UnsignedPostGetsAnUnsignedReceipt()
 		{

@@ -165,7 +165,7 @@ internal class CmsDecryptStream : IBlockSink
     }
     if (firstPass) {
       if (detectionBuffer != null) {
-        detectionBuffer.Append(data, offset, offset + count);
+        detectionBuffer.AppendRange(data, offset, offset + count);
         if (detectionBuffer.Length() < DetectionBufferSize) {
           return 0;
         }

@@ -87,7 +87,7 @@ namespace Ibe200.Database
 				{
 					needed = count;
 				}
-				pending.Append(input, offset, offset+needed);
+				pending.AppendRange(input, offset, offset+needed);
 				if (ByteBuffer.StartsWith(BeginMarker, pending.ToArray()))
 				{
 					if (pending.Length() == BeginMarker.Length)
@@ -140,7 +140,7 @@ namespace Ibe200.Database
 				// to the trailer and none to the body.
 				if (pending.Length() > 0)
 				{
-					pending.Append(input, offset, offset + count);
+					pending.AppendRange(input, offset, offset + count);
 					if (pending.Length() > EndMarker.Length)
 					{
 						// Everything after the end marker may only be spaces, tabs, CR or LF.
@@ -172,7 +172,7 @@ namespace Ibe200.Database
 				{
 					if (input[position] == 0x2D)
 					{
-						pending.Append(input, position, offset + count);
+						pending.AppendRange(input, position, offset + count);
 						if (pending.Length() > EndMarker.Length)
 						{
 							byte[] trailer = pending.GetFrom(EndMarker.Length);
