@@ -205,6 +205,7 @@ namespace Ibe200.Tests
 
 		[Theory]
 		[InlineData("")]
+		[InlineData("\r\n")]
 		public void ReceiverDecryptsAMessageWrappedInCmsMarkers(string trailer)
 		{
 			using (As2Certificates certificates = new As2Certificates())

@@ -153,7 +153,7 @@ namespace Ibe200.Database
 								throw new EngineException(10000, "Invalid PEM data.");
 							}
 						}
-						pending.RemoveLast(EndMarker.Length);
+						pending.RemoveLast(trailer.Length);
 					}
 					outputBuffer = ProcessorBase.EmptyBytes;
 					outputOffset = 0;
@@ -184,7 +184,7 @@ namespace Ibe200.Database
 									throw new EngineException(10000, "Invalid PEM data.");
 								}
 							}
-							pending.RemoveLast(EndMarker.Length);
+							pending.RemoveLast(trailer.Length);
 						}
 						outputBuffer = input;
 						outputOffset = offset;
