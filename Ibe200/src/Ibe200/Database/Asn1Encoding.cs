@@ -102,7 +102,7 @@ namespace Ibe200.Database
                     }
                 }
             }
-            else if (HeaderParsed && offset + Length <= data.Length)
+            else if (HeaderParsed && BytesWritten == 0 && offset + Length <= data.Length)
             {
                 // Definite-length constructed form (bit 32 set): the outer length bounds a run of
                 // inner chunks, and each chunk is handled the same way as in the indefinite case.
