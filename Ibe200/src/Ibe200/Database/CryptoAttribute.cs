@@ -49,7 +49,7 @@ namespace Ibe200.Database
             }
             else
             {
-                new EngineException(224, "Unrecognized Content-Type object identifier " + AttributeType.Value);
+                throw new EngineException(224, "Unrecognized Content-Type object identifier " + AttributeType.Value);
             }
             offset = ReadEnd(data, offset);
             return offset;
