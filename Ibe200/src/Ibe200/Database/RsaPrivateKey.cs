@@ -55,7 +55,7 @@ namespace Ibe200.Database
             Coefficient.Encode(content);
             if (OtherPrimes.IsPresent())
             {
-                OtherPrimes.SetTag(160);
+                OtherPrimes.SetTag(48);
                 OtherPrimes.Encode(content);
             }
 
