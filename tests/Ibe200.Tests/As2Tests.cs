@@ -29,16 +29,23 @@ namespace Ibe200.Tests
 		private void Make(string name)
 		{
 			OpenSsl("req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=" + name + "/O=Velderen -keyout " + name + ".key -out " + name + ".pem");
-			OpenSsl("pkcs12 -export -in " + name + ".pem -inkey " + name + ".key -out " + name + ".pfx -passout pass:" + Password + " -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
-			OpenSsl("x509 -in " + name + ".pem -outform DER -out " + name + ".cer");
+			Export(name);
 		}
 
-		/// <summary>Makes the side anew: its RSA certificate is issued by an ECDSA authority.</summary>
-		public void MakeIssuedByEcdsa(string name)
+		/// <summary>Makes the sides anew: their RSA certificates are issued by one ECDSA authority.</summary>
+		public void MakeIssuedByEcdsa(params string[] names)
 		{
 			OpenSsl("req -x509 -newkey ec -pkeyopt ec_paramgen_curve:P-256 -nodes -days 2 -subj /CN=ca/O=Velderen -keyout ca.key -out ca.pem");
-			OpenSsl("req -new -key " + name + ".key -subj /CN=" + name + "/O=Velderen -out " + name + ".csr");
-			OpenSsl("x509 -req -in " + name + ".csr -CA ca.pem -CAkey ca.key -set_serial 2 -days 2 -out " + name + ".pem");
+			for (int i = 0; i < names.Length; i++)
+			{
+				OpenSsl("req -new -key " + names[i] + ".key -subj /CN=" + names[i] + "/O=Velderen -out " + names[i] + ".csr");
+				OpenSsl("x509 -req -in " + names[i] + ".csr -CA ca.pem -CAkey ca.key -set_serial " + (i + 2) + " -days 2 -out " + names[i] + ".pem");
+				Export(names[i]);
+			}
+		}
+
+		private void Export(string name)
+		{
 			OpenSsl("pkcs12 -export -in " + name + ".pem -inkey " + name + ".key -out " + name + ".pfx -passout pass:" + Password + " -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
 			OpenSsl("x509 -in " + name + ".pem -outform DER -out " + name + ".cer");
 		}
@@ -137,8 +144,11 @@ namespace Ibe200.Tests
 	{
 		internal const string Invoice = "ISA*00*          *00*          *ZZ*SENDER         *ZZ*RECEIVER       *200101*1000*U*00401*000000001*0*P*>~GS*IN*SENDER*RECEIVER*20200101*1000*1*X*004010~ST*810*0001~BIG*20200101*INV1~SE*3*0001~GE*1*1~IEA*1*000000001~";
 
-		[Fact]
-		public void SignedAndEncryptedPostGetsAVerifiedSignedReceipt()
+		// RSA certificates issued by an ECDSA authority: the key parameters follow the certificate's key.
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void SignedAndEncryptedPostGetsAVerifiedSignedReceipt(bool issuedByEcdsa)
 		{
 			using (As2Certificates certificates = new As2Certificates())
 			using (As2Host host = new As2Host(() =>
@@ -149,6 +159,10 @@ namespace Ibe200.Tests
 				return receiver;
 			}))
 			{
+				if (issuedByEcdsa)
+				{
+					certificates.MakeIssuedByEcdsa("sender", "receiver");
+				}
 				As2sender sender = new As2sender();
 				sender.AS2From = "VelderenSender";
 				sender.AS2To = "VelderenReceiver";
@@ -171,38 +185,6 @@ namespace Ibe200.Tests
 			}
 		}
 	
-		[Fact]
-		public void SignedAndEncryptedPostWithCertificatesOfAnEcdsaAuthorityGetsAVerifiedSignedReceipt()
-		{
-			using (As2Certificates certificates = new As2Certificates())
-			using (As2Host host = new As2Host(() =>
-			{
-				As2receiver receiver = new As2receiver();
-				receiver.Certificate = certificates.Private("receiver");
-				receiver.SignerCert = certificates.Public("sender");
-				return receiver;
-			}))
-			{
-				certificates.MakeIssuedByEcdsa("sender");
-				certificates.MakeIssuedByEcdsa("receiver");
-				As2sender sender = new As2sender();
-				sender.AS2From = "VelderenSender";
-				sender.AS2To = "VelderenReceiver";
-				sender.URL = host.Url;
-				sender.SigningCert = certificates.Private("sender");
-				sender.RecipientCerts.Add(certificates.Public("receiver"));
-				sender.ReceiptSignerCert = certificates.Public("receiver");
-				sender.MDNTo = "as2@velderen.example";
-				sender.EDIData = new EDIData(Encoding.ASCII.GetBytes(Invoice), "application/edi-x12");
-
-				sender.Post();
-
-				Assert.Null(host.LastError);
-				Assert.Equal(Invoice, host.LastPayload);
-				Assert.Contains("processed", sender.MDNReceipt.MDN);
-			}
-		}
-
 		[Theory]
 		[InlineData("")]
 		[InlineData("\r\n")]
