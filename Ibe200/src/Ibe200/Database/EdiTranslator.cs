@@ -761,7 +761,6 @@ namespace Ibe200.Database
 					try
 					{
 						file.Close();
-						file = null;
 					}
 					catch (System.IO.IOException)
 					{
