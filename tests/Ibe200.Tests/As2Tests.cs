@@ -50,7 +50,7 @@ namespace Ibe200.Tests
 			OpenSsl("x509 -in " + name + ".pem -outform DER -out " + name + ".cer");
 		}
 
-		private void OpenSsl(string arguments)
+		public void OpenSsl(string arguments)
 		{
 			ProcessStartInfo start = new ProcessStartInfo("openssl", arguments) { WorkingDirectory = Directory, UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true };
 			using (Process process = Process.Start(start))
@@ -212,6 +212,28 @@ namespace Ibe200.Tests
 
 				Assert.Null(host.LastError);
 				Assert.Equal(Invoice, host.LastPayload);
+			}
+		}
+
+		// openssl streams the signed content in 4096-byte pieces after a 52-byte header: with a
+		// 65418-byte entity the receiver's first 64 KiB read ends between the end-of-contents
+		// markers that close the content.
+		[Fact]
+		public void ReceiverVerifiesAnOpaqueSignedMessageReadInBlocks()
+		{
+			using (As2Certificates certificates = new As2Certificates())
+			{
+				string payload = Invoice.PadRight(65381, 'A');
+				File.WriteAllText(Path.Combine(certificates.Directory, "entity.txt"), "Content-Type: application/edi-x12\r\n\r\n" + payload);
+				certificates.OpenSsl("cms -sign -nodetach -stream -binary -outform DER -signer sender.pem -inkey sender.key -in entity.txt -out signed.p7m");
+				As2receiver receiver = new As2receiver();
+				receiver.SignerCert = certificates.Public("sender");
+				receiver.RequestHeadersString = "AS2-From: VelderenSender\r\nAS2-To: VelderenReceiver\r\nMessage-ID: <1@velderen.example>\r\nContent-Type: application/pkcs7-mime; smime-type=signed-data\r\n";
+				receiver.RequestB = File.ReadAllBytes(Path.Combine(certificates.Directory, "signed.p7m"));
+
+				receiver.ParseRequest();
+
+				Assert.Equal(payload, Encoding.ASCII.GetString(receiver.EDIData.Data));
 			}
 		}
 

@@ -224,14 +224,15 @@ namespace Ibe200.Database
             int consumed = ContentType.HeaderLength + ContentType.Length;
             // With indefinite length, two zero tag bytes right after the type identifier are the
             // end-of-contents marker, so the content is absent. At least two bytes must be
-            // buffered before this test can be made.
+            // buffered before this test can be made. Once the content header has been read, a
+            // resumed call starts inside the content, where zero bytes end inner elements.
             if (IndefiniteLength)
             {
                 if (offset + 1 >= data.Length)
                 {
                     return offset;
                 }
-                if (PeekTag(data, offset) == 0 && PeekTag(data, offset + 1) == 0)
+                if (!Content.HeaderParsed && PeekTag(data, offset) == 0 && PeekTag(data, offset + 1) == 0)
                 {
                     Content.SetPresent(false);
                 }
