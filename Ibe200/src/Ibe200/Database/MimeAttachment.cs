@@ -877,7 +877,7 @@ namespace Ibe200.Database
 		/// </summary>
 		public void DecryptWith(ByteBuffer2 key, string algorithm)
 		{
-			if (this.GetInputStream() != null && this.contentBuffer.IsEmpty())
+			if (this.GetInputStream() != null && this.GetContentBuffer().IsEmpty())
 			{
 				this.LoadInputIntoContent();
 			}
