@@ -290,8 +290,8 @@ namespace Ibe200.Database
         }
     }
     /// <summary>
-    /// Sequence of certificates. Decoding reads certificates one after another until the buffer
-    /// ends.
+    /// Sequence of certificates. Decoding waits until the whole sequence is buffered, then reads
+    /// certificates one after another up to its declared length.
     /// </summary>
     internal class CertificateSet : Asn1Element
     {
@@ -302,10 +302,19 @@ namespace Ibe200.Database
         }
         protected internal override int DecodeContent(byte[] data, int offset)
         {
-            while (offset < data.Length)
+            if (offset + Length > data.Length)
+            {
+                return offset;
+            }
+            int end = offset + Length;
+            while (offset < end)
             {
                 Certificate2 certificate = new Certificate2();
                 offset = certificate.ReadFrom(data, offset);
+                if (!certificate.Complete)
+                {
+                    return offset;
+                }
                 Items.Add(certificate);
             }
             offset = FinishDecode(data, offset);
