@@ -1238,6 +1238,10 @@ namespace Ibe200.Database
             if (SignedAttributes.IsPresent())
             {
                 offset = SignedAttributes.ReadFrom(data, offset);
+                if (!SignedAttributes.Complete)
+                {
+                    return offset;
+                }
             }
             offset = SignatureAlgorithm.ReadFrom(data, offset);
             if (!SignatureAlgorithm.Complete)
@@ -1260,6 +1264,10 @@ namespace Ibe200.Database
                 if (UnsignedAttributes.IsPresent())
                 {
                     offset = UnsignedAttributes.ReadFrom(data, offset);
+                    if (!UnsignedAttributes.Complete)
+                    {
+                        return offset;
+                    }
                 }
             }
             offset = FinishDecode(data, offset);
