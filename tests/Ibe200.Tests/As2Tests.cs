@@ -215,15 +215,19 @@ namespace Ibe200.Tests
 			}
 		}
 
-		// openssl streams the signed content in 4096-byte pieces after a 52-byte header: with a
-		// 65418-byte entity the receiver's first 64 KiB read ends between the end-of-contents
-		// markers that close the content.
-		[Fact]
-		public void ReceiverVerifiesAnOpaqueSignedMessageReadInBlocks()
+		// openssl streams the signed content in 4096-byte pieces after a 52-byte header, so the
+		// payload size sets where the receiver's first 64 KiB read ends: between the end-of-contents
+		// markers that close the content, inside the signer certificate's version, or inside its
+		// extensions.
+		[Theory]
+		[InlineData(65381)]
+		[InlineData(65363)]
+		[InlineData(64886)]
+		public void ReceiverVerifiesAnOpaqueSignedMessageReadInBlocks(int size)
 		{
 			using (As2Certificates certificates = new As2Certificates())
 			{
-				string payload = Invoice.PadRight(65381, 'A');
+				string payload = Invoice.PadRight(size, 'A');
 				File.WriteAllText(Path.Combine(certificates.Directory, "entity.txt"), "Content-Type: application/edi-x12\r\n\r\n" + payload);
 				certificates.OpenSsl("cms -sign -nodetach -stream -binary -outform DER -signer sender.pem -inkey sender.key -in entity.txt -out signed.p7m");
 				As2receiver receiver = new As2receiver();

@@ -596,11 +596,16 @@ namespace Ibe200.Database
             {
                 return offset;
             }
-            // Version is optional and only recognised by the tag 160. When the first byte is
-            // anything else, the serial number comes first.
-            if (PeekTag(data, offset) == 160)
+            // Version is optional and only recognised by the tag 160, or by its header already
+            // read when a resumed call starts inside it. When the first byte is anything else, the
+            // serial number comes first.
+            if (Version.HeaderParsed || PeekTag(data, offset) == 160)
             {
                 offset = Version.ReadFrom(data, offset);
+                if (!Version.Complete)
+                {
+                    return offset;
+                }
             }
             else if (!Version.Complete)
             {
@@ -649,6 +654,10 @@ namespace Ibe200.Database
             if (IssuerUniqueId.IsPresent())
             {
                 offset = IssuerUniqueId.ReadFrom(data, offset);
+                if (!IssuerUniqueId.Complete)
+                {
+                    return offset;
+                }
             }
             if (!subjectUniqueIdChecked)
             {
@@ -661,6 +670,10 @@ namespace Ibe200.Database
             if (SubjectUniqueId.IsPresent())
             {
                 offset = SubjectUniqueId.ReadFrom(data, offset);
+                if (!SubjectUniqueId.Complete)
+                {
+                    return offset;
+                }
             }
             if (!extensionsChecked)
             {
@@ -673,6 +686,10 @@ namespace Ibe200.Database
             if (Extensions.IsPresent())
             {
                 offset = Extensions.ReadFrom(data, offset);
+                if (!Extensions.Complete)
+                {
+                    return offset;
+                }
             }
             offset = FinishDecode(data, offset);
             return offset;
