@@ -607,8 +607,8 @@ namespace Ibe200.Database
 
 			if (!IsLengthValid(_el, _elss.GetMinLength(), _elss.GetMaxLength(), _elss.IsOptional()))
 			{
-				string _desc = "Value for field " + _elss.GetName() + " has length (" + _el.Length + ") outside of range [" + _elss.GetMinLength() + "," + _elss.GetMaxLength() + "].";
-				_out.ReportError(11, _desc, _segval.GetSegmentIndex(), _segval.GetDefinitionName(), "000", "8", _el.Length < _elss.GetMinLength() ? "4" : "5", _ord, _segval.GetLineNumber(_ord), _segval.GetOffset(_ord));
+				string _desc = "Value for field " + _elss.GetName() + " has length (" + (_el == null ? 0 : _el.Length) + ") outside of range [" + _elss.GetMinLength() + "," + _elss.GetMaxLength() + "].";
+				_out.ReportError(11, _desc, _segval.GetSegmentIndex(), _segval.GetDefinitionName(), "000", "8", (_el == null ? 0 : _el.Length) < _elss.GetMinLength() ? "4" : "5", _ord, _segval.GetLineNumber(_ord), _segval.GetOffset(_ord));
 			}
 
 			if (!_elss.IsValidEnumValue(_el))
