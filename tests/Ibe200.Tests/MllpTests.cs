@@ -114,6 +114,16 @@ namespace Ibe200.Tests
 			}
 		}
 
+		// Reset clears only stale connection state; the server's settings are kept.
+		[Fact]
+		public void ResetKeepsTheServerSettings()
+		{
+			Mllpserver server = new Mllpserver();
+			server.Version = MllpserverVersions.mvVersion1;
+			server.Reset();
+			Assert.Equal(MllpserverVersions.mvVersion1, server.Version);
+		}
+
 		[Fact]
 		public void RefusedMessageGetsANakAndSendFails()
 		{

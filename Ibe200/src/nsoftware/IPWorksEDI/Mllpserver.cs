@@ -1054,8 +1054,8 @@ namespace nsoftware.IPWorksEDI {
         public void Reset() {
             if (!rtk_pass) { DoLicenseCheck(); rtk_pass=true; }
             try {
-                // Reset forwards to the engine's ResetToDefaults.
-                this.obj.ResetToDefaults();
+                // Reset only forgets connections whose socket is already closed; the settings stay.
+                this.obj.ResetSessionDefaults();
             }
             catch (EngineException ex) {
                 throw new IPWorksEDIMllpserverException(ex);
