@@ -238,6 +238,17 @@ namespace Ibe200.Tests
 			}
 		}
 
+		// Without a built receipt SendResponse fails with the receiver's own error, not while logging the receipt.
+		[Fact]
+		public void SendResponseWithoutAReceiptReportsIt()
+		{
+			As2receiver receiver = new As2receiver();
+			receiver.RequestHeadersString = "AS2-From: VelderenSender\r\nAS2-To: VelderenReceiver\r\nMessage-ID: <1@velderen>\r\nDisposition-Notification-To: as2@velderen.example\r\nContent-Type: application/edi-x12\r\n";
+			receiver.RequestB = Encoding.ASCII.GetBytes(Invoice);
+			receiver.ParseRequest();
+			Assert.Throws<IPWorksEDIAs2receiverException>(() => receiver.SendResponse());
+		}
+
 		[Fact]
 		public void ReceiverRefusesATamperedMessage()
 		{

@@ -789,7 +789,7 @@ namespace Ibe200.Database
 
         public void WriteMdnLog()
         {
-            if (LogEnabled(MdnLogLevel))
+            if (LogEnabled(MdnLogLevel) && Receipt != null)
             {
                 LogWriter.WriteString(".mdn", Receipt.GetContentType());
                 LogWriter.WriteBytes(".mdn", ProcessorBase.NewLineBytes);
