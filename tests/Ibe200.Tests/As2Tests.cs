@@ -249,6 +249,21 @@ namespace Ibe200.Tests
 			Assert.Throws<IPWorksEDIAs2receiverException>(() => receiver.SendResponse());
 		}
 
+		// The main part of a multipart/related message that cannot be moved into the incoming directory fails the request.
+		[Fact]
+		public void MainPartThatCannotBeStoredFailsTheRequest()
+		{
+			string temp = Path.Combine(Path.GetTempPath(), "ibe200-as2-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(temp);
+			As2receiver receiver = new As2receiver();
+			receiver.Config("DecodeTempDirectory=" + temp);
+			receiver.IncomingDirectory = Path.Combine(temp, "missing");
+			receiver.RequestHeadersString = "AS2-From: VelderenSender\r\nAS2-To: VelderenReceiver\r\nMessage-ID: <2@velderen>\r\nContent-Type: multipart/related; boundary=\"b1\"\r\n";
+			receiver.RequestB = Encoding.ASCII.GetBytes("--b1\r\nContent-Type: application/edi-x12\r\nContent-Disposition: attachment; filename=\"inv.edi\"\r\n\r\n" + Invoice + "\r\n--b1--\r\n");
+			Assert.Equal(774, Assert.Throws<IPWorksEDIAs2receiverException>(() => receiver.ParseRequest()).Code);
+			Directory.Delete(temp, true);
+		}
+
 		[Fact]
 		public void ReceiverRefusesATamperedMessage()
 		{

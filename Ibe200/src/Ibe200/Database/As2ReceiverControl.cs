@@ -2633,7 +2633,7 @@ namespace Ibe200.Database
                                             HashtableHelper.MoveFile(src, dest);
                                         }
                                     }
-                                    catch (Exception) { }
+                                    catch (Exception) { throw; }
                                 }
                                 catch (Exception copyEx)
                                 {
