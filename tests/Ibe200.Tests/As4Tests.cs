@@ -73,6 +73,20 @@ namespace Ibe200.Tests
 			}
 		}
 
+		// A SOAP 1.1 security header names its target with actor, the attribute SOAP 1.1 defines (role is SOAP 1.2's).
+		[Fact]
+		public void Soap11SecurityHeaderNamesItsActor()
+		{
+			Type builderType = typeof(As4server).Assembly.GetType("Ibe200.Database.WsSecurityMessageBuilder");
+			object builder = Activator.CreateInstance(builderType, new object[] { null, new object() });
+			builderType.GetMethod("SetSoapVersion").Invoke(builder, new object[] { 1 });
+			builderType.GetMethod("SetSecurityActor").Invoke(builder, new object[] { "ebms" });
+			builderType.GetMethod("SetUsernameValue").Invoke(builder, new object[] { "sender" });
+			builderType.GetMethod("SetUsernamePassword").Invoke(builder, new object[] { "secret" });
+			builderType.GetMethod("CreateOutputStream").Invoke(builder, null);
+			Assert.Contains(":actor=\"ebms\"", (string)builderType.GetMethod("GetRootSoapText").Invoke(builder, null));
+		}
+
 		// An attachment referenced with the Attachment-Complete-Signature-Transform is digested with its MIME headers and a line break before the content.
 		[Fact]
 		public void CompleteSignatureTransformDigestCoversHeadersAndContent()

@@ -2381,7 +2381,7 @@ namespace Ibe200.Database
 			string usernameSecurityOpen;
 			if (!StringUtil.IsNullOrEmpty(_securityActor))
 			{
-				usernameSecurityOpen = XmlSecurityUtil.FillTemplate6("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\" {2}:role=\"" + _securityActor + "\">", WssSecurityNamespace2004, WssUtilityNamespace, _soapPrefix, _wssePrefix, _wsuPrefix, mustUnderstand);
+				usernameSecurityOpen = XmlSecurityUtil.FillTemplate6("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\" {2}:" + ((_soapVersion == 1) ? "actor" : "role") + "=\"" + _securityActor + "\">", WssSecurityNamespace2004, WssUtilityNamespace, _soapPrefix, _wssePrefix, _wsuPrefix, mustUnderstand);
 			}
 			else
 			{
