@@ -78,11 +78,11 @@ namespace Velderen.TaskScheduler.Tests
             lastOfMonth.Months.MonthsOfYear = MonthsOfYear.AllMonths;
             Assert.Equal(new DateTime(2024, 3, 31, 8, 0, 0), Next(Calendar(lastOfMonth), new DateTime(2024, 2, 1, 10, 0, 0)));
 
-            // every other week, Monday and Friday: the weeks of 1, 12-15, 26-29 January
+            // every other week, Monday and Friday: 1 and 5, 15 and 19 January
             var everyOtherWeek = new WeeklySchedule { WeeksInterval = 2 };
             everyOtherWeek.DaysOfWeek.DaysOfWeek = DaysOfWeek.Monday | DaysOfWeek.Friday;
-            Assert.Equal(new DateTime(2024, 1, 12, 8, 0, 0), Next(Calendar(everyOtherWeek), new DateTime(2024, 1, 9, 10, 0, 0)));
-            Assert.Equal(new DateTime(2024, 1, 15, 8, 0, 0), Next(Calendar(everyOtherWeek), new DateTime(2024, 1, 12, 8, 0, 1)));
+            Assert.Equal(new DateTime(2024, 1, 5, 8, 0, 0), Next(Calendar(everyOtherWeek), new DateTime(2024, 1, 1, 8, 0, 1)));
+            Assert.Equal(new DateTime(2024, 1, 15, 8, 0, 0), Next(Calendar(everyOtherWeek), new DateTime(2024, 1, 9, 10, 0, 0)));
 
             // first and last Friday: 2 and 23 February 2024
             var firstAndLastFriday = new MonthlyDayOfWeekSchedule { WeeksOfMonth = WeeksOfMonth.First | WeeksOfMonth.Last };

@@ -16,9 +16,10 @@ namespace Velderen.TaskScheduler.Schedules
         private DaysOfWeekType daysOfWeek;
 
         /// <summary>
-        /// The weekday is checked first. Then whole elapsed days, rounded up to weeks, must be a
-        /// multiple of WeeksInterval. From a Monday start, the next week's Tuesday is 8 days, which
-        /// is week 2 and matches interval 2. .Days drops the time of day.
+        /// The weekday is checked first. Then whole elapsed weeks must be a multiple of
+        /// WeeksInterval, so the seven days from the start are week 0 together. From a Monday start,
+        /// the next week's Tuesday is 8 days, which is week 1 and does not match interval 2.
+        /// .Days drops the time of day.
         /// </summary>
         protected internal override bool TimeMatchSchedule(DateTime startBoundary, DateTime now)
         {
@@ -26,9 +27,6 @@ namespace Velderen.TaskScheduler.Schedules
                 return false;
 
             int week = (now - startBoundary).Days / 7;
-            int remainder = (now - startBoundary).Days % 7;
-            if (remainder > 0)
-                week++;
             // The field is 0 until WeeksInterval is assigned; an unset interval means every week.
             if (!WeeksIntervalSpecified || 0 == WeeksInterval)
                 return true;
