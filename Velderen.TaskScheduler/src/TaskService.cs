@@ -787,6 +787,8 @@ namespace Velderen.TaskScheduler
 		//该方法为定时器的回调方法
 		private void _checkTimoutableTasks(Object state)
 		{
+			// The scheduler lock comes first, as in OnWorkerStateChange, since KillTask takes it too.
+			lock (syncObject)
 			lock (this._objTimeoutable)
 			{
 				Dictionary<String, TimeSpan> killedTasks = new Dictionary<String, TimeSpan>();
