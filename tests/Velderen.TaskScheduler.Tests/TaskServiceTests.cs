@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Reflection;
 using System.Xml.Serialization;
 using System.Threading;
 using Velderen.TaskScheduler.Enumerations;
@@ -75,6 +76,14 @@ namespace Velderen.TaskScheduler.Tests
             {
                 service.Stop();
             }
+        }
+
+        [Fact]
+        public void TheTimeoutCheckBeforeStartPassesOver()
+        {
+            var service = new TaskService();
+            service.AddTimoutAbleTask("not-started");
+            typeof(TaskService).GetMethod("_checkTimoutableTasks", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, new object[] { null });
         }
 
         [Fact]
