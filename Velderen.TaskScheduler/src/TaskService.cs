@@ -795,7 +795,7 @@ namespace Velderen.TaskScheduler
 				foreach (KeyValuePair<string, DateTime> item in this._timeoutableTasks)
 				{
 					// Only tasks that are running at this moment are checked against their limit.
-					if (runningWorkers != null && runningWorkers.ContainsKey(item.Key))//判断实时队列中是否含有该任务
+					if (runningWorkers != null && runningWorkers.ContainsKey(item.Key) && this.tasks.ContainsKey(item.Key))//判断实时队列中是否含有该任务
 					{
 						// The elapsed time is compared with the task's ExecutionTimeLimit, so a
 						// limit of zero kills the task on the first check after it starts.

@@ -79,11 +79,27 @@ namespace Velderen.TaskScheduler.Tests
         }
 
         [Fact]
-        public void TheTimeoutCheckBeforeStartPassesOver()
+        public void TheTimeoutCheckPassesOverTasksBeforeStartAndTasksRemovedWhileRunning()
         {
             var service = new TaskService();
+            MethodInfo check = typeof(TaskService).GetMethod("_checkTimoutableTasks", BindingFlags.NonPublic | BindingFlags.Instance);
             service.AddTimoutAbleTask("not-started");
-            typeof(TaskService).GetMethod("_checkTimoutableTasks", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, new object[] { null });
+            check.Invoke(service, new object[] { null });
+
+            service.Start();
+            try
+            {
+                NewEchoTask(service, "removed", "2000").MultipleInstancesPolicy = MultipleInstancesPolicy.IgnoreNewWithTimeOut;
+                service.RunTask("removed");
+                Assert.True(EchoAction.WaitFor(() => EchoAction.Count(EchoAction.Started, "removed") == 1, 5000));
+                service.RunTask("removed");
+                service.RemoveTask("removed");
+                check.Invoke(service, new object[] { null });
+            }
+            finally
+            {
+                service.Stop();
+            }
         }
 
         [Fact]
