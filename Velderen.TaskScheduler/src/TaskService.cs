@@ -787,13 +787,15 @@ namespace Velderen.TaskScheduler
 		//该方法为定时器的回调方法
 		private void _checkTimoutableTasks(Object state)
 		{
+			// The scheduler lock comes first, as in OnWorkerStateChange, since KillTask takes it too.
+			lock (syncObject)
 			lock (this._objTimeoutable)
 			{
 				Dictionary<String, TimeSpan> killedTasks = new Dictionary<String, TimeSpan>();
 				foreach (KeyValuePair<string, DateTime> item in this._timeoutableTasks)
 				{
 					// Only tasks that are running at this moment are checked against their limit.
-					if (runningWorkers.ContainsKey(item.Key))//判断实时队列中是否含有该任务
+					if (runningWorkers != null && runningWorkers.ContainsKey(item.Key) && this.tasks.ContainsKey(item.Key))//判断实时队列中是否含有该任务
 					{
 						// The elapsed time is compared with the task's ExecutionTimeLimit, so a
 						// limit of zero kills the task on the first check after it starts.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Reflection;
 using System.Xml.Serialization;
 using System.Threading;
 using Velderen.TaskScheduler.Enumerations;
@@ -70,6 +71,30 @@ namespace Velderen.TaskScheduler.Tests
 
                 Assert.True(EchoAction.WaitFor(() => EchoAction.Count(EchoAction.Ended, "soon") == 1, 5000));
                 Assert.False(EchoAction.WaitFor(() => EchoAction.Count(EchoAction.Started, "in-an-hour") > 0, 1000));
+            }
+            finally
+            {
+                service.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheTimeoutCheckPassesOverTasksBeforeStartAndTasksRemovedWhileRunning()
+        {
+            var service = new TaskService();
+            MethodInfo check = typeof(TaskService).GetMethod("_checkTimoutableTasks", BindingFlags.NonPublic | BindingFlags.Instance);
+            service.AddTimoutAbleTask("not-started");
+            check.Invoke(service, new object[] { null });
+
+            service.Start();
+            try
+            {
+                NewEchoTask(service, "removed", "2000").MultipleInstancesPolicy = MultipleInstancesPolicy.IgnoreNewWithTimeOut;
+                service.RunTask("removed");
+                Assert.True(EchoAction.WaitFor(() => EchoAction.Count(EchoAction.Started, "removed") == 1, 5000));
+                service.RunTask("removed");
+                service.RemoveTask("removed");
+                check.Invoke(service, new object[] { null });
             }
             finally
             {
