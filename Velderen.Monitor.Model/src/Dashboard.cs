@@ -1125,6 +1125,7 @@ namespace Velderen.Monitor.Model
                 needNotification = nodeState.Severity != newSeverity;
                 if (needNotification)
                 {
+                    nodeState.Severity = newSeverity;
                     nodeState.Alerted = false;
                     SendStateNotifications(nodeState);
 
