@@ -216,6 +216,13 @@ namespace Velderen.Monitor.Model.Tests
         }
 
         [Fact]
+        public void OracleSourcesArePolledAtTheirConfiguredInterval()
+        {
+            Assert.Equal(5, new DBEventSourceConfiguration { Interval = 5 }.GetEventSource().Interval);
+            Assert.Equal(5, new OracleSpaceMonitorConfiguration { Interval = 5 }.GetEventSource().Interval);
+        }
+
+        [Fact]
         public void EventLogSourceTurnsWrittenEntriesIntoEvents()
         {
             string logDir = Path.Combine(Path.GetTempPath(), "monitor-eventlog-" + Guid.NewGuid().ToString("N"));

@@ -69,8 +69,7 @@ namespace Velderen.Monitor.Model.Events.Database
 
         #region Public methods
         /// <summary>
-        /// Interval and Tag are not copied to the new source; on a failure it logs and returns
-        /// null.
+        /// Tag is not copied to the new source; on a failure it logs and returns null.
         /// </summary>
         public override IEventSource GetEventSource()
         {
@@ -86,6 +85,7 @@ namespace Velderen.Monitor.Model.Events.Database
                 eventSource.Description = Description;
                 eventSource.Query = Query;
                 eventSource.RememberLastEvent = RememberLastEvent;
+                eventSource.Interval = Interval;
             }
             catch (Exception ex)
             {

@@ -56,6 +56,7 @@ namespace Velderen.Monitor.Model.Events.Database
                 es.Severity = this.Severity;
                 // Tag is not copied here, unlike in the query source configuration.
                 es.Description = this.Description;
+                es.Interval = this.Interval;
             }
             catch (Exception ex)
             {
