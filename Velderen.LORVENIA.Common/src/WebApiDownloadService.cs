@@ -62,6 +62,7 @@ namespace Velderen.LORVENIA.Common
         private int maxGettingFiles = 0;
         TokenInfo currentTokenInfo = null;
         private bool isProcessing = false;
+        private bool stopped = false;
 
         
         private WebApiDownloadService()
@@ -154,7 +155,11 @@ namespace Velderen.LORVENIA.Common
             finally
             {
                 isProcessing = false;
-                timerForWebApiProtocol.Change(timeout, timeout);
+                lock (timerForWebApiProtocol)
+                {
+                    if (!stopped)
+                        timerForWebApiProtocol.Change(timeout, timeout);
+                }
             }
         }
         /// <summary>
@@ -488,7 +493,11 @@ namespace Velderen.LORVENIA.Common
         /// </summary>
         public void Start()
         {
-            timerForWebApiProtocol.Change(0, timeout);
+            lock (timerForWebApiProtocol)
+            {
+                stopped = false;
+                timerForWebApiProtocol.Change(0, timeout);
+            }
         }
 
         /// <summary>
@@ -496,7 +505,11 @@ namespace Velderen.LORVENIA.Common
         /// </summary>
         public void Stop()
         {
-            timerForWebApiProtocol.Change(Timeout.Infinite, Timeout.Infinite);
+            lock (timerForWebApiProtocol)
+            {
+                stopped = true;
+                timerForWebApiProtocol.Change(Timeout.Infinite, Timeout.Infinite);
+            }
         }
         #endregion
         // Log

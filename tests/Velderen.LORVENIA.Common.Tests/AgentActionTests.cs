@@ -5,6 +5,9 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Velderen.Communications;
+using Velderen.Communications.Properties;
+using Velderen.Datum.Encryption;
 using Xunit;
 using static Velderen.LORVENIA.Common.Tests.TaskHost;
 
@@ -83,6 +86,40 @@ namespace Velderen.LORVENIA.Common.Tests
             Assert.Contains("WMI event", log);
             Assert.Contains("Message: disk almost full", log);
             Assert.Contains("Tag: disk", log);
+        }
+
+        [Fact]
+        public void WebApiDownloadServiceStoppedDuringACheckStartsNoOtherUntilStartedAgain()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var authority = new HttpListener();
+            authority.Prefixes.Add(url + "/");
+            authority.Start();
+            Settings.Default["NodePassword"] = AES_256.EncryptString("node1-secret");
+            Settings.Default["AuthorityIdentityServerUrl"] = url;
+            Settings.Default["WebApiProtocolTimeoutMillisec"] = 300;
+            WebApiDownloadService.Configure(new Node { Name = "NODE1" });
+            try
+            {
+                WebApiDownloadService.Instance.Start();
+                HttpListenerContext tokenRequest = authority.GetContext();
+                WebApiDownloadService.Instance.Stop();
+                tokenRequest.Response.StatusCode = 500;
+                tokenRequest.Response.Close();
+
+                var next = authority.GetContextAsync();
+                Assert.False(next.Wait(2000));
+                WebApiDownloadService.Instance.Start();
+                Assert.True(next.Wait(5000));
+            }
+            finally
+            {
+                WebApiDownloadService.Instance.Stop();
+                authority.Close();
+            }
         }
 
         [Fact]
