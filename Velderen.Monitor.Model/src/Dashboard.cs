@@ -1527,6 +1527,10 @@ namespace Velderen.Monitor.Model
                     Logger.WriteError("Exception while relaunching check {0}:\r\n{1}", evSource.Id, ex.Message);
                 }
             }
+            else
+            {
+                evSource.Check();
+            }
         }
 
     }

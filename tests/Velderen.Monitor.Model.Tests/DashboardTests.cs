@@ -94,6 +94,30 @@ namespace Velderen.Monitor.Model.Tests
         }
 
         [Fact]
+        public void RelaunchCheckChecksAScriptSourceThatIsNotPolled()
+        {
+            LogCapture log = LogCapture.Instance;
+            MonitorConfig config = new MonitorConfig();
+            config.SourceConfigurations.Add(new ScriptEventSourceConfiguration
+            {
+                Id = "relaunched",
+                Script = "from System.Diagnostics import TraceEventType; EventSource.SendEvent('checked', 'Script', TraceEventType.Information, {'n': 1})",
+                ActionRules = Rules.LogTo("relaunched")
+            });
+
+            Dashboard.Instance.LoadPackage(config);
+            try
+            {
+                Dashboard.Instance.RelaunchCheck("relaunched");
+                Assert.StartsWith("checked", log.WaitFor("relaunched", l => true, 5).Item2);
+            }
+            finally
+            {
+                Dashboard.Instance.StopEvents();
+            }
+        }
+
+        [Fact]
         public void CounterSourceWithoutConfigurationIsSkippedAndTheOthersStart()
         {
             LogCapture log = LogCapture.Instance;
