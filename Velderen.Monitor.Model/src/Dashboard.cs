@@ -1125,6 +1125,7 @@ namespace Velderen.Monitor.Model
                 needNotification = nodeState.Severity != newSeverity;
                 if (needNotification)
                 {
+                    nodeState.Severity = newSeverity;
                     nodeState.Alerted = false;
                     SendStateNotifications(nodeState);
 
@@ -1525,6 +1526,10 @@ namespace Velderen.Monitor.Model
                 {
                     Logger.WriteError("Exception while relaunching check {0}:\r\n{1}", evSource.Id, ex.Message);
                 }
+            }
+            else
+            {
+                evSource.Check();
             }
         }
 
