@@ -83,6 +83,7 @@ namespace Velderen.Communications
                 }
                 catch (Exception ex)
                 {
+                    try { ftpClient.Close(); } catch { }
                     SendExceptionEvent(ex, String.Format("FTP Error: {0}", ex));
                     throw;
                 }
@@ -95,6 +96,10 @@ namespace Velderen.Communications
             catch (ApplicationException)
             {
                 return true;
+            }
+            finally
+            {
+                ftpClient.Close();
             }
 
             return true;

@@ -41,7 +41,7 @@ namespace Velderen.Communications.Tests
         }
 
         [Fact]
-        public void Send_MessageOverFtp_WaitsForTheConsumerToTakeIt()
+        public void Send_MessageOverFtp_WaitsForTheConsumerToTakeItAndLogsOff()
         {
             byte[] content = BinaryContent();
             string arrived = Path.Combine(_directory.Server.FtpFolder, "message.bin");
@@ -57,6 +57,8 @@ namespace Velderen.Communications.Tests
 
             Assert.True(consumer.Wait(1000));
             Assert.Equal(content, consumed);
+            Assert.DoesNotContain(System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(),
+                c => c.RemoteEndPoint.Port == _directory.Server.FtpPort && c.State == System.Net.NetworkInformation.TcpState.Established);
         }
 
         [Fact]
