@@ -17,7 +17,7 @@ namespace Velderen.Communications
     class FileMessageHandler : IMessageHandler
     {
         protected bool _lookInSubdirs = false;
-        protected string _filter;
+        protected string _filter = "*";
         protected FileSystemWatch fsw = null;
         protected StringCollection _processingFiles = new System.Collections.Specialized.StringCollection();
         private static HandlerCapabilites _capabilities;   

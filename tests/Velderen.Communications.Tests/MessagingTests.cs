@@ -104,6 +104,17 @@ namespace Velderen.Communications.Tests
         }
 
         [Fact]
+        public void Receive_OnABindingWithNoFilter_TakesTheMessage()
+        {
+            Binding binding = new Binding(System.IO.Directory.CreateDirectory(Path.Combine(_directory.Server.Folder, "nofilter")).FullName, "filesystem");
+            using (IMessageHandler handler = MessageHandlerFactory.Create(binding))
+            {
+                handler.Send(binding, new DicomMessage<byte[]>(new byte[] { 1 }) { FileName = "plain.bin" });
+                Assert.Equal("plain.bin", handler.Receive(binding, 1).FileName);
+            }
+        }
+
+        [Fact]
         public void SendFile_OnABindingWithNoRetry_IsStillSent()
         {
             string file = Path.Combine(_directory.Server.Folder, "once.txt");
