@@ -79,8 +79,14 @@ namespace Velderen.Communications
             // Look for unprocessed files in the folder
             for (string file = LookForFile(binding.Address); file != null; file = LookForFile(binding.Address))
             {
-                OnFileChanged(file);
-                lock (this) _processingFiles.Remove(file);
+                try
+                {
+                    OnFileChanged(file);
+                }
+                finally
+                {
+                    lock (this) _processingFiles.Remove(file);
+                }
             }
             // enter listen mode waiting for files
             Logger.Write("FileMessageHandler - Starting Listening on folder {0}",binding.Address);                        

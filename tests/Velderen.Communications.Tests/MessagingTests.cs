@@ -80,13 +80,14 @@ namespace Velderen.Communications.Tests
         }
 
         [Fact]
-        public void Listen_OnAFileHoldingAnotherObject_RefusesToReadIt()
+        public void Listen_OnAFileHoldingAnotherObject_RefusesToReadItEachTime()
         {
             string folder = FolderWithAnotherObject("other-listen");
 
             using (MessagingManager listener = new MessagingManager("inbox", "filesystem"))
             {
                 listener.LocalBinding.Address = folder;
+                Assert.Throws<SerializationException>(() => listener.Listen());
                 Assert.Throws<SerializationException>(() => listener.Listen());
             }
         }
