@@ -233,6 +233,12 @@ namespace Velderen.Communications
 
         public void Dispose()
         {
+            if (fsw != null)
+            {
+                fsw.Enabled = false;
+                fsw.EventFired -= new FileChangedHandler(OnFileEventFired);
+                fsw.Dispose();
+            }
         }
 
         

@@ -116,6 +116,20 @@ namespace Velderen.Communications.Tests
         }
 
         [Fact]
+        public void Dispose_AfterListen_TakesNoMoreFiles()
+        {
+            Binding binding = new Binding(System.IO.Directory.CreateDirectory(Path.Combine(_directory.Server.Folder, "disposed")).FullName, "filesystem");
+            IMessageHandler handler = MessageHandlerFactory.Create(binding);
+            handler.Listen(binding);
+            handler.Dispose();
+
+            handler.Send(binding, new DicomMessage<byte[]>(new byte[] { 1 }) { FileName = "late.bin" });
+            Thread.Sleep(3000);
+
+            Assert.True(File.Exists(Path.Combine(binding.Address, "late.bin")));
+        }
+
+        [Fact]
         public void SendFile_OnABindingWithNoRetry_IsStillSent()
         {
             string file = Path.Combine(_directory.Server.Folder, "once.txt");
