@@ -605,12 +605,12 @@ Would you like to continue or cancel the connection?";
                 Logger.WriteInfo(logMsg);
                 if (remoteFileName.Contains("/") || remoteFileName.Contains("\\"))
                 {
-                    Uri nameFileTemp = new Uri(remoteFileName);
+                    Uri nameFileTemp = new Uri(new Uri("file:///"), remoteFileName);
                     if (nameFileTemp.Segments != null && nameFileTemp.Segments.Length > 0)
                     {
                         var justFileName = nameFileTemp.Segments[nameFileTemp.Segments.Length - 1];
                         justFileName = Uri.UnescapeDataString(justFileName);
-                        RenameRemoteFile(tempRemoteName, justFileName);
+                        RenameRemoteFile(tempRemoteName, remoteFileName.Substring(0, remoteFileName.LastIndexOfAny(new[] { '/', '\\' }) + 1) + justFileName);
                     }
                 }
                 else

@@ -86,6 +86,21 @@ namespace Velderen.Communications.Tests
         }
 
         [Fact]
+        public void FtpClient_UploadsAStreamIntoAFolderUnderItsName()
+        {
+            byte[] content = BinaryContent();
+            string sub = LocalServers.UserFolder(Path.Combine(_directory.Server.FtpFolder, "streamed"));
+            FTPClientnsoftware client = new FTPClientnsoftware("127.0.0.1", _directory.Server.FtpFolder, LocalServers.User, LocalServers.Password, _directory.Server.FtpPort, 10000);
+
+            client.Login();
+            client.Upload(new MemoryStream(content), "streamed/data.bin");
+            client.Close();
+
+            Assert.Equal(new[] { Path.Combine(sub, "data.bin") }, System.IO.Directory.GetFiles(sub));
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(sub, "data.bin")));
+        }
+
+        [Fact]
         public void FtpClient_MakesADirectory()
         {
             FTPClientnsoftware client = new FTPClientnsoftware("127.0.0.1", _directory.Server.FtpFolder, LocalServers.User, LocalServers.Password, _directory.Server.FtpPort, 10000);
