@@ -17,7 +17,7 @@ namespace Velderen.Communications
     class FileMessageHandler : IMessageHandler
     {
         protected bool _lookInSubdirs = false;
-        protected string _filter;
+        protected string _filter = "*";
         protected FileSystemWatch fsw = null;
         protected StringCollection _processingFiles = new System.Collections.Specialized.StringCollection();
         private static HandlerCapabilites _capabilities;   
@@ -79,8 +79,14 @@ namespace Velderen.Communications
             // Look for unprocessed files in the folder
             for (string file = LookForFile(binding.Address); file != null; file = LookForFile(binding.Address))
             {
-                OnFileChanged(file);
-                lock (this) _processingFiles.Remove(file);
+                try
+                {
+                    OnFileChanged(file);
+                }
+                finally
+                {
+                    lock (this) _processingFiles.Remove(file);
+                }
             }
             // enter listen mode waiting for files
             Logger.Write("FileMessageHandler - Starting Listening on folder {0}",binding.Address);                        
@@ -227,6 +233,12 @@ namespace Velderen.Communications
 
         public void Dispose()
         {
+            if (fsw != null)
+            {
+                fsw.Enabled = false;
+                fsw.EventFired -= new FileChangedHandler(OnFileEventFired);
+                fsw.Dispose();
+            }
         }
 
         

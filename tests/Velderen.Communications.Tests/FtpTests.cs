@@ -41,7 +41,7 @@ namespace Velderen.Communications.Tests
         }
 
         [Fact]
-        public void Send_MessageOverFtp_WaitsForTheConsumerToTakeIt()
+        public void Send_MessageOverFtp_WaitsForTheConsumerToTakeItAndLogsOff()
         {
             byte[] content = BinaryContent();
             string arrived = Path.Combine(_directory.Server.FtpFolder, "message.bin");
@@ -57,6 +57,8 @@ namespace Velderen.Communications.Tests
 
             Assert.True(consumer.Wait(1000));
             Assert.Equal(content, consumed);
+            Assert.DoesNotContain(System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(),
+                c => c.RemoteEndPoint.Port == _directory.Server.FtpPort && c.State == System.Net.NetworkInformation.TcpState.Established);
         }
 
         [Fact]
@@ -81,6 +83,21 @@ namespace Velderen.Communications.Tests
 
             Assert.Equal(content, File.ReadAllBytes(local));
             Assert.Equal(content.Concat(content), File.ReadAllBytes(Path.Combine(sub, "done.bin")));
+        }
+
+        [Fact]
+        public void FtpClient_UploadsAStreamIntoAFolderUnderItsName()
+        {
+            byte[] content = BinaryContent();
+            string sub = LocalServers.UserFolder(Path.Combine(_directory.Server.FtpFolder, "streamed"));
+            FTPClientnsoftware client = new FTPClientnsoftware("127.0.0.1", _directory.Server.FtpFolder, LocalServers.User, LocalServers.Password, _directory.Server.FtpPort, 10000);
+
+            client.Login();
+            client.Upload(new MemoryStream(content), "streamed/data.bin");
+            client.Close();
+
+            Assert.Equal(new[] { Path.Combine(sub, "data.bin") }, System.IO.Directory.GetFiles(sub));
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(sub, "data.bin")));
         }
 
         [Fact]

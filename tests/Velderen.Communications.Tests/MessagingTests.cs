@@ -80,13 +80,14 @@ namespace Velderen.Communications.Tests
         }
 
         [Fact]
-        public void Listen_OnAFileHoldingAnotherObject_RefusesToReadIt()
+        public void Listen_OnAFileHoldingAnotherObject_RefusesToReadItEachTime()
         {
             string folder = FolderWithAnotherObject("other-listen");
 
             using (MessagingManager listener = new MessagingManager("inbox", "filesystem"))
             {
                 listener.LocalBinding.Address = folder;
+                Assert.Throws<SerializationException>(() => listener.Listen());
                 Assert.Throws<SerializationException>(() => listener.Listen());
             }
         }
@@ -101,6 +102,31 @@ namespace Velderen.Communications.Tests
             {
                 Assert.Throws<SerializationException>(() => receiver.Receive(1));
             }
+        }
+
+        [Fact]
+        public void Receive_OnABindingWithNoFilter_TakesTheMessage()
+        {
+            Binding binding = new Binding(System.IO.Directory.CreateDirectory(Path.Combine(_directory.Server.Folder, "nofilter")).FullName, "filesystem");
+            using (IMessageHandler handler = MessageHandlerFactory.Create(binding))
+            {
+                handler.Send(binding, new DicomMessage<byte[]>(new byte[] { 1 }) { FileName = "plain.bin" });
+                Assert.Equal("plain.bin", handler.Receive(binding, 1).FileName);
+            }
+        }
+
+        [Fact]
+        public void Dispose_AfterListen_TakesNoMoreFiles()
+        {
+            Binding binding = new Binding(System.IO.Directory.CreateDirectory(Path.Combine(_directory.Server.Folder, "disposed")).FullName, "filesystem");
+            IMessageHandler handler = MessageHandlerFactory.Create(binding);
+            handler.Listen(binding);
+            handler.Dispose();
+
+            handler.Send(binding, new DicomMessage<byte[]>(new byte[] { 1 }) { FileName = "late.bin" });
+            Thread.Sleep(3000);
+
+            Assert.True(File.Exists(Path.Combine(binding.Address, "late.bin")));
         }
 
         [Fact]
