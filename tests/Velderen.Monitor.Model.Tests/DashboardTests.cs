@@ -221,7 +221,11 @@ namespace Velderen.Monitor.Model.Tests
                 ConnectionString = connectionString,
                 Query = "SELECT name, free FROM disks ORDER BY name",
                 MaxResults = 0,
-                Interval = 1,
+                // A check is started every Interval + 1 seconds even if the previous one is still
+                // running, and two checks of this source at once break each other on its shared
+                // command. The first check is slow (its first script action starts the script
+                // engine, about 2 s under load), so it is given 6 s before the next one.
+                Interval = 5,
                 ActionRules = Rules.RecordEventData()
             });
             Dashboard.Instance.LoadPackage(config);
