@@ -1034,7 +1034,7 @@ namespace Ibe200.Database
 				if (!_fileReceived)
 					break;
 
-				SendPacket(PacketEndFilePositive);
+				// the EFPA was already sent by ProcessPacket when the EFID came in
 
 				if (_sendEndResponse)
 				{
