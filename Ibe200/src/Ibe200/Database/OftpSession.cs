@@ -1038,6 +1038,7 @@ namespace Ibe200.Database
 
 				if (_sendEndResponse)
 				{
+					_fileReceived = false; // the loop sends this EERP; the CD handler in ProcessPacket must not send it again
 					_outgoingResponse.CopyFromReader(_incomingHeader);
 					ChangeState(ActionSendEndResponse);
 				}
