@@ -1304,16 +1304,16 @@ namespace Ibe200.Database {
 				}
 
 				if (GetClientKeyType() == 4) {
-					// Both EdDSA checks test key type 4, and with an empty list this one returns
-					// ssh-ed448 first. An Ed25519 key therefore needs ssh-ed25519 listed
-					// explicitly.
-					if (SshStringUtil.IsNullOrEmpty(pubKeyAuthSigAlgorithms) || SshStringUtil.EqualsIgnoreCase(algorithm, "ssh-ed448")) {
+					// Both EdDSA checks test key type 4 and the key's curve (3 is Ed25519, 4 is
+					// Ed448, as in AuthenticateUser), so each name is returned only for its own
+					// curve.
+					if ((SshStringUtil.IsNullOrEmpty(pubKeyAuthSigAlgorithms) || SshStringUtil.EqualsIgnoreCase(algorithm, "ssh-ed448")) && ((EcdhKeyParams)SshKeyConverter.GetEdParams(GetClientCertificate())).Curve == 4) {
 						return "ssh-ed448";
 					}
 				}
 
 				if (GetClientKeyType() == 4) {
-					if (SshStringUtil.IsNullOrEmpty(pubKeyAuthSigAlgorithms) || SshStringUtil.EqualsIgnoreCase(algorithm, "ssh-ed25519")) {
+					if ((SshStringUtil.IsNullOrEmpty(pubKeyAuthSigAlgorithms) || SshStringUtil.EqualsIgnoreCase(algorithm, "ssh-ed25519")) && ((EcdhKeyParams)SshKeyConverter.GetEdParams(GetClientCertificate())).Curve == 3) {
 						return "ssh-ed25519";
 					}
 				}
