@@ -476,14 +476,15 @@ namespace Velderen.Common.FileSystem
 
 
         /// <summary>
-        /// Lists only the top level, with directories that match the filter included. Keys are full
-        /// paths, the same form the scans compare against.
+        /// Lists the top level, and every subdirectory when IncludeSubdirectories is set, with
+        /// directories that match the filter included. Keys are full paths, the same form the
+        /// scans compare against.
         /// </summary>
         private void InitializeCacheFile()
         {
             System.IO.DirectoryInfo directoryInfo = new System.IO.DirectoryInfo(this.directory);
 
-            System.IO.FileSystemInfo[] files = directoryInfo.GetFileSystemInfos(this.filter);
+            System.IO.FileSystemInfo[] files = directoryInfo.GetFileSystemInfos(this.filter, this.includeSubdirectories ? System.IO.SearchOption.AllDirectories : System.IO.SearchOption.TopDirectoryOnly);
             lock (this.cacheFile)
             {
                 this.cacheFile.Clear();
@@ -511,7 +512,7 @@ namespace Velderen.Common.FileSystem
                 System.IO.DirectoryInfo directoryInfo = new System.IO.DirectoryInfo(this.directory);
 
                 //retrieve the original path for the folder in which we are looking for the files
-                System.IO.FileSystemInfo[] files = directoryInfo.GetFileSystemInfos(this.filter);
+                System.IO.FileSystemInfo[] files = directoryInfo.GetFileSystemInfos(this.filter, this.includeSubdirectories ? System.IO.SearchOption.AllDirectories : System.IO.SearchOption.TopDirectoryOnly);
 
                 // New names are added with a null snapshot and raised as Created. Cached paths
                 // that File.Exists no longer confirms are removed and raised as Deleted.
