@@ -38,6 +38,28 @@ namespace Velderen.Common.Tests
         }
 
         [Fact]
+        public void PollingWatchWithSubdirectoriesReportsAFileCreatedInASubfolder()
+        {
+            using (var dir = new TempDirectory())
+            {
+                string sub = Path.Combine(dir.DirectoryPath, "sub");
+                Directory.CreateDirectory(sub);
+                using (FileSystemWatch watch = FileWatchFactory.CreateFileSystemWatch(dir.DirectoryPath, "*.txt", true,
+                    WatcherChangeTypes.Created | WatcherChangeTypes.Changed | WatcherChangeTypes.Renamed, false, 0, true))
+                {
+                    var fired = new List<string>();
+                    watch.EventFired += (sender, args) => { lock (fired) fired.Add(args.FileName); };
+                    watch.Enabled = true;
+
+                    string dropped = Path.Combine(sub, "a.txt");
+                    File.WriteAllText(dropped, "x");
+                    Assert.True(SpinWait.SpinUntil(() => { lock (fired) return fired.Contains(dropped); }, 10000), "no event for the file in the subfolder");
+                    watch.Enabled = false;
+                }
+            }
+        }
+
+        [Fact]
         public void ConfigWatcherCallsTheHandlerWhenTheFileChanges()
         {
             using (var dir = new TempDirectory())

@@ -59,8 +59,8 @@ namespace Velderen.Common.FileSystem
             {
                 try
                 {
-                    // Subdirectories are never scanned here, whatever includeSubdirectories holds.
-                    string[] files = Directory.GetFiles(this.Folder, this.Filter);
+                    // Subdirectories are scanned only when includeSubdirectories is set.
+                    string[] files = Directory.GetFiles(this.Folder, this.Filter, this.includeSubdirectories ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
 
                     foreach (string file in files)
                     {
@@ -109,7 +109,7 @@ namespace Velderen.Common.FileSystem
         private void StartRaisingEvents()
         {
             // Seeding the cache first means files already present at start raise no event.
-            InitializeCache(Directory.GetFiles(this.Folder, this.Filter));
+            InitializeCache(Directory.GetFiles(this.Folder, this.Filter, this.includeSubdirectories ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly));
 
             this.stopListening = false;
             this.watchThread = new Thread(WaitThread);
