@@ -515,7 +515,8 @@ namespace Velderen.Common.FileSystem
                 System.IO.FileSystemInfo[] files = directoryInfo.GetFileSystemInfos(this.filter, this.includeSubdirectories ? System.IO.SearchOption.AllDirectories : System.IO.SearchOption.TopDirectoryOnly);
 
                 // New names are added with a null snapshot and raised as Created. Cached paths
-                // that File.Exists no longer confirms are removed and raised as Deleted.
+                // that neither File.Exists nor Directory.Exists confirms are removed and raised
+                // as Deleted.
                 if (filters == System.IO.NotifyFilters.FileName)
                 {
                     //NEW or DELETE
@@ -533,7 +534,7 @@ namespace Velderen.Common.FileSystem
                     this.cacheFile.Keys.CopyTo(cacheFiles, 0);
                     foreach (string file in cacheFiles)
                     {
-                        if (!System.IO.File.Exists(file))
+                        if (!System.IO.File.Exists(file) && !System.IO.Directory.Exists(file))
                         {
                             System.IO.FileSystemEventArgs e = this.DeleteFromCache(file);
                             this.OnDeleted(e);
