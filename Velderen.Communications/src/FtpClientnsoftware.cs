@@ -332,7 +332,7 @@ Would you like to continue or cancel the connection?";
             clientftp.RemoteFile = remFileName;
             if (resume)
             {
-                FileStream fs = new FileStream(locFileName, FileMode.Open);
+                FileStream fs = new FileStream(locFileName, FileMode.Append);
                 clientftp.SetDownloadStream(fs);
                 fileLength = fs.Length;
                 if (fileLength > 0)

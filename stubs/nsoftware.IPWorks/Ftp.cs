@@ -160,7 +160,6 @@ namespace nsoftware.IPWorks
             {
                 Stream target = _downloadStream;
                 _downloadStream = null;
-                target.Seek(start, SeekOrigin.Begin);
                 Run(() => Ok(_client.DownloadStream(target, RemoteFile, start)));
                 target.Flush();
                 target.Dispose();

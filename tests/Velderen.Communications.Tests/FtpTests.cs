@@ -101,6 +101,24 @@ namespace Velderen.Communications.Tests
         }
 
         [Fact]
+        public void FtpClient_ResumesADownloadAfterThePartAlreadyHere()
+        {
+            byte[] content = BinaryContent();
+            string sub = LocalServers.UserFolder(Path.Combine(_directory.Server.FtpFolder, "resumed"));
+            File.WriteAllBytes(Path.Combine(sub, "remote.bin"), content);
+            string local = Path.Combine(_directory.Server.Folder, "ftp-resumed.bin");
+            File.WriteAllBytes(local, content.Take(1000).ToArray());
+            FTPClientnsoftware client = new FTPClientnsoftware("127.0.0.1", _directory.Server.FtpFolder, LocalServers.User, LocalServers.Password, _directory.Server.FtpPort, 10000);
+
+            client.Login();
+            client.ChDir("resumed");
+            client.Download("remote.bin", local, true);
+            client.Close();
+
+            Assert.Equal(content, File.ReadAllBytes(local));
+        }
+
+        [Fact]
         public void FtpClient_MakesADirectory()
         {
             FTPClientnsoftware client = new FTPClientnsoftware("127.0.0.1", _directory.Server.FtpFolder, LocalServers.User, LocalServers.Password, _directory.Server.FtpPort, 10000);
