@@ -588,6 +588,7 @@ Would you like to continue or cancel the connection?";
             {
                 clientftp.StartByte = sizeRemoteFile.ToString();
                 clientftp.RemoteFile = tempRemoteName;
+                ms.Seek(sizeRemoteFile, SeekOrigin.Begin);
                 clientftp.SetUploadStream(ms);
                 try
                 {

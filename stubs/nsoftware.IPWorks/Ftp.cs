@@ -184,7 +184,8 @@ namespace nsoftware.IPWorks
             {
                 Stream source = _uploadStream;
                 _uploadStream = null;
-                if (start > 0 && source.CanSeek) source.Seek(start, SeekOrigin.Begin);
+                // IPWorks sends the stream from its current position on; FluentFTP would rewind it first.
+                if (source.CanSeek && source.Position > 0) { MemoryStream rest = new MemoryStream(); source.CopyTo(rest); rest.Position = 0; source = rest; }
                 Run(() => Ok(_client.UploadStream(source, RemoteFile, mode, false) != FtpStatus.Failed));
                 return;
             }
