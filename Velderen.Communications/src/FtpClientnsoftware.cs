@@ -584,7 +584,7 @@ Would you like to continue or cancel the connection?";
             
             var tempRemoteName = Path.ChangeExtension(remoteFileName, "tmp");
             var sizeRemoteFile = FileExists(tempRemoteName) ? GetFileSize(tempRemoteName) : 0;
-            if (sizeRemoteFile < ms.Length)
+            if (sizeRemoteFile <= ms.Length)
             {
                 clientftp.StartByte = sizeRemoteFile.ToString();
                 clientftp.RemoteFile = tempRemoteName;
