@@ -584,6 +584,7 @@ Would you like to continue or cancel the connection?";
             
             var tempRemoteName = Path.ChangeExtension(remoteFileName, "tmp");
             var sizeRemoteFile = FileExists(tempRemoteName) ? GetFileSize(tempRemoteName) : 0;
+            if (sizeRemoteFile > ms.Length) sizeRemoteFile = 0;
             if (sizeRemoteFile <= ms.Length)
             {
                 clientftp.StartByte = sizeRemoteFile.ToString();

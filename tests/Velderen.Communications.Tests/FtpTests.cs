@@ -155,6 +155,24 @@ namespace Velderen.Communications.Tests
         }
 
         [Fact]
+        public void FtpClient_UploadsAStreamAfreshOverALongerTmpOfItsName()
+        {
+            byte[] content = BinaryContent();
+            string sub = LocalServers.UserFolder(Path.Combine(_directory.Server.FtpFolder, "longer"));
+            string left = Path.Combine(_directory.Server.Folder, "ftp-longer.tmp");
+            File.WriteAllBytes(left, content.Concat(content).ToArray());
+            FTPClientnsoftware client = new FTPClientnsoftware("127.0.0.1", _directory.Server.FtpFolder, LocalServers.User, LocalServers.Password, _directory.Server.FtpPort, 10000);
+
+            client.Login();
+            client.Upload(left, "longer/data.tmp", FileAction.Overwrite);
+            client.Upload(new MemoryStream(content), "longer/data.bin");
+            client.Close();
+
+            Assert.Equal(new[] { Path.Combine(sub, "data.bin") }, System.IO.Directory.GetFiles(sub));
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(sub, "data.bin")));
+        }
+
+        [Fact]
         public void FtpClient_MakesADirectory()
         {
             FTPClientnsoftware client = new FTPClientnsoftware("127.0.0.1", _directory.Server.FtpFolder, LocalServers.User, LocalServers.Password, _directory.Server.FtpPort, 10000);
