@@ -332,7 +332,7 @@ Would you like to continue or cancel the connection?";
             clientftp.RemoteFile = remFileName;
             if (resume)
             {
-                FileStream fs = new FileStream(locFileName, FileMode.Open);
+                FileStream fs = new FileStream(locFileName, FileMode.Append);
                 clientftp.SetDownloadStream(fs);
                 fileLength = fs.Length;
                 if (fileLength > 0)
@@ -584,10 +584,12 @@ Would you like to continue or cancel the connection?";
             
             var tempRemoteName = Path.ChangeExtension(remoteFileName, "tmp");
             var sizeRemoteFile = FileExists(tempRemoteName) ? GetFileSize(tempRemoteName) : 0;
-            if (sizeRemoteFile < ms.Length)
+            if (sizeRemoteFile > ms.Length) sizeRemoteFile = 0;
+            if (sizeRemoteFile <= ms.Length)
             {
                 clientftp.StartByte = sizeRemoteFile.ToString();
                 clientftp.RemoteFile = tempRemoteName;
+                ms.Seek(sizeRemoteFile, SeekOrigin.Begin);
                 clientftp.SetUploadStream(ms);
                 try
                 {
