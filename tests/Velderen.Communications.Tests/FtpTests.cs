@@ -118,54 +118,21 @@ namespace Velderen.Communications.Tests
             Assert.Equal(content, File.ReadAllBytes(local));
         }
 
-        [Fact]
-        public void FtpClient_UploadsTheRestOfAStreamAfterThePartLeftInItsTmp()
+        [Theory]
+        [InlineData(1000)]
+        [InlineData(3000)]
+        [InlineData(6000)]
+        public void FtpClient_UploadsAStreamOverTheTmpLeftOfItsName(int leftLength)
         {
             byte[] content = BinaryContent();
-            string sub = LocalServers.UserFolder(Path.Combine(_directory.Server.FtpFolder, "partial"));
-            string left = Path.Combine(_directory.Server.Folder, "ftp-partial.tmp");
-            File.WriteAllBytes(left, content.Take(1000).ToArray());
+            string sub = LocalServers.UserFolder(Path.Combine(_directory.Server.FtpFolder, "left" + leftLength));
+            string left = Path.Combine(_directory.Server.Folder, "ftp-left" + leftLength + ".tmp");
+            File.WriteAllBytes(left, content.Concat(content).Take(leftLength).ToArray());
             FTPClientnsoftware client = new FTPClientnsoftware("127.0.0.1", _directory.Server.FtpFolder, LocalServers.User, LocalServers.Password, _directory.Server.FtpPort, 10000);
 
             client.Login();
-            client.Upload(left, "partial/data.tmp", FileAction.Overwrite);
-            client.Upload(new MemoryStream(content), "partial/data.bin");
-            client.Close();
-
-            Assert.Equal(new[] { Path.Combine(sub, "data.bin") }, System.IO.Directory.GetFiles(sub));
-            Assert.Equal(content, File.ReadAllBytes(Path.Combine(sub, "data.bin")));
-        }
-
-        [Fact]
-        public void FtpClient_RenamesAStreamsTmpLeftWholeToItsName()
-        {
-            byte[] content = BinaryContent();
-            string sub = LocalServers.UserFolder(Path.Combine(_directory.Server.FtpFolder, "whole"));
-            string left = Path.Combine(_directory.Server.Folder, "ftp-whole.tmp");
-            File.WriteAllBytes(left, content);
-            FTPClientnsoftware client = new FTPClientnsoftware("127.0.0.1", _directory.Server.FtpFolder, LocalServers.User, LocalServers.Password, _directory.Server.FtpPort, 10000);
-
-            client.Login();
-            client.Upload(left, "whole/data.tmp", FileAction.Overwrite);
-            client.Upload(new MemoryStream(content), "whole/data.bin");
-            client.Close();
-
-            Assert.Equal(new[] { Path.Combine(sub, "data.bin") }, System.IO.Directory.GetFiles(sub));
-            Assert.Equal(content, File.ReadAllBytes(Path.Combine(sub, "data.bin")));
-        }
-
-        [Fact]
-        public void FtpClient_UploadsAStreamAfreshOverALongerTmpOfItsName()
-        {
-            byte[] content = BinaryContent();
-            string sub = LocalServers.UserFolder(Path.Combine(_directory.Server.FtpFolder, "longer"));
-            string left = Path.Combine(_directory.Server.Folder, "ftp-longer.tmp");
-            File.WriteAllBytes(left, content.Concat(content).ToArray());
-            FTPClientnsoftware client = new FTPClientnsoftware("127.0.0.1", _directory.Server.FtpFolder, LocalServers.User, LocalServers.Password, _directory.Server.FtpPort, 10000);
-
-            client.Login();
-            client.Upload(left, "longer/data.tmp", FileAction.Overwrite);
-            client.Upload(new MemoryStream(content), "longer/data.bin");
+            client.Upload(left, "left" + leftLength + "/data.tmp", FileAction.Overwrite);
+            client.Upload(new MemoryStream(content), "left" + leftLength + "/data.bin");
             client.Close();
 
             Assert.Equal(new[] { Path.Combine(sub, "data.bin") }, System.IO.Directory.GetFiles(sub));
